@@ -1,0 +1,28 @@
+using System.Reflection;
+using Privobex.Web.Controls;
+
+namespace Privobex.BuildMaster.Web.Controls.Plans
+{
+    public sealed class FilePathArgumentEditor : OperationArgumentEditor
+    {
+        private readonly bool incluseFiles;
+        public FilePathArgumentEditor(PropertyInfo prop)
+            : base(prop)
+        {
+            // Read once at construction. Without the attribute, only folders are browsed.
+            this.incluseFiles = prop.GetCustomAttribute<FilePathEditorAttribute>()?.IncludeFiles ?? false;
+        }
+
+        protected override ISimpleControl BuildEditorHtml()
+        {
+            return new Element("input")
+            {
+                Attributes =
+                {
+                    { "type", "text" },
+                    { "data-bind", string.Format("planargvalue: {0}, filebrowser: {{ files: {1} }}", this.Property.Name, this.incluseFiles ? "true" : "false") }
+                }
+            };
+        }
+    }
+}

@@ -1,0 +1,5 @@
+using System.Reflection;
+
+[assembly: AssemblyConfiguration("")]
+[assembly: AssemblyCompany("Privobex")]
+[assembly: AssemblyVersion("6.0.10.9")]

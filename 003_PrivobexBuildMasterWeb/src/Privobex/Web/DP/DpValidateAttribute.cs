@@ -1,0 +1,37 @@
+using System;
+
+namespace Privobex.Web.DP
+{
+    /// <summary>
+    /// An object attribute validator, that indicates to the client how to validate the input (among other things).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property, Inherited = false, AllowMultiple = false)]
+    public sealed class DpValidateAttribute : Attribute, IDpValidator
+    {
+        /// <summary>
+        /// Indicates this property should use AJAX, and calls this type with the property name and the value. Does not
+        /// support client side validation at all.
+        /// </summary>
+        public Type ServerValidatorType { get; set; }
+
+        /// <summary>
+        /// Is this value supposed to be provided? If not, say so.
+        /// </summary>
+        public bool Required { get; set; }
+
+        /// <summary>
+        /// Maximum length of the input value.
+        /// </summary>
+        public int MaximumLength { get; set; }
+
+        /// <summary>
+        /// Regular expression to evaluate value against.
+        /// </summary>
+        public string Pattern { get; set; }
+
+        /// <summary>
+        /// Default text to show the user if they haven't typed anything yet.
+        /// </summary>
+        public string DefaultText { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Web;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Web.Controls;
+
+namespace Privobex.BuildMaster.Web.WebApplication.Applications
+{
+    /// <summary>
+    /// Sets the application master page and exposes it through a read-only member.
+    /// </summary>
+    public abstract class LegacyApplicationPageBase : LegacyPageBase
+    {
+        protected LegacyApplicationPageBase()
+        {
+            base.MasterPageFile = "~/Resources/MasterPages/Application.master";
+        }
+
+        /// <summary>
+        /// Hides the base setter, so code typed against this class can read the master page but not
+        /// change it.
+        /// </summary>
+        public string MasterPageFile
+        {
+            get { return base.MasterPageFile; }
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Privobex.BuildMaster.Web.Security;
+using Privobex.Security;
+using Privobex.Web.Controls;
+using Privobex.Web.Controls.ButtonLinks;
+using Privobex.Web.Controls.SimpleHtml;
+using Privobex.Web.RenderingContext;
+
+namespace Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout
+{
+    /// <summary>
+    /// Provides a container for the primary elements of the main content area.
+    /// </summary>
+    public sealed class ApplicationDropdownNavigationBar : Div
+    {
+        /// <summary>
+        /// List item that adds the "selected" class when Selected is set before initialization.
+        /// </summary>
+        private class PrimaryNavLi : Li
+        {
+            public PrimaryNavLi()
+            {
+            }
+            public PrimaryNavLi(object content)
+                : base(content)
+            {
+            }
+
+            public PrimaryNavLi(params object[] content)
+                : base(content)
+            {
+            }
+
+            public bool Selected { get; set; }
+            protected override void Initialize()
+            {
+                base.Initialize();
+
+                if (this.Selected)
+                {
+                    this.Classes.Add("selected");
+                }
+            }
+        }
+
+        public ApplicationDropdownNavigationBar()
+        {
+            this.Classes.Add("content-container");
+            this.Classes.Add("application-dropdown-navigation-bar");
+        }
+
+        public int ApplicationId { get; set; }
+
+        public PrimaryApplicationNavigationCategory? SelectedCategory { get; set; }
+
+        protected override IEnumerable<Privobex.Web.ClientResources.ClientResource> GetClientResources()
+        {
+            return new Privobex.Web.ClientResources.ClientResource[] {
+                Privobex.Web.ClientResources.PrivobexLibWebCR.inedojq_frameddialog
+            };
+        }
+
+        /// <summary>
+        /// Builds an item whose link is shown as plain text when the user lacks every listed task
+        /// for this application.
+        /// </summary>
+        private Li TaskRestrictedLi(bool visible, string url, string name, params BuildMasterSecuredTask[] tasks)
+        {
+            return new Li(this.TaskRestricted(url, name, tasks)) { Visible = visible };
+        }
+
+        private Li TaskRestrictedLi(string url, string name, params BuildMasterSecuredTask[] tasks)
+        {
+            return new Li(this.TaskRestricted(url, name, tasks));
+        }
+
+        private Li TaskRestrictedHlLi(string url, string name, params BuildMasterSecuredTask[] tasks)
+        {
+            // With no tasks given, the check falls back to Log_ViewExecutionLog, so an empty list
+            // still requires permission to view execution logs.
+            var canNavigate = (tasks.DefaultIfEmpty(BuildMasterSecuredTask.Log_ViewExecutionLog).Any(task => WebUserContext.CanPerformTask(task, applicationId: this.ApplicationId)));
+
+            if (!canNavigate)
+            {
+                // The name stays visible but is not clickable, so the layout keeps its shape
+                // without granting navigation.
+                return new Li(new Span(name));
+            }
+
+            return new Li(new ModalHyperLink(url, name));
+        }
+
+
+
+        /// <summary>
+        /// Any one of the tasks is enough to render a link; checks are scoped to ApplicationId, so
+        /// it must be set first.
+        /// </summary>
+        private Element TaskRestricted(string url, string name, params BuildMasterSecuredTask[] tasks)
+        {
+            var hasAnyTask = (tasks.DefaultIfEmpty(BuildMasterSecuredTask.Log_ViewExecutionLog).Any(task => WebUserContext.CanPerformTask(task, applicationId: this.ApplicationId)));
+
+            if (!hasAnyTask)
+            {
+                return new Span(name);
+            }
+
+            return new A(url, name);
+        }
+    }
+}

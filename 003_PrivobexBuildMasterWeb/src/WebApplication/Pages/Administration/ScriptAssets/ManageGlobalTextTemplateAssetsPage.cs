@@ -1,0 +1,76 @@
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Util;
+using Privobex.BuildMaster.Web.Controls;
+using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Controls;
+using Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets;
+using Privobex.Security;
+using Privobex.Web.Controls;
+using Privobex.Web.Controls.ButtonLinks;
+using Privobex.Web.Controls.Layout;
+using Privobex.Web.HttpArgs;
+using Privobex.Web.PageFree;
+
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ScriptAssets
+{
+    /// <summary>
+    /// Viewing needs AdminViewOtherScripts. Deleting and creating are hidden unless the user also
+    /// has AdminManageScripts.
+    /// </summary>
+    [CanonicalUrl("/administration/scripts/text-templates")]
+    [PageTitle("Global Text Template Assets")]
+    [SecuredTaskRequired(BuildMasterSecuredTask.AdminViewOtherScripts)]
+    internal sealed class ManageGlobalTextTemplateAssetsPage : BuildMasterSimplePage
+    {
+        public static string BuildUrl()
+        {
+            return HttpArgumentProvider.BuildUrl<ManageGlobalTextTemplateAssetsPage>();
+        }
+
+        protected override void CreateChildControls()
+        {
+            // Read once and reused for every delete button and the create button, so they always
+            // agree.
+            var canEdit = WebUserContext.CanPerformTask(BuildMasterSecuredTask.AdminManageScripts);
+
+            var textTemplates = DB.TextTemplates_GetTemplates(null);
+            // IsIdRequired gives the table a client id, which UpdateOnClose needs to refresh it
+            // after a delete.
+            var tblTextTemplates = new StyledTable(new StyledTableHeaderRow("Template Name", "Size", "")) { IsIdRequired = true };
+            foreach (var template in textTemplates)
+            {
+                tblTextTemplates.Rows.Add(
+                    new StyledTableRow(
+                        new PopupHyperlink(EditTextTemplatePage.BuildUrl(template.TextTemplate_Id), template.Template_Name),
+                        Files.GetShortFileSize(template.Template_Bytes.Length),
+                        new ActionButtonContainer(
+                                new SmallDeleteButton
+                                {
+                                    Href = DeleteTextTemplatePage.BuildUrl(template.TextTemplate_Id),
+                                    Visible = canEdit,
+                                    UpdateOnClose = tblTextTemplates
+                                }
+                        )
+                    )
+                );
+            }
+
+            // The empty-state cell spans all 3 header columns, the last of which has an empty
+            // title.
+            if (textTemplates.Count == 0)
+                tblTextTemplates.Rows.Add(new StyledTableRow(new StyledTableCell("There are no custom text templates.") { ColumnSpan = 3 }));
+
+            this.MainContent.Add(
+                new BreadcrumbBanner { { "Admin", AdministrationOverviewPage.BuildUrl() }, this.Title },
+                new ContentContainer(
+                    new GlobalAssetsTabs(GlobalAssetsTabs.SelectedTab.TextTemplates),
+                    tblTextTemplates,
+                    new ActionButtonContainer(
+                        new OpenModalButtonLink(CreateTextTemplateScriptPage.BuildUrl(), "Create Text Template")
+                    ) { Visible = canEdit }
+                )
+            );
+        }
+    }
+}

@@ -1,0 +1,76 @@
+using System.Linq;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.Domains;
+using Privobex.BuildMaster.Web.Controls;
+using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Controls;
+using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Plans;
+using Privobex.BuildMaster.WebApplication.Pages.Plans.Editor;
+using Privobex.Extensibility.RaftRepositories;
+using Privobex.Security;
+using Privobex.Web.Controls;
+using Privobex.Web.Controls.ButtonLinks;
+using Privobex.Web.Controls.Layout;
+using Privobex.Web.Controls.SimpleHtml;
+using Privobex.Web.PageFree;
+
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
+{
+    [BuildMaster.Web.WebApplication.PageFree.ApplicationCanonicalUrl("/modules")]
+    [PageTitle("Modules")]
+    internal sealed class ApplicationTemplatePlansOverviewPage : ApplicationSimplePageBase
+    {
+        /// <summary>
+        /// Builds the application-scoped URL for the Modules tab.
+        /// </summary>
+        public static string BuildUrl(int applicationId) => BuildBaseUrl<ApplicationTemplatePlansOverviewPage>(applicationId);
+
+        protected override void CreateChildControls()
+        {
+            // First() throws when the application has no extended row, so a bad ApplicationId
+            // fails here rather than rendering an empty page.
+            string name = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First().Application_Name;
+            this.Title = name + " Modules";
+
+            // Rows without an application id are filtered out, so only plans owned by this
+            // application are listed, sorted by name.
+            var plans = from p in DB.Plans_GetPlans(this.ApplicationId, PlanTypes.Module)
+                        where p.Application_Id != null
+                        orderby p.Plan_Name
+                        select p;
+            // The query is deferred, so the rows and the Any() check each enumerate it again.
+            var table = new StyledTable(
+                new StyledTableHeaderRow("Module Name", "Version", "Last Modified", ""),
+                from p in plans
+                select new StyledTableRow(
+                    new PopupHyperlink(PlanEditorPage.BuildUrl(p.Plan_Id, RaftItemType.Plan, p.Plan_Name), p.Plan_Name),
+                    new A(PlanVersionsPage.BuildUrl(p.Plan_Id), p.PlanVersion_Id.ToString()),
+                    WUtil.FormatFriendlyUserActionTime(p.ModifiedBy_User_Name, p.ModifiedOn_Date),
+                    new ActionButtonContainer(
+                        new SmallDeleteButton()
+                        {
+                            Href = DeletePlanPage.BuildUrl(p.Plan_Id)
+                        }
+                    )
+                ),
+                new StyledTableRow("There are no modules configured yet.") { Visible = !plans.Any() }
+            );
+
+            this.MainContent.Add(
+                new ApplicationNavigationBanner(this.ApplicationId, Title),
+                new ContentContainer(
+                    new UnderlinedTabs(
+                        new Tab("Plans", ApplicationPlansOverviewPage.BuildUrl(this.ApplicationId), false),
+                        new Tab("Modules", BuildUrl(this.ApplicationId), true)
+                    ),
+                    table,
+                    new ActionButtonContainer(
+                        new OpenModalButtonLink(CreatePlanPage.BuildUrl(PlanTypes.Module, this.ApplicationId), "Create Module")
+                    ) { Visible = WebUserContext.CanPerformTask(BuildMasterSecuredTask.Plan_Edit, null, this.ApplicationId, null, null) }
+
+                )
+            );
+        }
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Linq;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Util;
+using Privobex.BuildMaster.Web.Controls;
+using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Controls;
+using Privobex.BuildMaster.Web.WebApplication.PageFree;
+using Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets;
+using Privobex.Security;
+using Privobex.Web;
+using Privobex.Web.Controls;
+using Privobex.Web.Controls.ButtonLinks;
+using Privobex.Web.Controls.Layout;
+using Privobex.Web.Controls.SimpleHtml;
+
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ScriptAssets
+{
+    /// <summary>
+    /// Page listing the text templates stored for one application, with delete and create links
+    /// shown only to users who may edit scripts.
+    /// </summary>
+    [ApplicationCanonicalUrl("/scripts/text-templates")]
+    internal sealed class ManageTextTemplateAssetsPage : ApplicationSimplePageBase
+    {
+        public static string BuildUrl(int applicationId)
+        {
+            return ApplicationSimplePageBase.BuildBaseUrl<ManageTextTemplateAssetsPage>(applicationId);
+        }
+
+        protected override void CreateChildControls()
+        {
+            // Viewing needs ScriptAssets_ViewContents for this application; without it only the
+            // banner, tabs and a notice render, and nothing is read from the database.
+            if (!WebUserContext.CanPerformTask(BuildMasterSecuredTask.ScriptAssets_ViewContents, applicationId: this.ApplicationId))
+            {
+                this.MainContent.Add(
+                    new ApplicationNavigationBanner(this.ApplicationId, this.Title),
+                    new ContentContainer(
+                        new ApplicationAssetsTabs(ApplicationAssetsTabs.SelectedTab.TextTemplates, this.ApplicationId),
+                        InfoBox.Info(
+                            new P("You do not have the ScriptAssets_ViewContents privilege for this application.")
+                        )
+                    )
+                );
+
+                return;
+            }
+
+            // First() throws if the application id matches no row, so the page assumes a valid
+            // application id.
+            var app = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First();
+            this.Title = app.Application_Name + " Text Templates";
+
+            // Unlike the script pages, this check passes no applicationId, so edit rights are
+            // tested without scoping to this application.
+            bool canEdit = WebUserContext.CanPerformTask(BuildMasterSecuredTask.Scripts_EditScripts);
+            // Rows with a null Application_Id are dropped, so only templates owned by this
+            // application are listed.
+            var templates = new DB.Context(false).TextTemplates_GetTemplates(this.ApplicationId).Where(t => t.Application_Id != null).ToList();
+
+            // The third header cell is empty; it sits over the delete button column.
+            var table = new StyledTable(new StyledTableHeaderRow("Template Name", "Size", ""))
+            {
+                IsIdRequired = true
+            };
+
+            foreach (var template in templates)
+            {
+                table.Rows.Add(
+                    new StyledTableRow(
+                        new PopupHyperlink(EditTextTemplatePage.BuildUrl(template.TextTemplate_Id), template.Template_Name),
+                        Files.GetShortFileSize(template.Template_Bytes.Length),
+                        new ActionButtonContainer(
+                            new SmallDeleteButton
+                            {
+                                Href = DeleteTextTemplatePage.BuildUrl(template.TextTemplate_Id),
+                                Visible = canEdit,
+                                UpdateOnClose = table
+                            }
+                        )
+                    )
+                );
+            }
+
+            // With no templates a single row spanning all three columns replaces the empty table
+            // body.
+            if (templates.Count == 0)
+            {
+                table.Rows.Add(
+                    new StyledTableRow(
+                        new StyledTableCell("There are no custom text templates.")
+                        {
+                            ColumnSpan = 3
+                        }
+                    )
+                );
+            }
+
+            this.MainContent.Add(
+                new ApplicationNavigationBanner(this.ApplicationId, this.Title),
+                new ContentContainer(
+                    new ApplicationAssetsTabs(ApplicationAssetsTabs.SelectedTab.TextTemplates, this.ApplicationId),
+                    table,
+                    new ActionButtonContainer(
+                        new OpenModalButtonLink(CreateTextTemplateScriptPage.BuildUrl(this.ApplicationId), "Create Text Template")
+                        {
+                            Visible = canEdit
+                        }
+                    )
+                )
+            );
+        }
+    }
+}

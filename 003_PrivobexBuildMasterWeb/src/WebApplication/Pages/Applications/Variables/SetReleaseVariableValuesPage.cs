@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Web.WebApplication.Controls.Variables;
+using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Variables;
+using Privobex.Documentation;
+using Privobex.Security;
+using Privobex.Web;
+using Privobex.Web.Controls;
+using Privobex.Web.Controls.ButtonLinks;
+using Privobex.Web.Controls.Layout;
+using Privobex.Web.Controls.SimpleHtml;
+using Privobex.Web.HttpArgs;
+using Privobex.Web.PageFree;
+
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Variables
+{
+    [CanonicalUrl("/variables/set-release-values")]
+    [ModalPage]
+    [SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ReleaseView)]
+    [Tag("variables")]
+    [PageTitle("Set Release Variable Values")]
+    internal sealed class SetReleaseVariableValuesPage : BuildMasterPage, IScopedByApplication
+    {
+        private readonly Lazy<Privobex.BuildMaster.Data.Tables.Releases_Extended> getRelease;
+
+        public SetReleaseVariableValuesPage()
+        {
+            this.getRelease = new Lazy<Privobex.BuildMaster.Data.Tables.Releases_Extended>(() => 
+                DB.Releases_GetReleases(this.ApplicationId).FirstOrDefault(r => r.Release_Id == this.ReleaseId)
+            );
+        }
+
+        [QueryStringArgument]
+        public int ApplicationId { get; set; }
+        [QueryStringArgument]
+        public int ReleaseId { get; set; }
+
+        int? IScopedByApplication.ApplicationId => this.ApplicationId;
+
+        public static string BuildUrl(int applicationId, int releaseId)
+        {
+            return BuildBaseUrl<SetReleaseVariableValuesPage>(Arg("ApplicationId", applicationId), Arg("ReleaseId", releaseId));
+        }
+
+        protected override void CreateChildControls()
+        {
+            var ctlVariables = LegacyVariableTemplate.CreateForRelease(this.ApplicationId, this.ReleaseId);
+
+            var lbUpdate = new PostBackButtonLink
+            {
+                InnerText = "Save"
+            };
+
+            lbUpdate.Click += (s, e) =>
+            {
+                var values = ctlVariables.Variables;
+                using (var context = new DB.Context())
+                {
+                    foreach (var val in values)
+                    {
+                        context.Variables_CreateOrUpdateVariableDefinition(
+                            Variable_Name: val.Key,
+                            Job_Id: null,
+                            Step_Number: null,
+                            Custom_Attribute_Id: null,
+                            Server_Id: null,
+                            Application_Id: getRelease.Value.Application_Id,
+                            Deployable_Id: null,
+                            Release_Number: getRelease.Value.Release_Number,
+                            Pipeline_Stage_Id: null,
+                            Environment_Id: null,
+                            Server_Role_Id: null,
+                            Value_Text: val.Value,
+                            Mask_In_Logs_Indicator: false
+                        );
+                    }
+                }
+
+                this.CloseModalWindow(false);
+            };
+
+            this.MainContent.Add(
+                new InfoBox(new P("There are no release variables to set, visit the ", new A(VariablesOverviewPage.BuildUrl(this.ApplicationId), "Configuration Variables") { Target = "_parent" }, " page to add some."))
+                {
+                    BoxType = InfoBoxType.Information,
+                    Visible = !ctlVariables.HasVariables
+                },
+                new SlimFormField("Release variables", ctlVariables)
+                {
+                    Visible = ctlVariables.HasVariables
+                },
+                new ActionButtonContainer(
+                    lbUpdate,
+                    new CloseModalButtonLink()
+                )
+            );
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using Privobex.BuildMaster.Rafts;
+using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Controls;
+using Privobex.BuildMaster.Web.WebApplication.PageFree;
+using Privobex.Extensibility.RaftRepositories;
+using Privobex.Security;
+using Privobex.Web.Controls;
+using Privobex.Web.Controls.SimpleHtml;
+using Privobex.Web.HttpArgs;
+using Privobex.Web.PageFree;
+using Ap = Privobex.BuildMaster.Web.WebApplication.Pages.Plans;
+using Rp = Privobex.BuildMaster.Web.WebApplication.Pages.Rafts;
+
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Scripts
+{
+    [AllowGlobalAccess]
+    [CanonicalUrl("/scripts/all"), PageTitle("Scripts")]
+    internal sealed class ListScriptsPage : BuildMasterSimplePage, IApplicationHandler
+    {
+        [QueryStringArgument(IsOptional = true)]
+        public string Count { get; set; }
+        [QueryStringArgument(IsOptional = true)]
+        public RaftItemType? Type { get; set; }
+        [QueryStringArgument(IsOptional = true)]
+        public bool Global { get; set; }
+
+        public ApplicationId ApplicationId { get; set; }
+
+        public static string BuildUrl(ApplicationId applicationId = default, bool? global = default)
+        {
+            return BuildUrlBase<ListScriptsPage>(applicationId, Arg("Global", global));
+        }
+
+        private bool IsValidItem(RaftItemLoadResults itm)
+        {
+            if (this.Type.HasValue)
+            {
+                return this.Type == itm.RaftItemId.ItemType;
+            }
+
+            return true;
+        }
+
+        private sealed class UnifiedScriptItem
+        {
+            public UnifiedScriptItem(RaftItemLoadResults loadResults)
+                : this(loadResults.Item, loadResults)
+            {
+            }
+            public UnifiedScriptItem(RaftItem2 s, RaftItemLoadResults loadResults)
+            {
+                this.ItemId = loadResults.RaftItemId;
+                this.script = loadResults;
+
+                if (s.ItemType == RaftItemType.Plan || s.ItemType == RaftItemType.Module)
+                {
+                    this.CanManage = WebUserContext.CanPerformTask(BuildMasterSecuredTask.LibraryManageScriptModules, null, (int?)loadResults.ApplicationId);
+
+                    if (WebUserContext.CanPerformTask(BuildMasterSecuredTask.UtilityExecuteScriptModules, null, (int?)loadResults.ApplicationId))
+                    {
+                        this.OpenerLink = new PlanHyperlink(loadResults);
+                    }
+
+                    this.GetDeleteUrl = Ap.DeletePlanPage.BuildUrl;
+                    this.VersionsControl = new A(Rp.ListRaftItemVersionsPage.BuildUrl(loadResults.RaftItemId), s.ItemVersion.ToString());
+                }
+                else if (s.ItemType == RaftItemType.Script)
+                {
+                    this.CanManage = WebUserContext.CanPerformTask(BuildMasterSecuredTask.LibraryManageScripts, null, (int?)loadResults.ApplicationId);
+                    _ = WebUserContext.CanPerformTask(BuildMasterSecuredTask.AdminManageScripts, null, (int?)loadResults.ApplicationId);
+                    this.VersionsControl = new Span("-");
+                }
+            }
+
+            private RaftItemLoadResults script { get; }
+
+            public string Name => this.script.Name;
+            public RaftItemType Type => this.script.Item.ItemType;
+            public RaftItemType ItemType => this.script.Item.ItemType;
+            public string TypeName => this.Type.ToString();
+            public DateTime LastModifiedDate => this.script.Item.LastWriteTime.UtcDateTime;
+            public string LastModifiedBy => this.script.Item.ModifiedByUser;
+            public bool CanManage { get; }
+            public Func<RaftItemId, string> GetDeleteUrl { get; }
+            public ISimpleControl OpenerLink { get; }
+            public ISimpleControl VersionsControl { get; }
+            public RaftItemId ItemId { get; }
+        }
+    }
+}

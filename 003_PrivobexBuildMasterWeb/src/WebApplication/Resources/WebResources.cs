@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Privobex.BuildMaster.Web.Controls;
+using Privobex.Web.ClientResources;
+
+// ReSharper disable InconsistentNaming
+
+namespace Privobex.BuildMaster.Web.WebApplication.Resources
+{
+    internal static class WebResources
+    {
+        public static class Uninclused
+        {
+            public static ClientResource jquery_cookie => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/jquery_cookie.js");
+        }
+
+        public static class buildmaster
+        {
+            public static ClientResource layout_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Layout.css");
+            public static ClientResource common_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Common.css");
+            public static ClientResource icons_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Icons.css");
+        }
+
+        /// <summary>
+        /// Each read of an expression-bodied property like this one builds a new resource object.
+        /// Cache the result if the same instance is needed.
+        /// </summary>
+        public static ClientResource PlanEditor => new JavascriptResource(typeof(WebResources).Assembly, "/resources/PlanEditor/PlanEditor.js",
+            new StylesheetResource("/resources/PlanEditor/PlanEditor.css"),
+            PrivobexLibWebCR.dp_otterscripteditor
+        );
+        /// <summary>
+        /// These properties only read their Lazy fields. The factories run on first access, not at
+        /// type initialization.
+        /// </summary>
+        public static IEnumerable<ClientResource> SimpleNonModalPage => SimpleNonModalPageLazy.Value;
+        public static IEnumerable<ClientResource> Common => CommonLazy.Value;
+        public static IEnumerable<ClientResource> SimpleModalPage => SimpleModalPageLazy.Value;
+        public static IEnumerable<ClientResource> BuildMasterDpPage => BuildMasterDpPageLazy.Value;
+
+        public static ClientResource buildmaster_css =>buildmaster_cssLazy.Value;
+        public static ClientResource inedobm_appnav2 => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/inedobm_appnav2.js",
+            PrivobexLibWebCR.select2,
+            ControlResources.inedobm_url
+        );
+        public static ClientResource diff_match_patch_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/diff_match_patch.js");
+        public static ClientResource dp_util_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/dp.js",PrivobexLibWebCR.knockout);
+        public static ClientResource stupidtable => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/stupidtable.js", PrivobexLibCR.jquery);
+        public static ClientResource AHWeb => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/AH/AHWeb.js", PrivobexLibCR.jquery);
+        /// <summary>
+        /// Built once per AppDomain. With PublicationOnly, several threads may run the factory at
+        /// the same time, and the first result to finish is the one every caller gets. A factory
+        /// that throws is not cached, so the next access tries again.
+        /// </summary>
+        private static Lazy<IEnumerable<ClientResource>> CommonLazy =new Lazy<IEnumerable<ClientResource>>(
+            () => new ClientResource[]
+        {
+            PrivobexLibWebCR.AH,
+            WebResources.buildmaster.layout_css,
+            WebResources.buildmaster.common_css,
+            WebResources.buildmaster.icons_css,
+            PrivobexLibWebCR.jqui,
+            PrivobexLibWebCR.knockout_modal,
+            new JavascriptResource(typeof(WebResources).Assembly, "/resources/Scripts/pageendpoints.js"),
+            new JavascriptResource(typeof(WebResources).Assembly, "/resources/Scripts/urls.js"),
+            inedobm_appnav2,
+
+            new StylesheetResource(typeof(WebResources).Assembly, "/Controls/CoreLayout/HeaderApplicationTab.cs.css"),
+
+            new StylesheetResource(typeof(WebResources).Assembly, "/resources/stylesheets/v5.css"),
+        }, LazyThreadSafetyMode.PublicationOnly);
+        /// <summary>
+        /// Concat is deferred, so every enumeration walks the style entry first and then the Common
+        /// array. Common itself is read when this factory runs, so it forces CommonLazy to build
+        /// first.
+        /// </summary>
+        private static Lazy<IEnumerable<ClientResource>> SimpleNonModalPageLazy =new Lazy<IEnumerable<ClientResource>>(
+            () => new ClientResource[]
+        {
+            PrivobexLibWebCR.NonmodalStyle,
+        }.Concat(Common), LazyThreadSafetyMode.PublicationOnly);
+        /// <summary>
+        /// The modal style and the modal init script come before everything in Common in the
+        /// sequence.
+        /// </summary>
+        private static Lazy<IEnumerable<ClientResource>> SimpleModalPageLazy =new Lazy<IEnumerable<ClientResource>>(
+            () => new ClientResource[]
+        {
+            PrivobexLibWebCR.ModalStyle,
+            PrivobexLibWebCR.inedojq_initmodal,
+        }.Concat(Common), LazyThreadSafetyMode.PublicationOnly);
+        /// <summary>
+        /// Returns the same array instance as Common, not a copy, so both properties enumerate
+        /// identical contents.
+        /// </summary>
+        private static Lazy<IEnumerable<ClientResource>> BuildMasterDpPageLazy =new Lazy<IEnumerable<ClientResource>>(
+            () => Common, LazyThreadSafetyMode.PublicationOnly);
+
+        /// <summary>
+        /// Unlike the expression-bodied resources, this stylesheet is created only once and shared.
+        /// It declares CommonStyles as its dependency.
+        /// </summary>
+        private static Lazy<ClientResource> buildmaster_cssLazy =new Lazy<ClientResource>(
+            () => new StylesheetResource(typeof(WebResources).Assembly, "/resources/stylesheets/buildmaster.css",PrivobexLibWebCR.CommonStyles), LazyThreadSafetyMode.PublicationOnly);
+
+    }
+}

@@ -1,0 +1,6 @@
+namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers
+{
+    internal class NameValueCollectioncontext
+    {
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using System.Xml;
+using System.Xml.Xsl;
+
+namespace Privobex.BuildMaster.ConfigurationFiles
+{
+    /// <summary>
+    /// Helper class to apply an XSL template to an instance file
+    /// </summary>
+    internal sealed class XslCompiledTransformHelper : MarshalByRefObject
+    {
+        public static string Transform(byte[] template, byte[] instance)
+        {
+            // The whole template is loaded before the instance is parsed, so a malformed template
+            // fails without reading the instance.
+            var transform = new XslTransform();
+            using (var templateStream = new MemoryStream(template, false))
+            using (var templateReader = new XmlTextReader(templateStream) { XmlResolver = null })
+                transform.Load(templateReader);
+
+            using (var instanceStream = new MemoryStream(instance, false))
+            {
+                // With no resolver, the instance's external entities and DTDs are not fetched
+                // while it is loaded.
+                var instanceDocument = new XmlDocument { XmlResolver = null };
+                instanceDocument.Load(instanceStream);
+                using (var stringWriter = new StringWriter())
+                {
+                    // No argument list is passed, so template parameters keep their declared
+                    // defaults.
+                    transform.Transform(instanceDocument, null, stringWriter);
+                    return stringWriter.ToString();
+                }
+            }
+        }
+    }
+}

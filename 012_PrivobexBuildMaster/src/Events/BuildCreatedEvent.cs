@@ -1,0 +1,16 @@
+namespace Privobex.BuildMaster.Events
+{
+    [EventProperties("BLDNEW", "Build Created")]
+	public class BuildCreatedEvent : BuildMasterEvent
+	{
+		/// <summary>
+		/// Both values come from string details. A missing key throws KeyNotFoundException.
+		/// </summary>
+		public string BuildNumber => (string)this.GetDetail("Build_Number");
+
+		public string ReleaseNumber => (string)this.GetDetail("Release_Number");
+
+		public static readonly string EventCode = "BLDNEW";
+		public static readonly string EventDescription = "Build Created";
+	}
+}

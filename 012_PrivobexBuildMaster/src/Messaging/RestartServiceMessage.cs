@@ -1,0 +1,11 @@
+using Privobex.Serialization;
+
+namespace Privobex.BuildMaster.Messaging;
+
+/// <summary>
+/// Control message with no data; the message type alone carries the meaning.
+/// </summary>
+[SlimSerializable]
+public sealed class RestartServiceMessage : ServiceMessage
+{
+}

@@ -1,0 +1,8 @@
+namespace Privobex.Docker;
+
+public enum DockerClientType
+{
+    Linux,
+    Windows,
+    Wsl
+}

@@ -1,0 +1,7 @@
+namespace Privobex.BuildMaster.Rafts
+{
+    /// <summary>
+    /// Empty type with no members.
+    /// </summary>
+    internal class ApplicationRaftId { }
+}

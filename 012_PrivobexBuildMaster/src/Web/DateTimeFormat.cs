@@ -1,0 +1,9 @@
+namespace Privobex.BuildMaster.Web;
+
+public enum DateTimeFormat
+{
+    Full,
+    Short,
+    Relative,
+    DateOnly
+}

@@ -1,0 +1,6 @@
+namespace Privobex.BuildMaster.Web.Security;
+
+public interface IPrivilegesValidator
+{
+    void ValidatePrivileges();
+}

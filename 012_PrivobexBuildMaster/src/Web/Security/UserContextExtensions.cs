@@ -1,0 +1,41 @@
+using Privobex.BuildMaster.Data;
+using Privobex.Security;
+
+namespace Privobex.BuildMaster.Web.Security
+{
+    /// <summary>
+    /// Extension methods that check scoped task privileges for a user context.
+    /// </summary>
+    public static class UserContextExtensions
+    {
+        /// <summary>
+        /// Checks if granted privilege to perform this task.
+        /// </summary>
+        public static bool CanPerformTask(this UserContext context, BuildMasterSecuredTask securedTask, int? applicationGroupId = null, int? applicationId = null, int? environmentId = null, int? serverId = null)
+        {
+            // With a server, the task must be allowed in every environment that server belongs to.
+            // A server in no environments passes.
+            if (serverId.HasValue)
+            {
+                var server = DB.Servers_GetServer(serverId.Value);
+                foreach (var env in server.Environments_Extended)
+                {
+                    var scope = new ScopedTask(securedTask, applicationId, applicationGroupId, env.Environment_Id);
+                    if (!context.CanPerformTask(ref scope))
+                    {
+                        return false;
+                    }
+                }
+
+                return true;
+            }
+            else
+            {
+                // Without a server, the given environment, which may be null, scopes the check
+                // directly.
+                var scope = new ScopedTask(securedTask, applicationId, applicationGroupId, environmentId);
+                return context.CanPerformTask(ref scope);
+            }
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Privobex.BuildMaster.Extensibility.UserDirectories;
+using Privobex.BuildMaster.Web.Security;
+using Privobex.Extensibility.UserDirectories;
+using Privobex.Security;
+using Privobex.Web;
+
+namespace Privobex.BuildMaster.Web.Security;
+
+public static class WebUserContext
+{
+    public static bool IsAnonymous => object.Equals(UserContext.Current?.UserInfo, UserDirectory.AnonymousUser);
+    public static bool IsAvailable => UserContext.Current?.IsAvailable ?? false;
+    public static IUserDirectoryUser UserInfo => UserContext.Current?.UserInfo;
+
+    /// <summary>
+    /// With no user context this returns without checking, so the call never denies. serverId is
+    /// accepted but not passed into the scope.
+    /// </summary>
+    public static void ValidatePrivileges(BuildMasterSecuredTask task, int? applicationGroupId = null, int? applicationId = null, int? environmentId = null, int? serverId = null)
+    {
+        var ctx = UserContext.Current;
+        if (ctx == null)
+            return;
+
+        // ScopedTask takes the application id before the application group id, which is the
+        // reverse of this method's parameter order.
+        var subject = new ScopedTask(task, applicationId, applicationGroupId, environmentId);
+        ctx.ValidatePrivileges(ref subject);
+    }
+    public static void ValidatePrivileges(ScopedTask scopedTask)
+    {
+        UserContext.Current?.ValidatePrivileges(ref scopedTask);
+    }
+    public static bool CanPerformTask(ScopedTask scopedTask)
+    {
+        return UserContext.Current?.CanPerformTask(ref scopedTask) ?? false;
+    }
+    /// <summary>
+    /// Returns false when there is no user context. serverId is not part of the check.
+    /// </summary>
+    public static bool CanPerformTask(BuildMasterSecuredTask task, int? applicationGroupId = null, int? applicationId = null, int? environmentId = null, int? serverId = null)
+    {
+        var ctx = UserContext.Current;
+        if (ctx == null)
+            return false;
+
+        return ctx.CanPerformTask(task, applicationGroupId, applicationId, environmentId);
+    }
+    public static bool[] CanPerformTasks(params BuildMasterSecuredTask[] tasks)
+    {
+        return CanPerformTasks(tasks.Select(t => new ScopedTask(t, null, null, null)));
+    }
+    public static bool[] CanPerformTasks(IEnumerable<ScopedTask> scopedTasks)
+    {
+        // The result array is in the same order as the input tasks, one flag per task.
+        return scopedTasks.Select(s => (scopedTask: s, canPerform: CanPerformTask(s))).Select(a => a.canPerform).ToArray();
+    }
+
+    public static void SetUser(IUserDirectoryUser user)
+    {
+        var httpCtx = AhHttpContext.Current ?? throw new InvalidOperationException("Setting the WebUserContext user requires an HttpContext.");
+        // A null user throws before anything is stored in Items.
+        httpCtx.Items["BuildMasterUserInfo"] = user ?? throw new ArgumentNullException(nameof(user));
+    }
+
+    public static void InvalidateCache() => WebSecurity.ClearCache();
+    public static bool HasPrivileges() => UserContext.Current?.CanPerformAnyTask() ?? false;
+}
