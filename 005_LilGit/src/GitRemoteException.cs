@@ -14,6 +14,15 @@ public sealed class GitRemoteException : Exception
         Headers = headers;
     }
 
+    /// <summary>
+    /// For errors a remote reports inside a successful response (such as a per-object LFS error),
+    /// which carry no headers of their own.
+    /// </summary>
+    public GitRemoteException(int statusCode, string message)
+        : this(statusCode, message, new Dictionary<string, string>())
+    {
+    }
+
     public int StatusCode { get; }
     public IReadOnlyDictionary<string, string> Headers { get; }
 
