@@ -428,8 +428,9 @@ internal sealed class GitHttpClient
                         }
                     }
                 }
-                else
+                else if (!item.Refname.EndsWith("^{}"))
                 {
+                    // "refs/tags/x^{}" lines give the peeled id of an annotated tag, not a ref.
                     refs[item.Refname] = item.Sha1;
                 }
             }
