@@ -56,9 +56,9 @@ namespace Privobex.ExecutionEngine
         /// <summary>The text of a scalar; null for a vector or a map.</summary>
         public string AsString() => this.ValueType == RuntimeValueType.Scalar ? (this.scalar ?? string.Empty) : null;
         /// <summary>The items of a vector; null for a scalar or a map.</summary>
-        public IEnumerable<RuntimeValue> AsEnumerable() => this.ValueType == RuntimeValueType.Vector ? this.vector ?? NoValues : null;
-        /// <summary>The entries of a map (names compared without case); null for a scalar or a vector.</summary>
-        public IReadOnlyDictionary<string, RuntimeValue> AsDictionary() => this.ValueType == RuntimeValueType.Map ? this.map : null;
+        public IEnumerable<RuntimeValue> AsEnumerable() => this.ValueType == RuntimeValueType.Vector ? Array.AsReadOnly(this.vector ?? NoValues) : null;
+        /// <summary>A copy of the entries of a map (names compared without case); null for a scalar or a vector.</summary>
+        public IReadOnlyDictionary<string, RuntimeValue> AsDictionary() => this.ValueType == RuntimeValueType.Map ? new Dictionary<string, RuntimeValue>(this.map, StringComparer.OrdinalIgnoreCase) : null;
         /// <summary>true or false for the scalars "true"/"false" (any case); null otherwise.</summary>
         public bool? AsBoolean()
         {
