@@ -99,6 +99,27 @@ if $Greeting != ""Hello, WORLD!"" { fail; }
     }
 
     [Fact]
+    public async Task ModulesRetriesAndAnUnknownOperationStopTheRun()
+    {
+        var output = Compiler.CompileText(@"
+module Add<$a, out $r> { set $r = ""$a+1""; }
+call Add(a: 1, r => $Out);
+with retry = 2 { Greet; }
+Log-Information $Out;
+Missing-Op;
+Log-Information never;
+");
+        var host = new TestHost { FailuresLeft = 2 };
+
+        var status = await new ScriptExecuter(output.Script, host).ExecuteAsync();
+
+        Assert.Equal(ExecutionStatus.Error, status);
+        Assert.Equal(
+            new[] { "Error: Greet needs a name.", "Warning: The block failed; retrying (1 of 2)...", "Error: Greet needs a name.", "Warning: The block failed; retrying (2 of 2)...", "Information: 1+1", "Error: Unknown operation \"Missing-Op\"." },
+            host.Messages);
+    }
+
+    [Fact]
     public void ASyntaxErrorReportsItsLine()
     {
         var output = Compiler.CompileText("set $a = 1;\nif $a == 1\n{\n    Log-Information hi\n}\n");
@@ -121,8 +142,9 @@ if $Greeting != ""Hello, WORLD!"" { fail; }
     private sealed class TestHost : ExecutionHost
     {
         public List<string> Messages { get; } = new List<string>();
+        public int FailuresLeft { get; set; } = int.MaxValue;
 
-        public override IExecutableOperation TryGetOperation(QualifiedName operationName) => operationName.Name == "Greet" ? new GreetOperation() : null;
+        public override IExecutableOperation TryGetOperation(QualifiedName operationName) => operationName.Name == "Greet" ? new GreetOperation(this) : null;
         public override void Log(IExecuterContext context, LogLevel level, string message) => this.Messages.Add(level + ": " + message);
         public override ValueTask<RuntimeValue?> TryEvaluateFunctionAsync(RuntimeVariableName functionName, IList<RuntimeValue> arguments, IExecuterContext context)
             => new ValueTask<RuntimeValue?>(functionName.Name == "Upper" ? new RuntimeValue(arguments[0].AsString().ToUpperInvariant()) : (RuntimeValue?)null);
@@ -130,10 +152,15 @@ if $Greeting != ""Hello, WORLD!"" { fail; }
 
     private sealed class GreetOperation : IExecutableOperation
     {
+        private readonly TestHost host;
+        public GreetOperation(TestHost host) => this.host = host;
+
         public async Task<ExecutionStatus> ExecuteAsync(ActionStatement statement, IExecuterContext context)
         {
-            if (statement.PositionalArguments.Length == 0)
+            if (statement.PositionalArguments.Length == 0 && this.host.FailuresLeft-- > 0)
                 throw new ExecutionFailureException("Greet needs a name.");
+            if (statement.PositionalArguments.Length == 0)
+                return ExecutionStatus.Normal;
             var name = await Privobex.ExecutionEngine.Variables.ProcessedString.Parse(statement.PositionalArguments[0]).EvaluateValueAsync(context);
             var suffix = await Privobex.ExecutionEngine.Variables.ProcessedString.Parse(statement.Arguments["Suffix"]).EvaluateValueAsync(context);
             context.SetVariableValue(statement.OutArguments["Result"], "Hello, " + name.AsString() + suffix.AsString());
