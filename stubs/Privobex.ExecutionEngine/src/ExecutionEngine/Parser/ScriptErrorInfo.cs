@@ -1,5 +1,5 @@
 // Replacement for the maker's Privobex.ExecutionEngine library: only the members this product calls.
-namespace Privobex.ExecutionEngine.Parser.Processor
+namespace Privobex.ExecutionEngine.Parser
 {
     /// <summary>A compiler message: a syntax error, or an error a validator reported for a statement.</summary>
     public sealed class ScriptErrorInfo
