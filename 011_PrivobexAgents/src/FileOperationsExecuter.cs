@@ -260,7 +260,7 @@ public static class FileOperationsExecuter
     {
         ArgumentNullException.ThrowIfNull(agent);
 
-        await using var stream = await agent.OpenFileAsync(path, FileMode.Open, FileAccess.Read).ConfigureAwait(false);
+        using var stream = await agent.OpenFileAsync(path, FileMode.Open, FileAccess.Read).ConfigureAwait(false); // net48: Stream is not IAsyncDisposable
 
         var bytes = new byte[stream.Length];
         // Setting throwOnEndOfStream to false means a stream that ends early leaves the tail of
@@ -290,7 +290,7 @@ public static class FileOperationsExecuter
 
         // FileMode.Create truncates an existing file, so the bytes replace its contents
         // completely.
-        await using var stream = await agent.OpenFileAsync(path, FileMode.Create, FileAccess.Write).ConfigureAwait(false);
+        using var stream = await agent.OpenFileAsync(path, FileMode.Create, FileAccess.Write).ConfigureAwait(false); // net48: Stream is not IAsyncDisposable
         await stream.WriteAsync(new ReadOnlyMemory<byte>(bytes)).ConfigureAwait(false);
     }
 
@@ -332,7 +332,7 @@ public static class FileOperationsExecuter
     public static async Task<string> ReadAllTextAsync(this IFileOperationsExecuter agent, string path, System.Text.Encoding encoding)
     {
         ArgumentNullException.ThrowIfNull(agent);
-        await using var stream = await agent.OpenFileAsync(path, FileMode.Open, FileAccess.Read).ConfigureAwait(false);
+        using var stream = await agent.OpenFileAsync(path, FileMode.Open, FileAccess.Read).ConfigureAwait(false); // net48: Stream is not IAsyncDisposable
 
         // Disposing the reader also disposes the stream, and the await using then disposes it a
         // second time.
@@ -373,7 +373,7 @@ public static class FileOperationsExecuter
 
         MemoryStream bufferStream;
 
-        await using (var sourceStream = await agent.OpenFileAsync(path, FileMode.Open, FileAccess.Read).ConfigureAwait(false))
+        using (var sourceStream = await agent.OpenFileAsync(path, FileMode.Open, FileAccess.Read).ConfigureAwait(false)) // net48: Stream is not IAsyncDisposable
         {
             // The capacity comes from Length cast to int. Files larger than int.MaxValue bytes
             // would not give a valid size here.

@@ -27,7 +27,7 @@ internal sealed class FileReadCommand : AgentCommand<byte[]>
     {
         Span<byte> buffer = stackalloc byte[28];
         stream.ReadBlock(buffer);
-        this.FileId = new(buffer[..16]);
+        this.FileId = new(buffer[..16].ToArray()); // net48: Guid has no span constructor
         this.Offset = BinaryPrimitives.ReadInt64LittleEndian(buffer[16..]);
         this.Length = BinaryPrimitives.ReadInt32LittleEndian(buffer[24..]);
     }

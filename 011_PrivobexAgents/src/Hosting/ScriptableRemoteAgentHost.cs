@@ -1,4 +1,4 @@
-using Privobex.Agents.Observers;
+// using Privobex.Agents.Observers; (no type of that namespace is in this build)
 using Privobex.Agents.UpgradeManagement;
 using Privobex.IO;
 using Privobex.Serialization;

@@ -1,5 +1,5 @@
 // Replacement for the maker's Privobex.Core library: only the members this product calls.
-namespace Privobex.IO;
+namespace Privobex.Serialization;
 
 /// <summary>A read-only view of a seekable stream that starts at a given offset.</summary>
 public sealed class OffsetStream : Stream

@@ -1,0 +1,14 @@
+namespace Privobex.Agents;
+
+public enum AgentConnectionError
+{
+    Unknown,
+    UnexpectedData,
+    EndOfStream,
+    IncompleteMessage,
+    InvalidMessageType,
+    InvalidMessageData,
+    ConnectionClosed,
+    NegotiationFailed,
+    EncryptionKeyRequired
+}
