@@ -1,4 +1,4 @@
-using Privobex.Agents.Client;
+// using Privobex.Agents.Client; (no type of that namespace is in this build)
 using Privobex.Agents.Ssh.Libssh2;
 
 namespace Privobex.Agents.Ssh

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Privobex.Agents.Ssh.Libssh2;
 using Privobex.Diagnostics;
-using Privobex.IO.Windows;
+// using Privobex.IO.Windows; (no type of that namespace is in this build)
 
 namespace Privobex.Agents.Ssh;
 
@@ -367,7 +367,7 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
         public override Task WriteAsync(char value) => this.WriteAsync(value.ToString());
         public override Task WriteAsync(char[]? buffer, int index, int count) => this.WriteAsync(new string(buffer, index, count));
 
-        public override async ValueTask DisposeAsync()
+        public async ValueTask DisposeAsync() // net48: Stream and TextWriter have no DisposeAsync to override
         {
             if (!this.disposed)
             {
@@ -377,7 +377,7 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
                 this.disposed = true;
             }
 
-            await base.DisposeAsync().ConfigureAwait(false);
+            base.Dispose(); // net48: TextWriter has no DisposeAsync
         }
         protected override void Dispose(bool disposing)
         {

@@ -131,9 +131,9 @@ internal sealed class Libssh2SftpChannel : SftpChannel
                                     () => NativeMethods.libssh2_sftp_readdir_ex(
                                         ptr,
                                         bufferHandle.AddrOfPinnedObject(),
-                                        new nint(buffer.Length),
+                                        (nint)buffer.Length, // net48: nint has no constructor
                                         longentryHandle.AddrOfPinnedObject(),
-                                        new nint(longentry.Length),
+                                        (nint)longentry.Length, // net48: nint has no constructor
                                         bytesHandle.AddrOfPinnedObject()),
                                     this.disposer.Token,
                                     this.sftp)

@@ -5,7 +5,7 @@ namespace Privobex.Agents.Ssh.Libssh2;
 
 internal static partial class NativeMethods
 {
-    private const string NativeLibraryName = "libssh2";
+    private const string NativeLibraryName = "libssh2.so.1"; // Debian's libssh2-1 ships only the versioned name; Mono loads it as given
 
     /// <summary>
     /// Runs once before any binding in this class is first used, so libssh2 is set up before a
@@ -110,41 +110,34 @@ internal static partial class NativeMethods
         IllegalUserName             = 15,
     }
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_init(int flags);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_init(int flags);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial nint libssh2_session_init_ex(nint myalloc, nint myfree, nint myrealloc, nint context);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern nint libssh2_session_init_ex(nint myalloc, nint myfree, nint myrealloc, nint context);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial void libssh2_session_set_blocking(nint session, int blocking);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern void libssh2_session_set_blocking(nint session, int blocking);
     
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_session_handshake(nint session, nint socket);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_session_handshake(nint session, nint socket);
 
     /// <summary>
     /// Returns a pointer into session-owned memory, or zero when no hash is available; copy the
     /// bytes before freeing the session.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial nint libssh2_hostkey_hash(nint session, HostKeyHash hash_type);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern nint libssh2_hostkey_hash(nint session, HostKeyHash hash_type);
 
     /// <summary>
     /// Returns a comma-separated list owned by the session, or zero when authentication already
     /// succeeded or an error occurred.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial nint libssh2_userauth_list(nint session, nint user_name, uint username_len);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern nint libssh2_userauth_list(nint session, nint user_name, uint username_len);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_userauth_password_ex(
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_userauth_password_ex(
         nint session,
         nint username, uint username_len,
         nint password, uint password_len,
@@ -154,198 +147,211 @@ internal static partial class NativeMethods
     /// Lengths are nint here while other bindings use uint; keep the widths matching the native
     /// signature.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_userauth_publickey_frommemory(
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_userauth_publickey_frommemory(
         nint session,
         nint username, nint username_len,
         nint publickeydata, nint publickeydata_len,
         nint privatekeydata, nint privatekeydata_len,
         nint passphrase);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial nint libssh2_sftp_init(nint session);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern nint libssh2_sftp_init(nint session);
 
     /// <summary>
     /// Use 0 for <paramref name="mode"/> when the flags do not include <see cref="SftpFxf.Create"/>.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial nint libssh2_sftp_open_ex(nint sftp, nint filename, uint filename_len, SftpFxf flags, int mode, int open_type);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern nint libssh2_sftp_open_ex(nint sftp, nint filename, uint filename_len, SftpFxf flags, int mode, int open_type);
     
     /// <summary>
     /// Only meaningful right after an SFTP call fails with the SFTP protocol error code.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial uint libssh2_sftp_last_error(nint sftp);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern uint libssh2_sftp_last_error(nint sftp);
 
     /// <summary>
     /// Returns bytes read, 0 at end of file, or a negative error code; in non-blocking mode a
     /// negative value may only mean the call must be retried.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial nint libssh2_sftp_read(nint handle, nint buffer, nint buffer_maxlen);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern nint libssh2_sftp_read(nint handle, nint buffer, nint buffer_maxlen);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial nint libssh2_sftp_write(nint handle, nint buffer, nint count);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern nint libssh2_sftp_write(nint handle, nint buffer, nint count);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_sftp_close_handle(nint handle);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_sftp_close_handle(nint handle);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_sftp_unlink_ex(nint sftp, nint filename, uint filename_len);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_sftp_unlink_ex(nint sftp, nint filename, uint filename_len);
 
     /// <summary>
     /// Closes an SFTP file or directory handle, as does libssh2_sftp_close_handle.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_sftp_close(nint handle);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_sftp_close(nint handle);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_session_disconnect_ex(nint session, DisconnectReason reason, nint description, nint lang);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_session_disconnect_ex(nint session, DisconnectReason reason, nint description, nint lang);
 
     /// <summary>
     /// Frees the session; every channel and SFTP handle opened on it must be closed first.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_session_free(nint session);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_session_free(nint session);
 
     /// <summary>
     /// Releases global library state set up by libssh2_init; call only after every session is
     /// freed.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial void libssh2_exit();
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern void libssh2_exit();
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_sftp_shutdown(nint sftp);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_sftp_shutdown(nint sftp);
 
     /// <summary>
     /// <paramref name="setstat"/>: 0 gets the attributes, nonzero sets them from the struct provided.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_sftp_fstat_ex(nint handle, nint attrs, int setstat);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_sftp_fstat_ex(nint handle, nint attrs, int setstat);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial long libssh2_sftp_tell64(nint handle);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern long libssh2_sftp_tell64(nint handle);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial void libssh2_sftp_seek64(nint handle, long offset);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern void libssh2_sftp_seek64(nint handle, long offset);
 
     /// <summary>
     /// Returns the name length written to buffer, 0 when the listing is exhausted, or a negative
     /// error.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_sftp_readdir_ex(nint handle, nint buffer, nint buffer_maxlen, nint longentry, nint longentry_maxlen, nint attrs);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_sftp_readdir_ex(nint handle, nint buffer, nint buffer_maxlen, nint longentry, nint longentry_maxlen, nint attrs);
 
     /// <summary>
     /// Flags are a bitmask of libssh2 rename options; passing 0 leaves behaviour to the server.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_sftp_rename_ex(nint sftp, nint source_filename, uint source_filename_len, nint dest_filename, uint dest_filename_len, int flags);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_sftp_rename_ex(nint sftp, nint source_filename, uint source_filename_len, nint dest_filename, uint dest_filename_len, int flags);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_sftp_rmdir_ex(nint sftp, nint path, uint path_len);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_sftp_rmdir_ex(nint sftp, nint path, uint path_len);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_sftp_mkdir_ex(nint sftp, nint path, uint path_len, int mode);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_sftp_mkdir_ex(nint sftp, nint path, uint path_len, int mode);
 
     /// <summary>
     /// <paramref name="stat_type"/> <see cref="LIBSSH2_SFTP_STAT"/> or <see cref="LIBSSH2_SFTP_LSTAT"/>.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_sftp_stat_ex(nint sftp, nint path, uint path_len, int stat_type, nint attrs);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_sftp_stat_ex(nint sftp, nint path, uint path_len, int stat_type, nint attrs);
 
     /// <summary>
     /// <paramref name="varname"/> and <paramref name="value"/> are strings of the size implied by their adjacent length parameter.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_channel_setenv_ex(nint channel, nint varname, uint varname_len, nint value, uint value_len);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_channel_setenv_ex(nint channel, nint varname, uint varname_len, nint value, uint value_len);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_channel_free(nint channel);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_channel_free(nint channel);
 
     /// <summary>
     /// Returns a bitmask over <see cref="SESSION_BLOCK_INBOUND"/> and <see cref="SESSION_BLOCK_OUTBOUND"/>,
     /// indicating what directions a blocked call is waiting on.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_session_block_directions(nint session);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_session_block_directions(nint session);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_session_last_errno(nint session);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_session_last_errno(nint session);
 
     /// <summary>
     /// With want_buf 0 the message points into session memory and is only valid until the next call
     /// on the session.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_session_last_error(nint session, out nint errmsg, out int errmsg_len, int want_buf);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_session_last_error(nint session, out nint errmsg, out int errmsg_len, int want_buf);
 
     /// <summary>
     /// Returns bytes read or a negative error; 0 does not by itself mean end of stream, check
     /// libssh2_channel_eof.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_channel_read_ex(nint channel, int stream_id, nint buf, nint buflen);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_channel_read_ex(nint channel, int stream_id, nint buf, nint buflen);
 
     /// <summary>
     /// May write fewer bytes than requested; callers must loop on the remainder.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_channel_write_ex(nint channel, int stream_id, nint buf, nint buflen);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_channel_write_ex(nint channel, int stream_id, nint buf, nint buflen);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_channel_eof(nint channel);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_channel_eof(nint channel);
 
     /// <summary>
     /// Only holds a real status once the remote side has sent it, typically after EOF.
     /// </summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_channel_get_exit_status(nint channel);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_channel_get_exit_status(nint channel);
 
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    public static partial int libssh2_channel_send_eof(nint channel);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_channel_send_eof(nint channel);
 
     /// <summary><paramref name="channel_type"/> is a UTF-8 string, NOT null-terminated, of the size given by the adjacent length parameter.</summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    internal static unsafe partial nint libssh2_channel_open_ex(nint session, byte* channel_type, uint channel_type_len, uint window_size, uint packet_size, nint message, uint message_len);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    internal static unsafe extern nint libssh2_channel_open_ex(nint session, byte* channel_type, uint channel_type_len, uint window_size, uint packet_size, nint message, uint message_len);
 
     /// <summary><paramref name="request"/> is a UTF-8 string, NOT null-terminated, of the size given by the adjacent length parameter.</summary>
-    [LibraryImport(NativeLibraryName)]
-    [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-    internal static unsafe partial int libssh2_channel_process_startup(nint channel, byte* request, uint request_len, nint message, uint message_len);
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    internal static unsafe extern int libssh2_channel_process_startup(nint channel, byte* request, uint request_len, nint message, uint message_len);
+
+    /// <summary>Error codes returned by libssh2 calls (libssh2.h <c>LIBSSH2_ERROR_*</c>).</summary>
+    public const int LIBSSH2_ERROR_SFTP_PROTOCOL = -31;
+    public const int LIBSSH2_ERROR_EAGAIN = -37;
+
+    /// <summary><c>libssh2_sftp_open_ex</c> open_type: a directory handle.</summary>
+    public const int LIBSSH2_SFTP_OPENDIR = 1;
+    /// <summary><c>libssh2_sftp_rename_ex</c> flag: replace an existing target.</summary>
+    public const int LIBSSH2_SFTP_RENAME_OVERWRITE = 0x00000001;
+
+    /// <summary>libssh2.h's defaults for <c>libssh2_channel_open_ex</c>.</summary>
+    public const uint LIBSSH2_CHANNEL_WINDOW_DEFAULT = 2 * 1024 * 1024;
+    public const uint LIBSSH2_CHANNEL_PACKET_DEFAULT = 32768;
+
+    public enum LibSsh2ErrorCodes : int
+    {
+        SftpProtocol = LIBSSH2_ERROR_SFTP_PROTOCOL,
+        Again = LIBSSH2_ERROR_EAGAIN,
+    }
+
+    /// <summary><c>libssh2_sftp_fstat_ex</c> setstat argument.</summary>
+    public enum FsStat : int
+    {
+        GetStat = 0,
+        SetStat = 1,
+    }
+
+    /// <summary>Bits of the attribute structs' flags field, as an enum.</summary>
+    [Flags]
+    public enum FileFlag : uint
+    {
+        Size = LIBSSH2_SFTP_ATTR_SIZE,
+        UidGid = LIBSSH2_SFTP_ATTR_UIDGID,
+        Permissions = LIBSSH2_SFTP_ATTR_PERMISSIONS,
+        AcModTime = LIBSSH2_SFTP_ATTR_ACMODTIME,
+    }
+
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_sftp_fstat_ex(nint handle, nint attrs, FsStat setstat);
+
+    /// <summary>String forms of the channel calls, as their callers pass the channel type and request names.</summary>
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern nint libssh2_channel_open_ex(nint session, [MarshalAs(UnmanagedType.LPStr)] string channel_type, uint channel_type_len, uint window_size, uint packet_size, nint message, uint message_len);
+
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern int libssh2_channel_process_startup(nint channel, [MarshalAs(UnmanagedType.LPStr)] string request, uint request_len, nint message, uint message_len);
 
     #region Extra structs
 

@@ -287,7 +287,7 @@ internal sealed class SftpStream(nint handle, Libssh2.NativeMethods.SftpFxf fxf,
     }
 
     /// <inheritdoc/>
-    public override async ValueTask DisposeAsync()
+    public async ValueTask DisposeAsync() // net48: Stream and TextWriter have no DisposeAsync to override
     {
         if (!this.disposed)
         {
