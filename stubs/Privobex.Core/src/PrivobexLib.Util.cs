@@ -1,0 +1,58 @@
+// Replacement for the maker's core library: only the members this product calls.
+using System.IO.Compression;
+using Newtonsoft.Json;
+
+namespace Privobex;
+
+public static partial class PrivobexLib
+{
+    /// <summary>Older spellings of helpers, reached as <c>PrivobexLib.Util.X</c>.</summary>
+    public static class Util
+    {
+        public static SwitchBuilder<TKey, TResult> Switch<TKey, TResult>(TKey value) => AH.Switch<TKey, TResult>(value);
+
+        public static SwitchBuilder<TKey, TResult> Switch<TKey, TResult>(TKey value, IEqualityComparer<TKey> comparer) => AH.Switch<TKey, TResult>(value, comparer);
+
+        public static string CoalesceStr(params object[] args) => AH.CoalesceStr(args);
+
+        public static class DateTime
+        {
+            public static string RelativeDate(System.DateTime start, System.DateTime end) => AH.RelativeDate(start, end);
+        }
+
+        public static class Zip
+        {
+            /// <summary>Extracts the entries the filter accepts (all when it is null), overwriting files.</summary>
+            public static void Extract(string zipFileName, string targetDirectory, Func<ZipArchiveEntry, bool> filter = null)
+            {
+                using var zip = ZipFile.OpenRead(zipFileName);
+                AH.ExtractZip(zip, targetDirectory, IO.FileCreationOptions.OverwriteReadOnly, filter);
+            }
+        }
+
+        /// <summary>JSON for scripts written into pages.</summary>
+        public static class JavaScript
+        {
+            private static readonly JsonSerializerSettings Settings = new() { StringEscapeHandling = StringEscapeHandling.EscapeHtml };
+
+            public static string ToJson(object value) => JsonConvert.SerializeObject(value, Formatting.None, Settings);
+
+            public static void WriteJson(TextWriter writer, object value)
+            {
+                using var jsonWriter = new JsonTextWriter(writer) { CloseOutput = false, StringEscapeHandling = StringEscapeHandling.EscapeHtml };
+                JsonSerializer.Create(Settings).Serialize(jsonWriter, value);
+                jsonWriter.Flush();
+            }
+
+            /// <summary>A string as a JavaScript string literal; with quotes when <paramref name="includeQuotes"/> is set.</summary>
+            public static string JsonEncode(string value, bool includeQuotes = true)
+            {
+                var json = JsonConvert.ToString(value ?? string.Empty, '"', StringEscapeHandling.EscapeHtml);
+                return includeQuotes ? json : json.Substring(1, json.Length - 2);
+            }
+
+            /// <summary>Raw script text that <see cref="ToJson"/> writes as it is, not as a string.</summary>
+            public static JavaScriptLiteral Literal(string script) => new(script);
+        }
+    }
+}
