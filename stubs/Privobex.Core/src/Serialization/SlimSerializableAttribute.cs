@@ -2,7 +2,7 @@
 namespace Privobex.Serialization;
 
 /// <summary>Marks a property or field that <see cref="SlimBinaryFormatter"/> writes and reads.</summary>
-[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Field, Inherited = true)]
 public sealed class SlimSerializableAttribute : Attribute
 {
 }
