@@ -1,0 +1,52 @@
+// Replacement for the maker's core library: only the members this product calls.
+using System.Globalization;
+
+namespace Privobex;
+
+/// <summary>Extension spellings of the <see cref="AH"/> helpers, and task helpers.</summary>
+public static class PrivobexExtensions
+{
+    public static string NullIf(this string value, string nullValue) => AH.NullIf(value, nullValue);
+
+    public static T? NullIf<T>(this T value, T nullValue) where T : struct => AH.NullIf(value, nullValue);
+
+    public static T? NullIf<T>(this T? value, T nullValue) where T : struct => AH.NullIf(value, nullValue);
+
+    public static int? ParseInt(this string s) => AH.ParseInt(s);
+
+    /// <summary>The value, or the first of the others that is neither null nor empty.</summary>
+    public static string CoalesceString(this string value, params string[] others)
+        => string.IsNullOrEmpty(value) ? AH.CoalesceString(others) : value;
+
+    public static string CoalesceStr(this string value, params object[] others)
+        => string.IsNullOrEmpty(value) ? AH.CoalesceStr(others) : value;
+
+    /// <summary>A task that completes when the handle is signaled (or is canceled with the token).</summary>
+    public static Task AsTask(this WaitHandle handle, CancellationToken cancellationToken)
+    {
+        if (handle == null)
+            throw new ArgumentNullException(nameof(handle));
+
+        var tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var registration = ThreadPool.RegisterWaitForSingleObject(handle, (state, timedOut) => ((TaskCompletionSource<bool>)state).TrySetResult(true), tcs, Timeout.Infinite, true);
+        CancellationTokenRegistration ctr = default;
+        if (cancellationToken.CanBeCanceled)
+            ctr = cancellationToken.Register(() => tcs.TrySetCanceled(cancellationToken));
+        tcs.Task.ContinueWith(_ =>
+        {
+            registration.Unregister(null);
+            ctr.Dispose();
+        }, CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
+        return tcs.Task;
+    }
+
+    /// <summary>Sets the result on a thread-pool thread, so continuations never run on the caller's thread.</summary>
+    public static void QueueTrySetResult<T>(this TaskCompletionSource<T> source, T result)
+        => ThreadPool.QueueUserWorkItem(_ => source.TrySetResult(result));
+
+    public static void QueueTrySetException<T>(this TaskCompletionSource<T> source, Exception exception)
+        => ThreadPool.QueueUserWorkItem(_ => source.TrySetException(exception));
+
+    public static void QueueTrySetCanceled<T>(this TaskCompletionSource<T> source)
+        => ThreadPool.QueueUserWorkItem(_ => source.TrySetCanceled());
+}
