@@ -1,7 +1,7 @@
-// Replacement for the maker's Privobex.Core library: only the members this product calls.
+// Replacement for the maker's core library: only the members this product calls.
 namespace Privobex.Diagnostics;
 
-/// <summary>Receives log messages.</summary>
+/// <summary>Something that receives log messages; <see cref="LogSink"/> adds the LogX helpers.</summary>
 public interface ILogSink
 {
     void Log(IMessage message);

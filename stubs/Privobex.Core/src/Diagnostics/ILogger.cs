@@ -1,8 +1,10 @@
-// Replacement for the maker's Privobex.Core library: only the members this product calls.
+// Replacement for the maker's core library: only the members this product calls.
 namespace Privobex.Diagnostics;
 
-/// <summary>Writes log messages; LogDebug, LogInformation and the others are extensions in <see cref="Logger"/>.</summary>
+/// <summary>Something that logs by raising <see cref="MessageLogged"/>; <see cref="LoggerExtensions"/> adds the LogX helpers.</summary>
 public interface ILogger
 {
-    void Log(MessageLevel level, string message);
+    event EventHandler<LogMessageEventArgs> MessageLogged;
+
+    void Log(MessageLevel logLevel, string message);
 }

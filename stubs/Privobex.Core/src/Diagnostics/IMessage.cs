@@ -1,4 +1,4 @@
-// Replacement for the maker's Privobex.Core library: only the members this product calls.
+// Replacement for the maker's core library: only the members this product calls.
 namespace Privobex.Diagnostics;
 
 /// <summary>A log message.</summary>
@@ -6,4 +6,7 @@ public interface IMessage
 {
     MessageLevel Level { get; }
     string Message { get; }
+    string Category { get; }
+    string Details { get; }
+    object ContextData { get; }
 }

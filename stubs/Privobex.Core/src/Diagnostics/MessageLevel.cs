@@ -1,6 +1,7 @@
-// Replacement for the maker's Privobex.Core library: only the members this product calls.
+// Replacement for the maker's core library: only the members this product calls.
 namespace Privobex.Diagnostics;
 
+/// <summary>Severity of a log message; the numbers are stored in the database.</summary>
 public enum MessageLevel
 {
     Debug = 0,

@@ -1,50 +1,23 @@
-// Replacement for the maker's Privobex.Core library: only the members this product calls.
+// Replacement for the maker's core library: only the members this product calls.
 namespace Privobex.IO;
 
-/// <summary>Directory helpers over System.IO.</summary>
+/// <summary>Directory helpers over <see cref="Directory"/>.</summary>
 public static class DirectoryEx
 {
     public static bool Exists(string path) => Directory.Exists(path);
+
     public static void Create(string path) => Directory.CreateDirectory(path);
+
+    /// <summary>The directory's metadata; DirectoryNotFoundException when it is not there.</summary>
     public static SlimDirectoryInfo GetInfo(string path)
     {
         var info = new DirectoryInfo(path);
         if (!info.Exists)
             throw new DirectoryNotFoundException("Directory not found: " + path);
-        return SlimDirectoryInfo.FromDirectoryInfo(info);
+        return new SlimDirectoryInfo(info);
     }
-    /// <summary>Lists entries under the path that match the mask (recursing when the mask does), parents before children.</summary>
-    public static IList<SlimFileSystemInfo> GetFileSystemInfos(string path, MaskingContext mask)
-    {
-        if (mask == null)
-            throw new ArgumentNullException(nameof(mask));
 
-        var root = new DirectoryInfo(path);
-        var rootLength = root.FullName.TrimEnd(Path.DirectorySeparatorChar).Length + 1;
-        var result = new List<SlimFileSystemInfo>();
-        var pending = new Queue<DirectoryInfo>();
-        pending.Enqueue(root);
-        while (pending.Count > 0)
-        {
-            foreach (var entry in pending.Dequeue().EnumerateFileSystemInfos())
-            {
-                var relative = entry.FullName.Substring(Math.Min(rootLength, entry.FullName.Length));
-                if (entry is DirectoryInfo dir)
-                {
-                    if (mask.MatchAll || mask.IsMatch(relative))
-                        result.Add(SlimDirectoryInfo.FromDirectoryInfo(dir));
-                    if (mask.Recurse)
-                        pending.Enqueue(dir);
-                }
-                else if (entry is FileInfo file && (mask.MatchAll || mask.IsMatch(relative)))
-                {
-                    result.Add(SlimFileInfo.FromFileInfo(file));
-                }
-            }
-        }
-        return result;
-    }
-    /// <summary>Deletes the directory and everything in it; a missing directory is ignored.</summary>
+    /// <summary>Deletes the directory with all it holds, read-only files too; a missing directory is no error.</summary>
     public static void Delete(string path)
     {
         if (!Directory.Exists(path))
@@ -52,15 +25,71 @@ public static class DirectoryEx
         Clear(path);
         Directory.Delete(path, false);
     }
-    /// <summary>Deletes everything inside the directory, clearing read-only attributes, and keeps the directory.</summary>
+
+    /// <summary>Deletes everything inside the directory and keeps the directory (creating it when missing).</summary>
     public static void Clear(string path)
     {
         if (!Directory.Exists(path))
+        {
+            Directory.CreateDirectory(path);
             return;
-        foreach (var file in Directory.EnumerateFiles(path))
-            FileEx.Delete(file);
-        foreach (var dir in Directory.EnumerateDirectories(path))
-            Delete(dir);
+        }
+
+        var root = new DirectoryInfo(path);
+        foreach (var file in root.EnumerateFiles())
+        {
+            if ((file.Attributes & FileAttributes.ReadOnly) != 0)
+                file.Attributes &= ~FileAttributes.ReadOnly;
+            file.Delete();
+        }
+        foreach (var dir in root.EnumerateDirectories())
+        {
+            if ((dir.Attributes & FileAttributes.ReparsePoint) != 0)
+            {
+                dir.Delete(false);
+                continue;
+            }
+            Clear(dir.FullName);
+            dir.Delete(false);
+        }
     }
+
     public static void Move(string sourceDirName, string destDirName) => Directory.Move(sourceDirName, destDirName);
+
+    /// <summary>
+    /// The files and directories under <paramref name="path"/> whose path relative to it (with '/')
+    /// the mask matches; subdirectories are walked only when the mask recurses.
+    /// </summary>
+    public static IList<SlimFileSystemInfo> GetFileSystemInfos(string path, MaskingContext mask)
+    {
+        if (mask == null)
+            throw new ArgumentNullException(nameof(mask));
+
+        var results = new List<SlimFileSystemInfo>();
+        var root = new DirectoryInfo(path);
+        if (!root.Exists)
+            return results;
+
+        Walk(root, string.Empty);
+        return results;
+
+        void Walk(DirectoryInfo dir, string relativePrefix)
+        {
+            foreach (var item in dir.EnumerateFileSystemInfos())
+            {
+                var relativePath = relativePrefix + item.Name;
+                if (item is DirectoryInfo subdir)
+                {
+                    if (mask.IsMatch(relativePath))
+                        results.Add(new SlimDirectoryInfo(subdir));
+                    if (mask.Recurse && (subdir.Attributes & FileAttributes.ReparsePoint) == 0)
+                        Walk(subdir, relativePath + "/");
+                }
+                else if (item is FileInfo file && mask.IsMatch(relativePath))
+                {
+                    results.Add(new SlimFileInfo(file));
+                }
+            }
+        }
+    }
 }

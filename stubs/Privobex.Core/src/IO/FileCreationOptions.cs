@@ -1,13 +1,12 @@
-// Replacement for the maker's Privobex.Core library: only the members this product calls.
+// Replacement for the maker's core library: only the members this product calls.
 namespace Privobex.IO;
 
+/// <summary>What may happen to a file that is already there.</summary>
 [Flags]
 public enum FileCreationOptions
 {
-    None = 0,
-    /// <summary>Existing files are overwritten.</summary>
+    Default = 0,
     Overwrite = 1,
-    /// <summary>The read-only attribute of an existing file is cleared first.</summary>
     RemoveReadOnly = 2,
     OverwriteReadOnly = Overwrite | RemoveReadOnly
 }

@@ -1,7 +1,6 @@
-// Replacement for the maker's Privobex.Core library: only the members this product calls.
+// Replacement for the maker's core library: only the members this product calls.
 namespace Privobex.IO;
 
-[Serializable]
 public sealed class SlimDirectoryInfo : SlimFileSystemInfo
 {
     public SlimDirectoryInfo(string fullName, DateTime lastModified, FileAttributes fileAttributes)
@@ -9,5 +8,8 @@ public sealed class SlimDirectoryInfo : SlimFileSystemInfo
     {
     }
 
-    internal static SlimDirectoryInfo FromDirectoryInfo(DirectoryInfo info) => new(info.FullName, info.LastWriteTimeUtc, info.Attributes);
+    public SlimDirectoryInfo(DirectoryInfo info)
+        : this(info.FullName, info.LastWriteTimeUtc, info.Attributes)
+    {
+    }
 }

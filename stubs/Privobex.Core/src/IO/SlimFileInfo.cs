@@ -1,7 +1,6 @@
-// Replacement for the maker's Privobex.Core library: only the members this product calls.
+// Replacement for the maker's core library: only the members this product calls.
 namespace Privobex.IO;
 
-[Serializable]
 public sealed class SlimFileInfo : SlimFileSystemInfo
 {
     public SlimFileInfo(string fullName, DateTime lastModified, long size, FileAttributes fileAttributes)
@@ -10,7 +9,12 @@ public sealed class SlimFileInfo : SlimFileSystemInfo
         this.Size = size;
     }
 
-    public long Size { get; }
+    public SlimFileInfo(FileInfo info)
+        : this(info.FullName, info.LastWriteTimeUtc, info.Length, info.Attributes)
+    {
+    }
 
-    internal static SlimFileInfo FromFileInfo(FileInfo info) => new(info.FullName, info.LastWriteTimeUtc, info.Length, info.Attributes);
+    /// <summary>Length in bytes.</summary>
+    public long Size { get; }
+    public bool IsReadOnly => (this.Attributes & FileAttributes.ReadOnly) != 0;
 }

@@ -1,8 +1,7 @@
-// Replacement for the maker's Privobex.Core library: only the members this product calls.
+// Replacement for the maker's core library: only the members this product calls.
 namespace Privobex.IO;
 
-/// <summary>Metadata of a file or directory, local or remote.</summary>
-[Serializable]
+/// <summary>The metadata of a file or directory on any machine, local or remote.</summary>
 public abstract class SlimFileSystemInfo
 {
     private protected SlimFileSystemInfo(string fullName, DateTime lastModified, FileAttributes fileAttributes)
@@ -13,7 +12,9 @@ public abstract class SlimFileSystemInfo
     }
 
     public string FullName { get; }
-    public string Name => PathEx.GetFileName(this.FullName);
+    /// <summary>The last part of <see cref="FullName"/>, after '/' or '\'.</summary>
+    public string Name => PathEx.GetFileName(this.FullName.TrimEnd('/', '\\'));
+    public string DirectoryName => PathEx.GetDirectoryName(this.FullName);
     public DateTime LastWriteTimeUtc { get; }
     public FileAttributes Attributes { get; }
 
