@@ -118,7 +118,7 @@ internal sealed class PowerShellFileStream : Stream
     /// The remote stream is closed first and the session is disposed even if closing fails;
     /// disposed is set only after both succeed, so a failed close can be retried.
     /// </summary>
-    public override async ValueTask DisposeAsync()
+    public async ValueTask DisposeAsync() // net48: Stream and TextWriter have no DisposeAsync to override
     {
         if (!this.disposed)
         {

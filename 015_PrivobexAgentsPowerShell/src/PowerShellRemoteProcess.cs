@@ -262,7 +262,7 @@ internal sealed class PowerShellRemoteProcess : IRemoteProcess
             }
             base.Dispose(disposing);
         }
-        public override async ValueTask DisposeAsync()
+        public async ValueTask DisposeAsync() // net48: Stream and TextWriter have no DisposeAsync to override
         {
             if (!this.disposed)
             {
@@ -271,7 +271,7 @@ internal sealed class PowerShellRemoteProcess : IRemoteProcess
                 await process.session.PowerShell.InvokeInternalAsync().ConfigureAwait(false);
                 this.disposed = true;
             }
-            await base.DisposeAsync().ConfigureAwait(false);
+            base.Dispose(); // net48: TextWriter has no DisposeAsync
         }
     }
 }
