@@ -125,8 +125,8 @@ public sealed class RemoteProcessOutput
     /// </summary>
     public int ExitCode { get; internal set; }
 
-    internal void OnOutputDataReceived(object? sender, ProcessDataReceivedEventArgs e) => this.lines.Add(new RemoteProcessOutputLine(false, e.Data));
-    internal void OnErrorDataReceived(object? sender, ProcessDataReceivedEventArgs e) => this.lines.Add(new RemoteProcessOutputLine(true, e.Data));
+    internal void OnOutputDataReceived(object? sender, ProcessDataReceivedEventArgs e) { lock (this.lines) this.lines.Add(new RemoteProcessOutputLine(false, e.Data)); } // stdout and stderr events come on different threads
+    internal void OnErrorDataReceived(object? sender, ProcessDataReceivedEventArgs e) { lock (this.lines) this.lines.Add(new RemoteProcessOutputLine(true, e.Data)); } // stdout and stderr events come on different threads
 }
 
 /// <summary>

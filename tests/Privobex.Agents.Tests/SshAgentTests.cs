@@ -1,4 +1,8 @@
+using System.Diagnostics;
+using System.IO.Compression;
+using Privobex.Agents.Hosting;
 using Privobex.Agents.Ssh;
+using Privobex.Agents.UpgradeManagement;
 using Privobex.IO;
 using Xunit;
 
@@ -39,10 +43,65 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
     }
 
     [Fact]
+    public async Task HostedAgentRunsJobsOverSsh()
+    {
+        // The agent binaries are uploaded over SFTP, started through the SSH process service, and
+        // a job runs in the hosted agent, its output and result coming back through the console messenger.
+        var packagePath = this.BuildAgentPackage();
+        string digest;
+        using (var package = new AgentUpdatePackage(packagePath))
+            digest = package.ContentDigest;
+
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        var fileOps = client.GetFileOps();
+        using var host = new ScriptableRemoteAgentHost(fileOps.CombinePath(this.sshd.Folder, "agent-temp"), "run.sh", digest, fileOps, client);
+        await host.EnsureAgentBinariesAsync(() => new AgentUpdatePackage(packagePath), Array.Empty<AgentExtensionInfo>(), name => throw new InvalidOperationException(name));
+
+        var agent = await host.GetHostProcessAsync();
+        var job = new ProcessJob { FileName = "/bin/sh", Arguments = "-c \"echo hosted-line; exit 4\"" };
+        var output = new List<string>();
+        job.OutputDataReceived += (s, e) => { lock (output) output.Add(e.Data); };
+
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(60));
+        Assert.Equal(4, await agent.ExecuteJobAsync(job, timeout.Token));
+        Assert.Equal(["hosted-line"], output);
+    }
+
+    [Fact]
     public async Task WrongPasswordIsRefused()
     {
         var ex = await Assert.ThrowsAsync<SshException>(() => SshAgentClient.ConnectAsync(this.Connection(new SshPasswordCredentials(this.sshd.UserName, "not-the-password"))));
         Assert.Equal(-18, ex.SshErrorCode); // LIBSSH2_ERROR_AUTHENTICATION_FAILED
+    }
+
+    /// <summary>
+    /// A zip of the hosted agent: the agent program's whole Main (HostedAgentProcess.Run, as 013
+    /// calls it), compiled with Mono's mcs, this build's libraries, and run.sh to start it under Mono.
+    /// </summary>
+    private string BuildAgentPackage()
+    {
+        var bin = AppDomain.CurrentDomain.BaseDirectory;
+        var build = Path.Combine(this.sshd.Folder, "agent-build");
+        Directory.CreateDirectory(build);
+        File.WriteAllText(Path.Combine(build, "Program.cs"), "public static class Program { public static int Main(string[] args) { return Privobex.Agents.Hosting.HostedAgentProcess.Run(args, null); } }");
+        using (var mcs = Process.Start(new ProcessStartInfo("/usr/bin/mcs", $"-nologo -out:agent.exe -r:\"{Path.Combine(bin, "Privobex.Agents.dll")}\" Program.cs") { WorkingDirectory = build, UseShellExecute = false }))
+        {
+            mcs.WaitForExit();
+            Assert.Equal(0, mcs.ExitCode);
+        }
+
+        var packagePath = Path.Combine(this.sshd.Folder, "agent.zip");
+        using var zip = new ZipArchive(File.Create(packagePath), ZipArchiveMode.Create);
+        using (var writer = new StreamWriter(zip.CreateEntry("run.sh").Open()))
+            writer.Write("#!/bin/sh\nexec mono \"$(dirname \"$0\")/agent.exe\" \"$@\"\n");
+        zip.CreateEntryFromFile(Path.Combine(build, "agent.exe"), "agent.exe");
+        foreach (var dll in Directory.GetFiles(bin, "*.dll"))
+        {
+            var name = Path.GetFileName(dll);
+            if (name.StartsWith("Privobex.", StringComparison.Ordinal) || name.StartsWith("System.", StringComparison.Ordinal) || name.StartsWith("Microsoft.Bcl.", StringComparison.Ordinal) || name == "Newtonsoft.Json.dll")
+                zip.CreateEntryFromFile(dll, name);
+        }
+        return packagePath;
     }
 
     private SshConnectionInfo Connection(SshCredentials credentials) => new("127.0.0.1", this.sshd.Folder, credentials, port: this.sshd.Port);

@@ -225,6 +225,10 @@ internal sealed class Libssh2SftpChannel : SftpChannel
         ObjectDisposedException.ThrowIf(this.disposed, this);
         ArgumentException.ThrowIfNullOrEmpty(path);
 
+        // As the SSH.NET channel does: an existing directory is kept and missing parents are created
+        // (callers such as FileCopyBatchAsync create the same directory more than once).
+        try { if ((await this.GetFileInfoAsync(path).ConfigureAwait(false)).IsDirectory) return; } catch (FileNotFoundException) { if (GetParentDirectory(path) is string parent) await this.CreateDirectoryAsync(parent, mode).ConfigureAwait(false); }
+
         using var path2 = new MarshaledString(path);
         await this.session
             .InvokeAsync(
