@@ -54,9 +54,10 @@ namespace Privobex.BuildMaster.Configuration.AdminTool.Controls
                 {
                     if (!string.IsNullOrEmpty(value))
                     {
-                        this.scmService.ServiceName = value;
                         try
                         {
+                            // Inside the try: Mono's ServiceController keeps the name, then throws from Close().
+                            this.scmService.ServiceName = value;
                             // DisplayName queries the service manager and throws if no such
                             // service exists, so fall back to the raw name.
                             lblServiceName.Text = this.scmService.DisplayName + ":";
