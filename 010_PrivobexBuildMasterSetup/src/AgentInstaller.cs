@@ -6,7 +6,7 @@ using Privobex.Installer;
 using Privobex.Installer.Subtasks;
 using System.Xml.Linq;
 using System.Windows;
-using Privobex.Installer.UI;
+// using Privobex.Installer.UI; (only the WPF pages, out of the build, use it)
 using Privobex.BuildMaster.Setup.Subtasks;
 using System.Net;
 using System.Security;
@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Setup
             // Puts the agent at the root of the Program Files drive, not under Program Files
             // itself, e.g. "C:\BuildMasterAgent".
             this.targetPath = Path.Combine(
-                Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)),
+                Path.GetPathRoot(Util.CoalesceStr(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "/")), // Mono on Linux has no Program Files ("")
                 "BuildMasterAgent"
             );
         }        
@@ -348,6 +348,7 @@ namespace Privobex.BuildMaster.Setup
 
                         // Prompts only when a main window exists, so silent runs never block;
                         // cancelling the dialog ends the loop.
+#if WPF // the WPF CredentialsDialog is not built here: unattended installs have no window to prompt in
                         while (result == null && App.Current != null && App.Current.MainWindow != null)
                         {
                             var credentials = Agent.UI.CredentialsDialog.PromptForCredentials();
@@ -356,6 +357,7 @@ namespace Privobex.BuildMaster.Setup
 
                             result = TryBasicAuthentication(url, credentials.UserName, credentials.Password);
                         }
+#endif
 
                         if (result == null)
                             throw new InvalidOperationException("Invalid credentials.");
