@@ -16,7 +16,7 @@ public class ServiceStatusTests
 
         // The control polls every 500 ms: let a few ticks run.
         for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 1500;)
-            Application.DoEvents();
+            System.Windows.Forms.Application.DoEvents();
 
         Assert.Null(status.Status);
         Assert.Contains(Descendants(status), l => l.Text == "Not Installed");

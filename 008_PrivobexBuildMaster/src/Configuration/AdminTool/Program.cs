@@ -11,7 +11,7 @@ namespace Privobex.BuildMaster.Configuration.AdminTool
         {
             var form = new Form { Text = "BuildMaster Admin Tool", ClientSize = new System.Drawing.Size(280, 40) };
             form.Controls.Add(new ServiceStatus { ServiceName = args.Length > 0 ? args[0] : "BuildMaster", Dock = DockStyle.Fill });
-            Application.Run(form);
+            System.Windows.Forms.Application.Run(form);
         }
     }
 }

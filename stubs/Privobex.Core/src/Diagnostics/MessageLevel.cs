@@ -1,12 +1,11 @@
-// Replacement for the maker's Privobex.Core library: only the members this product calls.
-namespace Privobex.Diagnostics
+// Replacement for the maker's core library: only the members this product calls.
+namespace Privobex.Diagnostics;
+
+/// <summary>Severity of a log message; the numbers are stored in the database.</summary>
+public enum MessageLevel
 {
-    /// <summary>How important a logged message is, from least to most.</summary>
-    public enum MessageLevel
-    {
-        Debug,
-        Information,
-        Warning,
-        Error
-    }
+    Debug = 0,
+    Information = 10,
+    Warning = 20,
+    Error = 30
 }
