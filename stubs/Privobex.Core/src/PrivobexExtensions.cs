@@ -21,6 +21,9 @@ public static class PrivobexExtensions
     public static string CoalesceStr(this string value, params object[] others)
         => string.IsNullOrEmpty(value) ? AH.CoalesceStr(others) : value;
 
+    /// <summary>The same date and time with <paramref name="kind"/> (no conversion).</summary>
+    public static DateTime SetKind(this DateTime value, DateTimeKind kind) => DateTime.SpecifyKind(value, kind);
+
     /// <summary>A task that completes when the handle is signaled (or is canceled with the token).</summary>
     public static Task AsTask(this WaitHandle handle, CancellationToken cancellationToken)
     {

@@ -6,7 +6,11 @@ namespace Privobex;
 
 public static partial class PrivobexLib
 {
-    /// <summary>Older spellings of helpers, reached as <c>PrivobexLib.Util.X</c>.</summary>
+    /// <summary>
+    /// Older spellings of helpers, reached as <c>PrivobexLib.Util.X</c>, or by a file's
+    /// <c>using static Privobex.PrivobexLib.Util;</c> (it holds no type named like a System one,
+    /// so that import is safe beside <c>using System;</c>).
+    /// </summary>
     public static class Util
     {
         public static SwitchBuilder<TKey, TResult> Switch<TKey, TResult>(TKey value) => AH.Switch<TKey, TResult>(value);
@@ -14,11 +18,6 @@ public static partial class PrivobexLib
         public static SwitchBuilder<TKey, TResult> Switch<TKey, TResult>(TKey value, IEqualityComparer<TKey> comparer) => AH.Switch<TKey, TResult>(value, comparer);
 
         public static string CoalesceStr(params object[] args) => AH.CoalesceStr(args);
-
-        public static class DateTime
-        {
-            public static string RelativeDate(System.DateTime start, System.DateTime end) => AH.RelativeDate(start, end);
-        }
 
         public static class Zip
         {
