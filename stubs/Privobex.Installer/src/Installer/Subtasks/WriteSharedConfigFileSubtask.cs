@@ -1,12 +1,13 @@
 // Replacement for the maker's Privobex.Installer library: only the members this product calls.
-using System.Xml.Linq;
+using System.Net;
+using Privobex.Configuration;
 using Privobex.Diagnostics;
 
 namespace Privobex.Installer.Subtasks
 {
     /// <summary>
     /// Writes a product's shared configuration file: its database connection string, whether its integrated web
-    /// server is on and at which URLs, and its encryption key.
+    /// server is on and at which URLs, and its encryption key. Other settings already in the file stay.
     /// </summary>
     public sealed class WriteSharedConfigFileSubtask : InstallationSubtask
     {
@@ -19,15 +20,13 @@ namespace Privobex.Installer.Subtasks
         protected override void Execute()
         {
             this.Log(MessageLevel.Debug, $"Writing shared configuration to {this.FileName}...");
-            Directory.CreateDirectory(Path.GetDirectoryName(this.FileName));
-            new XDocument(
-                new XElement(
-                    "PrivobexProductConfiguration",
-                    new XElement("ConnectionString", this.ConnectionString),
-                    new XElement("WebServer", new XAttribute("Enabled", this.WebServerEnabled), new XAttribute("Urls", string.Join(";", this.WebServerUrls ?? new string[0]))),
-                    this.EncryptionKey == null ? null : new XElement("EncryptionKey", this.EncryptionKey)
-                )
-            ).Save(this.FileName);
+            var file = PrivobexProductConfigurationFile.Load(this.FileName) ?? new PrivobexProductConfigurationFile();
+            file.ConnectionString = this.ConnectionString;
+            file.WebServerEnabled = this.WebServerEnabled;
+            file.WebServerUrls = this.WebServerUrls;
+            if (!string.IsNullOrEmpty(this.EncryptionKey))
+                file.EncryptionKey = new NetworkCredential(string.Empty, this.EncryptionKey).SecurePassword;
+            file.Save(this.FileName);
         }
     }
 }
