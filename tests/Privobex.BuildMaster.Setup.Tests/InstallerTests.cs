@@ -39,6 +39,45 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
+    public async Task IisAgentInstallRegistersTheServerWithDefaultCredentialsAfterTheLogInRedirect()
+    {
+        this.Payload(@"Agents/IIS/web.config");
+        var target = Path.Combine(this.dir, "target");
+        // Mono keeps the machine registry in files: the uninstall information goes to this test's folder.
+        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(this.dir, "registry"));
+        var requests = new List<string>();
+        var port = FreePort();
+        using var listener = new System.Net.HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
+        listener.Start();
+        var server = Task.Run(() =>
+        {
+            while (true)
+            {
+                var context = listener.GetContext();
+                var auth = context.Request.Headers["Authorization"];
+                requests.Add(context.Request.Url.PathAndQuery + " " + auth);
+                if (context.Request.Url.AbsolutePath == "/_h/register-server" && auth == null)
+                    context.Response.Redirect($"http://127.0.0.1:{port}/log-in");
+                var body = System.Text.Encoding.UTF8.GetBytes(auth == null ? "log in" : "registered");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+                if (auth != null)
+                    return;
+            }
+        });
+
+        // IIS cannot be configured here (a warning only); the registration and the uninstall information follow.
+        int exitCode = App.Main(new[] { "/AgentType=IIS", "/TargetPath=" + target, $"/BuildMasterUrl=127.0.0.1:{port}/ignored" });
+
+        Assert.Equal(0, exitCode);
+        Assert.Same(server, await Task.WhenAny(server, Task.Delay(10000)));
+        var register = $"/_h/register-server?agentType=iis&port=6846&serverName={Uri.EscapeDataString(Environment.MachineName)}";
+        Assert.Equal(new[] { register + " ", "/log-in ", register + " Basic " + Convert.ToBase64String(System.Text.Encoding.Default.GetBytes("Admin:Admin")) }, requests);
+        var settings = File.ReadAllText(Path.Combine(target, "Agent", "Web_appSettings.config"));
+        Assert.DoesNotContain("Agent.Port", settings);
+    }
+
+    [Fact]
     public void AgentOptionsNormaliseTheServerUrlAndPickThePortByHosting()
     {
         var options = new AgentInstallerOptions { BuildMasterUrl = "HTTPS://bm.local:8443/some/page" };
@@ -100,6 +139,15 @@ public class InstallerTests : IDisposable
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(this.dir, file)));
             File.WriteAllText(Path.Combine(this.dir, file), "payload");
         }
+    }
+
+    private static int FreePort()
+    {
+        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
     }
 
     private static void Call(object target, string method, params object[] args)
