@@ -4,23 +4,24 @@ using System.Configuration;
 namespace Privobex.Configuration.Sources
 {
     /// <summary>
-    /// The default source of a <see cref="Config"/> section: the program's appSettings, key "Scope.Key"
-    /// (the layout the later shared configuration still reads from App_appSettings.config). Writes go to
-    /// the program's own .config file.
+    /// The default source of a <see cref="Config"/> section: the appSettings of the program's own .config file
+    /// (with the file its appSettings name, such as App_appSettings.config), key "Scope.Key". Each access
+    /// reads the file afresh, so a value written is read back at once.
     /// </summary>
     public sealed class AppSettingsConfigSource : IConfigSource
     {
-        public string ReadConfigValue(string scope, string key) => ConfigurationManager.AppSettings[scope + "." + key];
+        public string ReadConfigValue(string scope, string key) => Open().AppSettings.Settings[scope + "." + key]?.Value;
 
         public void WriteConfigValue(string scope, string key, string value)
         {
-            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            var config = Open();
             var settings = config.AppSettings.Settings;
             settings.Remove(scope + "." + key);
             if (value != null)
                 settings.Add(scope + "." + key, value);
             config.Save(ConfigurationSaveMode.Modified);
-            ConfigurationManager.RefreshSection("appSettings");
         }
+
+        private static System.Configuration.Configuration Open() => ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
     }
 }
