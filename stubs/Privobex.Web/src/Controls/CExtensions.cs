@@ -1,0 +1,30 @@
+// Replacement for the maker's Privobex.Web library: only the members this product calls.
+using System.Web;
+using System.Web.UI;
+using Privobex.Web.ClientResources;
+
+namespace Privobex.Web.Controls
+{
+    /// <summary>Helpers on System.Web controls.</summary>
+    public static class CExtensions
+    {
+        /// <summary>
+        /// Adds a script or style to the page the control is in: to the page's resource host when it has one, else
+        /// to a per-request list that the page writes out.
+        /// </summary>
+        public static void IncludeClientResourceInPage(this Control control, ClientResource resource)
+        {
+            if (resource == null)
+                throw new ArgumentNullException(nameof(resource));
+            if (control?.Page is IClientResourceHost host)
+            {
+                host.IncludeClientResource(resource);
+                return;
+            }
+            ClientResourceManager.Current?.IncludeClientResource(resource);
+        }
+
+        /// <summary>Adds literal HTML to a control collection.</summary>
+        public static void AddLiteral(this ControlCollection controls, string html) => controls.Add(new LiteralControl(html));
+    }
+}

@@ -1,0 +1,288 @@
+// Replacement for the maker's Privobex.Web library: only the members this product calls.
+using System.Collections;
+using System.Threading;
+using System.Web;
+using System.Web.UI;
+using Privobex.Web.ClientResources;
+
+namespace Privobex.Web.Controls.SimpleHtml
+{
+    /// <summary>
+    /// One HTML element as a System.Web control. Content given to the constructor or to <see cref="Children"/>:
+    /// strings are written HTML-encoded, controls are added as children, simple controls are hosted,
+    /// <see cref="ElementAttribute"/>s are set on the element and sequences are flattened.
+    /// It renders inside a page (<see cref="Render"/>) or on its own (<see cref="WriteHtml"/>).
+    /// </summary>
+    public class Element : Control, ISimpleControl, IMandatoryClientIdPolicyContainer, ISimpleControlContainer, ISimpleClientResourceConsumer, IAttributeAccessor
+    {
+        private static int autoIdCounter;
+        private bool initialized;
+
+        public Element(string tagName, params object[] content)
+        {
+            if (string.IsNullOrEmpty(tagName))
+                throw new ArgumentNullException(nameof(tagName));
+            this.TagName = tagName;
+            this.Children = new ElementChildren(this);
+            this.AddContent(content);
+        }
+
+        public string TagName { get; }
+        public ElementAttributeCollection Attributes { get; } = new ElementAttributeCollection();
+        public List<string> Classes { get; } = new List<string>();
+        /// <summary>Adds content the way the constructor does (collection initializers: <c>Children = { ... }</c>).</summary>
+        public ElementChildren Children { get; }
+
+        /// <summary>null: an id is written when <see cref="Control.ID"/> is set; true: always (one is made); false: never.</summary>
+        public bool? IsIdRequired { get; set; }
+
+        public string Class
+        {
+            get => this.Classes.Count == 0 ? null : string.Join(" ", this.Classes);
+            set
+            {
+                this.Classes.Clear();
+                if (!string.IsNullOrWhiteSpace(value))
+                    this.Classes.AddRange(value.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+        }
+
+        public string Style
+        {
+            get => this.Attributes["style"];
+            set => this.Attributes["style"] = value;
+        }
+
+        public string InnerText
+        {
+            get => this.HasControls() ? string.Concat(this.Controls.OfType<EncodedText>().Select(t => t.Text)) : null;
+            set
+            {
+                this.Controls.Clear();
+                if (value != null)
+                    this.Controls.Add(new EncodedText(value));
+            }
+        }
+
+        public string InnerHtml
+        {
+            get
+            {
+                using (var sw = new StringWriter())
+                {
+                    using (var slim = new SlimHtmlTextWriter(sw))
+                        this.WriteInnerHtml(slim);
+                    return sw.ToString();
+                }
+            }
+            set
+            {
+                this.Controls.Clear();
+                if (value != null)
+                    this.Controls.Add(new LiteralControl(value));
+            }
+        }
+
+        string IMandatoryClientIdPolicyContainer.ID
+        {
+            get
+            {
+                this.IsIdRequired = true;
+                return this.GetRenderedId();
+            }
+            set => this.ID = value;
+        }
+
+        /// <summary>Adds content (see the class summary).</summary>
+        public void Add(params object[] content) => this.AddContent(content);
+
+        internal void AddContent(object item)
+        {
+            switch (item)
+            {
+                case null:
+                    return;
+                case string s:
+                    this.Controls.Add(new EncodedText(s));
+                    return;
+                case ElementAttribute a:
+                    a.SetOnAccessor(this);
+                    return;
+                case Control c:
+                    this.Controls.Add(c);
+                    return;
+                case ISimpleControl sc:
+                    this.Controls.Add(new SimpleControlHost(sc));
+                    return;
+                case IEnumerable e:
+                    foreach (var i in e)
+                        this.AddContent(i);
+                    return;
+                default:
+                    this.Controls.Add(new EncodedText(Convert.ToString(item, System.Globalization.CultureInfo.CurrentCulture)));
+                    return;
+            }
+        }
+
+        /// <summary>Builds the element's content; called once, before the element is first rendered or joins a page.</summary>
+        protected virtual void Initialize()
+        {
+        }
+
+        protected virtual Task InitializeAsync()
+        {
+            this.Initialize();
+            return Task.CompletedTask;
+        }
+
+        protected virtual IEnumerable<ClientResource> GetClientResources() => Enumerable.Empty<ClientResource>();
+
+        IEnumerable<ClientResource> ISimpleClientResourceConsumer.GetClientResources() => this.GetClientResources();
+
+        public IEnumerable<ISimpleControl> GetChildControls() => this.Controls.OfType<ISimpleControl>();
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            this.EnsureInitialized();
+        }
+
+        private void EnsureInitialized()
+        {
+            if (this.initialized)
+                return;
+            this.initialized = true;
+            var task = this.InitializeAsync();
+            if (!task.IsCompleted)
+                task.GetAwaiter().GetResult();
+            else
+                task.GetAwaiter().GetResult();
+        }
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            this.EnsureChildControls();
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            this.EnsureChildControls();
+            base.OnPreRender(e);
+            foreach (var resource in this.GetClientResources() ?? Enumerable.Empty<ClientResource>())
+                this.IncludeClientResourceInPage(resource);
+        }
+
+        /// <summary>Adds a script or style to the page this element is rendered in.</summary>
+        public void IncludeClientResourceInPage(ClientResource resource) => CExtensions.IncludeClientResourceInPage(this, resource);
+
+        private string GetRenderedId()
+        {
+            if (this.IsIdRequired == false)
+                return null;
+            if (this.IsIdRequired == true && string.IsNullOrEmpty(this.ID))
+                this.ID = "e" + Interlocked.Increment(ref autoIdCounter).ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return string.IsNullOrEmpty(this.ID) ? null : this.ClientID;
+        }
+
+        /// <summary>The attributes written on the start tag: id, class, then the others in order.</summary>
+        protected IEnumerable<KeyValuePair<string, string>> GetAttributesToRender()
+        {
+            var id = this.GetRenderedId();
+            if (id != null)
+                yield return new KeyValuePair<string, string>("id", id);
+            var classes = this.Classes.ToList();
+            var extraClass = this.Attributes["class"];
+            if (!string.IsNullOrEmpty(extraClass))
+                classes.Insert(0, extraClass);
+            if (classes.Count > 0)
+                yield return new KeyValuePair<string, string>("class", string.Join(" ", classes.Distinct()));
+            foreach (var a in this.Attributes)
+            {
+                if (!a.Key.Equals("class", StringComparison.OrdinalIgnoreCase) && !a.Key.Equals("id", StringComparison.OrdinalIgnoreCase))
+                    yield return a;
+            }
+        }
+
+        protected virtual void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            foreach (var a in this.GetAttributesToRender())
+                writer.AddAttribute(a.Key, a.Value, !a.Key.Equals("id", StringComparison.OrdinalIgnoreCase));
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            this.EnsureChildControls();
+            this.AddAttributesToRender(writer);
+            writer.RenderBeginTag(this.TagName);
+            this.RenderChildren(writer);
+            writer.RenderEndTag();
+        }
+
+        protected override void RenderChildren(HtmlTextWriter writer)
+        {
+            using (var slim = new SlimHtmlTextWriter(writer, writer.Indent))
+                this.WriteInnerHtml(slim);
+        }
+
+        /// <summary>Writes the element (start tag, attributes, content, end tag) when it is visible.</summary>
+        public virtual void WriteHtml(SlimHtmlTextWriter writer)
+        {
+            if (!this.Visible)
+                return;
+            this.EnsureChildControls();
+            writer.WriteStartTag(this.TagName);
+            foreach (var a in this.GetAttributesToRender())
+                writer.WriteAttribute(a.Key, a.Value);
+            this.WriteInnerHtml(writer);
+            writer.WriteEndTag();
+        }
+
+        /// <summary>Writes the element's children.</summary>
+        protected virtual void WriteInnerHtml(SlimHtmlTextWriter writer)
+        {
+            if (!this.HasControls())
+                return;
+            writer.CloseStartTag();
+            foreach (Control child in this.Controls.Cast<Control>().ToList())
+            {
+                if (writer.HtmlWriter != null)
+                {
+                    child.RenderControl(writer.HtmlWriter);
+                }
+                else if (child is ISimpleControl simple)
+                {
+                    if (child.Visible)
+                        simple.WriteHtml(writer);
+                }
+                else
+                {
+                    using (var html = new HtmlTextWriter(writer))
+                        child.RenderControl(html);
+                }
+            }
+        }
+
+        string IAttributeAccessor.GetAttribute(string key) => key.Equals("class", StringComparison.OrdinalIgnoreCase) ? this.Class : this.Attributes[key];
+
+        void IAttributeAccessor.SetAttribute(string key, string value)
+        {
+            if (key.Equals("class", StringComparison.OrdinalIgnoreCase))
+                this.Class = value;
+            else if (key.Equals("id", StringComparison.OrdinalIgnoreCase))
+                this.ID = value;
+            else
+                this.Attributes[key] = value;
+        }
+
+        public override string ToString()
+        {
+            using (var sw = new StringWriter())
+            {
+                using (var slim = new SlimHtmlTextWriter(sw))
+                    this.WriteHtml(slim);
+                return sw.ToString();
+            }
+        }
+    }
+}
