@@ -1,0 +1,153 @@
+// Replacement for the maker's Privobex.Web library: only the members this product calls.
+using System.Collections.Specialized;
+using System.Web.UI;
+using Privobex.Web.Controls.SimpleHtml;
+
+namespace Privobex.Web.Controls
+{
+    /// <summary>
+    /// An &lt;input&gt; that posts its value back under its unique id and validates it on postback
+    /// (required, pattern, <see cref="ServerValidate"/>); when invalid it writes the message after itself.
+    /// </summary>
+    public class SimpleInput : Element, IPostBackDataHandler, IValidator, ISimplePostControl
+    {
+        private string key;
+        private ValidationResults results = new ValidationResults(true);
+        private bool changed;
+
+        public SimpleInput()
+            : base("input")
+        {
+        }
+
+        public string Value { get; set; }
+        public string Type { get; set; } = "text";
+        public bool Required { get; set; }
+        public string DefaultText { get; set; }
+        public int MaxLength { get; set; }
+        /// <summary>A regular expression the whole value must match.</summary>
+        public string Pattern { get; set; }
+        public IEnumerable<string> AutoCompleteValues { get; set; }
+        public Func<string, ValidationResults> ServerValidate { get; set; }
+        /// <summary>Calls <see cref="ServerValidate"/> for an empty value too.</summary>
+        public bool ServerValidateIfNullOrEmpty { get; set; }
+        public bool ReadOnly { get; set; }
+        public event EventHandler ValueChanged;
+
+        public bool IsValid
+        {
+            get => this.results.IsValid;
+            set => this.results = new ValidationResults(value, this.results.Message);
+        }
+
+        public string ErrorMessage
+        {
+            get => this.results.Message;
+            set => this.results = new ValidationResults(this.results.IsValid, value);
+        }
+
+        public void Validate()
+        {
+            var value = this.Value ?? string.Empty;
+            if (string.IsNullOrEmpty(value))
+            {
+                if (this.Required)
+                {
+                    this.results = new ValidationResults(false, "Required.");
+                    return;
+                }
+                if (!this.ServerValidateIfNullOrEmpty)
+                {
+                    this.results = new ValidationResults(true);
+                    return;
+                }
+            }
+            else if (!string.IsNullOrEmpty(this.Pattern) && !System.Text.RegularExpressions.Regex.IsMatch(value, "^(?:" + this.Pattern + ")$"))
+            {
+                this.results = new ValidationResults(false, "Invalid format.");
+                return;
+            }
+            this.results = this.ServerValidate?.Invoke(value) ?? new ValidationResults(true);
+        }
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            if (this.Page != null)
+            {
+                this.Page.RegisterRequiresPostBack(this);
+                this.Page.Validators.Add(this);
+            }
+        }
+
+        private void SetInputAttributes()
+        {
+            var name = this.key ?? (this.Page != null ? this.UniqueID : this.ID);
+            this.Attributes["type"] = this.Type;
+            this.Attributes["name"] = name;
+            this.Attributes["value"] = this.Type == "password" ? null : this.Value;
+            this.Attributes["placeholder"] = string.IsNullOrEmpty(this.DefaultText) ? null : this.DefaultText;
+            this.Attributes["required"] = this.Required ? "required" : null;
+            this.Attributes["maxlength"] = this.MaxLength > 0 ? this.MaxLength.ToString(System.Globalization.CultureInfo.InvariantCulture) : null;
+            this.Attributes["pattern"] = string.IsNullOrEmpty(this.Pattern) ? null : this.Pattern;
+            this.Attributes["readonly"] = this.ReadOnly ? "readonly" : null;
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            this.SetInputAttributes();
+            base.Render(writer);
+            this.WriteMessage(writer);
+        }
+
+        public override void WriteHtml(SlimHtmlTextWriter writer)
+        {
+            if (!this.Visible)
+                return;
+            this.SetInputAttributes();
+            base.WriteHtml(writer);
+            this.WriteMessage(writer);
+        }
+
+        private void WriteMessage(System.IO.TextWriter writer)
+        {
+            if (this.results.IsValid)
+                return;
+            writer.Write("<span class=\"validator\">" + System.Web.HttpUtility.HtmlEncode(this.results.Message ?? "Invalid value.") + "</span>");
+        }
+
+        string ISimplePostControl.Key
+        {
+            get => this.key ?? this.UniqueID;
+            set => this.key = value;
+        }
+
+        bool ISimplePostControl.IsParticipatingInPost => this.Visible && !this.ReadOnly;
+
+        void ISimplePostControl.SetValue(string value) => this.TakeValue(value);
+
+        void ISimplePostControl.ProcessValidPost() => this.RaiseChanged();
+
+        private bool TakeValue(string value)
+        {
+            if (value == null)
+                return false;
+            this.changed = value != this.Value;
+            this.Value = value;
+            return this.changed;
+        }
+
+        private void RaiseChanged()
+        {
+            if (this.changed)
+            {
+                this.changed = false;
+                this.ValueChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        bool IPostBackDataHandler.LoadPostData(string postDataKey, NameValueCollection postCollection) => this.TakeValue(postCollection[this.key ?? postDataKey]);
+
+        void IPostBackDataHandler.RaisePostDataChangedEvent() => this.RaiseChanged();
+    }
+}
