@@ -20,13 +20,13 @@ namespace Privobex.Web.Controls.SimpleHtml
 
         public Element(string tagName, params object[] content)
         {
-            if (string.IsNullOrEmpty(tagName))
-                throw new ArgumentNullException(nameof(tagName));
-            this.TagName = tagName;
+            this.TagName = string.IsNullOrEmpty(tagName) ? null : tagName;
             this.Children = new ElementChildren(this);
+            ControlDefaulter.InitializeControl(this);
             this.AddContent(content);
         }
 
+        /// <summary>The element's tag; null for a virtual element, which writes only its content.</summary>
         public string TagName { get; }
         public ElementAttributeCollection Attributes { get; } = new ElementAttributeCollection();
         public List<string> Classes { get; } = new List<string>();
@@ -152,11 +152,7 @@ namespace Privobex.Web.Controls.SimpleHtml
             if (this.initialized)
                 return;
             this.initialized = true;
-            var task = this.InitializeAsync();
-            if (!task.IsCompleted)
-                task.GetAwaiter().GetResult();
-            else
-                task.GetAwaiter().GetResult();
+            this.InitializeAsync().GetAwaiter().GetResult();
         }
 
         protected override void OnInit(EventArgs e)
@@ -213,6 +209,11 @@ namespace Privobex.Web.Controls.SimpleHtml
         protected override void Render(HtmlTextWriter writer)
         {
             this.EnsureChildControls();
+            if (this.TagName == null)
+            {
+                this.RenderChildren(writer);
+                return;
+            }
             this.AddAttributesToRender(writer);
             writer.RenderBeginTag(this.TagName);
             this.RenderChildren(writer);
@@ -231,6 +232,11 @@ namespace Privobex.Web.Controls.SimpleHtml
             if (!this.Visible)
                 return;
             this.EnsureChildControls();
+            if (this.TagName == null)
+            {
+                this.WriteInnerHtml(writer);
+                return;
+            }
             writer.WriteStartTag(this.TagName);
             foreach (var a in this.GetAttributesToRender())
                 writer.WriteAttribute(a.Key, a.Value);

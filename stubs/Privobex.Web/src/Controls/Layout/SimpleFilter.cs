@@ -1,0 +1,49 @@
+// Replacement for the maker's Privobex.Web library: only the members this product calls.
+using System.Collections;
+using System.Web;
+using System.Web.UI;
+using Privobex.Web.Controls.SimpleHtml;
+
+namespace Privobex.Web.Controls.Layout
+{
+    /// <summary>
+    /// Filter fields over a list: each named control, when changed, reloads the page with its value in the query
+    /// string under the name.
+    /// </summary>
+    public class SimpleFilter : Div, IEnumerable
+    {
+        private readonly List<KeyValuePair<string, Control>> fields = new List<KeyValuePair<string, Control>>();
+
+        public SimpleFilter(Control target)
+        {
+            this.Target = target;
+            this.Classes.Add("simple-filter");
+        }
+
+        public Control Target { get; }
+
+        public void Add(string name, Control control)
+        {
+            if (string.IsNullOrEmpty(name))
+                throw new ArgumentNullException(nameof(name));
+            this.fields.Add(new KeyValuePair<string, Control>(name, control));
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            foreach (var field in this.fields)
+            {
+                var span = new Span(field.Value) { Class = "filter-field" };
+                span.Attributes["data-filter-name"] = field.Key;
+                this.Controls.Add(span);
+            }
+            this.Controls.Add(new RenderJQueryDocReadyDelegator(w => w.Write(
+                "$('.simple-filter [data-filter-name]').find('select,input').change(function(){" +
+                "var n=$(this).closest('[data-filter-name]').attr('data-filter-name'),u=new URL(window.location.href);" +
+                "u.searchParams.set(n,$(this).val());window.location.href=u.toString();});")));
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => this.fields.GetEnumerator();
+    }
+}
