@@ -8,5 +8,7 @@ namespace Privobex.Web.Controls
     {
         /// <summary>The URL at which the method is called (arguments by name; the result as JSON).</summary>
         public static string GetUrl(Delegate method) => DynamicHttpHandling.GetJavascriptDataUrl(method);
+
+        public static string GetUrl(ProcessRequestDelegate processRequest) => DynamicHttpHandling.GetProcessRequestDelegateUrl(processRequest);
     }
 }
