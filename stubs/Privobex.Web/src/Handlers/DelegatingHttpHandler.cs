@@ -33,5 +33,7 @@ namespace Privobex.Web.Handlers
         public override bool IsReusable => this.reusable;
 
         public override Task ProcessRequestAsync(HttpContext context) => this.process(context);
+
+        public override void ProcessRequest(HttpContext context) => this.process(context).GetAwaiter().GetResult();
     }
 }
