@@ -26,5 +26,15 @@ namespace Privobex.Web.Controls
 
         /// <summary>Adds literal HTML to a control collection.</summary>
         public static void AddLiteral(this ControlCollection controls, string html) => controls.Add(new LiteralControl(html));
+
+        /// <summary>Adds literal HTML to a control.</summary>
+        public static void AddLiteral(this Control control, string html) => control.Controls.Add(new LiteralControl(html));
+
+        /// <summary>Adds controls to a control collection.</summary>
+        public static void Add(this ControlCollection controls, IEnumerable<Control> items)
+        {
+            foreach (var item in items ?? Enumerable.Empty<Control>())
+                controls.Add(item);
+        }
     }
 }

@@ -36,6 +36,19 @@ namespace Privobex.Web.HttpArgs
             }
         }
 
+        private static readonly object RouteValuesKey = new object();
+
+        /// <summary>Argument values taken from the request's path (a page's [RegexUrl] groups), bound before the query string's.</summary>
+        public static IDictionary<string, string> GetRouteValues(HttpContext context, bool create = false)
+        {
+            if (context == null)
+                return null;
+            var values = context.Items[RouteValuesKey] as IDictionary<string, string>;
+            if (values == null && create)
+                context.Items[RouteValuesKey] = values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            return values;
+        }
+
         private static string GetName(KeyValuePair<PropertyInfo, QueryStringArgumentAttribute> a) => a.Value.Name ?? a.Key.Name;
 
         /// <summary>
@@ -49,10 +62,13 @@ namespace Privobex.Web.HttpArgs
             if (context == null)
                 return;
             var request = context.Request;
+            var routeValues = GetRouteValues(context);
             foreach (var arg in GetArguments(handler.GetType()))
             {
                 var name = GetName(arg);
-                var raw = request.QueryString[name];
+                string raw = null;
+                if (routeValues == null || !routeValues.TryGetValue(name, out raw))
+                    raw = request.QueryString[name];
                 if (raw == null && request.HttpMethod == "POST")
                     raw = request.Form[name];
                 if (string.IsNullOrEmpty(raw))

@@ -1,0 +1,194 @@
+// Replacement for the maker's Privobex.Web library: only the members this product calls.
+using System.Reflection;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using Privobex.Web.ClientResources;
+using Privobex.Web.Controls;
+using Privobex.Web.Controls.SimpleHtml;
+using Privobex.Web.HttpArgs;
+
+namespace Privobex.Web.PageFree
+{
+    /// <summary>
+    /// A page built in code: its arguments are bound from the query string, <see cref="InitializeAsync"/> fills
+    /// <see cref="HeadContent"/> and <see cref="MainContent"/>, then the page runs System.Web's page life cycle (view
+    /// state, posted values, postback events such as a button's click) and is written as a whole HTML document, as
+    /// the element a partial-render request names, or as the script that closes a modal page.
+    /// </summary>
+    public abstract class SimplePageBase : IHttpAsyncHandler, IClientResourceHost
+    {
+        private readonly ClientResourceManager resources = new ClientResourceManager();
+        private bool completed;
+
+        protected SimplePageBase()
+        {
+            this.Title = this.GetType().GetCustomAttribute<PageTitleAttribute>(true)?.Title;
+        }
+
+        public HttpContext Context { get; private set; }
+        public string Title { get; set; }
+        public Element HeadContent { get; } = new SimpleVirtualCompositeControl();
+        public Element MainContent { get; } = new SimpleVirtualCompositeControl();
+        public CloseModalOptions CloseModalOptions { get; set; }
+        public bool IsModal => this.GetType().GetCustomAttribute<ModalPageAttribute>(true) != null;
+        public bool IsPartialRender => !string.IsNullOrEmpty(this.Context?.Request.Headers["inedojq-partialrender"]);
+
+        bool IHttpHandler.IsReusable => false;
+
+        public static KeyValuePair<string, object> Arg(string name, object value) => new KeyValuePair<string, object>(name, value);
+
+        protected static string BuildHttpArgsUrl<TPage>(params KeyValuePair<string, object>[] args) => HttpArgumentProvider.BuildUrl<TPage>(args);
+
+        public virtual ISimpleControl GetNavigationBar() => null;
+        public virtual ISimpleControl GetCurrentUserControl() => null;
+        public virtual ISimpleControl GetNotificationBar() => null;
+        protected virtual string GetProductVersionText() => this.GetType().Assembly.GetName().Version?.ToString();
+
+        /// <summary>Builds the page's content; runs before the posted values and events of a postback.</summary>
+        protected virtual Task InitializeAsync() => Task.CompletedTask;
+
+        /// <summary>Adds the scripts and styles the page needs.</summary>
+        protected virtual void IncludePageClientResources()
+        {
+        }
+
+        public void IncludeClientResource(IClientResource resource)
+        {
+            if (resource != null)
+                this.resources.IncludeClientResource(resource);
+        }
+
+        public void IncludeClientResources(IEnumerable<IClientResource> resources)
+        {
+            foreach (var resource in resources ?? Enumerable.Empty<IClientResource>())
+                this.IncludeClientResource(resource);
+        }
+
+        public void IncludeClientResources(params IClientResource[] resources) => this.IncludeClientResources((IEnumerable<IClientResource>)resources);
+
+        /// <summary>Closes the modal page (refreshing the page below when asked).</summary>
+        public void CloseModalWindow(bool closingAction = false) => this.CloseModalOptions = new CloseModalOptions { TriggerRefresh = closingAction };
+
+        /// <summary>Closes the modal page and sends the page below to the URL.</summary>
+        public void CloseModalWindow(string redirectParentUrl) => this.CloseModalOptions = new CloseModalOptions { RedirectParentUrl = redirectParentUrl };
+
+        /// <summary>Redirects (302) and writes nothing more.</summary>
+        public void RedirectAndCompleteRequest(string url)
+        {
+            this.completed = true;
+            this.Context.Response.Redirect(url, false);
+            this.Context.ApplicationInstance?.CompleteRequest();
+        }
+
+        /// <summary>Writes what a partial-render request asks for: by default the element of MainContent with that id.</summary>
+        protected virtual void PartialRender(SlimHtmlTextWriter writer, string data)
+        {
+            var control = string.IsNullOrEmpty(data) ? null : FindById(this.MainContent, data);
+            if (control is ISimpleControl simple)
+                simple.WriteHtml(writer);
+            else if (control != null)
+                using (var html = new HtmlTextWriter(writer))
+                    control.RenderControl(html);
+        }
+
+        private static Control FindById(Control root, string id)
+        {
+            foreach (Control child in root.Controls)
+            {
+                if (string.Equals(child.ID, id, StringComparison.Ordinal) || (child.ID != null && string.Equals(child.ClientID, id, StringComparison.Ordinal)))
+                    return child;
+                var found = FindById(child, id);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        public virtual async Task ProcessRequestAsync(HttpContext context)
+        {
+            this.Context = context ?? throw new ArgumentNullException(nameof(context));
+            HttpArgumentProvider.InitializeArguments(this, context);
+            await this.InitializeAsync().ConfigureAwait(true);
+            if (this.completed)
+                return;
+            this.IncludePageClientResources();
+            ((IHttpHandler)new HostPage(this)).ProcessRequest(context);
+        }
+
+        void IHttpHandler.ProcessRequest(HttpContext context) => this.ProcessRequestAsync(context).GetAwaiter().GetResult();
+
+        IAsyncResult IHttpAsyncHandler.BeginProcessRequest(HttpContext context, AsyncCallback cb, object extraData)
+            => Handlers.TaskAsyncResult.Begin(this.ProcessRequestAsync(context), cb, extraData);
+
+        void IHttpAsyncHandler.EndProcessRequest(IAsyncResult result) => Handlers.TaskAsyncResult.End(result);
+
+        /// <summary>The System.Web page the content lives in while the request runs.</summary>
+        private sealed class HostPage : Page, IClientResourceHost
+        {
+            private readonly SimplePageBase owner;
+
+            public HostPage(SimplePageBase owner)
+            {
+                this.owner = owner;
+                this.EnableViewStateMac = false;
+            }
+
+            public void IncludeClientResource(IClientResource resource) => this.owner.IncludeClientResource(resource);
+
+            protected override void OnInit(EventArgs e)
+            {
+                this.Controls.Add(this.owner.HeadContent);
+                var form = new HtmlForm { ID = "aspnetForm" };
+                form.Controls.Add(this.owner.MainContent);
+                this.Controls.Add(form);
+                base.OnInit(e);
+            }
+
+            protected override void Render(HtmlTextWriter writer)
+            {
+                var owner = this.owner;
+                if (owner.completed)
+                    return;
+                if (owner.CloseModalOptions != null)
+                {
+                    WriteCloseModal(writer, owner.CloseModalOptions);
+                    return;
+                }
+                if (owner.IsPartialRender)
+                {
+                    using (var slim = new SlimHtmlTextWriter(writer, writer.Indent))
+                        owner.PartialRender(slim, owner.Context.Request.Headers["inedojq-partialrender"]);
+                    return;
+                }
+                writer.WriteLine("<!DOCTYPE html>");
+                writer.Write("<html><head><meta charset=\"utf-8\" /><title>");
+                writer.Write(HttpUtility.HtmlEncode(owner.Title ?? string.Empty));
+                writer.WriteLine("</title>");
+                owner.resources.Render(writer);
+                owner.HeadContent.RenderControl(writer);
+                writer.Write(owner.IsModal ? "</head><body class=\"modal\">" : "</head><body>");
+                using (var slim = new SlimHtmlTextWriter(writer, writer.Indent))
+                {
+                    owner.GetNavigationBar()?.WriteHtml(slim);
+                    owner.GetCurrentUserControl()?.WriteHtml(slim);
+                    owner.GetNotificationBar()?.WriteHtml(slim);
+                }
+                foreach (Control control in this.Controls)
+                {
+                    if (control is HtmlForm)
+                        control.RenderControl(writer);
+                }
+                writer.Write("</body></html>");
+            }
+
+            private static void WriteCloseModal(HtmlTextWriter writer, CloseModalOptions options)
+            {
+                var redirect = string.IsNullOrEmpty(options.RedirectParentUrl) ? "null" : HttpUtility.JavaScriptStringEncode(options.RedirectParentUrl, true);
+                writer.Write("<!DOCTYPE html><html><head><script type=\"text/javascript\">(function(){var p=window.parent||window.opener,r=" + redirect +
+                    ",t=" + (options.TriggerRefresh ? "true" : "false") + ";if(p&&p!==window){if(r)p.location.href=r;else if(t)p.location.reload();" +
+                    "if(p.$&&p.$.inedojq_frameddialog_close)p.$.inedojq_frameddialog_close();}else if(r){window.location.href=r;}else{window.close();}})();</script></head><body></body></html>");
+            }
+        }
+    }
+}
