@@ -6,7 +6,7 @@ namespace Privobex.Web.Controls
     {
         public SimpleHiddenField()
         {
-            this.Type = "hidden";
+            this.InputType = "hidden";
         }
     }
 }

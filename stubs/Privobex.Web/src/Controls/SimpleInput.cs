@@ -21,7 +21,10 @@ namespace Privobex.Web.Controls
         }
 
         public string Value { get; set; }
-        public string Type { get; set; } = "text";
+        /// <summary>The kind of value accepted (checked on postback).</summary>
+        public ValidationType Type { get; set; }
+        /// <summary>The input's type attribute.</summary>
+        protected string InputType { get; set; } = "text";
         public bool Required { get; set; }
         public string DefaultText { get; set; }
         public int MaxLength { get; set; }
@@ -62,6 +65,11 @@ namespace Privobex.Web.Controls
                     return;
                 }
             }
+            else if (this.Type != ValidationType.None && !(int.TryParse(value, out int n) && (this.Type != ValidationType.NonNegativeInteger || n >= 0)))
+            {
+                this.results = new ValidationResults(false, this.Type == ValidationType.NonNegativeInteger ? "Must be a non-negative integer." : "Must be an integer.");
+                return;
+            }
             else if (!string.IsNullOrEmpty(this.Pattern) && !System.Text.RegularExpressions.Regex.IsMatch(value, "^(?:" + this.Pattern + ")$"))
             {
                 this.results = new ValidationResults(false, "Invalid format.");
@@ -83,9 +91,9 @@ namespace Privobex.Web.Controls
         private void SetInputAttributes()
         {
             var name = this.key ?? (this.Page != null ? this.UniqueID : this.ID);
-            this.Attributes["type"] = this.Type;
+            this.Attributes["type"] = this.InputType;
             this.Attributes["name"] = name;
-            this.Attributes["value"] = this.Type == "password" ? null : this.Value;
+            this.Attributes["value"] = this.InputType == "password" ? null : this.Value;
             this.Attributes["placeholder"] = string.IsNullOrEmpty(this.DefaultText) ? null : this.DefaultText;
             this.Attributes["required"] = this.Required ? "required" : null;
             this.Attributes["maxlength"] = this.MaxLength > 0 ? this.MaxLength.ToString(System.Globalization.CultureInfo.InvariantCulture) : null;
