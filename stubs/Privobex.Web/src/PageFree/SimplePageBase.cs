@@ -145,6 +145,49 @@ namespace Privobex.Web.PageFree
                 base.OnInit(e);
             }
 
+            /// <summary>Simple controls (not System.Web's post handlers) take their posted values, then listeners hear of the post.</summary>
+            protected override void OnLoad(EventArgs e)
+            {
+                base.OnLoad(e);
+                if (!this.IsPostBack)
+                    return;
+                var simple = new List<ISimpleControl>();
+                Collect(this, simple);
+                var posted = simple.OfType<ISimplePostControl>().Where(c => !(c is IPostBackDataHandler) && c.IsParticipatingInPost).ToList();
+                foreach (var control in posted)
+                    control.SetValue(this.Request.Form[control.Key]);
+                var results = new List<ValidationResults>();
+                foreach (var listener in simple.OfType<ISimplePostListener>())
+                    listener.ProcessPost(results, null);
+                if (results.All(r => r.IsValid))
+                {
+                    foreach (var control in posted)
+                        control.ProcessValidPost();
+                }
+            }
+
+            private static void Collect(Control root, List<ISimpleControl> found)
+            {
+                foreach (Control child in root.Controls)
+                {
+                    if (child is SimpleControlHost host)
+                        CollectSimple(host.HostedControl, found);
+                    else if (child is ISimpleControl simple)
+                        found.Add(simple);
+                    Collect(child, found);
+                }
+            }
+
+            private static void CollectSimple(ISimpleControl control, List<ISimpleControl> found)
+            {
+                found.Add(control);
+                if (control is ISimpleControlContainer container && !(control is Control))
+                {
+                    foreach (var child in container.GetChildControls() ?? Enumerable.Empty<ISimpleControl>())
+                        CollectSimple(child, found);
+                }
+            }
+
             protected override void Render(HtmlTextWriter writer)
             {
                 var owner = this.owner;
