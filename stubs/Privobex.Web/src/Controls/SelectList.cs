@@ -28,7 +28,7 @@ namespace Privobex.Web.Controls
         }
 
         public List<SelectListItem> Items { get; }
-        public bool AutoPostBack { get; set; }
+        public virtual bool AutoPostBack { get; set; }
         public event EventHandler SelectedValueChanged;
         public Func<Task> SelectedValueChangedAsync { get; set; }
 

@@ -97,6 +97,16 @@ namespace Privobex.Web.Controls
             this.Page?.Validators.Add(this);
         }
 
+        /// <summary>The scripts and styles the text box needs in its page.</summary>
+        public virtual IEnumerable<ClientResources.ClientResource> GetClientResources() => Enumerable.Empty<ClientResources.ClientResource>();
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            foreach (var resource in this.GetClientResources() ?? Enumerable.Empty<ClientResources.ClientResource>())
+                this.IncludeClientResourceInPage(resource);
+        }
+
         protected override void OnUnload(EventArgs e)
         {
             this.Page?.Validators.Remove(this);
@@ -166,7 +176,9 @@ namespace Privobex.Web.Controls
             this.RenderValidatorText(writer);
         }
 
-        public void WriteHtml(SlimHtmlTextWriter writer)
+        void ISimpleControl.WriteHtml(SlimHtmlTextWriter writer) => this.WriteHtml(writer);
+
+        protected virtual void WriteHtml(SlimHtmlTextWriter writer)
         {
             if (!this.Visible)
                 return;

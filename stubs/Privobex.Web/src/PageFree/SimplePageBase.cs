@@ -28,8 +28,8 @@ namespace Privobex.Web.PageFree
 
         public HttpContext Context { get; private set; }
         public string Title { get; set; }
-        public Element HeadContent { get; } = new SimpleVirtualCompositeControl();
-        public Element MainContent { get; } = new SimpleVirtualCompositeControl();
+        public SimpleVirtualCompositeControl HeadContent { get; } = new SimpleVirtualCompositeControl();
+        public SimpleVirtualCompositeControl MainContent { get; } = new SimpleVirtualCompositeControl();
         public CloseModalOptions CloseModalOptions { get; set; }
         public bool IsModal => this.GetType().GetCustomAttribute<ModalPageAttribute>(true) != null;
         public bool IsPartialRender => !string.IsNullOrEmpty(this.Context?.Request.Headers["inedojq-partialrender"]);

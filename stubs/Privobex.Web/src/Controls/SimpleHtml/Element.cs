@@ -96,33 +96,7 @@ namespace Privobex.Web.Controls.SimpleHtml
         /// <summary>Adds content (see the class summary).</summary>
         public void Add(params object[] content) => this.AddContent(content);
 
-        internal void AddContent(object item)
-        {
-            switch (item)
-            {
-                case null:
-                    return;
-                case string s:
-                    this.Controls.Add(new EncodedText(s));
-                    return;
-                case ElementAttribute a:
-                    a.SetOnAccessor(this);
-                    return;
-                case Control c:
-                    this.Controls.Add(c);
-                    return;
-                case ISimpleControl sc:
-                    this.Controls.Add(new SimpleControlHost(sc));
-                    return;
-                case IEnumerable e:
-                    foreach (var i in e)
-                        this.AddContent(i);
-                    return;
-                default:
-                    this.Controls.Add(new EncodedText(Convert.ToString(item, System.Globalization.CultureInfo.CurrentCulture)));
-                    return;
-            }
-        }
+        internal void AddContent(object item) => ElementContent.Add(this, this, item);
 
         /// <summary>Builds the element's content; called once, before the element is first rendered or joins a page.</summary>
         protected virtual void Initialize()
@@ -165,8 +139,20 @@ namespace Privobex.Web.Controls.SimpleHtml
         {
             this.EnsureChildControls();
             base.OnPreRender(e);
+            if (this.Page is IClientResourceHost host)
+                this.AddRequiredClientResources(host);
+            else
+            {
+                foreach (var resource in this.GetClientResources() ?? Enumerable.Empty<ClientResource>())
+                    this.IncludeClientResourceInPage(resource);
+            }
+        }
+
+        /// <summary>Adds the element's scripts and styles (by default <see cref="GetClientResources"/>) to the page's host.</summary>
+        protected virtual void AddRequiredClientResources(IClientResourceHost host)
+        {
             foreach (var resource in this.GetClientResources() ?? Enumerable.Empty<ClientResource>())
-                this.IncludeClientResourceInPage(resource);
+                host.IncludeClientResource(resource);
         }
 
         /// <summary>Adds a script or style to the page this element is rendered in.</summary>
