@@ -131,7 +131,6 @@ namespace Privobex.Web.PageFree
             public HostPage(SimplePageBase owner)
             {
                 this.owner = owner;
-                this.EnableViewStateMac = false;
             }
 
             public void IncludeClientResource(IClientResource resource) => this.owner.IncludeClientResource(resource);
