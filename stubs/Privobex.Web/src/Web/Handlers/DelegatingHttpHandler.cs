@@ -4,8 +4,8 @@ using System.Web;
 
 namespace Privobex.Web.Handlers
 {
-    /// <summary>A handler that runs a delegate for the request.</summary>
-    public sealed class DelegatingHttpHandler : HttpTaskAsyncHandler, IDelegatingHttpHandler
+    /// <summary>A handler that runs a delegate for the request (an asynchronous one is waited for).</summary>
+    public sealed class DelegatingHttpHandler : IDelegatingHttpHandler
     {
         private readonly Func<HttpContext, Task> process;
         private readonly bool reusable;
@@ -30,10 +30,8 @@ namespace Privobex.Web.Handlers
         }
 
         public MethodInfo Method { get; }
-        public override bool IsReusable => this.reusable;
+        public bool IsReusable => this.reusable;
 
-        public override Task ProcessRequestAsync(HttpContext context) => this.process(context);
-
-        public override void ProcessRequest(HttpContext context) => this.process(context).GetAwaiter().GetResult();
+        public void ProcessRequest(HttpContext context) => this.process(context).GetAwaiter().GetResult();
     }
 }
