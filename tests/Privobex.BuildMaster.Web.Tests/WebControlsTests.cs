@@ -73,6 +73,25 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal("2", page.Combo.SelectedValue);
         }
 
+        [Fact]
+        public void ItemPickList_WritesOneEncodedLinkPerItem()
+        {
+            var list = new Privobex.BuildMaster.Web.Controls.ItemPickList<string>
+            {
+                ItemCollectionSource = new[] { "a<b", "c" },
+                GetItemTitle = s => s,
+                GetItemDescription = s => "about " + s,
+                GetItemNavigateUrl = s => "/pick?item=" + s
+            };
+
+            var html = list.ToString();
+
+            Assert.Equal("<div><div class=\"pick-list\">"
+                + "<a class=\"pick-list-item\" href=\"/pick?item=a&lt;b\"><div class=\"title\">a&lt;b</div><div class=\"description\">about a&lt;b</div></a>"
+                + "<a class=\"pick-list-item\" href=\"/pick?item=c\"><div class=\"title\">c</div><div class=\"description\">about c</div></a>"
+                + "</div></div>", html);
+        }
+
         private static void Greet(HttpContext context) => context.Response.Write("hello " + context.Request.QueryString["name"]);
 
         [Fact]

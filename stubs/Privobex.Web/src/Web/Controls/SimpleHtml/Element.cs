@@ -173,7 +173,7 @@ namespace Privobex.Web.Controls.SimpleHtml
             var id = this.GetRenderedId();
             if (id != null)
                 yield return new KeyValuePair<string, string>("id", id);
-            var classes = this.Classes.ToList();
+            var classes = this.Classes.Where(c => !string.IsNullOrWhiteSpace(c)).ToList();
             var extraClass = this.Attributes["class"];
             if (!string.IsNullOrEmpty(extraClass))
                 classes.Insert(0, extraClass);
