@@ -51,13 +51,6 @@ public class PersistenceTests
     }
 
     [Fact]
-    public void StringArrayReadsBackWithSeparatorsInside()
-    {
-        string[] prefixes = ["http://*:8622/", "a,b;c:d", ""];
-        Assert.Equal(prefixes, Privobex.Serialization.Persistence.DeserializeToStringArray(Privobex.Serialization.Persistence.SerializeStringArray(prefixes)));
-    }
-
-    [Fact]
     public void ServiceMessageCrossesTheQueueAsBytes()
     {
         var sent = new GetServerFileSystemInfosMessage(7, true, "/var/lib/app");

@@ -413,39 +413,13 @@ public static class Persistence
     #region String arrays
 
     /// <summary>
-    /// Joins strings into one: each item is written as its length, ':' and the text, so any text
-    /// (commas and colons included) reads back unchanged with <see cref="DeserializeToStringArray"/>.
+    /// The items joined by ';' (the form in which the shared configuration reads the stored
+    /// IntegratedWebServer.Prefixes back); null stays null.
     /// </summary>
-    public static string SerializeStringArray(IEnumerable<string> values)
-    {
-        if (values == null)
-            return null;
-        var sb = new System.Text.StringBuilder();
-        foreach (var v in values)
-        {
-            var s = v ?? string.Empty;
-            sb.Append(s.Length.ToString(CultureInfo.InvariantCulture)).Append(':').Append(s);
-        }
-        return sb.ToString();
-    }
+    public static string SerializeStringArray(IEnumerable<string> values) => values == null ? null : string.Join(";", values);
 
-    /// <summary>Reads what <see cref="SerializeStringArray"/> wrote; null or empty gives an empty array.</summary>
-    public static string[] DeserializeToStringArray(string value)
-    {
-        if (string.IsNullOrEmpty(value))
-            return [];
-        var result = new List<string>();
-        int pos = 0;
-        while (pos < value.Length)
-        {
-            int colon = value.IndexOf(':', pos);
-            if (colon < 0 || !int.TryParse(value.Substring(pos, colon - pos), NumberStyles.None, CultureInfo.InvariantCulture, out int length) || colon + 1 + length > value.Length)
-                throw new FormatException("The value is not a serialized string array.");
-            result.Add(value.Substring(colon + 1, length));
-            pos = colon + 1 + length;
-        }
-        return result.ToArray();
-    }
+    /// <summary>The items of <see cref="SerializeStringArray"/>: empty text gives no items, null gives null.</summary>
+    public static string[] DeserializeToStringArray(string value) => value == null ? null : value.Length == 0 ? [] : value.Split(';');
 
     #endregion
 
