@@ -1,0 +1,16 @@
+// Replacement for the maker's SDK library: only the members this product calls.
+namespace Privobex.Extensibility.Operations;
+
+/// <summary>How the plan editor presents a property.</summary>
+public enum FieldEditMode
+{
+    Normal,
+    Multiline,
+    Password,
+    ServerFilePath,
+    ServerDirectoryPath,
+    FilePath,
+    FilePathBrowser,
+    FileFromDirectory,
+    Persistent
+}

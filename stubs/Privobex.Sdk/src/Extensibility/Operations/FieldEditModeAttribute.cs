@@ -1,0 +1,9 @@
+// Replacement for the maker's SDK library: only the members this product calls.
+namespace Privobex.Extensibility.Operations;
+
+[AttributeUsage(AttributeTargets.Property)]
+public sealed class FieldEditModeAttribute : Attribute
+{
+    public FieldEditModeAttribute(FieldEditMode editMode) => this.EditMode = editMode;
+    public FieldEditMode EditMode { get; }
+}

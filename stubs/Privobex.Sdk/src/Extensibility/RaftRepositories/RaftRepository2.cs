@@ -1,0 +1,116 @@
+// Replacement for the maker's SDK library: only the members this product calls.
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Privobex.Documentation;
+using Privobex.ExecutionEngine;
+using Privobex.Extensibility.UserDirectories;
+using Privobex.Serialization;
+
+namespace Privobex.Extensibility.RaftRepositories;
+
+/// <summary>
+/// A store of plans, scripts, pipelines and other items ("raft"). Synchronous members default to the
+/// asynchronous ones and the other way round, so an implementation overrides whichever it can do best.
+/// </summary>
+public abstract class RaftRepository2 : IDisposable
+{
+    protected RaftRepository2()
+    {
+    }
+
+    public const string DefaultName = "Default";
+
+    public int? RaftId { get; set; }
+    [Persistent]
+    public string RaftName { get; set; }
+    public virtual bool IsReadOnly => false;
+    public virtual bool SupportsVersioning => false;
+
+    public virtual RichDescription GetDescription() => new RichDescription(this.GetType().Name);
+    public virtual Task<ConfigurationTestResult> TestConfigurationAsync() => Task.FromResult(ConfigurationTestResult.Success);
+
+    public virtual IEnumerable<RaftItem2> GetRaftItems() => Enum.GetValues(typeof(RaftItemType)).Cast<RaftItemType>().Distinct().SelectMany(this.GetRaftItems);
+    public virtual async IAsyncEnumerable<RaftItem2> GetRaftItemsAsync([EnumeratorCancellation] CancellationToken cancellationToken = default)
+    {
+        foreach (var item in this.GetRaftItems())
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            yield return item;
+        }
+        await Task.CompletedTask.ConfigureAwait(false);
+    }
+    public abstract IEnumerable<RaftItem2> GetRaftItems(RaftItemType type);
+    public virtual async IAsyncEnumerable<RaftItem2> GetRaftItemsAsync(RaftItemType type, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+    {
+        foreach (var item in this.GetRaftItems(type))
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            yield return item;
+        }
+        await Task.CompletedTask.ConfigureAwait(false);
+    }
+
+    public abstract RaftItem2 GetRaftItem(RaftItemType type, string name, string version);
+    public RaftItem2 GetRaftItem(RaftItemType type, string name) => this.GetRaftItem(type, name, null);
+    public virtual Task<RaftItem2> GetRaftItemAsync(RaftItemType type, string name, string version, CancellationToken cancellationToken = default) => Task.FromResult(this.GetRaftItem(type, name, version));
+    public Task<RaftItem2> GetRaftItemAsync(RaftItemType type, string name) => this.GetRaftItemAsync(type, name, null);
+
+    public virtual IEnumerable<RaftItem2> GetRaftItemVersions(RaftItemType type, string name)
+    {
+        var item = this.GetRaftItem(type, name, null);
+        return item == null ? [] : [item];
+    }
+    public virtual async IAsyncEnumerable<RaftItem2> GetRaftItemVersionsAsync(RaftItemType type, string name, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+    {
+        foreach (var item in this.GetRaftItemVersions(type, name))
+            yield return item;
+        await Task.CompletedTask.ConfigureAwait(false);
+    }
+
+    public abstract void WriteRaftItem(RaftItemType type, string name, byte[] content, DateTimeOffset? timestamp = null, string userName = null);
+    public virtual Task WriteRaftItemAsync(RaftItemType type, string name, byte[] content, DateTimeOffset? timestamp = null, string userName = null, CancellationToken cancellationToken = default)
+    {
+        this.WriteRaftItem(type, name, content, timestamp, userName);
+        return Task.CompletedTask;
+    }
+    public abstract void DeleteRaftItem(RaftItemType type, string name);
+    public virtual Task DeleteRaftItemAsync(RaftItemType type, string name, CancellationToken cancellationToken = default)
+    {
+        this.DeleteRaftItem(type, name);
+        return Task.CompletedTask;
+    }
+
+    public virtual IReadOnlyDictionary<RuntimeVariableName, string> GetVariables() => new Dictionary<RuntimeVariableName, string>();
+    public virtual void SetVariable(RuntimeVariableName name, string value) => throw new NotSupportedException("This raft does not store variables.");
+    public virtual bool DeleteVariable(RuntimeVariableName name) => false;
+
+    public virtual IEnumerable<string> GetProjects(bool recursive) => [];
+    public virtual IAsyncEnumerable<string> GetProjectsAsync(bool recursive, CancellationToken cancellationToken = default) => ToAsync(this.GetProjects(recursive));
+    public virtual RaftRepository2 GetProjectScopedRaftRepository(string project) => throw new NotSupportedException("This raft has no projects.");
+
+    /// <summary>Saves what was written (for rafts that stage writes, such as a git working copy).</summary>
+    public virtual void Commit(IUserDirectoryUser user)
+    {
+    }
+    public virtual Task CommitAsync(IUserDirectoryUser user)
+    {
+        this.Commit(user);
+        return Task.CompletedTask;
+    }
+
+    public void Dispose()
+    {
+        this.Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+    protected virtual void Dispose(bool disposing)
+    {
+    }
+
+    private static async IAsyncEnumerable<T> ToAsync<T>(IEnumerable<T> items)
+    {
+        foreach (var item in items)
+            yield return item;
+        await Task.CompletedTask.ConfigureAwait(false);
+    }
+}

@@ -1,0 +1,20 @@
+// Replacement for the maker's SDK library: only the members this product calls.
+using System.ComponentModel;
+using Privobex.Documentation;
+using Privobex.Extensibility;
+using Privobex.Extensibility.SecureResources;
+using Privobex.Serialization;
+
+namespace Privobex.Extensions.SecureResources;
+
+/// <summary>A universal package feed (its API endpoint URL and the credentials it uses).</summary>
+[DisplayName("Universal Package Source")]
+[ScriptAlias("UniversalPackageSource")]
+public sealed class UniversalPackageSource : SecureResource
+{
+    [Persistent]
+    [DisplayName("API endpoint URL")]
+    public string ApiEndpointUrl { get; set; }
+
+    public override RichDescription GetDescription() => new RichDescription(this.ApiEndpointUrl ?? "(no URL)");
+}

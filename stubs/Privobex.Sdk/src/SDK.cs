@@ -1,0 +1,127 @@
+// Replacement for the maker's SDK library: only the members this product calls.
+using Privobex.Extensibility.Credentials;
+using Privobex.Extensibility.Operations;
+using Privobex.Extensibility.RaftRepositories;
+using Privobex.Extensibility.SecureResources;
+using Privobex.Extensions.SecureResources;
+using Privobex.Serialization;
+using Cfg = Privobex.BuildMaster.Extensibility.Configurations.BuildMaster.IBuildMasterSdkConfig;
+
+namespace Privobex;
+
+/// <summary>What extensions read of the product, through the configuration the product gave <see cref="PrivobexSdkConfig"/>.</summary>
+public static class SDK
+{
+    public static string ProductName => PrivobexSdkConfig.Current.ProductName;
+    public static Version ProductVersion => PrivobexSdkConfig.Current.ProductVersion;
+    public static string BaseUrl => PrivobexSdkConfig.Current.BaseUrl;
+
+    public static HttpClient CreateHttpClient() => PrivobexSdkConfig.Current.CreateHttpClient();
+    public static HttpClient CreateHttpClient(HttpClientCreationOptions options) => PrivobexSdkConfig.Current.CreateHttpClient(options);
+    public static string GetConfigValue(string configKey) => PrivobexSdkConfig.Current.GetConfigValue(configKey);
+
+    public static Cfg.CredentialsInfo GetCredentialById(int id) => PrivobexSdkConfig.Current.GetCredentialById(id);
+    public static IEnumerable<Cfg.CredentialsInfo> GetCredentials() => PrivobexSdkConfig.Current.GetCredentials();
+    /// <summary>The credentials visible in the scope: global ones and those of its application and environment.</summary>
+    public static IEnumerable<Cfg.CredentialsInfo> GetCredentials(ICredentialResolutionContext context)
+    {
+        if (context == null)
+            throw new ArgumentNullException(nameof(context));
+        return GetCredentials().Where(c => (c.ApplicationId == null || c.ApplicationId == context.ApplicationId) && (c.EnvironmentId == null || c.EnvironmentId == context.EnvironmentId));
+    }
+
+    public static IEnumerable<Cfg.SecureResourceInfo> GetSecureResources() => PrivobexSdkConfig.Current.GetSecureResources();
+    /// <summary>The resources visible in the scope: global ones and those of its application.</summary>
+    public static IEnumerable<Cfg.SecureResourceInfo> GetSecureResources(IResourceResolutionContext context)
+    {
+        if (context == null)
+            throw new ArgumentNullException(nameof(context));
+        return GetSecureResources().Where(r => r.ApplicationId == null || r.ApplicationId == context.ApplicationId);
+    }
+
+    public static IEnumerable<Cfg.ServerInfo> GetServers(bool includeInactive) => PrivobexSdkConfig.Current.GetServers(includeInactive);
+    public static IEnumerable<Cfg.ServerInfo> GetServersInEnvironment(int environmentId) => PrivobexSdkConfig.Current.GetServersInEnvironment(environmentId);
+    public static IEnumerable<Cfg.ServerInfo> GetServersInRole(int roleId) => PrivobexSdkConfig.Current.GetServersInRole(roleId);
+    public static IEnumerable<Cfg.EnvironmentInfo> GetEnvironments() => PrivobexSdkConfig.Current.GetEnvironments();
+    public static IEnumerable<Cfg.ServerRoleInfo> GetServerRoles() => PrivobexSdkConfig.Current.GetServerRoles();
+    public static IEnumerable<Cfg.ApplicationInfo> GetApplications() => PrivobexSdkConfig.Current.GetApplications();
+
+    public static IEnumerable<Cfg.RaftItemInfo> GetRaftItems(RaftItemType type, object context) => PrivobexSdkConfig.Current.GetRaftItems(type, context);
+    public static Cfg.RaftItemInfo GetRaftItem(RaftItemType type, string itemId, object context) => PrivobexSdkConfig.Current.GetRaftItem(type, itemId, context);
+
+    /// <summary>The resources that are package sources (feeds), with their feed URL and package type.</summary>
+    public static IEnumerable<PackageSourceInfo> GetPackageSources()
+    {
+        foreach (var info in GetSecureResources())
+        {
+            var source = PackageSourceInfo.TryCreate(info);
+            if (source != null)
+                yield return source;
+        }
+    }
+    /// <summary>The resources that are container (Docker) repositories.</summary>
+    public static IEnumerable<ContainerSourceInfo> GetContainerSources()
+    {
+        foreach (var info in GetSecureResources())
+        {
+            if (Deserialize(info) is DockerRepository repository)
+                yield return new ContainerSourceInfo(info, repository);
+        }
+    }
+
+    internal static SecureResource Deserialize(Cfg.SecureResourceInfo info)
+    {
+        if (info == null || string.IsNullOrEmpty(info.ConfigurationXml))
+            return null;
+        try
+        {
+            return Persistence.DeserializeFromPersistedObjectXml(info.ConfigurationXml, true) as SecureResource;
+        }
+        catch (Exception ex) when (ex is PersistenceException or System.Xml.XmlException)
+        {
+            return null;
+        }
+    }
+
+    public sealed class PackageSourceInfo
+    {
+        public PackageSourceInfo(Cfg.SecureResourceInfo resourceInfo)
+        {
+            this.ResourceInfo = resourceInfo ?? throw new ArgumentNullException(nameof(resourceInfo));
+            this.Resource = Deserialize(resourceInfo);
+            if (this.Resource is UniversalPackageSource upack)
+            {
+                this.FeedUrl = upack.ApiEndpointUrl;
+                this.PackageType = AttachedPackageType.Universal;
+            }
+            else if (this.Resource is IPackageFeedSource feed)
+            {
+                this.FeedUrl = feed.FeedUrl;
+                this.PackageType = feed.PackageType;
+            }
+        }
+
+        public Cfg.SecureResourceInfo ResourceInfo { get; }
+        public SecureResource Resource { get; }
+        public string FeedUrl { get; }
+        public AttachedPackageType PackageType { get; }
+
+        internal static PackageSourceInfo TryCreate(Cfg.SecureResourceInfo info)
+        {
+            var source = new PackageSourceInfo(info);
+            return source.FeedUrl != null ? source : null;
+        }
+    }
+
+    public sealed class ContainerSourceInfo
+    {
+        internal ContainerSourceInfo(Cfg.SecureResourceInfo resourceInfo, DockerRepository repository)
+        {
+            this.ResourceInfo = resourceInfo;
+            this.Repository = repository;
+        }
+
+        public Cfg.SecureResourceInfo ResourceInfo { get; }
+        public DockerRepository Repository { get; }
+    }
+}
