@@ -115,7 +115,7 @@ public partial class PostgresDatabaseContext : DatabaseContext
             };
 
             var hasOutParams = AddParameters(parameters, command.Parameters);
-            var paramList = string.Join(',', Enumerable.Range(1, command.Parameters.Count).Select(i => $"${i}"));
+            var paramList = string.Join(",", Enumerable.Range(1, command.Parameters.Count).Select(i => $"${i}")); // net48: no Join(char, ...)
 
             if (returnType == DatabaseCommandReturnType.NonQuery && !hasOutParams)
             {
@@ -156,7 +156,7 @@ public partial class PostgresDatabaseContext : DatabaseContext
             batch.Prepare();
 
             foreach (var cmd in batch.BatchCommands)
-                CopyValues(parameters, cmd.Parameters);
+                CopyValues(parameters, (NpgsqlParameterCollection)cmd.Parameters); // net48: Npgsql types it as DbParameterCollection
 
             return new PostgresBatchCommand(batch, storedProcName);
         }
@@ -180,8 +180,8 @@ public partial class PostgresDatabaseContext : DatabaseContext
         });
     }
 
-    [GeneratedRegex(@"""(?<1>@[A-Za-z0-9_]+)""")]
-    private static partial Regex ScriptParameterRegex();
+    private static readonly Regex scriptParameterRegex = new(@"""(?<1>@[A-Za-z0-9_]+)""", RegexOptions.Compiled); // net48: no GeneratedRegex
+    private static Regex ScriptParameterRegex() => scriptParameterRegex;
 
     private sealed class PostgresBatchCommand(NpgsqlBatch batch, string sprocName) : IGenericDbCommand
     {
@@ -243,7 +243,7 @@ public partial class PostgresDatabaseContext : DatabaseContext
             }
         }
         public void Dispose() => command.Dispose();
-        public ValueTask DisposeAsync() => command.DisposeAsync();
+        public ValueTask DisposeAsync() { command.Dispose(); return default; } // net48: DbCommand has no DisposeAsync
         public IGenericDbReader ExecuteReader()
         {
             var reader = command.ExecuteReader(CommandBehavior.Default);
