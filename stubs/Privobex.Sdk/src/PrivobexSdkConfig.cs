@@ -4,7 +4,6 @@ using Privobex.Extensibility.Credentials;
 using Privobex.Extensibility.RaftRepositories;
 using Privobex.Extensibility.SecureResources;
 using Privobex.Extensibility.UserDirectories;
-using SDK = Privobex.BuildMaster.Extensibility.Configurations.BuildMaster.IBuildMasterSdkConfig;
 
 namespace Privobex;
 

@@ -5,7 +5,6 @@ using Privobex.Extensibility.RaftRepositories;
 using Privobex.Extensibility.SecureResources;
 using Privobex.Extensions.SecureResources;
 using Privobex.Serialization;
-using Cfg = Privobex.BuildMaster.Extensibility.Configurations.BuildMaster.IBuildMasterSdkConfig;
 
 namespace Privobex;
 
@@ -20,34 +19,34 @@ public static class SDK
     public static HttpClient CreateHttpClient(HttpClientCreationOptions options) => PrivobexSdkConfig.Current.CreateHttpClient(options);
     public static string GetConfigValue(string configKey) => PrivobexSdkConfig.Current.GetConfigValue(configKey);
 
-    public static Cfg.CredentialsInfo GetCredentialById(int id) => PrivobexSdkConfig.Current.GetCredentialById(id);
-    public static IEnumerable<Cfg.CredentialsInfo> GetCredentials() => PrivobexSdkConfig.Current.GetCredentials();
+    public static CredentialsInfo GetCredentialById(int id) => PrivobexSdkConfig.Current.GetCredentialById(id);
+    public static IEnumerable<CredentialsInfo> GetCredentials() => PrivobexSdkConfig.Current.GetCredentials();
     /// <summary>The credentials visible in the scope: global ones and those of its application and environment.</summary>
-    public static IEnumerable<Cfg.CredentialsInfo> GetCredentials(ICredentialResolutionContext context)
+    public static IEnumerable<CredentialsInfo> GetCredentials(ICredentialResolutionContext context)
     {
         if (context == null)
             throw new ArgumentNullException(nameof(context));
         return GetCredentials().Where(c => (c.ApplicationId == null || c.ApplicationId == context.ApplicationId) && (c.EnvironmentId == null || c.EnvironmentId == context.EnvironmentId));
     }
 
-    public static IEnumerable<Cfg.SecureResourceInfo> GetSecureResources() => PrivobexSdkConfig.Current.GetSecureResources();
+    public static IEnumerable<SecureResourceInfo> GetSecureResources() => PrivobexSdkConfig.Current.GetSecureResources();
     /// <summary>The resources visible in the scope: global ones and those of its application.</summary>
-    public static IEnumerable<Cfg.SecureResourceInfo> GetSecureResources(IResourceResolutionContext context)
+    public static IEnumerable<SecureResourceInfo> GetSecureResources(IResourceResolutionContext context)
     {
         if (context == null)
             throw new ArgumentNullException(nameof(context));
         return GetSecureResources().Where(r => r.ApplicationId == null || r.ApplicationId == context.ApplicationId);
     }
 
-    public static IEnumerable<Cfg.ServerInfo> GetServers(bool includeInactive) => PrivobexSdkConfig.Current.GetServers(includeInactive);
-    public static IEnumerable<Cfg.ServerInfo> GetServersInEnvironment(int environmentId) => PrivobexSdkConfig.Current.GetServersInEnvironment(environmentId);
-    public static IEnumerable<Cfg.ServerInfo> GetServersInRole(int roleId) => PrivobexSdkConfig.Current.GetServersInRole(roleId);
-    public static IEnumerable<Cfg.EnvironmentInfo> GetEnvironments() => PrivobexSdkConfig.Current.GetEnvironments();
-    public static IEnumerable<Cfg.ServerRoleInfo> GetServerRoles() => PrivobexSdkConfig.Current.GetServerRoles();
-    public static IEnumerable<Cfg.ApplicationInfo> GetApplications() => PrivobexSdkConfig.Current.GetApplications();
+    public static IEnumerable<ServerInfo> GetServers(bool includeInactive) => PrivobexSdkConfig.Current.GetServers(includeInactive);
+    public static IEnumerable<ServerInfo> GetServersInEnvironment(int environmentId) => PrivobexSdkConfig.Current.GetServersInEnvironment(environmentId);
+    public static IEnumerable<ServerInfo> GetServersInRole(int roleId) => PrivobexSdkConfig.Current.GetServersInRole(roleId);
+    public static IEnumerable<EnvironmentInfo> GetEnvironments() => PrivobexSdkConfig.Current.GetEnvironments();
+    public static IEnumerable<ServerRoleInfo> GetServerRoles() => PrivobexSdkConfig.Current.GetServerRoles();
+    public static IEnumerable<ApplicationInfo> GetApplications() => PrivobexSdkConfig.Current.GetApplications();
 
-    public static IEnumerable<Cfg.RaftItemInfo> GetRaftItems(RaftItemType type, object context) => PrivobexSdkConfig.Current.GetRaftItems(type, context);
-    public static Cfg.RaftItemInfo GetRaftItem(RaftItemType type, string itemId, object context) => PrivobexSdkConfig.Current.GetRaftItem(type, itemId, context);
+    public static IEnumerable<RaftItemInfo> GetRaftItems(RaftItemType type, object context) => PrivobexSdkConfig.Current.GetRaftItems(type, context);
+    public static RaftItemInfo GetRaftItem(RaftItemType type, string itemId, object context) => PrivobexSdkConfig.Current.GetRaftItem(type, itemId, context);
 
     /// <summary>The resources that are package sources (feeds), with their feed URL and package type.</summary>
     public static IEnumerable<PackageSourceInfo> GetPackageSources()
@@ -69,7 +68,7 @@ public static class SDK
         }
     }
 
-    internal static SecureResource Deserialize(Cfg.SecureResourceInfo info)
+    internal static SecureResource Deserialize(SecureResourceInfo info)
     {
         if (info == null || string.IsNullOrEmpty(info.ConfigurationXml))
             return null;
@@ -85,7 +84,7 @@ public static class SDK
 
     public sealed class PackageSourceInfo
     {
-        public PackageSourceInfo(Cfg.SecureResourceInfo resourceInfo)
+        public PackageSourceInfo(SecureResourceInfo resourceInfo)
         {
             this.ResourceInfo = resourceInfo ?? throw new ArgumentNullException(nameof(resourceInfo));
             this.Resource = Deserialize(resourceInfo);
@@ -101,12 +100,12 @@ public static class SDK
             }
         }
 
-        public Cfg.SecureResourceInfo ResourceInfo { get; }
+        public SecureResourceInfo ResourceInfo { get; }
         public SecureResource Resource { get; }
         public string FeedUrl { get; }
         public AttachedPackageType PackageType { get; }
 
-        internal static PackageSourceInfo TryCreate(Cfg.SecureResourceInfo info)
+        internal static PackageSourceInfo TryCreate(SecureResourceInfo info)
         {
             var source = new PackageSourceInfo(info);
             return source.FeedUrl != null ? source : null;
@@ -115,13 +114,81 @@ public static class SDK
 
     public sealed class ContainerSourceInfo
     {
-        internal ContainerSourceInfo(Cfg.SecureResourceInfo resourceInfo, DockerRepository repository)
+        internal ContainerSourceInfo(SecureResourceInfo resourceInfo, DockerRepository repository)
         {
             this.ResourceInfo = resourceInfo;
             this.Repository = repository;
         }
 
-        public Cfg.SecureResourceInfo ResourceInfo { get; }
+        public SecureResourceInfo ResourceInfo { get; }
         public DockerRepository Repository { get; }
+    }
+
+    public sealed class RaftItemInfo(string id, string name, RaftItemType type, string content)
+    {
+        public string Id { get; } = id;
+        public string Name { get; } = name;
+        public RaftItemType ItemType { get; } = type;
+        public string Content { get; } = content;
+    }
+
+    public sealed class CredentialsInfo(int id, string legacyTypeName, string name, string configurationXml, int? environmentId, int? applicationId)
+    {
+        public int Id { get; } = id;
+        public string LegacyTypeName { get; } = legacyTypeName;
+        public string Name { get; } = name;
+        public string ConfigurationXml { get; } = configurationXml;
+        public int? EnvironmentId { get; } = environmentId;
+        public int? ApplicationId { get; } = applicationId;
+        /// <summary>The name as plans write it: "AppName::Name" for an application's credentials.</summary>
+        public string QualifiedName => QualifiedNames.Get(this.ApplicationId, this.Name);
+    }
+
+    public sealed class SecureResourceInfo(int id, string name, int? applicationId, string credentialName, string configurationXml, SecureResourceType resourceType)
+    {
+        public int Id { get; } = id;
+        public string Name { get; } = name;
+        public int? ApplicationId { get; } = applicationId;
+        public string CredentialName { get; } = credentialName;
+        public string ConfigurationXml { get; } = configurationXml;
+        public SecureResourceType ResourceType { get; } = resourceType;
+        public string QualifiedName => QualifiedNames.Get(this.ApplicationId, this.Name);
+    }
+
+    public sealed class EnvironmentInfo(int id, string name, int parentId)
+    {
+        public int Id { get; } = id;
+        public string Name { get; } = name;
+        public int ParentId { get; } = parentId;
+    }
+
+    public sealed class ServerRoleInfo(int id, string name)
+    {
+        public int Id { get; } = id;
+        public string Name { get; } = name;
+    }
+
+    public sealed class ServerInfo(int id, string name, bool active)
+    {
+        public int Id { get; } = id;
+        public string Name { get; } = name;
+        public bool Active { get; } = active;
+    }
+
+    public sealed class ApplicationInfo(int id, string name)
+    {
+        public int Id { get; } = id;
+        public string Name { get; } = name;
+    }
+
+    private static class QualifiedNames
+    {
+        public static string Get(int? applicationId, string name)
+        {
+            if (applicationId == null)
+                return name;
+            var app = PrivobexSdkConfig.Current.GetApplications().FirstOrDefault(a => a.Id == applicationId);
+            return app == null ? name : app.Name + "::" + name;
+        }
     }
 }

@@ -30,7 +30,7 @@ public abstract class SecureCredentials
     public static SecureCredentials Create(string name, ICredentialResolutionContext context)
         => TryCreate(name, context) ?? throw new InvalidOperationException("Credentials \"" + name + "\" were not found.");
 
-    internal static SecureCredentials FromInfo(Privobex.BuildMaster.Extensibility.Configurations.BuildMaster.IBuildMasterSdkConfig.CredentialsInfo info)
+    internal static SecureCredentials FromInfo(SDK.CredentialsInfo info)
     {
         if (string.IsNullOrEmpty(info.ConfigurationXml))
             return null;
