@@ -2,8 +2,7 @@
 namespace Privobex.Extensibility.Credentials;
 
 /// <summary>The scope in which a credential name is looked up.</summary>
-public interface ICredentialResolutionContext
+public interface ICredentialResolutionContext : SecureResources.IResourceResolutionContext
 {
-    int? ApplicationId { get; }
     int? EnvironmentId { get; }
 }

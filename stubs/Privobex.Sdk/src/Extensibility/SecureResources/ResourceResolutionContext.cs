@@ -2,9 +2,8 @@
 namespace Privobex.Extensibility.SecureResources;
 
 /// <summary>A scope given by an application id.</summary>
-public sealed class ResourceResolutionContext : IResourceResolutionContext, Credentials.ICredentialResolutionContext
+public sealed class ResourceResolutionContext : IResourceResolutionContext
 {
     public ResourceResolutionContext(int? applicationId) => this.ApplicationId = applicationId;
     public int? ApplicationId { get; }
-    int? Credentials.ICredentialResolutionContext.EnvironmentId => null;
 }
