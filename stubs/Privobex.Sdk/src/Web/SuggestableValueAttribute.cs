@@ -17,11 +17,20 @@ public sealed class SuggestableValueAttribute : Attribute
         this.SuggestionProviderType = suggestionProviderType;
     }
 
+    /// <summary>The editor offers these fixed values.</summary>
+    public SuggestableValueAttribute(params string[] values)
+    {
+        this.Values = values ?? [];
+    }
+
     public Type SuggestionProviderType { get; }
+    public IReadOnlyList<string> Values { get; }
 
     /// <summary>The provider's suggestions for the given configuration.</summary>
     public IAsyncEnumerable<string> GetSuggestionsAsync(IComponentConfiguration config, CancellationToken cancellationToken = default)
     {
+        if (this.SuggestionProviderType == null)
+            return this.Values.ToAsyncEnumerable();
         var provider = (ISuggestionProvider)Activator.CreateInstance(this.SuggestionProviderType, true);
         return provider.GetSuggestionsAsync(config, cancellationToken);
     }

@@ -1,0 +1,26 @@
+// Replacement for the maker's Privobex.Core library: only the members this product calls.
+using System.ComponentModel;
+using System.Reflection;
+
+namespace Privobex.Extensibility;
+
+/// <summary>A component type found in an extension, with the extensible base type it derives from.</summary>
+public sealed class ExtensionComponent
+{
+    internal ExtensionComponent(PrivobexExtension extension, Type componentType, Type componentBaseType)
+    {
+        this.Extension = extension;
+        this.ComponentType = componentType;
+        this.ComponentBaseType = componentBaseType;
+    }
+
+    public PrivobexExtension Extension { get; }
+    public Type ComponentType { get; }
+    public Type ComponentBaseType { get; }
+    public string ExtensionAssemblyName => this.ComponentType.Assembly.GetName().Name;
+    /// <summary>The [DisplayName], else the type name.</summary>
+    public string Name => this.ComponentType.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName ?? this.ComponentType.Name;
+    public string Description => this.ComponentType.GetCustomAttribute<DescriptionAttribute>()?.Description;
+
+    public override string ToString() => this.Name;
+}

@@ -1,0 +1,26 @@
+// Replacement for the maker's SDK library: only the members this product calls.
+using System.Threading;
+using Privobex.Extensibility.Credentials;
+using Privobex.Extensibility.SecureResources;
+using Privobex.Serialization;
+
+namespace Privobex.Extensibility.CIServers;
+
+/// <summary>A project of a CI server, stored as a secure resource; the product imports its builds.</summary>
+public abstract class CIProject : SecureResource
+{
+    protected CIProject()
+    {
+    }
+
+    [Persistent]
+    public string ProjectId { get; set; }
+    [Persistent]
+    public DateTime? LastSync { get; set; }
+    [Persistent]
+    public string LastSyncError { get; set; }
+
+    public abstract IAsyncEnumerable<CIBuildInfo> GetBuildsAsync(ICredentialResolutionContext context, CancellationToken cancellationToken = default);
+    public virtual Task<IReadOnlyDictionary<string, string>> GetBuildVariablesAsync(CIBuildInfo build, ICredentialResolutionContext context, CancellationToken cancellationToken = default)
+        => Task.FromResult<IReadOnlyDictionary<string, string>>(new Dictionary<string, string>());
+}

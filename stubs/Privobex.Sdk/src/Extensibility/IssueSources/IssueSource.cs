@@ -1,0 +1,20 @@
+// Replacement for the maker's SDK library: only the members this product calls.
+using Privobex.Documentation;
+using Privobex.Extensibility.IssueTrackers;
+using Privobex.Serialization;
+
+namespace Privobex.Extensibility.IssueSources;
+
+/// <summary>An older kind of issue source bound to a release (persisted by the product).</summary>
+public abstract class IssueSource
+{
+    protected IssueSource()
+    {
+    }
+
+    [Persistent]
+    public string ResourceName { get; set; }
+
+    public abstract RichDescription GetDescription();
+    public abstract Task<IEnumerable<IssueTrackerIssue>> EnumerateIssuesAsync(IIssueSourceEnumerationContext context);
+}
