@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Privobex.Documentation;
 using Privobex.Extensibility;
 using Privobex.Extensibility.SecureResources;
+using Privobex.Extensions.PackageSources;
 using Privobex.Serialization;
 
 namespace Privobex.Extensions.SecureResources;
@@ -10,11 +11,14 @@ namespace Privobex.Extensions.SecureResources;
 /// <summary>A universal package feed (its API endpoint URL and the credentials it uses).</summary>
 [DisplayName("Universal Package Source")]
 [ScriptAlias("UniversalPackageSource")]
-public sealed class UniversalPackageSource : SecureResource
+public sealed class UniversalPackageSource : SecureResource, IUniversalPackageSource
 {
     [Persistent]
     [DisplayName("API endpoint URL")]
     public string ApiEndpointUrl { get; set; }
+
+    /// <summary>A stored source is reached through the product.</summary>
+    public PackageSourceId SourceId => new PackageSourceId(PackageSourceIdFormat.BuildMasterNativeApi, this.ApiEndpointUrl ?? string.Empty);
 
     public override RichDescription GetDescription() => new RichDescription(this.ApiEndpointUrl ?? "(no URL)");
 }

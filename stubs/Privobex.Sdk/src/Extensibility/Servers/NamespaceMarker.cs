@@ -1,0 +1,7 @@
+// Replacement for the maker's SDK library: only the members this product calls.
+namespace Privobex.Extensibility.Servers;
+
+/// <summary>Keeps this namespace of the maker's SDK present for the product's using directives.</summary>
+internal static class NamespaceMarker
+{
+}
