@@ -1,5 +1,5 @@
 // Replacement for the maker's SDK library: only the members this product calls.
-namespace Privobex.Extensibility.Operations;
+namespace Privobex.Web;
 
 /// <summary>How the plan editor presents a property.</summary>
 public enum FieldEditMode

@@ -1,5 +1,5 @@
 // Replacement for the maker's SDK library: only the members this product calls.
-namespace Privobex.Extensibility.Operations;
+namespace Privobex.Web;
 
 [AttributeUsage(AttributeTargets.Property)]
 public sealed class FieldEditModeAttribute : Attribute
