@@ -1,0 +1,6 @@
+// Replacement for the maker's user directory library: only the members this product calls.
+namespace Privobex.Extensibility.UserDirectories;
+
+public interface IUserDirectoryGroup : IUserDirectoryPrincipal, IEquatable<IUserDirectoryGroup>
+{
+}

@@ -1,0 +1,47 @@
+// Replacement for the maker's user directory library: only the members this product calls.
+namespace Privobex.Extensibility.UserDirectories;
+
+/// <summary>
+/// A source of users and groups that sign-in and privilege checks ask. Also names the built-in
+/// principals every directory shares: the anonymous user, the API key user, and the groups
+/// everyone and every signed-in user belong to.
+/// </summary>
+public abstract class UserDirectory
+{
+    public static readonly IUserDirectoryUser AnonymousUser = new SpecialUser("Anonymous", "Anonymous User", "Everyone");
+    public static readonly IUserDirectoryUser ApiKeyUser = new SpecialUser("ApiKey", "API Key", "Everyone", "Authenticated Users");
+    public static readonly IUserDirectoryGroup EveryoneGroup = new BasicGroupInfo("Everyone");
+    public static readonly IUserDirectoryGroup AuthenticatedGroup = new BasicGroupInfo("Authenticated Users");
+
+    public abstract Task<IUserDirectoryUser> TryGetUserAsync(string userName, CancellationToken cancellationToken = default);
+    public abstract Task<IUserDirectoryGroup> TryGetGroupAsync(string groupName, CancellationToken cancellationToken = default);
+    /// <summary>The user when the password is right; null for an unknown user or a wrong password.</summary>
+    public abstract Task<IUserDirectoryUser> TryGetAndValidateUserAsync(string userName, string password, CancellationToken cancellationToken = default);
+    public abstract IAsyncEnumerable<IUserDirectoryUser> FindUsersAsync(string searchTerm, CancellationToken cancellationToken = default);
+    public abstract IAsyncEnumerable<IUserDirectoryGroup> FindGroupsAsync(string searchTerm, CancellationToken cancellationToken = default);
+    public abstract IAsyncEnumerable<IUserDirectoryPrincipal> FindPrincipalsAsync(string searchTerm, CancellationToken cancellationToken = default);
+    public abstract IAsyncEnumerable<IUserDirectoryUser> GetGroupMembersAsync(string groupName, CancellationToken cancellationToken = default);
+    /// <summary>
+    /// The user named by a web server's logon name ("DOMAIN\user", "user@domain" or "user"); this
+    /// directory looks up the bare user name.
+    /// </summary>
+    public virtual async ValueTask<IUserDirectoryUser> TryParseLogonUserAsync(string logonUser, CancellationToken cancellationToken = default)
+    {
+        if (string.IsNullOrEmpty(logonUser))
+            return null;
+
+        var name = logonUser;
+        var slash = name.LastIndexOf('\\');
+        if (slash >= 0)
+            name = name.Substring(slash + 1);
+        var at = name.IndexOf('@');
+        if (at > 0)
+            name = name.Substring(0, at);
+
+        return await this.TryGetUserAsync(name, cancellationToken).ConfigureAwait(false);
+    }
+
+    private sealed class SpecialUser(string name, string displayName, params string[] groups) : BasicUserInfo(name, displayName, null, groups)
+    {
+    }
+}
