@@ -1,4 +1,5 @@
 using System.Data;
+using Microsoft.Data.SqlClient.Server;
 using Npgsql;
 using Privobex.BuildMaster.Data;
 using Privobex.Data;
@@ -31,6 +32,9 @@ public sealed class TestDatabase
                 RETURNS TABLE ("Item_Id" integer, "Item_Name" varchar, "Active_Indicator" boolean, "Created_Date" timestamptz) AS $$
                 SELECT * FROM "DataTest_Items" I WHERE $1 IS NULL OR I."Active_Indicator" = $1 ORDER BY I."Item_Id"
             $$ LANGUAGE sql;
+            CREATE FUNCTION "DataTest_SumEntries"("Entries_Table" jsonb, INOUT "Entry_Count" integer, INOUT "Value_Total" integer) AS $$
+                SELECT count(*)::integer, sum((e->>'Entry_Value')::integer)::integer FROM jsonb_array_elements($1) e
+            $$ LANGUAGE sql;
             CREATE PROCEDURE "DataTest_Fail"("Message_Text" varchar) AS $$
             BEGIN
                 RAISE EXCEPTION '%', $1;
@@ -61,6 +65,17 @@ public sealed class Item
     public string Item_Name { get; set; }
     public YNIndicator Active_Indicator { get; set; }
     public DateTime Created_Date { get; set; }
+}
+public sealed class Entry(string name, int value) : ITableValuedInput
+{
+    private static readonly SqlMetaData[] Columns = [new("Entry_Name", SqlDbType.VarChar, 50), new("Entry_Value", SqlDbType.Int)];
+    public SqlDataRecord ToSqlDataRecord()
+    {
+        var record = new SqlDataRecord(Columns);
+        record.SetString(0, name);
+        record.SetInt32(1, value);
+        return record;
+    }
 }
 public sealed class RemoteRepository
 {
@@ -110,6 +125,21 @@ public sealed class PostgresDatabaseContextTests(TestDatabase db) : IClassFixtur
         Assert.Equal(YNIndicator.Yes, row.Active_Indicator);
         Assert.True(DateTime.UtcNow - row.Created_Date.ToUniversalTime() < TimeSpan.FromMinutes(5));
         Assert.DoesNotContain(rows, r => r.Item_Id == no || r.Active_Indicator == YNIndicator.No);
+    }
+
+    [Fact]
+    public void TableValuedArgument()
+    {
+        using var ctx = new TestContext();
+        var args = new GenericDbParameter[]
+        {
+            new("@Entries_Table", new[] { new Entry("a", 2), new Entry("b\0", 5) }),
+            new("@Entry_Count", DbType.Int32, -1, ParameterDirection.InputOutput, null),
+            new("@Value_Total", DbType.Int32, -1, ParameterDirection.InputOutput, null)
+        };
+
+        Assert.Equal(2, ctx.Scalar<int?>("DataTest_SumEntries", 1, args));
+        Assert.Equal(7, args[2].Value);
     }
 
     [Fact]
