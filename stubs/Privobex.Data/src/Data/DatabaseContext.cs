@@ -98,15 +98,15 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
         return (T)RowMapper<T>.ConvertValue(parameters[outputIndex].Value, typeof(T));
     }
     /// <summary>The first row of the first result set, or null when there is none.</summary>
-    protected T ExecuteRow<T>(string procedureName, GenericDbParameter[] parameters) where T : class
+    protected T ExecuteRow<T>(string procedureName, GenericDbParameter[] parameters)
     {
         using var result = this.Execute(procedureName, parameters);
-        return result.Reader.Read() ? new RowMapper<T>(result.Reader).Read(result.Reader) : null;
+        return result.Reader.Read() ? new RowMapper<T>(result.Reader).Read(result.Reader) : default;
     }
-    protected async Task<T> ExecuteRowAsync<T>(string procedureName, GenericDbParameter[] parameters) where T : class
+    protected async Task<T> ExecuteRowAsync<T>(string procedureName, GenericDbParameter[] parameters)
     {
         using var result = await this.ExecuteAsync(procedureName, parameters).ConfigureAwait(false);
-        return await result.Reader.ReadAsync().ConfigureAwait(false) ? new RowMapper<T>(result.Reader).Read(result.Reader) : null;
+        return await result.Reader.ReadAsync().ConfigureAwait(false) ? new RowMapper<T>(result.Reader).Read(result.Reader) : default;
     }
     /// <summary>The rows of the first result set, read as the sequence is enumerated.</summary>
     protected IEnumerable<T> EnumerateTable<T>(string procedureName, GenericDbParameter[] parameters)
