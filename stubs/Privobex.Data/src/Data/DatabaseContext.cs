@@ -1,12 +1,13 @@
 // Replacement for the maker's data library: only the members this product calls.
 using System.Data.Common;
+using Microsoft.Data.SqlClient;
 
 namespace Privobex.Data;
 
 /// <summary>
-/// Calls stored procedures by name with <see cref="GenericDbParameter"/> arguments. A provider
-/// derives from it and supplies the connection (<see cref="CreateConnection"/>) and the command
-/// (<see cref="CreateCommand"/>). A context made with keepConnection uses one connection for all
+/// Calls stored procedures by name with <see cref="GenericDbParameter"/> arguments, on SQL Server
+/// unless a provider derives from it and supplies the connection (<see cref="CreateConnection"/>)
+/// and the command (<see cref="CreateCommand"/>). A context made with keepConnection uses one connection for all
 /// its calls until it is disposed; otherwise each call opens a connection (from the provider's
 /// pool) and closes it when done, except while a transaction is open.
 /// </summary>
@@ -16,7 +17,6 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
     private readonly bool keepConnection;
     private DbConnection connection;
     private DbTransaction transaction;
-    private string userName;
     private bool disposed;
 
     protected DatabaseContext() : this(true)
@@ -29,19 +29,44 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
 
     /// <summary>When true, providers pass <see cref="UserName"/> to the database on each new connection.</summary>
     public bool EnableUserContext { get; set; }
-    public string UserName
-    {
-        get => this.userName ?? getUserName?.Invoke();
-        set => this.userName = value;
-    }
+    /// <summary>The user on whose behalf the calls run (see <see cref="SetGetUserNameDelegate"/>).</summary>
+    protected virtual string UserName => getUserName?.Invoke();
     /// <summary>Longest time in seconds a call may run before it is cancelled; 0 leaves the provider's default.</summary>
     public int Timeout { get; set; }
 
     protected virtual string GetConnectionString() => throw new InvalidOperationException($"{this.GetType().Name} has no connection string.");
-    /// <summary>Returns a new, open connection.</summary>
-    protected abstract DbConnection CreateConnection();
-    protected virtual Task<DbConnection> CreateConnectionAsync() => Task.FromResult(this.CreateConnection());
-    protected abstract IGenericDbCommand CreateCommand(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection);
+    /// <summary>Returns a new, open connection; SQL Server unless a provider overrides it.</summary>
+    protected virtual DbConnection CreateConnection()
+    {
+        var connection = new SqlConnection(this.GetConnectionString());
+        try
+        {
+            connection.Open();
+            return connection;
+        }
+        catch
+        {
+            connection.Dispose();
+            throw;
+        }
+    }
+    protected virtual async Task<DbConnection> CreateConnectionAsync()
+    {
+        var connection = new SqlConnection(this.GetConnectionString());
+        try
+        {
+            await connection.OpenAsync().ConfigureAwait(false);
+            return connection;
+        }
+        catch
+        {
+            connection.Dispose();
+            throw;
+        }
+    }
+    /// <summary>Prepares the call of a stored procedure on the connection; SQL Server unless a provider overrides it.</summary>
+    protected virtual IGenericDbCommand CreateCommand(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection)
+        => new SqlServerCommand(storedProcName, parameters, (SqlConnection)connection, this.Timeout);
 
     public void BeginTransaction()
     {
