@@ -5,7 +5,7 @@ namespace Privobex.Extensibility;
 public interface IComponentConfiguration
 {
     /// <summary>The value of the named property (by property name or script alias); null when not set.</summary>
-    string this[string propertyName] { get; }
+    ComponentConfigurationValue this[string propertyName] { get; }
     /// <summary>Where the component is being edited (for example the product's editor context); may be null.</summary>
     object EditorContext { get; }
 }
