@@ -10,5 +10,13 @@ public abstract class VariableTemplateType
     {
     }
 
+    /// <summary>The type of a variable that holds a value as entered (no list to pick from).</summary>
+    public static VariableTemplateType Constant { get; } = new ConstantVariableType();
+
     public virtual RichDescription GetDescription() => new RichDescription(this.GetType().Name);
+
+    private sealed class ConstantVariableType : VariableTemplateType
+    {
+        public override RichDescription GetDescription() => new RichDescription("Constant");
+    }
 }
