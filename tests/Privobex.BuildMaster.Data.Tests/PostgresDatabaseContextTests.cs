@@ -53,7 +53,7 @@ public sealed class TestContext(bool keepConnection = false) : PostgresDatabaseC
 {
     protected override string GetConnectionString() => TestDatabase.ConnectionString;
     public void NonQuery(string name, params GenericDbParameter[] args) => this.ExecuteNonQuery(name, args);
-    public T Scalar<T>(string name, int outputIndex, params GenericDbParameter[] args) => this.ExecuteScalar<T>(name, args, outputIndex);
+    public T Scalar<T>(string name, int outputIndex, params GenericDbParameter[] args) => this.ExecuteScalar<T>(name, args, outputIndices: outputIndex);
     public Task<IList<T>> TableAsync<T>(string name, params GenericDbParameter[] args) => this.ExecuteTableAsync<T>(name, args);
     public IEnumerable<T> Table<T>(string name, params GenericDbParameter[] args) => this.EnumerateTable<T>(name, args);
     public IDbDataResult Run(string name, params GenericDbParameter[] args) => this.Execute(name, args, DatabaseCommandReturnType.TableSet);

@@ -111,16 +111,16 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
         result.Reader.Dispose();
         result.CopyOutputValues(parameters);
     }
-    /// <summary>Runs the procedure and returns the value its argument at <paramref name="outputIndex"/> has afterwards.</summary>
-    protected T ExecuteScalar<T>(string procedureName, GenericDbParameter[] parameters, int outputIndex)
+    /// <summary>Runs the procedure and returns the value its argument at <paramref name="outputIndices"/> has afterwards.</summary>
+    protected T ExecuteScalar<T>(string procedureName, GenericDbParameter[] parameters, int outputIndices)
     {
         this.ExecuteNonQuery(procedureName, parameters);
-        return (T)RowMapper<T>.ConvertValue(parameters[outputIndex].Value, typeof(T));
+        return (T)RowMapper<T>.ConvertValue(parameters[outputIndices].Value, typeof(T));
     }
-    protected async Task<T> ExecuteScalarAsync<T>(string procedureName, GenericDbParameter[] parameters, int outputIndex)
+    protected async Task<T> ExecuteScalarAsync<T>(string procedureName, GenericDbParameter[] parameters, int outputIndices)
     {
         await this.ExecuteNonQueryAsync(procedureName, parameters).ConfigureAwait(false);
-        return (T)RowMapper<T>.ConvertValue(parameters[outputIndex].Value, typeof(T));
+        return (T)RowMapper<T>.ConvertValue(parameters[outputIndices].Value, typeof(T));
     }
     /// <summary>The first row of the first result set, or null when there is none.</summary>
     protected T ExecuteRow<T>(string procedureName, GenericDbParameter[] parameters)

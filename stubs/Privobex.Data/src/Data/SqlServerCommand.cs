@@ -71,7 +71,7 @@ internal sealed class SqlServerCommand : IGenericDbCommand
     {
         null => DBNull.Value,
         YNIndicator yn => yn.ToString(),
-        VarBinaryInput b => b.ToSqlValue() ?? DBNull.Value,
+        VarBinaryInput b => b.Bytes,
         _ => value
     };
 }
