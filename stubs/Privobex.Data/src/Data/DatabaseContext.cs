@@ -154,8 +154,11 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
     protected IDbDataResult Execute(string procedureName, GenericDbParameter[] parameters = null, DatabaseCommandReturnType returnType = DatabaseCommandReturnType.TableSet)
     {
         this.CheckNotDisposed();
+        // a context without a kept connection (such as one shared by many threads) opens one per call
         var owned = this.connection == null && !this.keepConnection;
-        var conn = this.connection ??= this.CreateConnection();
+        var conn = this.connection ?? this.CreateConnection();
+        if (!owned)
+            this.connection = conn;
         try
         {
             var command = this.CreateCommand(procedureName, parameters ?? [], returnType, conn);
@@ -164,16 +167,8 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
         catch
         {
             if (owned)
-            {
                 conn.Dispose();
-                this.connection = null;
-            }
             throw;
-        }
-        finally
-        {
-            if (owned)
-                this.connection = null;
         }
     }
     protected async Task<IDbDataResult> ExecuteAsync(string procedureName, GenericDbParameter[] parameters = null, DatabaseCommandReturnType returnType = DatabaseCommandReturnType.TableSet)
