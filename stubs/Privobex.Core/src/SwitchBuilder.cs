@@ -15,6 +15,8 @@ public sealed class SwitchBuilder<TKey, TResult>
         this.comparer = comparer ?? EqualityComparer<TKey>.Default;
     }
 
+    // A null result picks this overload rather than the one taking a factory.
+    [System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
     public SwitchBuilder<TKey, TResult> Case(TKey key, TResult result)
     {
         if (!this.matched && this.comparer.Equals(this.value, key))

@@ -2,7 +2,7 @@
 namespace Privobex.Documentation;
 
 /// <summary>An example value or use shown in documentation.</summary>
-[AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
+[AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
 public sealed class ExampleAttribute : Attribute
 {
     public ExampleAttribute(string text) => this.Text = text;

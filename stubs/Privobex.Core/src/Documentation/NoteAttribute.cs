@@ -13,6 +13,6 @@ public sealed class NoteAttribute : Attribute
         this.Text = text;
     }
 
-    public string Heading { get; }
+    public string Heading { get; set; }
     public string Text { get; }
 }
