@@ -1,6 +1,7 @@
 using System.Xml.Linq;
 using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Messaging;
+using Privobex.BuildMaster.SetupTemplates.Settings;
 using Privobex.Diagnostics;
 using Privobex.Serialization;
 using Xunit;
@@ -21,6 +22,17 @@ public class PersistenceTests
 
         Assert.Equal("Privobex.BuildMaster.ClusterManagement.InstalledExtension", XElement.Parse(xml).Name.LocalName);
         Assert.Equal(("Git", "3.1.0", (string)null), (read.Name, read.Version, read.LoadError));
+    }
+
+    [Fact]
+    public void SettingReadsBackWithTheBaseClassProperties()
+    {
+        var xml = Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(
+            new VariableSetting { SettingName = "Env", SettingPurpose = "target", Optional = true, VariableName = "TargetEnv", InitialValue = "a<b&c" });
+
+        var read = Assert.IsType<VariableSetting>(Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml(xml));
+
+        Assert.Equal(("Env", "target", true, "TargetEnv", "a<b&c"), (read.SettingName, read.SettingPurpose, read.Optional, read.VariableName, read.InitialValue));
     }
 
     [Fact]
