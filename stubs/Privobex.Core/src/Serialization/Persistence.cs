@@ -186,7 +186,10 @@ public static class Persistence
     public static object DeSerializeFromPersistedObjectXml(string xml) => DeserializeFromPersistedObjectXml(xml, false);
 
     /// <summary>False, with the default in <paramref name="instance"/>, when the XML is empty or invalid, its type is unknown, or it is not a T.</summary>
-    public static bool TryDeserializeFromPersistedObjectXml<T>(string xml, out T instance)
+    public static bool TryDeserializeFromPersistedObjectXml<T>(string xml, out T instance) => TryDeserializeFromPersistedObjectXml(xml, out instance, false);
+
+    /// <summary>As <see cref="TryDeserializeFromPersistedObjectXml{T}(string, out T)"/>; with <paramref name="includeDebugInfo"/>, why the XML was not read is logged at Debug level.</summary>
+    public static bool TryDeserializeFromPersistedObjectXml<T>(string xml, out T instance, bool includeDebugInfo)
     {
         instance = default;
         if (string.IsNullOrWhiteSpace(xml))
@@ -198,24 +201,13 @@ public static class Persistence
                 instance = t;
                 return true;
             }
+            if (includeDebugInfo)
+                Diagnostics.Logger.Debug("Persisted XML is not a " + typeof(T).FullName + ".");
         }
-        catch (XmlException)
+        catch (Exception ex) when (ex is XmlException or PersistenceException or FormatException or InvalidCastException or TargetInvocationException or MissingMethodException or ArgumentException)
         {
-        }
-        catch (PersistenceException)
-        {
-        }
-        catch (FormatException)
-        {
-        }
-        catch (InvalidCastException)
-        {
-        }
-        catch (TargetInvocationException)
-        {
-        }
-        catch (MissingMethodException)
-        {
+            if (includeDebugInfo)
+                Diagnostics.Logger.Log(Diagnostics.MessageLevel.Debug, "Persisted XML could not be read as " + typeof(T).FullName + ": " + ex.Message, "Persistence", ex.ToString());
         }
         return false;
     }
@@ -316,15 +308,34 @@ public static class Persistence
         if (properties == null)
             return instance;
 
-        foreach (var p in GetPersistentProperties(instance.GetType(), true))
+        var persistentProperties = GetPersistentProperties(instance.GetType(), true).ToList();
+        var handler = instance as IMissingPersistentPropertyHandler;
+        var missing = handler == null ? null : new Dictionary<string, string>(StringComparer.Ordinal);
+        foreach (var p in persistentProperties)
         {
             try
             {
                 ReadProperty(instance, p, properties, ignoreErrors);
             }
-            catch (Exception ex) when (ignoreErrors && ex is not OutOfMemoryException)
+            catch (Exception ex) when ((ignoreErrors || missing != null) && ex is not OutOfMemoryException)
             {
+                if (missing == null)
+                    continue;
+                var text = (string)properties.Attribute(p.Name) ?? properties.Element(p.Name)?.ToString(SaveOptions.DisableFormatting);
+                if (text != null)
+                    missing[p.Name] = text;
             }
+        }
+
+        if (handler != null)
+        {
+            var known = new HashSet<string>(persistentProperties.Select(p => p.Name), StringComparer.Ordinal);
+            foreach (var a in properties.Attributes().Where(a => !known.Contains(a.Name.LocalName)))
+                missing[a.Name.LocalName] = a.Value;
+            foreach (var e in properties.Elements().Where(e => !known.Contains(e.Name.LocalName)))
+                missing[e.Name.LocalName] = e.ToString(SaveOptions.DisableFormatting);
+            if (missing.Count > 0)
+                handler.OnDeserializedMissingProperties(missing);
         }
         return instance;
     }
