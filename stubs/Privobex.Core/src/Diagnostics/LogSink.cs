@@ -14,4 +14,12 @@ public static class LogSink
     public static void LogWarning(this ILogSink sink, string message) => sink.Log(MessageLevel.Warning, message);
     public static void LogError(this ILogSink sink, string message) => sink.Log(MessageLevel.Error, message);
     public static void LogError(this ILogSink sink, string message, Exception exception) => sink.Log(MessageLevel.Error, message, exception);
+
+    public static void LogDebug(this ILogSink sink, string format, params object[] args) => sink.Log(MessageLevel.Debug, Format(format, args));
+    public static void LogInformation(this ILogSink sink, string format, params object[] args) => sink.Log(MessageLevel.Information, Format(format, args));
+    public static void LogWarning(this ILogSink sink, string format, params object[] args) => sink.Log(MessageLevel.Warning, Format(format, args));
+    public static void LogError(this ILogSink sink, string format, params object[] args) => sink.Log(MessageLevel.Error, Format(format, args));
+
+    internal static string Format(string format, object[] args)
+        => args == null || args.Length == 0 ? format : string.Format(System.Globalization.CultureInfo.CurrentCulture, format, args);
 }

@@ -8,4 +8,9 @@ public static class LoggerExtensions
     public static void LogInformation(this ILogger logger, string message) => logger?.Log(MessageLevel.Information, message);
     public static void LogWarning(this ILogger logger, string message) => logger?.Log(MessageLevel.Warning, message);
     public static void LogError(this ILogger logger, string message) => logger?.Log(MessageLevel.Error, message);
+
+    public static void LogDebug(this ILogger logger, string format, params object[] args) => logger?.Log(MessageLevel.Debug, LogSink.Format(format, args));
+    public static void LogInformation(this ILogger logger, string format, params object[] args) => logger?.Log(MessageLevel.Information, LogSink.Format(format, args));
+    public static void LogWarning(this ILogger logger, string format, params object[] args) => logger?.Log(MessageLevel.Warning, LogSink.Format(format, args));
+    public static void LogError(this ILogger logger, string format, params object[] args) => logger?.Log(MessageLevel.Error, LogSink.Format(format, args));
 }
