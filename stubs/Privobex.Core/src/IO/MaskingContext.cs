@@ -20,7 +20,7 @@ public sealed class MaskingContext
     /// <summary>Every item, at any depth.</summary>
     public static MaskingContext IncludeAll { get; } = new(["**"], []);
 
-    public MaskingContext(IEnumerable<string> includes, IEnumerable<string> excludes)
+    public MaskingContext(IEnumerable<string> includes, IEnumerable<string> excludes = null)
     {
         this.Includes = (includes ?? []).Where(m => !string.IsNullOrEmpty(m)).ToArray();
         this.Excludes = (excludes ?? []).Where(m => !string.IsNullOrEmpty(m)).ToArray();
