@@ -19,6 +19,24 @@ public static partial class PrivobexLib
 
         public static string CoalesceStr(params object[] args) => AH.CoalesceStr(args);
 
+        public static class FieldEqualityComparer
+        {
+            /// <summary>The items with distinct keys, in order; of items with the same key the first is kept.</summary>
+            public static IEnumerable<T> Distinct<T, TKey>(IEnumerable<T> source, Func<T, TKey> keySelector)
+            {
+                if (source == null)
+                    throw new ArgumentNullException(nameof(source));
+                if (keySelector == null)
+                    throw new ArgumentNullException(nameof(keySelector));
+                var seen = new HashSet<TKey>();
+                foreach (var item in source)
+                {
+                    if (seen.Add(keySelector(item)))
+                        yield return item;
+                }
+            }
+        }
+
         public static class Zip
         {
             /// <summary>Extracts the entries the filter accepts (all when it is null), overwriting files.</summary>
