@@ -399,24 +399,20 @@ public static class Persistence
 
     private static object MakeList(Type propertyType, Type elementType, List<object> items)
     {
-        if (propertyType.IsArray || propertyType.IsInterface)
+        if (propertyType.IsArray)
         {
             var array = Array.CreateInstance(elementType, items.Count);
             for (int i = 0; i < items.Count; i++)
                 array.SetValue(items[i], i);
-            if (propertyType.IsArray || propertyType.IsAssignableFrom(array.GetType()))
-                return array;
-            var listType = typeof(List<>).MakeGenericType(elementType);
-            var list = (IList)Activator.CreateInstance(listType);
-            foreach (var item in items)
-                list.Add(item);
-            return list;
+            return array;
         }
 
-        var result = (IList)Activator.CreateInstance(propertyType, true);
+        // An interface (IList<T>, IEnumerable<T>, ...) gets a List<T>, which callers can add to.
+        var listType = propertyType.IsInterface || propertyType.IsAbstract ? typeof(List<>).MakeGenericType(elementType) : propertyType;
+        var list = (IList)Activator.CreateInstance(listType, true);
         foreach (var item in items)
-            result.Add(item);
-        return result;
+            list.Add(item);
+        return list;
     }
 
     #endregion
