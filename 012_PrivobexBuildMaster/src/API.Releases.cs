@@ -1,6 +1,6 @@
 #nullable enable
 using System.Text.RegularExpressions;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Util.Variables;

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Privobex.BuildMaster.Artifacts;
 using Privobex.BuildMaster.Configuration;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Docker;
 using Privobex.BuildMaster.Extensibility;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Rafts;

@@ -37,7 +37,7 @@ public static class Domains
         /// This shared instance is handed out by GetValues. Its order (Yes, then No) is the order
         /// callers list the codes in.
         /// </summary>
-        private static readonly ReadOnlyCollection<string> values = [Yes, No];
+        private static readonly ReadOnlyCollection<string> values = new([Yes, No]);
 
         /// <summary>
         /// Returns the shared read-only list, not a copy, so callers cannot change it through this
@@ -123,7 +123,7 @@ public static class Domains
         /// <summary>
         /// The stored codes here are the full words, and most display names are the same words.
         /// </summary>
-        private static readonly ReadOnlyCollection<string> values = [Active, Cancelled, Deployed];
+        private static readonly ReadOnlyCollection<string> values = new([Active, Cancelled, Deployed]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -182,7 +182,7 @@ public static class Domains
         public const string MajorMinorRevision = "MajorMinorRevision";
         public const string DateBased = "DateBased";
 
-        private static readonly ReadOnlyCollection<string> values = [MajorMinor, MajorMinorRevision, DateBased];
+        private static readonly ReadOnlyCollection<string> values = new([MajorMinor, MajorMinorRevision, DateBased]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -238,7 +238,7 @@ public static class Domains
         public const string Executing = "X";
         public const string Completed = "C";
 
-        private static readonly ReadOnlyCollection<string> values = [Pending, Executing, Completed];
+        private static readonly ReadOnlyCollection<string> values = new([Pending, Executing, Completed]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -293,7 +293,7 @@ public static class Domains
         public const string Warning = "W";
         public const string Error = "E";
 
-        private static readonly ReadOnlyCollection<string> values = [Normal, Warning, Error];
+        private static readonly ReadOnlyCollection<string> values = new([Normal, Warning, Error]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -376,7 +376,7 @@ public static class Domains
         /// <summary>
         /// This order sets the listing order and is different from alphabetical code order.
         /// </summary>
-        private static readonly ReadOnlyCollection<string> values = [PipelineStageTarget, DatabaseChangeScript, EventListener, Manual, BuildTrigger, RetentionPolicy, PipelineStage, AdHocBuild, BuildCompletion];
+        private static readonly ReadOnlyCollection<string> values = new([PipelineStageTarget, DatabaseChangeScript, EventListener, Manual, BuildTrigger, RetentionPolicy, PipelineStage, AdHocBuild, BuildCompletion]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -441,7 +441,7 @@ public static class Domains
         [Description("Plain Text")]
         public const string PlainText = "T";
 
-        private static readonly ReadOnlyCollection<string> values = [Html, ZippedHtml, PlainText];
+        private static readonly ReadOnlyCollection<string> values = new([Html, ZippedHtml, PlainText]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -495,7 +495,7 @@ public static class Domains
         public const string Deployed = "Deployed";
         public const string Rejected = "Rejected";
 
-        private static readonly ReadOnlyCollection<string> values = [Active, Deployed, Rejected];
+        private static readonly ReadOnlyCollection<string> values = new([Active, Deployed, Rejected]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -549,7 +549,7 @@ public static class Domains
         public const string DateTimeBased = "DateTimeBased";
         public const string Unique = "Unique";
 
-        private static readonly ReadOnlyCollection<string> values = [Sequential, DateTimeBased, Unique];
+        private static readonly ReadOnlyCollection<string> values = new([Sequential, DateTimeBased, Unique]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -606,7 +606,7 @@ public static class Domains
         public const string Failed = "Failed";
         public const string Completed = "Completed";
 
-        private static readonly ReadOnlyCollection<string> values = [AwaitingExecution, Executing, Failed, Completed];
+        private static readonly ReadOnlyCollection<string> values = new([AwaitingExecution, Executing, Failed, Completed]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -670,7 +670,7 @@ public static class Domains
         public const string ForcingUpdate = "FORCE";
         public const string Locked = "LOCKD";
 
-        private static readonly ReadOnlyCollection<string> values = [Unknown, Ready, Executing, Checking, Updating, Error, Outdated, ForcingUpdate, Locked];
+        private static readonly ReadOnlyCollection<string> values = new([Unknown, Ready, Executing, Checking, Updating, Error, Outdated, ForcingUpdate, Locked]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -732,7 +732,7 @@ public static class Domains
         public const string Vector = "V";
         public const string Map = "M";
 
-        private static readonly ReadOnlyCollection<string> values = [Scalar, Vector, Map];
+        private static readonly ReadOnlyCollection<string> values = new([Scalar, Vector, Map]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -787,7 +787,7 @@ public static class Domains
         public const string Failed = "F";
         public const string Inconclusive = "I";
 
-        private static readonly ReadOnlyCollection<string> values = [Passed, Failed, Inconclusive];
+        private static readonly ReadOnlyCollection<string> values = new([Passed, Failed, Inconclusive]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -849,7 +849,7 @@ public static class Domains
         [Description("XSLT (XSL stylesheet as template)")]
         public const string InverseXSLT = "I";
 
-        private static readonly ReadOnlyCollection<string> values = [KeyValuePair, XSLT, InverseXSLT];
+        private static readonly ReadOnlyCollection<string> values = new([KeyValuePair, XSLT, InverseXSLT]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -909,7 +909,7 @@ public static class Domains
         [Description("Standard")]
         public const string Standard = "S";
 
-        private static readonly ReadOnlyCollection<string> values = [KeyValuePair, Docker, Compose, Standard];
+        private static readonly ReadOnlyCollection<string> values = new([KeyValuePair, Docker, Compose, Standard]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -967,7 +967,7 @@ public static class Domains
         [Description("Advanced")]
         public const string Advanced = "A";
 
-        private static readonly ReadOnlyCollection<string> values = [None, Simple, Advanced];
+        private static readonly ReadOnlyCollection<string> values = new([None, Simple, Advanced]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -1027,7 +1027,7 @@ public static class Domains
         [Description("XML")]
         public const string Xml = "X";
 
-        private static readonly ReadOnlyCollection<string> values = [PlainText, KeyValuePair, ContainerConfigFile, Xml];
+        private static readonly ReadOnlyCollection<string> values = new([PlainText, KeyValuePair, ContainerConfigFile, Xml]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -1146,7 +1146,7 @@ public static class Domains
         /// The order here (Universal first) is the listing order and is different from the order of
         /// the constants.
         /// </summary>
-        private static readonly ReadOnlyCollection<string> values = [Universal, NuGet, Npm, Maven, PyPi];
+        private static readonly ReadOnlyCollection<string> values = new([Universal, NuGet, Npm, Maven, PyPi]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -1207,7 +1207,7 @@ public static class Domains
         public const string ExecutionLog = "L";
         public const string Artifact = "A";
 
-        private static readonly ReadOnlyCollection<string> values = [Release, Build, ExecutionLog, Artifact];
+        private static readonly ReadOnlyCollection<string> values = new([Release, Build, ExecutionLog, Artifact]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -1263,7 +1263,7 @@ public static class Domains
         [Description("Deployment Plan")]
         public const string Deployment = "D";
 
-        private static readonly ReadOnlyCollection<string> values = [Module, Deployment];
+        private static readonly ReadOnlyCollection<string> values = new([Module, Deployment]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -1318,7 +1318,7 @@ public static class Domains
         public const string Team = "T";
         public const string Global = "G";
 
-        private static readonly ReadOnlyCollection<string> values = [Personal, Team, Global];
+        private static readonly ReadOnlyCollection<string> values = new([Personal, Team, Global]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -1373,7 +1373,7 @@ public static class Domains
         public const string Disconnected = "D";
         public const string Rejected = "R";
 
-        private static readonly ReadOnlyCollection<string> values = [Active, Disconnected, Rejected];
+        private static readonly ReadOnlyCollection<string> values = new([Active, Disconnected, Rejected]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -1426,7 +1426,7 @@ public static class Domains
         public const string Web = "W";
         public const string Service = "S";
 
-        private static readonly ReadOnlyCollection<string> values = [Web, Service];
+        private static readonly ReadOnlyCollection<string> values = new([Web, Service]);
 
         public static IEnumerable<string> GetValues()
         {
@@ -1539,6 +1539,62 @@ public static class Domains
                 default:
                     throw new ArgumentOutOfRangeException(nameof(code));
             }
+        }
+    }
+
+    /// <summary>
+    /// Which candidate releases a build schedule builds: "A" every one, "N" only the newest and
+    /// "O" only the oldest (by release sequence).
+    /// </summary>
+    [DbDataDomain]
+    public static class BuildScheduleReleaseTypeFilter
+    {
+        public const string All = "A";
+        public const string Newest = "N";
+        public const string Oldest = "O";
+
+        private static readonly ReadOnlyCollection<string> values = new([All, Newest, Oldest]);
+
+        public static IEnumerable<string> GetValues()
+        {
+            return values;
+        }
+        public static string[] ToArray()
+        {
+            return values.ToArray();
+        }
+        public static string GetName(string code)
+        {
+            switch (code)
+            {
+                case "A": return "All";
+                case "N": return "Newest";
+                case "O": return "Oldest";
+                default: throw new ArgumentOutOfRangeException(nameof(code));
+            }
+        }
+        public static void Validate(string code)
+        {
+            GetName(code);
+        }
+        public static string? TryParseName(string name)
+        {
+            return TryParseName(name, out _);
+        }
+        public static string ParseName(string name)
+        {
+            return TryParseName(name, out var ex) ?? throw ex;
+        }
+
+        private static string? TryParseName(string name, out Exception? error)
+        {
+            if (string.IsNullOrEmpty(name)) { error = new ArgumentNullException(nameof(name)); return null; }
+
+            var code = name.Equals("All", StringComparison.OrdinalIgnoreCase) ? All : name.Equals("Newest", StringComparison.OrdinalIgnoreCase) ? Newest : name.Equals("Oldest", StringComparison.OrdinalIgnoreCase) ? Oldest : null;
+            if (code == null) { error = new ArgumentException("Domain name " + name + " is not valid."); return null; }
+
+            error = null;
+            return code;
         }
     }
 }

@@ -1,4 +1,4 @@
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Model;
 using Privobex.BuildMaster.Packages;

@@ -6,7 +6,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.Extensibility.Credentials;
 using Privobex.Extensions.Credentials;
 using Privobex.Extensions.SecureResources;

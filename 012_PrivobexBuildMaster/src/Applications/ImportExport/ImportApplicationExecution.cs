@@ -1,7 +1,7 @@
 using System.IO.Compression;
 using System.Text;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.Execution;

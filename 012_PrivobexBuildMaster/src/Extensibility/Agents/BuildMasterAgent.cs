@@ -1,6 +1,6 @@
 using System.Security;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB.Outputs;
+using static Privobex.BuildMaster.Data.DB.Outputs;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.Documentation;
 using Privobex.Extensibility.Agents;

@@ -1,0 +1,10 @@
+using Privobex.Data;
+
+namespace Privobex.BuildMaster.Data.TableTypes;
+
+/// <summary>
+/// A row of the procedure's table-valued argument; only the columns are declared here.
+/// </summary>
+public interface IServerContainerEntry : ITableValuedInput
+{
+}

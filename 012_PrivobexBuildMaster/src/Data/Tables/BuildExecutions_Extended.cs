@@ -1,0 +1,31 @@
+using Privobex.Data;
+
+namespace Privobex.BuildMaster.Data.Tables;
+
+/// <summary>
+/// A row of BuildExecutions_Extended, with the columns its readers use.
+/// </summary>
+public sealed partial class BuildExecutions_Extended
+{
+    public int Application_Id { get; set; }
+    public string Application_Name { get; set; }
+    public int? Build_Id { get; set; }
+    public string Build_Number { get; set; }
+    public string CreatedBy_User_Name { get; set; }
+    public DateTime? CreatedOn_Date { get; set; }
+    public int? Environment_Id { get; set; }
+    public string Environment_Name { get; set; }
+    public DateTime? ExecutionEnded_Date { get; set; }
+    public DateTime ExecutionStart_Date { get; set; }
+    public string ExecutionStatus_Name { get; set; }
+    public int Execution_Id { get; set; }
+    public string PipelineStage_Name { get; set; }
+    public int? Pipeline_Id { get; set; }
+    public string Plan_Name { get; set; }
+    public int? Promotion_Id { get; set; }
+    public int? Release_Id { get; set; }
+    public string Release_Name { get; set; }
+    public string Release_Number { get; set; }
+    public YNIndicator UseNewExecutionLog_Indicator { get; set; }
+    public YNIndicator WarningLogEntry_Indicator { get; set; }
+}

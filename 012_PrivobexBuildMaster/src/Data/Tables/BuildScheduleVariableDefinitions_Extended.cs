@@ -1,0 +1,10 @@
+namespace Privobex.BuildMaster.Data.Tables;
+
+/// <summary>
+/// A row of BuildScheduleVariableDefinitions_Extended, with the columns its readers use.
+/// </summary>
+public sealed partial class BuildScheduleVariableDefinitions_Extended
+{
+    public string Value_Text { get; set; }
+    public string Variable_Name { get; set; }
+}

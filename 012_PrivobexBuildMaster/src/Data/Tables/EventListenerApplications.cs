@@ -1,0 +1,9 @@
+namespace Privobex.BuildMaster.Data.Tables;
+
+/// <summary>
+/// A row of EventListenerApplications, with the columns its readers use.
+/// </summary>
+public sealed partial class EventListenerApplications
+{
+    public int Application_Id { get; set; }
+}

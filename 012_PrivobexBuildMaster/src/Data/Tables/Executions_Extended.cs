@@ -1,0 +1,22 @@
+namespace Privobex.BuildMaster.Data.Tables;
+
+/// <summary>
+/// A row of Executions_Extended, with the columns its readers use.
+/// </summary>
+public sealed partial class Executions_Extended
+{
+    public int? Application_Id { get; set; }
+    public string Application_Name { get; set; }
+    public string CanceledBy_User_Name { get; set; }
+    public DateTime? CanceledOn_Date { get; set; }
+    public string CreatedBy_User_Name { get; set; }
+    public DateTime? CreatedOn_Date { get; set; }
+    public DateTime? End_Date { get; set; }
+    public int? Environment_Id { get; set; }
+    public string Environment_Name { get; set; }
+    public string ExecutionMode_Code { get; set; }
+    public string ExecutionRunState_Code { get; set; }
+    public string ExecutionStatus_Code { get; set; }
+    public int Execution_Id { get; set; }
+    public DateTime Start_Date { get; set; }
+}

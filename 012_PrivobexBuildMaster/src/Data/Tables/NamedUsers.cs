@@ -1,0 +1,8 @@
+namespace Privobex.BuildMaster.Data.Tables;
+
+/// <summary>
+/// A row of NamedUsers, with the columns its readers use.
+/// </summary>
+public sealed partial class NamedUsers
+{
+}

@@ -1,0 +1,17 @@
+namespace Privobex.BuildMaster.Data.Tables;
+
+/// <summary>
+/// A row of SecureResources, with the columns its readers use.
+/// </summary>
+public sealed partial class SecureResources
+{
+    public int? Application_Id { get; set; }
+    public string Configuration_Xml { get; set; }
+    public string Credential_Name { get; set; }
+    public string Resource { get; set; }
+    public string ResourceType { get; set; }
+    public string ResourceType_Code { get; set; }
+    public string SecureResource_Description { get; set; }
+    public int SecureResource_Id { get; set; }
+    public string SecureResource_Name { get; set; }
+}
