@@ -136,9 +136,9 @@ namespace Privobex.BuildMaster.Data
           mResult.CopyOutputValues((ReadOnlySpan<GenericDbParameter>) p);
           // Both lists are returned as read. A release that matches nothing gives an empty
           // Releases_Extended list rather than null.
-          DB.Outputs.Releases_GetRelease releaseGetRelease = new DB.Outputs.Releases_GetRelease();
-          releaseGetRelease.Releases_Extended = (IList<Privobex.BuildMaster.Data.Tables.Releases_Extended>) tableReleases_Extended;
-          releaseGetRelease.ReleaseConfigurationFiles = (IList<Privobex.BuildMaster.Data.Tables.ReleaseConfigurationFiles>) releaseConfigurationFiles;
+          DB.Outputs.Releases_GetRelease releaseGetRelease = new DB.Outputs.Releases_GetRelease {
+          Releases_Extended = (IList<Privobex.BuildMaster.Data.Tables.Releases_Extended>) tableReleases_Extended,
+          ReleaseConfigurationFiles = (IList<Privobex.BuildMaster.Data.Tables.ReleaseConfigurationFiles>) releaseConfigurationFiles };
           return releaseGetRelease;
         }
       }
@@ -156,9 +156,9 @@ namespace Privobex.BuildMaster.Data
           IList<Privobex.BuildMaster.Data.Tables.ReleaseConfigurationFiles> releaseConfigurationFiles = DatabaseContext.ReadAndAdvance<Privobex.BuildMaster.Data.Tables.ReleaseConfigurationFiles>(mResult);
           // This copy stays after the table reads for the same reason as in the async overload.
           mResult.CopyOutputValues((ReadOnlySpan<GenericDbParameter>) p);
-          DB.Outputs.Releases_GetRelease releaseGetRelease = new DB.Outputs.Releases_GetRelease();
-          releaseGetRelease.Releases_Extended = (IList<Privobex.BuildMaster.Data.Tables.Releases_Extended>) tableReleasesExtended;
-          releaseGetRelease.ReleaseConfigurationFiles = (IList<Privobex.BuildMaster.Data.Tables.ReleaseConfigurationFiles>) releaseConfigurationFiles;
+          DB.Outputs.Releases_GetRelease releaseGetRelease = new DB.Outputs.Releases_GetRelease {
+          Releases_Extended = (IList<Privobex.BuildMaster.Data.Tables.Releases_Extended>) tableReleasesExtended,
+          ReleaseConfigurationFiles = (IList<Privobex.BuildMaster.Data.Tables.ReleaseConfigurationFiles>) releaseConfigurationFiles };
           return releaseGetRelease;
         }
       }

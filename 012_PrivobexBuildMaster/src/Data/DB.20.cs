@@ -89,7 +89,7 @@ namespace Privobex.BuildMaster.Data {
   /// Each class here holds the result sets of one multi-result stored procedure. There is one
   /// property per result set, and the class is named after the procedure.
   /// </summary>
-  public static class Outputs {
+  public static partial class Outputs {
     /// <summary>
     /// The twelve lists are required and init-only. An object initializer that leaves any of them
     /// out will not compile, and none of them can be swapped out after construction.

@@ -7,6 +7,7 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class ActionGroupActions_Extended
 {
+    public int? ActionGroup_Id { get; set; }
     public string Action_Configuration { get; set; }
     public int Action_Sequence { get; set; }
     public YNIndicator Active_Indicator { get; set; }

@@ -5,6 +5,7 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class BuildScheduleVariableDefinitions_Extended
 {
+    public string DefaultValue_Text { get; set; }
     public string Value_Text { get; set; }
     public string Variable_Name { get; set; }
 }

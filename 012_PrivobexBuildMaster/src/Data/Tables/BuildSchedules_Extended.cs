@@ -19,6 +19,7 @@ public sealed partial class BuildSchedules_Extended
     public string RecurrenceMonthlyRelativityWeek_Type { get; set; }
     public string RecurrenceWeeklyDay_Mask { get; set; }
     public string Recurrence_Type { get; set; }
+    public string ReleaseFilter_ReleaseType_Code { get; set; }
     public int? Releasefilter_Workflow_Id { get; set; }
     public int? Schedule_Id { get; set; }
     public string Schedule_Type { get; set; }

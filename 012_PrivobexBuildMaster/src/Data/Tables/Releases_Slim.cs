@@ -7,6 +7,7 @@ public sealed partial class Releases_Slim : Privobex.BuildMaster.Data.IReleaseDa
 {
     public int Application_Id { get; set; }
     public string Application_Name { get; set; }
+    public string BuildImporterTemplate_Configuration { get; set; }
     public string CancelledBy_User_Name { get; set; }
     public DateTime? CancelledOn_Date { get; set; }
     public string CancelledReason_Text { get; set; }

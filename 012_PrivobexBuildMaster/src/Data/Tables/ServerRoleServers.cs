@@ -5,4 +5,6 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class ServerRoleServers
 {
+    public int? ServerRole_Id { get; set; }
+    public int? Server_Id { get; set; }
 }

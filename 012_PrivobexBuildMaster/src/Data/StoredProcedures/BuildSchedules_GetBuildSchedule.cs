@@ -1,0 +1,6 @@
+namespace Privobex.BuildMaster.Data.StoredProcedures;
+
+public sealed class BuildSchedules_GetBuildSchedule(int? BuildSchedule_Id)
+{
+    public DB.Outputs.BuildSchedules_GetBuildSchedule Execute() => DB.BuildSchedules_GetBuildSchedule(BuildSchedule_Id);
+}

@@ -1,0 +1,6 @@
+namespace Privobex.BuildMaster.Data.StoredProcedures;
+
+public sealed class LicenseKeys_GetLicenseKeys
+{
+    public IEnumerable<Tables.LicenseKeys> Execute() => DB.LicenseKeys_GetLicenseKeys();
+}
