@@ -4,60 +4,46 @@ using Privobex.Data;
 namespace Privobex.BuildMaster.Data;
 
 /// <summary>
-/// Base of the generated contexts. It runs the procedures on SQL Server, or on PostgreSQL when
-/// <see cref="SharedConfig.PostgresEnabled"/> says so, and names the current user to the database.
+/// Base of the generated contexts. It runs the procedures on PostgreSQL when
+/// <see cref="SharedConfig.PostgresEnabled"/> says so, otherwise on SQL Server, with the connection
+/// string <see cref="SharedConfig"/> read for that database. On PostgreSQL each connection also
+/// names the current user (see <see cref="DatabaseContext.SetGetUserNameDelegate"/>).
 /// </summary>
 public class BuildMasterDatabaseContext : DatabaseContext
 {
-    private static Func<string> getUserName;
-    private readonly Postgres postgres;
+    private readonly IProvider provider;
 
     public BuildMasterDatabaseContext()
     {
-        this.postgres = CreatePostgres(false);
+        this.provider = CreateProvider(keepConnection: false);
     }
     public BuildMasterDatabaseContext(bool commit)
         : base(commit)
     {
-        this.postgres = CreatePostgres(commit);
+        this.provider = CreateProvider(commit);
     }
 
-    /// <summary>
-    /// Sets how the name of the user on whose behalf procedures run is found (the web application
-    /// names the signed-in user, or SYSTEM).
-    /// </summary>
-    public static void SetGetUserNameDelegate(Func<string> getUserName) => BuildMasterDatabaseContext.getUserName = getUserName;
-
-    internal static string CurrentUserName => getUserName?.Invoke();
-
-    protected override string UserName => CurrentUserName;
-
-    protected override string GetConnectionString()
-    {
-        SharedConfig.Initialize();
-        return SharedConfig.PostgresEnabled ? SharedConfig.PostgresConnectionString : SharedConfig.ConnectionString;
-    }
-
-    protected override DbConnection CreateConnection() => this.postgres?.Connect() ?? base.CreateConnection();
-    protected override Task<DbConnection> CreateConnectionAsync() => this.postgres?.ConnectAsync() ?? base.CreateConnectionAsync();
+    protected override string GetConnectionString() => this.provider.ConnectionString;
+    protected override DbConnection CreateConnection() => this.provider.Connect();
+    protected override Task<DbConnection> CreateConnectionAsync() => this.provider.ConnectAsync();
     protected override IGenericDbCommand CreateCommand(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection)
-    {
-        return this.postgres != null
-            ? this.postgres.Command(storedProcName, parameters, returnType, connection)
-            : base.CreateCommand(storedProcName, parameters, returnType, connection);
-    }
+        => this.provider.Command(storedProcName, parameters, returnType, connection);
 
-    private static Postgres CreatePostgres(bool commit)
+    private static IProvider CreateProvider(bool keepConnection)
     {
         SharedConfig.Initialize();
-        return SharedConfig.PostgresEnabled ? new Postgres(commit) : null;
+        return SharedConfig.PostgresEnabled ? new Postgres(keepConnection) : new SqlServer(keepConnection);
     }
 
-    /// <summary>
-    /// The PostgreSQL context whose connections and commands this context uses when PostgreSQL is
-    /// the database; it sets the session's user name on each connection.
-    /// </summary>
-    private sealed class Postgres : PostgresDatabaseContext
+    private interface IProvider
+    {
+        string ConnectionString { get; }
+        DbConnection Connect();
+        Task<DbConnection> ConnectAsync();
+        IGenericDbCommand Command(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection);
+    }
+
+    private sealed class Postgres : PostgresDatabaseContext, IProvider
     {
         public Postgres(bool keepConnection)
             : base(keepConnection)
@@ -65,8 +51,24 @@ public class BuildMasterDatabaseContext : DatabaseContext
             this.EnableUserContext = true;
         }
 
-        protected override string UserName => CurrentUserName;
-        protected override string GetConnectionString() => SharedConfig.PostgresConnectionString;
+        public string ConnectionString => SharedConfig.PostgresConnectionString;
+        protected override string GetConnectionString() => this.ConnectionString;
+
+        public DbConnection Connect() => this.CreateConnection();
+        public Task<DbConnection> ConnectAsync() => this.CreateConnectionAsync();
+        public IGenericDbCommand Command(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection)
+            => this.CreateCommand(storedProcName, parameters, returnType, connection);
+    }
+
+    private sealed class SqlServer : SqlServerDatabaseContext, IProvider
+    {
+        public SqlServer(bool keepConnection)
+            : base(keepConnection)
+        {
+        }
+
+        public string ConnectionString => SharedConfig.ConnectionString;
+        protected override string GetConnectionString() => this.ConnectionString;
 
         public DbConnection Connect() => this.CreateConnection();
         public Task<DbConnection> ConnectAsync() => this.CreateConnectionAsync();

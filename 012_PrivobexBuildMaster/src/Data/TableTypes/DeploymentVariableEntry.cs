@@ -19,7 +19,7 @@ public sealed class DeploymentVariableEntry : IDeploymentVariableEntry
         (VarChar("Variable_Name", 100), this.Variable_Name),
         (VarChar("ValueType_Code", 1), this.ValueType_Code),
         (VarBinaryMax("Variable_Value"), this.Variable_Value),
-        (VarChar("Sensitive_Indicator", 1), this.Sensitive_Indicator ? "Y" : "N"),
-        (VarChar("EvaluateVariables_Indicator", 1), this.EvaluateVariables_Indicator ? "Y" : "N")
+        (VarChar("Sensitive_Indicator", 1), (string)this.Sensitive_Indicator),
+        (VarChar("EvaluateVariables_Indicator", 1), (string)this.EvaluateVariables_Indicator)
     );
 }
