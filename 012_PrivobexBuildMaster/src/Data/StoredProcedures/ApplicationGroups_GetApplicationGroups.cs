@@ -1,0 +1,9 @@
+namespace Privobex.BuildMaster.Data.StoredProcedures;
+
+/// <summary>
+/// Runs ApplicationGroups_GetApplicationGroups through <see cref="DB.ApplicationGroups_GetApplicationGroups"/>.
+/// </summary>
+public sealed class ApplicationGroups_GetApplicationGroups
+{
+    public IList<Tables.ApplicationGroups> Execute() => DB.ApplicationGroups_GetApplicationGroups();
+}

@@ -1,0 +1,16 @@
+namespace Privobex.BuildMaster.Data.StoredProcedures;
+
+/// <summary>
+/// Runs Applications_GetApplication through <see cref="DB.Applications_GetApplication"/>.
+/// </summary>
+public sealed class Applications_GetApplication(int? Application_Id, string Application_Name)
+{
+    /// <summary>
+    /// The row, if there is one, as the rows of the result.
+    /// </summary>
+    public IEnumerable<Tables.Applications_Extended> Execute()
+    {
+        var row = DB.Applications_GetApplication(Application_Id, Application_Name);
+        return row != null ? [row] : [];
+    }
+}

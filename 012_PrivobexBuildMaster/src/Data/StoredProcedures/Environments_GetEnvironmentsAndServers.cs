@@ -1,0 +1,11 @@
+using Privobex.Data;
+
+namespace Privobex.BuildMaster.Data.StoredProcedures;
+
+/// <summary>
+/// Runs Environments_GetEnvironmentsAndServers through <see cref="DB.Environments_GetEnvironmentsAndServers"/>.
+/// </summary>
+public sealed class Environments_GetEnvironmentsAndServers(YNIndicator? IncludeInactive_Servers_Indicator)
+{
+    public DB.Outputs.Environments_GetEnvironmentsAndServers Execute() => DB.Environments_GetEnvironmentsAndServers(IncludeInactive_Servers_Indicator);
+}
