@@ -7,8 +7,11 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class BuildPromotions_Extended
 {
+    public string Application_Name { get; set; }
     public string Build_Number { get; set; }
     public string Comments_Text { get; set; }
+    public int? Environment_Id { get; set; }
+    public string Environment_Name { get; set; }
     public YNIndicator Forced_Indicator { get; set; }
     public string PipelineStage_Name { get; set; }
     public string PromotedBy_Name { get; set; }

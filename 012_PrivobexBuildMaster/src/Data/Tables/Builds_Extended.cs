@@ -22,9 +22,14 @@ public sealed partial class Builds_Extended : Privobex.BuildMaster.Data.IBuildDa
     public string CIProject_Name { get; set; }
     public string CreatedBy_User_Name { get; set; }
     public DateTime? CreatedOn_Date { get; set; }
+    public int? Current_Environment_Id { get; set; }
+    public string Current_Environment_Name { get; set; }
     public string Current_ExecutionStatus_Name { get; set; }
+    public DateTime? Current_Promoted_Date { get; set; }
+    public int? Current_Promotion_Environment_Id { get; set; }
     public string DockerRepository_Name { get; set; }
     public int? Final_Environment_Id { get; set; }
+    public int? First_Environment_Id { get; set; }
     public string Furthest_PipelineStage_Name { get; set; }
     public string GitBranch_Name { get; set; }
     public string GitCommit { get; set; }
@@ -37,6 +42,7 @@ public sealed partial class Builds_Extended : Privobex.BuildMaster.Data.IBuildDa
     public DateTime? Latest_Promotion_Date { get; set; }
     public int? Latest_Promotion_Id { get; set; }
     public int? Next_Environment_Id { get; set; }
+    public string Next_Environment_Name { get; set; }
     public int? Pipeline_Id { get; set; }
     public string Pipeline_Name { get; set; }
     public string RejectedBy_User_Name { get; set; }
@@ -48,4 +54,5 @@ public sealed partial class Builds_Extended : Privobex.BuildMaster.Data.IBuildDa
     public string Release_Number { get; set; }
     public int? Release_Sequence { get; set; }
     public int? Workflow_Id { get; set; }
+    public string Workflow_Name { get; set; }
 }

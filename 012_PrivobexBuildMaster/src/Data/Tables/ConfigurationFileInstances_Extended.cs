@@ -12,7 +12,7 @@ public sealed partial class ConfigurationFileInstances_Extended
     public int ConfigurationFile_Id { get; set; }
     public int? Display_Sequence { get; set; }
     public string EditorType_Code { get; set; }
-    public int? Environment_Id { get; set; }
+    public int Environment_Id { get; set; }
     public string Instance_Name { get; set; }
     public byte[] LatestVersion_File_Bytes { get; set; }
     public int? LatestVersion_Version_Number { get; set; }

@@ -37,5 +37,5 @@ public sealed partial class Releases_Extended : Privobex.BuildMaster.Data.IRelea
     public string Release_Number { get; set; }
     public long Release_Sequence { get; set; }
     public DateTime? Target_Date { get; set; }
-    public int? Workflow_Id { get; set; }
+    public int Workflow_Id { get; set; }
 }
