@@ -5,70 +5,54 @@ namespace Privobex.BuildMaster.Data;
 
 /// <summary>
 /// Base of the generated contexts. It runs the procedures on PostgreSQL when
-/// <see cref="SharedConfig.PostgresEnabled"/> says so, otherwise on SQL Server, with the connection
-/// string <see cref="SharedConfig"/> read for that database. On PostgreSQL each connection also
-/// names the current user (see <see cref="DatabaseContext.SetGetUserNameDelegate"/>).
+/// <see cref="SharedConfig.PostgresEnabled"/> says so, otherwise on SQL Server (the base context's
+/// own connections and commands), with the connection string <see cref="SharedConfig"/> read for
+/// that database. On PostgreSQL each connection also names the current user (see
+/// <see cref="DatabaseContext.SetGetUserNameDelegate"/>).
 /// </summary>
 public class BuildMasterDatabaseContext : DatabaseContext
 {
-    private readonly IProvider provider;
+    private readonly Postgres postgres;
 
     public BuildMasterDatabaseContext()
     {
-        this.provider = CreateProvider(keepConnection: false);
+        this.postgres = CreatePostgres();
     }
     public BuildMasterDatabaseContext(bool commit)
         : base(commit)
     {
-        this.provider = CreateProvider(commit);
+        this.postgres = CreatePostgres();
     }
 
-    protected override string GetConnectionString() => this.provider.ConnectionString;
-    protected override DbConnection CreateConnection() => this.provider.Connect();
-    protected override Task<DbConnection> CreateConnectionAsync() => this.provider.ConnectAsync();
-    protected override IGenericDbCommand CreateCommand(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection)
-        => this.provider.Command(storedProcName, parameters, returnType, connection);
+    protected override string GetConnectionString() => this.postgres != null ? SharedConfig.PostgresConnectionString : SharedConfig.ConnectionString;
 
-    private static IProvider CreateProvider(bool keepConnection)
+    protected override DbConnection CreateConnection() => this.postgres != null ? this.postgres.Connect() : base.CreateConnection();
+    protected override Task<DbConnection> CreateConnectionAsync() => this.postgres != null ? this.postgres.ConnectAsync() : base.CreateConnectionAsync();
+    protected override IGenericDbCommand CreateCommand(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection)
+    {
+        return this.postgres != null
+            ? this.postgres.Command(storedProcName, parameters, returnType, connection)
+            : base.CreateCommand(storedProcName, parameters, returnType, connection);
+    }
+
+    private static Postgres CreatePostgres()
     {
         SharedConfig.Initialize();
-        return SharedConfig.PostgresEnabled ? new Postgres(keepConnection) : new SqlServer(keepConnection);
+        return SharedConfig.PostgresEnabled ? new Postgres() : null;
     }
 
-    private interface IProvider
+    /// <summary>
+    /// Supplies the PostgreSQL connections and commands; it opens no connection of its own.
+    /// </summary>
+    private sealed class Postgres : PostgresDatabaseContext
     {
-        string ConnectionString { get; }
-        DbConnection Connect();
-        Task<DbConnection> ConnectAsync();
-        IGenericDbCommand Command(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection);
-    }
-
-    private sealed class Postgres : PostgresDatabaseContext, IProvider
-    {
-        public Postgres(bool keepConnection)
-            : base(keepConnection)
+        public Postgres()
+            : base(false)
         {
             this.EnableUserContext = true;
         }
 
-        public string ConnectionString => SharedConfig.PostgresConnectionString;
-        protected override string GetConnectionString() => this.ConnectionString;
-
-        public DbConnection Connect() => this.CreateConnection();
-        public Task<DbConnection> ConnectAsync() => this.CreateConnectionAsync();
-        public IGenericDbCommand Command(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection)
-            => this.CreateCommand(storedProcName, parameters, returnType, connection);
-    }
-
-    private sealed class SqlServer : SqlServerDatabaseContext, IProvider
-    {
-        public SqlServer(bool keepConnection)
-            : base(keepConnection)
-        {
-        }
-
-        public string ConnectionString => SharedConfig.ConnectionString;
-        protected override string GetConnectionString() => this.ConnectionString;
+        protected override string GetConnectionString() => SharedConfig.PostgresConnectionString;
 
         public DbConnection Connect() => this.CreateConnection();
         public Task<DbConnection> ConnectAsync() => this.CreateConnectionAsync();
