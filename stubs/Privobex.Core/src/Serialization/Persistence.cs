@@ -113,6 +113,14 @@ public static class Persistence
         return Convert.ToBase64String(PrivobexLib.UTF8Encoding.GetBytes(SerializeToPersistedObjectXml(instance)));
     }
 
+    /// <summary>What <see cref="SerializeToBase64String"/> wrote, read back.</summary>
+    public static object DeserializeFromBase64String(string value)
+    {
+        if (value == null)
+            return null;
+        return DeserializeFromPersistedObjectXml(PrivobexLib.UTF8Encoding.GetString(Convert.FromBase64String(value)));
+    }
+
     private static XElement ToElement(object instance)
     {
         var type = instance.GetType();
