@@ -91,7 +91,7 @@ public static partial class BuildMasterConfig
         }
 
         public static string? UpgradeAdvisoryServers { get => ReadValue(); set => WriteValue(value); }
-        private static readonly Lock advisoryListLock = new ();
+        private static readonly object advisoryListLock = new ();
         /// <summary>
         /// Adds a server name to the comma-separated advisory list, keeping it sorted with no
         /// case-insensitive duplicates.

@@ -53,7 +53,7 @@ namespace Privobex.BuildMaster
             return null;
         }
 
-        public static Agent CreateAgent(Servers s)
+        public static Agent CreateAgent(Data.Tables.Servers s)
         {
             if (s == null)
                 throw new ArgumentNullException(nameof(s));

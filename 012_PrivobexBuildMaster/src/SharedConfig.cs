@@ -569,8 +569,8 @@ public static partial class SharedConfig
 
     public sealed partial record WebServerUrlInfo(string Url, bool IsHttps, string HostName, int Port)
     {
-        [GeneratedRegex(@"^(?<scheme>https?)://(?<host>[^:]+):(?<port>\d+)/?$", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Compiled, "en-US")]
-        private static partial Regex UrlRegex();
+        private static readonly Regex urlRegex = new(@"^(?<scheme>https?)://(?<host>[^:]+):(?<port>\d+)/?$", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Compiled | RegexOptions.CultureInvariant);
+        private static Regex UrlRegex() => urlRegex;
 
         public static bool TryParse(string maybeUrl, out WebServerUrlInfo? info)
         {

@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 
 namespace Privobex.BuildMaster.Infrastructure
 {
+    using Variables = Privobex.BuildMaster.Data.Tables.Variables; // the product namespace Variables hides the type
     public sealed class EnvironmentJsonModel : InfrastructureModelBase, IEquatable<EnvironmentJsonModel>
     {
         /// <summary>

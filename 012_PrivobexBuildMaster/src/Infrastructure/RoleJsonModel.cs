@@ -5,6 +5,8 @@ using Privobex.BuildMaster.Data.Tables;
 using Newtonsoft.Json;
 
 namespace Privobex.BuildMaster.Infrastructure;
+using Variables = Privobex.BuildMaster.Data.Tables.Variables; // the product namespace Variables hides the type
+using Servers = Privobex.BuildMaster.Data.Tables.Servers; // the product namespace Servers hides the type
 
 public abstract class InfrastructureModelBase
 {

@@ -11,6 +11,8 @@ using Privobex.Serialization;
 using Newtonsoft.Json;
 
 namespace Privobex.BuildMaster.Infrastructure;
+using Servers = Privobex.BuildMaster.Data.Tables.Servers; // the product namespace Servers hides the type
+using Variables = Privobex.BuildMaster.Data.Tables.Variables; // the product namespace Variables hides the type
 
 public sealed class ServerJsonModel : InfrastructureModelBase, IEquatable<ServerJsonModel>
 {

@@ -3,6 +3,7 @@ using Privobex.BuildMaster.Data.Tables;
 using Newtonsoft.Json;
 
 namespace Privobex.BuildMaster.Applications.ImportExport;
+using Variables = Privobex.BuildMaster.Data.Tables.Variables; // the product namespace Variables hides the type
 
 #nullable enable
 

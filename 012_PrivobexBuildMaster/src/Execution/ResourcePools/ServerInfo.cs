@@ -2,6 +2,7 @@ using Privobex.BuildMaster.Data.Tables;
 
 namespace Privobex.BuildMaster.Execution.ResourcePools
 {
+    using Servers = Privobex.BuildMaster.Data.Tables.Servers; // the product namespace Servers hides the type
     /// <summary>
     /// Identity is the database Id alone. Equals, hashing and ordering all ignore Name, which keeps
     /// the SortedList key in Acquired consistent.

@@ -7,6 +7,7 @@ using Privobex.Extensibility.Agents;
 using Privobex.Serialization;
 
 namespace Privobex.BuildMaster.Extensibility.Agents;
+using Servers = Privobex.BuildMaster.Data.Tables.Servers; // the product namespace Servers hides the type
 
 public abstract class BuildMasterAgent : Agent
 {

@@ -14,6 +14,7 @@ using Privobex.Serialization;
 
 namespace Privobex.BuildMaster.Extensibility.UserDirectories
 {
+    using Users = Privobex.BuildMaster.Data.Tables.Users; // the product namespace Users hides the type
     /// <summary>
     /// User and group directory backed by the built-in user tables. PersistFrom maps the older
     /// persisted type name onto this class.

@@ -15,7 +15,7 @@ public sealed class ArchiveProGetReleaseEventListener : RunStatementEventListene
 
     public bool Delete { get; set; }
 
-    public override ActionStatement ToStatement()
+    public override Statement ToStatement()
     {
         // The result is either ProGet::Promote-ProjectBuild or ProGet::Archive-ProjectBuild.
         var operationType = (this.Promote ? "Promote" : "Archive") + "-ProjectBuild";

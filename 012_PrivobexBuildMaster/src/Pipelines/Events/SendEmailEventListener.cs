@@ -23,7 +23,7 @@ public sealed class SendEmailEventListener : RunStatementEventListener
     /// The Body property is passed under the "Text" key. FromOtterScript reads "Text" back into
     /// Body.
     /// </summary>
-    public override ActionStatement ToStatement() => new ActionStatement(new QualifiedName("Send-Email"), new Dictionary<string, string>()
+    public override Statement ToStatement() => new ActionStatement(new QualifiedName("Send-Email"), new Dictionary<string, string>()
     {
         {
             "To",

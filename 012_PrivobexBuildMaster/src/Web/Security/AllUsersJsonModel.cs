@@ -3,6 +3,7 @@ using Privobex.Extensibility.UserDirectories;
 using Newtonsoft.Json;
 
 namespace Privobex.BuildMaster.Web.Security;
+using Users = Privobex.BuildMaster.Data.Tables.Users; // the product namespace Users hides the type
 
 public sealed class AllUsersJsonModel : IEquatable<AllUsersJsonModel>
 {

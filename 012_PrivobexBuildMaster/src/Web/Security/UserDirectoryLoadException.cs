@@ -8,7 +8,7 @@ namespace Privobex.BuildMaster.Web.Security
     /// </summary>
     public sealed class UserDirectoryLoadException : System.Exception
     {
-        public UserDirectoryLoadException(UserDirectories d, System.Exception inner) : base("User directory failed to load", inner)
+        public UserDirectoryLoadException(Data.Tables.UserDirectories d, System.Exception inner) : base("User directory failed to load", inner)
         {
             this.Name = d.UserDirectory_Name;
             this.Id = d.UserDirectory_Id;

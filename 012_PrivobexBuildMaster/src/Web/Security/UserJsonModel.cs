@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 
 namespace Privobex.BuildMaster.Web.Security
 {
+    using Users = Privobex.BuildMaster.Data.Tables.Users; // the product namespace Users hides the type
     /// <summary>
     /// JSON model of a user for export and import. It carries either a plain password or stored
     /// hash and salt bytes, plus group names.

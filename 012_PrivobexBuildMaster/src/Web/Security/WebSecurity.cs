@@ -18,6 +18,7 @@ using Privobex.Web;
 using UserDirectoryRecord = Privobex.BuildMaster.Data.Tables.UserDirectories;
 
 namespace Privobex.BuildMaster.Web.Security;
+using UserDirectory = Privobex.Extensibility.UserDirectories.UserDirectory; // the product namespace UserDirectory hides the type
 
 public static class WebSecurity
 {

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using Privobex.Extensibility.UserDirectories;
 
 namespace Privobex.BuildMaster.Web.Security.UserDirectories;
+using UserDirectory = Privobex.Extensibility.UserDirectories.UserDirectory; // the product namespace UserDirectory hides the type
 
 /// <summary>
 /// Base implementation of an LDAP compliant directory service.
