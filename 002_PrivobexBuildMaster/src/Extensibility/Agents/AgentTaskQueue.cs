@@ -3,6 +3,7 @@ using System.Threading;
 
 namespace Privobex.BuildMaster.Extensibility.Agents
 {
+    using Diagnostics = Privobex.Diagnostics; // Privobex.BuildMaster.Diagnostics would hide it
     /// <summary>
     /// Manages and executes tasks in a background thread.
     /// </summary>
