@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Pipelines;
-using Privobex.BuildMaster.Util.Variables;
+using static Privobex.BuildMaster.Util.Variables;
 using Privobex.Data;
 
 namespace Privobex.BuildMaster;
@@ -131,7 +131,7 @@ public static partial class API
 
                     foreach (var var in releaseVariables)
                     {
-                        var parseResult = Variables.ExtractVariableData(var.Key, var.Value);
+                        var parseResult = Util.Variables.ExtractVariableData(var.Key, var.Value);
                         db.Variables_CreateOrUpdateReleaseVariable(
                             releaseTable.Release_Id, 
                             parseResult.Name.Name, 

@@ -5,7 +5,7 @@ using System.Linq;
 using Privobex.BuildMaster.Configuration;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Files;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 
 namespace Privobex.BuildMaster.Agents
 {

@@ -1,0 +1,132 @@
+using System.Globalization;
+using System.Reflection;
+using Privobex.ExecutionEngine;
+
+namespace Privobex.BuildMaster
+{
+    /// <summary>
+    /// The product's helpers, reached as <c>Util.X</c> from its own namespaces.
+    /// </summary>
+    public static class Util
+    {
+        /// <summary>The first of the values whose text is neither null nor empty, or null.</summary>
+        public static string CoalesceStr(params object[] values) => AH.CoalesceStr(values);
+
+        public static string CoalesceStr<T1, T2>(T1 value1, T2 value2) => AH.CoalesceStr(value1, value2);
+
+        public static string NullIf(string value, string nullValue) => AH.NullIf(value, nullValue);
+
+        public static T? NullIf<T>(T value, T nullValue) where T : struct => AH.NullIf(value, nullValue);
+
+        /// <summary>Concatenates the parts, or gives "" when any part is null or empty.</summary>
+        public static string ConcatNE(params object[] values) => AH.ConcatNE(values);
+
+        public static class Bool
+        {
+            /// <summary>The value as a bool; false when it is not one.</summary>
+            public static bool ParseF(string value) => ParseN(value) ?? false;
+
+            /// <summary>The value as a bool; null when it is not one.</summary>
+            public static bool? ParseN(string value) => bool.TryParse(value?.Trim(), out var result) ? result : null;
+        }
+
+        public static class Int
+        {
+            /// <summary>The value as an int; null when it is not one.</summary>
+            public static int? ParseN(string value) => AH.ParseInt(value?.Trim());
+
+            /// <summary>The value as an int; 0 when it is not one.</summary>
+            public static int ParseZ(string value) => ParseN(value) ?? 0;
+        }
+
+        public static class JavaScript
+        {
+            public static string ToJson(object value) => PrivobexLib.Util.JavaScript.ToJson(value);
+
+            public static void WriteJson(TextWriter writer, object value) => PrivobexLib.Util.JavaScript.WriteJson(writer, value);
+
+            public static string JsonEncode(string value, bool includeQuotes = true) => PrivobexLib.Util.JavaScript.JsonEncode(value, includeQuotes);
+
+            /// <summary>The text escaped for use inside a JavaScript string literal (no quotes added).</summary>
+            public static string Escape(string value) => JsonEncode(value, false);
+
+            public static JavaScriptLiteral Literal(string script) => PrivobexLib.Util.JavaScript.Literal(script);
+        }
+
+        public static class Persistence
+        {
+            public static string SerializeToPersistedObjectXml(object instance) => global::Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(instance);
+
+            public static object DeserializeFromPersistedObjectXml(string xml) => global::Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml(xml);
+
+            public static object DeSerializeFromPersistedObjectXml(string xml) => global::Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml(xml);
+
+            public static string SerializeStringArray(IEnumerable<string> values) => global::Privobex.Serialization.Persistence.SerializeStringArray(values);
+
+            public static string[] DeserializeToStringArray(string value) => global::Privobex.Serialization.Persistence.DeserializeToStringArray(value);
+        }
+
+        public static class Reflection
+        {
+            /// <summary>The first attribute of the type on the member, type or assembly (inherited ones included), or null.</summary>
+            public static TAttribute GetCustomAttribute<TAttribute>(ICustomAttributeProvider provider) where TAttribute : Attribute
+                => provider?.GetCustomAttributes(typeof(TAttribute), true).OfType<TAttribute>().FirstOrDefault();
+
+            public static TAttribute[] GetCustomAttributes<TAttribute>(ICustomAttributeProvider provider) where TAttribute : Attribute
+                => provider?.GetCustomAttributes(typeof(TAttribute), true).OfType<TAttribute>().ToArray() ?? [];
+        }
+
+        public static class Variables
+        {
+            /// <summary>
+            /// Reads a variable as a user enters it: the name's prefix ($, @ or %; none means $)
+            /// gives its type, braces around the name are allowed, and the value is stored as UTF-8.
+            /// </summary>
+            public static VariableInputParseResult ExtractVariableData(string name, string value)
+            {
+                if (string.IsNullOrWhiteSpace(name))
+                    throw new ArgumentNullException(nameof(name));
+
+                var text = name.Trim();
+                var type = RuntimeValueType.Scalar;
+                switch (text[0])
+                {
+                    case '$':
+                        text = text.Substring(1);
+                        break;
+                    case '@':
+                        type = RuntimeValueType.Vector;
+                        text = text.Substring(1);
+                        break;
+                    case '%':
+                        type = RuntimeValueType.Map;
+                        text = text.Substring(1);
+                        break;
+                }
+
+                if (text.Length > 1 && text[0] == '{' && text[text.Length - 1] == '}')
+                    text = text.Substring(1, text.Length - 2);
+
+                if (!RuntimeVariableName.IsLegalVariableName(text))
+                    throw new ArgumentException("Invalid variable name: " + name, nameof(name));
+
+                var typeCode = type switch
+                {
+                    RuntimeValueType.Vector => "V",
+                    RuntimeValueType.Map => "M",
+                    _ => "S"
+                };
+
+                return new VariableInputParseResult(new RuntimeVariableName(text, type), typeCode, PrivobexLib.UTF8Encoding.GetBytes(value ?? string.Empty));
+            }
+
+            /// <summary>A variable as entered: its name and type, the type's stored code (S, V or M) and its value as UTF-8.</summary>
+            public sealed class VariableInputParseResult(RuntimeVariableName name, string variableTypeCode, byte[] value)
+            {
+                public RuntimeVariableName Name { get; } = name;
+                public string VariableTypeCode { get; } = variableTypeCode;
+                public byte[] Value { get; } = value;
+            }
+        }
+    }
+}
