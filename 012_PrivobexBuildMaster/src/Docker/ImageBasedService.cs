@@ -181,7 +181,7 @@ public sealed record ImageBasedService(
         _ => throw new ArgumentOutOfRangeException("Capability")
     };
 
-    private static ImageBasedService FromTable(Tables.ImageBasedServices s)
+    private static ImageBasedService FromTable(Data.Tables.ImageBasedServices s)
     {
         // Throws when a null row is passed.
         ArgumentNullException.ThrowIfNull(s);

@@ -63,7 +63,7 @@ namespace Privobex.BuildMaster.Execution.ServerAcquisitions
         public int Id { get; }
         public string Name { get; }
 
-        public ServerInfo(Tables.Servers server)
+        public ServerInfo(Data.Tables.Servers server)
         {
             if (server == null)
                 throw new ArgumentNullException(nameof(server));
