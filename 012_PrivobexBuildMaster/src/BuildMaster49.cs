@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Privobex.Diagnostics;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.Operations;
+using Privobex.Extensibility.Operations;
 
 namespace Privobex.BuildMaster
 {

@@ -7,3 +7,4 @@ namespace Privobex.BuildMaster.Extensibility.Credentials { }
 namespace Privobex.BuildMaster.Extensibility.DatabaseConnections { }
 namespace Privobex.BuildMaster.Model { }
 namespace Privobex.BuildMaster.Security { }
+namespace Privobex.BuildMaster.Deployment.Planning { }

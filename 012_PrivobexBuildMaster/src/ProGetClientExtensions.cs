@@ -33,7 +33,7 @@ namespace Privobex.BuildMaster
         }
         public static async Task<ValidationResults> ValidateConnectionAsync(
             this ProGetServiceCredentials credentials,
-            Diagnostics.ILogSink log = null,
+            Privobex.Diagnostics.ILogSink log = null,
             CancellationToken cancellationToken = default
         )
         {

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.Operations;
+using Privobex.Extensibility.Operations;
 using Privobex.Diagnostics;
 
 namespace Privobex.BuildMaster.Execution.ServerAcquisitions

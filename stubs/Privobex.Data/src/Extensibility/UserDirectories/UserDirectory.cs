@@ -8,6 +8,10 @@ namespace Privobex.Extensibility.UserDirectories;
 /// </summary>
 public abstract class UserDirectory
 {
+    /// <summary>What the directory is, for lists of directories: its display name, or its type name.</summary>
+    public virtual Privobex.Documentation.RichDescription GetDescription()
+        => new((this.GetType().GetCustomAttributes(typeof(System.ComponentModel.DisplayNameAttribute), true).FirstOrDefault() as System.ComponentModel.DisplayNameAttribute)?.DisplayName ?? this.GetType().Name);
+
     public static readonly IUserDirectoryUser AnonymousUser = new SpecialUser("Anonymous", "Anonymous User", "Everyone");
     public static readonly IUserDirectoryUser ApiKeyUser = new SpecialUser("ApiKey", "API Key", "Everyone", "Authenticated Users");
     public static readonly IUserDirectoryGroup EveryoneGroup = new BasicGroupInfo("Everyone");
