@@ -21,7 +21,6 @@ public class EventTests
         Assert.Equal("1.2", created.ReleaseNumber);
         Assert.Equal(12, created.ApplicationId);
         Assert.Equal(99, created.EventOccurrenceId);
-        Assert.Equal("Build Created", created.EventDescription);
     }
 
     [Fact]

@@ -129,7 +129,7 @@ public abstract class EmailEventListenerBase : EventListenerBase
         LinkedResource linkedBuildMasterLogo = new LinkedResource(typeof(EventListenerBase).Assembly.GetManifestResourceStream("Privobex.BuildMaster.Resources.BuildMasterHeaderLogo.png"))
         {
             ContentId = "BuildMasterLogo",
-            ContentType = new ContentType(MediaTypeNames.Image.Png)
+            ContentType = new ContentType("image/png")
         };
 
         htmlView.LinkedResources.Add(linkedBuildMasterLogo);
