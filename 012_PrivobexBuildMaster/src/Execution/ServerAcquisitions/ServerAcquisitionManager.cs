@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.Operations;
+using Privobex.Extensibility.Operations;
 using Privobex.Diagnostics;
 
 namespace Privobex.BuildMaster.Execution.ServerAcquisitions
@@ -63,7 +64,7 @@ namespace Privobex.BuildMaster.Execution.ServerAcquisitions
         public int Id { get; }
         public string Name { get; }
 
-        public ServerInfo(Tables.Servers server)
+        public ServerInfo(Data.Tables.Servers server)
         {
             if (server == null)
                 throw new ArgumentNullException(nameof(server));
