@@ -169,7 +169,7 @@ CREATE TABLE "Pipelines" (
 CREATE TABLE "Releases" (
     "Release_Id" serial PRIMARY KEY,
     "Application_Id" integer NOT NULL REFERENCES "Applications" ON DELETE CASCADE,
-    "Release_Number" varchar(20) NOT NULL,
+    "Release_Number" varchar(50) NOT NULL,
     "Release_Name" varchar(50),
     "Release_Sequence" bigint NOT NULL,
     "ReleaseStatus_Name" varchar(10) NOT NULL DEFAULT 'Active',

@@ -1,0 +1,241 @@
+using System.Data;
+using Npgsql;
+using Privobex.Data;
+using Xunit;
+
+namespace Privobex.BuildMaster.Data.Tests;
+
+/// <summary>
+/// The schema in 012_PrivobexBuildMaster/sql, applied by tests/run to a database of its own, called
+/// through the product's PostgresDatabaseContext with the procedure names and arguments the DB.*
+/// wrappers pass (their ArgFactory lists; DB.* itself does not compile yet).
+/// </summary>
+public sealed class SchemaContext(string userName = null) : PostgresDatabaseContext(false)
+{
+    public static string ConnectionString => Environment.GetEnvironmentVariable("BUILDMASTER_TEST_SCHEMA_POSTGRES")
+        ?? throw new InvalidOperationException("BUILDMASTER_TEST_SCHEMA_POSTGRES is not set: run the tests with tests/run, which creates the schema.");
+
+    private static GenericDbParameter Int(string name, int? value, ParameterDirection direction = ParameterDirection.Input) => new(name, DbType.Int32, -1, direction, value);
+    private static GenericDbParameter Str(string name, int size, string value) => new(name, DbType.AnsiString, size, ParameterDirection.Input, value);
+    private static GenericDbParameter Yn(string name, YNIndicator? value) => new(name, DbType.AnsiStringFixedLength, -1, ParameterDirection.Input, value);
+
+    protected override string GetConnectionString()
+    {
+        this.EnableUserContext = userName != null;
+        this.UserName = userName;
+        return ConnectionString;
+    }
+
+    public int? Applications_CreateApplication(string Application_Name, string Application_Description = null) =>
+        this.ExecuteScalar<int?>("Applications_CreateApplication",
+        [
+            Str("@Application_Name", 50, Application_Name), Str("@ReleaseNumber_Scheme_Name", 20, null), Str("@BuildNumber_Scheme_Name", 15, null),
+            Int("@ApplicationGroup_Id", null), Str("@CreatedBy_User_Name", 255, null), new("@CreatedOn_Date", DbType.DateTime, -1, ParameterDirection.Input, null),
+            Str("@ModifiedBy_User_Name", 255, null), new("@ModifiedOn_Date", DbType.DateTime, -1, ParameterDirection.Input, null),
+            Str("@Application_Description", -1, Application_Description), new("@ApplicationConfiguration_Xml", DbType.Xml, -1, ParameterDirection.Input, null),
+            Str("@Raft_Name", 100, null), Int("@Application_Id", null, ParameterDirection.InputOutput)
+        ], 11);
+    public ApplicationRow Applications_GetApplication(int? Application_Id = null, string Application_Name = null) =>
+        this.ExecuteRow<ApplicationRow>("Applications_GetApplication", [Int("@Application_Id", Application_Id), Str("@Application_Name", 50, Application_Name)]);
+    public void Applications_DeactivateApplication(int? Application_Id) =>
+        this.ExecuteNonQuery("Applications_DeactivateApplication", [Int("@Application_Id", Application_Id)]);
+    public IList<ApplicationRow> Applications_GetApplications(int? Application_Count, YNIndicator? IncludeInactive_Indicator) =>
+        this.EnumerateTable<ApplicationRow>("Applications_GetApplications", [Int("@Application_Count", Application_Count), Yn("@IncludeInactive_Indicator", IncludeInactive_Indicator)]).ToList();
+
+    public void Releases_CreateOrUpdateRelease(int? Application_Id, string Release_Number, string Pipeline_Name, string Release_Name) =>
+        this.ExecuteNonQuery("Releases_CreateOrUpdateRelease",
+            [Int("@Application_Id", Application_Id), Str("@Release_Number", 50, Release_Number), Str("@Pipeline_Name", 100, Pipeline_Name), Str("@Release_Name", 50, Release_Name)]);
+    /// <summary>Releases_GetRelease: two result sets (the release, its configuration file versions), as DB.Outputs reads them.</summary>
+    public (IList<ReleaseRow> releases, IList<ReleaseConfigurationFileRow> files) Releases_GetRelease(int? Application_Id, string Release_Number)
+    {
+        using var result = this.Execute("Releases_GetRelease", [Int("@Application_Id", Application_Id), Str("@Release_Number", 50, Release_Number)]);
+        return (ReadAndAdvance<ReleaseRow>(result), ReadAndAdvance<ReleaseConfigurationFileRow>(result));
+    }
+
+    public int? Builds_CreateBuild(int? Application_Id, int? Release_Id, string Build_Number, IEnumerable<ITableValuedInput> Variables_Table) =>
+        this.ExecuteScalar<int?>("Builds_CreateBuild",
+        [
+            Int("@Application_Id", Application_Id), Int("@Release_Id", Release_Id), Str("@Build_Number", 50, Build_Number),
+            new("@Variables_Table", Variables_Table), Str("@Pipeline_Name", 100, null),
+            new("@BuildConfiguration_Xml", DbType.Xml, -1, ParameterDirection.Input, null), Int("@Build_Id", null, ParameterDirection.InputOutput)
+        ], 6);
+    public BuildRow Builds_GetBuildById(int? Build_Id) => this.ExecuteRow<BuildRow>("Builds_GetBuildById", [Int("@Build_Id", Build_Id)]);
+    public IList<BuildVariableRow> BuildVariables(int buildId)
+    {
+        using var conn = new NpgsqlConnection(ConnectionString);
+        conn.Open();
+        using var cmd = new NpgsqlCommand("""SELECT "Variable_Name", "Variable_Value", "Sensitive_Indicator" FROM "BuildVariables" WHERE "Build_Id" = $1 ORDER BY 1""", conn);
+        cmd.Parameters.Add(new NpgsqlParameter { Value = buildId });
+        using var reader = cmd.ExecuteReader();
+        var list = new List<BuildVariableRow>();
+        while (reader.Read())
+            list.Add(new BuildVariableRow { Variable_Name = reader.GetString(0), Variable_Value = (byte[])reader[1], Sensitive_Indicator = (YNIndicator)reader.GetBoolean(2) });
+        return list;
+    }
+
+    public void Security_AddNamedUser(string User_Name) => this.ExecuteNonQuery("Security_AddNamedUser", [Str("@User_Name", 255, User_Name)]);
+    public NamedUserRow Security_GetNamedUser(string User_Name, YNIndicator? SetLastAccessed_Indicator) =>
+        this.ExecuteRow<NamedUserRow>("Security_GetNamedUser", [Str("@User_Name", 255, User_Name), Yn("@SetLastAccessed_Indicator", SetLastAccessed_Indicator)]);
+}
+
+public sealed class ApplicationRow
+{
+    public int Application_Id { get; set; }
+    public string Application_Name { get; set; }
+    public string Application_Description { get; set; }
+    public YNIndicator Active_Indicator { get; set; }
+    public string CreatedBy_User_Name { get; set; }
+}
+public sealed class ReleaseRow
+{
+    public int Release_Id { get; set; }
+    public int Application_Id { get; set; }
+    public string Application_Name { get; set; }
+    public string Release_Number { get; set; }
+    public string Pipeline_Name { get; set; }
+    public string ReleaseStatus_Name { get; set; }
+    public long Release_Sequence { get; set; }
+    public int? Latest_Build_Id { get; set; }
+}
+public sealed class ReleaseConfigurationFileRow
+{
+    public int ConfigurationFile_Id { get; set; }
+    public int? Version_Number { get; set; }
+}
+public sealed class BuildRow
+{
+    public int Build_Id { get; set; }
+    public string Build_Number { get; set; }
+    public string Release_Number { get; set; }
+    public string Application_Name { get; set; }
+    public string Pipeline_Name { get; set; }
+    public string BuildStatus_Name { get; set; }
+    public string CreatedBy_User_Name { get; set; }
+}
+public sealed class BuildVariableRow
+{
+    public string Variable_Name { get; set; }
+    public byte[] Variable_Value { get; set; }
+    public YNIndicator Sensitive_Indicator { get; set; }
+}
+public sealed class NamedUserRow
+{
+    public string User_Name { get; set; }
+    public DateTime? LastAccessed_Date { get; set; }
+}
+
+/// <summary>A build variable as the deployment variable table type carries it.</summary>
+public sealed class VariableEntry(string name, string value, bool sensitive) : ITableValuedInput
+{
+    private static readonly Microsoft.Data.SqlClient.Server.SqlMetaData[] Columns =
+    [
+        new("Variable_Name", SqlDbType.VarChar, 100), new("ValueType_Code", SqlDbType.Char, 1), new("Variable_Value", SqlDbType.VarBinary, -1),
+        new("Sensitive_Indicator", SqlDbType.Char, 1), new("EvaluateVariables_Indicator", SqlDbType.Char, 1)
+    ];
+    public Microsoft.Data.SqlClient.Server.SqlDataRecord ToSqlDataRecord()
+    {
+        var record = new Microsoft.Data.SqlClient.Server.SqlDataRecord(Columns);
+        record.SetString(0, name);
+        record.SetString(1, "S");
+        record.SetBytes(2, 0, System.Text.Encoding.UTF8.GetBytes(value), 0, System.Text.Encoding.UTF8.GetByteCount(value));
+        record.SetString(3, sensitive ? "Y" : "N");
+        record.SetString(4, "N");
+        return record;
+    }
+}
+
+public sealed class SchemaTests
+{
+    private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+    [Fact]
+    public void LogInRecordsTheNamedUserAndActsAsThem()
+    {
+        var user = Unique("user");
+        using var ctx = new SchemaContext(user);
+        Assert.Null(ctx.Security_GetNamedUser(user, YNIndicator.No));
+
+        ctx.Security_AddNamedUser(user);
+        var named = ctx.Security_GetNamedUser(user, YNIndicator.Yes);
+        Assert.Equal(user, named.User_Name);
+        Assert.NotNull(named.LastAccessed_Date);
+
+        var appId = ctx.Applications_CreateApplication(Unique("app"));
+        Assert.Equal(user, ctx.Applications_GetApplication(appId).CreatedBy_User_Name);
+    }
+
+    [Fact]
+    public void ApplicationIsCreatedReadBackAndDeactivated()
+    {
+        var name = Unique("app");
+        using var ctx = new SchemaContext();
+        var id = ctx.Applications_CreateApplication(name, "the description");
+        Assert.NotNull(id);
+
+        var app = ctx.Applications_GetApplication(Application_Name: name);
+        Assert.Equal(id, app.Application_Id);
+        Assert.Equal("the description", app.Application_Description);
+        Assert.Equal(YNIndicator.Yes, app.Active_Indicator);
+
+        ctx.Applications_DeactivateApplication(id);
+        Assert.DoesNotContain(ctx.Applications_GetApplications(null, YNIndicator.No), a => a.Application_Id == id);
+        Assert.Contains(ctx.Applications_GetApplications(null, YNIndicator.Yes), a => a.Application_Id == id);
+    }
+
+    [Fact]
+    public void DuplicateApplicationNameIsRefused()
+    {
+        var name = Unique("app");
+        using var ctx = new SchemaContext();
+        ctx.Applications_CreateApplication(name);
+
+        var ex = Assert.Throws<PostgresException>(() => ctx.Applications_CreateApplication(name));
+        Assert.Equal(PostgresErrorCodes.UniqueViolation, ex.SqlState);
+        Assert.Contains(name, ex.MessageText);
+    }
+
+    [Fact]
+    public void ReleaseIsCreatedUpdatedAndReadBackThroughItsBatch()
+    {
+        using var ctx = new SchemaContext();
+        var appId = ctx.Applications_CreateApplication(Unique("app"));
+        ctx.Releases_CreateOrUpdateRelease(appId, "1.0.0", "Standard", null);
+        ctx.Releases_CreateOrUpdateRelease(appId, "1.1.0", "Standard", null);
+        ctx.Releases_CreateOrUpdateRelease(appId, "1.0.0", "Other", "first");
+
+        var (releases, files) = ctx.Releases_GetRelease(appId, "1.0.0");
+        var release = Assert.Single(releases);
+        Assert.Equal("Other", release.Pipeline_Name);
+        Assert.Equal("Active", release.ReleaseStatus_Name);
+        Assert.Equal(1, release.Release_Sequence);
+        Assert.Empty(files);
+        Assert.Equal(2, ctx.Releases_GetRelease(appId, "1.1.0").releases.Single().Release_Sequence);
+    }
+
+    [Fact]
+    public void BuildIsCreatedWithItsVariablesAndNumberedInItsRelease()
+    {
+        using var ctx = new SchemaContext();
+        var appId = ctx.Applications_CreateApplication(Unique("app"));
+        ctx.Releases_CreateOrUpdateRelease(appId, "2.0", "Standard", null);
+        var releaseId = ctx.Releases_GetRelease(appId, "2.0").releases.Single().Release_Id;
+
+        var first = ctx.Builds_CreateBuild(appId, releaseId, null, [new VariableEntry("Color", "blue", false), new VariableEntry("Key", "s3cret", true)]);
+        var second = ctx.Builds_CreateBuild(appId, releaseId, null, null);
+
+        var build = ctx.Builds_GetBuildById(first);
+        Assert.Equal("1", build.Build_Number);
+        Assert.Equal("2.0", build.Release_Number);
+        Assert.Equal("Standard", build.Pipeline_Name);
+        Assert.Equal("Active", build.BuildStatus_Name);
+        Assert.Equal("2", ctx.Builds_GetBuildById(second).Build_Number);
+        Assert.Equal(second, ctx.Releases_GetRelease(appId, "2.0").releases.Single().Latest_Build_Id);
+
+        var variables = ctx.BuildVariables(first.Value);
+        Assert.Equal(["Color", "Key"], variables.Select(v => v.Variable_Name));
+        Assert.Equal("blue", System.Text.Encoding.UTF8.GetString(variables[0].Variable_Value));
+        Assert.Equal(YNIndicator.Yes, variables[1].Sensitive_Indicator);
+
+        Assert.Throws<PostgresException>(() => ctx.Builds_CreateBuild(appId, releaseId, "1", null));
+    }
+}
