@@ -266,7 +266,7 @@ CREATE TABLE "BuildPromotions" (
     "Promotion_Id" serial PRIMARY KEY,
     "Build_Id" integer NOT NULL REFERENCES "Builds" ON DELETE CASCADE,
     "PipelineStage_Name" varchar(50),
-    "PromotionStatus_Name" varchar(20) NOT NULL DEFAULT 'Pending',
+    "PromotionStatus_Name" varchar(20) NOT NULL DEFAULT 'AwaitingExecution',
     "Comments_Text" varchar(255),
     "StatusOverriddenReason_Text" varchar(255),
     "Forced_Indicator" boolean NOT NULL DEFAULT FALSE,
