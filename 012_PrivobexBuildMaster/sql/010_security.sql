@@ -52,6 +52,7 @@ LANGUAGE sql AS $$ DELETE FROM "Groups" G WHERE G."Group_Name" = $1 $$;
 -- Groups_Xml: <Groups><Group>name</Group>...</Groups>; null leaves the user's groups as they are.
 CREATE PROCEDURE "Users_CreateOrUpdateUser"("User_Name" varchar, "Display_Name" varchar, "Email_Address" varchar, "Groups_Xml" xml)
 LANGUAGE plpgsql AS $$
+#variable_conflict use_column
 BEGIN
     INSERT INTO "Users" ("User_Name", "Display_Name", "Email_Address") VALUES ($1, $2, $3)
     ON CONFLICT ("User_Name") DO UPDATE SET "Display_Name" = EXCLUDED."Display_Name", "Email_Address" = EXCLUDED."Email_Address";
@@ -76,6 +77,7 @@ $$;
 -- Named users (licensed user tracking)
 CREATE FUNCTION "Security_GetNamedUser"("User_Name" varchar, "SetLastAccessed_Indicator" boolean) RETURNS SETOF "NamedUsers"
 LANGUAGE plpgsql AS $$
+#variable_conflict use_column
 BEGIN
     IF $2 THEN
         UPDATE "NamedUsers" N SET "LastAccessed_Date" = now() WHERE N."User_Name" = $1;
@@ -186,6 +188,7 @@ LANGUAGE sql STABLE AS $$ SELECT * FROM "UserConfiguration" U WHERE U."User_Name
 
 CREATE PROCEDURE "UserConfiguration_SetValue"("User_Name" varchar, "Key_Name" varchar, "Value_Text" text)
 LANGUAGE plpgsql AS $$
+#variable_conflict use_column
 BEGIN
     IF $3 IS NULL THEN
         DELETE FROM "UserConfiguration" U WHERE U."User_Name" = $1 AND U."Key_Name" = $2;
