@@ -1,0 +1,111 @@
+-- Events that occurred (with their details) and the event listeners that react to them.
+-- (Events_RaiseEvent passes its details as DbType.Object, which PostgresDatabaseContext does not
+-- map to a PostgreSQL type, so it has no procedure here.)
+
+CREATE TABLE "Events" (
+    "Event_Code" varchar(8) PRIMARY KEY,
+    "Event_Description" varchar(255)
+);
+
+CREATE TABLE "EventOccurences" (
+    "EventOccurence_Id" serial PRIMARY KEY,
+    "Event_Code" varchar(8) NOT NULL,
+    "Application_Id" integer REFERENCES "Applications" ON DELETE SET NULL,
+    "User_Name" varchar(255),
+    "Occurence_Date" timestamptz NOT NULL DEFAULT now()
+);
+
+CREATE TABLE "EventOccurenceDetails" (
+    "EventOccurence_Id" integer NOT NULL REFERENCES "EventOccurences" ON DELETE CASCADE,
+    "Detail_Name" varchar(100) NOT NULL,
+    "Detail_Value" text,
+    PRIMARY KEY ("EventOccurence_Id", "Detail_Name")
+);
+
+CREATE TABLE "EventListeners" (
+    "EventListener_Id" serial PRIMARY KEY,
+    "EventListener_Description" text,
+    "EventListener_Configuration" xml,
+    "Owner_User_Name" varchar(255),
+    "Active_Indicator" boolean NOT NULL DEFAULT TRUE,
+    "PipelineStageName_Delimeter" varchar(10)
+);
+
+CREATE TABLE "EventListenerEvents" (
+    "EventListener_Id" integer NOT NULL REFERENCES "EventListeners" ON DELETE CASCADE,
+    "Event_Code" varchar(8) NOT NULL,
+    PRIMARY KEY ("EventListener_Id", "Event_Code")
+);
+
+CREATE TABLE "EventListenerApplications" (
+    "EventListener_Id" integer NOT NULL REFERENCES "EventListeners" ON DELETE CASCADE,
+    "Application_Id" integer NOT NULL REFERENCES "Applications" ON DELETE CASCADE,
+    PRIMARY KEY ("EventListener_Id", "Application_Id")
+);
+
+CREATE TABLE "EventListenerApplicationGroups" (
+    "EventListener_Id" integer NOT NULL REFERENCES "EventListeners" ON DELETE CASCADE,
+    "ApplicationGroup_Id" integer NOT NULL REFERENCES "ApplicationGroups" ON DELETE CASCADE,
+    PRIMARY KEY ("EventListener_Id", "ApplicationGroup_Id")
+);
+
+CREATE TABLE "EventListenerStages" (
+    "EventListener_Id" integer NOT NULL REFERENCES "EventListeners" ON DELETE CASCADE,
+    "PipelineStage_Name" varchar(50) NOT NULL,
+    PRIMARY KEY ("EventListener_Id", "PipelineStage_Name")
+);
+
+ALTER TABLE "Executions" ADD FOREIGN KEY ("EventOccurrence_Id") REFERENCES "EventOccurences" ON DELETE SET NULL;
+
+CREATE VIEW "EventOccurences_Extended" AS
+SELECT O.*, E."Event_Description", A."Application_Name"
+  FROM "EventOccurences" O
+       LEFT JOIN "Events" E ON E."Event_Code" = O."Event_Code"
+       LEFT JOIN "Applications" A ON A."Application_Id" = O."Application_Id";
+
+CREATE VIEW "EventListeners_Extended" AS SELECT L.* FROM "EventListeners" L;
+
+CREATE VIEW "EventListenerExecutions_Extended" AS
+SELECT X.*, O."Event_Code" FROM "Executions_Extended" X LEFT JOIN "EventOccurences" O ON O."EventOccurence_Id" = X."EventOccurrence_Id"
+ WHERE X."ExecutionMode_Code" = 'E';
+
+CREATE FUNCTION "Events_GetEventOccurrences"("Application_Id" integer, "Event_Count" integer, "After_EventOccurence_Id" integer)
+RETURNS SETOF "EventOccurences_Extended"
+LANGUAGE sql STABLE AS $$
+    SELECT * FROM "EventOccurences_Extended" O
+     WHERE ($1 IS NULL OR O."Application_Id" = $1) AND ($3 IS NULL OR O."EventOccurence_Id" > $3)
+     ORDER BY O."EventOccurence_Id" DESC LIMIT $2
+$$;
+
+CREATE FUNCTION "Executions_GetEventListenerExecution"("Execution_Id" integer) RETURNS SETOF "EventListenerExecutions_Extended"
+LANGUAGE sql STABLE AS $$ SELECT * FROM "EventListenerExecutions_Extended" X WHERE X."Execution_Id" = $1 $$;
+
+-- The lists are comma separated (stage names by PipelineStageName_Delimeter); each replaces the listener's list.
+CREATE FUNCTION "EventListeners_CreateOrUpdateEventListener"("EventListener_Description" text, "EventListener_Configuration" xml, "Owner_User_Name" varchar,
+    "Active_Indicator" boolean, "EventCodeList_Csv" text, "ApplicationIdList_Csv" text, "ApplicationGroupIdList_Csv" text,
+    "PipelineStageNameList_Csv" text, "PipelineStageName_Delimeter" varchar, INOUT "EventListener_Id" integer)
+LANGUAGE plpgsql AS $$
+#variable_conflict use_column
+BEGIN
+    IF $10 IS NULL THEN
+        INSERT INTO "EventListeners" ("EventListener_Description", "EventListener_Configuration", "Owner_User_Name", "Active_Indicator", "PipelineStageName_Delimeter")
+        VALUES ($1, $2, $3, COALESCE($4, TRUE), $9)
+        RETURNING "EventListener_Id" INTO "EventListener_Id";
+    ELSE
+        UPDATE "EventListeners" L SET "EventListener_Description" = $1, "EventListener_Configuration" = $2, "Owner_User_Name" = $3,
+               "Active_Indicator" = COALESCE($4, L."Active_Indicator"), "PipelineStageName_Delimeter" = $9
+         WHERE L."EventListener_Id" = $10;
+        DELETE FROM "EventListenerEvents" X WHERE X."EventListener_Id" = $10;
+        DELETE FROM "EventListenerApplications" X WHERE X."EventListener_Id" = $10;
+        DELETE FROM "EventListenerApplicationGroups" X WHERE X."EventListener_Id" = $10;
+        DELETE FROM "EventListenerStages" X WHERE X."EventListener_Id" = $10;
+    END IF;
+
+    INSERT INTO "EventListenerEvents" SELECT DISTINCT "EventListener_Id", trim(x) FROM unnest(string_to_array($5, ',')) x WHERE trim(x) <> '';
+    INSERT INTO "EventListenerApplications" SELECT DISTINCT "EventListener_Id", trim(x)::integer FROM unnest(string_to_array($6, ',')) x WHERE trim(x) <> '';
+    INSERT INTO "EventListenerApplicationGroups" SELECT DISTINCT "EventListener_Id", trim(x)::integer FROM unnest(string_to_array($7, ',')) x WHERE trim(x) <> '';
+    INSERT INTO "EventListenerStages" SELECT DISTINCT "EventListener_Id", trim(x) FROM unnest(string_to_array($8, COALESCE($9, ','))) x WHERE trim(x) <> '';
+END $$;
+
+CREATE PROCEDURE "EventListeners_DeleteEventListener"("EventListener_Id" integer)
+LANGUAGE sql AS $$ DELETE FROM "EventListeners" L WHERE L."EventListener_Id" = $1 $$;
