@@ -269,6 +269,8 @@ CREATE TABLE "BuildPromotions" (
     "PromotionStatus_Name" varchar(20) NOT NULL DEFAULT 'AwaitingExecution',
     "Comments_Text" varchar(255),
     "StatusOverriddenReason_Text" varchar(255),
+    "StatusOverriddenBy_User_Name" varchar(255),
+    "StatusOverridden_Date" timestamptz,
     "Forced_Indicator" boolean NOT NULL DEFAULT FALSE,
     "PromotedBy_User_Name" varchar(255),
     "Promoted_Date" timestamptz NOT NULL DEFAULT now()

@@ -92,7 +92,7 @@ SELECT X."Execution_Id", X."ExecutionMode_Code", X."ExecutionRunState_Code", X."
        LEFT JOIN "BuildPromotions" BP ON BP."Promotion_Id" = X."Promotion_Id";
 
 CREATE VIEW "Executions_Related" AS
-SELECT X.*, NULL::varchar AS "ManualExecutionType_Name", NULL::varchar AS "ManualExecution_Configuration"
+SELECT X.*, X."ExecutionType_Name" AS "ManualExecutionType_Name", X."Execution_Configuration" AS "ManualExecution_Configuration"
   FROM "Executions_Extended" X;
 
 CREATE VIEW "BuildExecutions_Extended" AS
@@ -203,8 +203,7 @@ END $$;
 
 -- Promotions of a build to a pipeline stage, and the executions that deploy them
 CREATE VIEW "BuildPromotions_Extended" AS
-SELECT BP.*, BP."PromotedBy_User_Name" AS "PromotedBy_Name", B."Build_Number", B."Application_Id", B."Release_Id", R."Release_Number",
-       NULL::varchar AS "StatusOverriddenBy_User_Name", NULL::timestamptz AS "StatusOverridden_Date"
+SELECT BP.*, BP."PromotedBy_User_Name" AS "PromotedBy_Name", B."Build_Number", B."Application_Id", B."Release_Id", R."Release_Number"
   FROM "BuildPromotions" BP
        JOIN "Builds" B ON B."Build_Id" = BP."Build_Id"
        LEFT JOIN "Releases" R ON R."Release_Id" = B."Release_Id";
@@ -224,7 +223,11 @@ END $$;
 
 CREATE PROCEDURE "Builds_CompletePromotion"("Promotion_Id" integer, "PromotionStatus_Name" varchar, "StatusOverriddenReason_Text" varchar)
 LANGUAGE sql AS $$
-    UPDATE "BuildPromotions" BP SET "PromotionStatus_Name" = $2, "StatusOverriddenReason_Text" = $3 WHERE BP."Promotion_Id" = $1
+    UPDATE "BuildPromotions" BP
+       SET "PromotionStatus_Name" = $2, "StatusOverriddenReason_Text" = $3,
+           "StatusOverriddenBy_User_Name" = CASE WHEN $3 IS NOT NULL THEN "Session_GetUserName"() END,
+           "StatusOverridden_Date" = CASE WHEN $3 IS NOT NULL THEN now() END
+     WHERE BP."Promotion_Id" = $1
 $$;
 
 CREATE PROCEDURE "Builds_DeployBuild"("Build_Id" integer)
