@@ -76,6 +76,60 @@ public sealed class SchemaContext(string userName = null) : PostgresDatabaseCont
     public void Security_AddNamedUser(string User_Name) => this.ExecuteNonQuery("Security_AddNamedUser", [Str("@User_Name", 255, User_Name)]);
     public NamedUserRow Security_GetNamedUser(string User_Name, YNIndicator? SetLastAccessed_Indicator) =>
         this.ExecuteRow<NamedUserRow>("Security_GetNamedUser", [Str("@User_Name", 255, User_Name), Yn("@SetLastAccessed_Indicator", SetLastAccessed_Indicator)]);
+
+    public int? Builds_PromoteBuild(int? Build_Id, string PromoteTo_PipelineStage_Name) =>
+        this.ExecuteScalar<int?>("Builds_PromoteBuild",
+        [
+            Int("@Build_Id", Build_Id), Str("@Comments_Text", 255, null), Yn("@ForcePromotion_Indicator", YNIndicator.No),
+            Str("@PromoteTo_PipelineStage_Name", 50, PromoteTo_PipelineStage_Name), Yn("@SetFurthestStage_Indicator", YNIndicator.Yes),
+            Int("@Promotion_Id", null, ParameterDirection.InputOutput)
+        ], 5);
+    public void Artifacts_CreateOrReplaceArtifact(int? Build_Id, string Artifact_Name, int? Execution_Id, string Artifact_Path) =>
+        this.ExecuteNonQuery("Artifacts_CreateOrReplaceArtifact",
+            [Int("@Build_Id", Build_Id), Str("@Artifact_Name", 50, Artifact_Name), Int("@Execution_Id", Execution_Id), Str("@Artifact_Path", 250, Artifact_Path)]);
+    /// <summary>Builds_GetBuildOverview: twelve result sets, read in the order DB.Outputs reads them (the first four and the promotions kept).</summary>
+    public (BuildRow build, IList<BuildVariableRow> variables, IList<ArtifactRow> artifacts, IList<PromotionRow> promotions, int sets) Builds_GetBuildOverview(int? Build_Id)
+    {
+        using var result = this.Execute("Builds_GetBuildOverview", [Int("@Build_Id", Build_Id)]);
+        var build = ReadAndAdvance<BuildRow>(result).SingleOrDefault();
+        var variables = ReadAndAdvance<BuildVariableRow>(result);
+        var artifacts = ReadAndAdvance<ArtifactRow>(result);
+        for (int i = 0; i < 5; i++)
+            ReadAndAdvance<SkippedRow>(result);
+        var promotions = ReadAndAdvance<PromotionRow>(result);
+        int sets = 9;
+        for (; sets < 12; sets++)
+            ReadAndAdvance<SkippedRow>(result);
+        return (build, variables, artifacts, promotions, sets);
+    }
+
+    public int? Builds_InitiateBuildExecution(int? Promotion_Id, string Plan_Name) =>
+        this.ExecuteScalar<int?>("Builds_InitiateBuildExecution",
+        [
+            Int("@Promotion_Id", Promotion_Id), Str("@Plan_Name", 255, Plan_Name), new("@Start_Date", DbType.DateTime, -1, ParameterDirection.Input, null),
+            Str("@Environment_Name", 50, null), Int("@PipelineStageTarget_Index", 0), Int("@PipelineStageDeploymentExecution_Id", null),
+            Int("@Execution_Id", null, ParameterDirection.InputOutput)
+        ], 6);
+    public void Executions_BeginExecution(int? Execution_Id) => this.ExecuteNonQuery("Executions_BeginExecution", [Int("@Execution_Id", Execution_Id)]);
+    public int? Executions_CreateLogScope(int? Execution_Id, byte[] Scope_Name, int? Parent_Scope_Sequence) =>
+        this.ExecuteScalar<int?>("Executions_CreateLogScope",
+        [
+            Int("@Execution_Id", Execution_Id), new("@Scope_Name", DbType.Binary, -1, ParameterDirection.Input, Scope_Name), Int("@Parent_Scope_Sequence", Parent_Scope_Sequence),
+            new("@Start_Date", DbType.DateTime, -1, ParameterDirection.Input, DateTime.UtcNow), Int("@Scope_Sequence", null, ParameterDirection.InputOutput)
+        ], 4);
+    public void Executions_AddLogEntry(int? Execution_Id, int? Scope_Sequence, int? LogEntry_Level, byte[] LogEntry_Text, int? LogEntry_Sequence) =>
+        this.ExecuteNonQuery("Executions_AddLogEntry",
+        [
+            Int("@Execution_Id", Execution_Id), Int("@Scope_Sequence", Scope_Sequence), Int("@LogEntry_Level", LogEntry_Level),
+            new("@LogEntry_Text", DbType.Binary, -1, ParameterDirection.Input, LogEntry_Text), new("@LogEntry_Date", DbType.DateTime, -1, ParameterDirection.Input, DateTime.UtcNow),
+            Int("@LogEntry_Sequence", LogEntry_Sequence)
+        ]);
+    public void Executions_CompleteExecution(int? Execution_Id, string ExecutionStatus_Code) =>
+        this.ExecuteNonQuery("Executions_CompleteExecution", [Int("@Execution_Id", Execution_Id), new("@ExecutionStatus_Code", DbType.AnsiStringFixedLength, 1, ParameterDirection.Input, ExecutionStatus_Code)]);
+    public IList<LogEntryRow> Executions_GetLogEntries(int? Execution_Id, YNIndicator? IncludeDebug_Indicator) =>
+        this.EnumerateTable<LogEntryRow>("Executions_GetLogEntries",
+            [Int("@Execution_Id", Execution_Id), Int("@Scope_Sequence", null), Int("@Minimum_Scope_HighestLogEntry_Level", null), Yn("@IncludeDebug_Indicator", IncludeDebug_Indicator)]).ToList();
+    public ExecutionRow Builds_GetBuildExecution(int? Execution_Id) => this.ExecuteRow<ExecutionRow>("Builds_GetBuildExecution", [Int("@Execution_Id", Execution_Id)]);
 }
 
 public sealed class ApplicationRow
@@ -122,6 +176,38 @@ public sealed class NamedUserRow
 {
     public string User_Name { get; set; }
     public DateTime? LastAccessed_Date { get; set; }
+}
+
+/// <summary>A row of a result set the test reads past.</summary>
+public sealed class SkippedRow
+{
+}
+public sealed class ArtifactRow
+{
+    public string Artifact_Name { get; set; }
+    public string Build_Number { get; set; }
+    public DateTime? Created_Date { get; set; }
+}
+public sealed class PromotionRow
+{
+    public int Promotion_Id { get; set; }
+    public string PipelineStage_Name { get; set; }
+    public string PromotionStatus_Name { get; set; }
+}
+public sealed class LogEntryRow
+{
+    public int Scope_Sequence { get; set; }
+    public int LogEntry_Sequence { get; set; }
+    public int LogEntry_Level { get; set; }
+    public byte[] LogEntry_Text { get; set; }
+}
+public sealed class ExecutionRow
+{
+    public int Execution_Id { get; set; }
+    public string ExecutionStatus_Name { get; set; }
+    public string ExecutionRunState_Code { get; set; }
+    public string PipelineStage_Name { get; set; }
+    public DateTime? ExecutionEnded_Date { get; set; }
 }
 
 /// <summary>A build variable as the deployment variable table type carries it.</summary>
@@ -237,5 +323,50 @@ public sealed class SchemaTests
         Assert.Equal(YNIndicator.Yes, variables[1].Sensitive_Indicator);
 
         Assert.Throws<PostgresException>(() => ctx.Builds_CreateBuild(appId, releaseId, "1", null));
+    }
+
+    [Fact]
+    public void BuildOverviewBatchReadsTheBuildWithItsContents()
+    {
+        using var ctx = new SchemaContext("overview-user");
+        var appId = ctx.Applications_CreateApplication(Unique("app"));
+        ctx.Releases_CreateOrUpdateRelease(appId, "3.0", "Standard", null);
+        var buildId = ctx.Builds_CreateBuild(appId, ctx.Releases_GetRelease(appId, "3.0").releases.Single().Release_Id, null, [new VariableEntry("Color", "red", false)]);
+        ctx.Artifacts_CreateOrReplaceArtifact(buildId, "Web", null, "/artifacts/web.zip");
+        var promotionId = ctx.Builds_PromoteBuild(buildId, "Integration");
+
+        var (build, variables, artifacts, promotions, sets) = ctx.Builds_GetBuildOverview(buildId);
+        Assert.Equal(12, sets);
+        Assert.Equal("overview-user", build.CreatedBy_User_Name);
+        Assert.Equal("Color", Assert.Single(variables).Variable_Name);
+        Assert.Equal("Web", Assert.Single(artifacts).Artifact_Name);
+        var promotion = Assert.Single(promotions);
+        Assert.Equal(promotionId, promotion.Promotion_Id);
+        Assert.Equal("AwaitingExecution", promotion.PromotionStatus_Name);
+        Assert.Null(ctx.Builds_GetBuildOverview(-1).build);
+    }
+
+    [Fact]
+    public void ExecutionRunsWritesItsLogAndEnds()
+    {
+        using var ctx = new SchemaContext();
+        var appId = ctx.Applications_CreateApplication(Unique("app"));
+        var buildId = ctx.Builds_CreateBuild(appId, null, null, null);
+        var executionId = ctx.Builds_InitiateBuildExecution(ctx.Builds_PromoteBuild(buildId, "Build"), "BuildPlan");
+        Assert.Equal("Executing", ctx.Builds_GetBuildExecution(executionId).ExecutionStatus_Name);
+
+        ctx.Executions_BeginExecution(executionId);
+        var scope = ctx.Executions_CreateLogScope(executionId, System.Text.Encoding.UTF8.GetBytes("Main"), null);
+        ctx.Executions_AddLogEntry(executionId, scope, 0, System.Text.Encoding.UTF8.GetBytes("debug"), 1);
+        ctx.Executions_AddLogEntry(executionId, scope, 20, System.Text.Encoding.UTF8.GetBytes("warned"), 2);
+        ctx.Executions_CompleteExecution(executionId, "W");
+
+        var execution = ctx.Builds_GetBuildExecution(executionId);
+        Assert.Equal("Warned", execution.ExecutionStatus_Name);
+        Assert.Equal("C", execution.ExecutionRunState_Code);
+        Assert.Equal("Build", execution.PipelineStage_Name);
+        Assert.NotNull(execution.ExecutionEnded_Date);
+        Assert.Equal("warned", System.Text.Encoding.UTF8.GetString(Assert.Single(ctx.Executions_GetLogEntries(executionId, YNIndicator.No)).LogEntry_Text));
+        Assert.Equal([1, 2], ctx.Executions_GetLogEntries(executionId, YNIndicator.Yes).Select(e => e.LogEntry_Sequence));
     }
 }
