@@ -113,12 +113,12 @@ BEGIN
     END IF;
 
     IF $5 IS NOT NULL THEN
-        DELETE FROM "EnvironmentServers" ES WHERE ES."Server_Id" = "Server_Id";
+        DELETE FROM "EnvironmentServers" ES WHERE ES."Server_Id" = "Servers_CreateOrUpdateServer"."Server_Id";
         INSERT INTO "EnvironmentServers" ("Environment_Id", "Server_Id")
             SELECT DISTINCT trim(x)::integer, "Server_Id" FROM unnest(string_to_array($5, ',')) x WHERE trim(x) <> '';
     END IF;
     IF $6 IS NOT NULL THEN
-        DELETE FROM "ServerRoleServers" SRS WHERE SRS."Server_Id" = "Server_Id";
+        DELETE FROM "ServerRoleServers" SRS WHERE SRS."Server_Id" = "Servers_CreateOrUpdateServer"."Server_Id";
         INSERT INTO "ServerRoleServers" ("ServerRole_Id", "Server_Id")
             SELECT DISTINCT trim(x)::integer, "Server_Id" FROM unnest(string_to_array($6, ',')) x WHERE trim(x) <> '';
     END IF;
@@ -161,7 +161,7 @@ BEGIN
         UPDATE "ServerRoles" SR SET "ServerRole_Name" = COALESCE($1, SR."ServerRole_Name") WHERE SR."ServerRole_Id" = $3;
     END IF;
     IF $2 IS NOT NULL THEN
-        DELETE FROM "ServerRoleServers" SRS WHERE SRS."ServerRole_Id" = "ServerRole_Id";
+        DELETE FROM "ServerRoleServers" SRS WHERE SRS."ServerRole_Id" = "ServerRoles_CreateOrUpdateServerRole"."ServerRole_Id";
         INSERT INTO "ServerRoleServers" ("ServerRole_Id", "Server_Id")
             SELECT DISTINCT "ServerRole_Id", trim(x)::integer FROM unnest(string_to_array($2, ',')) x WHERE trim(x) <> '';
     END IF;
@@ -207,7 +207,7 @@ BEGIN
          WHERE E."Environment_Id" = $5;
     END IF;
     IF $2 IS NOT NULL THEN
-        DELETE FROM "EnvironmentServers" ES WHERE ES."Environment_Id" = "Environment_Id";
+        DELETE FROM "EnvironmentServers" ES WHERE ES."Environment_Id" = "Environments_CreateOrUpdateEnvironment"."Environment_Id";
         INSERT INTO "EnvironmentServers" ("Environment_Id", "Server_Id")
             SELECT DISTINCT "Environment_Id", trim(x)::integer FROM unnest(string_to_array($2, ',')) x WHERE trim(x) <> '';
     END IF;
