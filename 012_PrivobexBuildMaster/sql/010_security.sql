@@ -31,6 +31,10 @@ $$;
 CREATE FUNCTION "Users_GetUsers"("User_Name" varchar) RETURNS SETOF "Users"
 LANGUAGE sql STABLE AS $$ SELECT * FROM "Users" U WHERE $1 IS NULL OR U."User_Name" = $1 ORDER BY U."User_Name" $$;
 
+-- One user (the built-in directory's log-in reads it; its groups come from Users_GetUserGroups).
+CREATE FUNCTION "Users_GetUser"("User_Name" varchar) RETURNS SETOF "Users"
+LANGUAGE sql STABLE AS $$ SELECT * FROM "Users" U WHERE U."User_Name" = $1 $$;
+
 CREATE FUNCTION "Users_GetGroups"() RETURNS SETOF "Groups"
 LANGUAGE sql STABLE AS $$ SELECT * FROM "Groups" ORDER BY "Group_Name" $$;
 

@@ -73,6 +73,10 @@ public sealed class SchemaContext(string userName = null) : PostgresDatabaseCont
         return list;
     }
 
+    public UserRow Users_GetUser(string User_Name) => this.ExecuteRow<UserRow>("Users_GetUser", [Str("@User_Name", 50, User_Name)]);
+    public IList<PrivilegeRow> Security_GetPrivileges(string PrincipalType_Code) =>
+        this.EnumerateTable<PrivilegeRow>("Security_GetPrivileges", [new("@PrincipalType_Code", DbType.AnsiStringFixedLength, 1, ParameterDirection.Input, PrincipalType_Code)]).ToList();
+    public IList<UserGroupRow> Users_GetUserGroups(string User_Name) => this.EnumerateTable<UserGroupRow>("Users_GetUserGroups", [Str("@User_Name", 50, User_Name)]).ToList();
     public void Security_AddNamedUser(string User_Name) => this.ExecuteNonQuery("Security_AddNamedUser", [Str("@User_Name", 255, User_Name)]);
     public NamedUserRow Security_GetNamedUser(string User_Name, YNIndicator? SetLastAccessed_Indicator) =>
         this.ExecuteRow<NamedUserRow>("Security_GetNamedUser", [Str("@User_Name", 255, User_Name), Yn("@SetLastAccessed_Indicator", SetLastAccessed_Indicator)]);
@@ -178,6 +182,23 @@ public sealed class NamedUserRow
     public DateTime? LastAccessed_Date { get; set; }
 }
 
+public sealed class UserRow
+{
+    public string User_Name { get; set; }
+    public byte[] Password_Bytes { get; set; }
+    public byte[] Salt_Bytes { get; set; }
+    public YNIndicator LegacyPassword_Indicator { get; set; }
+}
+public sealed class UserGroupRow
+{
+    public string Group_Name { get; set; }
+}
+public sealed class PrivilegeRow
+{
+    public string Principal_Name { get; set; }
+    public string Role_Name { get; set; }
+    public string PrivilegeType_Code { get; set; }
+}
 /// <summary>A row of a result set the test reads past.</summary>
 public sealed class SkippedRow
 {
@@ -233,6 +254,21 @@ public sealed class VariableEntry(string name, string value, bool sensitive) : I
 public sealed class SchemaTests
 {
     private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+    [Fact]
+    public void NewDatabaseLetsTheAdministratorLogIn()
+    {
+        using var ctx = new SchemaContext();
+        var admin = ctx.Users_GetUser("Admin");
+        Assert.Equal(YNIndicator.No, admin.LegacyPassword_Indicator);
+        using (var hash = new System.Security.Cryptography.Rfc2898DeriveBytes("Admin", admin.Salt_Bytes, 10000))
+            Assert.Equal(admin.Password_Bytes, hash.GetBytes(20));
+        Assert.Null(ctx.Users_GetUser("nobody"));
+
+        Assert.Equal("Administrators", Assert.Single(ctx.Users_GetUserGroups("Admin")).Group_Name);
+        var privilege = Assert.Single(ctx.Security_GetPrivileges("G"), p => p.Principal_Name == "Administrators");
+        Assert.Equal("G", privilege.PrivilegeType_Code);
+    }
 
     [Fact]
     public void LogInRecordsTheNamedUserAndActsAsThem()
