@@ -22,9 +22,9 @@ public sealed class SchemaContext(string userName = null) : PostgresDatabaseCont
     protected override string GetConnectionString()
     {
         this.EnableUserContext = userName != null;
-        this.UserName = userName;
         return ConnectionString;
     }
+    protected override string UserName => userName;
 
     public int? Applications_CreateApplication(string Application_Name, string Application_Description = null) =>
         this.ExecuteScalar<int?>("Applications_CreateApplication",
