@@ -16,6 +16,6 @@ psql -X -q -v ON_ERROR_STOP=1 -d postgres -v db="$db" <<'SQL'
 CREATE DATABASE :"db" ENCODING 'UTF8' TEMPLATE template0;
 SQL
 for f in "$here"/[0-9]*.sql; do
-    psql -X -q -v ON_ERROR_STOP=1 -d "$db" -f "$f"
+    psql -X -q -v ON_ERROR_STOP=1 --single-transaction -d "$db" -f "$f"
 done
 echo "Database $db created on $PGHOST:$PGPORT; set BUILDMASTER_POSTGRES_CONNECTION_STRING=\"Host=$PGHOST;Port=$PGPORT;Database=$db;Username=$PGUSER\""
