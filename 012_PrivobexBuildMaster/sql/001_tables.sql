@@ -1,19 +1,20 @@
 -- Tables of the product's database (PostgreSQL). Names and columns follow the procedures'
 -- parameters (012/src/Data ArgFactory) and the row types that read them (Data.Tables).
 -- Y/N indicators are booleans; table-valued inputs arrive as JSONB arrays.
+-- Strings are varchar without a length (the program limits them; PostgreSQL needs none).
 
 -- Start, log in, error log, cluster nodes
 CREATE TABLE "Configuration" (
-    "Key_Name" varchar(100) PRIMARY KEY,
+    "Key_Name" varchar PRIMARY KEY,
     "Value_Text" text,
-    "Scope_Name" varchar(50),
+    "Scope_Name" varchar,
     "Description_Text" text
 );
 
 CREATE TABLE "Users" (
-    "User_Name" varchar(50) PRIMARY KEY,
-    "Display_Name" varchar(100),
-    "Email_Address" varchar(255),
+    "User_Name" varchar PRIMARY KEY,
+    "Display_Name" varchar,
+    "Email_Address" varchar,
     "Password_Bytes" bytea,
     "Salt_Bytes" bytea,
     "LegacyPassword_Indicator" boolean NOT NULL DEFAULT FALSE,
@@ -21,38 +22,38 @@ CREATE TABLE "Users" (
 );
 
 CREATE TABLE "Groups" (
-    "Group_Name" varchar(50) PRIMARY KEY
+    "Group_Name" varchar PRIMARY KEY
 );
 
 CREATE TABLE "UserGroups" (
-    "User_Name" varchar(50) NOT NULL REFERENCES "Users" ON DELETE CASCADE,
-    "Group_Name" varchar(50) NOT NULL REFERENCES "Groups" ON DELETE CASCADE,
+    "User_Name" varchar NOT NULL REFERENCES "Users" ON DELETE CASCADE,
+    "Group_Name" varchar NOT NULL REFERENCES "Groups" ON DELETE CASCADE,
     PRIMARY KEY ("User_Name", "Group_Name")
 );
 
 CREATE TABLE "NamedUsers" (
-    "User_Name" varchar(255) PRIMARY KEY,
+    "User_Name" varchar PRIMARY KEY,
     "Added_Date" timestamptz NOT NULL DEFAULT now(),
     "LastAccessed_Date" timestamptz
 );
 
 CREATE TABLE "UserDirectories" (
     "UserDirectory_Id" serial PRIMARY KEY,
-    "UserDirectory_Name" varchar(100) NOT NULL UNIQUE,
+    "UserDirectory_Name" varchar NOT NULL UNIQUE,
     "UserDirectory_Configuration" xml,
     "Enabled_Indicator" boolean NOT NULL DEFAULT TRUE
 );
 
 CREATE TABLE "UserConfiguration" (
-    "User_Name" varchar(255) NOT NULL,
-    "Key_Name" varchar(100) NOT NULL,
+    "User_Name" varchar NOT NULL,
+    "Key_Name" varchar NOT NULL,
     "Value_Text" text,
     PRIMARY KEY ("User_Name", "Key_Name")
 );
 
 CREATE TABLE "Tasks" (
     "Task_Id" integer PRIMARY KEY,
-    "Task_Name" varchar(100) NOT NULL UNIQUE,
+    "Task_Name" varchar NOT NULL UNIQUE,
     "Task_Description" text,
     "Application_Scopeable_Indicator" boolean NOT NULL DEFAULT TRUE,
     "Environment_Scopeable_Indicator" boolean NOT NULL DEFAULT TRUE
@@ -60,7 +61,7 @@ CREATE TABLE "Tasks" (
 
 CREATE TABLE "Roles" (
     "Role_Id" serial PRIMARY KEY,
-    "Role_Name" varchar(50) NOT NULL UNIQUE,
+    "Role_Name" varchar NOT NULL UNIQUE,
     "Role_Description" text
 );
 
@@ -75,7 +76,7 @@ CREATE TABLE "LogMessages" (
     "Logged_Date" timestamptz NOT NULL DEFAULT now(),
     "Message_Text" text NOT NULL,
     "Message_Level" integer NOT NULL,
-    "Category_Name" varchar(50),
+    "Category_Name" varchar,
     "Details_Bytes" bytea,
     "Application_Id" integer,
     "EventListener_Id" integer,
@@ -85,10 +86,10 @@ CREATE TABLE "LogMessages" (
 
 CREATE TABLE "ClusterNodes" (
     "ClusterNode_Id" serial PRIMARY KEY,
-    "Node_Name" varchar(100) NOT NULL,
+    "Node_Name" varchar NOT NULL,
     "NodeType_Code" char(1) NOT NULL,
     "Node_Configuration" xml,
-    "MessengerEndpointAddress_Text" varchar(200),
+    "MessengerEndpointAddress_Text" varchar,
     "LastCheckIn_Date" timestamptz NOT NULL DEFAULT now(),
     "Primary_Indicator" boolean NOT NULL DEFAULT FALSE,
     UNIQUE ("Node_Name", "NodeType_Code")
@@ -115,30 +116,30 @@ CREATE TABLE "Notifications" (
 -- Applications, releases, builds, pipelines
 CREATE TABLE "ApplicationGroups" (
     "ApplicationGroup_Id" serial PRIMARY KEY,
-    "ApplicationGroup_Name" varchar(50) NOT NULL UNIQUE,
+    "ApplicationGroup_Name" varchar NOT NULL UNIQUE,
     "ApplicationGroup_Description" text,
     "Parent_ApplicationGroup_Id" integer REFERENCES "ApplicationGroups"
 );
 
 CREATE TABLE "Applications" (
     "Application_Id" serial PRIMARY KEY,
-    "Application_Name" varchar(50) NOT NULL UNIQUE,
+    "Application_Name" varchar NOT NULL UNIQUE,
     "Application_Description" text,
     "ApplicationGroup_Id" integer REFERENCES "ApplicationGroups" ON DELETE SET NULL,
-    "ReleaseNumber_Scheme_Name" varchar(20),
-    "BuildNumber_Scheme_Name" varchar(15),
+    "ReleaseNumber_Scheme_Name" varchar,
+    "BuildNumber_Scheme_Name" varchar,
     "ApplicationConfiguration_Xml" xml,
-    "Raft_Name" varchar(100),
+    "Raft_Name" varchar,
     "Active_Indicator" boolean NOT NULL DEFAULT TRUE,
-    "CreatedBy_User_Name" varchar(255),
+    "CreatedBy_User_Name" varchar,
     "CreatedOn_Date" timestamptz NOT NULL DEFAULT now(),
-    "ModifiedBy_User_Name" varchar(255),
+    "ModifiedBy_User_Name" varchar,
     "ModifiedOn_Date" timestamptz NOT NULL DEFAULT now()
 );
 
 CREATE TABLE "Environments" (
     "Environment_Id" serial PRIMARY KEY,
-    "Environment_Name" varchar(50) NOT NULL UNIQUE,
+    "Environment_Name" varchar NOT NULL UNIQUE,
     "Environment_Description" text,
     "Parent_Environment_Id" integer REFERENCES "Environments",
     "Active_Indicator" boolean NOT NULL DEFAULT TRUE,
@@ -147,7 +148,7 @@ CREATE TABLE "Environments" (
 
 CREATE TABLE "Privileges" (
     "Privilege_Id" serial PRIMARY KEY,
-    "Principal_Name" varchar(255) NOT NULL,
+    "Principal_Name" varchar NOT NULL,
     "PrincipalType_Code" char(1) NOT NULL,
     "Role_Id" integer NOT NULL REFERENCES "Roles" ON DELETE CASCADE,
     "ApplicationGroup_Id" integer REFERENCES "ApplicationGroups" ON DELETE CASCADE,
@@ -158,37 +159,37 @@ CREATE TABLE "Privileges" (
 
 CREATE TABLE "Pipelines" (
     "Pipeline_Id" serial PRIMARY KEY,
-    "Pipeline_Name" varchar(100) NOT NULL,
+    "Pipeline_Name" varchar NOT NULL,
     "Application_Id" integer REFERENCES "Applications" ON DELETE CASCADE,
     "Pipeline_Configuration" xml,
-    "Pipeline_Color" varchar(10),
-    "ModifiedBy_User_Name" varchar(255),
+    "Pipeline_Color" varchar,
+    "ModifiedBy_User_Name" varchar,
     "ModifiedOn_Date" timestamptz NOT NULL DEFAULT now()
 );
 
 CREATE TABLE "Releases" (
     "Release_Id" serial PRIMARY KEY,
     "Application_Id" integer NOT NULL REFERENCES "Applications" ON DELETE CASCADE,
-    "Release_Number" varchar(50) NOT NULL,
-    "Release_Name" varchar(50),
+    "Release_Number" varchar NOT NULL,
+    "Release_Name" varchar,
     "Release_Sequence" bigint NOT NULL,
-    "ReleaseStatus_Name" varchar(10) NOT NULL DEFAULT 'Active',
-    "Pipeline_Name" varchar(100),
-    "ReleaseTemplate_Name" varchar(100),
+    "ReleaseStatus_Name" varchar NOT NULL DEFAULT 'Active',
+    "Pipeline_Name" varchar,
+    "ReleaseTemplate_Name" varchar,
     "Notes_Text" text,
     "Target_Date" timestamptz,
-    "Furthest_Build_Number" varchar(50),
-    "CIProject_Name" varchar(200),
-    "CIScope_Name" varchar(200),
-    "GitRepository_Name" varchar(200),
-    "GitBranch_Name" varchar(200),
-    "CreatedBy_User_Name" varchar(255),
+    "Furthest_Build_Number" varchar,
+    "CIProject_Name" varchar,
+    "CIScope_Name" varchar,
+    "GitRepository_Name" varchar,
+    "GitBranch_Name" varchar,
+    "CreatedBy_User_Name" varchar,
     "CreatedOn_Date" timestamptz NOT NULL DEFAULT now(),
-    "ModifiedBy_User_Name" varchar(255),
+    "ModifiedBy_User_Name" varchar,
     "ModifiedOn_Date" timestamptz NOT NULL DEFAULT now(),
-    "CancelledBy_User_Name" varchar(255),
+    "CancelledBy_User_Name" varchar,
     "CancelledOn_Date" timestamptz,
-    "CancelledReason_Text" varchar(255),
+    "CancelledReason_Text" varchar,
     UNIQUE ("Application_Id", "Release_Number")
 );
 
@@ -204,7 +205,7 @@ CREATE TABLE "ReleaseNotes" (
     "ReleaseNote_Sequence" integer NOT NULL,
     "Build_Id" integer,
     "Notes_Text" text,
-    "CreatedBy_User_Name" varchar(255),
+    "CreatedBy_User_Name" varchar,
     "CreatedOn_Date" timestamptz NOT NULL DEFAULT now(),
     PRIMARY KEY ("Release_Id", "ReleaseNote_Sequence")
 );
@@ -212,7 +213,7 @@ CREATE TABLE "ReleaseNotes" (
 CREATE TABLE "ReleaseTargetDates" (
     "ReleaseTargetDate_Id" serial PRIMARY KEY,
     "Release_Id" integer NOT NULL REFERENCES "Releases" ON DELETE CASCADE,
-    "Target_Name" varchar(100),
+    "Target_Name" varchar,
     "Start_Date" timestamptz,
     "End_Date" timestamptz
 );
@@ -221,24 +222,24 @@ CREATE TABLE "Builds" (
     "Build_Id" serial PRIMARY KEY,
     "Application_Id" integer NOT NULL REFERENCES "Applications" ON DELETE CASCADE,
     "Release_Id" integer REFERENCES "Releases" ON DELETE CASCADE,
-    "Build_Number" varchar(50) NOT NULL,
+    "Build_Number" varchar NOT NULL,
     "Build_Sequence" integer NOT NULL,
-    "BuildStatus_Name" varchar(10) NOT NULL DEFAULT 'Active',
-    "Pipeline_Name" varchar(100),
+    "BuildStatus_Name" varchar NOT NULL DEFAULT 'Active',
+    "Pipeline_Name" varchar,
     "BuildConfiguration_Xml" xml,
-    "Furthest_PipelineStage_Name" varchar(50),
-    "CIProject_Name" varchar(200),
-    "CIBuild_Id" varchar(200),
-    "GitRepository_Name" varchar(200),
-    "GitBranch_Name" varchar(200),
+    "Furthest_PipelineStage_Name" varchar,
+    "CIProject_Name" varchar,
+    "CIBuild_Id" varchar,
+    "GitRepository_Name" varchar,
+    "GitBranch_Name" varchar,
     "GitCommit_Hash" bytea,
-    "DockerRepository_Name" varchar(200),
-    "Rejection_Notes" varchar(255),
-    "RejectedBy_User_Name" varchar(255),
+    "DockerRepository_Name" varchar,
+    "Rejection_Notes" varchar,
+    "RejectedBy_User_Name" varchar,
     "Rejected_Date" timestamptz,
-    "CreatedBy_User_Name" varchar(255),
+    "CreatedBy_User_Name" varchar,
     "CreatedOn_Date" timestamptz NOT NULL DEFAULT now(),
-    "ModifiedBy_User_Name" varchar(255),
+    "ModifiedBy_User_Name" varchar,
     "ModifiedOn_Date" timestamptz NOT NULL DEFAULT now()
 );
 CREATE UNIQUE INDEX "Builds_Number" ON "Builds" ("Application_Id", COALESCE("Release_Id", 0), "Build_Number");
@@ -247,14 +248,14 @@ CREATE TABLE "BuildNotes" (
     "Build_Id" integer NOT NULL REFERENCES "Builds" ON DELETE CASCADE,
     "BuildNote_Sequence" integer NOT NULL,
     "Notes_Text" text,
-    "CreatedBy_User_Name" varchar(255),
+    "CreatedBy_User_Name" varchar,
     "CreatedOn_Date" timestamptz NOT NULL DEFAULT now(),
     PRIMARY KEY ("Build_Id", "BuildNote_Sequence")
 );
 
 CREATE TABLE "BuildVariables" (
     "Build_Id" integer NOT NULL REFERENCES "Builds" ON DELETE CASCADE,
-    "Variable_Name" varchar(100) NOT NULL,
+    "Variable_Name" varchar NOT NULL,
     "Variable_Value" bytea,
     "ValueType_Code" char(1) NOT NULL DEFAULT 'S',
     "Sensitive_Indicator" boolean NOT NULL DEFAULT FALSE,
@@ -265,13 +266,13 @@ CREATE TABLE "BuildVariables" (
 CREATE TABLE "BuildPromotions" (
     "Promotion_Id" serial PRIMARY KEY,
     "Build_Id" integer NOT NULL REFERENCES "Builds" ON DELETE CASCADE,
-    "PipelineStage_Name" varchar(50),
-    "PromotionStatus_Name" varchar(20) NOT NULL DEFAULT 'AwaitingExecution',
-    "Comments_Text" varchar(255),
-    "StatusOverriddenReason_Text" varchar(255),
-    "StatusOverriddenBy_User_Name" varchar(255),
+    "PipelineStage_Name" varchar,
+    "PromotionStatus_Name" varchar NOT NULL DEFAULT 'AwaitingExecution',
+    "Comments_Text" varchar,
+    "StatusOverriddenReason_Text" varchar,
+    "StatusOverriddenBy_User_Name" varchar,
     "StatusOverridden_Date" timestamptz,
     "Forced_Indicator" boolean NOT NULL DEFAULT FALSE,
-    "PromotedBy_User_Name" varchar(255),
+    "PromotedBy_User_Name" varchar,
     "Promoted_Date" timestamptz NOT NULL DEFAULT now()
 );

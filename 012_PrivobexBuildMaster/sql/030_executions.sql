@@ -15,10 +15,10 @@ CREATE TABLE "Executions" (
     "Promotion_Id" integer REFERENCES "BuildPromotions" ON DELETE CASCADE,
     "Environment_Id" integer REFERENCES "Environments" ON DELETE SET NULL,
     "Server_Id" integer,
-    "Plan_Name" varchar(255),
+    "Plan_Name" varchar,
     "PipelineStageTarget_Index" integer,
     "PipelineStageDeploymentExecution_Id" integer,
-    "ExecutionType_Name" varchar(255),
+    "ExecutionType_Name" varchar,
     "Execution_Configuration" xml,
     "PlanText_Bytes" bytea,
     "EventOccurrence_Id" integer,
@@ -27,15 +27,15 @@ CREATE TABLE "Executions" (
     "Simulation_Indicator" boolean NOT NULL DEFAULT FALSE,
     "AssignClusterNode_Indicator" boolean NOT NULL DEFAULT TRUE,
     "ClusterNode_Id" integer,
-    "CreatedBy_User_Name" varchar(255),
+    "CreatedBy_User_Name" varchar,
     "CreatedOn_Date" timestamptz NOT NULL DEFAULT now(),
-    "CanceledBy_User_Name" varchar(255),
+    "CanceledBy_User_Name" varchar,
     "CanceledOn_Date" timestamptz
 );
 
 CREATE TABLE "ExecutionVariables" (
     "Execution_Id" integer NOT NULL REFERENCES "Executions" ON DELETE CASCADE,
-    "Variable_Name" varchar(100) NOT NULL,
+    "Variable_Name" varchar NOT NULL,
     "Variable_Value" bytea,
     "ValueType_Code" char(1) NOT NULL DEFAULT 'S',
     "Sensitive_Indicator" boolean NOT NULL DEFAULT FALSE,
@@ -68,10 +68,10 @@ CREATE TABLE "ScopedExecutionLogEntries" (
 CREATE TABLE "ManualActions" (
     "Execution_Id" integer NOT NULL REFERENCES "Executions" ON DELETE CASCADE,
     "ManualAction_Sequence" integer NOT NULL,
-    "AssignedTo_Principal_Name" varchar(255),
-    "Task_Name" varchar(255),
+    "AssignedTo_Principal_Name" varchar,
+    "Task_Name" varchar,
     "Task_Description" text,
-    "CompletedBy_User_Name" varchar(255),
+    "CompletedBy_User_Name" varchar,
     "Completed_Date" timestamptz,
     PRIMARY KEY ("Execution_Id", "ManualAction_Sequence")
 );

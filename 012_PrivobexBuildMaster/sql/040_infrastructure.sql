@@ -3,14 +3,14 @@
 
 CREATE TABLE "Servers" (
     "Server_Id" serial PRIMARY KEY,
-    "Server_Name" varchar(50) NOT NULL UNIQUE,
+    "Server_Name" varchar NOT NULL UNIQUE,
     "ServerType_Code" char(1) NOT NULL DEFAULT 'S',
     "Agent_Configuration" text,
     "Active_Indicator" boolean NOT NULL DEFAULT TRUE,
     "Restricted_Indicator" boolean NOT NULL DEFAULT FALSE,
     "LogServerErrors_Indicator" boolean NOT NULL DEFAULT TRUE,
-    "ServerStatus_Code" char(1),
-    "Agent_Version" varchar(50),
+    "ServerStatus_Code" varchar,
+    "Agent_Version" varchar,
     "ServerInformation_Configuration" xml,
     "LastStatusUpdate_Date" timestamptz
 );
@@ -23,7 +23,7 @@ CREATE TABLE "EnvironmentServers" (
 
 CREATE TABLE "ServerRoles" (
     "ServerRole_Id" serial PRIMARY KEY,
-    "ServerRole_Name" varchar(50) NOT NULL UNIQUE
+    "ServerRole_Name" varchar NOT NULL UNIQUE
 );
 
 CREATE TABLE "ServerRoleServers" (
@@ -34,7 +34,7 @@ CREATE TABLE "ServerRoleServers" (
 
 CREATE TABLE "Variables" (
     "Variable_Id" serial PRIMARY KEY,
-    "Variable_Name" varchar(100) NOT NULL,
+    "Variable_Name" varchar NOT NULL,
     "ValueType_Code" char(1) NOT NULL DEFAULT 'S',
     "Variable_Value" bytea,
     "Environment_Id" integer REFERENCES "Environments" ON DELETE CASCADE,
@@ -51,7 +51,7 @@ CREATE UNIQUE INDEX "Variables_Scope" ON "Variables" ("Variable_Name", COALESCE(
 
 CREATE TABLE "ReleaseVariables" (
     "Release_Id" integer NOT NULL REFERENCES "Releases" ON DELETE CASCADE,
-    "Variable_Name" varchar(100) NOT NULL,
+    "Variable_Name" varchar NOT NULL,
     "ValueType_Code" char(1) NOT NULL DEFAULT 'S',
     "Variable_Value" bytea,
     "Sensitive_Indicator" boolean NOT NULL DEFAULT FALSE,

@@ -5,24 +5,24 @@
 CREATE TABLE "ConfigurationFiles" (
     "ConfigurationFile_Id" serial PRIMARY KEY,
     "Application_Id" integer NOT NULL REFERENCES "Applications" ON DELETE CASCADE,
-    "FilePath_Text" varchar(200) NOT NULL,
-    "ConfigurationFile_Name" varchar(200),
+    "FilePath_Text" varchar NOT NULL,
+    "ConfigurationFile_Name" varchar,
     "Description_Text" text,
     "ConfigType_Code" char(1),
     "VariableReplacement_Code" char(1),
     "Active_Indicator" boolean NOT NULL DEFAULT TRUE,
-    "CreatedBy_User_Name" varchar(255),
+    "CreatedBy_User_Name" varchar,
     "CreatedOn_Date" timestamptz NOT NULL DEFAULT now(),
-    "ModifiedBy_User_Name" varchar(255),
+    "ModifiedBy_User_Name" varchar,
     "ModifiedOn_Date" timestamptz NOT NULL DEFAULT now()
 );
 
 CREATE TABLE "ConfigurationFileInstances" (
     "ConfigurationFile_Id" integer NOT NULL REFERENCES "ConfigurationFiles" ON DELETE CASCADE,
-    "Instance_Name" varchar(50) NOT NULL,
+    "Instance_Name" varchar NOT NULL,
     "Environment_Id" integer REFERENCES "Environments" ON DELETE SET NULL,
     "Template_Indicator" boolean NOT NULL DEFAULT FALSE,
-    "Template_Instance_Name" varchar(50),
+    "Template_Instance_Name" varchar,
     "TransformType_Code" char(1),
     "EditorType_Code" char(1),
     "Active_Indicator" boolean NOT NULL DEFAULT TRUE,
@@ -31,12 +31,12 @@ CREATE TABLE "ConfigurationFileInstances" (
 
 CREATE TABLE "ConfigurationFileVersions" (
     "ConfigurationFile_Id" integer NOT NULL,
-    "Instance_Name" varchar(50) NOT NULL,
+    "Instance_Name" varchar NOT NULL,
     "Version_Number" integer NOT NULL,
-    "VersionNotes_Text" varchar(255),
+    "VersionNotes_Text" varchar,
     "File_Date" timestamptz NOT NULL DEFAULT now(),
     "File_Bytes" bytea NOT NULL,
-    "CreatedBy_User_Name" varchar(255),
+    "CreatedBy_User_Name" varchar,
     "CreatedOn_Date" timestamptz NOT NULL DEFAULT now(),
     PRIMARY KEY ("ConfigurationFile_Id", "Instance_Name", "Version_Number"),
     FOREIGN KEY ("ConfigurationFile_Id", "Instance_Name") REFERENCES "ConfigurationFileInstances" ON DELETE CASCADE
@@ -46,11 +46,11 @@ CREATE TABLE "ConfigurationFileDeployments" (
     "ConfigurationFileDeployment_Id" serial PRIMARY KEY,
     "Execution_Id" integer REFERENCES "Executions" ON DELETE SET NULL,
     "ConfigurationFile_Id" integer NOT NULL REFERENCES "ConfigurationFiles" ON DELETE CASCADE,
-    "Instance_Name" varchar(50) NOT NULL,
+    "Instance_Name" varchar NOT NULL,
     "Version_Number" integer,
     "Server_Id" integer REFERENCES "Servers" ON DELETE SET NULL,
-    "DeployedTo_Path" varchar(1000),
-    "DeployedBy_User_Name" varchar(255),
+    "DeployedTo_Path" varchar,
+    "DeployedBy_User_Name" varchar,
     "DeployedOn_Date" timestamptz NOT NULL DEFAULT now()
 );
 

@@ -3,10 +3,10 @@
 
 CREATE TABLE "Credentials" (
     "Credential_Id" serial PRIMARY KEY,
-    "Credential_Name" varchar(100) NOT NULL,
+    "Credential_Name" varchar NOT NULL,
     "Environment_Id" integer REFERENCES "Environments" ON DELETE CASCADE,
     "Application_Id" integer REFERENCES "Applications" ON DELETE CASCADE,
-    "LegacyResourceCredentialType_Name" varchar(100),
+    "LegacyResourceCredentialType_Name" varchar,
     "Configuration_Xml" xml,
     "AllowFunctionAccess_Indicator" boolean NOT NULL DEFAULT FALSE
 );
@@ -14,12 +14,12 @@ CREATE UNIQUE INDEX "Credentials_Name" ON "Credentials" ("Credential_Name", COAL
 
 CREATE TABLE "SecureResources" (
     "SecureResource_Id" serial PRIMARY KEY,
-    "SecureResource_Name" varchar(100) NOT NULL,
+    "SecureResource_Name" varchar NOT NULL,
     "SecureResource_Description" text,
     "Application_Id" integer REFERENCES "Applications" ON DELETE CASCADE,
     "ResourceType_Code" char(1),
     "Configuration_Xml" xml,
-    "Credential_Name" varchar(100)
+    "Credential_Name" varchar
 );
 CREATE UNIQUE INDEX "SecureResources_Name" ON "SecureResources" ("SecureResource_Name", COALESCE("Application_Id", 0));
 
@@ -30,8 +30,8 @@ CREATE TABLE "RemoteRepositories" (
 
 CREATE TABLE "RemoteRepositoryBranches" (
     "SecureResource_Id" integer NOT NULL REFERENCES "RemoteRepositories" ON DELETE CASCADE,
-    "GitBranch_Name" varchar(200) NOT NULL,
-    "GitCommit_Hash" varchar(64),
+    "GitBranch_Name" varchar NOT NULL,
+    "GitCommit_Hash" varchar,
     "OpenPullRequest_Indicator" boolean NOT NULL DEFAULT FALSE,
     PRIMARY KEY ("SecureResource_Id", "GitBranch_Name")
 );

@@ -3,21 +3,21 @@
 -- map to a PostgreSQL type, so it has no procedure here.)
 
 CREATE TABLE "Events" (
-    "Event_Code" varchar(8) PRIMARY KEY,
-    "Event_Description" varchar(255)
+    "Event_Code" varchar PRIMARY KEY,
+    "Event_Description" varchar
 );
 
 CREATE TABLE "EventOccurences" (
     "EventOccurence_Id" serial PRIMARY KEY,
-    "Event_Code" varchar(8) NOT NULL,
+    "Event_Code" varchar NOT NULL,
     "Application_Id" integer REFERENCES "Applications" ON DELETE SET NULL,
-    "User_Name" varchar(255),
+    "User_Name" varchar,
     "Occurence_Date" timestamptz NOT NULL DEFAULT now()
 );
 
 CREATE TABLE "EventOccurenceDetails" (
     "EventOccurence_Id" integer NOT NULL REFERENCES "EventOccurences" ON DELETE CASCADE,
-    "Detail_Name" varchar(100) NOT NULL,
+    "Detail_Name" varchar NOT NULL,
     "Detail_Value" text,
     PRIMARY KEY ("EventOccurence_Id", "Detail_Name")
 );
@@ -26,14 +26,14 @@ CREATE TABLE "EventListeners" (
     "EventListener_Id" serial PRIMARY KEY,
     "EventListener_Description" text,
     "EventListener_Configuration" xml,
-    "Owner_User_Name" varchar(255),
+    "Owner_User_Name" varchar,
     "Active_Indicator" boolean NOT NULL DEFAULT TRUE,
-    "PipelineStageName_Delimeter" varchar(10)
+    "PipelineStageName_Delimeter" varchar
 );
 
 CREATE TABLE "EventListenerEvents" (
     "EventListener_Id" integer NOT NULL REFERENCES "EventListeners" ON DELETE CASCADE,
-    "Event_Code" varchar(8) NOT NULL,
+    "Event_Code" varchar NOT NULL,
     PRIMARY KEY ("EventListener_Id", "Event_Code")
 );
 
@@ -51,7 +51,7 @@ CREATE TABLE "EventListenerApplicationGroups" (
 
 CREATE TABLE "EventListenerStages" (
     "EventListener_Id" integer NOT NULL REFERENCES "EventListeners" ON DELETE CASCADE,
-    "PipelineStage_Name" varchar(50) NOT NULL,
+    "PipelineStage_Name" varchar NOT NULL,
     PRIMARY KEY ("EventListener_Id", "PipelineStage_Name")
 );
 

@@ -3,29 +3,29 @@
 
 CREATE TABLE "BuildArtifacts" (
     "Build_Id" integer NOT NULL REFERENCES "Builds" ON DELETE CASCADE,
-    "Artifact_Name" varchar(200) NOT NULL,
+    "Artifact_Name" varchar NOT NULL,
     "Execution_Id" integer REFERENCES "Executions" ON DELETE SET NULL,
-    "Artifact_Path" varchar(1000),
+    "Artifact_Path" varchar,
     "Created_Date" timestamptz NOT NULL DEFAULT now(),
     PRIMARY KEY ("Build_Id", "Artifact_Name")
 );
 
 CREATE TABLE "Containers" (
     "Container_Id" serial PRIMARY KEY,
-    "Repository_Name" varchar(200) NOT NULL,
-    "SecureResource_Name" varchar(100),
-    "Tag_Name" varchar(128),
+    "Repository_Name" varchar NOT NULL,
+    "SecureResource_Name" varchar,
+    "Tag_Name" varchar,
     "Build_Id" integer REFERENCES "Builds" ON DELETE CASCADE,
     "AddedToBuildIn_Execution_Id" integer REFERENCES "Executions" ON DELETE SET NULL,
-    "Image_Digest" varchar(100),
+    "Image_Digest" varchar,
     "Active_Indicator" boolean NOT NULL DEFAULT TRUE
 );
 
 CREATE TABLE "Packages" (
     "Package_Id" serial PRIMARY KEY,
-    "Package_Name" varchar(255) NOT NULL,
-    "PackageSource_Name" varchar(50) NOT NULL,
-    "Version_Text" varchar(50) NOT NULL,
+    "Package_Name" varchar NOT NULL,
+    "PackageSource_Name" varchar NOT NULL,
+    "Version_Text" varchar NOT NULL,
     "Build_Id" integer REFERENCES "Builds" ON DELETE CASCADE,
     "AddedToBuildIn_Execution_Id" integer REFERENCES "Executions" ON DELETE SET NULL,
     "InitialMetadata_SHA1_Bytes" bytea,
@@ -36,22 +36,22 @@ CREATE TABLE "Packages" (
 CREATE TABLE "BuildApprovalsReceived" (
     "Approval_Id" serial PRIMARY KEY,
     "Build_Id" integer NOT NULL REFERENCES "Builds" ON DELETE CASCADE,
-    "PipelineStage_Name" varchar(50) NOT NULL,
+    "PipelineStage_Name" varchar NOT NULL,
     "Original_Requirement_Id" integer,
-    "RequirementType_Code" char(1),
-    "User_Name" varchar(255),
-    "Requirement_Description" varchar(255),
-    "Comments_Text" varchar(255),
+    "RequirementType_Code" varchar,
+    "User_Name" varchar,
+    "Requirement_Description" varchar,
+    "Comments_Text" varchar,
     "Received_Date" timestamptz NOT NULL DEFAULT now()
 );
 
 CREATE TABLE "BuildPromotionsScheduled" (
     "Build_Id" integer NOT NULL REFERENCES "Builds" ON DELETE CASCADE,
-    "PipelineStage_Name" varchar(50) NOT NULL,
+    "PipelineStage_Name" varchar NOT NULL,
     "PromoteOn_Date" timestamptz NOT NULL,
-    "Comments_Text" varchar(255),
+    "Comments_Text" varchar,
     "Variables_Xml" xml,
-    "ScheduledBy_User_Name" varchar(255),
+    "ScheduledBy_User_Name" varchar,
     PRIMARY KEY ("Build_Id", "PipelineStage_Name")
 );
 

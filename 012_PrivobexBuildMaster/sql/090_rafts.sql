@@ -3,7 +3,7 @@
 
 CREATE TABLE "Rafts" (
     "Raft_Id" serial PRIMARY KEY,
-    "Raft_Name" varchar(100) NOT NULL UNIQUE,
+    "Raft_Name" varchar NOT NULL UNIQUE,
     "Environment_Id" integer REFERENCES "Environments" ON DELETE SET NULL,
     "Raft_Configuration" xml
 );
@@ -15,7 +15,7 @@ CREATE TABLE "RaftItems" (
     "RaftItem_Id" serial PRIMARY KEY,
     "Raft_Id" integer NOT NULL REFERENCES "Rafts" ON DELETE CASCADE,
     "RaftItemType_Code" integer NOT NULL,
-    "RaftItem_Name" varchar(200) NOT NULL,
+    "RaftItem_Name" varchar NOT NULL,
     "Application_Id" integer REFERENCES "Applications" ON DELETE CASCADE,
     "Deleted_Indicator" boolean NOT NULL DEFAULT FALSE
 );
@@ -26,7 +26,7 @@ CREATE TABLE "RaftItemVersions" (
     "RaftItemVersion_Number" integer NOT NULL,
     "Content_Bytes" bytea NOT NULL,
     "ModifiedOn_Date" timestamptz NOT NULL DEFAULT now(),
-    "ModifiedBy_User_Name" varchar(255),
+    "ModifiedBy_User_Name" varchar,
     PRIMARY KEY ("RaftItem_Id", "RaftItemVersion_Number")
 );
 

@@ -3,18 +3,18 @@
 
 CREATE TABLE "ApiKeys" (
     "ApiKey_Id" serial PRIMARY KEY,
-    "ApiKey_Text" varchar(100) NOT NULL UNIQUE,
+    "ApiKey_Text" varchar NOT NULL UNIQUE,
     "ApiKey_Description" text,
     "ApiKey_Configuration" xml
 );
 
 CREATE TABLE "ApiKeyAccessLogs" (
     "ApiKeyAccessLog_Id" serial PRIMARY KEY,
-    "ApiKey_Text" varchar(100),
+    "ApiKey_Text" varchar,
     "Request_Date" timestamptz NOT NULL DEFAULT now(),
     "Request_Url" text,
-    "Request_Method" varchar(10),
-    "Request_Ip_Address" varchar(50),
+    "Request_Method" varchar,
+    "Request_Ip_Address" varchar,
     "Response_StatusCode" integer,
     "Request_Body" bytea,
     "Response_Body" bytea
@@ -22,7 +22,7 @@ CREATE TABLE "ApiKeyAccessLogs" (
 
 CREATE TABLE "AgentConnections" (
     "AgentConnection_Id" serial PRIMARY KEY,
-    "FromAddress_Text" varchar(100),
+    "FromAddress_Text" varchar,
     "Connected_Date" timestamptz NOT NULL DEFAULT now(),
     "Disconnected_Date" timestamptz,
     "ConnectionStatus_Code" char(1) NOT NULL DEFAULT 'A',
@@ -30,7 +30,7 @@ CREATE TABLE "AgentConnections" (
 );
 
 CREATE TABLE "ExclusiveLocks" (
-    "Token_Name" varchar(255) NOT NULL,
+    "Token_Name" varchar NOT NULL,
     "Lock_Sequence" serial,
     "Execution_Id" integer REFERENCES "Executions" ON DELETE CASCADE,
     "Acquired_Indicator" boolean NOT NULL DEFAULT FALSE,
@@ -39,7 +39,7 @@ CREATE TABLE "ExclusiveLocks" (
 );
 
 CREATE TABLE "TemporaryFiles" (
-    "File_Name" varchar(255) PRIMARY KEY,
+    "File_Name" varchar PRIMARY KEY,
     "Content_Bytes" bytea,
     "Modified_Date" timestamptz NOT NULL DEFAULT now()
 );

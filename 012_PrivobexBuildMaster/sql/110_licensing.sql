@@ -2,16 +2,16 @@
 -- levels set for the system or an application.
 
 CREATE TABLE "LicenseKeys" (
-    "LicenseKey_Text" varchar(200) PRIMARY KEY,
-    "AddedBy_User_Name" varchar(255),
+    "LicenseKey_Text" varchar PRIMARY KEY,
+    "AddedBy_User_Name" varchar,
     "AddedOn_Date" timestamptz NOT NULL DEFAULT now(),
     "ActivationCode_Text" text,
-    "ActivatedBy_User_Name" varchar(255),
+    "ActivatedBy_User_Name" varchar,
     "ActivatedOn_Date" timestamptz
 );
 
 CREATE TABLE "FeatureLevels" (
-    "Feature_Code" varchar(50),
+    "Feature_Code" varchar,
     "Application_Id" integer REFERENCES "Applications" ON DELETE CASCADE,
     "Feature_Level" integer NOT NULL
 );

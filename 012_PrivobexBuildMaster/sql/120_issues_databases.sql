@@ -6,24 +6,24 @@ CREATE TABLE "Issues" (
     "Issue_Id" serial PRIMARY KEY,
     "Application_Id" integer NOT NULL REFERENCES "Applications" ON DELETE CASCADE,
     "Release_Id" integer REFERENCES "Releases" ON DELETE CASCADE,
-    "Type_Text" varchar(50),
-    "Title_Text" varchar(255),
+    "Type_Text" varchar,
+    "Title_Text" varchar,
     "Description_Text" text,
     "Closed_Indicator" boolean NOT NULL DEFAULT FALSE,
     "ClosedOn_Date" timestamptz,
-    "OpenedOn_Original_Build_Number" varchar(50),
-    "ClosedOn_Original_Build_Number" varchar(50),
-    "CreatedBy_User_Name" varchar(255),
+    "OpenedOn_Original_Build_Number" varchar,
+    "ClosedOn_Original_Build_Number" varchar,
+    "CreatedBy_User_Name" varchar,
     "CreatedOn_Date" timestamptz NOT NULL DEFAULT now(),
-    "IssueTracker_IssueId_Text" varchar(100),
-    "IssueTracker_IssueStatus_Text" varchar(100),
+    "IssueTracker_IssueId_Text" varchar,
+    "IssueTracker_IssueStatus_Text" varchar,
     "IssueTracker_LastSync_Date" timestamptz,
-    "IssueTracker_IssueUrl_Text" varchar(1000)
+    "IssueTracker_IssueUrl_Text" varchar
 );
 
 CREATE TABLE "DatabaseConnections" (
     "DatabaseConnection_Id" serial PRIMARY KEY,
-    "DatabaseConnection_Name" varchar(100) NOT NULL,
+    "DatabaseConnection_Name" varchar NOT NULL,
     "DatabaseConnection_Description" text,
     "DatabaseConnection_Configuration" xml,
     "ExecuteOn_Server_Id" integer REFERENCES "Servers" ON DELETE SET NULL,
@@ -37,11 +37,11 @@ CREATE TABLE "DatabaseChangeScripts" (
     "Script_Guid" uuid NOT NULL DEFAULT md5(random()::text || clock_timestamp()::text)::uuid,
     "Application_Id" integer NOT NULL REFERENCES "Applications" ON DELETE CASCADE,
     "Release_Id" integer NOT NULL REFERENCES "Releases" ON DELETE CASCADE,
-    "Script_Name" varchar(100) NOT NULL,
+    "Script_Name" varchar NOT NULL,
     "Script_Text" text,
     "Active_Indicator" boolean NOT NULL DEFAULT TRUE,
-    "Group_Name" varchar(100),
-    "ModifiedBy_User_Name" varchar(255),
+    "Group_Name" varchar,
+    "ModifiedBy_User_Name" varchar,
     "ModifiedOn_Date" timestamptz NOT NULL DEFAULT now()
 );
 
@@ -53,7 +53,7 @@ CREATE TABLE "DatabaseChangeScriptExecutions" (
     "DatabaseConnection_Id" integer REFERENCES "DatabaseConnections" ON DELETE SET NULL,
     "Success_Indicator" boolean NOT NULL DEFAULT FALSE,
     "Log_Text" text,
-    "ExecutedBy_User_Name" varchar(255),
+    "ExecutedBy_User_Name" varchar,
     "ExecutedOn_Date" timestamptz,
     PRIMARY KEY ("Execution_Id", "Script_Id")
 );

@@ -4,8 +4,8 @@
 CREATE TABLE "BuildTestResults" (
     "Execution_Id" integer NOT NULL REFERENCES "Executions" ON DELETE CASCADE,
     "Test_Sequence" serial,
-    "Group_Name" varchar(255),
-    "Test_Name" varchar(255) NOT NULL,
+    "Group_Name" varchar,
+    "Test_Name" varchar NOT NULL,
     "TestStatus_Code" char(1) NOT NULL,
     "TestStarted_Date" timestamptz,
     "TestEnded_Date" timestamptz,
@@ -14,12 +14,12 @@ CREATE TABLE "BuildTestResults" (
 
 CREATE TABLE "CIServerBuilds" (
     "SecureResource_Id" integer NOT NULL REFERENCES "SecureResources" ON DELETE CASCADE,
-    "CIBuild_Id" varchar(200) NOT NULL,
-    "CIBuild_Number" varchar(200),
-    "CIBuild_Url" varchar(1000),
+    "CIBuild_Id" varchar NOT NULL,
+    "CIBuild_Number" varchar,
+    "CIBuild_Url" varchar,
     "CIBuild_Date" timestamptz,
-    "Scope_Text" varchar(200),
-    "Status_Text" varchar(200),
+    "Scope_Text" varchar,
+    "Status_Text" varchar,
     "LastImported_Build_Id" integer REFERENCES "Builds" ON DELETE SET NULL,
     PRIMARY KEY ("SecureResource_Id", "CIBuild_Id")
 );
@@ -32,13 +32,13 @@ CREATE TABLE "ResourceMonitors" (
     "SecureResource_Id" integer REFERENCES "SecureResources" ON DELETE CASCADE,
     "Inactive_Indicator" boolean NOT NULL DEFAULT FALSE,
     "LastRun_Date" timestamptz,
-    "LastRunErrorMessage_Text" varchar(1000),
+    "LastRunErrorMessage_Text" varchar,
     "LastRunErrorStack_Text" text
 );
 
 CREATE TABLE "ResourceMonitorStates" (
     "ResourceMonitor_Id" integer NOT NULL REFERENCES "ResourceMonitors" ON DELETE CASCADE,
-    "Scope_Name" varchar(200) NOT NULL,
+    "Scope_Name" varchar NOT NULL,
     "ResourceMonitorState_Configuration" xml,
     PRIMARY KEY ("ResourceMonitor_Id", "Scope_Name")
 );

@@ -4,14 +4,14 @@
 
 CREATE TABLE "RetentionPolicies" (
     "RetentionPolicy_Id" serial PRIMARY KEY,
-    "RetentionPolicy_Name" varchar(100) NOT NULL,
+    "RetentionPolicy_Name" varchar NOT NULL,
     "PurgeType_Code" char(1) NOT NULL,
     "PurgeIn_Application_Id" integer REFERENCES "Applications" ON DELETE CASCADE,
     "PurgeIn_ApplicationGroup_Id" integer REFERENCES "ApplicationGroups" ON DELETE CASCADE,
     "PurgeIn_OnlyDeployedReleases_Indicator" boolean NOT NULL DEFAULT FALSE,
     "PurgeIn_OnlyRejectedBuilds_Indicator" boolean NOT NULL DEFAULT FALSE,
     "PurgeOrphanedArtifacts_Indicator" boolean NOT NULL DEFAULT FALSE,
-    "PurgeIn_Pipeline_Name" varchar(100),
+    "PurgeIn_Pipeline_Name" varchar,
     "PurgeIn_Environment_Id" integer REFERENCES "Environments" ON DELETE CASCADE,
     "Retention_Count" integer,
     "Retention_Size" bigint,
@@ -25,18 +25,18 @@ ALTER TABLE "Executions" ADD FOREIGN KEY ("RetentionPolicy_Id") REFERENCES "Rete
 
 CREATE TABLE "ImageBasedServices" (
     "ImageBasedService_Id" serial PRIMARY KEY,
-    "ImageBasedService_Name" varchar(100) NOT NULL UNIQUE,
-    "Capabilities_Csv" varchar(1000),
-    "Repository_Name" varchar(200),
-    "TagFilter_Text" varchar(200),
-    "Credential_Name" varchar(100)
+    "ImageBasedService_Name" varchar NOT NULL UNIQUE,
+    "Capabilities_Csv" varchar,
+    "Repository_Name" varchar,
+    "TagFilter_Text" varchar,
+    "Credential_Name" varchar
 );
 
 CREATE TABLE "ServerContainers" (
     "Server_Id" integer NOT NULL REFERENCES "Servers" ON DELETE CASCADE,
-    "Container_Name" varchar(200) NOT NULL,
-    "Image_Digest" varchar(100),
-    "Image_Name" varchar(200),
+    "Container_Name" varchar NOT NULL,
+    "Image_Digest" varchar,
+    "Image_Name" varchar,
     "Recorded_Date" timestamptz NOT NULL DEFAULT now(),
     PRIMARY KEY ("Server_Id", "Container_Name")
 );

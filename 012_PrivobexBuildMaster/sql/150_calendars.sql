@@ -3,9 +3,9 @@
 
 CREATE TABLE "Calendars" (
     "Calendar_Id" serial PRIMARY KEY,
-    "Calendar_Name" varchar(100) NOT NULL,
+    "Calendar_Name" varchar NOT NULL,
     "CalendarType_Code" char(1),
-    "Principal_Name" varchar(255),
+    "Principal_Name" varchar,
     "Calendar_Configuration" xml
 );
 
