@@ -73,6 +73,22 @@ public sealed class SchemaContext(string userName = null) : PostgresDatabaseCont
         return list;
     }
 
+    public void Configuration_SetValue(string Key_Name, string Value_Text) =>
+        this.ExecuteNonQuery("Configuration_SetValue", [Str("@Key_Name", 200, Key_Name), new("@Value_Text", DbType.String, -1, ParameterDirection.Input, Value_Text)]);
+    public ConfigurationRow Configuration_GetValue(string Key_Name) => this.ExecuteRow<ConfigurationRow>("Configuration_GetValue", [Str("@Key_Name", 200, Key_Name)]);
+    public void LogMessages_AddMessage(string Message_Text, int? Message_Level, string Category_Name) =>
+        this.ExecuteNonQuery("LogMessages_AddMessage",
+        [
+            Str("@Message_Text", -1, Message_Text), Int("@Message_Level", Message_Level), Str("@Category_Name", 30, Category_Name),
+            new("@Details_Bytes", DbType.Binary, -1, ParameterDirection.Input, null), Int("@Application_Id", null), Int("@EventListener_Id", null),
+            Int("@Server_Id", null), Yn("@ShowNotification_Indicator", YNIndicator.Yes)
+        ]);
+    public IList<LogMessageRow> LogMessages_GetMessages(int? Row_Count, int? Message_Level, string Category_Name) =>
+        this.EnumerateTable<LogMessageRow>("LogMessages_GetMessages",
+        [
+            Int("@Row_Count", Row_Count), Int("@Message_Level", Message_Level), Str("@Category_Name", 30, Category_Name),
+            Int("@Application_Id", null), Int("@EventListener_Id", null), Int("@Server_Id", null)
+        ]).ToList();
     public UserRow Users_GetUser(string User_Name) => this.ExecuteRow<UserRow>("Users_GetUser", [Str("@User_Name", 50, User_Name)]);
     public IList<PrivilegeRow> Security_GetPrivileges(string PrincipalType_Code) =>
         this.EnumerateTable<PrivilegeRow>("Security_GetPrivileges", [new("@PrincipalType_Code", DbType.AnsiStringFixedLength, 1, ParameterDirection.Input, PrincipalType_Code)]).ToList();
@@ -182,6 +198,17 @@ public sealed class NamedUserRow
     public DateTime? LastAccessed_Date { get; set; }
 }
 
+public sealed class ConfigurationRow
+{
+    public string Key_Name { get; set; }
+    public string Value_Text { get; set; }
+}
+public sealed class LogMessageRow
+{
+    public string Message_Text { get; set; }
+    public int Message_Level { get; set; }
+    public DateTime? Logged_Date { get; set; }
+}
 public sealed class UserRow
 {
     public string User_Name { get; set; }
@@ -254,6 +281,24 @@ public sealed class VariableEntry(string name, string value, bool sensitive) : I
 public sealed class SchemaTests
 {
     private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+    [Fact]
+    public void StartReadsConfigurationAndLogsErrors()
+    {
+        var key = Unique("Core.Setting.");
+        var category = Unique("c");
+        using var ctx = new SchemaContext();
+        Assert.Null(ctx.Configuration_GetValue(key));
+        ctx.Configuration_SetValue(key, "first");
+        ctx.Configuration_SetValue(key, "second");
+        Assert.Equal("second", ctx.Configuration_GetValue(key).Value_Text);
+
+        ctx.LogMessages_AddMessage("a warning", 20, category);
+        ctx.LogMessages_AddMessage("an error", 30, category);
+        var errors = ctx.LogMessages_GetMessages(10, 30, category);
+        Assert.Equal("an error", Assert.Single(errors).Message_Text);
+        Assert.Equal(2, ctx.LogMessages_GetMessages(10, null, category).Count);
+    }
 
     [Fact]
     public void NewDatabaseLetsTheAdministratorLogIn()
