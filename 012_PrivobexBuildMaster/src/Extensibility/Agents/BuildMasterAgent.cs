@@ -1,12 +1,13 @@
 using System.Security;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB.Outputs;
+using static Privobex.BuildMaster.Data.DB.Outputs;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.Documentation;
 using Privobex.Extensibility.Agents;
 using Privobex.Serialization;
 
 namespace Privobex.BuildMaster.Extensibility.Agents;
+using Servers = Privobex.BuildMaster.Data.Tables.Servers; // the product namespace Servers hides the type
 
 public abstract class BuildMasterAgent : Agent
 {
