@@ -6,8 +6,17 @@ using System.Web;
 
 namespace Privobex.BuildMaster.Web.RemoteAgentWebApplication
 {
+    using Diagnostics = Privobex.Diagnostics; // Privobex.BuildMaster.Diagnostics would hide it
     public class Global : System.Web.HttpApplication
     {
+        // Application_Start runs on an instance that serves no request; each instance adds the client check in Init.
+        private static Action<HttpApplication> addClientCheck;
+
+        public override void Init()
+        {
+            addClientCheck?.Invoke(this);
+        }
+
         protected void Application_Start(object sender, EventArgs e)
         {
             this.Error += (_sender, _e) => { Diagnostics.Logger.Error(((HttpApplication)_sender).Server.GetLastError().ToString()); };
@@ -24,7 +33,7 @@ namespace Privobex.BuildMaster.Web.RemoteAgentWebApplication
                         ips[i] = IPAddress.Parse(parts[i]);
                     }
 
-                    BeginRequest += (_s, _e) =>
+                    addClientCheck = app => app.BeginRequest += (_s, _e) =>
                     {
                         var context = HttpContext.Current;
                         var clientAddress = IPAddress.Parse(context.Request.UserHostAddress);

@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="Privobex.BuildMaster.Web.RemoteAgentWebApplication.Global" %>
