@@ -5,7 +5,7 @@ using Privobex.BuildMaster.Data;
 using Privobex.Documentation;
 using Privobex.Extensions.Credentials;
 using Privobex.Serialization;
-using Privobex.Serialization.Persistence;
+using static Privobex.Serialization.Persistence;
 
 namespace Privobex.BuildMaster.Extensibility.Agents.PowerShell;
 

@@ -7,7 +7,7 @@ using System.Xml.Linq;
 using Privobex.BuildMaster.Events;
 using Privobex.Documentation;
 using Privobex.Extensibility;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Serialization;
 using Privobex.Web;
 

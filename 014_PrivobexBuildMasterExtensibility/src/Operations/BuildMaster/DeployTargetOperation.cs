@@ -2,7 +2,7 @@ using System.ComponentModel;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Extensibility.Operations.BuildMaster;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web;
 using Privobex.Data;
 using Privobex.Diagnostics;

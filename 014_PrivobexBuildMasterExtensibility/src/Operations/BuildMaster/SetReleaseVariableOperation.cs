@@ -3,9 +3,9 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Privobex.AH;
+using static Privobex.AH;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.Data;
 using Privobex.Diagnostics;
@@ -15,7 +15,7 @@ using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Variables;
 using Privobex.Extensibility;
 using Privobex.Extensibility.Operations;
-using Privobex.PrivobexLib;
+using static Privobex.PrivobexLib;
 
 namespace Privobex.BuildMaster.Extensibility.Operations.BuildMaster
 {
