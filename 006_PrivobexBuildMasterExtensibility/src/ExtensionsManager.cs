@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Xml;
 using System.Xml.Linq;
 using Privobex.BuildMaster.Configuration;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.Diagnostics;
 
 namespace Privobex.BuildMaster.Extensibility

@@ -12,7 +12,7 @@ using Privobex.BuildMaster.Extensibility.Actions;
 using Privobex.BuildMaster.Extensibility.Providers;
 using Privobex.BuildMaster.Extensibility.Providers.Database;
 using Privobex.BuildMaster.Extensibility.Recipes;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Util.Recipes;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Controls;

@@ -126,7 +126,7 @@ namespace Privobex.BuildMaster.Extensibility.ResourceMonitors
 
             // Checked before the states are read, so a disabled monitor costs no state
             // deserialization.
-            if (trigger.TriggerAction == TriggerAction.DoNothing)
+            if (trigger.TriggerAction == TriggerAction.Nothing)
             {
                 log.LogInformation($"Monitor (ID=\"{monitorInfo.ResourceMonitor_Id}\") is disabled (no trigger), ignoring.");
                 return null;
