@@ -119,7 +119,7 @@ public sealed class DeployBuildOperation : CreateOrDeployBuildOperationBase
     /// </summary>
     /// <param name="application">The application to create a build in.</param>
     /// <param name="releaseNumbers">The release numbers to create a build in.</param>
-    protected override async Task<int[]> CreateExecutionsAsync(Tables.Applications_Extended application, string[] releaseNumbers)
+    protected override async Task<int[]> CreateExecutionsAsync(Data.Tables.Applications_Extended application, string[] releaseNumbers)
     {
         var executionIds = new List<int>();
 
