@@ -5,7 +5,7 @@ namespace Privobex.BuildMaster.Web.Controls
     using System.Web.UI.WebControls;
     using Privobex.BuildMaster.Data;
     using Privobex.BuildMaster.Data.Tables;
-    using Privobex.PrivobexLib;
+    using static Privobex.PrivobexLib;
     using Privobex.Web.Controls;
 
     /// <summary>

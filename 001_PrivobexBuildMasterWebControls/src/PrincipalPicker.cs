@@ -6,7 +6,7 @@ using Privobex.BuildMaster.Extensibility.UserDirectories;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.UserDirectories;
 using Privobex.Extensibility.Recipes;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Serialization;
 using Privobex.Web;
 using Privobex.Web.ClientResources;

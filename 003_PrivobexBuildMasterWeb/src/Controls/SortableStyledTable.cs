@@ -1,6 +1,6 @@
 using System.Web;
 using Privobex.BuildMaster.Web.Security;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.Handlers;

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.ExecutionEngine;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.Controls.Plans.ArgumentEditors

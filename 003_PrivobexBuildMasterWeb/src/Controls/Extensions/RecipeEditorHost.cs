@@ -11,7 +11,7 @@ using Privobex.BuildMaster.Extensibility.Providers.SourceControl;
 using Privobex.BuildMaster.Extensibility.Recipes;
 using Privobex.BuildMaster.Web.Controls.Extensions.Internal;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
-using Privobex.PrivobexLib;
+using static Privobex.PrivobexLib;
 using Privobex.Serialization;
 using Privobex.Web.Controls;
 using Privobex.BuildMaster.Util;

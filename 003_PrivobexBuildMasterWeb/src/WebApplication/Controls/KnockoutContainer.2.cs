@@ -5,7 +5,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 

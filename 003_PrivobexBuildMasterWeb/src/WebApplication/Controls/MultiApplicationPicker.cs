@@ -5,7 +5,7 @@ using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.Data;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 

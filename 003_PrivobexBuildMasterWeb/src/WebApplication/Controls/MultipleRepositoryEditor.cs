@@ -5,7 +5,7 @@ using Privobex.BuildMaster.Extensibility.Providers.SourceControl;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.Syndication;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls

@@ -10,7 +10,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
 using Privobex.BuildMaster.Web.Security;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.DP;

@@ -14,7 +14,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Users;
 using Privobex.Extensibility;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing;
 using Privobex.Licensing;
 using Privobex.Web.PageFree;

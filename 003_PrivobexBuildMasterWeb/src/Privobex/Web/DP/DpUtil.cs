@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 
 namespace Privobex.Web.DP
 {

@@ -3,7 +3,7 @@ using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using System.Web.UI.HtmlControls;
 using System.Web.UI;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using System.Web;
 
 [assembly: CR2Assembly(typeof(PrivobexLibCR2))]

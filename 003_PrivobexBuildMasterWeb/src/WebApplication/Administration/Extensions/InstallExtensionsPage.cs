@@ -9,7 +9,7 @@ using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages;
-using Privobex.PrivobexLib;
+using static Privobex.PrivobexLib;
 using Privobex.Web;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;

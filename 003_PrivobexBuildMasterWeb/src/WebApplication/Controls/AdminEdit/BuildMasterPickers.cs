@@ -10,7 +10,7 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Domains;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.AdminEdit
 {

@@ -7,7 +7,7 @@ using Privobex.BuildMaster.Extensibility.Actions;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Plans;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;

@@ -11,7 +11,7 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Data;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Security;
 using Privobex.Serialization;
 using Privobex.Web;

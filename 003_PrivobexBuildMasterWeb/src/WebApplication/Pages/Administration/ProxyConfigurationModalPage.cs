@@ -297,7 +297,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
 					button,
 					new CloseModalButtonLink()
 				}),
-				new RenderJQueryDocReadyDelegator(delegate(HtmlTextWriter w)
+				new RenderJQueryDocReadyDelegator(delegate(TextWriter w)
 				{
 					w.WriteLine("$('#{0}').change(function() {{", ddlProxyUse.ClientID);
 					w.WriteLine("  if($(this).val() == 'manual')");

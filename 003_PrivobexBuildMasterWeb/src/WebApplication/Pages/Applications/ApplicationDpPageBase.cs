@@ -8,7 +8,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.SimpleHtml.Navigation;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
-using Privobex.PrivobexLib;
+using static Privobex.PrivobexLib;
 using Privobex.Web.Reporting;
 using Privobex.Web.PageFree;
 using System.Collections.Generic;

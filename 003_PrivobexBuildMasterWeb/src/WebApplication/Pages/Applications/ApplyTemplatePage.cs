@@ -18,7 +18,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.SecureResources;
 using Privobex.Diagnostics;
 using Privobex.Security;
 using Privobex.Serialization;
-using Privobex.Serialization.Persistence;
+using static Privobex.Serialization.Persistence;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;

@@ -22,7 +22,7 @@ using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.Security;
-using Privobex.PrivobexLib;
+using static Privobex.PrivobexLib;
 using Privobex.IO;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles

@@ -23,7 +23,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using A = Privobex.Web.Controls.SimpleHtml.A;
 using Privobex.Extensibility.RaftRepositories;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Web.Handlers;
 using Tables = Privobex.BuildMaster.Data.Tables;
 

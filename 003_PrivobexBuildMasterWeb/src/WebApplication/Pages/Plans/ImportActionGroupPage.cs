@@ -1,7 +1,7 @@
 using System;
 using Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans;
 using Privobex.Documentation;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;

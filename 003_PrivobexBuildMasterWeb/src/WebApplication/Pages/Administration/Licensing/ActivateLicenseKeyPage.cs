@@ -13,7 +13,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.Documentation;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Licensing;
 using Privobex.Serialization;
 using Privobex.Security;

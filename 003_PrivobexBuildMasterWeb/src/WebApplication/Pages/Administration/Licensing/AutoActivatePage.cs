@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using Privobex.BuildMaster.Licensing;
 using Privobex.BuildMaster.Web.Controls;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Licensing;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;

@@ -8,7 +8,7 @@ using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Data;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Web;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls;

@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.WebApplication;
-using Privobex.PrivobexLib;
+using static Privobex.PrivobexLib;
 using Privobex.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;

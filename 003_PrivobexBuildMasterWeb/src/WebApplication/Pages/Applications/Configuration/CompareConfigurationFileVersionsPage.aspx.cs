@@ -16,7 +16,7 @@ using Privobex.BuildMaster.Util.Files;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Data;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Web;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;

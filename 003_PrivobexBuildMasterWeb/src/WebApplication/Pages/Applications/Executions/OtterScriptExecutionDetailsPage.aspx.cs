@@ -186,7 +186,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                 // A run that has not ended is measured up to the current time, so the figure keeps
                 // growing on each page load.
                 this.runTime = FormatTimeSpan((execution.ExecutionEnded_Date ?? DateTime.UtcNow) - execution.ExecutionStart_Date);
-                this.relativeRunTime = Privobex.PrivobexLib.Util.DateTime.RelativeDate(execution.ExecutionStart_Date, DateTime.UtcNow);
+                this.relativeRunTime = AH.RelativeDate(execution.ExecutionStart_Date, DateTime.UtcNow);
                 // Any warning log entry replaces the stored status name with "Warning".
                 this.status = execution.WarningLogEntry_Indicator == YN.Yes ? "Warning" : execution.ExecutionStatus_Name;
                 // True only for a pending run whose start time differs from now by more than one

@@ -8,7 +8,7 @@ using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages;
-using Privobex.PrivobexLib;
+using static Privobex.PrivobexLib;
 using Privobex.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 

@@ -20,7 +20,7 @@ using Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api;
 using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.Documentation;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Security;
 using Privobex.Serialization;
 using Privobex.Web;

@@ -10,7 +10,7 @@ using Privobex.BuildMaster.Diagnostics;
 using Privobex.BuildMaster.Packaging;
 using Privobex.BuildMaster.Web;
 using Privobex.Diagnostics;
-using Privobex.PrivobexLib;
+using static Privobex.PrivobexLib;
 using Privobex.Web;
 using Privobex.Web.HttpArgs;
 

@@ -12,7 +12,7 @@ using Privobex.BuildMaster.Web.Controls.Extensions.Configurations;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Documentation;
-using Privobex.PrivobexLib.Util;
+using static Privobex.PrivobexLib.Util;
 using Privobex.Security;
 using Privobex.Serialization;
 using Privobex.Web;
