@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Web;
 using Privobex.BuildMaster.Packages;
-using Privobex.SDK;
+using static Privobex.SDK;
 using Privobex.UPack;
 using Privobex.Web.Controls;
 
