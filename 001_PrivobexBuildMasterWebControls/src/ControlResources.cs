@@ -18,6 +18,13 @@ namespace Privobex.BuildMaster.Web.Controls
                     PrivobexLibWebCR.jqui_core);
             }
         }
+        public static ClientResource jquery_timepicker
+        {
+            get
+            {
+                return PrivobexLibCR.jquery_timepicker;
+            }
+        }
         public static ClientResource inedobm_jqbusy
         {
             get
