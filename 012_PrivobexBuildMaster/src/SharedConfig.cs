@@ -147,7 +147,7 @@ public static partial class SharedConfig
         string? urlsEnv = Environment.GetEnvironmentVariable("ASPNETCORE_URLS");
 
         if (!string.IsNullOrWhiteSpace(urlsEnv))
-            return urlsEnv.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            return urlsEnv.Split(';').Select(u => u.Trim()).Where(u => u.Length > 0).ToArray();
 
         return null;
     }
@@ -485,7 +485,7 @@ public static partial class SharedConfig
 
         // Splitting without RemoveEmptyEntries keeps empty entries; ProcessUrls later drops them
         // because they do not parse.
-        string[]? urls = getValueOrDefault("IntegratedWebServer.Prefixes")?.Split(';', StringSplitOptions.TrimEntries);
+        string[]? urls = getValueOrDefault("IntegratedWebServer.Prefixes")?.Split(';').Select(u => u.Trim()).ToArray();
 
         return new(
             ConnectionString: connectionString,
@@ -534,7 +534,7 @@ public static partial class SharedConfig
                     using var store = new X509Store(config.Store, config.Location);
                     store.Open(OpenFlags.OpenExistingOnly);
                     return
-                        (from c in store.Certificates
+                        (from X509Certificate2 c in store.Certificates
                          where c.Thumbprint.Equals(config.Thumbprint, StringComparison.OrdinalIgnoreCase)
                          orderby c.NotAfter descending
                          select c)
@@ -552,7 +552,7 @@ public static partial class SharedConfig
                     using var store = new X509Store(config.Store, config.Location);
                     store.Open(OpenFlags.OpenExistingOnly);
                     return
-                        (from c in store.Certificates
+                        (from X509Certificate2 c in store.Certificates
                          where c.GetNameInfo(X509NameType.SimpleName, forIssuer: false).Equals(config.Subject, StringComparison.OrdinalIgnoreCase)
                          orderby c.NotAfter descending
                          select c)
