@@ -10,6 +10,20 @@ internal static class Polyfills
         public static bool IsLinux() => Environment.OSVersion.Platform == PlatformID.Unix && File.Exists("/proc/version");
     }
 
+    extension(ArgumentNullException)
+    {
+        public static void ThrowIfNull(object argument, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(argument))] string paramName = null)
+        {
+            if (argument == null)
+                throw new ArgumentNullException(paramName);
+        }
+    }
+
+    extension(Type type)
+    {
+        public bool IsAssignableTo(Type targetType) => targetType?.IsAssignableFrom(type) ?? false;
+    }
+
     extension(X509Certificate2)
     {
         // net48 has no PEM key import: a PEM certificate can't be loaded there (callers fall back as on any load failure).
