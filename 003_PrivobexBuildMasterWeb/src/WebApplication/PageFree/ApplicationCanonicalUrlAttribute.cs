@@ -1,5 +1,4 @@
 using System;
-using System.Text.RegularExpressions;
 using Privobex.Web.PageFree;
 
 namespace Privobex.BuildMaster.Web.WebApplication.PageFree
@@ -12,21 +11,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.PageFree
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
     public sealed class ApplicationCanonicalUrlAttribute : RegexUrlAttribute
     {
-        private const string ApplicationRootPath = "^/applications/(?<ApplicationId>[0-9]+)";
-
         public ApplicationCanonicalUrlAttribute(string rootUrl)
             : base(rootUrl, null)
         {
         }
 
-        public override string FullExpression
-        {
-            get
-            {
-                var escapedRoot = Regex.Escape(this.RootUrl);
-                if (!escapedRoot.StartsWith("/") && escapedRoot != "") escapedRoot = "/" + escapedRoot;
-                return ApplicationRootPath + escapedRoot + "/?$";
-            }
-        }
+        // The same application path as ApplicationRegexUrlAttribute, with an optional trailing slash.
+        public override string FullExpression => new ApplicationRegexUrlAttribute(this.RootUrl, "/?").FullExpression;
     }
 }
