@@ -1,3 +1,5 @@
+using Privobex.Data;
+
 namespace Privobex.BuildMaster.Data.Tables;
 
 /// <summary>
@@ -19,4 +21,16 @@ public sealed partial class Executions_Extended
     public string ExecutionStatus_Code { get; set; }
     public int Execution_Id { get; set; }
     public DateTime Start_Date { get; set; }
+    public int? Build_Id { get; set; }
+    public string Build_Number { get; set; }
+    public int? Release_Id { get; set; }
+    public string Release_Number { get; set; }
+    public int? Promotion_Id { get; set; }
+    public string PipelineStage_Name { get; set; }
+    public int? Server_Id { get; set; }
+    public string Plan_Name { get; set; }
+    public string ExecutionType_Name { get; set; }
+    public string Execution_Configuration { get; set; }
+    public byte[] PlanText_Bytes { get; set; }
+    public YNIndicator Simulation_Indicator { get; set; }
 }

@@ -1,0 +1,216 @@
+using System.Collections.Concurrent;
+using Privobex.BuildMaster.ClusterManagement;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Execution;
+using Privobex.BuildMaster.Execution.PriorityManager;
+using Privobex.BuildMaster.GeneralExecutions;
+using Privobex.BuildMaster.ManualExecutions;
+using Privobex.Diagnostics;
+using Privobex.ExecutionEngine.Executer;
+using Privobex.ExecutionEngine.Parser;
+using Privobex.Extensibility.RaftRepositories;
+using Privobex.Serialization;
+
+namespace Privobex.BuildMaster.Windows.ServiceApplication;
+
+/// <summary>
+/// Runs the executions queued for this node (builds, deployments, event listener and trigger plans, manual and
+/// general executions): each one begins, runs its plan through the plan engine (or its execution object),
+/// writes its log, and ends with the status the run reached. A running execution that is canceled is stopped.
+/// </summary>
+public sealed class ExecutionDispatcher : TaskRunner
+{
+    private readonly ConcurrentDictionary<int, RunningExecution> running = new();
+    private bool cleanedUp;
+
+    public ExecutionDispatcher(TimeSpan throttle) : base(TaskRunnerNames.ExecutionDispatcher, throttle)
+    {
+    }
+
+    public override async Task RunAsync(CancellationToken cancellationToken)
+    {
+        var nodeId = await ClusterNodeConfiguration.GetOrUpdateServiceId().ConfigureAwait(false);
+        if (!this.cleanedUp)
+        {
+            // Executions this node left running when it stopped can't go on: they end in error.
+            DB.Executions_ServiceStartCleanup(nodeId);
+            this.cleanedUp = true;
+        }
+
+        foreach (var execution in DB.Executions_GetExecutionsToExecuteOrCancel(nodeId))
+        {
+            if (execution.ExecutionRunState_Code == "X")
+            {
+                if (this.running.TryGetValue(execution.Execution_Id, out var toCancel))
+                    toCancel.Cancellation.Cancel();
+                continue;
+            }
+
+            var run = new RunningExecution(CancellationTokenSource.CreateLinkedTokenSource(cancellationToken));
+            if (!this.running.TryAdd(execution.Execution_Id, run))
+                continue;
+
+            this.BeginSubtask(execution.Execution_Id, $"Execution #{execution.Execution_Id} ({execution.Application_Name ?? execution.ExecutionType_Name ?? execution.Plan_Name})");
+            run.Task = Task.Run(() => this.ExecuteAsync(execution, run.Cancellation.Token));
+        }
+    }
+
+    /// <summary>The progress of a running execution, or null when this node does not run it.</summary>
+    public ActiveExecutionStatus GetExecutionStatus(int executionId)
+    {
+        if (!this.running.TryGetValue(executionId, out var run))
+            return null;
+        return run.GetProgress?.Invoke() ?? new ActiveExecutionStatus();
+    }
+
+    /// <summary>Waits for the executions that are running (the service's stop cancels them).</summary>
+    protected override Task StopAsync() => Task.WhenAll(this.running.Values.Select(r => r.Task ?? Task.CompletedTask));
+
+    private async Task ExecuteAsync(Executions_Extended execution, CancellationToken cancellationToken)
+    {
+        var id = execution.Execution_Id;
+        var run = this.running[id];
+        try
+        {
+            DB.Executions_BeginExecution(id);
+            string status;
+            using (var log = ScopedExecutionLog.Create(id, "Execution"))
+            {
+                try
+                {
+                    await ExecutionPriorityManager.Instance.WaitAsync(id, log, cancellationToken).ConfigureAwait(false);
+                    status = await this.RunExecutionAsync(execution, log, run, cancellationToken).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+                {
+                    log.Log(new LogMessageEventArgs(MessageLevel.Error, "Execution was canceled."));
+                    status = "E";
+                }
+                catch (Exception ex)
+                {
+                    log.Log(new LogMessageEventArgs(MessageLevel.Error, "Unhandled error: " + ex.Message, null, ex.ToString()));
+                    status = "E";
+                }
+            }
+
+            DB.Executions_CompleteExecution(id, status);
+        }
+        catch (Exception ex)
+        {
+            Logger.Log(MessageLevel.Error, $"Execution #{id} could not be run: {ex.Message}", "Service", ex.ToString(), ex);
+            DB.Executions_CompleteExecution(id, "E");
+        }
+        finally
+        {
+            ExecutionPriorityManager.Instance.ExecutionFinished(id);
+            this.EndSubtask(id);
+            this.running.TryRemove(id, out _);
+            run.Cancellation.Dispose();
+        }
+    }
+
+    /// <summary>Runs the execution's work and returns its status code: S, W or E.</summary>
+    private async Task<string> RunExecutionAsync(Executions_Extended execution, ScopedExecutionLog log, RunningExecution run, CancellationToken cancellationToken)
+    {
+        switch (execution.ExecutionMode_Code)
+        {
+            case "M":
+                return await RunManualExecutionAsync(execution, log, run, cancellationToken).ConfigureAwait(false);
+
+            case "E":
+                return await RunPlanAsync(execution, PrivobexLib.UTF8Encoding.GetString(execution.PlanText_Bytes ?? []), log, run, cancellationToken).ConfigureAwait(false);
+
+            case "H":
+            case "B":
+            case "T":
+                var planText = GetPlanText(execution);
+                if (planText == null)
+                {
+                    log.Log(new LogMessageEventArgs(MessageLevel.Error, $"Plan \"{execution.Plan_Name}\" was not found."));
+                    return "E";
+                }
+                return await RunPlanAsync(execution, planText, log, run, cancellationToken).ConfigureAwait(false);
+
+            default:
+                log.Log(new LogMessageEventArgs(MessageLevel.Error, $"Executions of mode \"{execution.ExecutionMode_Code}\" are not run by this service."));
+                return "E";
+        }
+    }
+
+    private static async Task<string> RunPlanAsync(Executions_Extended execution, string planText, ScopedExecutionLog log, RunningExecution run, CancellationToken cancellationToken)
+    {
+        var compiled = Compiler.CompileText(planText);
+        if (compiled.Script == null)
+        {
+            foreach (var error in compiled.Errors)
+                log.Log(new LogMessageEventArgs(MessageLevel.Error, "Plan error: " + error));
+            return "E";
+        }
+
+        using var host = new PlanExecutionHost(execution, log);
+        if (execution.Server_Id != null)
+            host.DefaultServerName = DB.Servers_GetServer(execution.Server_Id).Servers.FirstOrDefault()?.Server_Name;
+
+        run.GetProgress = () => new ActiveExecutionStatus();
+        var status = await host.RunAsync(compiled.Script, cancellationToken).ConfigureAwait(false);
+        return status switch
+        {
+            ExecutionStatus.Normal => "S",
+            ExecutionStatus.Warning => "W",
+            _ => "E"
+        };
+    }
+
+    private static async Task<string> RunManualExecutionAsync(Executions_Extended execution, ScopedExecutionLog log, RunningExecution run, CancellationToken cancellationToken)
+    {
+        var job = Persistence.DeserializeFromPersistedObjectXml<object>(execution.Execution_Configuration, true);
+        var context = new GeneralExecutionContext(execution.Execution_Id, log, cancellationToken);
+        switch (job)
+        {
+            case GeneralExecution general:
+                run.GetProgress = general.GetProgress;
+                await general.ExecuteAsync(context).ConfigureAwait(false);
+                break;
+            case ManualExecution manual:
+                run.GetProgress = manual.GetProgress;
+                await manual.ExecuteAsync(context).ConfigureAwait(false);
+                break;
+            default:
+                log.Log(new LogMessageEventArgs(MessageLevel.Error, $"\"{execution.ExecutionType_Name}\" is not an execution this service can run."));
+                return "E";
+        }
+
+        // The job's own log says how it went: an error it logged fails the execution.
+        var highest = DB.Executions_GetExecutionLogScopes(execution.Execution_Id).Max(s => s.HighestLogEntry_Level) ?? 0;
+        return highest >= (int)MessageLevel.Error ? "E" : highest >= (int)MessageLevel.Warning ? "W" : "S";
+    }
+
+    /// <summary>The plan the execution names, the application's own before the shared one (a plan, or a script).</summary>
+    private static string GetPlanText(Executions_Extended execution)
+    {
+        var name = execution.Plan_Name;
+        if (string.IsNullOrEmpty(name))
+            return null;
+        var separator = name.LastIndexOf("::", StringComparison.Ordinal);
+        if (separator >= 0)
+            name = name.Substring(separator + 2);
+
+        foreach (var type in new[] { RaftItemType.Plan, RaftItemType.Script })
+        {
+            var item = DB.Rafts_GetRaftItemsAccessibleToApplication(execution.Application_Id, null, (int)type, name)
+                .OrderBy(i => i.Application_Id == null)
+                .FirstOrDefault();
+            if (item != null)
+                return PrivobexLib.UTF8Encoding.GetString(item.Content_Bytes);
+        }
+        return null;
+    }
+
+    private sealed class RunningExecution(CancellationTokenSource cancellation)
+    {
+        public CancellationTokenSource Cancellation { get; } = cancellation;
+        public Task Task { get; set; }
+        public Func<ActiveExecutionStatus> GetProgress { get; set; }
+    }
+}

@@ -1,0 +1,139 @@
+using System.Collections.Concurrent;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Execution;
+using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Extensibility.Agents;
+using Privobex.BuildMaster.Extensibility.Operations;
+using Privobex.Diagnostics;
+using Privobex.ExecutionEngine;
+using Privobex.ExecutionEngine.Executer;
+using Privobex.Extensibility.Agents;
+using Privobex.Extensibility.Operations;
+using Privobex.Extensibility.VariableFunctions;
+
+namespace Privobex.BuildMaster.Windows.ServiceApplication;
+
+/// <summary>
+/// What a plan of one execution runs against: operations and variable functions found by script alias among
+/// the loaded extensions, agents of the servers the plan names (or the execution's server), and the
+/// execution's log, one scope per described block.
+/// </summary>
+public sealed class PlanExecutionHost : ExecutionHost, IDisposable
+{
+    private readonly ConcurrentDictionary<string, Task<BuildMasterAgent>> agents = new(StringComparer.OrdinalIgnoreCase);
+
+    public PlanExecutionHost(Executions_Extended execution, ScopedExecutionLog log)
+    {
+        this.Execution = execution;
+        this.RootLog = log;
+    }
+
+    public Executions_Extended Execution { get; }
+    public ScopedExecutionLog RootLog { get; }
+    public int ExecutionId => this.Execution.Execution_Id;
+    /// <summary>The run of the execution's plan, once it started.</summary>
+    public ScriptExecuter Executer { get; private set; }
+    public ExecutionStatus Status => this.Executer?.Status ?? ExecutionStatus.Normal;
+    /// <summary>Variables the plan starts with (the execution's own).</summary>
+    public List<IRuntimeVariable> Variables { get; } = [];
+    /// <summary>The server the execution names, used where the plan sets none.</summary>
+    public string DefaultServerName { get; set; }
+
+    public Task<ExecutionStatus> RunAsync(ScopedStatementBlock plan, CancellationToken cancellationToken)
+    {
+        this.Executer = new ScriptExecuter(plan, this);
+        this.Executer.SetAdditionalVariables(this.Variables);
+        return this.Executer.ExecuteAsync(cancellationToken);
+    }
+
+    public override IExecutableOperation TryGetOperation(QualifiedName operationName)
+    {
+        var type = ExtensionsManager.TryGetOperation(operationName.Namespace, operationName.Name);
+        return type == null ? null : new OperationRunner(this, type);
+    }
+
+    public override void Log(IExecuterContext context, LogLevel level, string message) => this.GetLog(context?.CurrentScope).Log(new LogMessageEventArgs(ToMessageLevel(level), message));
+
+    public override async ValueTask<RuntimeValue?> TryEvaluateFunctionAsync(RuntimeVariableName functionName, IList<RuntimeValue> arguments, IExecuterContext context)
+    {
+        var type = ExtensionsManager.TryGetVariableFunction(functionName.Name);
+        if (type == null)
+            return null;
+
+        var function = (VariableFunction)Activator.CreateInstance(type);
+        function.Initialize(arguments);
+        var operationContext = await OperationExecutionContext.CreateAsync(this, context).ConfigureAwait(false);
+        return await function.EvaluateAsync(operationContext).ConfigureAwait(false);
+    }
+
+    public override void BeginScope(IExecuterContext context, ActiveNamedScope scope) => scope.Tag = this.GetLog(scope.Parent).CreateChildScope(scope.Name);
+    public override void EndScope(IExecuterContext context, ActiveNamedScope scope) => (scope.Tag as ScopedExecutionLog)?.Dispose();
+
+    /// <summary>The agent of the named server (created once per execution), or null when no server is named.</summary>
+    public Task<BuildMasterAgent> GetAgentAsync(string serverName)
+    {
+        serverName ??= this.DefaultServerName;
+        if (string.IsNullOrEmpty(serverName))
+            return Task.FromResult<BuildMasterAgent>(null);
+        return this.agents.GetOrAdd(serverName, n => Task.Run(() => BuildMasterAgent.Create(n)));
+    }
+
+    public ScopedExecutionLog GetLog(ActiveNamedScope scope)
+    {
+        for (var s = scope; s != null; s = s.Parent)
+        {
+            if (s.Tag is ScopedExecutionLog log)
+                return log;
+        }
+        return this.RootLog;
+    }
+
+    public void Dispose()
+    {
+        foreach (var agent in this.agents.Values)
+        {
+            if (agent.Status == TaskStatus.RanToCompletion)
+                agent.Result?.Dispose();
+        }
+    }
+
+    private static MessageLevel ToMessageLevel(LogLevel level) => level switch
+    {
+        LogLevel.Debug => MessageLevel.Debug,
+        LogLevel.Warning => MessageLevel.Warning,
+        LogLevel.Error => MessageLevel.Error,
+        _ => MessageLevel.Information
+    };
+
+    /// <summary>
+    /// Runs one operation statement: a new instance of the operation, its properties set from the statement,
+    /// its messages written to the block's log; an error it logs fails the statement, a warning warns it.
+    /// </summary>
+    private sealed class OperationRunner(PlanExecutionHost host, Type operationType) : IExecutableOperation
+    {
+        public async Task<ExecutionStatus> ExecuteAsync(ActionStatement statement, IExecuterContext context)
+        {
+            var operation = (Operation)Activator.CreateInstance(operationType);
+            if (operation is not ExecuteOperation executable)
+                throw new ExecutionFailureException($"{statement.ActionName.FullName} is not an operation this service can run.");
+
+            var status = ExecutionStatus.Normal;
+            var log = host.GetLog(context.CurrentScope);
+            operation.MessageLogged += (s, e) =>
+            {
+                log.Log(e);
+                if (e.Level >= MessageLevel.Error)
+                    status = ExecutionStatus.Error;
+                else if (e.Level == MessageLevel.Warning && status < ExecutionStatus.Warning)
+                    status = ExecutionStatus.Warning;
+            };
+
+            await ScriptPropertyMapper.SetPropertiesAsync(operation, statement, context).ConfigureAwait(false);
+            var operationContext = await OperationExecutionContext.CreateAsync(host, context).ConfigureAwait(false);
+            await executable.ExecuteAsync(operationContext).ConfigureAwait(false);
+            ScriptPropertyMapper.ReadOutputs(operation, statement, context);
+            return status;
+        }
+    }
+}

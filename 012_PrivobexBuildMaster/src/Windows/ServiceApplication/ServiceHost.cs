@@ -1,0 +1,73 @@
+using Privobex.BuildMaster.ClusterManagement;
+using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Messaging;
+using Privobex.Diagnostics;
+
+namespace Privobex.BuildMaster.Windows.ServiceApplication;
+
+/// <summary>
+/// The service: registers this node, starts its runners, and answers the web application's messages (run a
+/// runner now, runner and execution status, reload extensions, restart) until it is stopped.
+/// </summary>
+public sealed class ServiceHost
+{
+    private readonly CancellationTokenSource stop = new();
+    private Task[] loops = [];
+
+    public ServiceHost(TimeSpan executionDispatcherThrottle)
+    {
+        this.ExecutionDispatcher = new ExecutionDispatcher(executionDispatcherThrottle);
+        this.Runners = [this.ExecutionDispatcher];
+    }
+
+    public ExecutionDispatcher ExecutionDispatcher { get; }
+    public IReadOnlyList<TaskRunner> Runners { get; }
+    public int? NodeId { get; private set; }
+
+    public async Task StartAsync()
+    {
+        this.NodeId = await ClusterNodeConfiguration.GetOrUpdateServiceId().ConfigureAwait(false);
+        API.SetRunExecuterDelegate(this.RunExecuter);
+        InternalMessageQueue.Instance.HandleServiceMessage = this.HandleMessageAsync;
+        this.loops = this.Runners.Select(r => Task.Run(() => r.RunLoopAsync(this.stop.Token))).ToArray();
+        Logger.Log(MessageLevel.Information, $"Service started on node {ClusterNodeConfiguration.NodeName} (#{this.NodeId}): {string.Join(", ", this.Runners.Select(r => r.TaskRunnerName))}.", "Service");
+    }
+
+    /// <summary>Stops the runners; running executions are canceled and end as failed.</summary>
+    public async Task StopAsync()
+    {
+        API.SetRunExecuterDelegate(null);
+        InternalMessageQueue.Instance.HandleServiceMessage = null;
+        this.stop.Cancel();
+        await Task.WhenAll(this.loops).ConfigureAwait(false);
+        Logger.Log(MessageLevel.Information, "Service stopped.", "Service");
+    }
+
+    /// <summary>Runs the named runner now (its throttle wait ends); an unknown name does nothing.</summary>
+    public void RunExecuter(string name, object arguments)
+    {
+        foreach (var runner in this.Runners.Where(r => string.Equals(r.TaskRunnerName, name, StringComparison.OrdinalIgnoreCase)))
+            runner.Trigger();
+    }
+
+    public Task<object> HandleMessageAsync(object message)
+    {
+        switch (message)
+        {
+            case RunExecuterMessage run:
+                this.RunExecuter(run.Name, run.Arguments);
+                break;
+            case GetExecuterStatusMessage:
+                return Task.FromResult<object>(this.Runners.Select(r => r.GetStatus()).ToArray());
+            case GetExecutionStatusMessage status:
+                return Task.FromResult<object>(this.ExecutionDispatcher.GetExecutionStatus(status.ExecutionId));
+            case ReloadExtensionsMessage:
+                ExtensionsManager.Reload();
+                break;
+            case RestartServiceMessage:
+                RestartMan.RestartProcess();
+                break;
+        }
+        return Task.FromResult<object>(null);
+    }
+}
