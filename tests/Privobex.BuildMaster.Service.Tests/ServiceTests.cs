@@ -1,0 +1,115 @@
+using System.Diagnostics;
+using System.IO;
+using Npgsql;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.TableTypes;
+using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Windows.ServiceApplication;
+using Privobex.Data;
+using Privobex.Extensibility.RaftRepositories;
+using Xunit;
+
+namespace Privobex.BuildMaster.Service.Tests;
+
+/// <summary>
+/// Builds queued through the program's procedures, run by the service's execution dispatcher. The service
+/// claims every queued execution of its database, so these tests give it a database of its own (created
+/// with the schema on the server tests/run started) and point the program's setting at it.
+/// </summary>
+public sealed class ServiceTests
+{
+    private static readonly Lazy<string> database = new(CreateDatabase);
+
+    [Fact]
+    public async Task QueuedBuildRunsItsPlanToSuccess()
+    {
+        var executionId = QueueBuild("""
+            Log-Information "Building the application";
+            OSExec "Log-Information `"from the nested plan`";";
+            """);
+
+        var execution = await RunServiceUntilCompleteAsync(executionId);
+
+        Assert.True(execution.ExecutionStatus_Code == "S", string.Join("\n", LogTexts(executionId)));
+        Assert.Equal(["Building the application", "from the nested plan"], LogTexts(executionId));
+    }
+
+    [Fact]
+    public async Task PlanThatFailsEndsTheExecutionAsFailed()
+    {
+        var executionId = QueueBuild("""
+            Log-Information "before";
+            OSExec "Log-Information missing its semicolon";
+            Log-Information "never";
+            """);
+
+        var execution = await RunServiceUntilCompleteAsync(executionId);
+
+        Assert.Equal("E", execution.ExecutionStatus_Code);
+        var log = LogTexts(executionId);
+        Assert.Equal("before", log[0]);
+        Assert.Contains(log, l => l.StartsWith("The script has errors: "));
+        Assert.DoesNotContain("never", log);
+    }
+
+    /// <summary>An application with a plan and a build, and an execution of the plan queued for the build, as the web application does.</summary>
+    private static int QueueBuild(string plan)
+    {
+        _ = database.Value;
+        var appId = DB.Applications_CreateApplication("svc-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+        var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
+        DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Plan, "Build", null, null, PrivobexLib.UTF8Encoding.GetBytes(plan), appId);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, null, null);
+        return new DB.Context().Executions_CreateBuildExecution<DeploymentVariableEntry>(buildId, "Build", null, null, [], null, null).Value;
+    }
+
+    private static async Task<Data.Tables.Executions_Extended> RunServiceUntilCompleteAsync(int executionId)
+    {
+        var host = new ServiceHost(TimeSpan.FromMilliseconds(200));
+        await host.StartAsync();
+        try
+        {
+            var timeout = Stopwatch.StartNew();
+            while (timeout.Elapsed < TimeSpan.FromSeconds(60))
+            {
+                var execution = DB.Executions_GetExecution(executionId);
+                if (execution.ExecutionRunState_Code == "C")
+                    return execution;
+                await Task.Delay(100);
+            }
+            throw new TimeoutException($"Execution #{executionId} did not complete.");
+        }
+        finally
+        {
+            await host.StopAsync();
+        }
+    }
+
+    private static List<string> LogTexts(int executionId)
+        => DB.Executions_GetLogEntries(executionId, null, null, YNIndicator.No).Select(e => PrivobexLib.UTF8Encoding.GetString(e.LogEntry_Text)).ToList();
+
+    private static string CreateDatabase()
+    {
+        var server = new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("BUILDMASTER_POSTGRES_CONNECTION_STRING")
+            ?? throw new InvalidOperationException("BUILDMASTER_POSTGRES_CONNECTION_STRING is not set (tests/run sets it)."));
+        var name = "buildmaster_service_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../012_PrivobexBuildMaster/sql/create-database.sh"));
+        var start = new ProcessStartInfo("bash", $"\"{script}\" {name}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+        start.EnvironmentVariables["PGHOST"] = server.Host;
+        start.EnvironmentVariables["PGPORT"] = server.Port.ToString();
+        start.EnvironmentVariables["PGUSER"] = server.Username;
+        using (var process = Process.Start(start))
+        {
+            var error = process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            if (process.ExitCode != 0)
+                throw new InvalidOperationException("create-database.sh failed: " + error);
+        }
+
+        server.Database = name;
+        Environment.SetEnvironmentVariable("BUILDMASTER_POSTGRES_CONNECTION_STRING", server.ConnectionString);
+        SharedConfig.Initialize(force: true);
+        ExtensionsManager.SetEnvironmentConfiguration(null, Path.Combine(Path.GetTempPath(), "buildmaster-service-tests"), AppDomain.CurrentDomain.BaseDirectory);
+        return name;
+    }
+}
