@@ -1,3 +1,5 @@
+using Mono.Unix;
+using Mono.Unix.Native;
 using Privobex.BuildMaster;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Windows.ServiceApplication;
@@ -29,19 +31,31 @@ public static class Program
         ExtensionsManager.SetEnvironmentConfiguration(null, Path.Combine(Path.GetTempPath(), "buildmaster-extensions"), baseDirectory);
 
         var host = new ServiceHost(TimeSpan.FromSeconds(5));
+        host.StartAsync().GetAwaiter().GetResult();
+        Console.WriteLine("Service running; press Ctrl+C to stop.");
+        WaitForStop();
+        Console.WriteLine("Stopping...");
+        host.StopAsync().GetAwaiter().GetResult();
+        return RestartMan.RequestedExitCode;
+    }
+
+    /// <summary>Returns on SIGINT (Ctrl+C) or SIGTERM, or when a restart is requested.</summary>
+    private static void WaitForStop()
+    {
+        if (Environment.OSVersion.Platform == PlatformID.Unix)
+        {
+            UnixSignal[] signals = [new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM)];
+            while (!signals.Any(s => s.IsSet) && !RestartMan.RestartToken.IsCancellationRequested)
+                UnixSignal.WaitAny(signals, 500);
+            return;
+        }
+
         using var stopped = new ManualResetEventSlim();
         Console.CancelKeyPress += (s, e) =>
         {
             e.Cancel = true;
             stopped.Set();
         };
-        AppDomain.CurrentDomain.ProcessExit += (s, e) => stopped.Set();
-
-        host.StartAsync().GetAwaiter().GetResult();
-        Console.WriteLine("Service running; press Ctrl+C to stop.");
         WaitHandle.WaitAny([stopped.WaitHandle, RestartMan.RestartToken.WaitHandle]);
-        Console.WriteLine("Stopping...");
-        host.StopAsync().GetAwaiter().GetResult();
-        return RestartMan.RequestedExitCode;
     }
 }
