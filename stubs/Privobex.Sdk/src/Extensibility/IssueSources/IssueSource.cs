@@ -16,5 +16,5 @@ public abstract class IssueSource
     public string ResourceName { get; set; }
 
     public abstract RichDescription GetDescription();
-    public abstract Task<IEnumerable<IssueTrackerIssue>> EnumerateIssuesAsync(IIssueSourceEnumerationContext context);
+    public abstract Task<IEnumerable<IIssueTrackerIssue>> EnumerateIssuesAsync(IIssueSourceEnumerationContext context);
 }

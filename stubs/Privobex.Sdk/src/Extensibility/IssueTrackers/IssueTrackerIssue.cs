@@ -1,8 +1,10 @@
 // Replacement for the maker's SDK library: only the members this product calls.
+using Privobex.Extensibility.IssueSources;
+
 namespace Privobex.Extensibility.IssueTrackers;
 
 /// <summary>An issue as an issue tracker reports it.</summary>
-public sealed class IssueTrackerIssue
+public sealed class IssueTrackerIssue : IIssueTrackerIssue
 {
     public IssueTrackerIssue(string id, string status, string type, string title, string description, string submitter, DateTime submittedDate, bool isClosed, string url)
     {
