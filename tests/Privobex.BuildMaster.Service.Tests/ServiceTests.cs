@@ -1,9 +1,11 @@
 using System.Diagnostics;
 using System.IO;
 using Npgsql;
+using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Messaging;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
 using Privobex.Extensibility.RaftRepositories;
@@ -50,6 +52,31 @@ public sealed class ServiceTests
         Assert.Equal("before", log[0]);
         Assert.Contains(log, l => l.StartsWith("The script has errors: "));
         Assert.DoesNotContain("never", log);
+    }
+
+    [Fact]
+    public async Task WebApplicationReachesTheServiceThroughTheNodeMessageQueue()
+    {
+        _ = database.Value;
+        var host = new ServiceHost(TimeSpan.FromMinutes(1));
+        await host.StartAsync();
+        try
+        {
+            // Both sides poll the table every five seconds and a request waits ten for its reply: the web
+            // side starts polling half a period after the service, as two processes would.
+            await Task.Delay(2500);
+            var webId = await ClusterNodeConfiguration.GetOrUpdateWebId();
+            using var web = new DatabaseMessageQueue(webId.Value, m => Task.FromResult<object>(null));
+            web.StartListening();
+
+            var runner = Assert.Single((TaskRunnerStatus[])await web.SendMessageWithResponseAsync(new GetExecuterStatusMessage(), host.NodeId));
+            Assert.Equal(TaskRunnerNames.ExecutionDispatcher, runner.TaskRunnerName);
+            Assert.NotNull(runner.LastRunTime);
+        }
+        finally
+        {
+            await host.StopAsync();
+        }
     }
 
     /// <summary>An application with a plan and a build, and an execution of the plan queued for the build, as the web application does.</summary>

@@ -43,10 +43,10 @@ public sealed class DatabaseMessageQueue : IDisposable
     public async IAsyncEnumerable<object> BroadcastMessageWithResponsesAsync(object message, string nodeType = null, [EnumeratorCancellation]CancellationToken cancellationToken = default)
     {
         var messages = await DB.NodeMessages_BroadcastMessageAsync(
-            sourceNodeId: this.ListenNodeId, 
-            message: SlimBinaryFormatter.SerializeToByteArray(message),
-            responseExpected: true,
-            nodeType: nodeType
+            Source_ClusterNode_Id: this.ListenNodeId, 
+            Message_Bytes: SlimBinaryFormatter.SerializeToByteArray(message),
+            ResponseExpected_Indicator: true,
+            NodeType_Code: nodeType
         ).ConfigureAwait(false);
         // No node received the broadcast, so there are no replies to wait for.
         if (messages.Count == 0)
@@ -93,10 +93,10 @@ public sealed class DatabaseMessageQueue : IDisposable
 
         var tcs = new TaskCompletionSource<object>();
         var messageId = (await DB.NodeMessages_CreateMessageAsync(
-            sourceClusterNodeId: this.ListenNodeId,
-            targetClusterNodeId: targetNodeId,
-            messageBytes: SlimBinaryFormatter.SerializeToByteArray(message),
-            responseExpected_Indicator: true
+            Source_ClusterNode_Id: this.ListenNodeId,
+            Target_ClusterNode_Id: targetNodeId,
+            Message_Bytes: SlimBinaryFormatter.SerializeToByteArray(message),
+            ResponseExpected_Indicator: true
         ).ConfigureAwait(false)).Value;
         // The message is already stored before the wait is registered; a reply polled in between
         // is discarded.
@@ -115,7 +115,7 @@ public sealed class DatabaseMessageQueue : IDisposable
         }
     }
 
-    public void BroadcastMessage(object message, string nodeType = null) => DB.NodeMessages_BroadcastMessage(this.ListenNodeId, SlimBinaryFormatter.SerializeToByteArray(message), true, nodeType: nodeType);
+    public void BroadcastMessage(object message, string nodeType = null) => DB.NodeMessages_BroadcastMessage(this.ListenNodeId, SlimBinaryFormatter.SerializeToByteArray(message), true, NodeType_Code: nodeType);
     public Task SendMessageAsync(object message, int? targetNodeId = null) => DB.NodeMessages_CreateMessageAsync(this.ListenNodeId, targetNodeId, SlimBinaryFormatter.SerializeToByteArray(message));
     public void SendMessage(object message, int? targetNodeId = null) => DB.NodeMessages_CreateMessage(this.ListenNodeId, targetNodeId, SlimBinaryFormatter.SerializeToByteArray(message));
 
@@ -163,13 +163,13 @@ public sealed class DatabaseMessageQueue : IDisposable
                         // Requests are handled one at a time; a slow handler delays every later
                         // message, and replies too.
                         var response = await this.handleMessage(messageObject).ConfigureAwait(false);
-                        if (message.ResponseExpected_Indicator)
+                        if ((bool)message.ResponseExpected_Indicator)
                         {
                             await DB.NodeMessages_CreateMessageAsync(
-                                sourceClusterNodeId: this.ListenNodeId,
-                                targetClusterNodeId: message.Source_ClusterNode_Id,
-                                messageBytes: SlimBinaryFormatter.SerializeToByteArray(response),
-                                responseToNodeMessageId: message.NodeMessage_Id
+                                Source_ClusterNode_Id: this.ListenNodeId,
+                                Target_ClusterNode_Id: message.Source_ClusterNode_Id,
+                                Message_Bytes: SlimBinaryFormatter.SerializeToByteArray(response),
+                                ResponseTo_NodeMessage_Id: message.NodeMessage_Id
                             ).ConfigureAwait(false);
                         }
                     }

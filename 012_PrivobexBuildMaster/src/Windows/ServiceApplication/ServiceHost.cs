@@ -6,13 +6,14 @@ using Privobex.Diagnostics;
 namespace Privobex.BuildMaster.Windows.ServiceApplication;
 
 /// <summary>
-/// The service: registers this node, starts its runners, and answers the web application's messages (run a
+/// The service: registers this node, starts its runners, and answers the web application's messages (in process, or through the node message table: run a
 /// runner now, runner and execution status, reload extensions, restart) until it is stopped.
 /// </summary>
 public sealed class ServiceHost
 {
     private readonly CancellationTokenSource stop = new();
     private Task[] loops = [];
+    private DatabaseMessageQueue messageQueue;
 
     public ServiceHost(TimeSpan executionDispatcherThrottle)
     {
@@ -29,6 +30,9 @@ public sealed class ServiceHost
         this.NodeId = await ClusterNodeConfiguration.GetOrUpdateServiceId().ConfigureAwait(false);
         API.SetRunExecuterDelegate(this.RunExecuter);
         InternalMessageQueue.Instance.HandleServiceMessage = this.HandleMessageAsync;
+        // The web application on other processes or nodes reaches the service through the node message table.
+        this.messageQueue = new DatabaseMessageQueue(this.NodeId.Value, this.HandleMessageAsync);
+        this.messageQueue.StartListening();
         this.loops = this.Runners.Select(r => Task.Run(() => r.RunLoopAsync(this.stop.Token))).ToArray();
         Logger.Log(MessageLevel.Information, $"Service started on node {ClusterNodeConfiguration.NodeName} (#{this.NodeId}): {string.Join(", ", this.Runners.Select(r => r.TaskRunnerName))}.", "Service");
     }
@@ -38,6 +42,7 @@ public sealed class ServiceHost
     {
         API.SetRunExecuterDelegate(null);
         InternalMessageQueue.Instance.HandleServiceMessage = null;
+        this.messageQueue?.Dispose();
         this.stop.Cancel();
         await Task.WhenAll(this.loops).ConfigureAwait(false);
         Logger.Log(MessageLevel.Information, "Service stopped.", "Service");
