@@ -1,4 +1,6 @@
 using static Privobex.BuildMaster.Data.DB;
+using Privobex.BuildMaster.Data;
+using Privobex.Data;
 using Privobex.BuildMaster.Data.Tables;
 
 namespace Privobex.BuildMaster;
@@ -38,7 +40,7 @@ public static class ApplicationCache
         if (lookups.Value.NameLookup.TryGetValue(applicationName, out var application))
             return application;
 
-        application = DB.Applications_GetApplication(applicationName: applicationName);
+        application = DB.Applications_GetApplication(Application_Name: applicationName);
         if (application != null)
             lookups.Invalidate();
 

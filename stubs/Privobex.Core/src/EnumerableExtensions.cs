@@ -12,4 +12,17 @@ public static class EnumerableExtensions
             yield return item;
         await Task.CompletedTask.ConfigureAwait(false);
     }
+    /// <summary>The items keyed by <paramref name="keySelector"/>, in key order; a repeated key throws.</summary>
+    public static SortedList<TKey, TSource> ToSortedList<TSource, TKey>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector)
+        => source.ToSortedList(keySelector, s => s);
+    /// <summary>The selected values keyed by <paramref name="keySelector"/>, in key order; a repeated key throws.</summary>
+    public static SortedList<TKey, TValue> ToSortedList<TSource, TKey, TValue>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector, Func<TSource, TValue> valueSelector)
+    {
+        if (source == null)
+            throw new ArgumentNullException(nameof(source));
+        var list = new SortedList<TKey, TValue>();
+        foreach (var item in source)
+            list.Add(keySelector(item), valueSelector(item));
+        return list;
+    }
 }

@@ -7,8 +7,21 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class Applications_Extended
 {
+    private string applicationConfigurationXml;
+    private Applications.ApplicationConfiguration applicationConfiguration;
+
     public YNIndicator Active_Indicator { get; set; }
-    public string ApplicationConfiguration { get; set; }
+    public string ApplicationConfiguration_Xml
+    {
+        get => this.applicationConfigurationXml;
+        set
+        {
+            this.applicationConfigurationXml = value;
+            this.applicationConfiguration = null;
+        }
+    }
+    /// <summary>The settings read from ApplicationConfiguration_Xml (defaults when none are stored).</summary>
+    public Applications.ApplicationConfiguration ApplicationConfiguration => this.applicationConfiguration ??= Applications.ApplicationConfiguration.TryParse(this.applicationConfigurationXml) ?? new();
     public int? ApplicationGroup_Id { get; set; }
     public string ApplicationGroup_Name { get; set; }
     public string Application_Description { get; set; }

@@ -9,7 +9,7 @@ public sealed partial class RaftItems_Extended
     public byte[] Content_Bytes { get; set; }
     public string ModifiedBy_User_Name { get; set; }
     public DateTime ModifiedOn_Date { get; set; }
-    public string RaftItemType_Code { get; set; }
+    public int RaftItemType_Code { get; set; }
     public int RaftItemVersion_Number { get; set; }
     public int RaftItem_Id { get; set; }
     public string RaftItem_Name { get; set; }

@@ -191,7 +191,7 @@ public sealed class DatabaseRaftRepository2 : RaftRepository2
     public override RaftRepository2 GetProjectScopedRaftRepository(string project)
     {
         if (string.IsNullOrEmpty(project))
-            return new DatabaseRaftRepository2(this.RaftId) { RaftName = this.RaftName, ApplicationId = this.ApplicationId };
+            return new DatabaseRaftRepository2(this.RaftId.GetValueOrDefault()) { RaftName = this.RaftName, ApplicationId = this.ApplicationId };
 
         // Application scoping is one level deep only.
         if (this.ApplicationId != null)
@@ -199,7 +199,7 @@ public sealed class DatabaseRaftRepository2 : RaftRepository2
 
         // Unknown application names are rejected rather than producing an unscoped repository.
         var app = ApplicationCache.GetApplication(project) ?? throw new ArgumentException($"Application \"{project}\" not found.");
-        return new DatabaseRaftRepository2(this.RaftId) { RaftName = this.RaftName, ApplicationId = app.Application_Id };
+        return new DatabaseRaftRepository2(this.RaftId.GetValueOrDefault()) { RaftName = this.RaftName, ApplicationId = app.Application_Id };
     }
 
     protected override void Dispose(bool disposing)
@@ -219,14 +219,14 @@ public sealed class DatabaseRaftRepository2 : RaftRepository2
     private RaftItems_Extended? GetDbRaftItem(RaftItemType type, string name)
     {
         return this.ApplicationId is null
-            ? this.DbContext.Rafts_GetRaftItems(this.RaftId, appId: null, (int)type, name).FirstOrDefault()
-            : this.DbContext.Rafts_GetRaftItemsAccessibleToApplication(appId: this.ApplicationId, raftId: this.RaftId, (int)type, name).FirstOrDefault();
+            ? this.DbContext.Rafts_GetRaftItems(this.RaftId, Application_Id: null, (int)type, name).FirstOrDefault()
+            : this.DbContext.Rafts_GetRaftItemsAccessibleToApplication(Application_Id: this.ApplicationId, Raft_Id: this.RaftId, (int)type, name).FirstOrDefault();
     }
     private async Task<RaftItems_Extended?> GetDbRaftItemAsync(RaftItemType type, string name)
     {
         return this.ApplicationId is null
-            ? (await this.DbContext.Rafts_GetRaftItemsAsync(this.RaftId, appId: null, (int)type, name).ConfigureAwait(false)).FirstOrDefault()
-            : (await this.DbContext.Rafts_GetRaftItemsAccessibleToApplicationAsync(appId: this.ApplicationId, raftId: this.RaftId, (int)type, name).ConfigureAwait(false)).FirstOrDefault();
+            ? (await this.DbContext.Rafts_GetRaftItemsAsync(this.RaftId, Application_Id: null, (int)type, name).ConfigureAwait(false)).FirstOrDefault()
+            : (await this.DbContext.Rafts_GetRaftItemsAccessibleToApplicationAsync(Application_Id: this.ApplicationId, Raft_Id: this.RaftId, (int)type, name).ConfigureAwait(false)).FirstOrDefault();
     }
     /// <summary>
     /// Every context created here opens a transaction at once, so all reads and writes through this
