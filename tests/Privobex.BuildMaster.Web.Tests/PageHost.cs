@@ -31,6 +31,10 @@ namespace Privobex.BuildMaster.Web.Tests
 
         /// <summary>Runs a request: the handler given, or the one <paramref name="route"/> picks for the request's context.</summary>
         public static string Run(IHttpHandler handler, string verb, string url, NameValueCollection form, System.Func<HttpContext, IHttpHandler> route = null)
+            => Run(handler, verb, url, form, route, out _);
+
+        /// <summary>As <see cref="Run(IHttpHandler, string, string, NameValueCollection, System.Func{HttpContext, IHttpHandler})"/>, giving the response's status code too; an async handler runs to its end.</summary>
+        public static string Run(IHttpHandler handler, string verb, string url, NameValueCollection form, System.Func<HttpContext, IHttpHandler> route, out int status)
         {
             var output = new StringWriter();
             var request = new WorkerRequest(verb, url, form, output);
@@ -39,13 +43,23 @@ namespace Privobex.BuildMaster.Web.Tests
             try
             {
                 handler = handler ?? route(context);
-                handler.ProcessRequest(context);
+                if (handler is IHttpAsyncHandler async)
+                {
+                    var result = async.BeginProcessRequest(context, null, null);
+                    result.AsyncWaitHandle.WaitOne();
+                    async.EndProcessRequest(result);
+                }
+                else
+                {
+                    handler.ProcessRequest(context);
+                }
                 context.Response.Flush();
             }
             finally
             {
                 HttpContext.Current = null;
             }
+            status = request.Status;
             return output.ToString();
         }
 
@@ -106,7 +120,8 @@ namespace Privobex.BuildMaster.Web.Tests
             public override int GetPreloadedEntityBodyLength() => this.verb == "POST" ? this.body.Length : 0;
             public override int GetTotalEntityBodyLength() => this.GetPreloadedEntityBodyLength();
             public override bool IsEntireEntityBodyIsPreloaded() => true;
-            public override void SendStatus(int statusCode, string statusDescription) { }
+            public int Status { get; private set; } = 200;
+            public override void SendStatus(int statusCode, string statusDescription) => this.Status = statusCode;
             public override void SendKnownResponseHeader(int index, string value) { }
             public override void SendUnknownResponseHeader(string name, string value) { }
             public override void SendResponseFromMemory(byte[] data, int length) => this.output.Write(Encoding.UTF8.GetString(data, 0, length));

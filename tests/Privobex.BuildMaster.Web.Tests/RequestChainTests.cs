@@ -1,0 +1,145 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using System.Web;
+using Privobex.Serialization;
+using Privobex.Web.Controls;
+using Privobex.Web.Controls.ButtonLinks;
+using Privobex.Web.Controls.SimpleHtml;
+using Privobex.Web.Handlers;
+using Privobex.Web.Handlers.Api;
+using Privobex.Web.HttpArgs;
+using Privobex.Web.PageFree;
+using Xunit;
+
+namespace Privobex.BuildMaster.Web.Tests
+{
+    /// <summary>
+    /// Requests through the web library's chain as the module maps them: <see cref="DynamicHttpHandling"/> asks the
+    /// page-free router registered with it, which picks the class by its URL attribute; the handler then runs.
+    /// </summary>
+    public class RequestChainTests
+    {
+        private static readonly ConcurrentQueue<LogRequestInput> Logged = new ConcurrentQueue<LogRequestInput>();
+
+        static RequestChainTests()
+        {
+            DynamicHttpHandling.AddHandler(new PageFreeHandler(typeof(RequestChainTests).Assembly));
+
+            // API keys as the application stores them: a row whose configuration is the persisted key.
+            var rows = new[]
+            {
+                new KeyRow { ApiKey_Text = "native-key", ApiKey_Configuration = Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowNativeApi = true }) },
+                new KeyRow { ApiKey_Text = "other-key", ApiKey_Configuration = Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowNativeApi = false }) }
+            };
+            ApiKeySecuredHandler.Initialize(
+                databaseTypeToScanForStoredProcedures: null,
+                databaseTypeToScanForExecutionPermissions: null,
+                getStoredProcsFunc: () => new object[0],
+                getApiKeysFunc: () => rows,
+                getApiKeyFunc: name => rows.FirstOrDefault(r => r.ApiKey_Text == name),
+                logRequestFunc: input => { Logged.Enqueue(input); return Task.CompletedTask; });
+        }
+
+        private static string Send(string verb, string url, NameValueCollection form, out int status)
+            => PageHost.Run(null, verb, url, form, ctx => DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, ctx.Request.HttpMethod, null, null)), out status);
+
+        [Fact]
+        public void ApiHandler_WithTheRightKey_Answers()
+        {
+            var body = Send("GET", "/api/echo/greet?key=native-key", null, out var status);
+
+            Assert.Equal(200, status);
+            Assert.Equal("greet for native-key", body);
+            Assert.Contains(Logged, l => l.RequestUrl == "/api/echo/greet?key=native-key" && l.ApiKey == "native-key" && l.ResponseStatusCode == 200
+                && Encoding.UTF8.GetString(l.ResponseBody) == body);
+        }
+
+        [Fact]
+        public void ApiHandler_WithAWrongOrUnknownKey_IsRefused()
+        {
+            var body = Send("POST", "/api/echo/greet", new NameValueCollection { { "API_Key", "other-key" } }, out var status);
+            Assert.Equal(403, status);
+            Assert.Equal("Use of the native API is forbidden with the specified API key.", body);
+
+            body = Send("GET", "/api/echo/greet?key=no-such-key", null, out status);
+            Assert.Equal(403, status);
+            Assert.DoesNotContain("greet", body);
+            Assert.Contains(Logged, l => l.ApiKey == "no-such-key" && l.ResponseStatusCode == 403);
+        }
+
+        [Fact]
+        public void Page_RoutedByItsUrl_BindsItsQueryString_RendersAndPostsBack()
+        {
+            var html = Send("GET", "/tests/release?releaseId=7&name=a%26b", null, out var status);
+            Assert.Equal(200, status);
+            Assert.Contains("<title>Release</title>", html);
+            Assert.Contains("Release 7 of a&amp;b", html);
+
+            // The button's postback, as its script posts it: the form's hidden fields and the button as the event target.
+            var target = Regex.Match(HttpUtility.HtmlDecode(html), @"__doPostBack\('([^']+)'").Groups[1].Value;
+            var form = new NameValueCollection { { "__EVENTTARGET", target }, { "__EVENTARGUMENT", "" } };
+            foreach (Match hidden in Regex.Matches(html, "<input type=\"hidden\" name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+            {
+                if (form[hidden.Groups[1].Value] == null)
+                    form[hidden.Groups[1].Value] = HttpUtility.HtmlDecode(hidden.Groups[2].Value);
+            }
+
+            html = Send("POST", "/tests/release?releaseId=7&name=a%26b", form, out status);
+            Assert.Equal(200, status);
+            Assert.Contains("Deployed release 7", html);
+        }
+
+        [Fact]
+        public void Page_WithARequiredArgumentMissingOrInvalid_IsABadRequest()
+        {
+            Assert.Equal(400, Assert.Throws<HttpException>(() => Send("GET", "/tests/release?name=x", null, out _)).GetHttpCode());
+            Assert.Equal(400, Assert.Throws<HttpException>(() => Send("GET", "/tests/release?releaseId=seven", null, out _)).GetHttpCode());
+        }
+
+        public sealed class KeyRow
+        {
+            public string ApiKey_Text { get; set; }
+            public string ApiKey_Configuration { get; set; }
+        }
+
+        /// <summary>An endpoint of the native API: answers only a key that allows it.</summary>
+        [RegexUrl("/api/echo", "(/.*)?")]
+        internal sealed class EchoApiHandler : ApiKeySecuredHandler
+        {
+            protected override async Task ProcessRequestInternalAsync(HttpContext context, LoggedResponseStream output, WrappedApiKey apiKey)
+            {
+                ValidateKey(apiKey.Key);
+                var bytes = Encoding.UTF8.GetBytes(context.Request.Path.Substring("/api/echo/".Length) + " for " + apiKey.KeyText);
+                await output.WriteAsync(bytes, 0, bytes.Length);
+            }
+        }
+
+        /// <summary>A page with two query-string arguments and a button that posts back.</summary>
+        [CanonicalUrl("/tests/release")]
+        [PageTitle("Release")]
+        internal sealed class ReleasePage : SimplePageBase
+        {
+            [QueryStringArgument]
+            public int ReleaseId { get; set; }
+
+            [QueryStringArgument(IsOptional = true)]
+            public string Name { get; set; }
+
+            protected override Task InitializeAsync()
+            {
+                var result = new Div();
+                this.MainContent.Add(
+                    new P("Release " + this.ReleaseId + " of " + this.Name),
+                    result,
+                    new PostBackButtonLink("Deploy", () => result.Controls.Add(new P("Deployed release " + this.ReleaseId))));
+                return Task.CompletedTask;
+            }
+        }
+    }
+}
