@@ -130,10 +130,19 @@ namespace Privobex.Web.Controls
             {
                 // outside a page (WriteHtml): TextBox needs a page only for its postback checks
                 this.RenderOutsidePage(writer);
-                return;
             }
-            base.Render(writer);
-            this.RenderValidatorText(writer);
+            else
+            {
+                base.Render(writer);
+                this.RenderValidatorText(writer);
+            }
+            using (var slim = new SlimHtmlTextWriter(writer, writer.Indent))
+                this.PostRender(slim);
+        }
+
+        /// <summary>Writes what follows the text box (a script that attaches behaviour to it); nothing by default.</summary>
+        protected virtual void PostRender(SlimHtmlTextWriter writer)
+        {
         }
 
         private void RenderValidatorText(HtmlTextWriter writer)
