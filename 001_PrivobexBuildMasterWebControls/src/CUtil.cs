@@ -9,7 +9,7 @@ namespace Privobex.BuildMaster.Web.Controls
     /// <summary>
     /// Utility methods for dealing with web controls.
     /// </summary>
-    [Browsable(false), EditorBrowsable(EditorBrowsableState.Never), Obsolete("CUtil will be removed in BuildMaster v5. Use the this.Controls.Add(...) extension methods in Privobex.Web.Controls on the Controls property.", true)]
+    [Browsable(false), EditorBrowsable(EditorBrowsableState.Never), Obsolete("CUtil will be removed in BuildMaster v5. Use the this.Controls.Add(...) extension methods in Privobex.Web.Controls on the Controls property.")]
     public static class CUtil
     {
         /// <summary>

@@ -45,7 +45,7 @@ namespace Privobex.BuildMaster.Web.Controls
         {
             // jqModal must be included before base.OnPreRender, because the button link rendered
             // below depends on it.
-            CUtil.GetJQuery( this.Page ).IncludejqModal = true;
+            Privobex.Web.Controls.CExtensions.IncludeClientResourceInPage(this, ClientScripting.ClientScripts.jq123.jqmodal);
 
             // A fresh ValidatingTextBox gives the default Width. If the width was left at that
             // default, it is widened to 300px; an explicit width is kept.

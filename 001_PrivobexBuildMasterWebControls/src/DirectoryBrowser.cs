@@ -6,7 +6,7 @@ using Privobex.BuildMaster.Web.Handlers;
 using Privobex.Web.Controls;
 using Privobex.Web.Handlers;
 using System.Text.RegularExpressions;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using System.Web;
 using Privobex.BuildMaster.Web.Controls.Plans;
 using System.Web.UI;

@@ -3,7 +3,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Privobex.BuildMaster.Web.Controls.ClientScripting;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 
 namespace Privobex.BuildMaster.Web.Controls
 {
@@ -21,7 +21,7 @@ namespace Privobex.BuildMaster.Web.Controls
         /// </summary>
         protected override void OnPreRender(EventArgs e)
         {
-            CUtil.GetJQuery(this.Page).includeScript( ClientScripts.wijmo_wijinputmask );
+            Privobex.Web.Controls.CExtensions.IncludeClientResourceInPage(this, ClientScripts.wijmo_wijinputmask);
             base.OnPreRender(e);
         }
 

@@ -70,7 +70,7 @@ namespace Privobex.BuildMaster.Web.Controls
         }
         protected override void OnPreRender(EventArgs e)
         {
-            CUtil.GetJQuery(this.Page).IncludejqModal = true;
+            Privobex.Web.Controls.CExtensions.IncludeClientResourceInPage(this, ClientScripting.ClientScripts.jq123.jqmodal);
             // Appending happens only on first load. NavigateUrl is kept in view state and already
             // carries the parameters, so appending on postback would add them a second time.
             if (!this.Page.IsPostBack && !String.IsNullOrEmpty(this.QuerystringParametersToAppend))

@@ -4,7 +4,7 @@ using System.Web;
 using System.Web.UI;
 using Privobex.BuildMaster.Web.Controls.ClientScripting;
 
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.Web;
 using Privobex.Web.ClientResources;
 

@@ -3,7 +3,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Privobex.BuildMaster.Web.Controls.ClientScripting;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 
 namespace Privobex.BuildMaster.Web.Controls
 {
@@ -53,7 +53,7 @@ namespace Privobex.BuildMaster.Web.Controls
 
         protected override void OnPreRender(EventArgs e)
         {
-            CUtil.GetJQuery(this.Page).includeScript(ClientScripts.wijmo_wijinputnumber);
+            Privobex.Web.Controls.CExtensions.IncludeClientResourceInPage(this, ClientScripts.wijmo_wijinputnumber);
         	base.OnPreRender(e);
         }
 

@@ -19,7 +19,7 @@ namespace Privobex.BuildMaster.Web.Controls
         public TargetLinkCollection SubItems { get; private set; }
         protected override void OnPreRender(EventArgs e)
         {
-            CUtil.GetJQuery(this.Page).IncludeSplitButton = true;
+            Privobex.Web.Controls.CExtensions.IncludeClientResourceInPage(this, ClientScripting.ClientScripts.jq161.inedobm_splitbutton);
             base.OnPreRender(e);
         }
         protected override void Render(HtmlTextWriter writer)

@@ -71,7 +71,7 @@ namespace Privobex.BuildMaster.Web.Controls
 
         protected override void OnPreRender(EventArgs e)
         {
-            CUtil.GetJQuery(this.Page).includeScript(ClientScripts.wijmo_wijinputdate);
+            Privobex.Web.Controls.CExtensions.IncludeClientResourceInPage(this, ClientScripts.wijmo_wijinputdate);
             base.OnPreRender(e);
         }
 

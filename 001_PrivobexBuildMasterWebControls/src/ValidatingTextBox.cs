@@ -47,7 +47,7 @@ namespace Privobex.BuildMaster.Web.Controls
                 if( Page is IClientResourceManagerHost )
                     ( (IClientResourceManagerHost)Page ).IncludeScript( ClientScripts.inedobm_defaulter );
                 else
-                    CUtil.GetJQuery( Page ).IncludePrivobexDefaulter = true;
+                    Privobex.Web.Controls.CExtensions.IncludeClientResourceInPage(this, ClientScripts.inedobm_defaulter);
             }
         }
 

@@ -142,7 +142,7 @@ namespace Privobex.BuildMaster.Web.Controls.Charting
         protected override void OnPreRender(System.EventArgs e)
         {
             // The Wijmo script is registered during PreRender, before rendering writes the page.
-            CUtil.GetJQuery(this.Page).includeScript(this.ClientScript);
+            Privobex.Web.Controls.CExtensions.IncludeClientResourceInPage(this, this.ClientScript);
             base.OnPreRender(e);
         }
     }

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Configurers.Extension;
 using Privobex.BuildMaster.Extensibility.EventListeners;
 using Privobex.BuildMaster.Extensibility.Providers;

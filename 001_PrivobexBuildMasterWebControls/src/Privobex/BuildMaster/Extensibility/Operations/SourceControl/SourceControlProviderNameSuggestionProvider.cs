@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Web;
 using Privobex.BuildMaster;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Providers.SourceControl;
 using Privobex.Extensibility;
 using Privobex.Web;
