@@ -10,6 +10,7 @@ using Privobex.Extensibility.Agents;
 using Privobex.Serialization;
 
 namespace Privobex.BuildMaster.Extensibility.Agents;
+using Servers = Privobex.BuildMaster.Data.Tables.Servers;
 
 /// <summary>
 /// Repairs an agent whose configuration has an encryption mode that matches "Aes" only when case is

@@ -13,6 +13,7 @@ using Privobex.Web;
 
 namespace Privobex.BuildMaster.Extensibility.Agents
 {
+    using Servers = Privobex.BuildMaster.Data.Tables.Servers;
     /// <summary>
     /// An agent reached by dialing HostName and Port on the remote server.
     /// </summary>

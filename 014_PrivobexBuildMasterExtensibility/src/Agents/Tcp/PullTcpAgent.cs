@@ -12,6 +12,7 @@ using Privobex.Serialization;
 using Privobex.Web;
 
 namespace Privobex.BuildMaster.Extensibility.Agents.Tcp;
+using Servers = Privobex.BuildMaster.Data.Tables.Servers;
 
 /// <summary>
 /// An agent that waits for the remote agent to call in, rather than dialing it.

@@ -8,6 +8,7 @@ using Privobex.Extensibility.Git;
 using Privobex.Extensibility.Operations;
 using Privobex.Extensibility.SecureResources;
 using Privobex.Extensions.Operations;
+using Privobex.Web;
 
 namespace Privobex.BuildMaster.Extensibility.Operations.Git;
 

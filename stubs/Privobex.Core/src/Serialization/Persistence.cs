@@ -220,6 +220,20 @@ public static class Persistence
         return false;
     }
 
+    /// <summary>As <see cref="TryDeserializeFromPersistedObjectXml{T}(string, out T, bool)"/>; with <paramref name="throwOnError"/>, XML that can't be read throws instead of giving false.</summary>
+    public static bool TryDeserializeFromPersistedObjectXml<T>(string xml, out T instance, bool includeDebugInfo = false, bool throwOnError = false)
+    {
+        if (!throwOnError)
+            return TryDeserializeFromPersistedObjectXml(xml, out instance, includeDebugInfo);
+        instance = default;
+        if (string.IsNullOrWhiteSpace(xml))
+            return false;
+        if (DeserializeFromPersistedObjectXml(xml, false) is not T t)
+            return false;
+        instance = t;
+        return true;
+    }
+
     /// <summary>The type an element names, or null when no loaded assembly has it.</summary>
     public static Type ResolveType(string typeName, string assemblyName)
     {

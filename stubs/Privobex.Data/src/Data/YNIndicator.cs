@@ -42,7 +42,7 @@ public readonly struct YNIndicator : IEquatable<YNIndicator>
     public override string ToString() => this.value ? "Y" : "N";
 
     public static implicit operator YNIndicator(bool value) => new(value);
-    public static explicit operator bool(YNIndicator value) => value.value;
+    public static implicit operator bool(YNIndicator value) => value.value;
     public static explicit operator YNIndicator(string value) => Parse(value);
     public static explicit operator string(YNIndicator value) => value.ToString();
     public static explicit operator char(YNIndicator value) => value.value ? 'Y' : 'N';

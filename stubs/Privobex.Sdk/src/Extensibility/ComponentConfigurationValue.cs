@@ -11,6 +11,50 @@ public readonly struct ComponentConfigurationValue : IEquatable<ComponentConfigu
 
     public static implicit operator string(ComponentConfigurationValue value) => value.Value;
 
+    /// <summary>The items of a list value as written ("@(a, b)"); a plain value is a list of one; null when not set.</summary>
+    public static explicit operator string[](ComponentConfigurationValue value)
+    {
+        var text = value.Value?.Trim();
+        if (text == null)
+            return null;
+        if (!(text.StartsWith("@(", StringComparison.Ordinal) && text.EndsWith(")", StringComparison.Ordinal)))
+            return text.Length == 0 ? [] : [text];
+        var items = new List<string>();
+        var current = new System.Text.StringBuilder();
+        int depth = 0;
+        char quote = '\0';
+        foreach (var c in text.Substring(2, text.Length - 3))
+        {
+            if (quote != '\0')
+            {
+                if (c == quote)
+                    quote = '\0';
+                else
+                    current.Append(c);
+                continue;
+            }
+            if (c == '"' || c == '\'')
+                quote = c;
+            else if (c == ',' && depth == 0)
+            {
+                items.Add(current.ToString().Trim());
+                current.Clear();
+            }
+            else
+            {
+                if (c == '(')
+                    depth++;
+                else if (c == ')')
+                    depth--;
+                current.Append(c);
+            }
+        }
+        var last = current.ToString().Trim();
+        if (last.Length > 0 || items.Count > 0)
+            items.Add(last);
+        return items.ToArray();
+    }
+
     public static bool operator ==(ComponentConfigurationValue a, string b) => a.Value == b;
     public static bool operator !=(ComponentConfigurationValue a, string b) => a.Value != b;
 
