@@ -37,5 +37,14 @@ namespace Privobex.BuildMaster.Web.Security
                 return context.CanPerformTask(ref scope);
             }
         }
+
+        /// <summary>
+        /// Throws unless the user may perform the web-side task, checked as the
+        /// <see cref="BuildMasterSecuredTask"/> of the same Task_Id.
+        /// </summary>
+        public static void ValidatePrivileges(this UserContext context, SecuredTask task, int? applicationId = null, int? environmentId = null, int? applicationGroupId = null)
+        {
+            context.ValidatePrivileges((BuildMasterSecuredTask)task, applicationId, environmentId, applicationGroupId);
+        }
     }
 }

@@ -59,6 +59,15 @@ public static class WebUserContext
         return scopedTasks.Select(s => (scopedTask: s, canPerform: CanPerformTask(s))).Select(a => a.canPerform).ToArray();
     }
 
+    // The web-side task names (SecuredTask) are Task_Ids of the same tasks: each is checked as
+    // the BuildMasterSecuredTask of the same value.
+    public static void ValidatePrivileges(SecuredTask task, int? applicationGroupId = null, int? applicationId = null, int? environmentId = null, int? serverId = null)
+        => ValidatePrivileges((BuildMasterSecuredTask)task, applicationGroupId, applicationId, environmentId, serverId);
+    public static bool CanPerformTask(SecuredTask task, int? applicationGroupId = null, int? applicationId = null, int? environmentId = null, int? serverId = null)
+        => CanPerformTask((BuildMasterSecuredTask)task, applicationGroupId, applicationId, environmentId, serverId);
+    public static bool[] CanPerformTasks(params SecuredTask[] tasks)
+        => CanPerformTasks(tasks.Select(t => new ScopedTask((BuildMasterSecuredTask)t, null, null, null)));
+
     public static void SetUser(IUserDirectoryUser user)
     {
         var httpCtx = AhHttpContext.Current ?? throw new InvalidOperationException("Setting the WebUserContext user requires an HttpContext.");

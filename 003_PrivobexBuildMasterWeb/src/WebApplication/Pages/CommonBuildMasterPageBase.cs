@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Web.UI;
+using Privobex.BuildMaster.Web.WebApplication.Resources;
+using Privobex.Web.ClientResources;
+using Privobex.Web.HttpArgs;
+
+namespace Privobex.BuildMaster.Web.WebApplication.Pages
+{
+    /// <summary>
+    /// Base of the WebForms pages written against a master page (the Legacy* and Heretical* page
+    /// bases): the client resources a page includes are written at the top of its head.
+    /// </summary>
+    public abstract class CommonBuildMasterPageBase : Page
+    {
+        private readonly ClientResourceManager clientResources = new ClientResourceManager();
+
+        protected CommonBuildMasterPageBase()
+        {
+            this.PreRenderComplete += (s, e) =>
+            {
+                if (this.Header != null)
+                    this.Header.Controls.AddAt(0, new ResourceTags(this.clientResources));
+            };
+            this.Load += (s, e) => this.InitializeLiveHelpSidebar();
+        }
+
+        /// <summary>Which layout the page is drawn in (standard, modal or within an application).</summary>
+        protected abstract PageRenderMode RenderMode { get; }
+
+        public static KeyValuePair<string, object> Arg(string name, object value) => new KeyValuePair<string, object>(name, value);
+
+        public static string BuildBaseUrl<TPage>(params KeyValuePair<string, object>[] args) => HttpArgumentProvider.BuildUrl<TPage>(args);
+
+        public void IncludeClientResource(IClientResource resource) => this.clientResources.IncludeClientResource(resource);
+
+        /// <summary>The styles of a page drawn in a modal window.</summary>
+        protected void InitializeModalStyling() => this.IncludeClientResource(new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Modal.css"));
+
+        /// <summary>Adds the help sidebar of a page drawn in the standard layout; there is none without help content.</summary>
+        protected virtual void InitializeLiveHelpSidebar()
+        {
+        }
+
+        private sealed class ResourceTags : Control
+        {
+            private readonly ClientResourceManager manager;
+
+            public ResourceTags(ClientResourceManager manager) => this.manager = manager;
+
+            protected override void Render(HtmlTextWriter writer) => this.manager.Render(writer);
+        }
+    }
+}
