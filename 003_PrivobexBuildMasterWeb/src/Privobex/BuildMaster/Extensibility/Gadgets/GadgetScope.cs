@@ -1,0 +1,16 @@
+using System;
+
+namespace Privobex.BuildMaster.Extensibility.Gadgets
+{
+    /// <summary>The dashboards a gadget may be placed on.</summary>
+    [Flags]
+    public enum GadgetScope
+    {
+        None = 0,
+        Master = 1,
+        ApplicationGroup = 2,
+        Application = 4,
+        Release = 8,
+        Build = 16
+    }
+}
