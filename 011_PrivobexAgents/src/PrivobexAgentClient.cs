@@ -1,3 +1,4 @@
+using System.Reflection;
 using Privobex.Agents.Commands;
 using Privobex.Agents.Connections;
 
@@ -5,9 +6,10 @@ namespace Privobex.Agents;
 
 /// <summary>
 /// Client of an agent service (one <see cref="AgentType"/>) on a Privobex agent host, reached by
-/// dialling out (push) or through a <see cref="PrivobexPullAgentServer"/>. Jobs run on the agent.
+/// dialling out (push) or through a <see cref="PrivobexPullAgentServer"/>. Jobs, method calls,
+/// processes and file operations run on the agent.
 /// </summary>
-public sealed class PrivobexAgentClient : PrivobexAgentClientBase, IRemoteJobExecuter
+public sealed class PrivobexAgentClient : PrivobexAgentClientBase, IRemoteJobExecuter, IRemoteProcessExecuter
 {
     public PrivobexAgentClient(AgentType agentType, AgentEndpoint endpoint, string instanceId = null)
         : base(agentType, endpoint, instanceId, new PushConnectionFactory())
@@ -18,11 +20,45 @@ public sealed class PrivobexAgentClient : PrivobexAgentClientBase, IRemoteJobExe
     {
     }
 
-    public Task<object> ExecuteJobAsync(RemoteJob job, CancellationToken cancellationToken)
+    /// <summary>Runs a job on the agent; cancelling also cancels the job there.</summary>
+    public async Task<object> ExecuteJobAsync(RemoteJob job, CancellationToken cancellationToken)
     {
         if (job == null)
             throw new ArgumentNullException(nameof(job));
 
-        return this.ExecuteCommandAsync(new ExecuteJobCommand(job), cancellationToken);
+        var command = new ExecuteJobCommand(job) { Id = Guid.NewGuid() };
+        using (cancellationToken.Register(() => _ = this.PostCommandAsync(new CancelJobCommand { JobId = command.Id.Value }).ContinueWith(t => t.Exception, TaskContinuationOptions.OnlyOnFaulted)))
+            return await this.ExecuteCommandAsync(command, cancellationToken).ConfigureAwait(false);
+    }
+    /// <summary>
+    /// Calls a method on the agent (awaiting it there when it returns a task) and returns its result;
+    /// the target and arguments travel in the agent protocol's binary serialization.
+    /// </summary>
+    public Task<object> InvokeMethodAsync(MethodBase method, object instance, object[] arguments, CancellationToken cancellationToken = default)
+    {
+        if (method == null)
+            throw new ArgumentNullException(nameof(method));
+
+        return this.ExecuteJobAsync(new RemoteMethodJob(method, instance, arguments), cancellationToken);
+    }
+    /// <summary>Gets the agent's file system.</summary>
+    public async Task<IFileOperationsExecuter> GetFileOperationsExecuterAsync(CancellationToken cancellationToken = default)
+    {
+        return await RemoteFileOperationsExecuter.CreateAsync(this, cancellationToken).ConfigureAwait(false);
+    }
+    /// <summary>Creates a process that runs on the agent once started.</summary>
+    public IRemoteProcess CreateProcess(RemoteProcessStartInfo startInfo)
+    {
+        if (startInfo == null)
+            throw new ArgumentNullException(nameof(startInfo));
+
+        return new RemoteJobProcess(this, startInfo);
+    }
+    public async Task<string> GetEnvironmentVariableValueAsync(string name)
+    {
+        if (string.IsNullOrEmpty(name))
+            throw new ArgumentNullException(nameof(name));
+
+        return (string)await this.InvokeMethodAsync(typeof(Environment).GetMethod(nameof(Environment.GetEnvironmentVariable), [typeof(string)]), null, [name]).ConfigureAwait(false);
     }
 }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO.Compression;
 using Privobex.Agents.Hosting;
 using Privobex.Agents.Ssh;
@@ -74,27 +73,17 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
         Assert.Equal(-18, ex.SshErrorCode); // LIBSSH2_ERROR_AUTHENTICATION_FAILED
     }
 
-    /// <summary>
-    /// A zip of the hosted agent: the agent program's whole Main (HostedAgentProcess.Run, as 013
-    /// calls it), compiled with Mono's mcs, this build's libraries, and run.sh to start it under Mono.
-    /// </summary>
+    /// <summary>A zip of the hosted agent: the agent program, this build's libraries, and run.sh to start it under Mono.</summary>
     private string BuildAgentPackage()
     {
-        var bin = AppDomain.CurrentDomain.BaseDirectory;
-        var build = Path.Combine(this.sshd.Folder, "agent-build");
-        Directory.CreateDirectory(build);
-        File.WriteAllText(Path.Combine(build, "Program.cs"), "public static class Program { public static int Main(string[] args) { return Privobex.Agents.Hosting.HostedAgentProcess.Run(args, null); } }");
-        using (var mcs = Process.Start(new ProcessStartInfo("/usr/bin/mcs", $"-nologo -out:agent.exe -r:\"{Path.Combine(bin, "Privobex.Agents.dll")}\" Program.cs") { WorkingDirectory = build, UseShellExecute = false }))
-        {
-            mcs.WaitForExit();
-            Assert.Equal(0, mcs.ExitCode);
-        }
+        var bin = AgentProgram.LibraryFolder;
+        var agentExe = AgentProgram.Build(Path.Combine(this.sshd.Folder, "agent-build"));
 
         var packagePath = Path.Combine(this.sshd.Folder, "agent.zip");
         using var zip = new ZipArchive(File.Create(packagePath), ZipArchiveMode.Create);
         using (var writer = new StreamWriter(zip.CreateEntry("run.sh").Open()))
             writer.Write("#!/bin/sh\nexec mono \"$(dirname \"$0\")/agent.exe\" \"$@\"\n");
-        zip.CreateEntryFromFile(Path.Combine(build, "agent.exe"), "agent.exe");
+        zip.CreateEntryFromFile(agentExe, "agent.exe");
         foreach (var dll in Directory.GetFiles(bin, "*.dll"))
         {
             var name = Path.GetFileName(dll);

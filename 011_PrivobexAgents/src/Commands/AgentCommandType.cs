@@ -12,8 +12,10 @@ public enum AgentCommandType
     GetMetaAgentEnvironmentInfo = 20,
     UpdateAgent = 21,
     ExecuteJob = 30,
+    CancelJob = 31,
     FileOpen = 40,
     FileRead = 41,
     FileSetLength = 42,
-    FileClose = 43
+    FileClose = 43,
+    FileWrite = 44
 }

@@ -18,12 +18,30 @@ internal sealed class ExecuteJobCommand : AgentCommand<object>
         this.Job = job ?? throw new ArgumentNullException(nameof(job));
     }
 
+    /// <summary>On the agent: the jobs running, by command id, for <see cref="CancelJobCommand"/>.</summary>
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<Guid, CancellationTokenSource> running = new();
+
     public RemoteJob Job { get; private set; }
 
     public override async Task<object> GetResponseAsync()
     {
         this.Job.PostData = data => this.ProgressSink?.Invoke(data);
-        return await this.Job.ExecuteAsync(CancellationToken.None).ConfigureAwait(false);
+        var id = this.Id.GetValueOrDefault();
+        using var cancellation = new CancellationTokenSource();
+        running[id] = cancellation;
+        try
+        {
+            return await this.Job.ExecuteAsync(cancellation.Token).ConfigureAwait(false);
+        }
+        finally
+        {
+            running.TryRemove(id, out _);
+        }
+    }
+    internal static void Cancel(Guid id)
+    {
+        if (running.TryGetValue(id, out var cancellation))
+            cancellation.Cancel();
     }
     public override void SerializeResponse(Stream stream, object result) => this.Job.SerializeResponse(stream, result);
     public override object DeserializeResponse(Stream stream) => this.Job.DeserializeResponse(stream);

@@ -12,6 +12,20 @@ internal sealed class SetConnectionContextCommand : AgentCommand
     public SecureString Password { get; set; }
     public bool Isolated { get; set; }
 
+    /// <summary>
+    /// This agent serves the meta agent and the standard agent under its own account; a product it
+    /// doesn't serve is refused in the words the client recognizes, and so is another account.
+    /// </summary>
+    public override Task ExecuteAsync()
+    {
+        if (this.Product != AgentType.MetaAgent && this.Product != AgentType.Standard)
+            throw new InvalidOperationException($"The {this.Product} agent is not available on this server.");
+        if (this.UserName != null || this.Isolated)
+            throw new NotSupportedException("This agent does not run commands under another account or in isolation.");
+
+        return Task.CompletedTask;
+    }
+
     protected override void Serialize(Stream stream)
     {
         using var writer = new BinaryWriter(stream, PrivobexLib.UTF8Encoding, true);

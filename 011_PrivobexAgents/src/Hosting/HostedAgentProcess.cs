@@ -1,4 +1,4 @@
-using System.Buffers.Binary;
+using System.Net;
 
 namespace Privobex.Agents.Hosting;
 
@@ -22,7 +22,15 @@ public static class HostedAgentProcess
     /// <summary>
     /// Parses --messenger=, --tempPath=, --extensionsPath= and --extensionCachePath=, calls
     /// <paramref name="initialize"/>, then serves commands until the host quits. Returns the exit code.
+    /// Without --messenger= the process is a TCP agent: it listens on --listenAddress= and --port=
+    /// for servers, with messages AES-encrypted when --encryptionKey= (32 hexadecimal characters) is
+    /// set, until it is stopped.
     /// </summary>
+    /// <remarks>
+    /// A setting missing from the command line is read from the program's configuration file
+    /// (appSettings "Agent.TempPath", "Agent.Port", ...); relative paths there are relative to the
+    /// program's folder.
+    /// </remarks>
     public static int Run(string[] args, Action initialize)
     {
         var options = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -36,20 +44,42 @@ public static class HostedAgentProcess
                 options[text.Substring(2, index - 2)] = text.Substring(index + 1);
         }
 
-        options.TryGetValue("tempPath", out var tempPath);
-        options.TryGetValue("extensionsPath", out var extensionsPath);
-        options.TryGetValue("extensionCachePath", out var extensionCachePath);
-        TempPath = tempPath ?? Path.GetTempPath();
-        ExtensionsPath = extensionsPath;
-        ExtensionCachePath = extensionCachePath;
-        ExtensionsTempPath = extensionCachePath ?? Path.Combine(TempPath, "ExtTemp");
+        string setting(string name)
+        {
+            if (options.TryGetValue(name, out var value))
+                return value;
+            value = System.Configuration.ConfigurationManager.AppSettings["Agent." + char.ToUpperInvariant(name[0]) + name.Substring(1)];
+            return string.IsNullOrEmpty(value) ? null : value;
+        }
+        string path(string name)
+        {
+            var value = setting(name);
+            return value == null || options.ContainsKey(name) ? value : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, value);
+        }
+
+        TempPath = path("tempPath") ?? Path.GetTempPath();
+        ExtensionsPath = path("extensionsPath");
+        ExtensionCachePath = path("extensionCachePath");
+        ExtensionsTempPath = ExtensionCachePath ?? Path.Combine(TempPath, "ExtTemp");
 
         options.TryGetValue("messenger", out var messengerName);
-        using IAgentMessenger messenger = (messengerName ?? "CONSOLE").ToUpperInvariant() switch
+        using IAgentMessenger messenger = messengerName?.ToUpperInvariant() switch
         {
+            null => null,
             "CONSOLE" => new ConsoleMessenger(),
             var other => new SharedMemoryMessenger(other)
         };
+
+        HostedAgentListener listener = null;
+        if (messenger == null)
+        {
+            var key = setting("encryptionKey");
+            listener = new HostedAgentListener(
+                IPAddress.Parse(setting("listenAddress") ?? "127.0.0.1"),
+                int.Parse(setting("port") ?? "46336"),
+                key == null ? null : AgentEndpoint.ParseEncryptionKey(key)
+            );
+        }
 
         try
         {
@@ -59,6 +89,13 @@ public static class HostedAgentProcess
         {
             Console.Error.WriteLine("Agent initialization failed: " + ex);
             return 1;
+        }
+
+        if (listener != null)
+        {
+            using (listener)
+                listener.WaitForConnectionsAsync().GetAwaiter().GetResult();
+            return 0;
         }
 
         return ServeAsync(messenger).GetAwaiter().GetResult();
@@ -81,43 +118,11 @@ public static class HostedAgentProcess
         return 0;
     }
 
-    private static async Task ExecuteAsync(IAgentMessenger messenger, Stream message)
+    private static Task ExecuteAsync(IAgentMessenger messenger, Stream message)
     {
-        var id = Guid.Empty;
-        try
-        {
-            var typeCode = message.ReadInt32();
-            var command = AgentCommand.Create(typeCode) ?? throw new AgentConnectionException(AgentConnectionError.InvalidMessageType, $"Unknown command type {typeCode}.");
-            command.DeserializeInternal(message);
-            id = command.Id.GetValueOrDefault();
-
-            command.ProgressSink = data => SendAsync(messenger, 1, id, null, new MemoryStream(data, false)).GetAwaiter().GetResult();
-
-            using var response = new MemoryStream();
-            await command.RunAsync(response).ConfigureAwait(false);
-            response.Position = 0;
-            await SendAsync(messenger, 0, id, 0, response).ConfigureAwait(false);
-        }
-        catch (Exception ex)
-        {
-            var error = new MemoryStream();
-            using (var writer = new BinaryWriter(error, PrivobexLib.UTF8Encoding, true))
-            {
-                writer.Write(ex.Message ?? ex.GetType().Name);
-                writer.Write(ex.ToString());
-            }
-            error.Position = 0;
-            await SendAsync(messenger, 0, id, 1, error).ConfigureAwait(false);
-        }
-    }
-
-    private static Task SendAsync(IAgentMessenger messenger, int typeCode, Guid id, byte? status, Stream payload)
-    {
-        var header = new byte[status.HasValue ? 21 : 20];
-        BinaryPrimitives.WriteInt32LittleEndian(header, typeCode);
-        id.ToByteArray().CopyTo(header, 4);
-        if (status.HasValue)
-            header[20] = status.Value;
-        return messenger.SendMessageAsync(header, payload);
+        return AgentCommandRunner.RunAsync(
+            () => AgentCommandRunner.ReadCommand(message.ReadInt32(), message),
+            (typeCode, body) => messenger.SendMessageAsync(BitConverter.GetBytes(typeCode), body)
+        );
     }
 }

@@ -1,0 +1,59 @@
+namespace Privobex.Agents.Hosting;
+
+/// <summary>
+/// Runs one command received by an agent and sends its replies: progress as code 1 (the command's
+/// 16-byte id, then the data) and the final reply as code 0 (the id, then status 0 and the
+/// response, or status 1, the error message and its details), the layout
+/// <see cref="Connections.CommandResponseProcessor"/> reads.
+/// </summary>
+internal static class AgentCommandRunner
+{
+    public static async Task RunAsync(Func<AgentCommand> readCommand, Func<int, Stream, Task> send)
+    {
+        var id = Guid.Empty;
+        Stream reply;
+        try
+        {
+            var command = readCommand();
+            id = command.Id.GetValueOrDefault();
+            command.ProgressSink = data => send(1, Body(id, null, new MemoryStream(data, false))).GetAwaiter().GetResult();
+
+            using var response = new MemoryStream();
+            await command.RunAsync(response).ConfigureAwait(false);
+            response.Position = 0;
+            reply = Body(id, 0, response);
+        }
+        catch (Exception ex)
+        {
+            using var error = new MemoryStream();
+            using (var writer = new BinaryWriter(error, PrivobexLib.UTF8Encoding, true))
+            {
+                writer.Write(ex.Message ?? ex.GetType().Name);
+                writer.Write(ex.ToString());
+            }
+            error.Position = 0;
+            reply = Body(id, 1, error);
+        }
+
+        await send(0, reply).ConfigureAwait(false);
+    }
+
+    /// <summary>Reads a command sent as its type code's class followed by its serialized fields.</summary>
+    public static AgentCommand ReadCommand(int messageTypeCode, Stream data)
+    {
+        var command = AgentCommand.Create(messageTypeCode) ?? throw new AgentConnectionException(AgentConnectionError.InvalidMessageType, $"Unknown command type {messageTypeCode}.");
+        command.DeserializeInternal(data);
+        return command;
+    }
+
+    private static MemoryStream Body(Guid id, byte? status, Stream payload)
+    {
+        var body = new MemoryStream();
+        body.Write(id.ToByteArray(), 0, 16);
+        if (status.HasValue)
+            body.WriteByte(status.Value);
+        payload.CopyTo(body);
+        body.Position = 0;
+        return body;
+    }
+}

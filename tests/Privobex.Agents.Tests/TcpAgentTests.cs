@@ -1,0 +1,93 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace Privobex.Agents.Tests;
+
+/// <summary>
+/// The agent program started as a TCP agent on 127.0.0.1 and a free port, with an AES key, and the
+/// server's client of it.
+/// </summary>
+public sealed class TcpAgentTests : IClassFixture<TcpAgentTests.RunningAgent>
+{
+    private const string Key = "00112233445566778899AABBCCDDEEFF";
+    private readonly RunningAgent agent;
+
+    public TcpAgentTests(RunningAgent agent) => this.agent = agent;
+
+    [Fact]
+    public async Task FilesAndProcessesWorkThroughTheTcpAgent()
+    {
+        using var client = new PrivobexAgentClient(AgentType.Standard, new AgentEndpoint("127.0.0.1", this.agent.Port, AgentEndpoint.ParseEncryptionKey(Key)));
+        await client.ConnectAsync();
+
+        var fileOps = await client.GetFileOperationsExecuterAsync();
+        var path = fileOps.CombinePath(this.agent.Folder, "c.txt");
+        await fileOps.WriteAllTextAsync(path, "over tcp");
+        Assert.Equal("over tcp", await fileOps.ReadAllTextAsync(path));
+        await fileOps.DeleteFileAsync(path);
+        Assert.False(await fileOps.FileExistsAsync(path));
+
+        var output = await client.CaptureOutputAsync(
+            new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = "-c \"echo out-line; echo err-line >&2; exit 5\"", WorkingDirectory = this.agent.Folder },
+            CancellationToken.None
+        );
+        Assert.Equal(5, output.ExitCode);
+        Assert.Contains(new RemoteProcessOutputLine(false, "out-line"), output.Lines);
+        Assert.Contains(new RemoteProcessOutputLine(true, "err-line"), output.Lines);
+    }
+
+    [Fact]
+    public async Task WrongEncryptionKeyIsRefused()
+    {
+        using var client = new PrivobexAgentClient(AgentType.Standard, new AgentEndpoint("127.0.0.1", this.agent.Port, AgentEndpoint.ParseEncryptionKey("FFEEDDCCBBAA99887766554433221100")));
+        await Assert.ThrowsAsync<AgentConnectionException>(() => client.ConnectAsync());
+    }
+
+    public sealed class RunningAgent : IDisposable
+    {
+        private readonly Process process;
+
+        public RunningAgent()
+        {
+            this.Folder = Path.Combine(Path.GetTempPath(), "agents-tcp-" + Guid.NewGuid().ToString("N"));
+            var exe = AgentProgram.Build(Path.Combine(this.Folder, "bin"));
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            this.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var startInfo = new ProcessStartInfo("mono", $"\"{exe}\" --port={this.Port} --encryptionKey={Key} --tempPath=\"{this.Folder}\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            startInfo.EnvironmentVariables["MONO_PATH"] = AgentProgram.LibraryFolder;
+            this.process = Process.Start(startInfo);
+
+            // The agent reports when it listens.
+            var line = this.process.StandardOutput.ReadLineAsync();
+            Assert.True(line.Wait(TimeSpan.FromSeconds(30)), "The agent did not start.");
+            Assert.StartsWith("Listening", line.Result);
+        }
+
+        public string Folder { get; }
+        public int Port { get; }
+
+        public void Dispose()
+        {
+            try
+            {
+                this.process.Kill();
+                this.process.WaitForExit(5000);
+            }
+            catch
+            {
+            }
+            this.process.Dispose();
+            Directory.Delete(this.Folder, true);
+        }
+    }
+}
