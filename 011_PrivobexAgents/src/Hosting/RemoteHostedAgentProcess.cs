@@ -41,6 +41,14 @@ public sealed class RemoteHostedAgentProcess : IRemoteJobExecuter, IDisposable
 
         return this.ExecuteCommandAsync(new ExecuteJobCommand(job), cancellationToken);
     }
+    /// <summary>Calls a method in the hosted agent (awaiting it there when it returns a task) and returns its result.</summary>
+    public Task<object> InvokeMethodAsync(System.Reflection.MethodBase method, object instance, object[] arguments, CancellationToken cancellationToken = default)
+    {
+        if (method == null)
+            throw new ArgumentNullException(nameof(method));
+
+        return this.ExecuteJobAsync(new RemoteMethodJob(method, instance, arguments), cancellationToken);
+    }
 
     public void Dispose()
     {
