@@ -19,6 +19,13 @@ public static class HostedAgentProcess
     public static string ExtensionCachePath { get; private set; }
     public static string ExtensionsTempPath { get; private set; }
 
+    /// <summary>The appSettings keys of settings whose key is not "Agent." and the argument's name.</summary>
+    private static readonly Dictionary<string, string> SettingKeys = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ["tempPath"] = "Core.BaseWorkingDirectory",
+        ["extensionsPath"] = "Agent.AgentExtensionsPath"
+    };
+
     /// <summary>
     /// Parses --messenger=, --tempPath=, --extensionsPath= and --extensionCachePath=, calls
     /// <paramref name="initialize"/>, then serves commands until the host quits. Returns the exit code.
@@ -28,8 +35,9 @@ public static class HostedAgentProcess
     /// </summary>
     /// <remarks>
     /// A setting missing from the command line is read from the program's configuration file
-    /// (appSettings "Agent.TempPath", "Agent.Port", ...); relative paths there are relative to the
-    /// program's folder.
+    /// (appSettings "Agent.Port", "Agent.ListenAddress", "Agent.EncryptionKey", and the keys the agent
+    /// installer writes for the folders, <see cref="SettingKeys"/>); relative paths there are relative
+    /// to the program's folder.
     /// </remarks>
     public static int Run(string[] args, Action initialize)
     {
@@ -48,7 +56,7 @@ public static class HostedAgentProcess
         {
             if (options.TryGetValue(name, out var value))
                 return value;
-            value = System.Configuration.ConfigurationManager.AppSettings["Agent." + char.ToUpperInvariant(name[0]) + name.Substring(1)];
+            value = System.Configuration.ConfigurationManager.AppSettings[SettingKeys.TryGetValue(name, out var key) ? key : "Agent." + char.ToUpperInvariant(name[0]) + name.Substring(1)];
             return string.IsNullOrEmpty(value) ? null : value;
         }
         string path(string name)
