@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using Privobex.IO;
 using Xunit;
 
 namespace Privobex.Agents.Tests;
@@ -26,6 +27,7 @@ public sealed class TcpAgentTests : IClassFixture<TcpAgentTests.RunningAgent>
         var path = fileOps.CombinePath(this.agent.Folder, "c.txt");
         await fileOps.WriteAllTextAsync(path, "over tcp");
         Assert.Equal("over tcp", await fileOps.ReadAllTextAsync(path));
+        Assert.Equal(8, Assert.IsType<SlimFileInfo>(Assert.Single(await fileOps.GetFileSystemInfosAsync(this.agent.Folder, new MaskingContext(["*.txt"])))).Size);
         await fileOps.DeleteFileAsync(path);
         Assert.False(await fileOps.FileExistsAsync(path));
 
