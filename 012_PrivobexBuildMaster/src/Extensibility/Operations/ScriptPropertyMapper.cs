@@ -4,8 +4,10 @@ using System.Globalization;
 using System.Reflection;
 using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Executer;
+using Privobex.ExecutionEngine.Mapping;
 using Privobex.ExecutionEngine.Variables;
 using Privobex.Extensibility;
+using Privobex.Extensibility.Operations;
 
 namespace Privobex.BuildMaster.Extensibility.Operations;
 
@@ -17,6 +19,18 @@ public static class ScriptPropertyMapper
 {
     public static async Task SetPropertiesAsync(object target, ActionStatement action, IVariableEvaluationContext context)
     {
+        if (target is ICustomArgumentMapper custom)
+        {
+            if (action.PositionalArguments.Count > 0)
+                custom.DefaultArgument = await EvaluateAsync(action.PositionalArguments[0], null, context).ConfigureAwait(false);
+            var named = new Dictionary<string, RuntimeValue>(StringComparer.OrdinalIgnoreCase);
+            foreach (var arg in action.Arguments)
+                named[arg.Key] = await EvaluateAsync(arg.Value, null, context).ConfigureAwait(false);
+            custom.NamedArguments = named;
+            custom.OutArguments = action.OutArguments.Keys.ToDictionary(k => k, k => new RuntimeValue(string.Empty), StringComparer.OrdinalIgnoreCase);
+            return;
+        }
+
         var values = new Dictionary<string, RuntimeValue>(OtterScriptSymbolComparer.Instance);
         var properties = GetAliasedProperties(target.GetType());
 
@@ -42,6 +56,16 @@ public static class ScriptPropertyMapper
     /// <summary>Assigns each out argument's variable from the property with the argument's alias.</summary>
     public static void ReadOutputs(object target, ActionStatement action, IExecuterContext context)
     {
+        if (target is ICustomArgumentMapper custom)
+        {
+            foreach (var output in action.OutArguments)
+            {
+                if (custom.OutArguments != null && custom.OutArguments.TryGetValue(output.Key, out var value))
+                    context.SetVariableValue(output.Value, value);
+            }
+            return;
+        }
+
         var properties = GetAliasedProperties(target.GetType());
         foreach (var output in action.OutArguments)
         {
@@ -62,7 +86,8 @@ public static class ScriptPropertyMapper
         foreach (var value in values)
         {
             // Arguments the operation does not declare are ignored, as the plan editor allows them.
-            if (properties.TryGetValue(value.Key, out var property) && property.CanWrite)
+            // [Output] properties are set by the operation, never by the plan.
+            if (properties.TryGetValue(value.Key, out var property) && property.CanWrite && !property.IsDefined(typeof(OutputAttribute)))
                 property.SetValue(target, ConvertTo(value.Value, property.PropertyType, value.Key));
         }
     }

@@ -1,5 +1,6 @@
 using Privobex.Agents;
 using Privobex.BuildMaster.Extensibility.Agents;
+using Privobex.BuildMaster.Rafts;
 using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Parser;
@@ -16,7 +17,7 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 /// block names, its working directory there (the block's directory, under the execution's own folder on the
 /// agent), and the plan's variables.
 /// </summary>
-public sealed class OperationExecutionContext : IOperationExecutionContext, IVariableEvaluationContext
+public sealed class OperationExecutionContext : IOperationExecutionContext, IBuildMasterContext, IVariableEvaluationContext
 {
     private readonly PlanExecutionHost host;
     private readonly IExecuterContext context;
@@ -56,9 +57,16 @@ public sealed class OperationExecutionContext : IOperationExecutionContext, IVar
     public string WorkingDirectory { get; }
     public bool Simulation => this.host.Execution.Simulation_Indicator == Privobex.Data.YNIndicator.Yes;
     public ExecutionStatus ExecutionStatus => this.host.Status;
-    public int? ProjectId => this.host.Execution.Application_Id;
-    public int? EnvironmentId => this.host.Execution.Environment_Id;
+    public int? ProjectId => this.host.ProjectId;
+    public int? EnvironmentId => this.host.EnvironmentId;
     public int? ServerRoleId => null;
+    public int? ApplicationGroupId => this.host.ApplicationGroupId;
+    public int? ApplicationId => this.host.ApplicationId;
+    public int? PromotionId => this.host.PromotionId;
+    public int? BuildId => this.host.BuildId;
+    public int? ReleaseId => this.host.ReleaseId;
+    public RaftItemId PipelineId => this.host.PipelineId;
+    public string PipelineStageName => this.host.PipelineStageName;
     public int? ExecutionId => this.host.ExecutionId;
     public CancellationToken CancellationToken => this.context.CancellationToken;
 

@@ -5,6 +5,7 @@ using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Extensibility.Operations;
+using Privobex.BuildMaster.Rafts;
 using Privobex.Diagnostics;
 using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Executer;
@@ -19,14 +20,18 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 /// the loaded extensions, agents of the servers the plan names (or the execution's server), and the
 /// execution's log, one scope per described block.
 /// </summary>
-public sealed class PlanExecutionHost : ExecutionHost, IDisposable
+public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDisposable
 {
     private readonly ConcurrentDictionary<string, Task<BuildMasterAgent>> agents = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Lazy<BuildMasterVariableEvaluationContext> variables;
+    private readonly Lazy<int?> applicationGroupId;
 
     public PlanExecutionHost(Executions_Extended execution, ScopedExecutionLog log)
     {
         this.Execution = execution;
         this.RootLog = log;
+        this.variables = new(() => new BuildMasterVariableEvaluationContext(this));
+        this.applicationGroupId = new(() => execution.Application_Id == null ? null : DB.Applications_GetApplication(execution.Application_Id)?.ApplicationGroup_Id);
     }
 
     public Executions_Extended Execution { get; }
@@ -46,6 +51,23 @@ public sealed class PlanExecutionHost : ExecutionHost, IDisposable
         this.Executer.SetAdditionalVariables(this.Variables);
         return this.Executer.ExecuteAsync(cancellationToken);
     }
+
+    public int? ApplicationGroupId => this.applicationGroupId.Value;
+    public int? ApplicationId => this.Execution.Application_Id;
+    public int? PromotionId => this.Execution.Promotion_Id;
+    public int? BuildId => this.Execution.Build_Id;
+    public int? ReleaseId => this.Execution.Release_Id;
+    public RaftItemId PipelineId => null;
+    public string PipelineStageName => this.Execution.PipelineStage_Name;
+    public int? ProjectId => this.Execution.Application_Id;
+    public int? EnvironmentId => this.Execution.Environment_Id;
+    public int? ServerId => this.Execution.Server_Id;
+    public int? ServerRoleId => null;
+    int? IVariableFunctionContext.ExecutionId => this.ExecutionId;
+    public CancellationToken CancellationToken => this.Executer?.CancellationToken ?? default;
+
+    /// <summary>Build, release and configuration variables in the execution's scope.</summary>
+    public override RuntimeValue? TryGetVariableValue(RuntimeVariableName variableName, IExecuterContext context) => this.variables.Value.TryGetVariableValue(variableName);
 
     public override IExecutableOperation TryGetOperation(QualifiedName operationName)
     {
