@@ -12,6 +12,31 @@ internal static class Polyfills
         }
     }
 
+    extension(Convert)
+    {
+        /// <summary>Upper-case hexadecimal digits of the bytes.</summary>
+        public static string ToHexString(byte[] inArray)
+        {
+            ArgumentNullException.ThrowIfNull(inArray, nameof(inArray));
+            var text = new System.Text.StringBuilder(inArray.Length * 2);
+            foreach (var b in inArray)
+                text.Append(b.ToString("X2"));
+            return text.ToString();
+        }
+
+        /// <summary>The bytes of a string of hexadecimal digit pairs.</summary>
+        public static byte[] FromHexString(string s)
+        {
+            ArgumentNullException.ThrowIfNull(s, nameof(s));
+            if (s.Length % 2 != 0)
+                throw new FormatException("The input is not a valid hex string as its length is not a multiple of 2.");
+            var bytes = new byte[s.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+                bytes[i] = byte.Parse(s.Substring(i * 2, 2), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture);
+            return bytes;
+        }
+    }
+
     public static bool TryAdd<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, TValue value)
     {
         if (dictionary.ContainsKey(key))

@@ -40,6 +40,8 @@ public static class SDK
 
     public static IEnumerable<ServerInfo> GetServers(bool includeInactive) => PrivobexSdkConfig.Current.GetServers(includeInactive);
     public static IEnumerable<ServerInfo> GetServersInEnvironment(int environmentId) => PrivobexSdkConfig.Current.GetServersInEnvironment(environmentId);
+    /// <summary>No servers when no environment is given.</summary>
+    public static IEnumerable<ServerInfo> GetServersInEnvironment(int? environmentId) => environmentId is int id ? GetServersInEnvironment(id) : [];
     public static IEnumerable<ServerInfo> GetServersInRole(int roleId) => PrivobexSdkConfig.Current.GetServersInRole(roleId);
     public static IEnumerable<EnvironmentInfo> GetEnvironments() => PrivobexSdkConfig.Current.GetEnvironments();
     public static IEnumerable<ServerRoleInfo> GetServerRoles() => PrivobexSdkConfig.Current.GetServerRoles();

@@ -10,5 +10,8 @@ public abstract class ExecuteOperation : Operation
     {
     }
 
+    /// <summary>A finished task, for operations that complete without awaiting anything.</summary>
+    public static Task Complete => Task.CompletedTask;
+
     public abstract Task ExecuteAsync(IOperationExecutionContext context);
 }
