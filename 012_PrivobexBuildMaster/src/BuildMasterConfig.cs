@@ -119,7 +119,7 @@ public static partial class BuildMasterConfig
 
                 // The list is built after the empty-value branch, so on first use it holds just
                 // the new name, the contains check finds it, and nothing is written a second time.
-                List<string> list = [.. value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)];
+                List<string> list = [.. value.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0)];
 
                 // Names are compared without regard to case, so "Build01" and "build01" count as
                 // one server; the stored text keeps the casing of the first one added.
@@ -146,7 +146,7 @@ public static partial class BuildMasterConfig
                 // leaves the database unchanged.
                 var value = DB.Configuration_GetValue("Agents.UpgradeAdvisoryServers")?.Value_Text ?? string.Empty;
 
-                List<string> list = [.. value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)];
+                List<string> list = [.. value.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0)];
 
                 // The contains check ignores case, but List.Remove uses the default ordinal
                 // comparison. If the stored casing differs from serverName, nothing is removed and

@@ -19,6 +19,51 @@ internal static class Polyfills
         }
     }
 
+    extension(ArgumentException)
+    {
+        public static void ThrowIfNullOrEmpty(string argument, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(argument))] string paramName = null)
+        {
+            if (argument == null)
+                throw new ArgumentNullException(paramName);
+            if (argument.Length == 0)
+                throw new ArgumentException("The value cannot be an empty string.", paramName);
+        }
+    }
+
+    extension(System.Security.Cryptography.RandomNumberGenerator)
+    {
+        public static byte[] GetBytes(int count)
+        {
+            var bytes = new byte[count];
+            using var rng = System.Security.Cryptography.RandomNumberGenerator.Create();
+            rng.GetBytes(bytes);
+            return bytes;
+        }
+    }
+
+    public static TValue GetValueOrDefault<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key) => dictionary.TryGetValue(key, out var value) ? value : default;
+    public static TValue GetValueOrDefault<TKey, TValue>(this SortedList<TKey, TValue> dictionary, TKey key) => dictionary.TryGetValue(key, out var value) ? value : default;
+    public static TValue GetValueOrDefault<TKey, TValue>(this IReadOnlyDictionary<TKey, TValue> dictionary, TKey key) => dictionary.TryGetValue(key, out var value) ? value : default;
+
+    extension(System.Net.Http.HttpClient)
+    {
+        // On net48 an HttpClientHandler without its own proxy goes through WebRequest.DefaultWebProxy.
+        public static System.Net.IWebProxy DefaultProxy
+        {
+            get => System.Net.WebRequest.DefaultWebProxy;
+            set => System.Net.WebRequest.DefaultWebProxy = value ?? throw new ArgumentNullException(nameof(value));
+        }
+    }
+
+    extension(System.Xml.Linq.XDocument)
+    {
+        public static Task<System.Xml.Linq.XDocument> LoadAsync(Stream stream, System.Xml.Linq.LoadOptions options, CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            return Task.FromResult(System.Xml.Linq.XDocument.Load(stream, options));
+        }
+    }
+
     extension(Type type)
     {
         public bool IsAssignableTo(Type targetType) => targetType?.IsAssignableFrom(type) ?? false;

@@ -191,7 +191,7 @@ public sealed class DatabaseRaftRepository2 : RaftRepository2
     public override RaftRepository2 GetProjectScopedRaftRepository(string project)
     {
         if (string.IsNullOrEmpty(project))
-            return new DatabaseRaftRepository2(this.RaftId.GetValueOrDefault()) { RaftName = this.RaftName, ApplicationId = this.ApplicationId };
+            return new DatabaseRaftRepository2(this.RaftId) { RaftName = this.RaftName, ApplicationId = this.ApplicationId };
 
         // Application scoping is one level deep only.
         if (this.ApplicationId != null)
@@ -199,7 +199,7 @@ public sealed class DatabaseRaftRepository2 : RaftRepository2
 
         // Unknown application names are rejected rather than producing an unscoped repository.
         var app = ApplicationCache.GetApplication(project) ?? throw new ArgumentException($"Application \"{project}\" not found.");
-        return new DatabaseRaftRepository2(this.RaftId.GetValueOrDefault()) { RaftName = this.RaftName, ApplicationId = app.Application_Id };
+        return new DatabaseRaftRepository2(this.RaftId) { RaftName = this.RaftName, ApplicationId = app.Application_Id };
     }
 
     protected override void Dispose(bool disposing)

@@ -23,7 +23,7 @@ public sealed class BuildMasterLicenseKey
     public bool? IsBasicEdition { get; }
     public DateTime CreatedDate { get; }
     public DateTime? ExpiresDate { get; }
-    public int? MaxUsers { get; }
+    public int MaxUsers { get; }
     public int? MaxFullUsers { get; }
     public int? MaxLimitedUsers { get; }
     public int? MaxApprovalUsers { get; }

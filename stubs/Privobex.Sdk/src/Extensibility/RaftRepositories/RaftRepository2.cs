@@ -20,7 +20,7 @@ public abstract class RaftRepository2 : IDisposable
 
     public const string DefaultName = "Default";
 
-    public int? RaftId { get; set; }
+    public int RaftId { get; set; }
     [Persistent]
     public string RaftName { get; set; }
     public virtual bool IsReadOnly => false;
@@ -73,6 +73,9 @@ public abstract class RaftRepository2 : IDisposable
         this.WriteRaftItem(type, name, content, timestamp, userName);
         return Task.CompletedTask;
     }
+    /// <summary>Writes the text as UTF-8 (no byte order mark).</summary>
+    public void WriteRaftItem(RaftItemType type, string name, string content, DateTimeOffset? timestamp = null, string userName = null) => this.WriteRaftItem(type, name, Encode(content), timestamp, userName);
+    public Task WriteRaftItemAsync(RaftItemType type, string name, string content, DateTimeOffset? timestamp = null, string userName = null, CancellationToken cancellationToken = default) => this.WriteRaftItemAsync(type, name, Encode(content), timestamp, userName, cancellationToken);
     public abstract void DeleteRaftItem(RaftItemType type, string name);
     public virtual Task DeleteRaftItemAsync(RaftItemType type, string name, CancellationToken cancellationToken = default)
     {
@@ -87,6 +90,7 @@ public abstract class RaftRepository2 : IDisposable
     public virtual IEnumerable<string> GetProjects(bool recursive) => [];
     public virtual IAsyncEnumerable<string> GetProjectsAsync(bool recursive, CancellationToken cancellationToken = default) => ToAsync(this.GetProjects(recursive));
     public virtual RaftRepository2 GetProjectScopedRaftRepository(string project) => throw new NotSupportedException("This raft has no projects.");
+    public virtual Task<RaftRepository2> GetProjectScopedRaftRepositoryAsync(string project, CancellationToken cancellationToken = default) => Task.FromResult(this.GetProjectScopedRaftRepository(project));
 
     /// <summary>Saves what was written (for rafts that stage writes, such as a git working copy).</summary>
     public virtual void Commit(IUserDirectoryUser user)
@@ -106,6 +110,8 @@ public abstract class RaftRepository2 : IDisposable
     protected virtual void Dispose(bool disposing)
     {
     }
+
+    private static byte[] Encode(string content) => content == null ? null : new System.Text.UTF8Encoding(false).GetBytes(content);
 
     private static async IAsyncEnumerable<T> ToAsync<T>(IEnumerable<T> items)
     {
