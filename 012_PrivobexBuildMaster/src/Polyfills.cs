@@ -64,6 +64,11 @@ internal static class Polyfills
         }
     }
 
+    extension(ValueTask)
+    {
+        public static ValueTask<TResult> FromResult<TResult>(TResult result) => new(result);
+    }
+
     extension(Type type)
     {
         public bool IsAssignableTo(Type targetType) => targetType?.IsAssignableFrom(type) ?? false;

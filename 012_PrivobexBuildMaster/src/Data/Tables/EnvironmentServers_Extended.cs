@@ -7,7 +7,7 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class EnvironmentServers_Extended
 {
-    public int Environment_Id { get; set; }
+    public int? Environment_Id { get; set; }
     public string Environment_Name { get; set; }
     public string ServerType_Code { get; set; }
     public YNIndicator Server_Active_Indicator { get; set; }

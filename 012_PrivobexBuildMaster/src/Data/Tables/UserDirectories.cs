@@ -5,6 +5,7 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class UserDirectories
 {
+    public bool Enabled_Indicator { get; set; }
     public string UserDirectory_Configuration { get; set; }
     public int UserDirectory_Id { get; set; }
     public string UserDirectory_Name { get; set; }
