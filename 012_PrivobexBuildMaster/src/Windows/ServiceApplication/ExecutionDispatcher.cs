@@ -6,6 +6,7 @@ using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Execution.PriorityManager;
 using Privobex.BuildMaster.GeneralExecutions;
 using Privobex.BuildMaster.ManualExecutions;
+using Privobex.BuildMaster.Rafts;
 using Privobex.Diagnostics;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Parser;
@@ -186,25 +187,13 @@ public sealed class ExecutionDispatcher : TaskRunner
         return highest >= (int)MessageLevel.Error ? "E" : highest >= (int)MessageLevel.Warning ? "W" : "S";
     }
 
-    /// <summary>The plan the execution names, the application's own before the shared one (a plan, or a script).</summary>
+    /// <summary>The text of the plan the execution names ("name" in its application, or "scope::name"), or null when there is none.</summary>
     private static string GetPlanText(Executions_Extended execution)
     {
-        var name = execution.Plan_Name;
-        if (string.IsNullOrEmpty(name))
+        if (RaftItemId.TryParse(RaftItemType.Plan, execution.Application_Id, execution.Plan_Name) == null)
             return null;
-        var separator = name.LastIndexOf("::", StringComparison.Ordinal);
-        if (separator >= 0)
-            name = name.Substring(separator + 2);
-
-        foreach (var type in new[] { RaftItemType.Plan, RaftItemType.Script })
-        {
-            var item = DB.Rafts_GetRaftItemsAccessibleToApplication(execution.Application_Id, null, (int)type, name)
-                .OrderBy(i => i.Application_Id == null)
-                .FirstOrDefault();
-            if (item != null)
-                return PrivobexLib.UTF8Encoding.GetString(item.Content_Bytes);
-        }
-        return null;
+        var plan = RaftItems.GetItem(RaftItemType.Plan, execution.Application_Id, execution.Plan_Name);
+        return plan.Exists ? plan.Item.ReadAllText() : null;
     }
 
     private sealed class RunningExecution(CancellationTokenSource cancellation)
