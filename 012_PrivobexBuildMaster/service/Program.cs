@@ -3,6 +3,8 @@ using Mono.Unix.Native;
 using Privobex.BuildMaster;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Windows.ServiceApplication;
+using Privobex.Diagnostics;
+using Privobex.IO;
 
 namespace Privobex.BuildMaster.Service;
 
@@ -27,16 +29,26 @@ public static class Program
             return 1;
         }
 
-        var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
-        ExtensionsManager.SetEnvironmentConfiguration(null, Path.Combine(Path.GetTempPath(), "buildmaster-extensions"), baseDirectory);
+        Logger.AddMessenger(new ConsoleMessenger());
+        // As the web application does, from the configuration (the built-in extensions also load from beside this program).
+        ExtensionsManager.SetEnvironmentConfiguration(
+            BuildMasterConfig.Extensions.ExtensionsPath,
+            PathEx.Combine(BuildMasterConfig.System.ServiceTempPath, "ExtTemp"),
+            BuildMasterConfig.Extensions.BuiltInExtensionsPath
+        );
 
-        var host = new ServiceHost(TimeSpan.FromSeconds(5));
+        var host = new ServiceHost();
         host.StartAsync().GetAwaiter().GetResult();
         Console.WriteLine("Service running; press Ctrl+C to stop.");
         WaitForStop();
         Console.WriteLine("Stopping...");
         host.StopAsync().GetAwaiter().GetResult();
         return RestartMan.RequestedExitCode;
+    }
+
+    private sealed class ConsoleMessenger : IMessenger
+    {
+        public void Message(IMessage message) => Console.WriteLine($"{DateTime.Now:HH:mm:ss} {message.Level}: {message.Message}");
     }
 
     /// <summary>Returns on SIGINT (Ctrl+C) or SIGTERM, or when a restart is requested.</summary>

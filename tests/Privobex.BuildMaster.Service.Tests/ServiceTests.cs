@@ -69,9 +69,9 @@ public sealed class ServiceTests
             using var web = new DatabaseMessageQueue(webId.Value, m => Task.FromResult<object>(null));
             web.StartListening();
 
-            var runner = Assert.Single((TaskRunnerStatus[])await web.SendMessageWithResponseAsync(new GetExecuterStatusMessage(), host.NodeId));
-            Assert.Equal(TaskRunnerNames.ExecutionDispatcher, runner.TaskRunnerName);
-            Assert.NotNull(runner.LastRunTime);
+            var runners = (TaskRunnerStatus[])await web.SendMessageWithResponseAsync(new GetExecuterStatusMessage(), host.NodeId);
+            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.SystemExecutionPurge], runners.Select(r => r.TaskRunnerName));
+            Assert.All(runners, r => Assert.NotNull(r.LastRunTime));
         }
         finally
         {

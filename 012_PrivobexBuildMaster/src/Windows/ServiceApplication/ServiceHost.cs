@@ -15,10 +15,19 @@ public sealed class ServiceHost
     private Task[] loops = [];
     private DatabaseMessageQueue messageQueue;
 
-    public ServiceHost(TimeSpan executionDispatcherThrottle)
+    /// <summary>The runners at the throttles the configuration sets (Service.PlanExecuterThrottle; -1 disables executions).</summary>
+    public ServiceHost() : this(BuildMasterConfig.Service.PlanExecuterThrottle < 0 ? null : TimeSpan.FromSeconds(BuildMasterConfig.Service.PlanExecuterThrottle))
     {
-        this.ExecutionDispatcher = new ExecutionDispatcher(executionDispatcherThrottle);
-        this.Runners = [this.ExecutionDispatcher];
+    }
+    public ServiceHost(TimeSpan? executionDispatcherThrottle)
+    {
+        var runners = new List<TaskRunner> { new SystemExecutionCleanup() };
+        if (executionDispatcherThrottle != null)
+        {
+            this.ExecutionDispatcher = new ExecutionDispatcher(executionDispatcherThrottle.Value);
+            runners.Insert(0, this.ExecutionDispatcher);
+        }
+        this.Runners = runners;
     }
 
     public ExecutionDispatcher ExecutionDispatcher { get; }
@@ -65,7 +74,7 @@ public sealed class ServiceHost
             case GetExecuterStatusMessage:
                 return Task.FromResult<object>(this.Runners.Select(r => r.GetStatus()).ToArray());
             case GetExecutionStatusMessage status:
-                return Task.FromResult<object>(this.ExecutionDispatcher.GetExecutionStatus(status.ExecutionId));
+                return Task.FromResult<object>(this.ExecutionDispatcher?.GetExecutionStatus(status.ExecutionId));
             case ReloadExtensionsMessage:
                 ExtensionsManager.Reload();
                 break;
