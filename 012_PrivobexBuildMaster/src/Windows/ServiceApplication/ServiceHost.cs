@@ -14,6 +14,7 @@ public sealed class ServiceHost
     private readonly CancellationTokenSource stop = new();
     private Task[] loops = [];
     private DatabaseMessageQueue messageQueue;
+    private ServiceLogForwarder logForwarder;
 
     /// <summary>The runners at the throttles the configuration sets (Service.PlanExecuterThrottle; -1 disables executions).</summary>
     public ServiceHost() : this(BuildMasterConfig.Service.PlanExecuterThrottle < 0 ? null : TimeSpan.FromSeconds(BuildMasterConfig.Service.PlanExecuterThrottle))
@@ -42,6 +43,8 @@ public sealed class ServiceHost
         // The web application on other processes or nodes reaches the service through the node message table.
         this.messageQueue = new DatabaseMessageQueue(this.NodeId.Value, this.HandleMessageAsync);
         this.messageQueue.StartListening();
+        this.logForwarder = new ServiceLogForwarder(this.messageQueue);
+        Logger.AddMessenger(this.logForwarder);
         this.loops = this.Runners.Select(r => Task.Run(() => r.RunLoopAsync(this.stop.Token))).ToArray();
         Logger.Log(MessageLevel.Information, $"Service started on node {ClusterNodeConfiguration.NodeName} (#{this.NodeId}): {string.Join(", ", this.Runners.Select(r => r.TaskRunnerName))}.", "Service");
     }
@@ -51,6 +54,8 @@ public sealed class ServiceHost
     {
         API.SetRunExecuterDelegate(null);
         InternalMessageQueue.Instance.HandleServiceMessage = null;
+        if (this.logForwarder != null)
+            Logger.RemoveMessenger(this.logForwarder);
         this.messageQueue?.Dispose();
         this.stop.Cancel();
         await Task.WhenAll(this.loops).ConfigureAwait(false);
@@ -75,6 +80,9 @@ public sealed class ServiceHost
                 return Task.FromResult<object>(this.Runners.Select(r => r.GetStatus()).ToArray());
             case GetExecutionStatusMessage status:
                 return Task.FromResult<object>(this.ExecutionDispatcher?.GetExecutionStatus(status.ExecutionId));
+            case EnableServiceLoggingMessage:
+                this.logForwarder?.Enable();
+                break;
             case ReloadExtensionsMessage:
                 ExtensionsManager.Reload();
                 break;
