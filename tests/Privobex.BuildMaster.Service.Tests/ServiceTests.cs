@@ -55,6 +55,25 @@ public sealed class ServiceTests
     }
 
     [Fact]
+    public async Task RetentionPolicyExecutionPurgesTheBuildsItsPolicyNames()
+    {
+        _ = database.Value;
+        var appId = DB.Applications_CreateApplication("ret-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+        var builds = Enumerable.Range(0, 3).Select(_ => DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, null, null)).ToList();
+        var policyId = DB.RetentionPolicies_CreateOrUpdateRetentionPolicy(
+            RetentionPolicy_Name: "keep one", PurgeType_Code: "B", PurgeIn_Application_Id: appId, PurgeIn_ApplicationGroup_Id: null,
+            PurgeIn_OnlyDeployedReleases_Indicator: null, PurgeIn_OnlyRejectedBuilds_Indicator: null, PurgeOrphanedArtifacts_Indicator: null,
+            PurgeIn_Pipeline_Name: null, PurgeIn_Environment_Id: null, Retention_Count: 1, Retention_Size: null, Retention_Days_Count: null,
+            PurgeWindow_Start_Minutes: null, PurgeWindow_Duration_Minutes: null, Active_Indicator: YNIndicator.Yes);
+        var executionId = DB.Executions_CreateRetentionPolicyExecution(policyId, YNIndicator.No).Value;
+
+        var execution = await RunServiceUntilCompleteAsync(executionId);
+
+        Assert.Equal("S", execution.ExecutionStatus_Code);
+        Assert.Equal([builds[2]], builds.Where(b => DB.Builds_GetBuildById(b) != null));
+    }
+
+    [Fact]
     public async Task WebApplicationReachesTheServiceThroughTheNodeMessageQueue()
     {
         _ = database.Value;

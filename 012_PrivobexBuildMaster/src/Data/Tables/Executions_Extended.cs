@@ -33,4 +33,5 @@ public sealed partial class Executions_Extended
     public string Execution_Configuration { get; set; }
     public byte[] PlanText_Bytes { get; set; }
     public YNIndicator Simulation_Indicator { get; set; }
+    public int? RetentionPolicy_Id { get; set; }
 }

@@ -7,6 +7,7 @@ using Privobex.BuildMaster.Execution.PriorityManager;
 using Privobex.BuildMaster.GeneralExecutions;
 using Privobex.BuildMaster.ManualExecutions;
 using Privobex.BuildMaster.Rafts;
+using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Parser;
@@ -132,6 +133,9 @@ public sealed class ExecutionDispatcher : TaskRunner
                     return "E";
                 }
                 return await RunPlanAsync(execution, planText, log, run, cancellationToken).ConfigureAwait(false);
+
+            case "R":
+                return await RetentionPolicyExecution.ExecuteAsync(execution.RetentionPolicy_Id, execution.Simulation_Indicator == YNIndicator.Yes, log, cancellationToken).ConfigureAwait(false);
 
             default:
                 log.Log(new LogMessageEventArgs(MessageLevel.Error, $"Executions of mode \"{execution.ExecutionMode_Code}\" are not run by this service."));
