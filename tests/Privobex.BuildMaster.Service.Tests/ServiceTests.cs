@@ -89,7 +89,7 @@ public sealed class ServiceTests
             web.StartListening();
 
             var runners = (TaskRunnerStatus[])await web.SendMessageWithResponseAsync(new GetExecuterStatusMessage(), host.NodeId);
-            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.SystemExecutionPurge], runners.Select(r => r.TaskRunnerName));
+            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.RetentionPolicyDispatcher, TaskRunnerNames.SystemExecutionPurge], runners.Select(r => r.TaskRunnerName));
             Assert.All(runners, r => Assert.NotNull(r.LastRunTime));
         }
         finally

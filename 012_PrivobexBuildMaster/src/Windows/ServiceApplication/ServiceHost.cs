@@ -22,7 +22,7 @@ public sealed class ServiceHost
     }
     public ServiceHost(TimeSpan? executionDispatcherThrottle)
     {
-        var runners = new List<TaskRunner> { new SystemExecutionCleanup() };
+        var runners = new List<TaskRunner> { new RetentionPolicyDispatcher(() => this.ExecutionDispatcher?.Trigger()), new SystemExecutionCleanup() };
         if (executionDispatcherThrottle != null)
         {
             this.ExecutionDispatcher = new ExecutionDispatcher(executionDispatcherThrottle.Value);
