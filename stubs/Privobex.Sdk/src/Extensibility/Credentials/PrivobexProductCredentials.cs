@@ -22,5 +22,5 @@ public sealed class PrivobexProductCredentials : ResourceCredentials
 
     /// <summary>Package server credentials when these are authorized for it.</summary>
     public override SecureCredentials ToSecureCredentials()
-        => (this.Products & AuthorizedPrivobexProducts.ProGet) != 0 ? new ProGetServiceCredentials { ServiceUrl = this.Host, APIKey = this.ApiKey } : null;
+        => (this.Products & AuthorizedPrivobexProducts.ProGet) != 0 ? new ProGetServiceCredentials { ServiceUrl = this.Host, APIKey = AH.Unprotect(this.ApiKey) } : null;
 }

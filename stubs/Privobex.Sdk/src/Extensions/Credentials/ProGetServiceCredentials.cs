@@ -18,13 +18,13 @@ public sealed class ProGetServiceCredentials : SecureCredentials
     public string ServiceUrl { get; set; }
     [Persistent(Encrypted = true)]
     [DisplayName("API key")]
-    public SecureString APIKey { get; set; }
+    public string APIKey { get; set; }
     [Persistent]
     [DisplayName("User name")]
     public string UserName { get; set; }
     [Persistent(Encrypted = true)]
     [DisplayName("Password")]
-    public SecureString Password { get; set; }
+    public string Password { get; set; }
 
     public override RichDescription GetDescription() => new RichDescription(this.ServiceUrl ?? "(no URL)");
 
