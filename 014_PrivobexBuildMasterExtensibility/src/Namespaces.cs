@@ -4,3 +4,4 @@ namespace Privobex.BuildMaster.Data.Domains { }
 namespace Privobex.BuildMaster.Extensibility.DatabaseConnections { }
 namespace Privobex.BuildMaster.Web.Controls { }
 namespace Privobex.BuildMaster.Web.Controls.Plugins { }
+namespace Privobex.BuildMaster.Agents { }

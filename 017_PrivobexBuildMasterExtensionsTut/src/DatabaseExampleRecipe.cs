@@ -13,7 +13,7 @@ using Privobex.BuildMaster.Extensibility.Providers;
 using Privobex.BuildMaster.Extensibility.Providers.Database;
 using Privobex.BuildMaster.Extensibility.Recipes;
 using static Privobex.BuildMaster.Util;
-using Privobex.BuildMaster.Util.Recipes;
+using static Privobex.BuildMaster.Util.Recipes;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;

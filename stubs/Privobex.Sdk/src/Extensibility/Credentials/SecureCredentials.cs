@@ -27,6 +27,9 @@ public abstract class SecureCredentials
         var info = PrivobexSdkConfig.Current.GetCredentials(context ?? CredentialResolutionContext.None, name);
         return info == null ? null : FromInfo(info);
     }
+    /// <summary>As <see cref="TryCreate(string, ICredentialResolutionContext)"/>, in the application and environment an operation runs in.</summary>
+    public static SecureCredentials TryCreate(string name, Operations.IOperationExecutionContext context)
+        => TryCreate(name, context == null ? null : new CredentialResolutionContext(context.ProjectId, context.EnvironmentId));
     public static SecureCredentials Create(string name, ICredentialResolutionContext context)
         => TryCreate(name, context) ?? throw new InvalidOperationException("Credentials \"" + name + "\" were not found.");
 

@@ -7,4 +7,6 @@ public sealed class SeeAlsoAttribute : Attribute
 {
     public SeeAlsoAttribute(Type type) => this.Type = type ?? throw new ArgumentNullException(nameof(type));
     public Type Type { get; }
+    /// <summary>How the other component differs, shown beside the link.</summary>
+    public string Comments { get; set; }
 }

@@ -1,0 +1,1 @@
+ALTER TABLE Whiskeys ADD Price_Amount DECIMAL(8, 2) NULL;
