@@ -5,10 +5,12 @@ using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Extensibility.Agents.Ssh;
 using Privobex.BuildMaster.Messaging;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
 using Privobex.Extensibility.RaftRepositories;
+using Privobex.Serialization;
 using Xunit;
 
 namespace Privobex.BuildMaster.Service.Tests;
@@ -74,6 +76,30 @@ public sealed class ServiceTests
     }
 
     [Fact]
+    public async Task ServerCheckerRecordsAServerWhoseAgentDoesNotAnswerAsInError()
+    {
+        _ = database.Value;
+        var name = "srv-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        var agent = new SshAgent { AgentHostName = "127.0.0.1", Port = 1, UserName = "nobody" };
+        DB.Servers_CreateOrUpdateServer(name, Persistence.SerializeToPersistedObjectXml(agent), YNIndicator.Yes);
+
+        var host = new ServiceHost(TimeSpan.FromMinutes(1));
+        await host.StartAsync();
+        try
+        {
+            var timeout = Stopwatch.StartNew();
+            while (DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name).ServerStatus_Code == null && timeout.Elapsed < TimeSpan.FromSeconds(60))
+                await Task.Delay(100);
+        }
+        finally
+        {
+            await host.StopAsync();
+        }
+
+        Assert.Equal(Domains.ServerStatus.Error, DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name).ServerStatus_Code);
+    }
+
+    [Fact]
     public async Task WebApplicationReachesTheServiceThroughTheNodeMessageQueue()
     {
         _ = database.Value;
@@ -89,7 +115,7 @@ public sealed class ServiceTests
             web.StartListening();
 
             var runners = (TaskRunnerStatus[])await web.SendMessageWithResponseAsync(new GetExecuterStatusMessage(), host.NodeId);
-            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.RetentionPolicyDispatcher, TaskRunnerNames.SystemExecutionPurge], runners.Select(r => r.TaskRunnerName));
+            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.RetentionPolicyDispatcher, TaskRunnerNames.ServerChecker, TaskRunnerNames.SystemExecutionPurge], runners.Select(r => r.TaskRunnerName));
             Assert.All(runners, r => Assert.NotNull(r.LastRunTime));
         }
         finally

@@ -12,4 +12,5 @@ public sealed partial class Servers
     public string ServerType_Code { get; set; }
     public int Server_Id { get; set; }
     public string Server_Name { get; set; }
+    public string ServerStatus_Code { get; set; }
 }

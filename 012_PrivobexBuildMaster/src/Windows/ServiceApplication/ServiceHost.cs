@@ -22,7 +22,12 @@ public sealed class ServiceHost
     }
     public ServiceHost(TimeSpan? executionDispatcherThrottle)
     {
-        var runners = new List<TaskRunner> { new RetentionPolicyDispatcher(() => this.ExecutionDispatcher?.Trigger()), new SystemExecutionCleanup() };
+        var runners = new List<TaskRunner>
+        {
+            new RetentionPolicyDispatcher(() => this.ExecutionDispatcher?.Trigger()),
+            new ServerChecker(m => this.messageQueue?.BroadcastMessage(m, "W")),
+            new SystemExecutionCleanup()
+        };
         if (executionDispatcherThrottle != null)
         {
             this.ExecutionDispatcher = new ExecutionDispatcher(executionDispatcherThrottle.Value);
