@@ -28,14 +28,17 @@ public sealed class ServiceTests
     public async Task QueuedBuildRunsItsPlanToSuccess()
     {
         var executionId = QueueBuild("""
-            Log-Information "Building the application";
+            Log-Information "Building release $ReleaseNumber";
+            Set-BuildVariable Color (Value: blue);
             OSExec "Log-Information `"from the nested plan`";";
             """);
 
         var execution = await RunServiceUntilCompleteAsync(executionId);
 
         Assert.True(execution.ExecutionStatus_Code == "S", string.Join("\n", LogTexts(executionId)));
-        Assert.Equal(["Building the application", "from the nested plan"], LogTexts(executionId));
+        Assert.Equal(["Building release 1.0", "Variable set.", "from the nested plan"], LogTexts(executionId));
+        var variable = Assert.Single(DB.Variables_GetBuildVariables(execution.Build_Id));
+        Assert.Equal("Color", variable.Variable_Name);
     }
 
     [Fact]
@@ -131,7 +134,9 @@ public sealed class ServiceTests
         var appId = DB.Applications_CreateApplication("svc-" + Guid.NewGuid().ToString("N").Substring(0, 12));
         var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
         DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Plan, "Build", null, null, PrivobexLib.UTF8Encoding.GetBytes(plan), appId);
-        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, null, null);
+        DB.Releases_CreateOrUpdateRelease(appId, "1.0", null, null);
+        var releaseId = DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id;
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, releaseId, null, [], null, null, null);
         return new DB.Context().Executions_CreateBuildExecution<DeploymentVariableEntry>(buildId, "Build", null, null, [], null, null).Value;
     }
 
