@@ -12,5 +12,7 @@ namespace Privobex.Web.PageFree
 
         public string Url { get; }
         public RedirectType RedirectType { get; set; } = RedirectType.Permanent;
+        /// <summary>Whether the redirect keeps the request's query string (the canonical URL gets the same arguments).</summary>
+        public bool CopyQueryString { get; set; }
     }
 }

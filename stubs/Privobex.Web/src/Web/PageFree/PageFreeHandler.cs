@@ -88,10 +88,11 @@ namespace Privobex.Web.PageFree
                 if (target == null)
                     return null;
                 var status = (int)alternate.Value.RedirectType;
+                var copyQueryString = alternate.Value.CopyQueryString;
                 return new DelegatingHttpHandler(ctx =>
                 {
                     ctx.Response.StatusCode = status;
-                    ctx.Response.RedirectLocation = target + ctx.Request.Url.Query;
+                    ctx.Response.RedirectLocation = copyQueryString ? target + ctx.Request.Url.Query : target;
                     ctx.ApplicationInstance?.CompleteRequest();
                 });
             }
