@@ -1,6 +1,7 @@
 // Replacement for the maker's Privobex.Web library: only the members this product calls.
 using System.Web;
 using System.Web.Hosting;
+using System.Web.Security;
 using Privobex.Web.Handlers;
 
 namespace Privobex.Web
@@ -88,6 +89,51 @@ namespace Privobex.Web
                     context.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(name), new string[0]);
             }
             return Complete;
+        }
+
+        /// <summary>
+        /// Sets the request's user from the forms-authentication cookie when it holds a valid, unexpired ticket (renewed
+        /// when past half its life, as sliding expiration asks); an invalid or expired cookie is removed.
+        /// </summary>
+        protected static void AttemptFormsAuthentication(HttpContext context)
+        {
+            if (context == null)
+                throw new ArgumentNullException(nameof(context));
+            var cookie = context.Request.Cookies[FormsAuthentication.FormsCookieName];
+            if (string.IsNullOrEmpty(cookie?.Value))
+                return;
+            FormsAuthenticationTicket ticket;
+            try
+            {
+                ticket = FormsAuthentication.Decrypt(cookie.Value);
+            }
+            catch (Exception ex) when (ex is ArgumentException || ex is HttpException || ex is System.Security.Cryptography.CryptographicException)
+            {
+                ticket = null;
+            }
+            if (ticket == null || ticket.Expired || string.IsNullOrEmpty(ticket.Name))
+            {
+                context.Response.Cookies.Add(new HttpCookie(FormsAuthentication.FormsCookieName, string.Empty) { Expires = new DateTime(1999, 1, 1), Path = FormsAuthentication.FormsCookiePath });
+                return;
+            }
+            if (FormsAuthentication.SlidingExpiration)
+            {
+                var renewed = FormsAuthentication.RenewTicketIfOld(ticket);
+                if (renewed != null && !ReferenceEquals(renewed, ticket))
+                {
+                    ticket = renewed;
+                    var newCookie = new HttpCookie(FormsAuthentication.FormsCookieName, FormsAuthentication.Encrypt(ticket))
+                    {
+                        Path = FormsAuthentication.FormsCookiePath,
+                        HttpOnly = true,
+                        Secure = FormsAuthentication.RequireSSL
+                    };
+                    if (ticket.IsPersistent)
+                        newCookie.Expires = ticket.Expiration;
+                    context.Response.Cookies.Set(newCookie);
+                }
+            }
+            context.User = new System.Security.Principal.GenericPrincipal(new FormsIdentity(ticket), new string[0]);
         }
 
         /// <summary>The user name of an integrated (Windows) logon, or null when it is not accepted.</summary>
