@@ -1,5 +1,6 @@
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.UI;
@@ -35,9 +36,13 @@ namespace Privobex.BuildMaster.Web.Tests
 
         /// <summary>As <see cref="Run(IHttpHandler, string, string, NameValueCollection, System.Func{HttpContext, IHttpHandler})"/>, giving the response's status code too; an async handler runs to its end.</summary>
         public static string Run(IHttpHandler handler, string verb, string url, NameValueCollection form, System.Func<HttpContext, IHttpHandler> route, out int status)
+            => Run(handler, verb, url, form, null, route, out status);
+
+        /// <summary>As above, with request headers (cookies, keys) sent too.</summary>
+        public static string Run(IHttpHandler handler, string verb, string url, NameValueCollection form, NameValueCollection headers, System.Func<HttpContext, IHttpHandler> route, out int status)
         {
             var output = new StringWriter();
-            var request = new WorkerRequest(verb, url, form, output);
+            var request = new WorkerRequest(verb, url, form, output, headers ?? new NameValueCollection());
             var context = new HttpContext(request);
             HttpContext.Current = context;
             try
@@ -70,9 +75,11 @@ namespace Privobex.BuildMaster.Web.Tests
             private readonly string query;
             private readonly byte[] body;
             private readonly TextWriter output;
+            private readonly NameValueCollection headers;
 
-            public WorkerRequest(string verb, string url, NameValueCollection form, TextWriter output)
+            public WorkerRequest(string verb, string url, NameValueCollection form, TextWriter output, NameValueCollection headers)
             {
+                this.headers = headers;
                 this.verb = verb;
                 int q = url.IndexOf('?');
                 this.path = q < 0 ? url : url.Substring(0, q);
@@ -108,14 +115,15 @@ namespace Privobex.BuildMaster.Web.Tests
             public override string MapPath(string virtualPath) => Path.Combine(AppDir, (virtualPath ?? string.Empty).TrimStart('/', '~').Replace('/', Path.DirectorySeparatorChar));
             public override string GetKnownRequestHeader(int index)
             {
-                if (this.verb != "POST")
-                    return null;
-                if (index == HeaderContentType)
+                if (this.verb == "POST" && index == HeaderContentType)
                     return "application/x-www-form-urlencoded";
-                if (index == HeaderContentLength)
+                if (this.verb == "POST" && index == HeaderContentLength)
                     return this.body.Length.ToString();
-                return null;
+                return this.headers[GetKnownRequestHeaderName(index)];
             }
+            public override string GetUnknownRequestHeader(string name) => this.headers[name];
+            public override string[][] GetUnknownRequestHeaders()
+                => this.headers.AllKeys.Where(k => GetKnownRequestHeaderIndex(k) < 0).Select(k => new[] { k, this.headers[k] }).ToArray();
             public override byte[] GetPreloadedEntityBody() => this.verb == "POST" ? this.body : null;
             public override int GetPreloadedEntityBodyLength() => this.verb == "POST" ? this.body.Length : 0;
             public override int GetTotalEntityBodyLength() => this.GetPreloadedEntityBodyLength();

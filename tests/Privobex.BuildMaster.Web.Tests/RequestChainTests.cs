@@ -7,6 +7,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
+using System.Web.Security;
+using Privobex.Web;
 using Privobex.Serialization;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
@@ -46,8 +48,8 @@ namespace Privobex.BuildMaster.Web.Tests
                 logRequestFunc: input => { Logged.Enqueue(input); return Task.CompletedTask; });
         }
 
-        private static string Send(string verb, string url, NameValueCollection form, out int status)
-            => PageHost.Run(null, verb, url, form, ctx => DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, ctx.Request.HttpMethod, null, null)), out status);
+        private static string Send(string verb, string url, NameValueCollection form, out int status, NameValueCollection headers = null)
+            => PageHost.Run(null, verb, url, form, headers, ctx => DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, ctx.Request.HttpMethod, null, null)), out status);
 
         [Fact]
         public void ApiHandler_WithTheRightKey_Answers()
@@ -67,7 +69,7 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal(403, status);
             Assert.Equal("Use of the native API is forbidden with the specified API key.", body);
 
-            body = Send("GET", "/api/echo/greet?key=no-such-key", null, out status);
+            body = Send("GET", "/api/echo/greet", null, out status, new NameValueCollection { { "X-ApiKey", "no-such-key" } });
             Assert.Equal(403, status);
             Assert.DoesNotContain("greet", body);
             Assert.Contains(Logged, l => l.ApiKey == "no-such-key" && l.ResponseStatusCode == 403);
@@ -100,6 +102,35 @@ namespace Privobex.BuildMaster.Web.Tests
         {
             Assert.Equal(400, Assert.Throws<HttpException>(() => Send("GET", "/tests/release?name=x", null, out _)).GetHttpCode());
             Assert.Equal(400, Assert.Throws<HttpException>(() => Send("GET", "/tests/release?releaseId=seven", null, out _)).GetHttpCode());
+        }
+
+        [Fact]
+        public void Module_TakesTheUserFromAValidFormsCookieOnly()
+        {
+            var ticket = new FormsAuthenticationTicket(2, "admin", System.DateTime.Now, System.DateTime.Now.AddMinutes(30), false, string.Empty);
+            var cookie = FormsAuthentication.FormsCookieName + "=" + FormsAuthentication.Encrypt(ticket);
+
+            Assert.Equal("admin", Send("GET", "/tests/who-am-i", null, out _, new NameValueCollection { { "Cookie", cookie } }));
+            Assert.Equal("(anonymous)", Send("GET", "/tests/who-am-i", null, out _, new NameValueCollection { { "Cookie", cookie.Substring(0, cookie.Length - 8) + "00000000" } }));
+            Assert.Equal("(anonymous)", Send("GET", "/tests/who-am-i", null, out _));
+        }
+
+        /// <summary>Answers with the user the module's forms authentication finds for the request.</summary>
+        [CanonicalUrl("/tests/who-am-i")]
+        internal sealed class WhoAmIHandler : IHttpHandler
+        {
+            public bool IsReusable => false;
+
+            public void ProcessRequest(HttpContext context)
+            {
+                TestModule.Authenticate(context);
+                context.Response.Write(context.User?.Identity?.IsAuthenticated == true ? context.User.Identity.Name : "(anonymous)");
+            }
+        }
+
+        private sealed class TestModule : PrivobexHttpModule
+        {
+            public static void Authenticate(HttpContext context) => AttemptFormsAuthentication(context);
         }
 
         public sealed class KeyRow
