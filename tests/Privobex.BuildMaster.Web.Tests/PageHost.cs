@@ -40,6 +40,10 @@ namespace Privobex.BuildMaster.Web.Tests
 
         /// <summary>As above, with request headers (cookies, keys) sent too.</summary>
         public static string Run(IHttpHandler handler, string verb, string url, NameValueCollection form, NameValueCollection headers, System.Func<HttpContext, IHttpHandler> route, out int status)
+            => Run(handler, verb, url, form, headers, route, out status, out _);
+
+        /// <summary>As above, giving the response's headers too.</summary>
+        public static string Run(IHttpHandler handler, string verb, string url, NameValueCollection form, NameValueCollection headers, System.Func<HttpContext, IHttpHandler> route, out int status, out NameValueCollection responseHeaders)
         {
             var output = new StringWriter();
             var request = new WorkerRequest(verb, url, form, output, headers ?? new NameValueCollection());
@@ -65,6 +69,7 @@ namespace Privobex.BuildMaster.Web.Tests
                 HttpContext.Current = null;
             }
             status = request.Status;
+            responseHeaders = request.ResponseHeaders;
             return output.ToString();
         }
 
@@ -130,8 +135,9 @@ namespace Privobex.BuildMaster.Web.Tests
             public override bool IsEntireEntityBodyIsPreloaded() => true;
             public int Status { get; private set; } = 200;
             public override void SendStatus(int statusCode, string statusDescription) => this.Status = statusCode;
-            public override void SendKnownResponseHeader(int index, string value) { }
-            public override void SendUnknownResponseHeader(string name, string value) { }
+            public NameValueCollection ResponseHeaders { get; } = new NameValueCollection();
+            public override void SendKnownResponseHeader(int index, string value) => this.ResponseHeaders[GetKnownResponseHeaderName(index)] = value;
+            public override void SendUnknownResponseHeader(string name, string value) => this.ResponseHeaders[name] = value;
             public override void SendResponseFromMemory(byte[] data, int length) => this.output.Write(Encoding.UTF8.GetString(data, 0, length));
             public override void SendResponseFromFile(string filename, long offset, long length) { }
             public override void SendResponseFromFile(IntPtr handle, long offset, long length) { }

@@ -48,6 +48,8 @@ namespace Privobex.BuildMaster.Web.Tests
                 logRequestFunc: input => { Logged.Enqueue(input); return Task.CompletedTask; });
         }
 
+        private static IHttpHandler Route(HttpContext ctx) => DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, ctx.Request.HttpMethod, null, null));
+
         private static string Send(string verb, string url, NameValueCollection form, out int status, NameValueCollection headers = null)
             => PageHost.Run(null, verb, url, form, headers, ctx => DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, ctx.Request.HttpMethod, null, null)), out status);
 
@@ -95,6 +97,19 @@ namespace Privobex.BuildMaster.Web.Tests
             html = Send("POST", "/tests/release?releaseId=7&name=a%26b", form, out status);
             Assert.Equal(200, status);
             Assert.Contains("Deployed release 7", html);
+        }
+
+        [Fact]
+        public void AlternateUrl_RedirectsToThePage_WithTheQueryOnlyWhenAsked()
+        {
+            PageHost.Run(null, "GET", "/tests/old-release?releaseId=7", null, null, Route, out var status, out var headers);
+            Assert.Equal(301, status);
+            Assert.Equal("/tests/release?releaseId=7", headers["Location"]);
+
+            PageHost.Run(null, "GET", "/tests/older-release?releaseId=7", null, null, Route, out status, out headers);
+            Assert.Equal(302, status);
+            Assert.Equal("/tests/release", headers["Location"]);
+            Assert.True(DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(null, "GET", "/tests/older-release", null)) is IDelegatingHttpHandler d && d.Method.DeclaringType == typeof(RedirectHandler));
         }
 
         [Fact]
@@ -153,6 +168,8 @@ namespace Privobex.BuildMaster.Web.Tests
 
         /// <summary>A page with two query-string arguments and a button that posts back.</summary>
         [CanonicalUrl("/tests/release")]
+        [AlternateUrl("/tests/old-release", CopyQueryString = true)]
+        [AlternateUrl("/tests/older-release", RedirectType = RedirectType.Temporary)]
         [PageTitle("Release")]
         internal sealed class ReleasePage : SimplePageBase
         {

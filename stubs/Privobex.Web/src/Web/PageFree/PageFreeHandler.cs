@@ -87,14 +87,7 @@ namespace Privobex.Web.PageFree
                 var target = alternate.Key.GetCustomAttribute<CanonicalUrlAttribute>(false)?.Url;
                 if (target == null)
                     return null;
-                var status = (int)alternate.Value.RedirectType;
-                var copyQueryString = alternate.Value.CopyQueryString;
-                return new DelegatingHttpHandler(ctx =>
-                {
-                    ctx.Response.StatusCode = status;
-                    ctx.Response.RedirectLocation = copyQueryString ? target + ctx.Request.Url.Query : target;
-                    ctx.ApplicationInstance?.CompleteRequest();
-                });
+                return new RedirectHandler(target, (int)alternate.Value.RedirectType, alternate.Value.CopyQueryString, usesAppRoot: false).GetHttpHandler(args);
             }
             return null;
         }
