@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.Extensibility;
 
 namespace Privobex.BuildMaster.Web.Controls
 {

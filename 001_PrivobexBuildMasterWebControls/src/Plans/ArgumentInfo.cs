@@ -2,7 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 using Privobex.BuildMaster.Extensibility;
-using Privobex.BuildMaster.Extensibility.Configurations;
+using Privobex.Extensibility;
+using Privobex.Extensibility.Configurations;
 using Privobex.Documentation;
 using Privobex.Web.Controls;
 

@@ -1,5 +1,6 @@
 using System.Reflection;
 using Privobex.Web.Controls;
+using Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.Controls.Plans
 {

@@ -1,4 +1,4 @@
-using Privobex.BuildMaster.Extensibility.RaftRepositories;
+using Privobex.Extensibility.RaftRepositories;
 
 namespace Privobex.BuildMaster.Web.Controls.Plans
 {

@@ -3,6 +3,7 @@ using System.Reflection;
 using Privobex.BuildMaster.Web.Controls.Plans.ArgumentEditors;
 using Privobex.Web;
 using Privobex.Web.Controls;
+using Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.Controls.Plans
 {

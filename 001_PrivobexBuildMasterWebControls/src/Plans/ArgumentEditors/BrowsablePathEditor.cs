@@ -4,6 +4,7 @@ using Privobex.BuildMaster.Extensibility;
 using Privobex.ExecutionEngine;
 using static Privobex.PrivobexLib.Util;
 using Privobex.Web.Controls;
+using Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.Controls.Plans.ArgumentEditors
 {
@@ -49,11 +50,11 @@ namespace Privobex.BuildMaster.Web.Controls.Plans.ArgumentEditors
                     ["type"] = "text",
                     ["data-bind"] = JavaScript.ToJson(new
                         {
-                            value = new JavaScript.JavaScriptLiteral(this.Property.Name),
+                            value = JavaScript.Literal(this.Property.Name),
                             pathBrowser = new
                             {
                                 type = $"{this.pathBrowserType.FullName},{this.pathBrowserType.Assembly.GetName().Name}",
-                                data = new JavaScript.JavaScriptLiteral("DpContext.FromModel($data).GetData()"),
+                                data = JavaScript.Literal("DpContext.FromModel($data).GetData()"),
                                 ctxId = this.EditorContext?.ApplicationId
                             }
                         })
