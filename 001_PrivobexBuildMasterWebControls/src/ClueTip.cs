@@ -35,7 +35,7 @@ namespace Privobex.BuildMaster.Web.Controls
             {
                 // The script addresses the link by ClientID, so an ID must exist before rendering.
                 this.EnsureID();
-                this.IncludeClientResourceInPage(ControlResources.cluetip);
+                this.IncludeClientResourceInPage(ClientScripting.ClientScripts.cluetip);
             };
         }
 

@@ -9,7 +9,7 @@ namespace Privobex.BuildMaster.Web.Controls
     /// Text box with a server folder browser. It needs a fixed client id because the script
     /// addresses it by id.
     /// </summary>
-    public sealed class FileBrowserTextBox : ValidatingTextBox, IMandatoryClientIdPolicyContainer
+    public sealed class FileBrowserTextBox : Privobex.Web.Controls.ValidatingTextBox, IMandatoryClientIdPolicyContainer
     {
         public int? ServerId { get; set; }
         public bool IncludeFiles { get; set; }

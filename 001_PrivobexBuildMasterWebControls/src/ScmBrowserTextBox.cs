@@ -8,7 +8,7 @@ namespace Privobex.BuildMaster.Web.Controls
     /// <summary>
     /// Text box with a source-control path browser. It needs a fixed client id for its script.
     /// </summary>
-    public sealed class ScmBrowserTextBox : ValidatingTextBox, IMandatoryClientIdPolicyContainer
+    public sealed class ScmBrowserTextBox : Privobex.Web.Controls.ValidatingTextBox, IMandatoryClientIdPolicyContainer
     {
         public int? SourceControlProviderId { get; set; }
         public string BindToControlId { get; set; }

@@ -19,6 +19,15 @@ public static partial class PrivobexLib
 
         public static string CoalesceStr(params object[] args) => AH.CoalesceStr(args);
 
+        public static class Int
+        {
+            /// <summary>The text as an int; null when it is null, blank or not a whole number.</summary>
+            public static int? ParseN(string value) => AH.ParseInt(value?.Trim());
+
+            /// <summary>The text as an int; 0 when it is not one.</summary>
+            public static int ParseZ(string value) => ParseN(value) ?? 0;
+        }
+
         public static class FieldEqualityComparer
         {
             /// <summary>The items with distinct keys, in order; of items with the same key the first is kept.</summary>
