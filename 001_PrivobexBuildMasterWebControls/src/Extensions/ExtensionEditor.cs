@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using Privobex.BuildMaster.Extensibility.Credentials;
+using Privobex.Extensibility.Credentials;
 using Privobex.BuildMaster.Web.Controls.Extensions.Internal;
 using Privobex.BuildMaster.Web.Controls.Extensions.PropertyEditors;
 using Privobex.Web.Controls;
@@ -220,7 +220,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
         /// Read-only view over raw posted values. A missing key yields a value built from null
         /// rather than an exception.
         /// </summary>
-        private class ComponentConfiguration : Extensibility.IComponentConfiguration
+        private class ComponentConfiguration : Privobex.Extensibility.IComponentConfiguration
         {
             private readonly IReadOnlyDictionary<string, string> dict;
 
@@ -229,8 +229,8 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                 this.dict = dict;
             }
 
-            Extensibility.ComponentConfigurationValue Extensibility.IComponentConfiguration.this[string propertyName] => new Extensibility.ComponentConfigurationValue(this.dict.GetValueOrDefault(propertyName));
-            object Extensibility.IComponentConfiguration.EditorContext => null;
+            Privobex.Extensibility.ComponentConfigurationValue Privobex.Extensibility.IComponentConfiguration.this[string propertyName] => new Privobex.Extensibility.ComponentConfigurationValue(this.dict.GetValueOrDefault(propertyName));
+            object Privobex.Extensibility.IComponentConfiguration.EditorContext => null;
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Extensibility.Credentials;
+using Privobex.Extensibility.Credentials;
 using Privobex.Serialization;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -58,7 +58,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.PropertyEditors
                 // declaring type. Matching is against its script alias if it has one, else its
                 // class name.
                 var credentialType = property.DeclaringType.GetGenericArgumentsFromAncestor(typeof(IHasCredentials<>)).FirstOrDefault();
-                this.credentialTypeName = credentialType.GetCustomAttribute<Extensibility.ScriptAliasAttribute>()?.Alias ?? credentialType.Name;
+                this.credentialTypeName = credentialType.GetCustomAttribute<Privobex.Extensibility.ScriptAliasAttribute>()?.Alias ?? credentialType.Name;
 
                 // A TriggerPostBackOnChangeAttribute on the property makes a change in the
                 // selection post the form back.

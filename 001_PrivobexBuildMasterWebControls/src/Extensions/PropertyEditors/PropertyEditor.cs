@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Reflection;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.Web;
 using Privobex.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.Controls.Extensions.PropertyEditors
@@ -99,7 +100,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.PropertyEditors
         /// <summary>
         /// After ensuring that all values have been read, but prior to rendering, allows the editor to add it's own updates
         /// </summary>
-        protected internal virtual void ProcessAllValues(Extensibility.IComponentConfiguration config)
+        protected internal virtual void ProcessAllValues(Privobex.Extensibility.IComponentConfiguration config)
         {
         }
 

@@ -5,6 +5,7 @@ using Privobex.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.Controls.Extensions.PropertyEditors
 {
+    using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
     /// <summary>
     /// Provides a secure string type property editor for extension components.
     /// </summary>

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.Extensibility;
 using Privobex.Documentation;
 using Privobex.Web.Controls;
 

@@ -31,6 +31,8 @@ namespace Privobex.Web.Controls
         /// <summary>A regular expression the whole value must match.</summary>
         public string Pattern { get; set; }
         public IEnumerable<string> AutoCompleteValues { get; set; }
+        /// <summary>Looks up suggestions for the text typed so far; the input names the URL that answers them (a JSON array) in data-autocomplete-url.</summary>
+        public Func<string, Task<IEnumerable<string>>> GetAutoCompleteValues { get; set; }
         public Func<string, ValidationResults> ServerValidate { get; set; }
         /// <summary>Calls <see cref="ServerValidate"/> for an empty value too.</summary>
         public bool ServerValidateIfNullOrEmpty { get; set; }
@@ -99,6 +101,13 @@ namespace Privobex.Web.Controls
             this.Attributes["maxlength"] = this.MaxLength > 0 ? this.MaxLength.ToString(System.Globalization.CultureInfo.InvariantCulture) : null;
             this.Attributes["pattern"] = string.IsNullOrEmpty(this.Pattern) ? null : this.Pattern;
             this.Attributes["readonly"] = this.ReadOnly ? "readonly" : null;
+            var lookup = this.GetAutoCompleteValues;
+            this.Attributes["data-autocomplete-url"] = lookup == null ? null : Handlers.DynamicHttpHandling.GetProcessRequestDelegateUrl((Handlers.ProcessRequestDelegate)(context =>
+            {
+                var values = lookup(context.Request.QueryString["term"]).GetAwaiter().GetResult() ?? Enumerable.Empty<string>();
+                context.Response.ContentType = "application/json";
+                context.Response.Write(Newtonsoft.Json.JsonConvert.SerializeObject(values));
+            }));
         }
 
         protected override void Render(HtmlTextWriter writer)

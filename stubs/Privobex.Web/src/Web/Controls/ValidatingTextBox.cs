@@ -10,12 +10,33 @@ namespace Privobex.Web.Controls
     /// A text box that validates itself on postback (required, data type, pattern, server check) and, when invalid,
     /// writes its message after the input; the page's <see cref="Page.IsValid"/> reflects it.
     /// </summary>
-    public class ValidatingTextBox : TextBox, IValidator, ISimpleControl
+    public class ValidatingTextBox : TextBox, IValidator, ISimpleControl, ISimplePostControl
     {
         private bool isValid = true;
 
         public ValidatingTextBox()
         {
+        }
+
+        private string key;
+        private string posted;
+
+        string ISimplePostControl.Key
+        {
+            get => this.key ?? this.UniqueID;
+            set => this.key = value;
+        }
+
+        bool ISimplePostControl.IsParticipatingInPost => this.Visible && this.Enabled && !this.ReadOnly;
+
+        void ISimplePostControl.SetValue(string value) => this.posted = value;
+
+        void ISimplePostControl.ProcessValidPost()
+        {
+            if (this.posted == null || this.posted == this.Text)
+                return;
+            this.Text = this.posted;
+            this.OnTextChanged(EventArgs.Empty);
         }
 
         public bool Required { get; set; }

@@ -9,7 +9,7 @@ namespace Privobex.Web.Controls.SimpleHtml
     /// The HTML &lt;select&gt; element over a list of <see cref="Option"/>s. Inside a page it posts its value back
     /// under its unique id, and <see cref="SelectedValue"/> reads the posted value.
     /// </summary>
-    public class Select : Element, IPostBackDataHandler
+    public class Select : Element, IPostBackDataHandler, ISimplePostControl
     {
         private string selectedValue;
 
@@ -34,6 +34,27 @@ namespace Privobex.Web.Controls.SimpleHtml
                 return option == null ? null : option.Value ?? option.InnerText;
             }
             set => this.selectedValue = value;
+        }
+
+        private string key;
+        private string posted;
+
+        string ISimplePostControl.Key
+        {
+            get => this.key ?? this.UniqueID;
+            set => this.key = value;
+        }
+
+        bool ISimplePostControl.IsParticipatingInPost => this.Visible;
+
+        void ISimplePostControl.SetValue(string value) => this.posted = value;
+
+        void ISimplePostControl.ProcessValidPost()
+        {
+            if (this.posted == null || this.posted == this.SelectedValue)
+                return;
+            this.selectedValue = this.posted;
+            this.SelectedValueChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private void AddOptions(IEnumerable items)

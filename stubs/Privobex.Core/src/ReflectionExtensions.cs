@@ -1,0 +1,45 @@
+// Replacement for the maker's core library: only the members this product calls.
+namespace Privobex;
+
+/// <summary>Questions asked of a type about the interfaces and generic bases it has.</summary>
+public static class ReflectionExtensions
+{
+    /// <summary>True when the type is, or implements, the interface; an open generic interface matches any of its constructions.</summary>
+    public static bool ImplementsInterface(this Type type, Type interfaceType)
+    {
+        if (type == null)
+            throw new ArgumentNullException(nameof(type));
+        if (interfaceType == null)
+            throw new ArgumentNullException(nameof(interfaceType));
+        if (!interfaceType.IsGenericTypeDefinition)
+            return interfaceType.IsAssignableFrom(type);
+        return (type.IsInterface ? new[] { type } : Type.EmptyTypes).Concat(type.GetInterfaces())
+            .Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == interfaceType);
+    }
+
+    /// <summary>
+    /// The type arguments with which the type derives from, or implements, the open generic
+    /// <paramref name="ancestor"/> (a class or an interface); an empty array when it does neither.
+    /// </summary>
+    public static Type[] GetGenericArgumentsFromAncestor(this Type type, Type ancestor)
+    {
+        if (type == null)
+            throw new ArgumentNullException(nameof(type));
+        if (ancestor == null)
+            throw new ArgumentNullException(nameof(ancestor));
+        if (!ancestor.IsGenericTypeDefinition)
+            throw new ArgumentException("The ancestor must be an open generic type.", nameof(ancestor));
+        if (ancestor.IsInterface)
+        {
+            var found = (type.IsInterface ? new[] { type } : Type.EmptyTypes).Concat(type.GetInterfaces())
+                .FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == ancestor);
+            return found?.GetGenericArguments() ?? Type.EmptyTypes;
+        }
+        for (var t = type; t != null; t = t.BaseType)
+        {
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == ancestor)
+                return t.GetGenericArguments();
+        }
+        return Type.EmptyTypes;
+    }
+}
