@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Web.UI.WebControls;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 
 namespace Privobex.BuildMaster.Web.Controls
 {

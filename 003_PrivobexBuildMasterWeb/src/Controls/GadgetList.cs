@@ -2,7 +2,7 @@ using System.Linq;
 using System.Web;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Gadgets;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 
 namespace Privobex.BuildMaster.Web.Controls
 {

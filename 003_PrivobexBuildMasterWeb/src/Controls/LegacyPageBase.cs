@@ -5,7 +5,7 @@ using System.Web;
 using System.Web.UI;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Recipes;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 using Privobex.BuildMaster.Web.WebApplication.Pages;

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using System.Web;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.WebApplication.Pages;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
 

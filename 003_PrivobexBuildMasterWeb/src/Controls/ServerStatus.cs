@@ -4,7 +4,7 @@ using System.Web.UI.WebControls;
 using Privobex.Web.Controls;
 
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 
 namespace Privobex.BuildMaster.Web.Controls
 {

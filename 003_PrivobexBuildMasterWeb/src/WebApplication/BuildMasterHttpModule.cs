@@ -20,7 +20,7 @@ using System.Web.Security;
 using Privobex.BuildMaster;
 using Privobex.BuildMaster.Configuration;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Diagnostics;
 using Privobex.BuildMaster.Extensibility.CustomTypes.DB;

@@ -6,7 +6,7 @@ using System.Web.UI.HtmlControls;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.Gadgets;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.Web.Controls;
 

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.Gadgets;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.Controls.Extensions.Internal;
 
 namespace Privobex.BuildMaster.Web.Controls.Extensions

@@ -21,7 +21,7 @@ using Privobex.BuildMaster.Extensibility.Notifiers.Triggers;
 using Privobex.BuildMaster.Extensibility.DatabaseProviders;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Extensibility.Analytics;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.Data;
 #pragma warning disable 1591
 

@@ -14,7 +14,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls;
 using static Privobex.PrivobexLib;
 using Privobex.Serialization;
 using Privobex.Web.Controls;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.Controls.Extensions

@@ -10,7 +10,7 @@ using Privobex.BuildMaster.Web.Security;
 using static Privobex.PrivobexLib.Util;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Legacy = Privobex.BuildMaster.Data;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls

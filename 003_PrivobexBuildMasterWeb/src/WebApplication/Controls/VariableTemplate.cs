@@ -10,7 +10,7 @@ using System.Web.UI;
 using Privobex.BuildMaster;
 using Privobex.BuildMaster.Applications;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.ListVariableSources;
 using Privobex.BuildMaster.Extensibility.Variables;

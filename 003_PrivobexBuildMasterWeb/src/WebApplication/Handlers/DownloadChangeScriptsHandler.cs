@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Security;

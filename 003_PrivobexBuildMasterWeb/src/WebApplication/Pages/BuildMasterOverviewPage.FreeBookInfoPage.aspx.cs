@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.UI;
 using Privobex.BuildMaster.Applications.ImportExport;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Extensibility.UserDirectories;
 using Privobex.BuildMaster.Packages;
 using Privobex.BuildMaster.Web.Controls;

@@ -3,7 +3,7 @@ using System.Reflection;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Messaging;
 using Privobex.BuildMaster.Proxies;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.Messaging;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Proxies

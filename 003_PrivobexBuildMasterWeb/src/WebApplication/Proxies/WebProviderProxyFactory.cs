@@ -4,7 +4,7 @@ using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Extensibility.Providers;
 using Privobex.BuildMaster.Messaging;
 using Privobex.BuildMaster.Proxies;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.Messaging;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Proxies

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using System.Web;
 using Privobex.BuildMaster.Artifacts;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;

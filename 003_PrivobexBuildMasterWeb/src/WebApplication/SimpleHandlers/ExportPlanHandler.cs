@@ -4,7 +4,7 @@ using System.Security;
 using System.Web;
 using System.Xml;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Security;
 using Privobex.Web.Handlers;

@@ -4,7 +4,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Agents.LegacyTcp;
 using Privobex.BuildMaster.Extensibility.Agents.Soap;
 using Privobex.BuildMaster.Web.Security;

@@ -66,5 +66,6 @@ namespace Privobex.Web.ClientResources
             foreach (var resource in this.resources.Values)
                 resource.Render(writer, this);
         }
+        void ISimpleControl.WriteHtml(SlimHtmlTextWriter writer) => this.WriteHtml(new HtmlTextWriter(writer));
     }
 }

@@ -1,7 +1,7 @@
 using System.Data;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.Security;

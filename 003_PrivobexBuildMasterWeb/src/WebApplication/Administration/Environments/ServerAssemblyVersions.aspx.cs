@@ -3,7 +3,7 @@ using System.Linq;
 using Privobex.BuildMaster;
 using Privobex.BuildMaster.Agents;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Controls;

@@ -12,7 +12,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using System.Data;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Licensing;
 using Privobex.BuildMaster.Web.Security;

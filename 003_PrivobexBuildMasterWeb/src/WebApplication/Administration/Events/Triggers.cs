@@ -7,7 +7,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.Web.Controls.Common;
 using Privobex.Web.HttpArgs;
 using Privobex.Web;

@@ -8,7 +8,7 @@ using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Configuration;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Licensing;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Routing;
 using Privobex.BuildMaster.Web.Security;

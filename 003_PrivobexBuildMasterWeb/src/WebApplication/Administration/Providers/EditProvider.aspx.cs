@@ -1,6 +1,6 @@
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Providers;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Security;

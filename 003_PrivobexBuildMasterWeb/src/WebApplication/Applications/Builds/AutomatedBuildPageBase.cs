@@ -8,11 +8,11 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Web.ClientResources;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Web.UI;
 using Privobex.BuildMaster.Configuration;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.Providers;
 using Privobex.BuildMaster.Web.Controls;

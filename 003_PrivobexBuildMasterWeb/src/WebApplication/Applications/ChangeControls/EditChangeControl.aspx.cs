@@ -9,7 +9,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Providers.UserDirectory;
 using Privobex.BuildMaster.Licensing;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Providers.Database;
 using Privobex.BuildMaster.Proxies;
 using Privobex.BuildMaster.Web.Controls;

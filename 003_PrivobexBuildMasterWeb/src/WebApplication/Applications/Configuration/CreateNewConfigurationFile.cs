@@ -7,7 +7,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.IO;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Storages;
 using Privobex.BuildMaster.Licensing;
 using Privobex.BuildMaster.Web;

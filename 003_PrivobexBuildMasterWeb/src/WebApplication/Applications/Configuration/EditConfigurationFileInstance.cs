@@ -5,7 +5,7 @@ using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.Web.Handling;
 using Privobex.BuildMaster.Web.Handlers;
 using System.Web.UI.WebControls;

@@ -17,7 +17,7 @@ using Privobex.BuildMaster.Extensibility.Providers.SourceControl;
 using Privobex.BuildMaster.Proxies;
 using Privobex.BuildMaster.Data.Tables;
 
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 {

@@ -10,7 +10,7 @@ using Privobex.Data;
 using Privobex.Web.Controls;
 using Privobex.Web.Handlers;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web.Security;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration

@@ -14,7 +14,7 @@ using Privobex.Web;
 using Privobex.BuildMaster;
 using Privobex.BuildMaster.Data;
 using Privobex.Web.Controls.ButtonLinks;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web.HttpHandlers;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;

@@ -8,7 +8,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
     using System.Web.UI.WebControls;
     using Privobex.BuildMaster;
     using Privobex.BuildMaster.Data;
-    using Privobex.BuildMaster.Data.Domains;
+    using static Privobex.BuildMaster.Data.Domains;
     using Privobex.BuildMaster.Extensibility.Predicates;
     using Privobex.BuildMaster.Web;
     using Privobex.BuildMaster.Web.Controls;

@@ -3,7 +3,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
     using System.Data;
     using System.Linq;
     using Privobex.BuildMaster.Data;
-    using Privobex.BuildMaster.Data.Domains;
+    using static Privobex.BuildMaster.Data.Domains;
     using Privobex.BuildMaster.Data.StoredProcedures;
     using Privobex.BuildMaster.Web.Controls;
     using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans;

@@ -11,7 +11,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
     using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
     using Privobex.BuildMaster.Data;
-    using Privobex.BuildMaster.Data.Domains;
+    using static Privobex.BuildMaster.Data.Domains;
     using Privobex.BuildMaster.Data.StoredProcedures;
     using Privobex.BuildMaster.Web.Controls;
     using Privobex.BuildMaster.Web.HttpHandlers;

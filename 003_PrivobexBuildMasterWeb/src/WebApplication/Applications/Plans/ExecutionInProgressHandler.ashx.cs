@@ -8,7 +8,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication;
 using System.Text;
 using Privobex.BuildMaster.Extensibility.Actions;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using System.Security;
 using Privobex.BuildMaster.Web.Controls;
 

@@ -8,7 +8,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 using Privobex.BuildMaster.Web.WebApplication.Pages;
 using Privobex.BuildMaster.Web.Security;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using System.Linq;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;

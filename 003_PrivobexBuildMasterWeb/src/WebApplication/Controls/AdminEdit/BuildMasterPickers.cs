@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
 using Privobex.Data;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using static Privobex.PrivobexLib.Util;

@@ -11,7 +11,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using static Privobex.PrivobexLib.Util;
 using Privobex.BuildMaster.Web.Security;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans

@@ -6,7 +6,7 @@ using System.Text;
 using System.Xml.Linq;
 using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.DB;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.Actions;
 using Privobex.BuildMaster.Extensibility.Predicates;

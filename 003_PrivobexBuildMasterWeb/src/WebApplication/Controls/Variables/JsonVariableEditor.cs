@@ -6,7 +6,7 @@ using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Controls;
 using Newtonsoft.Json;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.Data;
 using Privobex.ExecutionEngine;
 using Privobex.Web.Controls;

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Web;
 using Privobex.BuildMaster.Applications;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.SetupTemplates;
 using Privobex.BuildMaster.Web.Controls;

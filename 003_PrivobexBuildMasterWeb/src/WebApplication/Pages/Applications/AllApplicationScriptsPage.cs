@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls;

@@ -8,7 +8,7 @@ using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Applications;
 using Privobex.BuildMaster.Applications.ImportExport;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Packages;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Web.Security;

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.DB;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.RaftRepositories;
 using Privobex.BuildMaster.Pipelines;

@@ -8,7 +8,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Applications;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Extensibility.Providers;
 using Privobex.BuildMaster.Pipelines;

@@ -1,7 +1,7 @@
 using System;
 using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.DB;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Security;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using static Privobex.AH;
 using static Privobex.BuildMaster.Data.DB;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Web.Pages;

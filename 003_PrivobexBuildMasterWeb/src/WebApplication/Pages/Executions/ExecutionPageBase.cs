@@ -1,5 +1,5 @@
 using System;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web.Pages;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.Web.HttpArgs;

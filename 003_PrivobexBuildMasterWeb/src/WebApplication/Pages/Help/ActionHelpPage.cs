@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Web;
 using System.Linq;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Actions;
 using Privobex.BuildMaster.Extensibility.VariableFunctions;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Extensibility.BuildImporters;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Web.WebApplication.Controls;

@@ -8,7 +8,7 @@ using Privobex.BuildMaster.Files;
 using Privobex.BuildMaster.Infrastructure;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Rafts;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Util.Files;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using Privobex.Extensibility.RaftRepositories;

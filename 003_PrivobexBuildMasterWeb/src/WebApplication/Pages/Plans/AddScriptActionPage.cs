@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Web.UI;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Actions;
 using Privobex.BuildMaster.Extensibility.Actions.Scripting;

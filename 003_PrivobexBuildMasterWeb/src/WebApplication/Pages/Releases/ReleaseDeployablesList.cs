@@ -12,7 +12,7 @@ using Privobex.Web;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using System.Web.UI;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Data;
 using Privobex.Security;
 

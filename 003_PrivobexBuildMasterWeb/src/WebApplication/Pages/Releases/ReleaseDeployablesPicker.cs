@@ -5,7 +5,7 @@ using System.Web.UI;
 using System.Xml.Linq;
 using Privobex.BuildMaster.Applications;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Web.Controls;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Privobex.BuildMaster.Applications;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Web.Controls;

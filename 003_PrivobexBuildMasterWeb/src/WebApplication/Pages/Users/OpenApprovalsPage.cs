@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Web.Controls;

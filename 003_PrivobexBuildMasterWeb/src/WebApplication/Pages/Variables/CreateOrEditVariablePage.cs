@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Variables;
 using Privobex.BuildMaster.Web.WebApplication.Controls;

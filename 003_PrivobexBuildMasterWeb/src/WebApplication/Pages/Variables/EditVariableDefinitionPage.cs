@@ -1,5 +1,5 @@
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Data;
 using Privobex.Documentation;

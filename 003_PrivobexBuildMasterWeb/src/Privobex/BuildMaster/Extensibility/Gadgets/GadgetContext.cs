@@ -29,7 +29,7 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets
                 {
                     this.applicationGroupRead = true;
                     if (this.ApplicationId != null)
-                        this.applicationGroupId = DB.Applications_GetApplication(this.ApplicationId.Value).Applications_Extended.FirstOrDefault()?.ApplicationGroup_Id;
+                        this.applicationGroupId = DB.Applications_GetApplication(this.ApplicationId.Value)?.ApplicationGroup_Id;
                 }
 
                 return this.applicationGroupId;

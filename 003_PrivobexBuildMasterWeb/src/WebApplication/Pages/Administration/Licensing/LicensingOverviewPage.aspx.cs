@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Licensing;
 using Privobex.BuildMaster.Web.Controls;

@@ -1,6 +1,6 @@
 using System.Linq;
 using System.Web.UI.WebControls;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Providers;
 using Privobex.BuildMaster.Web.Controls;

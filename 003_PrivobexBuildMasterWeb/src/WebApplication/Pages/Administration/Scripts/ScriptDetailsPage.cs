@@ -3,7 +3,7 @@ using System.Linq;
 using System.Web;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Scripting;
 using Privobex.BuildMaster.Web.Controls;

@@ -26,7 +26,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applications;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
 {

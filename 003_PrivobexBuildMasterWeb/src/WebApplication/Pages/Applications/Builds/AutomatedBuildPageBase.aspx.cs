@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.BuildImporters;
 using Privobex.BuildMaster.Extensibility.Variables;
 using Privobex.BuildMaster.Pipelines;

@@ -5,7 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.Web;
 using Privobex.Web.Controls;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Security;
 using System.Web;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB.Outputs;
+using static Privobex.BuildMaster.Data.DB.Outputs;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Plugins;
 using Privobex.BuildMaster.Web.Security;

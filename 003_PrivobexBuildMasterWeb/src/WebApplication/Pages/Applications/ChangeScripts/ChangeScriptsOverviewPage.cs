@@ -8,7 +8,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Data;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB.Outputs;
+using static Privobex.BuildMaster.Data.DB.Outputs;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Controls;

@@ -11,7 +11,7 @@ using Privobex.BuildMaster.ConfigurationFiles;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Files;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Util.Files;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;

@@ -7,7 +7,7 @@ using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Security;
 using Privobex.Web.Controls;
-using Privobex.Web.Controls.Ajax;
+using static Privobex.Web.Controls.Ajax;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 

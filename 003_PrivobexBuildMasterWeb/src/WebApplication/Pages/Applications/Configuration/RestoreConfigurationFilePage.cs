@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB.Outputs;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.DB.Outputs;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Controls.Configurations;
 using Privobex.BuildMaster.Web.Security;

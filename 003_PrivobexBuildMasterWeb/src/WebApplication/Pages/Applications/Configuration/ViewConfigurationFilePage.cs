@@ -10,7 +10,7 @@ using Privobex.IO;
 using System.Web;
 using System.Linq;
 using Privobex.Security;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Configuration

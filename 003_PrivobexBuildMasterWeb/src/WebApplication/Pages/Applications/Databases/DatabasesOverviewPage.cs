@@ -5,7 +5,7 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.DatabaseConnections;
 using Privobex.BuildMaster.Web.Controls;
-using Privobex.BuildMaster.Web.WebApplication.Controls.ApplicationSettingsTabs;
+using static Privobex.BuildMaster.Web.WebApplication.Controls.ApplicationSettingsTabs;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;

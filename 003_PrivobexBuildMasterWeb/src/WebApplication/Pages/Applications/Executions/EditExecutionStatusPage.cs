@@ -1,5 +1,5 @@
 using System.Linq;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.Serialization;

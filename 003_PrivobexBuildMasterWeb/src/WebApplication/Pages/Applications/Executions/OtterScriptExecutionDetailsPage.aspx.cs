@@ -4,7 +4,7 @@ using System.Linq;
 using System.Web.UI;
 using Privobex.Data;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.StoredProcedures;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Security;

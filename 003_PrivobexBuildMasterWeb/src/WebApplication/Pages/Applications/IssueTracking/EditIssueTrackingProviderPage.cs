@@ -1,7 +1,7 @@
 using System;
 using System.Web.UI;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.PageComponents;
 using Privobex.BuildMaster.Web.PageFree;

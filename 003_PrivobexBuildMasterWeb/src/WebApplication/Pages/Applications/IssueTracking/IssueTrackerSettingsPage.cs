@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Web;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.IssueTrackerConnections;
 using Privobex.BuildMaster.Extensibility.Providers.IssueTracking;
 using Privobex.BuildMaster.Web.Controls;

@@ -9,7 +9,7 @@ using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.Actions;
 using Privobex.BuildMaster.Extensibility.Providers;
 using Privobex.BuildMaster.Extensibility.Providers.SourceControl;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Controls.Extensions.Internal;

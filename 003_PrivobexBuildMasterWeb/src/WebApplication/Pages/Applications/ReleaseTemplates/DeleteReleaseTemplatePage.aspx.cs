@@ -1,5 +1,5 @@
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.DB.Outputs;
+using static Privobex.BuildMaster.Data.DB.Outputs;
 using Privobex.BuildMaster.Web.Controls.Plugins;
 using Privobex.Documentation;
 using Privobex.Security;

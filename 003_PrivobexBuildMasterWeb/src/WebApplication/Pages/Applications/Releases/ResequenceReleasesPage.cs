@@ -4,7 +4,7 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.Serialization;

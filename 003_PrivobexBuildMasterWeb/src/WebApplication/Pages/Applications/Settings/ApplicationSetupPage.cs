@@ -5,7 +5,7 @@ using System.Reflection;
 using Privobex.Agents;
 using Privobex.BuildMaster.Applications;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Pipelines;

@@ -4,7 +4,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Notifiers;
-using Privobex.BuildMaster.Util;
+using static Privobex.BuildMaster.Util;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Controls.Extensions.Notifiers;

@@ -12,7 +12,7 @@ using Privobex.BuildMaster.ApiKeys;
 using Newtonsoft.Json;
 using Privobex.Security;
 using Privobex.Data;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.Web;
 using Privobex.Web.Handlers;
 using Privobex.BuildMaster.Infrastructure;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Web;
 using Privobex;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Newtonsoft.Json;
 

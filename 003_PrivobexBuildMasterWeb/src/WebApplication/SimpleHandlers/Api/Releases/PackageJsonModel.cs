@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Web;
 using Privobex.Agents;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.Data;
 using Newtonsoft.Json;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Web.UI;
-using Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages;

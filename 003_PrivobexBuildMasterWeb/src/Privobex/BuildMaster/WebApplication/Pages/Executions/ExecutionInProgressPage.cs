@@ -5,7 +5,7 @@ using System.Web;
 using System.Web.Security;
 using Privobex.BuildMaster.Applications.ImportExport;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.ManualExecutions;
 using Privobex.BuildMaster.ManualExecutions;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
 using Privobex.Diagnostics;

@@ -1,6 +1,6 @@
 using System;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web;
 using Privobex.Data;
 using Privobex.Web.Controls;

@@ -1,6 +1,6 @@
 using System.Linq;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.Security;

@@ -1,7 +1,7 @@
 using System.Linq;
 using Privobex.Agents;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Extensibility.Agents.Soap;
 using Privobex.BuildMaster.Extensibility.ManualExecutions;

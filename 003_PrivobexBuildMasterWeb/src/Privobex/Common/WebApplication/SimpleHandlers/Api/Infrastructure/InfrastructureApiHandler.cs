@@ -10,8 +10,8 @@ using Privobex.Data;
 using Privobex.Web.PageFree;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Privobex.BuildMaster.Data.DB;
-using Privobex.BuildMaster.Data.DB.Outputs;
+using static Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB.Outputs;
 
 namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Infrastructure
 {
