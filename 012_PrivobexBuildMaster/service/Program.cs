@@ -1,0 +1,61 @@
+using Mono.Unix;
+using Mono.Unix.Native;
+using Privobex.BuildMaster;
+using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Windows.ServiceApplication;
+
+namespace Privobex.BuildMaster.Service;
+
+/// <summary>
+/// bmservice run: runs the service against the database the shared configuration names
+/// (BUILDMASTER_POSTGRES_CONNECTION_STRING, as the web application reads it) until Ctrl+C or SIGTERM.
+/// </summary>
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        if (args.Length == 0 || !string.Equals(args[0], "run", StringComparison.OrdinalIgnoreCase))
+        {
+            Console.Error.WriteLine("Usage: bmservice run");
+            return 2;
+        }
+
+        SharedConfig.Initialize();
+        if (string.IsNullOrEmpty(SharedConfig.PostgresConnectionString) && string.IsNullOrEmpty(SharedConfig.ConnectionString))
+        {
+            Console.Error.WriteLine("No database is configured: set BUILDMASTER_POSTGRES_CONNECTION_STRING (see 012_PrivobexBuildMaster/sql/create-database.sh).");
+            return 1;
+        }
+
+        var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+        ExtensionsManager.SetEnvironmentConfiguration(null, Path.Combine(Path.GetTempPath(), "buildmaster-extensions"), baseDirectory);
+
+        var host = new ServiceHost(TimeSpan.FromSeconds(5));
+        host.StartAsync().GetAwaiter().GetResult();
+        Console.WriteLine("Service running; press Ctrl+C to stop.");
+        WaitForStop();
+        Console.WriteLine("Stopping...");
+        host.StopAsync().GetAwaiter().GetResult();
+        return RestartMan.RequestedExitCode;
+    }
+
+    /// <summary>Returns on SIGINT (Ctrl+C) or SIGTERM, or when a restart is requested.</summary>
+    private static void WaitForStop()
+    {
+        if (Environment.OSVersion.Platform == PlatformID.Unix)
+        {
+            UnixSignal[] signals = [new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM)];
+            while (!signals.Any(s => s.IsSet) && !RestartMan.RestartToken.IsCancellationRequested)
+                UnixSignal.WaitAny(signals, 500);
+            return;
+        }
+
+        using var stopped = new ManualResetEventSlim();
+        Console.CancelKeyPress += (s, e) =>
+        {
+            e.Cancel = true;
+            stopped.Set();
+        };
+        WaitHandle.WaitAny([stopped.WaitHandle, RestartMan.RestartToken.WaitHandle]);
+    }
+}
