@@ -87,10 +87,7 @@ internal sealed class PushAgentConnection : AgentConnection, IIncomingConnection
                     throw new AgentConnectionException(AgentConnectionError.IncompleteMessage);
 
                 var message = this.formatter.GetIncomingMessage(new MemoryStream(body, false));
-                _ = Task.Run(() => AgentCommandRunner.RunAsync(
-                    () => AgentCommandRunner.ReadCommand(message.MessageTypeCode, message.MessageData),
-                    (typeCode, data) => this.SendAsync(message.AgentType, typeCode, data)
-                ));
+                _ = Task.Run(() => AgentCommandRunner.RunAsync(message.MessageTypeCode, message.MessageData, (typeCode, data) => this.SendAsync(message.AgentType, typeCode, data)));
             }
         }
         finally

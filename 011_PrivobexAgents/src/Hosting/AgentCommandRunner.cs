@@ -8,15 +8,26 @@ namespace Privobex.Agents.Hosting;
 /// </summary>
 internal static class AgentCommandRunner
 {
-    public static async Task RunAsync(Func<AgentCommand> readCommand, Func<int, Stream, Task> send)
+    /// <summary>Runs a command sent as its message type code and its serialized form (the id first).</summary>
+    public static async Task RunAsync(int messageTypeCode, Stream data, Func<int, Stream, Task> send)
     {
         var id = Guid.Empty;
         Stream reply;
         try
         {
-            var command = readCommand();
+            var command = AgentCommand.Create(messageTypeCode);
+            if (command == null)
+            {
+                // The id is still read, so the sender's request fails rather than waits.
+                var idBytes = new byte[16];
+                if (data.ReadBlock(idBytes, 0, 16) == 16)
+                    id = new Guid(idBytes);
+                throw new AgentConnectionException(AgentConnectionError.InvalidMessageType, $"Unknown command type {messageTypeCode}.");
+            }
+
+            command.DeserializeInternal(data);
             id = command.Id.GetValueOrDefault();
-            command.ProgressSink = data => send(1, Body(id, null, new MemoryStream(data, false))).GetAwaiter().GetResult();
+            command.ProgressSink = progress => send(1, Body(id, null, new MemoryStream(progress, false))).GetAwaiter().GetResult();
 
             using var response = new MemoryStream();
             await command.RunAsync(response).ConfigureAwait(false);
@@ -36,14 +47,6 @@ internal static class AgentCommandRunner
         }
 
         await send(0, reply).ConfigureAwait(false);
-    }
-
-    /// <summary>Reads a command sent as its type code's class followed by its serialized fields.</summary>
-    public static AgentCommand ReadCommand(int messageTypeCode, Stream data)
-    {
-        var command = AgentCommand.Create(messageTypeCode) ?? throw new AgentConnectionException(AgentConnectionError.InvalidMessageType, $"Unknown command type {messageTypeCode}.");
-        command.DeserializeInternal(data);
-        return command;
     }
 
     private static MemoryStream Body(Guid id, byte? status, Stream payload)

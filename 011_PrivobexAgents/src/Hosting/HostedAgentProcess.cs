@@ -128,9 +128,6 @@ public static class HostedAgentProcess
 
     private static Task ExecuteAsync(IAgentMessenger messenger, Stream message)
     {
-        return AgentCommandRunner.RunAsync(
-            () => AgentCommandRunner.ReadCommand(message.ReadInt32(), message),
-            (typeCode, body) => messenger.SendMessageAsync(BitConverter.GetBytes(typeCode), body)
-        );
+        return AgentCommandRunner.RunAsync(message.ReadInt32(), message, (typeCode, body) => messenger.SendMessageAsync(BitConverter.GetBytes(typeCode), body));
     }
 }
