@@ -41,6 +41,23 @@ public sealed class TcpAgentTests : IClassFixture<TcpAgentTests.RunningAgent>
     }
 
     [Fact]
+    public async Task TerminatingEndsTheProcessOnTheAgent()
+    {
+        using var client = new PrivobexAgentClient(AgentType.Standard, new AgentEndpoint("127.0.0.1", this.agent.Port, AgentEndpoint.ParseEncryptionKey(Key)));
+        await client.ConnectAsync();
+        var marker = Path.Combine(this.agent.Folder, "survived");
+
+        using var process = client.CreateProcess(new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = $"-c \"sleep 2; touch '{marker}'\"" });
+        process.Start();
+        await Task.Delay(500);
+        process.Terminate();
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => process.WaitAsync(CancellationToken.None));
+        await Task.Delay(3000);
+        Assert.False(File.Exists(marker));
+    }
+
+    [Fact]
     public async Task WrongEncryptionKeyIsRefused()
     {
         using var client = new PrivobexAgentClient(AgentType.Standard, new AgentEndpoint("127.0.0.1", this.agent.Port, AgentEndpoint.ParseEncryptionKey("FFEEDDCCBBAA99887766554433221100")));
