@@ -29,6 +29,11 @@ public abstract class AgentCommand
     {
     }
 
+    /// <summary>Called on the agent as the command arrives, before it and the commands after it run.</summary>
+    internal virtual void OnReceived()
+    {
+    }
+
     /// <summary>Runs the command on the agent and writes its response, if it has one.</summary>
     internal virtual Task RunAsync(Stream response) => this.ExecuteAsync();
 

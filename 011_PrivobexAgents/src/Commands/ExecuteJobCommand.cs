@@ -23,12 +23,19 @@ internal sealed class ExecuteJobCommand : AgentCommand<object>
 
     public RemoteJob Job { get; private set; }
 
+    private CancellationTokenSource cancellation;
+
+    /// <summary>Registers the job as it arrives, so a cancel sent right after it finds it.</summary>
+    internal override void OnReceived()
+    {
+        this.cancellation = new CancellationTokenSource();
+        running[this.Id.GetValueOrDefault()] = this.cancellation;
+    }
     public override async Task<object> GetResponseAsync()
     {
         this.Job.PostData = data => this.ProgressSink?.Invoke(data);
         var id = this.Id.GetValueOrDefault();
-        using var cancellation = new CancellationTokenSource();
-        running[id] = cancellation;
+        using var cancellation = this.cancellation ?? new CancellationTokenSource();
         try
         {
             return await this.Job.ExecuteAsync(cancellation.Token).ConfigureAwait(false);

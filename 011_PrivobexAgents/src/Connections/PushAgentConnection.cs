@@ -87,7 +87,8 @@ internal sealed class PushAgentConnection : AgentConnection, IIncomingConnection
                     throw new AgentConnectionException(AgentConnectionError.IncompleteMessage);
 
                 var message = this.formatter.GetIncomingMessage(new MemoryStream(body, false));
-                _ = Task.Run(() => AgentCommandRunner.RunAsync(message.MessageTypeCode, message.MessageData, (typeCode, data) => this.SendAsync(message.AgentType, typeCode, data)));
+                var run = AgentCommandRunner.Receive(message.MessageTypeCode, message.MessageData);
+                _ = Task.Run(() => run((typeCode, data) => this.SendAsync(message.AgentType, typeCode, data)));
             }
         }
         finally

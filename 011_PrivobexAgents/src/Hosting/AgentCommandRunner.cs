@@ -8,11 +8,13 @@ namespace Privobex.Agents.Hosting;
 /// </summary>
 internal static class AgentCommandRunner
 {
-    /// <summary>Runs a command sent as its message type code and its serialized form (the id first).</summary>
-    public static async Task RunAsync(int messageTypeCode, Stream data, Func<int, Stream, Task> send)
+    /// <summary>
+    /// Reads a command sent as its message type code and its serialized form (the id first), in the
+    /// order commands arrive, and returns what runs it and sends its replies through the given sender.
+    /// </summary>
+    public static Func<Func<int, Stream, Task>, Task> Receive(int messageTypeCode, Stream data)
     {
         var id = Guid.Empty;
-        Stream reply;
         try
         {
             var command = AgentCommand.Create(messageTypeCode);
@@ -27,6 +29,22 @@ internal static class AgentCommandRunner
 
             command.DeserializeInternal(data);
             id = command.Id.GetValueOrDefault();
+            command.OnReceived();
+            return send => RunAsync(command, send);
+        }
+        catch (Exception ex)
+        {
+            var error = Error(id, ex);
+            return send => send(0, error);
+        }
+    }
+
+    private static async Task RunAsync(AgentCommand command, Func<int, Stream, Task> send)
+    {
+        var id = command.Id.GetValueOrDefault();
+        Stream reply;
+        try
+        {
             command.ProgressSink = progress => send(1, Body(id, null, new MemoryStream(progress, false))).GetAwaiter().GetResult();
 
             using var response = new MemoryStream();
@@ -36,17 +54,22 @@ internal static class AgentCommandRunner
         }
         catch (Exception ex)
         {
-            using var error = new MemoryStream();
-            using (var writer = new BinaryWriter(error, PrivobexLib.UTF8Encoding, true))
-            {
-                writer.Write(ex.Message ?? ex.GetType().Name);
-                writer.Write(ex.ToString());
-            }
-            error.Position = 0;
-            reply = Body(id, 1, error);
+            reply = Error(id, ex);
         }
 
         await send(0, reply).ConfigureAwait(false);
+    }
+
+    private static MemoryStream Error(Guid id, Exception ex)
+    {
+        using var error = new MemoryStream();
+        using (var writer = new BinaryWriter(error, PrivobexLib.UTF8Encoding, true))
+        {
+            writer.Write(ex.Message ?? ex.GetType().Name);
+            writer.Write(ex.ToString());
+        }
+        error.Position = 0;
+        return Body(id, 1, error);
     }
 
     private static MemoryStream Body(Guid id, byte? status, Stream payload)

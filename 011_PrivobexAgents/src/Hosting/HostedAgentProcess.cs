@@ -118,16 +118,12 @@ public static class HostedAgentProcess
             if (message == null || message == Stream.Null)
                 break;
 
-            running.Add(Task.Run(() => ExecuteAsync(messenger, message)));
+            var run = AgentCommandRunner.Receive(message.ReadInt32(), message);
+            running.Add(Task.Run(() => run((typeCode, body) => messenger.SendMessageAsync(BitConverter.GetBytes(typeCode), body))));
             running.RemoveAll(t => t.IsCompleted);
         }
 
         await Task.WhenAll(running).ConfigureAwait(false);
         return 0;
-    }
-
-    private static Task ExecuteAsync(IAgentMessenger messenger, Stream message)
-    {
-        return AgentCommandRunner.RunAsync(message.ReadInt32(), message, (typeCode, body) => messenger.SendMessageAsync(BitConverter.GetBytes(typeCode), body));
     }
 }
