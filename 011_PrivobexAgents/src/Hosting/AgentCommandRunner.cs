@@ -8,15 +8,44 @@ namespace Privobex.Agents.Hosting;
 /// </summary>
 internal static class AgentCommandRunner
 {
-    public static async Task RunAsync(Func<AgentCommand> readCommand, Func<int, Stream, Task> send)
+    /// <summary>
+    /// Reads a command sent as its message type code and its serialized form (the id first), in the
+    /// order commands arrive, and returns what runs it and sends its replies through the given sender.
+    /// </summary>
+    public static Func<Func<int, Stream, Task>, Task> Receive(int messageTypeCode, Stream data)
     {
         var id = Guid.Empty;
+        try
+        {
+            var command = AgentCommand.Create(messageTypeCode);
+            if (command == null)
+            {
+                // The id is still read, so the sender's request fails rather than waits.
+                var idBytes = new byte[16];
+                if (data.ReadBlock(idBytes, 0, 16) == 16)
+                    id = new Guid(idBytes);
+                throw new AgentConnectionException(AgentConnectionError.InvalidMessageType, $"Unknown command type {messageTypeCode}.");
+            }
+
+            command.DeserializeInternal(data);
+            id = command.Id.GetValueOrDefault();
+            command.OnReceived();
+            return send => RunAsync(command, send);
+        }
+        catch (Exception ex)
+        {
+            var error = Error(id, ex);
+            return send => send(0, error);
+        }
+    }
+
+    private static async Task RunAsync(AgentCommand command, Func<int, Stream, Task> send)
+    {
+        var id = command.Id.GetValueOrDefault();
         Stream reply;
         try
         {
-            var command = readCommand();
-            id = command.Id.GetValueOrDefault();
-            command.ProgressSink = data => send(1, Body(id, null, new MemoryStream(data, false))).GetAwaiter().GetResult();
+            command.ProgressSink = progress => send(1, Body(id, null, new MemoryStream(progress, false))).GetAwaiter().GetResult();
 
             using var response = new MemoryStream();
             await command.RunAsync(response).ConfigureAwait(false);
@@ -25,25 +54,22 @@ internal static class AgentCommandRunner
         }
         catch (Exception ex)
         {
-            using var error = new MemoryStream();
-            using (var writer = new BinaryWriter(error, PrivobexLib.UTF8Encoding, true))
-            {
-                writer.Write(ex.Message ?? ex.GetType().Name);
-                writer.Write(ex.ToString());
-            }
-            error.Position = 0;
-            reply = Body(id, 1, error);
+            reply = Error(id, ex);
         }
 
         await send(0, reply).ConfigureAwait(false);
     }
 
-    /// <summary>Reads a command sent as its type code's class followed by its serialized fields.</summary>
-    public static AgentCommand ReadCommand(int messageTypeCode, Stream data)
+    private static MemoryStream Error(Guid id, Exception ex)
     {
-        var command = AgentCommand.Create(messageTypeCode) ?? throw new AgentConnectionException(AgentConnectionError.InvalidMessageType, $"Unknown command type {messageTypeCode}.");
-        command.DeserializeInternal(data);
-        return command;
+        using var error = new MemoryStream();
+        using (var writer = new BinaryWriter(error, PrivobexLib.UTF8Encoding, true))
+        {
+            writer.Write(ex.Message ?? ex.GetType().Name);
+            writer.Write(ex.ToString());
+        }
+        error.Position = 0;
+        return Body(id, 1, error);
     }
 
     private static MemoryStream Body(Guid id, byte? status, Stream payload)
