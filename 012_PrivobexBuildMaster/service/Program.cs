@@ -30,15 +30,25 @@ public static class Program
         }
 
         Logger.AddMessenger(new ConsoleMessenger());
-        // As the web application does, from the configuration (the built-in extensions also load from beside this program).
-        ExtensionsManager.SetEnvironmentConfiguration(
-            BuildMasterConfig.Extensions.ExtensionsPath,
-            PathEx.Combine(BuildMasterConfig.System.ServiceTempPath, "ExtTemp"),
-            BuildMasterConfig.Extensions.BuiltInExtensionsPath
-        );
+        ServiceHost host;
+        try
+        {
+            // As the web application does, from the configuration (the built-in extensions also load from beside this program).
+            ExtensionsManager.SetEnvironmentConfiguration(
+                BuildMasterConfig.Extensions.ExtensionsPath,
+                PathEx.Combine(BuildMasterConfig.System.ServiceTempPath, "ExtTemp"),
+                BuildMasterConfig.Extensions.BuiltInExtensionsPath
+            );
 
-        var host = new ServiceHost();
-        host.StartAsync().GetAwaiter().GetResult();
+            host = new ServiceHost();
+            host.StartAsync().GetAwaiter().GetResult();
+        }
+        catch (Exception ex) when (ex.GetBaseException() is System.Data.Common.DbException or System.Net.Sockets.SocketException)
+        {
+            Console.Error.WriteLine("The database could not be reached: " + ex.GetBaseException().Message);
+            return 1;
+        }
+
         Console.WriteLine("Service running; press Ctrl+C to stop.");
         WaitForStop();
         Console.WriteLine("Stopping...");
