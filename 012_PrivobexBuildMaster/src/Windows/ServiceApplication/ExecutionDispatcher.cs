@@ -157,7 +157,7 @@ public sealed class ExecutionDispatcher : TaskRunner
         if (execution.Server_Id != null)
             host.DefaultServerName = DB.Servers_GetServer(execution.Server_Id).Servers.FirstOrDefault()?.Server_Name;
 
-        run.GetProgress = () => new ActiveExecutionStatus();
+        run.GetProgress = host.GetProgress;
         var status = await host.RunAsync(compiled.Script, cancellationToken).ConfigureAwait(false);
         return status switch
         {

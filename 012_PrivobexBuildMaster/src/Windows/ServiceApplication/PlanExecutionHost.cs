@@ -25,6 +25,7 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
     private readonly ConcurrentDictionary<string, Task<BuildMasterAgent>> agents = new(StringComparer.OrdinalIgnoreCase);
     private readonly Lazy<BuildMasterVariableEvaluationContext> variables;
     private readonly Lazy<int?> applicationGroupId;
+    private volatile RunningOperation currentOperation;
 
     public PlanExecutionHost(Executions_Extended execution, ScopedExecutionLog log)
     {
@@ -65,6 +66,19 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
     public int? ServerRoleId => null;
     int? IVariableFunctionContext.ExecutionId => this.ExecutionId;
     public CancellationToken CancellationToken => this.Executer?.CancellationToken ?? default;
+
+    /// <summary>The operation running now (for the execution page), or null between operations.</summary>
+    public ActiveExecutionStatus GetProgress()
+    {
+        var current = this.currentOperation;
+        if (current == null)
+            return new ActiveExecutionStatus();
+        var progress = current.Operation.GetProgress();
+        return new ActiveExecutionStatus(
+            new OperationStatus(current.Name, progress?.Message ?? current.Name, null, null, new StatementProgress(progress?.Percent), current.ServerName),
+            null
+        );
+    }
 
     /// <summary>Build, release and configuration variables in the execution's scope.</summary>
     public override RuntimeValue? TryGetVariableValue(RuntimeVariableName variableName, IExecuterContext context) => this.variables.Value.TryGetVariableValue(variableName);
@@ -128,6 +142,8 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
         _ => MessageLevel.Information
     };
 
+    private sealed record RunningOperation(string Name, Operation Operation, string ServerName);
+
     /// <summary>
     /// Runs one operation statement: a new instance of the operation, its properties set from the statement,
     /// its messages written to the block's log; an error it logs fails the statement, a warning warns it.
@@ -153,7 +169,15 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
 
             await ScriptPropertyMapper.SetPropertiesAsync(operation, statement, context).ConfigureAwait(false);
             var operationContext = await OperationExecutionContext.CreateAsync(host, context).ConfigureAwait(false);
-            await executable.ExecuteAsync(operationContext).ConfigureAwait(false);
+            host.currentOperation = new RunningOperation(statement.ActionName.FullName, operation, operationContext.ServerName);
+            try
+            {
+                await executable.ExecuteAsync(operationContext).ConfigureAwait(false);
+            }
+            finally
+            {
+                host.currentOperation = null;
+            }
             ScriptPropertyMapper.ReadOutputs(operation, statement, context);
             return status;
         }
