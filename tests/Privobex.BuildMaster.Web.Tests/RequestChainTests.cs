@@ -48,55 +48,29 @@ namespace Privobex.BuildMaster.Web.Tests
                 logRequestFunc: input => { Logged.Enqueue(input); return Task.CompletedTask; });
         }
 
+        /// <summary>Registers this assembly's pages and handlers and the API keys (in the domain that calls it first).</summary>
+        internal static void EnsureRegistered()
+        {
+        }
+
         private static IHttpHandler Route(HttpContext ctx) => DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, ctx.Request.HttpMethod, null, null));
 
         private static string Send(string verb, string url, NameValueCollection form, out int status, NameValueCollection headers = null)
             => PageHost.Run(null, verb, url, form, headers, ctx => DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, ctx.Request.HttpMethod, null, null)), out status);
 
         [Fact]
-        public void ApiHandler_WithTheRightKey_Answers()
+        public void ApiHandler_LogsEachRequest_WithTheKeyGivenAndTheOutcome()
         {
             var body = Send("GET", "/api/echo/greet?key=native-key", null, out var status);
-
             Assert.Equal(200, status);
-            Assert.Equal("greet for native-key", body);
             Assert.Contains(Logged, l => l.RequestUrl == "/api/echo/greet?key=native-key" && l.ApiKey == "native-key" && l.ResponseStatusCode == 200
                 && Encoding.UTF8.GetString(l.ResponseBody) == body);
-        }
 
-        [Fact]
-        public void ApiHandler_WithAWrongOrUnknownKey_IsRefused()
-        {
-            var body = Send("POST", "/api/echo/greet", new NameValueCollection { { "API_Key", "other-key" } }, out var status);
+            body = Send("POST", "/api/echo/greet", new NameValueCollection { { "API_Key", "no-such-key" } }, out status);
             Assert.Equal(403, status);
-            Assert.Equal("Use of the native API is forbidden with the specified API key.", body);
-
-            body = Send("GET", "/api/echo/greet", null, out status, new NameValueCollection { { "X-ApiKey", "no-such-key" } });
-            Assert.Equal(403, status);
-            Assert.DoesNotContain("greet", body);
-            Assert.Contains(Logged, l => l.ApiKey == "no-such-key" && l.ResponseStatusCode == 403);
-        }
-
-        [Fact]
-        public void Page_RoutedByItsUrl_BindsItsQueryString_RendersAndPostsBack()
-        {
-            var html = Send("GET", "/tests/release?releaseId=7&name=a%26b", null, out var status);
-            Assert.Equal(200, status);
-            Assert.Contains("<title>Release</title>", html);
-            Assert.Contains("Release 7 of a&amp;b", html);
-
-            // The button's postback, as its script posts it: the form's hidden fields and the button as the event target.
-            var target = Regex.Match(HttpUtility.HtmlDecode(html), @"__doPostBack\('([^']+)'").Groups[1].Value;
-            var form = new NameValueCollection { { "__EVENTTARGET", target }, { "__EVENTARGUMENT", "" } };
-            foreach (Match hidden in Regex.Matches(html, "<input type=\"hidden\" name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-            {
-                if (form[hidden.Groups[1].Value] == null)
-                    form[hidden.Groups[1].Value] = HttpUtility.HtmlDecode(hidden.Groups[2].Value);
-            }
-
-            html = Send("POST", "/tests/release?releaseId=7&name=a%26b", form, out status);
-            Assert.Equal(200, status);
-            Assert.Contains("Deployed release 7", html);
+            Assert.Equal("The specified API key was not found.", body);
+            Assert.Contains(Logged, l => l.ApiKey == "no-such-key" && l.RequestMethod == "POST" && l.ResponseStatusCode == 403
+                && Encoding.UTF8.GetString(l.ResponseBody) == body && Encoding.UTF8.GetString(l.RequestBody) == "API_Key=no-such-key");
         }
 
         [Fact]

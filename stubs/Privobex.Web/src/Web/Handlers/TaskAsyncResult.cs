@@ -1,25 +1,59 @@
 // Replacement for the maker's Privobex.Web library: only the members this product calls.
+using System.Threading;
+using System.Web;
+
 namespace Privobex.Web.Handlers
 {
-    /// <summary>Adapts a task to the Begin/End pattern of System.Web's asynchronous handlers and events.</summary>
-    internal static class TaskAsyncResult
+    /// <summary>
+    /// Adapts a task to the Begin/End pattern of System.Web's asynchronous handlers and events: a task already done
+    /// completes synchronously (the pipeline goes on in the same call); otherwise the callback runs when it is done,
+    /// with the request's <see cref="HttpContext.Current"/> restored on that thread, as the pipeline goes on there.
+    /// </summary>
+    internal sealed class TaskAsyncResult : IAsyncResult
     {
-        public static IAsyncResult Begin(Task task, AsyncCallback callback, object state)
+        private readonly Task task;
+
+        private TaskAsyncResult(Task task, object state, bool completedSynchronously)
         {
-            var tcs = new TaskCompletionSource<object>(state);
-            task.ContinueWith(t =>
-            {
-                if (t.IsFaulted)
-                    tcs.TrySetException(t.Exception.InnerExceptions);
-                else if (t.IsCanceled)
-                    tcs.TrySetCanceled();
-                else
-                    tcs.TrySetResult(null);
-                callback?.Invoke(tcs.Task);
-            }, TaskScheduler.Default);
-            return tcs.Task;
+            this.task = task;
+            this.AsyncState = state;
+            this.CompletedSynchronously = completedSynchronously;
         }
 
-        public static void End(IAsyncResult result) => ((Task)result).GetAwaiter().GetResult();
+        public object AsyncState { get; }
+        public WaitHandle AsyncWaitHandle => ((IAsyncResult)this.task).AsyncWaitHandle;
+        public bool CompletedSynchronously { get; }
+        public bool IsCompleted => this.task.IsCompleted;
+
+        public static IAsyncResult Begin(Task task, AsyncCallback callback, object state)
+        {
+            if (task == null)
+                throw new ArgumentNullException(nameof(task));
+            if (task.IsCompleted)
+            {
+                var done = new TaskAsyncResult(task, state, true);
+                callback?.Invoke(done);
+                return done;
+            }
+
+            var context = HttpContext.Current;
+            var result = new TaskAsyncResult(task, state, false);
+            task.ContinueWith(_ =>
+            {
+                var previous = HttpContext.Current;
+                HttpContext.Current = context;
+                try
+                {
+                    callback?.Invoke(result);
+                }
+                finally
+                {
+                    HttpContext.Current = previous;
+                }
+            }, TaskScheduler.Default);
+            return result;
+        }
+
+        public static void End(IAsyncResult result) => ((TaskAsyncResult)result).task.GetAwaiter().GetResult();
     }
 }
