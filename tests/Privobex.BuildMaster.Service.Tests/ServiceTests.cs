@@ -1,9 +1,11 @@
 using System.Diagnostics;
 using System.IO;
 using Npgsql;
+using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Messaging;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
 using Privobex.Extensibility.RaftRepositories;
@@ -50,6 +52,50 @@ public sealed class ServiceTests
         Assert.Equal("before", log[0]);
         Assert.Contains(log, l => l.StartsWith("The script has errors: "));
         Assert.DoesNotContain("never", log);
+    }
+
+    [Fact]
+    public async Task RetentionPolicyExecutionPurgesTheBuildsItsPolicyNames()
+    {
+        _ = database.Value;
+        var appId = DB.Applications_CreateApplication("ret-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+        var builds = Enumerable.Range(0, 3).Select(_ => DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, null, null)).ToList();
+        var policyId = DB.RetentionPolicies_CreateOrUpdateRetentionPolicy(
+            RetentionPolicy_Name: "keep one", PurgeType_Code: "B", PurgeIn_Application_Id: appId, PurgeIn_ApplicationGroup_Id: null,
+            PurgeIn_OnlyDeployedReleases_Indicator: null, PurgeIn_OnlyRejectedBuilds_Indicator: null, PurgeOrphanedArtifacts_Indicator: null,
+            PurgeIn_Pipeline_Name: null, PurgeIn_Environment_Id: null, Retention_Count: 1, Retention_Size: null, Retention_Days_Count: null,
+            PurgeWindow_Start_Minutes: null, PurgeWindow_Duration_Minutes: null, Active_Indicator: YNIndicator.Yes);
+        var executionId = DB.Executions_CreateRetentionPolicyExecution(policyId, YNIndicator.No).Value;
+
+        var execution = await RunServiceUntilCompleteAsync(executionId);
+
+        Assert.Equal("S", execution.ExecutionStatus_Code);
+        Assert.Equal([builds[2]], builds.Where(b => DB.Builds_GetBuildById(b) != null));
+    }
+
+    [Fact]
+    public async Task WebApplicationReachesTheServiceThroughTheNodeMessageQueue()
+    {
+        _ = database.Value;
+        var host = new ServiceHost(TimeSpan.FromMinutes(1));
+        await host.StartAsync();
+        try
+        {
+            // Both sides poll the table every five seconds and a request waits ten for its reply: the web
+            // side starts polling half a period after the service, as two processes would.
+            await Task.Delay(2500);
+            var webId = await ClusterNodeConfiguration.GetOrUpdateWebId();
+            using var web = new DatabaseMessageQueue(webId.Value, m => Task.FromResult<object>(null));
+            web.StartListening();
+
+            var runners = (TaskRunnerStatus[])await web.SendMessageWithResponseAsync(new GetExecuterStatusMessage(), host.NodeId);
+            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.RetentionPolicyDispatcher, TaskRunnerNames.SystemExecutionPurge], runners.Select(r => r.TaskRunnerName));
+            Assert.All(runners, r => Assert.NotNull(r.LastRunTime));
+        }
+        finally
+        {
+            await host.StopAsync();
+        }
     }
 
     /// <summary>An application with a plan and a build, and an execution of the plan queued for the build, as the web application does.</summary>
