@@ -135,6 +135,7 @@ namespace Privobex.BuildMaster.Web.Tests
             protected override async Task ProcessRequestInternalAsync(HttpContext context, LoggedResponseStream output, WrappedApiKey apiKey)
             {
                 ValidateKey(apiKey.Key);
+                await Task.Delay(20); // as a handler waiting on the database: it goes on on another thread
                 var bytes = Encoding.UTF8.GetBytes(context.Request.Path.Substring("/api/echo/".Length) + " for " + apiKey.KeyText);
                 await output.WriteAsync(bytes, 0, bytes.Length);
             }
