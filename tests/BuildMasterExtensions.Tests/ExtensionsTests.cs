@@ -1,20 +1,16 @@
-using System.ComponentModel;
 using System.IO.Compression;
-using System.Reflection;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.TableTypes;
+using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Operations.Mocks;
 using Privobex.BuildMaster.Extensibility.Operations.OtterScript;
 using Privobex.BuildMaster.Extensibility.VariableFunctions;
-using Privobex.ExecutionEngine;
+using Privobex.BuildMaster.Windows.ServiceApplication;
+using Privobex.Data;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Parser;
-using Privobex.ExecutionEngine.Variables;
-using Privobex.Extensibility;
-using Privobex.Extensibility.Agents;
 using Privobex.Extensibility.Operations;
-using Privobex.Extensibility.SecureResources;
-using Privobex.Extensibility.VariableFunctions;
 using Xunit;
 
 namespace BuildMasterExtensions.Tests;
@@ -73,23 +69,19 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     [Fact]
     public async Task PlanRunsAnOperationFoundByItsScriptName()
     {
-        var host = new PlanHost();
-
-        var status = await host.RunAsync("Mocks::Start-Service MyService;");
+        var (status, log) = await RunPlanAsync("Mocks::Start-Service MyService;");
 
         Assert.Equal(ExecutionStatus.Normal, status);
-        Assert.Contains(host.Messages, m => m.Contains("mocks starting a Windows service named MyService"));
+        Assert.Contains(log, m => m.Contains("mocks starting a Windows service named MyService"));
     }
 
     [Fact]
     public async Task UnknownOperationIsReported()
     {
-        var host = new PlanHost();
-
-        var status = await host.RunAsync("No-Such-Operation;\nMocks::Start-Service never;");
+        var (status, log) = await RunPlanAsync("No-Such-Operation;\nMocks::Start-Service never;");
 
         Assert.Equal(ExecutionStatus.Error, status);
-        Assert.Equal("Error: Unknown operation \"No-Such-Operation\".", Assert.Single(host.Messages));
+        Assert.Equal(["Unknown operation \"No-Such-Operation\"."], log);
     }
 
     [Fact]
@@ -97,104 +89,33 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     {
         var name = "env-" + Guid.NewGuid().ToString("N").Substring(0, 10);
         var id = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name);
-        var host = new PlanHost { EnvironmentId = id };
 
-        var status = await host.RunAsync("Log-Information \"in $EnvironmentName()\";");
+        var (status, log) = await RunPlanAsync("Log-Information \"in $EnvironmentName()\";", id);
 
-        Assert.Equal(["Information: in " + name], host.Messages);
+        Assert.Equal(["in " + name], log);
         Assert.Equal(ExecutionStatus.Normal, status);
     }
 
     /// <summary>
-    /// The plan engine's host as the product joins it to the extensions: operations and variable
-    /// functions are looked up by script name through <see cref="ExtensionsManager"/>.
+    /// Runs a plan as the service runs a build's: an execution queued for a new build, its log, and the
+    /// service's plan host, which finds operations and functions by script name through the extensions manager.
     /// </summary>
-    private sealed class PlanHost : ExecutionHost
+    private static async Task<(ExecutionStatus Status, List<string> Log)> RunPlanAsync(string plan, int? environmentId = null)
     {
-        public List<string> Messages { get; } = [];
-        public int? EnvironmentId { get; set; }
+        var appId = DB.Applications_CreateApplication("ext-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, null, null);
+        var executionId = new DB.Context().Executions_CreateBuildExecution<DeploymentVariableEntry>(buildId, "Build", null, null, [], null, null).Value;
+        var execution = DB.Executions_GetExecution(executionId);
+        execution.Environment_Id = environmentId;
 
-        public async Task<ExecutionStatus> RunAsync(string plan)
-        {
-            var compiled = Compiler.CompileText(plan);
-            Assert.Empty(compiled.Errors);
-            return await new ScriptExecuter(compiled.Script, this).ExecuteAsync();
-        }
+        var compiled = Compiler.CompileText(plan);
+        Assert.Empty(compiled.Errors);
+        ExecutionStatus status;
+        using (var log = ScopedExecutionLog.Create(executionId, "Plan"))
+        using (var host = new PlanExecutionHost(execution, log))
+            status = await host.RunAsync(compiled.Script, CancellationToken.None);
 
-        public override IExecutableOperation TryGetOperation(QualifiedName operationName)
-        {
-            var type = ExtensionsManager.TryGetOperation(operationName.Namespace, operationName.Name);
-            return type == null ? null : new OperationRunner(this, type);
-        }
-
-        public override void Log(IExecuterContext context, LogLevel level, string message)
-        {
-            lock (this.Messages)
-                this.Messages.Add(level + ": " + message);
-        }
-
-        public override async ValueTask<RuntimeValue?> TryEvaluateFunctionAsync(RuntimeVariableName functionName, IList<RuntimeValue> arguments, IExecuterContext context)
-        {
-            var type = ExtensionsManager.TryGetVariableFunction(functionName.Name);
-            if (type == null)
-                return null;
-            var function = (VariableFunction)Activator.CreateInstance(type);
-            function.Initialize(arguments);
-            return await function.EvaluateAsync(new OperationContext(this, context));
-        }
-
-        private sealed class OperationRunner(PlanHost host, Type type) : IExecutableOperation
-        {
-            public async Task<ExecutionStatus> ExecuteAsync(ActionStatement statement, IExecuterContext context)
-            {
-                var operation = (ExecuteOperation)Activator.CreateInstance(type);
-                var defaultProperty = type.GetCustomAttribute<DefaultPropertyAttribute>()?.Name;
-                foreach (var property in type.GetProperties().Where(p => p.CanWrite))
-                {
-                    var alias = property.GetCustomAttributes<ScriptAliasAttribute>().Select(a => a.Alias).FirstOrDefault(a => statement.Arguments.ContainsKey(a));
-                    var text = alias != null ? statement.Arguments[alias] : property.Name == defaultProperty && statement.PositionalArguments.Length > 0 ? statement.PositionalArguments[0] : null;
-                    if (text != null)
-                        property.SetValue(operation, (await ProcessedString.Parse(text).EvaluateValueAsync(context)).AsString());
-                }
-
-                var level = ExecutionStatus.Normal;
-                operation.MessageLogged += (s, e) =>
-                {
-                    host.Log(context, e.Level >= Privobex.Diagnostics.MessageLevel.Error ? LogLevel.Error : LogLevel.Information, e.Message);
-                    if (e.Level >= Privobex.Diagnostics.MessageLevel.Error)
-                        level = ExecutionStatus.Error;
-                };
-                await operation.ExecuteAsync(new OperationContext(host, context));
-                return level;
-            }
-        }
-
-        private sealed class OperationContext(PlanHost host, IExecuterContext context) : IOperationExecutionContext
-        {
-            public int? ProjectId => null;
-            public int? EnvironmentId => host.EnvironmentId;
-            public int? ServerId => null;
-            public int? ServerRoleId => null;
-            public int? ExecutionId => null;
-            public CancellationToken CancellationToken => context.CancellationToken;
-            public Agent Agent => null;
-            public string ServerName => null;
-            public string WorkingDirectory => Path.GetTempPath();
-            public bool Simulation => false;
-            public ExecutionStatus ExecutionStatus => ExecutionStatus.Normal;
-            public string ResolvePath(string path) => Path.Combine(this.WorkingDirectory, path);
-            public ValueTask<RuntimeValue> ExpandVariablesAsync(string text) => ProcessedString.Parse(text).EvaluateValueAsync(context);
-            public RuntimeValue? TryGetVariableValue(RuntimeVariableName variableName) => context.TryGetVariableValue(variableName);
-            public RuntimeValue? TryGetFunctionValue(string functionName, params RuntimeValue[] args) => host.TryEvaluateFunctionAsync(new RuntimeVariableName(functionName, RuntimeValueType.Scalar), args, context).AsTask().GetAwaiter().GetResult();
-            public void SetVariableValue(RuntimeVariableName variableName, RuntimeValue value) => context.SetVariableValue(variableName, value);
-            public IEnumerable<IRuntimeVariable> GetRuntimeVariables() => [];
-            public bool TryGetSecureResource(SecureResourceType type, string name, out SecureResource resource)
-            {
-                resource = null;
-                return false;
-            }
-            public INestedOtterScript CreateNestedOtterScript(string scriptText) => throw new NotSupportedException();
-            public ValueTask<T> TryGetServiceAsync<T>() where T : class => new((T)null);
-        }
+        var texts = DB.Executions_GetLogEntries(executionId, null, null, YNIndicator.No).Select(e => PrivobexLib.UTF8Encoding.GetString(e.LogEntry_Text)).ToList();
+        return (status, texts);
     }
 }
