@@ -51,7 +51,7 @@ LANGUAGE sql STABLE AS $$
     SELECT xmlelement(name "Alerts",
         xmlattributes(
             (EXISTS (SELECT 1 FROM "LogMessages" L WHERE L."ShowNotification_Indicator")) AS "ErrorsInLog",
-            (SELECT count(*) FROM "Servers" S WHERE S."Active_Indicator" AND S."ServerStatus_Code" = 'E') AS "ServersInErrorStatus",
+            (SELECT count(*) FROM "Servers" S WHERE S."Active_Indicator" AND S."ServerStatus_Code" = 'ERROR') AS "ServersInErrorStatus",
             (SELECT count(*) FROM "Servers" S WHERE S."Active_Indicator") AS "TotalServers"),
         (SELECT xmlagg(xmlelement(name "ManualAction", xmlattributes(M."Execution_Id" AS "ExecutionId", M."AssignedTo_Principal_Name" AS "AssignedTo_Principal_Name")))
            FROM "ManualActionsInProgress_Extended" M),
