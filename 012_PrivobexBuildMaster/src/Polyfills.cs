@@ -69,6 +69,69 @@ internal static class Polyfills
         public static ValueTask<TResult> FromResult<TResult>(TResult result) => new(result);
     }
 
+    public static ValueTask DisposeAsync(this System.Data.Common.DbCommand command)
+    {
+        command.Dispose();
+        return default;
+    }
+    public static ValueTask DisposeAsync(this System.Data.Common.DbDataReader reader)
+    {
+        reader.Dispose();
+        return default;
+    }
+    public static Task CommitAsync(this System.Data.Common.DbTransaction transaction, CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        transaction.Commit();
+        return Task.CompletedTask;
+    }
+    public static Task RollbackAsync(this System.Data.Common.DbTransaction transaction, CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        transaction.Rollback();
+        return Task.CompletedTask;
+    }
+    public static void Write(this Stream stream, byte[] buffer) => stream.Write(buffer, 0, buffer.Length);
+    public static void ReadExactly(this Stream stream, byte[] buffer)
+    {
+        int offset = 0;
+        while (offset < buffer.Length)
+        {
+            int read = stream.Read(buffer, offset, buffer.Length - offset);
+            if (read <= 0)
+                throw new EndOfStreamException();
+            offset += read;
+        }
+    }
+    public static IEnumerable<TSource> ExceptBy<TSource, TKey>(this IEnumerable<TSource> first, IEnumerable<TKey> second, Func<TSource, TKey> keySelector)
+    {
+        var seen = new HashSet<TKey>(second);
+        foreach (var item in first)
+        {
+            if (seen.Add(keySelector(item)))
+                yield return item;
+        }
+    }
+
+    extension(string)
+    {
+        public static string Join(char separator, IEnumerable<string> values) => string.Join(separator.ToString(), values);
+    }
+
+    extension(System.Security.Cryptography.SHA256)
+    {
+        public static byte[] HashData(byte[] source)
+        {
+            using var sha = System.Security.Cryptography.SHA256.Create();
+            return sha.ComputeHash(source);
+        }
+        public static byte[] HashData(Stream source)
+        {
+            using var sha = System.Security.Cryptography.SHA256.Create();
+            return sha.ComputeHash(source);
+        }
+    }
+
     extension(Type type)
     {
         public bool IsAssignableTo(Type targetType) => targetType?.IsAssignableFrom(type) ?? false;

@@ -95,7 +95,7 @@ public static class DatabaseExporter
         DbCommand getTables = getTablesCommand();
         try
         {
-            await using var reader = await getTables.ExecuteReaderAsync(System.Data.CommandBehavior.SequentialAccess, cancellationToken);
+            using var reader = await getTables.ExecuteReaderAsync(System.Data.CommandBehavior.SequentialAccess, cancellationToken);
 
             while (await reader.ReadAsync(cancellationToken))
             {
@@ -111,7 +111,7 @@ public static class DatabaseExporter
             getTables = getCommand(table!);
             try 
             {
-                await using var reader = await getTables.ExecuteReaderAsync(System.Data.CommandBehavior.SequentialAccess, cancellationToken);
+                using var reader = await getTables.ExecuteReaderAsync(System.Data.CommandBehavior.SequentialAccess, cancellationToken);
 
                 // The table name becomes the JSON property name. Columns are written first, then
                 // rows as arrays in that column order.

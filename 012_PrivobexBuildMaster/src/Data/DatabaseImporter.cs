@@ -59,7 +59,7 @@ public static class DatabaseImporter
         // The first 16 bytes are read directly into a Guid in memory byte order. This is checked
         // before any import work begins, so a wrong file fails while the caller is still waiting
         // and ImportInProgress stays false.
-        archive.ReadExactly(MemoryMarshal.AsBytes(new Span<Guid>(ref header)));
+        var headerBytes = new byte[16]; archive.ReadExactly(headerBytes); header = new Guid(headerBytes);
         if (header != Header)
             throw new FormatException("File is not a valid database export.");
 
