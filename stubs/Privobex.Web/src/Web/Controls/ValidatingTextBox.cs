@@ -10,12 +10,33 @@ namespace Privobex.Web.Controls
     /// A text box that validates itself on postback (required, data type, pattern, server check) and, when invalid,
     /// writes its message after the input; the page's <see cref="Page.IsValid"/> reflects it.
     /// </summary>
-    public class ValidatingTextBox : TextBox, IValidator, ISimpleControl
+    public class ValidatingTextBox : TextBox, IValidator, ISimpleControl, ISimplePostControl
     {
         private bool isValid = true;
 
         public ValidatingTextBox()
         {
+        }
+
+        private string key;
+        private string posted;
+
+        string ISimplePostControl.Key
+        {
+            get => this.key ?? this.UniqueID;
+            set => this.key = value;
+        }
+
+        bool ISimplePostControl.IsParticipatingInPost => this.Visible && this.Enabled && !this.ReadOnly;
+
+        void ISimplePostControl.SetValue(string value) => this.posted = value;
+
+        void ISimplePostControl.ProcessValidPost()
+        {
+            if (this.posted == null || this.posted == this.Text)
+                return;
+            this.Text = this.posted;
+            this.OnTextChanged(EventArgs.Empty);
         }
 
         public bool Required { get; set; }
@@ -130,10 +151,19 @@ namespace Privobex.Web.Controls
             {
                 // outside a page (WriteHtml): TextBox needs a page only for its postback checks
                 this.RenderOutsidePage(writer);
-                return;
             }
-            base.Render(writer);
-            this.RenderValidatorText(writer);
+            else
+            {
+                base.Render(writer);
+                this.RenderValidatorText(writer);
+            }
+            using (var slim = new SlimHtmlTextWriter(writer, writer.Indent))
+                this.PostRender(slim);
+        }
+
+        /// <summary>Writes what follows the text box (a script that attaches behaviour to it); nothing by default.</summary>
+        protected virtual void PostRender(SlimHtmlTextWriter writer)
+        {
         }
 
         private void RenderValidatorText(HtmlTextWriter writer)
