@@ -1,5 +1,5 @@
 using System;
-using Privobex.BuildMaster.Extensibility.Credentials;
+using Privobex.Extensibility.Credentials;
 
 namespace Privobex.BuildMaster.Web.Controls.Extensions
 {

@@ -1,5 +1,5 @@
 using System;
-using Privobex.BuildMaster.Extensibility.IssueSources;
+using Privobex.Extensibility.IssueSources;
 
 namespace Privobex.BuildMaster.Web.Controls.Extensions
 {
