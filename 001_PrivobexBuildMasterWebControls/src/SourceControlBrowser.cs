@@ -29,7 +29,7 @@ namespace Privobex.BuildMaster.Web.Controls
 	[Undisclosed]
 	[System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
 	[Obsolete("This will be removed in BuildMaster 5.5. Use FileBrowserTextBox or ScmBrowserTextBox instead.", true)]
-	public class SourceControlFileFolderPicker : ValidatingTextBox
+	public class SourceControlFileFolderPicker : Privobex.Web.Controls.ValidatingTextBox
 	{
         [System.ComponentModel.Browsable(false)]
 		[System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
