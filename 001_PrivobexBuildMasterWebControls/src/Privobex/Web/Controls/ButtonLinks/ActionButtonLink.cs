@@ -26,7 +26,7 @@ namespace Privobex.Web.Controls.ButtonLinks
         {
             this.PreRender += (s, e) =>
             {
-                this.IncludeClientResourceInPage(ControlResources.inedobm_actionhyperlink);
+                this.IncludeClientResourceInPage(Privobex.BuildMaster.Web.Controls.ClientScripting.ClientScripts.inedobm_actionhyperlink);
                 base.EnsureID();
             };
         }
