@@ -11,13 +11,13 @@ namespace Privobex.BuildMaster.Web.Controls
         /// The server list starts filtered by ShowGroups; handlers may replace Servers but not
         /// EnvironmentServers.
         /// </summary>
-        internal FilterServersEventArgs(IEnumerable<Servers> servers, IEnumerable<EnvironmentServers_Extended> environmentServers)
+        internal FilterServersEventArgs(IEnumerable<Data.Tables.Servers> servers, IEnumerable<EnvironmentServers_Extended> environmentServers)
         {
             this.Servers = servers;
             this.EnvironmentServers = environmentServers;
         }
 
-        public IEnumerable<Servers> Servers { get; set; }
+        public IEnumerable<Data.Tables.Servers> Servers { get; set; }
         public IEnumerable<EnvironmentServers_Extended> EnvironmentServers { get; private set; }
     }
 }

@@ -18,7 +18,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
         /// <param name="serverVariableName">Server name variable ($Target or $TargetServerName).</param>
         /// <param name="applicationId">Application id to run the action for.</param>
         /// <param name="environmentId">Environment id to run the action for.</param>
-        public ActionEditorContext(DeploymentPlanActionGroups_Extended plan, IEnumerable<ActionGroupActions_Extended> planActions, Servers server, int? providerId, string serverVariableName, int? applicationId, int? environmentId)
+        public ActionEditorContext(DeploymentPlanActionGroups_Extended plan, IEnumerable<ActionGroupActions_Extended> planActions, Data.Tables.Servers server, int? providerId, string serverVariableName, int? applicationId, int? environmentId)
         {
             // All values are stored as passed, without null checks; PlanActions keeps the caller's
             // sequence and is not copied.
@@ -42,7 +42,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
         /// <summary>
         /// Server to run action on.
         /// </summary>
-        public Servers Server { get; private set; }
+        public Data.Tables.Servers Server { get; private set; }
         /// <summary>
         /// Provider ID that is used to perform the action.
         /// </summary>
