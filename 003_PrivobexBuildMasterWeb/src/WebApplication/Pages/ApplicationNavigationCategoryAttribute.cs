@@ -15,6 +15,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
             this.Primary = primary;
         }
 
-        public CoreLayout.PrimaryApplicationNavigationCategory Primary { get; }
+        public Controls.CoreLayout.PrimaryApplicationNavigationCategory Primary { get; }
     }
 }

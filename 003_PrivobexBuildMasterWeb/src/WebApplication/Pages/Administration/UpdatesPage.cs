@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Web.UI;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.ExtensionDownloader;
+using static Privobex.BuildMaster.Web.ExtensionDownloader;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Security;
 using Privobex.Web;
