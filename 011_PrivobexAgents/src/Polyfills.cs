@@ -100,11 +100,11 @@ internal static class Polyfills
     }
     public static Task WaitForExitAsync(this Process process, CancellationToken cancellationToken = default)
     {
+        // WaitForExit, not the Exited event: under Mono the exit code can still read 259 (still
+        // active) when Exited is raised.
+        var wait = Task.Factory.StartNew(process.WaitForExit, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         var tcs = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
-        process.EnableRaisingEvents = true;
-        process.Exited += (s, e) => tcs.TrySetResult(null);
-        if (process.HasExited)
-            tcs.TrySetResult(null);
+        wait.ContinueWith(_ => tcs.TrySetResult(null), TaskScheduler.Default);
         cancellationToken.Register(() => tcs.TrySetCanceled());
         return tcs.Task;
     }

@@ -20,15 +20,28 @@ public sealed class PrivobexAgentClient : PrivobexAgentClientBase, IRemoteJobExe
     {
     }
 
-    /// <summary>Runs a job on the agent; cancelling also cancels the job there.</summary>
+    /// <summary>
+    /// Runs a job on the agent. Cancelling cancels the job there, and the call ends, cancelled, once
+    /// the agent has ended the job.
+    /// </summary>
     public async Task<object> ExecuteJobAsync(RemoteJob job, CancellationToken cancellationToken)
     {
         if (job == null)
             throw new ArgumentNullException(nameof(job));
 
         var command = new ExecuteJobCommand(job) { Id = Guid.NewGuid() };
+        var reply = this.ExecuteCommandAsync(command, CancellationToken.None);
         using (cancellationToken.Register(() => _ = this.PostCommandAsync(new CancelJobCommand { JobId = command.Id.Value }).ContinueWith(t => t.Exception, TaskContinuationOptions.OnlyOnFaulted)))
-            return await this.ExecuteCommandAsync(command, cancellationToken).ConfigureAwait(false);
+        {
+            try
+            {
+                return await reply.ConfigureAwait(false);
+            }
+            catch (Exception) when (cancellationToken.IsCancellationRequested)
+            {
+                throw new OperationCanceledException(cancellationToken);
+            }
+        }
     }
     /// <summary>
     /// Calls a method on the agent (awaiting it there when it returns a task) and returns its result;

@@ -49,7 +49,8 @@ namespace Privobex.Agents
             process.Start();
             // Terminate may throw if the process already exited; that is ignored.
             cancellationToken.Register(() => { try { process.Terminate(); } catch { } });
-            await process.WaitAsync(cancellationToken).ConfigureAwait(false);
+            await process.WaitAsync(CancellationToken.None).ConfigureAwait(false); // mended: a wait ended by the token could dispose the process before Terminate reached it
+            cancellationToken.ThrowIfCancellationRequested();
             // ExitCode is null if the wait ended by cancellation before exit, and
             // SerializeResponse casts the result to int.
             return process.ExitCode;

@@ -45,23 +45,43 @@ public sealed class TcpAgentTests : IClassFixture<TcpAgentTests.RunningAgent>
     {
         using var client = new PrivobexAgentClient(AgentType.Standard, new AgentEndpoint("127.0.0.1", this.agent.Port, AgentEndpoint.ParseEncryptionKey(Key)));
         await client.ConnectAsync();
-        var marker = Path.Combine(this.agent.Folder, "survived");
 
-        using var process = client.CreateProcess(new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = $"-c \"sleep 2; touch '{marker}'\"" });
+        // The process reports its id, then becomes a long sleep.
+        using var process = client.CreateProcess(new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = "-c \"echo $$; exec sleep 60\"" });
+        var pid = new TaskCompletionSource<string>();
+        process.OutputDataReceived += (s, e) => pid.TrySetResult(e.Data);
         process.Start();
-        await Task.Delay(500);
-        process.Terminate();
+        Assert.True(pid.Task.Wait(TimeSpan.FromSeconds(30)));
 
+        process.Terminate();
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() => process.WaitAsync(CancellationToken.None));
-        await Task.Delay(3000);
-        Assert.False(File.Exists(marker));
+
+        // Gone, or a zombie its parent has yet to reap.
+        var stat = "/proc/" + pid.Task.Result + "/stat";
+        bool running()
+        {
+            try
+            {
+                return !File.ReadAllText(stat).Split(')').Last().TrimStart().StartsWith("Z", StringComparison.Ordinal);
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
+        for (var deadline = DateTime.UtcNow.AddSeconds(20); running() && DateTime.UtcNow < deadline;)
+            await Task.Delay(100);
+        Assert.False(running());
     }
 
     [Fact]
     public async Task WrongEncryptionKeyIsRefused()
     {
         using var client = new PrivobexAgentClient(AgentType.Standard, new AgentEndpoint("127.0.0.1", this.agent.Port, AgentEndpoint.ParseEncryptionKey("FFEEDDCCBBAA99887766554433221100")));
-        await Assert.ThrowsAsync<AgentConnectionException>(() => client.ConnectAsync());
+        // The agent drops the connection at the first message it can't decrypt; the client reports
+        // the drop (as a closed channel when the drop overtakes its own send).
+        var ex = await Record.ExceptionAsync(() => client.ConnectAsync());
+        Assert.True(ex is AgentConnectionException or ObjectDisposedException, ex?.ToString() ?? "connected");
     }
 
     public sealed class RunningAgent : IDisposable

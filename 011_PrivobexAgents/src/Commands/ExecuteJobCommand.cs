@@ -35,7 +35,8 @@ internal sealed class ExecuteJobCommand : AgentCommand<object>
     {
         this.Job.PostData = data => this.ProgressSink?.Invoke(data);
         var id = this.Id.GetValueOrDefault();
-        using var cancellation = this.cancellation ?? new CancellationTokenSource();
+        // Not disposed: a cancel may still be running its callbacks when the job ends.
+        var cancellation = this.cancellation ?? new CancellationTokenSource();
         try
         {
             return await this.Job.ExecuteAsync(cancellation.Token).ConfigureAwait(false);
