@@ -34,12 +34,28 @@ public sealed class RemoteHostedAgentProcess : IRemoteJobExecuter, IDisposable
 
     public IRemoteProcess Process { get; }
 
-    public Task<object> ExecuteJobAsync(RemoteJob job, CancellationToken cancellationToken)
+    /// <summary>
+    /// Runs a job in the hosted agent. Cancelling cancels the job there, and the call ends, cancelled,
+    /// once the agent has ended the job.
+    /// </summary>
+    public async Task<object> ExecuteJobAsync(RemoteJob job, CancellationToken cancellationToken)
     {
         if (job == null)
             throw new ArgumentNullException(nameof(job));
 
-        return this.ExecuteCommandAsync(new ExecuteJobCommand(job), cancellationToken);
+        var command = new ExecuteJobCommand(job) { Id = Guid.NewGuid() };
+        var reply = this.ExecuteCommandAsync(command, CancellationToken.None);
+        using (cancellationToken.Register(() => _ = this.ExecuteCommandAsync(new CancelJobCommand { JobId = command.Id.Value }, CancellationToken.None).ContinueWith(t => t.Exception, TaskContinuationOptions.OnlyOnFaulted)))
+        {
+            try
+            {
+                return await reply.ConfigureAwait(false);
+            }
+            catch (Exception) when (cancellationToken.IsCancellationRequested)
+            {
+                throw new OperationCanceledException(cancellationToken);
+            }
+        }
     }
     /// <summary>Calls a method in the hosted agent (awaiting it there when it returns a task) and returns its result.</summary>
     public Task<object> InvokeMethodAsync(System.Reflection.MethodBase method, object instance, object[] arguments, CancellationToken cancellationToken = default)
