@@ -25,6 +25,9 @@ public sealed class LocalSshd : IDisposable
         Run("/usr/bin/ssh-keygen", $"-q -t ecdsa -b 256 -m PEM -N \"\" -f \"{clientKey}\"");
         File.Copy(clientKey + ".pub", Path.Combine(this.Folder, "authorized_keys"));
         this.ClientKey = File.ReadAllBytes(clientKey);
+        var otherKey = Path.Combine(this.Folder, "other_key");
+        Run("/usr/bin/ssh-keygen", $"-q -t ecdsa -b 256 -m PEM -N \"\" -f \"{otherKey}\"");
+        this.UnauthorizedKey = File.ReadAllBytes(otherKey);
 
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -73,6 +76,8 @@ public sealed class LocalSshd : IDisposable
     public string Folder { get; }
     public int Port { get; }
     public byte[] ClientKey { get; }
+    /// <summary>A key the server does not accept.</summary>
+    public byte[] UnauthorizedKey { get; }
     public string UserName => Environment.UserName;
 
     public void Dispose()

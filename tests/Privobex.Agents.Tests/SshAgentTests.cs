@@ -73,6 +73,13 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
         Assert.Equal(-18, ex.SshErrorCode); // LIBSSH2_ERROR_AUTHENTICATION_FAILED
     }
 
+    [Fact]
+    public async Task WrongKeyIsRefused()
+    {
+        var ex = await Assert.ThrowsAsync<SshException>(() => SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.UnauthorizedKey))));
+        Assert.Equal(-18, ex.SshErrorCode); // LIBSSH2_ERROR_AUTHENTICATION_FAILED, from the public-key exchange
+    }
+
     /// <summary>A zip of the hosted agent: the agent program, this build's libraries, and run.sh to start it under Mono.</summary>
     private string BuildAgentPackage()
     {
