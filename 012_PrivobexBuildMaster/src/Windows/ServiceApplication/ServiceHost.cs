@@ -6,18 +6,29 @@ using Privobex.Diagnostics;
 namespace Privobex.BuildMaster.Windows.ServiceApplication;
 
 /// <summary>
-/// The service: registers this node, starts its runners, and answers the web application's messages (run a
+/// The service: registers this node, starts its runners, and answers the web application's messages (in process, or through the node message table: run a
 /// runner now, runner and execution status, reload extensions, restart) until it is stopped.
 /// </summary>
 public sealed class ServiceHost
 {
     private readonly CancellationTokenSource stop = new();
     private Task[] loops = [];
+    private DatabaseMessageQueue messageQueue;
+    private ServiceLogForwarder logForwarder;
 
-    public ServiceHost(TimeSpan executionDispatcherThrottle)
+    /// <summary>The runners at the throttles the configuration sets (Service.PlanExecuterThrottle; -1 disables executions).</summary>
+    public ServiceHost() : this(BuildMasterConfig.Service.PlanExecuterThrottle < 0 ? null : TimeSpan.FromSeconds(BuildMasterConfig.Service.PlanExecuterThrottle))
     {
-        this.ExecutionDispatcher = new ExecutionDispatcher(executionDispatcherThrottle);
-        this.Runners = [this.ExecutionDispatcher];
+    }
+    public ServiceHost(TimeSpan? executionDispatcherThrottle)
+    {
+        var runners = new List<TaskRunner> { new RetentionPolicyDispatcher(() => this.ExecutionDispatcher?.Trigger()), new SystemExecutionCleanup() };
+        if (executionDispatcherThrottle != null)
+        {
+            this.ExecutionDispatcher = new ExecutionDispatcher(executionDispatcherThrottle.Value);
+            runners.Insert(0, this.ExecutionDispatcher);
+        }
+        this.Runners = runners;
     }
 
     public ExecutionDispatcher ExecutionDispatcher { get; }
@@ -29,6 +40,11 @@ public sealed class ServiceHost
         this.NodeId = await ClusterNodeConfiguration.GetOrUpdateServiceId().ConfigureAwait(false);
         API.SetRunExecuterDelegate(this.RunExecuter);
         InternalMessageQueue.Instance.HandleServiceMessage = this.HandleMessageAsync;
+        // The web application on other processes or nodes reaches the service through the node message table.
+        this.messageQueue = new DatabaseMessageQueue(this.NodeId.Value, this.HandleMessageAsync);
+        this.messageQueue.StartListening();
+        this.logForwarder = new ServiceLogForwarder(this.messageQueue);
+        Logger.AddMessenger(this.logForwarder);
         this.loops = this.Runners.Select(r => Task.Run(() => r.RunLoopAsync(this.stop.Token))).ToArray();
         Logger.Log(MessageLevel.Information, $"Service started on node {ClusterNodeConfiguration.NodeName} (#{this.NodeId}): {string.Join(", ", this.Runners.Select(r => r.TaskRunnerName))}.", "Service");
     }
@@ -38,6 +54,9 @@ public sealed class ServiceHost
     {
         API.SetRunExecuterDelegate(null);
         InternalMessageQueue.Instance.HandleServiceMessage = null;
+        if (this.logForwarder != null)
+            Logger.RemoveMessenger(this.logForwarder);
+        this.messageQueue?.Dispose();
         this.stop.Cancel();
         await Task.WhenAll(this.loops).ConfigureAwait(false);
         Logger.Log(MessageLevel.Information, "Service stopped.", "Service");
@@ -60,7 +79,10 @@ public sealed class ServiceHost
             case GetExecuterStatusMessage:
                 return Task.FromResult<object>(this.Runners.Select(r => r.GetStatus()).ToArray());
             case GetExecutionStatusMessage status:
-                return Task.FromResult<object>(this.ExecutionDispatcher.GetExecutionStatus(status.ExecutionId));
+                return Task.FromResult<object>(this.ExecutionDispatcher?.GetExecutionStatus(status.ExecutionId));
+            case EnableServiceLoggingMessage:
+                this.logForwarder?.Enable();
+                break;
             case ReloadExtensionsMessage:
                 ExtensionsManager.Reload();
                 break;
