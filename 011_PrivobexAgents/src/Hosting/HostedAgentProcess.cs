@@ -3,9 +3,10 @@ using System.Net;
 namespace Privobex.Agents.Hosting;
 
 /// <summary>
-/// The agent side of a hosted agent (started by <see cref="ScriptableRemoteAgentHost"/>): reads
-/// commands from its messenger, runs each one, and replies with final (code 0) and progress
-/// (code 1) messages keyed by the command's id.
+/// The agent program's process: a hosted agent (started by <see cref="ScriptableRemoteAgentHost"/>)
+/// reads commands from its messenger, runs each one, and replies with final (code 0) and progress
+/// (code 1) messages keyed by the command's id; a TCP agent serves the same commands to the
+/// servers that dial it (<see cref="HostedAgentListener"/>).
 /// </summary>
 /// <remarks>
 /// Messages from the host are an Int32 message type code followed by the serialized command.
