@@ -46,6 +46,8 @@ namespace Privobex.Web.PageFree
 
             // add control to the web page in the order of rendering, breaking the default in the process.
             base.Controls.Add(this.ctlHeadContent);
+            // the navigation bar, current user and notifications the page names, above the main content
+            base.Controls.Add(new PageBars(this));
             // Children render in the order added, so the head, head content and form order here is
             // the page's output order.
             base.Controls.Add(this.ctlMainContent);
@@ -65,6 +67,25 @@ namespace Privobex.Web.PageFree
             Web.HttpArgs.HttpArgumentProvider.InitializeArguments(this, Context);
             // Without this bit of code we get issues with $root when using modals
             AppRelativeVirtualPath = HttpContext.Current.Request.AppRelativeCurrentExecutionFilePath;
+        }
+
+        public virtual ISimpleControl GetNavigationBar() => null;
+        public virtual ISimpleControl GetCurrentUserControl() => null;
+        public virtual ISimpleControl GetNotificationBar() => null;
+
+        private sealed class PageBars : Control
+        {
+            private readonly PrivobexPageBase page;
+            public PageBars(PrivobexPageBase page) => this.page = page;
+            protected override void Render(HtmlTextWriter writer)
+            {
+                using (var slim = new SlimHtmlTextWriter(writer))
+                {
+                    this.page.GetNavigationBar()?.WriteHtml(slim);
+                    this.page.GetCurrentUserControl()?.WriteHtml(slim);
+                    this.page.GetNotificationBar()?.WriteHtml(slim);
+                }
+            }
         }
 
         // used to register head scripts
