@@ -226,13 +226,13 @@ namespace Privobex.BuildMaster
 
             public override IEnumerable<SDK.ServerInfo> GetServersInEnvironment(int environmentId)
             {
-                return DB.Servers_SearchServers(environmentId: environmentId).Servers
+                return DB.Servers_SearchServers(In_Environment_Id: environmentId).Servers
                     .Select(s => new SDK.ServerInfo(s.Server_Id, s.Server_Name, (bool)s.Active_Indicator));
             }
 
             public override IEnumerable<SDK.ServerInfo> GetServersInRole(int roleId)
             {
-                return DB.Servers_SearchServers(serverRoleId: roleId).Servers
+                return DB.Servers_SearchServers(Has_ServerRole_Id: roleId).Servers
                     .Select(s => new SDK.ServerInfo(s.Server_Id, s.Server_Name, (bool)s.Active_Indicator));
             }
 

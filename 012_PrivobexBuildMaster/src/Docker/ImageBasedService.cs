@@ -53,8 +53,8 @@ public sealed record ImageBasedService(
             // Only the first path segment is a registry host when it holds a dot or colon;
             // "mcr.microsoft.com/dotnet/sdk" yields "mcr.microsoft.com", while "library/node" and
             // "node" yield null.
-            var domain = m.ValueSpan;
-            return domain.IndexOfAny('.', ':') >= 0 ? domain.ToString() : null;
+            var domain = m.Value;
+            return domain.IndexOfAny(['.', ':']) >= 0 ? domain : null;
         }
     }
 
@@ -73,7 +73,7 @@ public sealed record ImageBasedService(
         {
             if (requiredCaps?.Count > 0)
             {
-                var caps = (ibs.Capabilities_Csv ?? string.Empty).Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+                var caps = (ibs.Capabilities_Csv ?? string.Empty).Split(',').Select(c => c.Trim()).Where(c => c.Length > 0).ToArray();
 
                 // If no capabilities are specified by the service
                 // or there are some that aren't required by the caller (ex. assetdirs), skip
@@ -141,7 +141,7 @@ public sealed record ImageBasedService(
 
         // A stored service takes precedence over a built-in of the same name; no capability filter
         // applies here.
-        if (DB.ImageBasedServices_GetImageBasedService(Name: name) is { } t)
+        if (DB.ImageBasedServices_GetImageBasedService(ImageBasedService_Name: name) is { } t)
         {
             ibs = FromTable(t);
             return true;

@@ -8,6 +8,8 @@ public sealed partial class BuildArtifacts_Extended
     public int? Application_Id { get; set; }
     public string Application_Name { get; set; }
     public string Artifact_Name { get; set; }
+    public string Artifact_Path { get; set; }
+    public int? Execution_Id { get; set; }
     public int Build_Id { get; set; }
     public string Build_Number { get; set; }
     public DateTime? Created_Date { get; set; }

@@ -9,7 +9,7 @@ public sealed partial class SecureResources
     public string Configuration_Xml { get; set; }
     public string Credential_Name { get; set; }
     public string Resource { get; set; }
-    public string ResourceType { get; set; }
+    public Privobex.Extensibility.SecureResources.SecureResourceType ResourceType => Domains.SecureResourceTypeCode.ToEnum(this.ResourceType_Code);
     public string ResourceType_Code { get; set; }
     public string SecureResource_Description { get; set; }
     public int SecureResource_Id { get; set; }
