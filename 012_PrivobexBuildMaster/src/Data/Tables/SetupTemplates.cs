@@ -5,5 +5,8 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class SetupTemplates
 {
+    public int SetupTemplate_Id { get; set; }
+    public string SetupTemplate_Name { get; set; }
     public string SetupTemplate_Configuration { get; set; }
+    public bool BuiltIn_Indicator { get; set; }
 }
