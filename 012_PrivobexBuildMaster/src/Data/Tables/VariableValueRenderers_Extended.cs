@@ -5,6 +5,11 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class VariableValueRenderers_Extended
 {
+    public int? Application_Id { get; set; }
+    public string Application_Name { get; set; }
+    public int? ApplicationGroup_Id { get; set; }
+    public string ApplicationGroup_Name { get; set; }
+    public string Variable_Name { get; set; }
     public string Render_Text { get; set; }
     public int VariableValueRenderer_Id { get; set; }
 }

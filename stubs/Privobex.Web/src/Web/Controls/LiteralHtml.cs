@@ -16,9 +16,9 @@ namespace Privobex.Web.Controls
         {
         }
 
-        public LiteralHtml(string html, bool htmlEncode)
+        public LiteralHtml(string html, bool encoded)
         {
-            this.Html = htmlEncode ? HttpUtility.HtmlEncode(html) : html;
+            this.Html = encoded ? HttpUtility.HtmlEncode(html) : html;
         }
 
         public string Html { get; set; }
