@@ -53,7 +53,7 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
 
         using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
         var fileOps = client.GetFileOps();
-        using var host = new ScriptableRemoteAgentHost(fileOps.CombinePath(this.sshd.Folder, "agent-temp"), "run.sh", digest, fileOps, client);
+        using var host = new ScriptableRemoteAgentHost(fileOps.CombinePath(this.sshd.Folder, "agent-temp"), AgentProgram.StartScript, digest, fileOps, client);
         await host.EnsureAgentBinariesAsync(() => new AgentUpdatePackage(packagePath), Array.Empty<AgentExtensionInfo>(), name => throw new InvalidOperationException(name));
 
         var agent = await host.GetHostProcessAsync();
@@ -80,22 +80,15 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
         Assert.Equal(-18, ex.SshErrorCode); // LIBSSH2_ERROR_AUTHENTICATION_FAILED, from the public-key exchange
     }
 
-    /// <summary>A zip of the hosted agent: the agent program, this build's libraries, and run.sh to start it under Mono.</summary>
+    /// <summary>A zip of the agent program's files, as a server uploads it.</summary>
     private string BuildAgentPackage()
     {
-        var bin = AgentProgram.LibraryFolder;
-        var agentExe = AgentProgram.Build(Path.Combine(this.sshd.Folder, "agent-build"));
-
         var packagePath = Path.Combine(this.sshd.Folder, "agent.zip");
         using var zip = new ZipArchive(File.Create(packagePath), ZipArchiveMode.Create);
-        using (var writer = new StreamWriter(zip.CreateEntry("run.sh").Open()))
-            writer.Write("#!/bin/sh\nexec mono \"$(dirname \"$0\")/agent.exe\" \"$@\"\n");
-        zip.CreateEntryFromFile(agentExe, "agent.exe");
-        foreach (var dll in Directory.GetFiles(bin, "*.dll"))
+        foreach (var file in Directory.GetFiles(AgentProgram.Folder))
         {
-            var name = Path.GetFileName(dll);
-            if (name.StartsWith("Privobex.", StringComparison.Ordinal) || name.StartsWith("System.", StringComparison.Ordinal) || name.StartsWith("Microsoft.Bcl.", StringComparison.Ordinal) || name == "Newtonsoft.Json.dll")
-                zip.CreateEntryFromFile(dll, name);
+            if (!file.EndsWith(".pdb", StringComparison.Ordinal) && !file.EndsWith(".xml", StringComparison.Ordinal))
+                zip.CreateEntryFromFile(file, Path.GetFileName(file));
         }
         return packagePath;
     }

@@ -91,19 +91,18 @@ public sealed class TcpAgentTests : IClassFixture<TcpAgentTests.RunningAgent>
         public RunningAgent()
         {
             this.Folder = Path.Combine(Path.GetTempPath(), "agents-tcp-" + Guid.NewGuid().ToString("N"));
-            var exe = AgentProgram.Build(Path.Combine(this.Folder, "bin"));
+            Directory.CreateDirectory(this.Folder);
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             this.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            var startInfo = new ProcessStartInfo("mono", $"\"{exe}\" --port={this.Port} --encryptionKey={Key} --tempPath=\"{this.Folder}\"")
+            var startInfo = new ProcessStartInfo("mono", $"\"{AgentProgram.Exe}\" --port={this.Port} --encryptionKey={Key} --tempPath=\"{this.Folder}\"")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             };
-            startInfo.EnvironmentVariables["MONO_PATH"] = AgentProgram.LibraryFolder;
             this.process = Process.Start(startInfo);
 
             // The agent reports when it listens.
