@@ -46,4 +46,9 @@ internal static class Polyfills
     }
     public static TValue GetValueOrDefault<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
         => dictionary.TryGetValue(key, out var value) ? value : default;
+
+    public static string[] Split(this string s, char separator, StringSplitOptions options = StringSplitOptions.None) => s.Split(new[] { separator }, options);
+    public static string[] Split(this string s, string separator, StringSplitOptions options = StringSplitOptions.None) => s.Split(new[] { separator }, options);
+    public static bool StartsWith(this string s, char value) => s.Length > 0 && s[0] == value;
+    public static bool EndsWith(this string s, char value) => s.Length > 0 && s[s.Length - 1] == value;
 }

@@ -117,7 +117,7 @@ namespace Privobex.BuildMaster.Extensibility.EventListeners.General
                     }
                     else
                     {
-                        await process.WaitAsync();
+                        await process.WaitAsync(default);
                     }
 
                     // Unless a case below matches, the exit code is reported as a failure.

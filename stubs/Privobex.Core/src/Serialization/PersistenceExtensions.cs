@@ -3,6 +3,9 @@ namespace Privobex.Serialization;
 
 public static class PersistenceExtensions
 {
+    /// <summary>The instance's persisted properties as persisted-object XML.</summary>
+    public static string SerializeToPersistedObjectXml(this object instance) => Persistence.SerializeToPersistedObjectXml(instance);
+
     /// <summary>
     /// Reads persisted-object XML into an instance of <typeparamref name="T"/>; false (and default)
     /// when the text is empty, not such XML, or of another type.

@@ -9,15 +9,15 @@ public sealed class CIBuildInfo
         this.Id = id ?? throw new ArgumentNullException(nameof(id));
         this.Scope = scope;
         this.Number = number;
-        this.WebUrl = webUrl;
+        this.Url = webUrl;
         this.Status = status;
-        this.CreatedDate = createdDate;
+        this.Date = createdDate;
     }
 
     public string Id { get; }
     public string Scope { get; }
     public string Number { get; }
-    public string WebUrl { get; }
+    public string Url { get; }
     public string Status { get; }
-    public DateTime CreatedDate { get; }
+    public DateTime Date { get; }
 }

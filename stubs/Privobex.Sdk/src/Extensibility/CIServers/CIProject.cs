@@ -21,6 +21,10 @@ public abstract class CIProject : SecureResource
     public string LastSyncError { get; set; }
 
     public abstract IAsyncEnumerable<CIBuildInfo> GetBuildsAsync(ICredentialResolutionContext context, CancellationToken cancellationToken = default);
-    public virtual Task<IReadOnlyDictionary<string, string>> GetBuildVariablesAsync(CIBuildInfo build, ICredentialResolutionContext context, CancellationToken cancellationToken = default)
-        => Task.FromResult<IReadOnlyDictionary<string, string>>(new Dictionary<string, string>());
+    /// <summary>The variables of a build of the project, by name (none, for a server that has none).</summary>
+    public virtual async IAsyncEnumerable<KeyValuePair<string, string>> GetBuildVariablesAsync(string buildId, ICredentialResolutionContext context, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)
+    {
+        await Task.CompletedTask;
+        yield break;
+    }
 }

@@ -9,8 +9,17 @@ namespace Privobex.Extensibility.ResourceMonitors;
 /// Watches a resource and reports the current state of each of its items by key; the product compares the
 /// states with the last ones to raise triggers.
 /// </summary>
-public abstract class ResourceMonitor
+public abstract class ResourceMonitor : ILogSink
 {
+    /// <summary>Raised for each message the monitor logs.</summary>
+    public event EventHandler<LogMessageEventArgs> MessageLogged;
+
+    public void Log(IMessage message)
+    {
+        if (message != null)
+            this.MessageLogged?.Invoke(this, message as LogMessageEventArgs ?? new LogMessageEventArgs(message.Level, message.Message, message.Category, message.Details, message.ContextData));
+    }
+
     protected ResourceMonitor()
     {
     }

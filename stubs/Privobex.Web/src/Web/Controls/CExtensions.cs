@@ -30,6 +30,17 @@ namespace Privobex.Web.Controls
         /// <summary>Adds literal HTML to a control.</summary>
         public static void AddLiteral(this Control control, string html) => control.Controls.Add(new LiteralControl(html));
 
+        /// <summary>Adds several controls at once, in order.</summary>
+        public static void Add(this ControlCollection controls, params Control[] items) => controls.Add((IEnumerable<Control>)items);
+
+        /// <summary>Adds options to a select's children (its <see cref="SimpleHtml.Select.Items"/>).</summary>
+        public static void Add(this ControlCollection controls, params SimpleHtml.Option[] options)
+        {
+            if (!(controls is SimpleHtml.Select.OptionHost host))
+                throw new ArgumentException("Options can only be added to a select.", nameof(controls));
+            host.Select.Items.AddRange(options.Where(o => o != null));
+        }
+
         /// <summary>Adds controls to a control collection.</summary>
         public static void Add(this ControlCollection controls, IEnumerable<Control> items)
         {

@@ -18,6 +18,12 @@ namespace Privobex.Web.Controls
         }
 
         public InfoBlockType BlockType { get; set; }
+        /// <summary>The text shown on hovering over the label (its title attribute).</summary>
+        public string Title
+        {
+            get => this.Attributes["title"];
+            set => this.Attributes["title"] = value;
+        }
         /// <summary>Filled with the kind's colour (the default) rather than outlined.</summary>
         public bool Solid { get; set; } = true;
 

@@ -20,6 +20,11 @@ namespace Privobex.Web.Controls
         {
         }
 
+        protected SimpleInput(string tagName)
+            : base(tagName)
+        {
+        }
+
         public string Value { get; set; }
         /// <summary>The kind of value accepted (checked on postback).</summary>
         public ValidationType Type { get; set; }
@@ -90,7 +95,7 @@ namespace Privobex.Web.Controls
             }
         }
 
-        private void SetInputAttributes()
+        protected virtual void SetInputAttributes()
         {
             var name = this.key ?? (this.Page != null ? this.UniqueID : this.ID);
             this.Attributes["type"] = this.InputType;

@@ -10,26 +10,50 @@ namespace Privobex.Web.Controls
     /// </summary>
     public class TagTextBox : SimpleInput
     {
+        private readonly List<string> selectedTags = new List<string>();
+        private string valueRead;
+
         public TagTextBox(IEnumerable<string> availableTags, IEnumerable<string> selectedTags = null)
         {
             this.AvailableTags = availableTags?.ToList() ?? new List<string>();
-            this.SelectedTags = selectedTags ?? Enumerable.Empty<string>();
+            this.SelectedTags = selectedTags?.ToList();
             this.Classes.Add("tag-text-box");
         }
 
         public IList<string> AvailableTags { get; }
         public bool AllowTagCreation { get; set; }
 
-        public IEnumerable<string> SelectedTags
+        /// <summary>
+        /// The tags chosen: the ones posted back (read again whenever the posted text changes), with what callers
+        /// add to the list written into the box when it renders.
+        /// </summary>
+        public List<string> SelectedTags
         {
             get
             {
-                var tags = (this.Value ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim()).Where(t => t.Length > 0);
-                if (!this.AllowTagCreation)
-                    tags = tags.Where(t => this.AvailableTags.Contains(t, StringComparer.OrdinalIgnoreCase));
-                return tags.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+                if (this.Value != this.valueRead)
+                {
+                    var tags = (this.Value ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim()).Where(t => t.Length > 0);
+                    if (!this.AllowTagCreation)
+                        tags = tags.Where(t => this.AvailableTags.Contains(t, StringComparer.OrdinalIgnoreCase));
+                    var list = tags.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+                    this.selectedTags.Clear();
+                    this.selectedTags.AddRange(list);
+                    this.valueRead = this.Value;
+                }
+                return this.selectedTags;
             }
-            set => this.Value = string.Join(",", value ?? Enumerable.Empty<string>());
+            set
+            {
+                this.Value = string.Join(",", value ?? Enumerable.Empty<string>());
+                _ = this.SelectedTags;
+            }
+        }
+
+        protected override void SetInputAttributes()
+        {
+            this.Value = this.valueRead = string.Join(",", this.SelectedTags);
+            base.SetInputAttributes();
         }
 
         protected override IEnumerable<ClientResource> GetClientResources()

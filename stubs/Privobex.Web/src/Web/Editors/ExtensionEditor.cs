@@ -7,6 +7,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privobex.Serialization;
 using Privobex.Web.Controls;
+using Privobex.Web.Editors.PropertyEditors;
 
 namespace Privobex.Web.Editors
 {
@@ -15,12 +16,14 @@ namespace Privobex.Web.Editors
     /// box for a flag, a list for an enum, a text box for text, numbers and lists of lines), labelled by its
     /// [DisplayName] and described by its [Description]. <see cref="BindToInstance"/> shows an instance's values;
     /// after a postback <see cref="WriteToInstance"/> puts the values entered back into an instance. A type may name
-    /// its own editor (derived from this one) with [CustomEditor].
+    /// its own editor (derived from this one, making its form in <see cref="CreateEditorControl"/>) with [CustomEditor],
+    /// and a property the <see cref="PropertyEditor"/> that edits it.
     /// </summary>
     public class ExtensionEditor
     {
         private readonly List<KeyValuePair<PropertyInfo, Control>> fields = new List<KeyValuePair<PropertyInfo, Control>>();
-        private SimpleVirtualCompositeControl editorControl;
+        private readonly List<PropertyEditor> propertyEditors = new List<PropertyEditor>();
+        private ISimpleControl editorControl;
 
         public ExtensionEditor()
         {
@@ -76,6 +79,8 @@ namespace Privobex.Web.Editors
                         break;
                 }
             }
+            foreach (var editor in this.propertyEditors)
+                editor.BindToControl(instance);
         }
 
         /// <summary>Puts the values entered in the fields into the instance.</summary>
@@ -106,34 +111,52 @@ namespace Privobex.Web.Editors
                     value = Activator.CreateInstance(property.PropertyType);
                 property.SetValue(instance, value);
             }
+            foreach (var editor in this.propertyEditors)
+                editor.WriteToInstance(instance);
         }
 
-        private SimpleVirtualCompositeControl EnsureEditorControl()
+        private ISimpleControl EnsureEditorControl()
         {
             if (this.editorControl != null)
                 return this.editorControl;
             if (this.ExtensionType == null)
                 throw new InvalidOperationException("The editor has no extension type.");
+            return this.editorControl = this.CreateEditorControl();
+        }
 
-            this.editorControl = new SimpleVirtualCompositeControl();
+        /// <summary>Makes the form: by default one field per persisted property.</summary>
+        protected virtual ISimpleControl CreateEditorControl()
+        {
+            var form = new SimpleVirtualCompositeControl();
             var properties = this.ExtensionType.GetPersistentProperties()
                 .Where(p => p.CanWrite && p.GetSetMethod() != null && p.GetCustomAttribute<BrowsableAttribute>(true)?.Browsable != false)
                 .ToList();
             foreach (var property in properties)
             {
+                var editorType = property.GetCustomAttribute<CustomEditorAttribute>(true)?.EditorType;
+                if (editorType != null && typeof(PropertyEditor).IsAssignableFrom(editorType))
+                {
+                    var editor = (PropertyEditor)Activator.CreateInstance(editorType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { property }, null);
+                    editor.EditorControl.Key = "ext_" + property.Name;
+                    if (editor.EditorControl is Control c)
+                        c.ID = "ext_" + property.Name;
+                    this.propertyEditors.Add(editor);
+                    form.Add(new SlimFormField(GetLabel(property), editor.EditorControl) { HelpText = GetHelpText(property) });
+                    continue;
+                }
                 var control = CreateField(property);
                 control.ID = "ext_" + property.Name;
                 this.fields.Add(new KeyValuePair<PropertyInfo, Control>(property, control));
-                var label = property.GetCustomAttribute<DisplayNameAttribute>(true)?.DisplayName ?? property.Name;
-                this.editorControl.Add(new SlimFormField(label + ":", control)
-                {
-                    HelpText = property.GetCustomAttribute<DescriptionAttribute>(true)?.Description
-                });
+                form.Add(new SlimFormField(GetLabel(property), control) { HelpText = GetHelpText(property) });
             }
-            if (this.fields.Count == 0 && !this.HideNoPropertiesMessage)
-                this.editorControl.Add(InfoBox.Info("There are no options to configure."));
-            return this.editorControl;
+            if (this.fields.Count == 0 && this.propertyEditors.Count == 0 && !this.HideNoPropertiesMessage)
+                form.Add(InfoBox.Info("There are no options to configure."));
+            return form;
         }
+
+        private static string GetLabel(PropertyInfo property) => (property.GetCustomAttribute<DisplayNameAttribute>(true)?.DisplayName ?? property.Name) + ":";
+
+        private static string GetHelpText(PropertyInfo property) => property.GetCustomAttribute<DescriptionAttribute>(true)?.Description;
 
         private static Control CreateField(PropertyInfo property)
         {

@@ -39,6 +39,20 @@ namespace Privobex.Web.Controls.SimpleHtml
         private string key;
         private string posted;
 
+        /// <summary>The select's children: options added to them (<c>Controls.Add(option, ...)</c>) join <see cref="Items"/>.</summary>
+        protected override ControlCollection CreateControlCollection() => new OptionHost(this);
+
+        internal sealed class OptionHost : ControlCollection
+        {
+            internal OptionHost(Select owner)
+                : base(owner)
+            {
+                this.Select = owner;
+            }
+
+            internal Select Select { get; }
+        }
+
         string ISimplePostControl.Key
         {
             get => this.key ?? this.UniqueID;
