@@ -67,6 +67,14 @@ namespace Privobex.Web.PageFree
 
         public void IncludeClientResources(params IClientResource[] resources) => this.IncludeClientResources((IEnumerable<IClientResource>)resources);
 
+        /// <summary>The page's own style sheet, kept beside its source ("/pages/home.cs.css"), served from the page's assembly.</summary>
+        public StylesheetResource GetSideBySideStyleSheetResource()
+            => new StylesheetResource(this.GetType().Assembly, SideBySide.SideBySideExtensions.GetResourcePath(this.GetType()) + ".css");
+
+        /// <summary>The page's own script, kept beside its source ("/pages/home.cs.js"), served from the page's assembly.</summary>
+        public JavascriptResource GetSideBySideJavaScriptResource()
+            => new JavascriptResource(this.GetType().Assembly, SideBySide.SideBySideExtensions.GetResourcePath(this.GetType()) + ".js");
+
         /// <summary>Closes the modal page (refreshing the page below when asked).</summary>
         public void CloseModalWindow(bool closingAction = false) => this.CloseModalOptions = new CloseModalOptions { TriggerRefresh = closingAction };
 

@@ -17,7 +17,7 @@ namespace Privobex.Web.SideBySide
 
         private static Type GetType(ISimpleControl control) => (control ?? throw new ArgumentNullException(nameof(control))).GetType();
 
-        private static string GetResourcePath(Type type)
+        internal static string GetResourcePath(Type type)
         {
             var name = type.FullName;
             var index = name.IndexOf(WebApplication, StringComparison.Ordinal);
