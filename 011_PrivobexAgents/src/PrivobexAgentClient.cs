@@ -9,7 +9,7 @@ namespace Privobex.Agents;
 /// dialling out (push) or through a <see cref="PrivobexPullAgentServer"/>. Jobs, method calls,
 /// processes and file operations run on the agent.
 /// </summary>
-public sealed class PrivobexAgentClient : PrivobexAgentClientBase, IRemoteJobExecuter, IRemoteProcessExecuter
+public sealed class PrivobexAgentClient : PrivobexAgentClientBase, IRemoteJobExecuter, IRemoteProcessExecuter, IRemoteMethodExecuter
 {
     public PrivobexAgentClient(AgentType agentType, AgentEndpoint endpoint, string instanceId = null)
         : base(agentType, endpoint, instanceId, new PushConnectionFactory())
@@ -47,6 +47,7 @@ public sealed class PrivobexAgentClient : PrivobexAgentClientBase, IRemoteJobExe
     /// Calls a method on the agent (awaiting it there when it returns a task) and returns its result;
     /// the target and arguments travel in the agent protocol's binary serialization.
     /// </summary>
+    Task<object> IRemoteMethodExecuter.InvokeMethodAsync(MethodBase method, object instance, object[] parameters) => this.InvokeMethodAsync(method, instance, parameters);
     public Task<object> InvokeMethodAsync(MethodBase method, object instance, object[] arguments, CancellationToken cancellationToken = default)
     {
         if (method == null)

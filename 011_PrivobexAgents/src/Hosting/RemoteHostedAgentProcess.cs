@@ -11,7 +11,7 @@ namespace Privobex.Agents.Hosting;
 /// <see cref="ConsoleMessenger"/> frames (an Int32 length and the payload, written as hex; the
 /// agent ends each output line after at most 4,096 hex characters).
 /// </summary>
-public sealed class RemoteHostedAgentProcess : IRemoteJobExecuter, IDisposable
+public sealed class RemoteHostedAgentProcess : IRemoteJobExecuter, IRemoteMethodExecuter, IDisposable
 {
     private readonly ConcurrentDictionary<Guid, PendingRequestMessage> pendingRequests = new();
     private readonly SemaphoreSlim sendLock = new(1, 1);
@@ -58,6 +58,7 @@ public sealed class RemoteHostedAgentProcess : IRemoteJobExecuter, IDisposable
         }
     }
     /// <summary>Calls a method in the hosted agent (awaiting it there when it returns a task) and returns its result.</summary>
+    Task<object> IRemoteMethodExecuter.InvokeMethodAsync(System.Reflection.MethodBase method, object instance, object[] parameters) => this.InvokeMethodAsync(method, instance, parameters);
     public Task<object> InvokeMethodAsync(System.Reflection.MethodBase method, object instance, object[] arguments, CancellationToken cancellationToken = default)
     {
         if (method == null)
