@@ -335,28 +335,26 @@ public sealed class SchemaTests
     public void ApplicationIsCreatedReadBackAndDeactivated()
     {
         var name = Unique("app");
-        using var ctx = new SchemaContext();
-        var id = ctx.Applications_CreateApplication(name, "the description");
+        var id = DB.Applications_CreateApplication(name, Application_Description: "the description");
         Assert.NotNull(id);
 
-        var app = ctx.Applications_GetApplication(Application_Name: name);
+        var app = DB.Applications_GetApplication(Application_Name: name);
         Assert.Equal(id, app.Application_Id);
         Assert.Equal("the description", app.Application_Description);
         Assert.Equal(YNIndicator.Yes, app.Active_Indicator);
 
-        ctx.Applications_DeactivateApplication(id);
-        Assert.DoesNotContain(ctx.Applications_GetApplications(null, YNIndicator.No), a => a.Application_Id == id);
-        Assert.Contains(ctx.Applications_GetApplications(null, YNIndicator.Yes), a => a.Application_Id == id);
+        DB.Applications_DeactivateApplication(id);
+        Assert.DoesNotContain(DB.Applications_GetApplications(null, YNIndicator.No), a => a.Application_Id == id);
+        Assert.Contains(DB.Applications_GetApplications(null, YNIndicator.Yes), a => a.Application_Id == id);
     }
 
     [Fact]
     public void DuplicateApplicationNameIsRefused()
     {
         var name = Unique("app");
-        using var ctx = new SchemaContext();
-        ctx.Applications_CreateApplication(name);
+        DB.Applications_CreateApplication(name);
 
-        var ex = Assert.Throws<PostgresException>(() => ctx.Applications_CreateApplication(name));
+        var ex = Assert.Throws<PostgresException>(() => DB.Applications_CreateApplication(name));
         Assert.Equal(PostgresErrorCodes.UniqueViolation, ex.SqlState);
         Assert.Contains(name, ex.MessageText);
     }
