@@ -132,6 +132,29 @@ internal static class Polyfills
         }
     }
 
+    public static Task WaitForExitAsync(this System.Diagnostics.Process process, CancellationToken cancellationToken = default)
+    {
+        var exited = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        process.EnableRaisingEvents = true;
+        process.Exited += (_, _) => exited.TrySetResult(true);
+        if (process.HasExited)
+            exited.TrySetResult(true);
+        var registration = cancellationToken.Register(() => exited.TrySetCanceled(cancellationToken));
+        return exited.Task.ContinueWith(t => { registration.Dispose(); process.WaitForExit(); return t; }, TaskScheduler.Default).Unwrap();
+    }
+    public static async Task<string> ReadLineAsync(this TextReader reader, CancellationToken cancellationToken)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        var read = reader.ReadLineAsync();
+        var canceled = new TaskCompletionSource<bool>();
+        using (cancellationToken.Register(() => canceled.TrySetCanceled(cancellationToken)))
+        {
+            if (await Task.WhenAny(read, canceled.Task).ConfigureAwait(false) != read)
+                cancellationToken.ThrowIfCancellationRequested();
+        }
+        return await read.ConfigureAwait(false);
+    }
+
     extension(Type type)
     {
         public bool IsAssignableTo(Type targetType) => targetType?.IsAssignableFrom(type) ?? false;

@@ -61,3 +61,16 @@ public sealed class ConfigurationAndVariablesTests
         return ProcessedString.Parse(text).Evaluate(context).AsString();
     }
 }
+
+/// <summary>The messenger's encryption key: made once and kept in the configuration, so every node reads the same key.</summary>
+public sealed class MessengerKeyTests
+{
+    [Fact]
+    public void KeyIsStoredOnFirstUseAndReadBackAfter()
+    {
+        var first = Privobex.BuildMaster.Messaging.MessengerConfig.GetKey().ToString();
+
+        Assert.Equal(first, Privobex.BuildMaster.Messaging.MessengerConfig.GetKey().ToString());
+        Assert.Equal(first, DB.Configuration_GetValue("Service.MessengerEncryptionKey").Value_Text);
+    }
+}
