@@ -5,10 +5,12 @@ using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Extensibility.Agents.Ssh;
 using Privobex.BuildMaster.Messaging;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
 using Privobex.Extensibility.RaftRepositories;
+using Privobex.Serialization;
 using Xunit;
 
 namespace Privobex.BuildMaster.Service.Tests;
@@ -26,14 +28,17 @@ public sealed class ServiceTests
     public async Task QueuedBuildRunsItsPlanToSuccess()
     {
         var executionId = QueueBuild("""
-            Log-Information "Building the application";
+            Log-Information "Building release $ReleaseNumber";
+            Set-BuildVariable Color (Value: blue);
             OSExec "Log-Information `"from the nested plan`";";
             """);
 
         var execution = await RunServiceUntilCompleteAsync(executionId);
 
         Assert.True(execution.ExecutionStatus_Code == "S", string.Join("\n", LogTexts(executionId)));
-        Assert.Equal(["Building the application", "from the nested plan"], LogTexts(executionId));
+        Assert.Equal(["Building release 1.0", "Variable set.", "from the nested plan"], LogTexts(executionId));
+        var variable = Assert.Single(DB.Variables_GetBuildVariables(execution.Build_Id));
+        Assert.Equal("Color", variable.Variable_Name);
     }
 
     [Fact]
@@ -74,6 +79,30 @@ public sealed class ServiceTests
     }
 
     [Fact]
+    public async Task ServerCheckerRecordsAServerWhoseAgentDoesNotAnswerAsInError()
+    {
+        _ = database.Value;
+        var name = "srv-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        var agent = new SshAgent { AgentHostName = "127.0.0.1", Port = 1, UserName = "nobody" };
+        DB.Servers_CreateOrUpdateServer(name, Persistence.SerializeToPersistedObjectXml(agent), YNIndicator.Yes);
+
+        var host = new ServiceHost(TimeSpan.FromMinutes(1));
+        await host.StartAsync();
+        try
+        {
+            var timeout = Stopwatch.StartNew();
+            while (DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name).ServerStatus_Code == null && timeout.Elapsed < TimeSpan.FromSeconds(60))
+                await Task.Delay(100);
+        }
+        finally
+        {
+            await host.StopAsync();
+        }
+
+        Assert.Equal(Domains.ServerStatus.Error, DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name).ServerStatus_Code);
+    }
+
+    [Fact]
     public async Task WebApplicationReachesTheServiceThroughTheNodeMessageQueue()
     {
         _ = database.Value;
@@ -89,7 +118,7 @@ public sealed class ServiceTests
             web.StartListening();
 
             var runners = (TaskRunnerStatus[])await web.SendMessageWithResponseAsync(new GetExecuterStatusMessage(), host.NodeId);
-            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.RetentionPolicyDispatcher, TaskRunnerNames.SystemExecutionPurge], runners.Select(r => r.TaskRunnerName));
+            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.RetentionPolicyDispatcher, TaskRunnerNames.ServerChecker, TaskRunnerNames.SystemExecutionPurge], runners.Select(r => r.TaskRunnerName));
             Assert.All(runners, r => Assert.NotNull(r.LastRunTime));
         }
         finally
@@ -105,7 +134,9 @@ public sealed class ServiceTests
         var appId = DB.Applications_CreateApplication("svc-" + Guid.NewGuid().ToString("N").Substring(0, 12));
         var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
         DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Plan, "Build", null, null, PrivobexLib.UTF8Encoding.GetBytes(plan), appId);
-        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, null, null);
+        DB.Releases_CreateOrUpdateRelease(appId, "1.0", null, null);
+        var releaseId = DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id;
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, releaseId, null, [], null, null, null);
         return new DB.Context().Executions_CreateBuildExecution<DeploymentVariableEntry>(buildId, "Build", null, null, [], null, null).Value;
     }
 
