@@ -10,9 +10,9 @@ namespace Privobex.Agents.Tests;
 /// The agent program started as a TCP agent on 127.0.0.1 and a free port, with an AES key, and the
 /// server's client of it.
 /// </summary>
-public sealed class TcpAgentTests : IClassFixture<TcpAgentTests.RunningAgent>
+public sealed class TcpAgentTests : IClassFixture<RunningAgent>
 {
-    private const string Key = "00112233445566778899AABBCCDDEEFF";
+    private const string Key = RunningAgent.Key;
     private readonly RunningAgent agent;
 
     public TcpAgentTests(RunningAgent agent) => this.agent = agent;
@@ -82,50 +82,5 @@ public sealed class TcpAgentTests : IClassFixture<TcpAgentTests.RunningAgent>
         // the drop (as a closed channel when the drop overtakes its own send).
         var ex = await Record.ExceptionAsync(() => client.ConnectAsync());
         Assert.True(ex is AgentConnectionException or ObjectDisposedException, ex?.ToString() ?? "connected");
-    }
-
-    public sealed class RunningAgent : IDisposable
-    {
-        private readonly Process process;
-
-        public RunningAgent()
-        {
-            this.Folder = Path.Combine(Path.GetTempPath(), "agents-tcp-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(this.Folder);
-
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            this.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var startInfo = new ProcessStartInfo("mono", $"\"{AgentProgram.Exe}\" --port={this.Port} --encryptionKey={Key} --tempPath=\"{this.Folder}\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            };
-            this.process = Process.Start(startInfo);
-
-            // The agent reports when it listens.
-            var line = this.process.StandardOutput.ReadLineAsync();
-            Assert.True(line.Wait(TimeSpan.FromSeconds(30)), "The agent did not start.");
-            Assert.StartsWith("Listening", line.Result);
-        }
-
-        public string Folder { get; }
-        public int Port { get; }
-
-        public void Dispose()
-        {
-            try
-            {
-                this.process.Kill();
-                this.process.WaitForExit(5000);
-            }
-            catch
-            {
-            }
-            this.process.Dispose();
-            Directory.Delete(this.Folder, true);
-        }
     }
 }

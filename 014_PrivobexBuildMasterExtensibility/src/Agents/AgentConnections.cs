@@ -14,16 +14,23 @@ namespace Privobex.BuildMaster.Extensibility.Agents;
 /// Registers with <see cref="AgentConnectionFactory"/> how each remote agent type of this assembly
 /// connects. It runs when the extensions manager's load of this built-in extension first runs its
 /// code (the module initializer), so every agent created from stored configuration can connect.
-/// The TCP and listener agents are registered here once their types build (they wait on the
-/// server row's Agent_Version).
+/// The listener (pull) agent is not registered: nothing in the product runs a pull agent server.
 /// </summary>
 internal static class AgentConnections
 {
     [ModuleInitializer]
     internal static void Register()
     {
+        AgentConnectionFactory.Register<TcpAgent>(ConnectTcpAsync);
         AgentConnectionFactory.Register<SshAgent>(ConnectSshAsync);
         AgentConnectionFactory.Register<PowerShellAgent>(ConnectPowerShellAsync);
+    }
+
+    private static async ValueTask<AgentConnection> ConnectTcpAsync(TcpAgent agent, bool connect, CancellationToken cancellationToken)
+    {
+        var client = new PrivobexAgentClient(AgentType.Standard, agent.GetEndpoint(), agent.InstanceId);
+        await client.ConnectAsync(false, null, null, cancellationToken).ConfigureAwait(false);
+        return new ClientConnection(agent.HostName + ":" + agent.Port, client, await client.GetFileOperationsExecuterAsync(cancellationToken).ConfigureAwait(false), client);
     }
 
     private static async ValueTask<AgentConnection> ConnectSshAsync(SshAgent agent, bool connect, CancellationToken cancellationToken)
