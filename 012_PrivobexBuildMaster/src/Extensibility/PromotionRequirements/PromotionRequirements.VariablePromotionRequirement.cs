@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using Privobex.BuildMaster.ExecutionEngine.Variables;
+// using Privobex.BuildMaster.ExecutionEngine.Variables; (no such namespace in this product)
 using Privobex.BuildMaster.Variables;
 using Privobex.Documentation;
 using Privobex.ExecutionEngine;

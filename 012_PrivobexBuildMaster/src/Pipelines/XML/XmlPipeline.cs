@@ -220,13 +220,13 @@ internal sealed class XmlPipeline : XmlPipelineElement
         /// A missing AutomaticApprovals element yields an empty sequence; unlike event listeners, a
         /// bad entry here is not caught and fails the conversion.
         /// </summary>
-        public IEnumerable<Extensibility.PromotionRequirements.PromotionRequirement> AutomaticApprovals {
+        public IEnumerable<global::Privobex.Extensibility.PromotionRequirements.PromotionRequirement> AutomaticApprovals {
             get {
                 return this.El.Element("Properties")
                     ?.Element("AutomaticApprovals")
                     ?.Elements()
-                    ?.Select(e => Persistence.DeserializeFromPersistedObjectXml<Extensibility.PromotionRequirements.PromotionRequirement>(e.ToString(), true))
-                ?? Enumerable.Empty<Extensibility.PromotionRequirements.PromotionRequirement>();
+                    ?.Select(e => Persistence.DeserializeFromPersistedObjectXml<global::Privobex.Extensibility.PromotionRequirements.PromotionRequirement>(e.ToString(), true))
+                ?? Enumerable.Empty<global::Privobex.Extensibility.PromotionRequirements.PromotionRequirement>();
             }
         }
 
