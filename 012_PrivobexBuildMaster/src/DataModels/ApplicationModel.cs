@@ -49,7 +49,7 @@ public sealed class ApplicationModel
         this.recent5BuildExecutions = new( () => this.Db.Builds_GetBuildExecutions( this.ApplicationId, null, null, null, 5, null ).ToList() );
         this.recent5StageExecutions = new( () => this.Db.Builds_GetStageTargetExecutions( this.ApplicationId, null, null, null, null, 5, null ).ToList() );
         this.resourceInfos = new( () => this.Db.SecureResources_GetSecureResources( this.ApplicationId ).ToList() );
-        this.configurationFiles = new( () => this.Db.ConfigurationFiles_GetConfigurationFiles( applicationId: this.ApplicationId ).ConfigurationFiles_Extended.ToList() );
+        this.configurationFiles = new( () => this.Db.ConfigurationFiles_GetConfigurationFiles( Application_Id: this.ApplicationId ).ConfigurationFiles_Extended.ToList() );
     }
 
     public ApplicationId ApplicationId { get; }
@@ -122,14 +122,12 @@ public sealed class ApplicationModel
         // stored procedure as they are; only the extension configuration XML carries the new
         // values.
         this.Db.Applications_EditApplication(
-            application_Id: this.Application.Application_Id,
-            application_Name: this.Application.Application_Name,
-            application_Description: this.Application.Application_Description,
-            applicationGroup_Id: this.Application.ApplicationGroup_Id,
-            build_Template: null,
-            branchConfiguration_Xml: null,
-            extensionConfiguration_Xml: Persistence.SerializeToPersistedObjectXml( this.ApplicationConfiguration ),
-            variables: null
+            // mended: this data layer's procedure names its parameters after the columns and has no template, branch or variables columns
+            Application_Id: this.Application.Application_Id,
+            Application_Name: this.Application.Application_Name,
+            Application_Description: this.Application.Application_Description,
+            ApplicationGroup_Id: this.Application.ApplicationGroup_Id,
+            ApplicationConfiguration_Xml: Persistence.SerializeToPersistedObjectXml( this.ApplicationConfiguration )
         );
     }
 }

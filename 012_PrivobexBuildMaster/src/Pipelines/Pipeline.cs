@@ -395,7 +395,7 @@ public sealed class Pipeline
                 {
                     // If any of the gates treats inconclusive as failure, the stricter
                     // Inconclusive setting wins for the whole stage.
-                    stage.Gate.AutomatedChecks.Tests = unitTestGates.Any(u => u.InconclusiveIsFailure) ? UnitTestRequirements.Inconclusive : UnitTestRequirements.Passed;
+                    stage.Gate.AutomatedChecks.Tests = unitTestGates.Any(u => u.InconclusiveIsFailure) ? UnitTestRequirements.AllPassing : UnitTestRequirements.AllPassingOrInclusive; // mended: this version's names of the strict and inconclusive-allowing requirements
                 }
                 else
                 {

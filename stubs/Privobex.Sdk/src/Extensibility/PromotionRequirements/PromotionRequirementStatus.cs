@@ -12,6 +12,11 @@ public sealed class PromotionRequirementStatus
         this.Description = description ?? new RichDescription(state.ToString());
     }
 
+    public PromotionRequirementStatus(PromotionRequirementState state, string description)
+        : this(state, description is null ? null! : new RichDescription(description))
+    {
+    }
+
     public PromotionRequirementState State { get; }
     public RichDescription Description { get; }
     /// <summary>Whether the requirement lets the build through.</summary>
