@@ -32,5 +32,8 @@ namespace Privobex.Web.Controls
         protected override void Render(HtmlTextWriter writer) => writer.Write(this.Html);
 
         public override string ToString() => this.Html;
+
+        /// <summary>Text given where HTML is expected is written encoded.</summary>
+        public static implicit operator LiteralHtml(string text) => new LiteralHtml(text, true);
     }
 }
