@@ -1,5 +1,8 @@
 using System.Text.RegularExpressions;
 using System.Web.UI;
+using Privobex.BuildMaster.Events;
+using Privobex.BuildMaster.Extensibility.EventListeners;
+using Privobex.BuildMaster.Extensibility.EventListeners.General;
 using Privobex.BuildMaster.Extensibility.PromotionRequirements;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -42,6 +45,33 @@ public sealed class EditorTests
         Assert.Equal(12, written.Timeout);
         Assert.Equal(CommandLineSuccessExitCode.Zero, written.SuccessExitCode);
         Assert.False(written.FailOnStandardError);
+    }
+
+    [Fact]
+    public void PropertyEditorNamedOnAPropertyEditsIt()
+    {
+        var codes = BuildMasterEvent.GetBuildMasterEvents().Select(e => e.EventCode).Take(2).ToArray();
+        var editor = EventListenerEditor.GetEditor(typeof(PublishDetailsEventListener));
+        Render(editor.EditorControl);
+        var fields = PostControls((Control)editor.EditorControl).ToList();
+        for (int i = 0; i < fields.Count; i++)
+            fields[i].Key = "f" + i;
+
+        editor.BindToInstance(new PublishDetailsEventListener { EventCodes = [codes[0]], Url = "http://127.0.0.1/hook" });
+        var html = Render(editor.EditorControl);
+        Assert.Contains("Event codes:", html);
+        var tagsName = NameOfInput(html, codes[0]);
+
+        foreach (var field in fields.Where(f => f.Key == tagsName))
+        {
+            field.SetValue(codes[1] + ",NOT-AN-EVENT," + codes[0]);
+            field.ProcessValidPost();
+        }
+
+        var written = new PublishDetailsEventListener();
+        editor.WriteToInstance(written);
+        Assert.Equal(new[] { codes[1], codes[0] }, written.EventCodes);
+        Assert.Equal("http://127.0.0.1/hook", written.Url);
     }
 
     private static IEnumerable<ISimplePostControl> PostControls(Control root)
