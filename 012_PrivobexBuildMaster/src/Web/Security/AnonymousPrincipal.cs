@@ -27,5 +27,6 @@ namespace Privobex.BuildMaster.Web.Security
         public bool Equals(IUserDirectoryUser other) => this.Name == ((IUserDirectoryPrincipal)other).Name;
         public bool Equals(IUserDirectoryPrincipal other) => this.Name == other.Name;
         public bool IsMemberOfGroup(string groupName) => false;
+        public System.Threading.Tasks.ValueTask<bool> IsMemberOfGroupAsync(string groupName, System.Threading.CancellationToken cancellationToken = default) => new System.Threading.Tasks.ValueTask<bool>(false);
     }
 }

@@ -28,7 +28,7 @@ namespace Privobex.Web.Controls
                     case StyledTableRow row:
                         this.Rows.Add(row);
                         break;
-                    case IEnumerable many when !(item is string):
+                    case IEnumerable many when !(item is string) && !(item is System.Web.UI.Control):
                         this.AddRows(many);
                         break;
                     default:

@@ -13,7 +13,7 @@ namespace Privobex.Web.Controls.SimpleHtml
     /// <see cref="ElementAttribute"/>s are set on the element and sequences are flattened.
     /// It renders inside a page (<see cref="Render"/>) or on its own (<see cref="WriteHtml"/>).
     /// </summary>
-    public class Element : Control, ISimpleControl, IMandatoryClientIdPolicyContainer, ISimpleControlContainer, ISimpleClientResourceConsumer, IAttributeAccessor
+    public class Element : Control, ISimpleControl, IMandatoryClientIdPolicyContainer, ISimpleControlContainer, ISimpleClientResourceConsumer, IAttributeAccessor, System.Collections.IEnumerable
     {
         private static int autoIdCounter;
         private bool initialized;
@@ -95,6 +95,13 @@ namespace Privobex.Web.Controls.SimpleHtml
 
         /// <summary>Adds content (see the class summary).</summary>
         public void Add(params object[] content) => this.AddContent(content);
+
+        /// <summary>The child controls; lets content be given in a collection initializer.</summary>
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => this.Controls.GetEnumerator();
+
+        /// <summary>The value the current session holds under the key, or null when there is none (or no session).</summary>
+        protected static T? TryGetSessionValue<T>(string key) where T : struct
+            => HttpContext.Current?.Session?[key] is T value ? value : (T?)null;
 
         internal void AddContent(object item) => ElementContent.Add(this, this, item);
 

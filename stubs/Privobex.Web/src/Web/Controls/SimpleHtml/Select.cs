@@ -71,7 +71,7 @@ namespace Privobex.Web.Controls.SimpleHtml
                     case string _:
                         this.AddContent(item);
                         break;
-                    case IEnumerable e:
+                    case IEnumerable e when !(item is System.Web.UI.Control):
                         this.AddOptions(e);
                         break;
                     default:
