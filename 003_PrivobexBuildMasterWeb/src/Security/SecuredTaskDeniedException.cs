@@ -20,5 +20,6 @@ namespace Privobex.BuildMaster.Web.Security
 
         public BuildMasterSecuredTask Task { get; }
         public string UserName { get; }
+        public string SecuredTaskName => this.Task.ToString();
     }
 }

@@ -208,7 +208,7 @@ namespace Privobex.BuildMaster.Data
             /// Only code inside this class can ask the base to keep its connection open between
             /// calls.
             /// </summary>
-            private Context(bool keepConnection) : base(keepConnection)
+            public Context(bool keepConnection) : base(keepConnection)
             {
             }
 
