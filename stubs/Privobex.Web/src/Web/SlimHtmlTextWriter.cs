@@ -38,6 +38,9 @@ namespace Privobex.Web
         /// <summary>The page's writer when this one wraps it (controls of the page are rendered into it).</summary>
         public HtmlTextWriter HtmlWriter { get; }
 
+        /// <summary>Writes through an ASP.NET writer: what is written goes straight to it, nothing is held back.</summary>
+        public static implicit operator SlimHtmlTextWriter(HtmlTextWriter writer) => writer == null ? null : new SlimHtmlTextWriter(writer, writer.Indent);
+
         public void WriteStartTag(string tagName)
         {
             if (string.IsNullOrEmpty(tagName))

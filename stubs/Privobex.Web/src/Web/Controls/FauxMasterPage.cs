@@ -30,17 +30,25 @@ namespace Privobex.Web.Controls
                 return new FauxMasterPage(reader.ReadToEnd());
         }
 
-        public void Render(HtmlTextWriter writer, object model)
+        public void Render(HtmlTextWriter writer, object model) => this.Render(writer, model, null);
+
+        /// <summary>Fills each hole from the model, or from the additional values when the model has no such property.</summary>
+        public void Render(HtmlTextWriter writer, object model, object additional)
         {
             int position = 0;
             foreach (Match m in Hole.Matches(this.template))
             {
                 writer.Write(this.template.Substring(position, m.Index - position));
                 position = m.Index + m.Length;
-                var property = model?.GetType().GetProperty(m.Groups["name"].Value);
-                switch (property?.GetValue(model))
+                var name = m.Groups["name"].Value;
+                var property = model?.GetType().GetProperty(name);
+                var value = property != null ? property.GetValue(model) : additional?.GetType().GetProperty(name)?.GetValue(additional);
+                switch (value)
                 {
                     case null:
+                        break;
+                    case Action<HtmlTextWriter> write:
+                        write(writer);
                         break;
                     case Control c:
                         c.RenderControl(writer);

@@ -155,6 +155,33 @@ namespace Privobex.Web.Controls.SimpleHtml
             }
         }
 
+        /// <summary>
+        /// Adds the scripts and styles of this element and of every control below it to the host, for an element
+        /// rendered outside a page's life cycle.
+        /// </summary>
+        public void SetClientResources(IClientResourceHost host)
+        {
+            if (host == null)
+                throw new ArgumentNullException(nameof(host));
+            AddClientResources(this, host);
+        }
+
+        private static void AddClientResources(Control control, IClientResourceHost host)
+        {
+            if (control is Element element)
+            {
+                element.EnsureChildControls();
+                element.AddRequiredClientResources(host);
+            }
+            else if (control is ISimpleClientResourceConsumer consumer)
+            {
+                foreach (var resource in consumer.GetClientResources() ?? Enumerable.Empty<ClientResource>())
+                    host.IncludeClientResource(resource);
+            }
+            foreach (Control child in control.Controls)
+                AddClientResources(child, host);
+        }
+
         /// <summary>Adds the element's scripts and styles (by default <see cref="GetClientResources"/>) to the page's host.</summary>
         protected virtual void AddRequiredClientResources(IClientResourceHost host)
         {
