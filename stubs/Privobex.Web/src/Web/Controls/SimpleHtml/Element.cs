@@ -13,7 +13,7 @@ namespace Privobex.Web.Controls.SimpleHtml
     /// <see cref="ElementAttribute"/>s are set on the element and sequences are flattened.
     /// It renders inside a page (<see cref="Render"/>) or on its own (<see cref="WriteHtml"/>).
     /// </summary>
-    public class Element : Control, ISimpleControl, IMandatoryClientIdPolicyContainer, ISimpleControlContainer, ISimpleClientResourceConsumer, IAttributeAccessor
+    public class Element : Control, ISimpleControl, IMandatoryClientIdPolicyContainer, ISimpleControlContainer, ISimpleClientResourceConsumer, IAttributeAccessor, System.Collections.IEnumerable
     {
         private static int autoIdCounter;
         private bool initialized;
@@ -96,6 +96,13 @@ namespace Privobex.Web.Controls.SimpleHtml
         /// <summary>Adds content (see the class summary).</summary>
         public void Add(params object[] content) => this.AddContent(content);
 
+        /// <summary>The child controls; lets content be given in a collection initializer.</summary>
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => this.Controls.GetEnumerator();
+
+        /// <summary>The value the current session holds under the key, or null when there is none (or no session).</summary>
+        protected static T? TryGetSessionValue<T>(string key) where T : struct
+            => HttpContext.Current?.Session?[key] is T value ? value : (T?)null;
+
         internal void AddContent(object item) => ElementContent.Add(this, this, item);
 
         /// <summary>Builds the element's content; called once, before the element is first rendered or joins a page.</summary>
@@ -146,6 +153,33 @@ namespace Privobex.Web.Controls.SimpleHtml
                 foreach (var resource in this.GetClientResources() ?? Enumerable.Empty<ClientResource>())
                     this.IncludeClientResourceInPage(resource);
             }
+        }
+
+        /// <summary>
+        /// Adds the scripts and styles of this element and of every control below it to the host, for an element
+        /// rendered outside a page's life cycle.
+        /// </summary>
+        public void SetClientResources(IClientResourceHost host)
+        {
+            if (host == null)
+                throw new ArgumentNullException(nameof(host));
+            AddClientResources(this, host);
+        }
+
+        private static void AddClientResources(Control control, IClientResourceHost host)
+        {
+            if (control is Element element)
+            {
+                element.EnsureChildControls();
+                element.AddRequiredClientResources(host);
+            }
+            else if (control is ISimpleClientResourceConsumer consumer)
+            {
+                foreach (var resource in consumer.GetClientResources() ?? Enumerable.Empty<ClientResource>())
+                    host.IncludeClientResource(resource);
+            }
+            foreach (Control child in control.Controls)
+                AddClientResources(child, host);
         }
 
         /// <summary>Adds the element's scripts and styles (by default <see cref="GetClientResources"/>) to the page's host.</summary>
