@@ -19,6 +19,14 @@ namespace Privobex.BuildMaster.Web.Tests
         }
 
         [Fact]
+        public void PageUrl_ReachesThePageClassAndRendersIt()
+        {
+            var html = Request("/test/simple");
+            Assert.Contains("Hello Dears", html);
+            Assert.Contains("I am of the test.", html);
+        }
+
+        [Fact]
         public void UnknownUrl_FindsNoHandler()
         {
             Assert.Equal("none", Request("/no-such-page"));
