@@ -4,11 +4,8 @@ using System.Web.UI;
 
 namespace Privobex.Web.Controls
 {
-    /// <summary>
-    /// The typed child controls of an owner (a control's markup-declared items): each item added is also one of the
-    /// owner's <see cref="Control.Controls"/>, so it takes part in the owner's life cycle and view state.
-    /// </summary>
-    public sealed class ControlCollection<T> : IList<T>
+    /// <summary>A typed list of child controls kept in step with its owner's <see cref="Control.Controls"/>.</summary>
+    public sealed class ControlCollection<T> : IList<T>, IReadOnlyList<T>
         where T : Control
     {
         private readonly Control owner;
@@ -21,8 +18,6 @@ namespace Privobex.Web.Controls
             get => this.items[index];
             set
             {
-                if (value == null)
-                    throw new ArgumentNullException(nameof(value));
                 this.owner.Controls.Remove(this.items[index]);
                 this.items[index] = value;
                 this.owner.Controls.Add(value);
@@ -35,17 +30,28 @@ namespace Privobex.Web.Controls
         public void Add(T item)
         {
             if (item == null)
-                throw new ArgumentNullException(nameof(item));
+                return;
             this.items.Add(item);
             this.owner.Controls.Add(item);
         }
 
+        public void AddRange(IEnumerable<T> items)
+        {
+            foreach (var item in items)
+                this.Add(item);
+        }
+
         public void Insert(int index, T item)
         {
-            if (item == null)
-                throw new ArgumentNullException(nameof(item));
+            int position = index < this.items.Count ? this.owner.Controls.IndexOf(this.items[index]) : this.owner.Controls.Count;
             this.items.Insert(index, item);
-            this.owner.Controls.Add(item);
+            this.owner.Controls.AddAt(position < 0 ? this.owner.Controls.Count : position, item);
+        }
+
+        public void RemoveAt(int index)
+        {
+            this.owner.Controls.Remove(this.items[index]);
+            this.items.RemoveAt(index);
         }
 
         public bool Remove(T item)
@@ -55,8 +61,6 @@ namespace Privobex.Web.Controls
             this.owner.Controls.Remove(item);
             return true;
         }
-
-        public void RemoveAt(int index) => this.Remove(this.items[index]);
 
         public void Clear()
         {

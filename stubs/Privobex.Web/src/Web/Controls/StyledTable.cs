@@ -10,12 +10,12 @@ namespace Privobex.Web.Controls
         public StyledTable(params object[] rows)
             : base("table")
         {
-            this.Rows = new ControlList<StyledTableRow>(this);
+            this.Rows = new ControlCollection<StyledTableRow>(this);
             this.Classes.Add("styled-table");
             this.AddRows(rows);
         }
 
-        public ControlList<StyledTableRow> Rows { get; }
+        public ControlCollection<StyledTableRow> Rows { get; }
 
         private void AddRows(IEnumerable rows)
         {

@@ -10,11 +10,11 @@ namespace Privobex.Web.Controls
         public StyledTableRow(params object[] cells)
             : base("tr")
         {
-            this.Cells = new ControlList<StyledTableCell>(this);
+            this.Cells = new ControlCollection<StyledTableCell>(this);
             this.AddCells(cells);
         }
 
-        public ControlList<StyledTableCell> Cells { get; }
+        public ControlCollection<StyledTableCell> Cells { get; }
 
         /// <summary>Adds one cell holding the content; returns the row.</summary>
         public StyledTableRow AddCell(params object[] content)

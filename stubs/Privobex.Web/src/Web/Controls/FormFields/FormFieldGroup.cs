@@ -8,10 +8,10 @@ namespace Privobex.Web.Controls.FormFields
     {
         public FormFieldGroup()
         {
-            this.FormFieldSets = new ControlList<StyledTwoColumnFormFieldSet>(this);
+            this.FormFieldSets = new ControlCollection<StyledTwoColumnFormFieldSet>(this);
             this.Classes.Add("form-field-group");
         }
 
-        public ControlList<StyledTwoColumnFormFieldSet> FormFieldSets { get; }
+        public ControlCollection<StyledTwoColumnFormFieldSet> FormFieldSets { get; }
     }
 }

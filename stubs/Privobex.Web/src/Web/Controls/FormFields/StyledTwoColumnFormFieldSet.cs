@@ -8,12 +8,12 @@ namespace Privobex.Web.Controls.FormFields
     {
         public StyledTwoColumnFormFieldSet()
         {
-            this.FormFields = new ControlList<StyledFormField>(this);
+            this.FormFields = new ControlCollection<StyledFormField>(this);
             this.Classes.Add("styled-two-column-form-field-set");
         }
 
         public FormFieldSetDescription Description { get; set; }
-        public ControlList<StyledFormField> FormFields { get; }
+        public ControlCollection<StyledFormField> FormFields { get; }
 
         protected override void Initialize()
         {
