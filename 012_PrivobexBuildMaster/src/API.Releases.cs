@@ -137,8 +137,8 @@ public static partial class API
                             parseResult.Name.Name, 
                             parseResult.VariableTypeCode, 
                             (VarBinaryInput?)parseResult.Value, 
-                            UseDefaultValue: false, 
-                            HideValue: false
+                            Sensitive_Indicator: false, 
+                            EvaluateVariables_Indicator: false
                             );
                     }
                 }

@@ -169,4 +169,39 @@ internal static class Polyfills
         public static X509Certificate2 CreateFromEncryptedPemFile(string certPemFilePath, ReadOnlySpan<char> password, string keyPemFilePath) =>
             throw new PlatformNotSupportedException("PEM certificates with a key file need a newer .NET; use a PFX file.");
     }
+    extension(StringSplitOptions)
+    {
+        // The value newer .NET gives this flag.
+        public static StringSplitOptions TrimEntries => (StringSplitOptions)2;
+    }
+    public static string[] Split(this string s, char separator, StringSplitOptions options) => s.Split(separator, int.MaxValue, options);
+    public static string[] Split(this string s, char separator, int count, StringSplitOptions options)
+    {
+        var trim = ((int)options & 2) != 0;
+        var remove = (options & StringSplitOptions.RemoveEmptyEntries) != 0;
+        var parts = s.Split([separator], count, trim ? StringSplitOptions.None : options);
+        if (!trim)
+            return parts;
+        var trimmed = parts.Select(p => p.Trim());
+        return (remove ? trimmed.Where(p => p.Length > 0) : trimmed).ToArray();
+    }
+}
+
+/// <summary>The date part of a <see cref="DateTime"/>, as newer .NET has it.</summary>
+internal readonly struct DateOnly
+{
+    private readonly DateTime date;
+    private DateOnly(DateTime date) => this.date = date.Date;
+    public static DateOnly FromDateTime(DateTime dateTime) => new(dateTime);
+    public DateOnly AddDays(int value) => new(this.date.AddDays(value));
+    public DateTime ToDateTime(TimeOnly time) => DateTime.SpecifyKind(this.date + time.ToTimeSpan(), DateTimeKind.Unspecified);
+}
+
+/// <summary>A time of day, as newer .NET has it.</summary>
+internal readonly struct TimeOnly
+{
+    private readonly TimeSpan time;
+    private TimeOnly(TimeSpan time) => this.time = time;
+    public static TimeOnly MinValue => default;
+    public TimeSpan ToTimeSpan() => this.time;
 }

@@ -1,6 +1,5 @@
 namespace Privobex.BuildMaster;
 
-using Privobex.Application;
 
 /// <summary>
 /// Values are lowercase, hyphen-separated category labels. Because they are const, referencing

@@ -14,6 +14,14 @@ public static class PrivobexExtensions
 
     public static int? ParseInt(this string s) => AH.ParseInt(s);
 
+    /// <summary>Null for an empty string, else the string.</summary>
+    public static string NullIfEmpty(this string value) => string.IsNullOrEmpty(value) ? null : value;
+
+    public static SwitchBuilder<TKey, TResult> Switch<TKey, TResult>(this TKey value) => AH.Switch<TKey, TResult>(value);
+
+    /// <summary>The extension spelling of <see cref="AH.Switch{TKey, TResult}(TKey, IEqualityComparer{TKey})"/>.</summary>
+    public static SwitchBuilder<TKey, TResult> Switch<TKey, TResult>(this TKey value, IEqualityComparer<TKey> comparer) => AH.Switch<TKey, TResult>(value, comparer);
+
     /// <summary>The type's attribute of type <typeparamref name="T"/> (inherited ones included), or null.</summary>
     public static T GetCustomAttribute<T>(this Type type) where T : Attribute => System.Reflection.CustomAttributeExtensions.GetCustomAttribute<T>(type, true);
 

@@ -19,6 +19,7 @@ public sealed partial class Issues_Extended
     public string IssueTracker_IssueStatus_Text { get; set; }
     public string IssueTracker_IssueUrl_Text { get; set; }
     public int Issue_Id { get; set; }
+    public int? Release_Id { get; set; }
     public string OpenedOn_Original_Build_Number { get; set; }
     public string Release_Name { get; set; }
     public string Release_Number { get; set; }

@@ -18,6 +18,7 @@ public sealed class ExtensionComponent
     public Type ComponentType { get; }
     public Type ComponentBaseType { get; }
     public string ExtensionAssemblyName => this.ComponentType.Assembly.GetName().Name;
+    public string ExtensionName => this.Extension?.Name;
     /// <summary>The [DisplayName], else the type name.</summary>
     public string Name => this.ComponentType.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName ?? this.ComponentType.Name;
     public string Description => this.ComponentType.GetCustomAttribute<DescriptionAttribute>()?.Description;

@@ -4,8 +4,9 @@ namespace Privobex.Extensibility.PromotionRequirements;
 /// <summary>The build and the environments of a promotion being checked.</summary>
 public sealed class PromotionContext
 {
-    public PromotionContext(int applicationId, string releaseNumber, string buildNumber, int? sourceEnvironmentId, int? targetEnvironmentId)
+    public PromotionContext(int applicationId, string releaseNumber, string buildNumber, int? sourceEnvironmentId, int? targetEnvironmentId, int? releaseId = null)
     {
+        this.ReleaseId = releaseId;
         this.ApplicationId = applicationId;
         this.ReleaseNumber = releaseNumber;
         this.BuildNumber = buildNumber;
@@ -15,6 +16,8 @@ public sealed class PromotionContext
 
     public int ApplicationId { get; }
     public string ReleaseNumber { get; }
+    /// <summary>The release's id, where the caller gave it.</summary>
+    public int? ReleaseId { get; }
     public string BuildNumber { get; }
     public int? SourceEnvironmentId { get; }
     public int? TargetEnvironmentId { get; }
