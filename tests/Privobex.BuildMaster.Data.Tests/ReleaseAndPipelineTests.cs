@@ -1,0 +1,102 @@
+using System.Text;
+using Privobex.BuildMaster.DataModels;
+using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Rafts;
+using Privobex.ExecutionEngine.Variables;
+using Privobex.Extensibility.RaftRepositories;
+using Xunit;
+
+namespace Privobex.BuildMaster.Data.Tests;
+
+/// <summary>
+/// Releases as the program creates them (API.Releases) for an application whose pipeline is kept
+/// in its raft, read back through ReleaseModel, on the database tests/run sets up.
+/// </summary>
+public sealed class ReleaseAndPipelineTests
+{
+    [Fact]
+    public void ReleaseIsCreatedWithItsPipelineAndVariables()
+    {
+        var appId = NewApplication("rel", new Pipeline
+        {
+            Name = "Release",
+            Stages = [new PipelineStage { Name = "Integration" }, new PipelineStage { Name = "Testing" }, new PipelineStage { Name = "Production" }]
+        });
+
+        var number = API.Releases.CreateRelease(appId, "Release", "1.0", " First ", new Dictionary<string, string?> { ["$Owner"] = "ops" });
+
+        var release = new ReleaseModel(DB.Releases_GetReleaseSlim(appId, number));
+        Assert.Equal("1.0", number);
+        Assert.Equal("First", release.ReleaseExtended.Release_Name);
+        Assert.Equal("Release", release.ReleaseExtended.Pipeline_Name);
+        Assert.Equal(["Integration", "Testing", "Production"], release.Pipeline.Stages.Select(s => s.Name));
+        Assert.Equal("Owner", Assert.Single(release.Variables).Variable_Name);
+
+        // The release variable is what $Owner means in the release's scope, and only there.
+        DB.Variables_CreateOrUpdateVariable("Owner", "S", Encoding.UTF8.GetBytes("nobody"), Application_Id: appId);
+        Assert.Equal("ops", Evaluate("$Owner", new SimpleBuildMasterContext(applicationId: appId, releaseId: release.ReleaseId)));
+        Assert.Equal("nobody", Evaluate("$Owner", new SimpleBuildMasterContext(applicationId: appId)));
+    }
+
+    [Fact]
+    public void NextReleaseIsNumberedAfterTheLatestAndDatedByThePipelineIteration()
+    {
+        var appId = NewApplication("iter", new Pipeline
+        {
+            Name = "Sprint",
+            ReleaseIterationDays = 14,
+            ReleaseDatePrompts = [new() { Name = "Target" }, new() { Name = "Freeze", DefaultStartDays = -3, DefaultDuration = 2 }],
+            Stages = [new PipelineStage { Name = "Production" }]
+        });
+        API.Releases.CreateRelease(appId, "Sprint", "1.9", releaseDates: new Dictionary<string, (DateTime?, DateTime?)> { ["Target"] = (new DateTime(2026, 3, 1), null) });
+
+        var number = API.Releases.CreateRelease(appId, "Sprint");
+
+        Assert.Equal("1.10", number);
+        var dates = DB.Releases_GetReleaseTargetDates(DB.Releases_GetReleaseSlim(appId, number).Release_Id).ToDictionary(d => d.Target_Name);
+        Assert.Equal(new DateTime(2026, 3, 15), dates["Target"].Start_Date!.Value.Date);
+        Assert.Equal(new DateTime(2026, 3, 12), dates["Freeze"].Start_Date!.Value.Date);
+        Assert.Equal(new DateTime(2026, 3, 14), dates["Freeze"].End_Date!.Value.Date);
+    }
+
+    [Fact]
+    public void ReleaseNumberAlreadyTakenIsRefused()
+    {
+        var appId = NewApplication("dup", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] });
+        API.Releases.CreateRelease(appId, "Release", "2.0");
+
+        Assert.Throws<ArgumentException>(() => API.Releases.CreateRelease(appId, "Release", "2.0"));
+    }
+
+    [Fact]
+    public void PipelineNotInTheRaftIsReportedNotThrown()
+    {
+        var appId = NewApplication("missing", new Pipeline { Name = "Release" });
+
+        var result = Pipeline.LoadFromRaft(appId, "Nowhere");
+
+        Assert.Null(result.Pipeline);
+        Assert.Contains("\"Nowhere\" was not found", result.Error);
+    }
+
+    [Fact]
+    public void GroupApprovalIsMetOnceEnoughMembersApproved()
+    {
+        var group = new GroupApproval { Name = "QA", Count = 2 };
+
+        Assert.False(new ManualApprovalStatus(group, [new Tables.BuildApprovalsReceived_Extended { User_Name = "ann" }]).IsMet);
+        Assert.True(new ManualApprovalStatus(group, [new Tables.BuildApprovalsReceived_Extended { User_Name = "ann" }, new Tables.BuildApprovalsReceived_Extended { User_Name = "bob" }]).IsMet);
+        Assert.True(new ManualApprovalStatus(new UserApproval { Name = "ann" }, new Tables.BuildApprovalsReceived_Extended { User_Name = "ann" }).IsMet);
+    }
+
+    private static int NewApplication(string prefix, Pipeline pipeline)
+    {
+        var appId = DB.Applications_CreateApplication(prefix + "-" + Guid.NewGuid().ToString("N").Substring(0, 10), "MajorMinor").Value;
+        RaftItems.WriteItem(RaftItemType.Pipeline, appId, pipeline.Name, pipeline.ToJson());
+        return appId;
+    }
+
+    private static string Evaluate(string text, SimpleBuildMasterContext scope)
+        => ProcessedString.Parse(text).Evaluate(new BuildMasterVariableEvaluationContext(scope)).AsString();
+}
