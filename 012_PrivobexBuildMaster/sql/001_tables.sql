@@ -5,10 +5,12 @@
 
 -- Start, log in, error log, cluster nodes
 CREATE TABLE "Configuration" (
-    "Key_Name" varchar PRIMARY KEY,
+    "Key_Name" varchar NOT NULL,
     "Value_Text" text,
-    "Scope_Name" varchar,
-    "Description_Text" text
+    -- '' for the dotted keys ("Licensing.Key"); the older settings name a scope ("CoreEx")
+    "Scope_Name" varchar NOT NULL DEFAULT '',
+    "Description_Text" text,
+    PRIMARY KEY ("Scope_Name", "Key_Name")
 );
 
 CREATE TABLE "Users" (

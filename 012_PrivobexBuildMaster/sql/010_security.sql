@@ -19,12 +19,12 @@ CREATE FUNCTION "Configuration_GetConfiguration"() RETURNS SETOF "Configuration"
 LANGUAGE sql STABLE AS $$ SELECT * FROM "Configuration" ORDER BY "Key_Name" $$;
 
 CREATE FUNCTION "Configuration_GetValue"("Key_Name" varchar) RETURNS SETOF "Configuration"
-LANGUAGE sql STABLE AS $$ SELECT * FROM "Configuration" C WHERE C."Key_Name" = $1 $$;
+LANGUAGE sql STABLE AS $$ SELECT * FROM "Configuration" C WHERE C."Scope_Name" = '' AND C."Key_Name" = $1 $$;
 
 CREATE PROCEDURE "Configuration_SetValue"("Key_Name" varchar, "Value_Text" text)
 LANGUAGE sql AS $$
     INSERT INTO "Configuration" ("Key_Name", "Value_Text") VALUES ($1, $2)
-    ON CONFLICT ("Key_Name") DO UPDATE SET "Value_Text" = EXCLUDED."Value_Text"
+    ON CONFLICT ("Scope_Name", "Key_Name") DO UPDATE SET "Value_Text" = EXCLUDED."Value_Text"
 $$;
 
 -- Built-in users and groups
