@@ -116,7 +116,7 @@ public abstract class DbCleanupMan : IDisposable, ILogSink
 
             // All tables go into one DROP statement; CASCADE also drops dependent objects such as
             // foreign keys, and IF EXISTS skips any already gone.
-            await using var cmd = new NpgsqlCommand("DROP TABLE IF EXISTS " + string.Join(", ", empty_legacy_table_names) + " CASCADE", this.conn, this.transaction);
+            using var cmd = new NpgsqlCommand("DROP TABLE IF EXISTS " + string.Join(", ", empty_legacy_table_names) + " CASCADE", this.conn, this.transaction); // net48: DbCommand has no DisposeAsync
             await cmd.ExecuteNonQueryAsync(cancellationToken);
         }
 
@@ -129,7 +129,7 @@ public abstract class DbCleanupMan : IDisposable, ILogSink
             {
                 // The timeout is in seconds, so one table may take about 16 minutes before the
                 // command fails.
-                await using var cmd = new NpgsqlCommand("VACUUM ANALYZE \"" + table.Replace("\"", "\"\"") + "\"", this.conn)
+                using var cmd = new NpgsqlCommand("VACUUM ANALYZE \"" + table.Replace("\"", "\"\"") + "\"", this.conn)
                 {
                     CommandTimeout = 1000
                 };
@@ -180,9 +180,9 @@ public abstract class DbCleanupMan : IDisposable, ILogSink
 
             // The command must be given the open transaction, or SQL Server rejects it on a
             // connection that has one.
-            await using var cmd = new SqlCommand(sql, this.conn, this.transaction);
+            using var cmd = new SqlCommand(sql, this.conn, this.transaction); // net48: DbCommand has no DisposeAsync
             var tables = new List<TableInfo>();
-            await using var reader = await cmd.ExecuteReaderAsync(cancellationToken);
+            using var reader = await cmd.ExecuteReaderAsync(cancellationToken); // net48: DbCommand has no DisposeAsync
             while (await reader.ReadAsync(cancellationToken))
             {
                 tables.Add(new(reader.GetString(0), reader.GetInt64(1), reader.GetInt64(2)));
@@ -204,7 +204,7 @@ public abstract class DbCleanupMan : IDisposable, ILogSink
             {
                 // Brackets quote the name and any ] is doubled, so a]b becomes [a]]b]. Tables are
                 // dropped one at a time in LegacyTables order.
-                await using var cmd = new SqlCommand("DROP TABLE [" + table.Name.Replace("]", "]]") + "]", this.conn, this.transaction);
+                using var cmd = new SqlCommand("DROP TABLE [" + table.Name.Replace("]", "]]") + "]", this.conn, this.transaction); // net48: DbCommand has no DisposeAsync
                 await cmd.ExecuteNonQueryAsync(cancellationToken);
             }
         }
@@ -218,7 +218,7 @@ public abstract class DbCleanupMan : IDisposable, ILogSink
             // Let's update statisitcs as well.
             foreach (var table in this.cleanedTables)
             {
-                await using var cmd = new SqlCommand("UPDATE STATISTICS [" + table.Replace("]", "]]") + "]", this.conn)
+                using var cmd = new SqlCommand("UPDATE STATISTICS [" + table.Replace("]", "]]") + "]", this.conn)
                 {
                     CommandTimeout = 1000
                 };
