@@ -26,7 +26,7 @@ namespace Privobex.BuildMaster.DatabaseConnections
             // A null set of extra scripts is treated as empty; sorting by key keeps their packed
             // order stable between builds.
             var otherScripts = (additionalScripts ?? Enumerable.Empty<KeyValuePair<string, string>>()).OrderBy(s => s.Key).ToList();
-            var application = DB.Applications_GetApplication(applicationId).Applications_Extended[0];
+            var application = DB.Applications_GetApplication(applicationId); // DB returns the row
 
             using (var ms = new SlimMemoryStream())
             {
@@ -75,7 +75,7 @@ namespace Privobex.BuildMaster.DatabaseConnections
 
                     Directory.CreateDirectory(targetPath);
 
-                    IEnumerable<Assembly> includedAssemblies = new[] { connectionType.Assembly, typeof(Util).Assembly, typeof(PrivobexLib).Assembly, typeof(ChangeScripter).Assembly, typeof(BuildMaster.Web.Controls.ActionProviderPicker).Assembly };
+                    IEnumerable<Assembly> includedAssemblies = new[] { connectionType.Assembly, typeof(Util).Assembly, typeof(PrivobexLib).Assembly, typeof(ChangeScripter).Assembly, Assembly.Load("Privobex.BuildMaster.Web.Controls") }; // the web controls assembly (001) builds on this one: loaded by name
                     // A connection type may expose a public static parameterless
                     // EnumerateChangeScripterAssemblies returning IEnumerable<Assembly> to add its
                     // own dependencies; any other signature is ignored.

@@ -26,7 +26,7 @@ namespace Privobex.BuildMaster.Web
             this.applicationId = applicationId;
             // FirstOrDefault gives null for an unknown ID, and then Id falls back to 0 and Name to
             // null.
-            this.getData = new Lazy<Applications_Extended>(() => DB.Applications_GetApplication(this.applicationId).Applications_Extended.FirstOrDefault());
+            this.getData = new Lazy<Applications_Extended>(() => DB.Applications_GetApplication(this.applicationId)); // DB returns the row (null when unknown)
         }
 
         /// <summary>

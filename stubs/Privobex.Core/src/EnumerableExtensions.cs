@@ -12,6 +12,8 @@ public static class EnumerableExtensions
             yield return item;
         await Task.CompletedTask.ConfigureAwait(false);
     }
+    /// <summary>The distinct items, in order.</summary>
+    public static SortedSet<T> ToSortedSet<T>(this IEnumerable<T> source) => new(source ?? throw new ArgumentNullException(nameof(source)));
     /// <summary>The items keyed by <paramref name="keySelector"/>, in key order; a repeated key throws.</summary>
     public static SortedList<TKey, TSource> ToSortedList<TSource, TKey>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector)
         => source.ToSortedList(keySelector, s => s);

@@ -42,4 +42,29 @@ public static class ReflectionExtensions
         }
         return Type.EmptyTypes;
     }
+
+    /// <summary>Pushes <paramref name="value"/> with the shortest ldc.i4 form.</summary>
+    public static void EmitLoadInt32(this System.Reflection.Emit.ILGenerator il, int value)
+    {
+        var op = value switch
+        {
+            -1 => System.Reflection.Emit.OpCodes.Ldc_I4_M1,
+            0 => System.Reflection.Emit.OpCodes.Ldc_I4_0,
+            1 => System.Reflection.Emit.OpCodes.Ldc_I4_1,
+            2 => System.Reflection.Emit.OpCodes.Ldc_I4_2,
+            3 => System.Reflection.Emit.OpCodes.Ldc_I4_3,
+            4 => System.Reflection.Emit.OpCodes.Ldc_I4_4,
+            5 => System.Reflection.Emit.OpCodes.Ldc_I4_5,
+            6 => System.Reflection.Emit.OpCodes.Ldc_I4_6,
+            7 => System.Reflection.Emit.OpCodes.Ldc_I4_7,
+            8 => System.Reflection.Emit.OpCodes.Ldc_I4_8,
+            _ => default(System.Reflection.Emit.OpCode?)
+        };
+        if (op != null)
+            il.Emit(op.Value);
+        else if (value >= sbyte.MinValue && value <= sbyte.MaxValue)
+            il.Emit(System.Reflection.Emit.OpCodes.Ldc_I4_S, (sbyte)value);
+        else
+            il.Emit(System.Reflection.Emit.OpCodes.Ldc_I4, value);
+    }
 }

@@ -14,7 +14,7 @@ public sealed partial class DatabaseChangeScripts_Extended
     public string Deployable_Name { get; set; }
     public string Group_Name { get; set; }
     public string ModifiedBy_User_Name { get; set; }
-    public DateTime? ModifiedOn_Date { get; set; }
+    public DateTime ModifiedOn_Date { get; set; }
     public int Numeric_Release_Number { get; set; }
     public int Release_Id { get; set; }
     public string Release_Name { get; set; }

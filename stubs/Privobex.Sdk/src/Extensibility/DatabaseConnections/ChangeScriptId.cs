@@ -4,7 +4,7 @@ namespace Privobex.Extensibility.DatabaseConnections;
 /// <summary>Identifies a change script in the database's history.</summary>
 public sealed class ChangeScriptId : IEquatable<ChangeScriptId>
 {
-    public ChangeScriptId(int scriptId, long legacyReleaseSequence, Guid guid = default)
+    public ChangeScriptId(int scriptId, long legacyReleaseSequence, Guid? guid = null)
     {
         this.ScriptId = scriptId;
         this.LegacyReleaseSequence = legacyReleaseSequence;
@@ -13,10 +13,11 @@ public sealed class ChangeScriptId : IEquatable<ChangeScriptId>
 
     public int ScriptId { get; }
     public long LegacyReleaseSequence { get; }
-    public Guid Guid { get; }
+    /// <summary>Null for scripts recorded before scripts had GUIDs.</summary>
+    public Guid? Guid { get; }
 
-    public bool Equals(ChangeScriptId other) => other != null && (this.Guid != Guid.Empty && other.Guid != Guid.Empty ? this.Guid == other.Guid : this.ScriptId == other.ScriptId);
+    public bool Equals(ChangeScriptId other) => other != null && (this.Guid != null && other.Guid != null ? this.Guid == other.Guid : this.ScriptId == other.ScriptId);
     public override bool Equals(object obj) => this.Equals(obj as ChangeScriptId);
     public override int GetHashCode() => this.ScriptId;
-    public override string ToString() => this.Guid != Guid.Empty ? this.Guid.ToString() : this.ScriptId.ToString();
+    public override string ToString() => this.Guid != null ? this.Guid.ToString() : this.ScriptId.ToString();
 }
