@@ -1,6 +1,6 @@
 using System.Security.Cryptography.X509Certificates;
 
-namespace Privobex.BuildMaster;
+namespace Privobex;
 
 /// <summary>Members of newer .NET that this part calls and net48 lacks.</summary>
 internal static class Polyfills
@@ -17,6 +17,14 @@ internal static class Polyfills
             if (argument == null)
                 throw new ArgumentNullException(paramName);
         }
+    }
+
+    public static string[] Split(this string s, string separator, StringSplitOptions options) => s.Split([separator], options);
+    public static bool EndsWith(this string s, char value) => s.Length > 0 && s[s.Length - 1] == value;
+    public static Task<Stream> ReadAsStreamAsync(this System.Net.Http.HttpContent content, CancellationToken cancellationToken)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        return content.ReadAsStreamAsync();
     }
 
     extension(ArgumentException)
@@ -168,5 +176,16 @@ internal static class Polyfills
 
         public static X509Certificate2 CreateFromEncryptedPemFile(string certPemFilePath, ReadOnlySpan<char> password, string keyPemFilePath) =>
             throw new PlatformNotSupportedException("PEM certificates with a key file need a newer .NET; use a PFX file.");
+    }
+}
+
+/// <summary>ArgumentNullException.ThrowIfNullOrEmpty as callers spell it (a class of its own: the
+/// lowered method would clash with ArgumentException's).</summary>
+internal static class ArgumentNullExceptionPolyfills
+{
+    extension(ArgumentNullException)
+    {
+        public static void ThrowIfNullOrEmpty(string argument, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(argument))] string paramName = null)
+            => ArgumentException.ThrowIfNullOrEmpty(argument, paramName);
     }
 }

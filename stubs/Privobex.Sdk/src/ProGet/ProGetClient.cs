@@ -32,6 +32,12 @@ public sealed class ProGetClient
         : this(url, AH.Unprotect(apiKey))
     {
     }
+    public ProGetClient(string url, string userName, string password)
+        : this(url)
+    {
+        this.userName = userName;
+        this.password = password;
+    }
     public ProGetClient(string url, string userName, SecureString password)
         : this(url)
     {

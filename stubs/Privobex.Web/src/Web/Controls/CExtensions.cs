@@ -30,6 +30,9 @@ namespace Privobex.Web.Controls
         /// <summary>Adds literal HTML to a control.</summary>
         public static void AddLiteral(this Control control, string html) => control.Controls.Add(new LiteralControl(html));
 
+        /// <summary>Adds text (HTML-encoded) to a control collection.</summary>
+        public static void Add(this ControlCollection controls, string text) => controls.Add(new LiteralControl(HttpUtility.HtmlEncode(text)));
+
         /// <summary>Adds several controls at once, in order.</summary>
         public static void Add(this ControlCollection controls, params Control[] items) => controls.Add((IEnumerable<Control>)items);
 
