@@ -7,7 +7,7 @@ namespace Privobex.BuildMaster
     /// <summary>
     /// The product's helpers, reached as <c>Util.X</c> from its own namespaces.
     /// </summary>
-    public static class Util
+    public static partial class Util
     {
         /// <summary>The first of the values whose text is neither null nor empty, or null.</summary>
         public static string CoalesceStr(params object[] values) => AH.CoalesceStr(values);

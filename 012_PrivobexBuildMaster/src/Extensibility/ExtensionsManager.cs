@@ -201,6 +201,13 @@ public static class ExtensionsManager
                     typeof(GitService),
                     typeof(CIService),
                     typeof(IssueTrackerService),
+                    // the older model's components (recipes, actions, providers, variables, predicates, agents)
+                    typeof(Recipes.RecipeBase),
+                    typeof(Actions.ActionBase),
+                    typeof(Providers.ProviderBase),
+                    typeof(Variables.VariableBase),
+                    typeof(Predicates.PredicateBase),
+                    typeof(Agents.AgentBase),
                 ],
             }
         );

@@ -1,0 +1,13 @@
+namespace Privobex.BuildMaster.Extensibility.Actions;
+
+/// <summary>
+/// Names an action and describes it.
+/// </summary>
+[AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+public sealed class ActionPropertiesAttribute : ExtensionPropertiesAttribute
+{
+    public ActionPropertiesAttribute(string name, string description)
+        : base(name, description)
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace Privobex.BuildMaster.Extensibility.Recipes;
+
+/// <summary>
+/// A recipe for which the host creates a workflow first (its environments in order) and hands over
+/// its name, steps and id.
+/// </summary>
+public interface IWorkflowCreatingRecipe
+{
+    string WorkflowName { get; set; }
+    int[] WorkflowSteps { get; set; }
+    int WorkflowId { get; set; }
+}
