@@ -95,7 +95,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
         /// <summary>
         /// Gets a value indicating the current server.
         /// </summary>
-        protected Servers Server { get; private set; }
+        protected Data.Tables.Servers Server { get; private set; }
 
         /// <summary>
         /// Gets the ID of the current deployment plan.
