@@ -83,4 +83,40 @@ public static partial class StoredProcs
     public static Applications_CreateApplication Applications_CreateApplication(string Application_Name, string ReleaseNumber_Scheme_Name = null, string BuildNumber_Scheme_Name = null, int? ApplicationGroup_Id = null, string CreatedBy_User_Name = null, System.DateTime? CreatedOn_Date = null, string ModifiedBy_User_Name = null, System.DateTime? ModifiedOn_Date = null, string Application_Description = null, string ApplicationConfiguration_Xml = null, string Raft_Name = null, int? Application_Id = null) => new(Application_Name, ReleaseNumber_Scheme_Name, BuildNumber_Scheme_Name, ApplicationGroup_Id, CreatedBy_User_Name, CreatedOn_Date, ModifiedBy_User_Name, ModifiedOn_Date, Application_Description, ApplicationConfiguration_Xml, Raft_Name, Application_Id);
     public static ApplicationGroups_DeleteApplicationGroup ApplicationGroups_DeleteApplicationGroup(int? ApplicationGroup_Id) => new(ApplicationGroup_Id);
     public static ApplicationGroups_CreateOrUpdateApplicationGroup ApplicationGroups_CreateOrUpdateApplicationGroup(int? ApplicationGroup_Id, string ApplicationGroup_Name, string ApplicationGroup_Description, int? Parent_ApplicationGroup_Id = null) => new(ApplicationGroup_Id, ApplicationGroup_Name, ApplicationGroup_Description, Parent_ApplicationGroup_Id);
+    // Procedures DB does not wrap, run by name through DB.Context with the same parameter names.
+    public static StoredProcedure<Tables.Workflows_Extended> Workflows_GetWorkflows(int? Application_Id, string IncludeGlobal_Indicator, string IncludeInactive_Indicator = null)
+        => new("Workflows_GetWorkflows", Arg.Int("@Application_Id", Application_Id), Arg.YN("@IncludeGlobal_Indicator", IncludeGlobal_Indicator), Arg.YN("@IncludeInactive_Indicator", IncludeInactive_Indicator));
+    public static Workflows_GetWorkflow Workflows_GetWorkflow(int? Workflow_Id) => new(Workflow_Id);
+    public static StoredProcedure Workflows_DeleteWorkflow(int? Workflow_Id) => new("Workflows_DeleteWorkflow", Arg.Int("@Workflow_Id", Workflow_Id));
+    public static Plans_GetDeploymentPlans Plans_GetDeploymentPlans(string IncludeGlobal_Indicator) => new(IncludeGlobal_Indicator);
+    public static StoredProcedure Plans_SetOtterScript(int? DeploymentPlan_Id, byte[] OtterScript_Bytes)
+        => new("Plans_SetOtterScript", Arg.Int("@DeploymentPlan_Id", DeploymentPlan_Id), Arg.Bytes("@OtterScript_Bytes", OtterScript_Bytes));
+    public static StoredProcedure Plans_DeletePlanActionGroup(int? PlanActionGroup_Id) => new("Plans_DeletePlanActionGroup", Arg.Int("@PlanActionGroup_Id", PlanActionGroup_Id));
+    public static StoredProcedure LicenseKeys_AddLicenseKey(string LicenseKey_Text) => new("LicenseKeys_AddLicenseKey", Arg.Text("@LicenseKey_Text", LicenseKey_Text));
+    public static StoredProcedure LicenseKeys_ActivateLicenseKey(string LicenseKey_Text, string ActivationCode_Text)
+        => new("LicenseKeys_ActivateLicenseKey", Arg.Text("@LicenseKey_Text", LicenseKey_Text), Arg.Text("@ActivationCode_Text", ActivationCode_Text));
+    public static StoredProcedure LicenseKeys_DeleteLicenseKey(string LicenseKey_Text) => new("LicenseKeys_DeleteLicenseKey", Arg.Text("@LicenseKey_Text", LicenseKey_Text));
+    public static StoredProcedure Applications_PurgeDeployableData(int? Deployable_Id) => new("Applications_PurgeDeployableData", Arg.Int("@Deployable_Id", Deployable_Id));
+    public static StoredProcedure<Tables.DeployablesImported_Extended> Applications_GetImportedDeployables(int? Application_Id) => new("Applications_GetImportedDeployables", Arg.Int("@Application_Id", Application_Id));
+    public static StoredProcedure BuildSchedules_DeleteBuildSchedule(int? BuildSchedule_Id) => new("BuildSchedules_DeleteBuildSchedule", Arg.Int("@BuildSchedule_Id", BuildSchedule_Id));
+    public static StoredProcedure ChangeControls_DeleteChangeControl(int? ChangeControl_Id) => new("ChangeControls_DeleteChangeControl", Arg.Int("@ChangeControl_Id", ChangeControl_Id));
+    public static StoredProcedure ConfigurationFiles_ReactivateConfigurationFile(int? ConfigurationFile_Id) => new("ConfigurationFiles_ReactivateConfigurationFile", Arg.Int("@ConfigurationFile_Id", ConfigurationFile_Id));
+    public static StoredProcedure Environments_UndeleteEnvironment(int? Environment_Id) => new("Environments_UndeleteEnvironment", Arg.Int("@Environment_Id", Environment_Id));
+    public static StoredProcedure Providers_DeleteProvider(int? Provider_Id) => new("Providers_DeleteProvider", Arg.Int("@Provider_Id", Provider_Id));
+    public static StoredProcedure Notifiers_DeleteNotifier(int? Notifier_Id) => new("Notifiers_DeleteNotifier", Arg.Int("@Notifier_Id", Notifier_Id));
+    public static StoredProcedure BuildOutputs_GetOutputs(int? Execution_Id) => new("BuildOutputs_GetOutputs", Arg.Int("@Execution_Id", Execution_Id));
+    public static StoredProcedure BuildTestResults_GetTestGroupResults(int? Execution_Id) => new("BuildTestResults_GetTestGroupResults", Arg.Int("@Execution_Id", Execution_Id));
+    public static StoredProcedure Plans_GetActionsInProgress(int? Application_Id, string Release_Number, string Build_Number)
+        => new("Plans_GetActionsInProgress", Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number), Arg.Text("@Build_Number", Build_Number));
+    public static StoredProcedure<Tables.BuildExecutions_Extended> Builds_GetExecutions(int? Application_Id, string Release_Number, string Build_Number, int? Environment_Id, int? Execution_Count)
+        => new("Builds_GetExecutions", Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number), Arg.Text("@Build_Number", Build_Number), Arg.Int("@Environment_Id", Environment_Id), Arg.Int("@Execution_Count", Execution_Count));
+    public static StoredProcedure Builds_GetPromotionApprovals(int? Application_Id, string Release_Number, string Build_Number, int? Environment_Id)
+        => new("Builds_GetPromotionApprovals", Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number), Arg.Text("@Build_Number", Build_Number), Arg.Int("@Environment_Id", Environment_Id));
+    public static StoredProcedure Builds_GetPromotionRequiredApprovals(int? Application_Id, string Release_Number, string Build_Number, int? Environment_Id)
+        => new("Builds_GetPromotionRequiredApprovals", Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number), Arg.Text("@Build_Number", Build_Number), Arg.Int("@Environment_Id", Environment_Id));
+
+    // Older names of procedures DB wraps under their current names.
+    public static Environments_GetServers Environments_GetServers(string IncludeInactive_Indicator = null) => new(IncludeInactive_Indicator);
+    public static Environments_GetServer Environments_GetServer(int? Server_Id) => new(Server_Id);
+    public static Environments_DeleteServer Environments_DeleteServer(int? Server_Id) => new(Server_Id);
 }

@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -6,4 +8,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class ApplicationGroups_GetApplicationGroups
 {
     public IList<Tables.ApplicationGroups> Execute() => DB.ApplicationGroups_GetApplicationGroups();
+    public DataTable ExecuteDataTable() => ResultForms.Table(this.Execute());
 }

@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -13,4 +15,5 @@ public sealed class Applications_GetApplication(int? Application_Id, string Appl
         var row = DB.Applications_GetApplication(Application_Id, Application_Name);
         return row != null ? [row] : [];
     }
+    public DataRow ExecuteDataRow() => ResultForms.Row(this.Execute());
 }

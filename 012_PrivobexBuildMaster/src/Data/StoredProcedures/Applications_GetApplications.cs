@@ -1,3 +1,4 @@
+using System.Data;
 using Privobex.Data;
 
 namespace Privobex.BuildMaster.Data.StoredProcedures;
@@ -8,4 +9,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Applications_GetApplications(int? Application_Count, YNIndicator? IncludeInactive_Indicator)
 {
     public IList<Tables.Applications_Extended> Execute() => DB.Applications_GetApplications(Application_Count, IncludeInactive_Indicator);
+    public DataTable ExecuteDataTable() => ResultForms.Table(this.Execute());
 }

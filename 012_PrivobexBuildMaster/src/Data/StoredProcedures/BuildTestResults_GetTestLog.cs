@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -6,4 +8,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class BuildTestResults_GetTestLog(int? Execution_Id, string Group_Name, int? Test_Sequence)
 {
     public IList<Tables.BuildTestResults_Extended> Execute() => DB.BuildTestResults_GetTestLog(Execution_Id, Group_Name, Test_Sequence);
+    public DataRow ExecuteDataRow() => ResultForms.Row(this.Execute());
 }

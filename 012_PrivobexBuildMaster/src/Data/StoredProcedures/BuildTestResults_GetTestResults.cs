@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -6,4 +8,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class BuildTestResults_GetTestResults(int? Execution_Id, string Group_Name)
 {
     public IList<Tables.BuildTestResults_Extended> Execute() => DB.BuildTestResults_GetTestResults(Execution_Id, Group_Name);
+    public DataTable ExecuteDataTable() => ResultForms.Table(this.Execute());
 }

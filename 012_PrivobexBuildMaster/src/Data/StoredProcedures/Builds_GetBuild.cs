@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -13,4 +15,5 @@ public sealed class Builds_GetBuild(int? Application_Id, string Release_Number, 
         var row = DB.Builds_GetBuild(Application_Id, Release_Number, Build_Number);
         return row != null ? [row] : [];
     }
+    public DataRow ExecuteDataRow() => ResultForms.Row(this.Execute());
 }

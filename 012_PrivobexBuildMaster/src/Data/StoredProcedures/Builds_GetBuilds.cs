@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -6,4 +8,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Builds_GetBuilds(int? Application_Id, string Release_Number, string BuildStatus_Name, int? Build_Count)
 {
     public IList<Tables.Builds_Extended> Execute() => DB.Builds_GetBuilds(Application_Id, Release_Number, BuildStatus_Name, Build_Count);
+    public DataTable ExecuteDataTable() => ResultForms.Table(this.Execute());
 }

@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -13,4 +15,5 @@ public sealed class Builds_GetPromotion(int? Promotion_Id)
         var row = DB.Builds_GetPromotion(Promotion_Id);
         return row != null ? [row] : [];
     }
+    public DataRow ExecuteDataRow() => ResultForms.Row(this.Execute());
 }

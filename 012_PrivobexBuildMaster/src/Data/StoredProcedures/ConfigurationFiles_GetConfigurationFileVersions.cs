@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -6,4 +8,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class ConfigurationFiles_GetConfigurationFileVersions(int? ConfigurationFile_Id, string Instance_Name)
 {
     public IList<Tables.ConfigurationFileVersions_Extended> Execute() => DB.ConfigurationFiles_GetConfigurationFileVersions(ConfigurationFile_Id, Instance_Name);
+    public DataTable ExecuteDataTable() => ResultForms.Table(this.Execute());
 }

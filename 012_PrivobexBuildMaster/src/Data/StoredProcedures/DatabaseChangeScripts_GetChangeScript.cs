@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -13,4 +15,5 @@ public sealed class DatabaseChangeScripts_GetChangeScript(int? Script_Id)
         var row = DB.DatabaseChangeScripts_GetChangeScript(Script_Id);
         return row != null ? [row] : [];
     }
+    public DataRow ExecuteDataRow() => ResultForms.Row(this.Execute());
 }

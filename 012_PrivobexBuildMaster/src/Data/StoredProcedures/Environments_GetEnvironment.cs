@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -6,4 +8,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Environments_GetEnvironment(int? Environment_Id)
 {
     public DB.Outputs.Environments_GetEnvironment Execute() => DB.Environments_GetEnvironment(Environment_Id);
+    public DataRow ExecuteDataRow() => ResultForms.Row((object)this.Execute());
 }

@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -6,4 +8,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Environments_GetEnvironments
 {
     public IList<Tables.Environments_Extended> Execute() => DB.Environments_GetEnvironments();
+    public DataTable ExecuteDataTable() => ResultForms.Table(this.Execute());
 }

@@ -1,3 +1,4 @@
+using System.Data;
 using Privobex.Data;
 
 namespace Privobex.BuildMaster.Data.StoredProcedures;
@@ -8,4 +9,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Environments_GetEnvironmentsAndServers(YNIndicator? IncludeInactive_Servers_Indicator)
 {
     public DB.Outputs.Environments_GetEnvironmentsAndServers Execute() => DB.Environments_GetEnvironmentsAndServers(IncludeInactive_Servers_Indicator);
+    public DataSet ExecuteDataSet(params string[] tableNames) => ResultForms.Set(this.Execute(), tableNames);
 }

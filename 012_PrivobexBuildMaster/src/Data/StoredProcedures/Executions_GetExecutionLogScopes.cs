@@ -6,4 +6,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Executions_GetExecutionLogScopes(int? Execution_Id)
 {
     public IList<Tables.ScopedExecutionLogs> Execute() => DB.Executions_GetExecutionLogScopes(Execution_Id);
+    public IEnumerable<Tables.ScopedExecutionLogs> Enumerate() => this.Execute();
 }

@@ -6,4 +6,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Issues_GetIssues(int? Application_Id, int? Release_Id)
 {
     public IList<Tables.Issues_Extended> Execute() => DB.Issues_GetIssues(Application_Id, Release_Id);
+    public IEnumerable<Tables.Issues_Extended> Enumerate() => this.Execute();
 }

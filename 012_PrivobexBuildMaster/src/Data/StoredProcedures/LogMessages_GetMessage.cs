@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -13,4 +15,5 @@ public sealed class LogMessages_GetMessage(int? LogMessage_Id)
         var row = DB.LogMessages_GetMessage(LogMessage_Id);
         return row != null ? [row] : [];
     }
+    public DataRow ExecuteDataRow() => ResultForms.Row(this.Execute());
 }

@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -6,4 +8,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Releases_GetReleaseNotes(int? Release_Id, int? Build_Id)
 {
     public IList<Tables.ReleaseNotes_Extended> Execute() => DB.Releases_GetReleaseNotes(Release_Id, Build_Id);
+    public DataTable ExecuteDataTable() => ResultForms.Table(this.Execute());
 }

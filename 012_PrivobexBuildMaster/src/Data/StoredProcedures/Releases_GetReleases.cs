@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -6,4 +8,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Releases_GetReleases(int? Application_Id, string? ReleaseStatus_Name, string? Pipeline_Name, int? Release_Count)
 {
     public IList<Tables.Releases_Extended> Execute() => DB.Releases_GetReleases(Application_Id, ReleaseStatus_Name, Pipeline_Name, Release_Count);
+    public DataTable ExecuteDataTable() => ResultForms.Table(this.Execute());
 }

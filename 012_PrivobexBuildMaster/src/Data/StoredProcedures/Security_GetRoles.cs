@@ -1,3 +1,5 @@
+using System.Data;
+
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
 /// <summary>
@@ -6,4 +8,5 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Security_GetRoles(int? Role_Id)
 {
     public IList<Tables.Roles> Execute() => DB.Security_GetRoles(Role_Id);
+    public DataTable ExecuteDataTable() => ResultForms.Table(this.Execute());
 }
