@@ -1,8 +1,11 @@
 using System.IO.Compression;
+using Privobex.BuildMaster;
+using Privobex.BuildMaster.Artifacts;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Extensibility.Agents.Local;
 using Privobex.BuildMaster.Extensibility.Operations.Mocks;
 using Privobex.BuildMaster.Extensibility.Operations.OtterScript;
 using Privobex.BuildMaster.Extensibility.VariableFunctions;
@@ -11,6 +14,7 @@ using Privobex.Data;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Parser;
 using Privobex.Extensibility.Operations;
+using Privobex.Serialization;
 using Xunit;
 
 namespace BuildMasterExtensions.Tests;
@@ -69,7 +73,7 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     [Fact]
     public async Task PlanRunsAnOperationFoundByItsScriptName()
     {
-        var (status, log) = await RunPlanAsync("Mocks::Start-Service MyService;");
+        var (status, log, _) = await RunPlanAsync("Mocks::Start-Service MyService;");
 
         Assert.Equal(ExecutionStatus.Normal, status);
         Assert.Contains(log, m => m.Contains("mocks starting a Windows service named MyService"));
@@ -78,7 +82,7 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     [Fact]
     public async Task UnknownOperationIsReported()
     {
-        var (status, log) = await RunPlanAsync("No-Such-Operation;\nMocks::Start-Service never;");
+        var (status, log, _) = await RunPlanAsync("No-Such-Operation;\nMocks::Start-Service never;");
 
         Assert.Equal(ExecutionStatus.Error, status);
         Assert.Equal(["Unknown operation \"No-Such-Operation\"."], log);
@@ -90,17 +94,35 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         var name = "env-" + Guid.NewGuid().ToString("N").Substring(0, 10);
         var id = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name);
 
-        var (status, log) = await RunPlanAsync("Log-Information \"in $EnvironmentName()\";", id);
+        var (status, log, _) = await RunPlanAsync("Log-Information \"in $EnvironmentName()\";", id);
 
         Assert.Equal(["in " + name], log);
         Assert.Equal(ExecutionStatus.Normal, status);
+    }
+
+    [Fact]
+    public async Task CreateArtifactZipsAFolderOnTheLocalAgentIntoTheBuildsArtifact()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "bm-artifact-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(root, "src", "bin"));
+        File.WriteAllText(Path.Combine(root, "src", "bin", "app.txt"), "built");
+        BuildMasterConfig.Artifacts.BasePath = Path.Combine(root, "artifacts");
+        var server = "local-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Servers_CreateOrUpdateServer(server, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+
+        var (status, _, buildId) = await RunPlanAsync($"for server {server}\n{{\n    Create-Artifact App (From: {Path.Combine(root, "src")});\n}}");
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        using var zip = await Artifact.GetArtifact(buildId, "App").OpenZipAsync();
+        using var reader = new StreamReader(zip.GetEntry("bin/app.txt").Open());
+        Assert.Equal("built", reader.ReadToEnd());
     }
 
     /// <summary>
     /// Runs a plan as the service runs a build's: an execution queued for a new build, its log, and the
     /// service's plan host, which finds operations and functions by script name through the extensions manager.
     /// </summary>
-    private static async Task<(ExecutionStatus Status, List<string> Log)> RunPlanAsync(string plan, int? environmentId = null)
+    private static async Task<(ExecutionStatus Status, List<string> Log, int BuildId)> RunPlanAsync(string plan, int? environmentId = null)
     {
         var appId = DB.Applications_CreateApplication("ext-" + Guid.NewGuid().ToString("N").Substring(0, 12));
         var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, null, null);
@@ -116,6 +138,6 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
             status = await host.RunAsync(compiled.Script, CancellationToken.None);
 
         var texts = DB.Executions_GetLogEntries(executionId, null, null, YNIndicator.No).Select(e => PrivobexLib.UTF8Encoding.GetString(e.LogEntry_Text)).ToList();
-        return (status, texts);
+        return (status, texts, buildId.Value);
     }
 }

@@ -82,7 +82,7 @@ public sealed class CreateArtifactOperation : ExecuteOperation
 
         // The application's own storage mode wins; the global setting applies only when no
         // application configuration exists.
-        if ((Applications.ApplicationConfiguration.TryCreate(bmContext.ApplicationId)?.ArtifactStorageMode ?? BuildMasterConfig.Artifacts.Mode) == ArtifactStorageMode.Disabled)
+        if ((Applications.ApplicationConfiguration.TryCreate(bmContext.ApplicationId)?.ArtifactStorageMode ?? BuildMasterConfig.Artifacts.Mode) == ArtifactStorageMode.None)
         {
             this.LogError("Artifacts are disabled for this application, and the Create-Artifact operation cannot be used.");
             return;
