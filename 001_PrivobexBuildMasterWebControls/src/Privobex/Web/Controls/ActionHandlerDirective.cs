@@ -4,7 +4,7 @@ namespace Privobex.Web.Controls
     using System.Linq;
     using Privobex.Web.Handlers;
 
-    public sealed class ActionHandlerDirective
+    public sealed partial class ActionHandlerDirective
     {
         public ActionHandlerDirective()
         {
@@ -18,7 +18,7 @@ namespace Privobex.Web.Controls
         {
             // Builds "?k=v&k2=v2" with both keys and values URL-encoded; with no arguments the
             // result is the handler URL followed by a bare "?".
-            return DynamicHttpHandling.GetProcessRequestDelegateUrl(this.ActionHandler) +
+            return (this.AsyncActionHandler != null ? DynamicHttpHandling.GetProcessRequestDelegateUrl(this.AsyncActionHandler) : DynamicHttpHandling.GetProcessRequestDelegateUrl(this.ActionHandler)) +
                 this.Arguments.Aggregate(
                     "?",
                     (qs,kvp) => qs + System.Web.HttpUtility.UrlEncode(kvp.Key) + "=" + System.Web.HttpUtility.UrlEncode(kvp.Value) + "&",

@@ -18,6 +18,7 @@ namespace Privobex.Web.Handlers
         private static readonly List<Func<GetHandlerParams, IHttpHandler>> handlers = new List<Func<GetHandlerParams, IHttpHandler>>();
         private static readonly ConcurrentDictionary<string, Delegate> registered = new ConcurrentDictionary<string, Delegate>(StringComparer.OrdinalIgnoreCase);
         private static int closureCounter;
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, string> closureUrls = new System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, string>();
 
         public static void AddHandler(Handler handler)
         {
@@ -90,7 +91,8 @@ namespace Privobex.Web.Handlers
             }
             else
             {
-                url = DelegatePrefix + "_/" + System.Threading.Interlocked.Increment(ref closureCounter).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                // The same delegate object keeps the URL it was given first.
+                url = closureUrls.GetValue(d, _ => DelegatePrefix + "_/" + System.Threading.Interlocked.Increment(ref closureCounter).ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
             registered[url] = d;
             return url;
