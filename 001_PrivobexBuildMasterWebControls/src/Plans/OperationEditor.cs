@@ -4,6 +4,7 @@ using System.Linq;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.Extensibility;
 using Privobex.Extensibility.Credentials;
+using Privobex.Extensibility.Operations;
 using Privobex.BuildMaster.Extensibility.Operations;
 using Privobex.ExecutionEngine;
 using Privobex.Web.Controls;

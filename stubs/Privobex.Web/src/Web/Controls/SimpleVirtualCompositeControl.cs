@@ -22,6 +22,8 @@ namespace Privobex.Web.Controls
         /// <summary>Adds content: strings encoded, controls as children, simple controls hosted, sequences flattened.</summary>
         public void Add(params object[] content) => ElementContent.Add(this, null, content);
 
+        protected override ControlCollection CreateControlCollection() => new SimpleControlCollection(this);
+
         protected virtual void Initialize()
         {
         }

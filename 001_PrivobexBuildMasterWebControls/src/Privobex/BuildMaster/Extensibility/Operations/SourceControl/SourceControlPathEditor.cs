@@ -1,6 +1,7 @@
 using System.Reflection;
 using Privobex.BuildMaster.Web.Controls.Plans;
 using Privobex.Web.Controls;
+using Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Extensibility.Operations.SourceControl
 {

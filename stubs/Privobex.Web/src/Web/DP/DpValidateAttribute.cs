@@ -33,5 +33,25 @@ namespace Privobex.Web.DP
         /// Default text to show the user if they haven't typed anything yet.
         /// </summary>
         public string DefaultText { get; set; }
+
+        /// <summary>
+        /// Writes the settings the client validates with into a validator's rules: only those set, each under its own
+        /// name (ServerValidate when there is a server validator type).
+        /// </summary>
+        public void ApplyToJsonValidator(System.Collections.Generic.IDictionary<string, object> validator)
+        {
+            if (validator == null)
+                throw new ArgumentNullException(nameof(validator));
+            if (this.Required)
+                validator["Required"] = true;
+            if (this.MaximumLength > 0)
+                validator["MaximumLength"] = this.MaximumLength;
+            if (this.ServerValidatorType != null)
+                validator["ServerValidate"] = true;
+            if (!string.IsNullOrWhiteSpace(this.Pattern))
+                validator["Pattern"] = this.Pattern;
+            if (!string.IsNullOrWhiteSpace(this.DefaultText))
+                validator["DefaultText"] = this.DefaultText;
+        }
     }
 }
