@@ -593,7 +593,7 @@ public static partial class BuildMasterConfig
         /// Returns null when disabled and the system proxy when UseDefault is set. Otherwise it
         /// builds an explicit proxy from Host and Port over http.
         /// </summary>
-        private static global::System.Net.IWebProxy? CreateFromConfig()
+        public static global::System.Net.IWebProxy? CreateFromConfig()
         {
             if (!Enabled)
                 return null;

@@ -28,7 +28,7 @@ using SDK = Privobex.BuildMaster.Extensibility.Configurations.BuildMaster.IBuild
 
 namespace Privobex.BuildMaster
 {
-    public static class BuildMasterSdkConfig
+    public static partial class BuildMasterSdkConfig
     {
         public const string UserKey = "BuildMasterUserInfo";
 

@@ -48,6 +48,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.DP;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
+using ModalHyperLink = Privobex.BuildMaster.Web.Controls.ModalHyperLink;
 
 
 namespace Privobex.BuildMaster.Web.WebApplication
@@ -66,13 +67,13 @@ namespace Privobex.BuildMaster.Web.WebApplication
             return
                 (app.Context?.Handler?.GetType().GetCustomAttribute<SkipIntegratedAuthenticationAttribute>() == null
                 && (app.Context?.Handler as Privobex.Web.Handlers.IDelegatingHttpHandler)?.Method?.DeclaringType.GetCustomAttribute<SkipIntegratedAuthenticationAttribute>() == null)
-                    ? (WebUserContext.CurrentUserDirectory.TryParseLogonUser(logonUser) as IUserDirectoryPrincipal)?.Name
+                    ? (WebSecurity.TryParseLogonUser(logonUser) as IUserDirectoryPrincipal)?.Name
                     : null;
         }
 
         protected override string ValidateUser(HttpApplication app, string userName, string password)
         {
-            return (WebUserContext.CurrentUserDirectory.TryGetAndValidateUser(userName, password) as IUserDirectoryPrincipal)?.Name;
+            return (WebSecurity.GetUser(userName, password) as IUserDirectoryPrincipal)?.Name;
         }
 
         protected override async Task BeginFirstRequestAsync(HttpApplication app)
@@ -180,7 +181,7 @@ namespace Privobex.BuildMaster.Web.WebApplication
             // the Initialize method only allows your minimum required timeout to be 1 minute, so we have to
             // go around it and use reflection instead.
             var timeoutFieldInfo = typeof(FormsAuthentication).GetField("_Timeout", BindingFlags.Static | BindingFlags.NonPublic);
-            timeoutFieldInfo.SetValue(null, BuildMasterConfig.Web.FormsAuthenticationTimeout);
+            timeoutFieldInfo?.SetValue(null, BuildMasterConfig.Web.FormsAuthenticationTimeout);
         }
 
         private static void ConfigureDynamicHttpHandling()
@@ -326,7 +327,7 @@ namespace Privobex.BuildMaster.Web.WebApplication
 
             if (BuildMasterConfig.Web.IntegratedAuthenticationEnabled && !string.IsNullOrEmpty(logonUser))
             {
-                IUserDirectoryUser integratedUser = WebUserContext.CurrentUserDirectory.TryParseLogonUser(logonUser);
+                IUserDirectoryUser integratedUser = WebSecurity.TryParseLogonUser(logonUser);
                 if (integratedUser != null)
                 {
                     app.Context.User =  new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(integratedUser.Name) , new string[0]);
@@ -346,7 +347,7 @@ namespace Privobex.BuildMaster.Web.WebApplication
                 if (tokenParts.Length != 2)
                     tokenParts = new[] { tokenParts[0], string.Empty };
 
-                var user = WebUserContext.CurrentUserDirectory.TryGetAndValidateUser(tokenParts[0], tokenParts[1]);
+                var user = WebSecurity.GetUser(tokenParts[0], tokenParts[1]);
 
                 if (user != null)
                     app.Context.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(user.Name) , new string[0]);
@@ -379,7 +380,7 @@ namespace Privobex.BuildMaster.Web.WebApplication
                 else
                 {
                     IUserDirectoryUser user = LoadUserFromCache(app);
-                    if (user == null) throw new SecurityException($"User {app.Context.User.Identity.Name} not found in directory {WebUserContext.CurrentUserDirectory.GetDescription()}.");
+                    if (user == null) throw new SecurityException($"User {app.Context.User.Identity.Name} not found in directory {string.Join(", ", WebSecurity.ActiveUserDirectories.Select(d => d.GetDescription()))}.");
                     WebUserContext.SetUser(user);
 
                     if (!UserContext.Current.CanPerformAnyTask())
@@ -540,9 +541,9 @@ namespace Privobex.BuildMaster.Web.WebApplication
         private IUserDirectoryUser LoadUserFromCache(HttpApplication app)
         {
             var user = UserContext.Current;
-            if (user.CurrentUserDirectory is Privobex.BuildMaster.Extensibility.UserDirectories.BuiltInDirectory)
+            if (WebSecurity.UsingOnlyBuiltIn)
             {
-                return user.CurrentUserDirectory.TryGetUser(app.Context.User.Identity.Name);
+                return WebSecurity.GetUser(app.Context.User.Identity.Name);
             }
             else
             {
@@ -552,7 +553,7 @@ namespace Privobex.BuildMaster.Web.WebApplication
                 var cachedUserInfo = app.Context.Cache[sessionKey] as IUserDirectoryUser;
                 if (app.Request.Cookies["inedobm_isadmin"] == null || cachedUserInfo == null)
                 {
-                    cachedUserInfo = user.CurrentUserDirectory.TryGetUser(app.Context.User.Identity.Name);
+                    cachedUserInfo = WebSecurity.GetUser(app.Context.User.Identity.Name);
 
                     if (cachedUserInfo == null)
                     {

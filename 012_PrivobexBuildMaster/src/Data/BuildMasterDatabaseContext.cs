@@ -35,6 +35,16 @@ public class BuildMasterDatabaseContext : DatabaseContext
             : base.CreateCommand(storedProcName, parameters, returnType, connection);
     }
 
+    public Task<Tables.NamedUsers> Security_GetNamedUserAsync(string User_Name) => this.ExecuteRowAsync<Tables.NamedUsers>("Security_GetNamedUser", new[]
+    {
+        new GenericDbParameter("@User_Name", System.Data.DbType.AnsiString, 255, System.Data.ParameterDirection.Input, User_Name),
+        new GenericDbParameter("@SetLastAccessed_Indicator", System.Data.DbType.AnsiStringFixedLength, -1, System.Data.ParameterDirection.Input, null)
+    });
+    public Task Security_AddNamedUserAsync(string User_Name) => this.ExecuteNonQueryAsync("Security_AddNamedUser", new[]
+    {
+        new GenericDbParameter("@User_Name", System.Data.DbType.AnsiString, 255, System.Data.ParameterDirection.Input, User_Name)
+    });
+
     private static Postgres CreatePostgres()
     {
         SharedConfig.Initialize();

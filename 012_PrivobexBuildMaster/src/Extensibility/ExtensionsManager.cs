@@ -79,6 +79,9 @@ public static class ExtensionsManager
         ExtensionsTempPath = extensionsTempPath;
         BuiltInExtensionsPath = builtInExtensionsPath;
     }
+    // The older form's last argument chose between two loaders; only the newer one is here.
+    public static void SetEnvironmentConfiguration(string extensionsPath, string extensionsTempPath, string builtInExtensionsPath, bool useNewExtensionLoader)
+        => SetEnvironmentConfiguration(extensionsPath, extensionsTempPath, builtInExtensionsPath);
 
     /// <summary>
     /// Touching Value forces initialization and blocks until it finishes.

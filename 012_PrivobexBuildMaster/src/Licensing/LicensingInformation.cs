@@ -9,7 +9,7 @@ using Privobex.Web;
 
 namespace Privobex.BuildMaster.Licensing;
 
-public static class LicensingInformation
+public static partial class LicensingInformation
 {
     private const string LicenseDetailsCacheKey = "BuildMasterLicenseKeyInfo";
     private const string LicenseComplianceResultCacheKey = "BuildMasterLicenseKeyCompliant";

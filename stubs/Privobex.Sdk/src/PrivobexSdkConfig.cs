@@ -23,7 +23,12 @@ public abstract class PrivobexSdkConfig
     public static PrivobexSdkConfig Current => current ?? throw new InvalidOperationException("The SDK has not been initialized by the product.");
     public static bool IsInitialized => current != null;
 
-    public static void Initialize(PrivobexSdkConfig config) => current = config ?? throw new ArgumentNullException(nameof(config));
+    /// <summary>Also tells the user context how to find the current user and make the task checker.</summary>
+    public static void Initialize(PrivobexSdkConfig config)
+    {
+        current = config ?? throw new ArgumentNullException(nameof(config));
+        Privobex.Security.UserContext.Initialize(config.GetCurrentUser, config.GetCurrentTaskChecker);
+    }
 
     public abstract string BaseUrl { get; }
     public abstract string ProductName { get; }

@@ -22,6 +22,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.TabControls;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
+using PasswordTextBox = Privobex.BuildMaster.Web.Controls.PasswordTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages
 {
@@ -62,7 +63,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
         {
             // Captured up front to decide whether to show the domain log-in hint at the bottom of
             // the page.
-            bool isBuiltInUser = UserContext.Current.CurrentUserDirectory is BuiltInDirectory;
+            bool isBuiltInUser = WebSecurity.UsingOnlyBuiltIn;
 
             var secureDialog = new SimpleVirtualCompositeControl();
 
@@ -104,10 +105,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
                 )
             );
 
-            var builtInDirectory = WebUserContext.CurrentUserDirectory as BuiltInDirectory;
             // Shown only when the built-in directory is active and Admin/Admin actually validates,
             // so changing that password or deleting the user hides it.
-            adminWarningControl.Visible = builtInDirectory != null && builtInDirectory.TryGetAndValidateUser("Admin", "Admin") != null;
+            adminWarningControl.Visible = WebSecurity.DefaultAdminCredentialsEnabled;
 
             var txtUserName = new ValidatingTextBox() { Required = true, ID = "login-user", AllowBrowserAutoComplete = true };
             var txtPassword = new PasswordTextBox() { Required = true, ID = "login-password", AllowBrowserAutoComplete = true };
@@ -120,7 +120,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
                     try
                     {
 
-                        var user = WebUserContext.CurrentUserDirectory.TryGetAndValidateUser(txtUserName.Text, txtPassword.Text);
+                        var user = WebSecurity.GetUser(txtUserName.Text, txtPassword.Text);
                         if (user == null)
                         {
                             ctlLogInError.Visible = true;

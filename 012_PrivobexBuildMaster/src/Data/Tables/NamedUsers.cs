@@ -5,4 +5,6 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class NamedUsers
 {
+    public string User_Name { get; set; }
+    public DateTime? LastAccessed_Date { get; set; }
 }

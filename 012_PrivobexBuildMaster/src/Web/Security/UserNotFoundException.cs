@@ -12,5 +12,6 @@ namespace Privobex.BuildMaster.Web.Security
             this.UserName = userName;
         }
         public string UserName { get; }
+        public string DirectoryName { get; init; }
     }
 }

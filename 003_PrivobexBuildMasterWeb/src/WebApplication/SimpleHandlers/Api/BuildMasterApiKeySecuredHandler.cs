@@ -23,7 +23,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api
     /// Base for API-key handlers in this application; subclasses implement ProcessRequestAsync and
     /// never see SecuredTaskDeniedException escape as anything but a 403.
     /// </summary>
-    internal abstract class BuildMasterApiKeySecuredHandler : ApiKeySecuredHandler
+    internal abstract class BuildMasterApiKeySecuredHandler : Privobex.Web.Handlers.Api.ApiKeySecuredHandler // the library's; this namespace holds an older one (Types.cs)
     {
         protected BuildMasterApiKeySecuredHandler()
         {
@@ -57,7 +57,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api
         {
             Initialize(
                 databaseTypeToScanForStoredProcedures: typeof(Privobex.BuildMaster.Data.DB.Outputs),
-                databaseTypeToScanForExecutionPermissions: typeof(Privobex.BuildMaster.Data.Tables),
+                databaseTypeToScanForExecutionPermissions: typeof(Privobex.BuildMaster.Data.DB), // the row types (Data.Tables) are a namespace here
                 getStoredProcsFunc: () => new DbContext().GetStoredProcInfo(),
                 getApiKeysFunc: Privobex.BuildMaster.Data.DB.ApiKeys_GetApiKeys,
                 getApiKeyFunc: Privobex.BuildMaster.Data.DB.ApiKeys_GetApiKeyByName,
@@ -70,7 +70,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api
             // With no impersonated user named, the request runs as the built-in API key user.
             if (!string.IsNullOrEmpty(apiKey.ImpersonateUser))
             {
-                var user = WebUserContext.CurrentUserDirectory.TryGetUser(apiKey.ImpersonateUser);
+                var user = WebSecurity.GetUser(apiKey.ImpersonateUser);
                 // An unknown impersonated user is refused with 403 rather than falling back to the
                 // API key user.
                 if (user == null)
@@ -92,14 +92,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api
         private static Task LogRequestAsync(LogRequestInput data)
         {
             return new Context(false).ApiKeys_LogRequestAsync(
-                apiKeyId: data.ApiKey,
-                startTime: data.RequestDate.UtcDateTime,
-                requestUrl: data.RequestUrl,
-                requestMethod: data.RequestMethod,
-                requestIpAddress: data.RequestIpAddress,
-                statusCode: data.ResponseStatusCode,
-                requestBody: data.RequestBody,
-                responseBody: data.ResponseBody
+                ApiKey_Text: data.ApiKey,
+                Request_Date: data.RequestDate.UtcDateTime,
+                Request_Url: data.RequestUrl,
+                Request_Method: data.RequestMethod,
+                Request_Ip_Address: data.RequestIpAddress,
+                Response_StatusCode: data.ResponseStatusCode,
+                Request_Body: data.RequestBody,
+                Response_Body: data.ResponseBody
             );
         }
 

@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Privobex.BuildMaster.ClusterManagement;
+using Privobex.BuildMaster.Messaging;
+using Privobex.Diagnostics;
+
+namespace Privobex.BuildMaster.Web.WebApplication
+{
+    /// <summary>
+    /// The web application's side of the service: this process is a web node ("W") of the node
+    /// message table, and every service node ("S") that <c>ServiceHost</c> registers reads its
+    /// messages from there and answers them.
+    /// </summary>
+    internal static class ServiceUtil
+    {
+        private static readonly Lazy<DatabaseMessageQueue> queue = new(CreateQueue, LazyThreadSafetyMode.ExecutionAndPublication);
+        private static readonly object statusLock = new();
+        private static (ExtendedServiceStatus Status, DateTime Read) status = (ExtendedServiceStatus.Unknown, DateTime.MinValue);
+
+        /// <summary>Sends messages to the service nodes.</summary>
+        public static ServiceMessenger Messenger { get; } = new ServiceMessenger();
+
+        /// <summary>The last database error a service reported (null once it reports the database is back).</summary>
+        public static string DatabaseConnectionErrorMessage { get; private set; }
+
+        /// <summary>
+        /// Running when a service node answers within the queue's timeout, Stopped when one is
+        /// registered but none answers, NotFound when no service has registered; read again after
+        /// 15 seconds.
+        /// </summary>
+        public static ExtendedServiceStatus GetStatus()
+        {
+            lock (statusLock)
+            {
+                if (DateTime.UtcNow - status.Read < TimeSpan.FromSeconds(15))
+                    return status.Status;
+
+                ExtendedServiceStatus current;
+                try
+                {
+                    if (!Data.DB.ClusterNodes_GetNodes("S").Any())
+                        current = ExtendedServiceStatus.NotFound;
+                    else
+                        current = Messenger.SendMessageWithResponse(new GetExecuterStatusMessage()) != null ? ExtendedServiceStatus.Running : ExtendedServiceStatus.Stopped;
+                }
+                catch (OperationCanceledException)
+                {
+                    current = ExtendedServiceStatus.Stopped;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log(MessageLevel.Debug, "The service status could not be read: " + ex.Message, "Service");
+                    current = ExtendedServiceStatus.Unknown;
+                }
+
+                status = (current, DateTime.UtcNow);
+                return current;
+            }
+        }
+
+        private static DatabaseMessageQueue CreateQueue()
+        {
+            var nodeId = ClusterNodeConfiguration.GetOrUpdateWebId().AsTask().GetAwaiter().GetResult();
+            var q = new DatabaseMessageQueue(nodeId.Value, HandleMessageAsync);
+            q.StartListening();
+            return q;
+        }
+
+        private static Task<object> HandleMessageAsync(object message)
+        {
+            if (message is DatabaseConnectionErrorMessage error)
+                DatabaseConnectionErrorMessage = error.Message;
+            else if (message is DatabaseOkMessage)
+                DatabaseConnectionErrorMessage = null;
+
+            return Task.FromResult<object>(null);
+        }
+
+        public sealed class ServiceMessenger
+        {
+            internal ServiceMessenger()
+            {
+            }
+
+            public void SendMessage(object message) => queue.Value.BroadcastMessage(message, "S");
+
+            /// <summary>The first service node's answer; null when no service node is registered.</summary>
+            public object SendMessageWithResponse(object message)
+            {
+                return Task.Run(async () =>
+                {
+                    await foreach (var response in queue.Value.BroadcastMessageWithResponsesAsync(message, "S").ConfigureAwait(false))
+                        return response;
+                    return null;
+                }).GetAwaiter().GetResult();
+            }
+        }
+    }
+}

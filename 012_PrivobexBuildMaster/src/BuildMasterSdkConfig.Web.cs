@@ -1,0 +1,20 @@
+using System.Net.Http;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Privobex.BuildMaster;
+
+// The web module's form: it has no host of its own, so the HTTP clients come from a service
+// collection made here, as the agent program's host makes them.
+public static partial class BuildMasterSdkConfig
+{
+    public static void Initialize()
+    {
+        var services = new ServiceCollection();
+        services.AddHttpClient();
+        services.AddHttpClient("no-cert-check", _ => { }).ConfigurePrimaryHttpMessageHandler(() => new HttpClientHandler
+        {
+            ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator
+        });
+        Initialize(services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>());
+    }
+}
