@@ -118,13 +118,44 @@ public sealed class ServiceTests
             web.StartListening();
 
             var runners = (TaskRunnerStatus[])await web.SendMessageWithResponseAsync(new GetExecuterStatusMessage(), host.NodeId);
-            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.RetentionPolicyDispatcher, TaskRunnerNames.ServerChecker, TaskRunnerNames.SystemExecutionPurge], runners.Select(r => r.TaskRunnerName));
+            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.ScheduledBuildDispatcher, TaskRunnerNames.RetentionPolicyDispatcher, TaskRunnerNames.ServerChecker, TaskRunnerNames.SystemExecutionPurge], runners.Select(r => r.TaskRunnerName));
             Assert.All(runners, r => Assert.NotNull(r.LastRunTime));
         }
         finally
         {
             await host.StopAsync();
         }
+    }
+
+    [Fact]
+    public async Task RecurringScheduleCreatesABuildOfTheActiveReleaseWhenDue()
+    {
+        _ = database.Value;
+        var appId = DB.Applications_CreateApplication("sch-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+        DB.Releases_CreateOrUpdateRelease(appId, "2.0", null, null);
+        // Daily, once, at the current minute (server local time), as the web application's recurring build page saves it.
+        var minutes = (int)DateTime.Now.TimeOfDay.TotalMinutes;
+        DB.BuildSchedules_CreateOrUpdateRecurring(null, "nightly", appId, minutes, null, null, "Daily", 1, null, null, null, null, null, null,
+            Domains.BuildScheduleReleaseTypeFilter.All, null, null, null, YNIndicator.Yes);
+
+        var host = new ServiceHost(null);
+        await host.StartAsync();
+        try
+        {
+            var timeout = Stopwatch.StartNew();
+            while (DB.Builds_GetBuilds(appId).Count == 0 && timeout.Elapsed < TimeSpan.FromSeconds(30))
+                await Task.Delay(100);
+            // The schedule ran for this day's time: a second pass creates nothing more.
+            host.Runners.Single(r => r.TaskRunnerName == TaskRunnerNames.ScheduledBuildDispatcher).Trigger();
+            await Task.Delay(1000);
+        }
+        finally
+        {
+            await host.StopAsync();
+        }
+
+        var build = Assert.Single(DB.Builds_GetBuilds(appId));
+        Assert.Equal("2.0", build.Release_Number);
     }
 
     /// <summary>An application with a plan and a build, and an execution of the plan queued for the build, as the web application does.</summary>

@@ -23,6 +23,7 @@ public partial class PostgresDatabaseContext : DatabaseContext
     // This is only used for some sprocs that return multiple result-sets.
     internal static readonly FrozenDictionary<string, string[]> StoredProcOverrides = new Dictionary<string, string[]>()
     {
+        { "BuildSchedules_GetBuildSchedule", BuildSchedules_GetBuildSchedule },
         { "Builds_GetBuildOverview", Builds_GetBuildOverview },
         { "ConfigurationFiles_GetConfigurationFile", ConfigurationFiles_GetConfigurationFile },
         { "ConfigurationFiles_GetConfigurationFiles", ConfigurationFiles_GetConfigurationFiles },

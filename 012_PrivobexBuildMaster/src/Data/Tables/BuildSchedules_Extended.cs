@@ -9,9 +9,11 @@ public sealed partial class BuildSchedules_Extended
 {
     public YNIndicator Active_Indicator { get; set; }
     public int? Application_Id { get; set; }
+    public string Application_Name { get; set; }
     public string BuildImporter_Configuration { get; set; }
     public int? DailyInterval_Minutes { get; set; }
     public int? EndTime_Minutes { get; set; }
+    public DateTime? LastExecution_Date { get; set; }
     public string RecurrenceFrequency_Value { get; set; }
     public byte? RecurrenceMonthlyDay_Value { get; set; }
     public string RecurrenceMonthlyRelativityDay_Type { get; set; }
@@ -19,9 +21,12 @@ public sealed partial class BuildSchedules_Extended
     public string RecurrenceMonthlyRelativityWeek_Type { get; set; }
     public string RecurrenceWeeklyDay_Mask { get; set; }
     public string Recurrence_Type { get; set; }
+    public int? ReleaseFilter_Pipeline_Id { get; set; }
+    public string ReleaseFilter_Release_Number { get; set; }
     public string ReleaseFilter_ReleaseType_Code { get; set; }
     public int? Releasefilter_Workflow_Id { get; set; }
     public int? Schedule_Id { get; set; }
+    public string Schedule_Name { get; set; }
     public string Schedule_Type { get; set; }
     public string SourceControl_Path_Name { get; set; }
     public int? SourceControl_Provider_Id { get; set; }

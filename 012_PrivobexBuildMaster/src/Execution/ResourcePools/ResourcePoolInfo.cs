@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Execution.ResourcePools
                     {
                         // The first free server goes to this execution. The loop never reaches
                         // later servers once one is taken.
-                        this.Acquired[server] = context.ExecutionId;
+                        this.Acquired[server] = context.ExecutionId.GetValueOrDefault();
                         return Task.FromResult(server);
                     }
                 }
@@ -70,7 +70,7 @@ namespace Privobex.BuildMaster.Execution.ResourcePools
                 }
 
                 // Get in line
-                var info = new QueuedExecutionInfo(context.ExecutionId, context.CancellationToken);
+                var info = new QueuedExecutionInfo(context.ExecutionId.GetValueOrDefault(), context.CancellationToken);
                 // Appending keeps first-come order, which NotifyWaiting and GetPositionInQueue
                 // both rely on.
                 this.Queued.Add(info);

@@ -124,7 +124,7 @@ namespace Privobex.BuildMaster.Execution.ServerAcquisitions
                     int execId;
                     if (!this.acquired.TryGetValue(s, out execId))
                     {
-                        this.acquired[s] = context.ExecutionId;
+                        this.acquired[s] = context.ExecutionId.GetValueOrDefault();
                         return Task.FromResult(s);
                     }
                     // If this execution already holds a server in the role, that same server is
@@ -139,7 +139,7 @@ namespace Privobex.BuildMaster.Execution.ServerAcquisitions
                 if (queuedItem != null)
                     return queuedItem.Task;
 
-                var newQueueItem = new QueuedExecutionInfo(context.ExecutionId, context.CancellationToken);
+                var newQueueItem = new QueuedExecutionInfo(context.ExecutionId.GetValueOrDefault(), context.CancellationToken);
                 this.queued.Add(newQueueItem);
                 return newQueueItem.Task;
             }

@@ -4,6 +4,8 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Execution.PriorityManager;
+using Privobex.BuildMaster.Execution.ResourcePools;
+using Privobex.BuildMaster.Execution.ServerAcquisitions;
 using Privobex.BuildMaster.GeneralExecutions;
 using Privobex.BuildMaster.ManualExecutions;
 using Privobex.BuildMaster.Rafts;
@@ -106,6 +108,9 @@ public sealed class ExecutionDispatcher : TaskRunner
         finally
         {
             ExecutionPriorityManager.Instance.ExecutionFinished(id);
+            // Servers the plan acquired (Acquire-Server) go back to their pools when it ends.
+            ResourcePoolManager.Instance.ReleaseAllForExecution(id);
+            ServerAcquisitionManager.Instance.ReleaseAllForExecution(id);
             this.EndSubtask(id);
             this.running.TryRemove(id, out _);
             run.Cancellation.Dispose();

@@ -24,6 +24,7 @@ public sealed class ServiceHost
     {
         var runners = new List<TaskRunner>
         {
+            new ScheduledBuildDispatcher(),
             new RetentionPolicyDispatcher(() => this.ExecutionDispatcher?.Trigger()),
             new ServerChecker(m => this.messageQueue?.BroadcastMessage(m, "W")),
             new SystemExecutionCleanup()

@@ -193,7 +193,7 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication.Issues
                     releaseScopedLogger?.LogDebug("Loading issues from BuildMaster...");
                     // Only issues carrying a tracker id can be matched. If several share an id,
                     // the first is kept and the rest are neither updated nor deleted by this sync.
-                    Dictionary<string, Issues_Extended> bmIssues = (await DB.Issues_GetIssuesAsync(release.Application_Id, release.Release_Number).ConfigureAwait(false))
+                    Dictionary<string, Issues_Extended> bmIssues = (await DB.Issues_GetIssuesAsync(release.Application_Id, release.Release_Id).ConfigureAwait(false))
                         .Where(i => !string.IsNullOrEmpty(i.IssueTracker_IssueId_Text))
                         .GroupBy(i => i.IssueTracker_IssueId_Text)
                         .Select(g => new { Id = g.Key, Issue = g.First() })
@@ -239,14 +239,14 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication.Issues
                     if (bmIssue != null)
                     {
                         LogSink.LogDebug(log, "Issue found in BuildMaster; updating...");
-                        await DB.Issues_UpdateIssueAsync(bmIssue.Application_Id, bmIssue.Issue_Id, release.Release_Number, issue.Type, issue.Title, issue.Description, issue.IsClosed, issue.Status, issue.Url, DateTime.UtcNow).ConfigureAwait(false);
+                        await DB.Issues_UpdateIssueAsync(bmIssue.Application_Id, bmIssue.Issue_Id, release.Release_Id, issue.Type, issue.Title, issue.Description, issue.IsClosed, issue.Status, issue.Url, DateTime.UtcNow).ConfigureAwait(false);
                     }
                     else
                     {
                         LogSink.LogDebug(log, "Issue not found in BuildMaster; creating...");
                         // Null type, title and description become empty strings on creation;
                         // updates pass them through unchanged.
-                        await DB.Issues_CreateIssueAsync(release.Application_Id, release.Release_Number, issue.Type ?? string.Empty, issue.Title ?? string.Empty, issue.Description ?? string.Empty, issue.IsClosed, null, issue.Submitter, issue.SubmittedDate, issue.Id, issue.Status, DateTime.UtcNow, issue.Url).ConfigureAwait(false);
+                        await DB.Issues_CreateIssueAsync(release.Application_Id, release.Release_Id, issue.Type ?? string.Empty, issue.Title ?? string.Empty, issue.Description ?? string.Empty, issue.IsClosed, null, issue.Submitter, issue.SubmittedDate, issue.Id, issue.Status, DateTime.UtcNow, issue.Url).ConfigureAwait(false);
                     }
                 }
                 catch (Exception ex)
