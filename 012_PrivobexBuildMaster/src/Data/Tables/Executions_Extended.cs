@@ -27,6 +27,8 @@ public sealed partial class Executions_Extended
     public string Release_Number { get; set; }
     public int? Promotion_Id { get; set; }
     public string PipelineStage_Name { get; set; }
+    public int? PipelineStageTarget_Index { get; set; }
+    public int? PipelineStageDeploymentExecution_Id { get; set; }
     public int? Server_Id { get; set; }
     public string Plan_Name { get; set; }
     public string ExecutionType_Name { get; set; }

@@ -1,7 +1,10 @@
 using Privobex.BuildMaster.ClusterManagement;
+using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Messaging;
+using Privobex.BuildMaster.Windows.ServiceApplication.Issues;
 using Privobex.Diagnostics;
+using Privobex.Serialization;
 
 namespace Privobex.BuildMaster.Windows.ServiceApplication;
 
@@ -88,6 +91,14 @@ public sealed class ServiceHost
                 return Task.FromResult<object>(this.ExecutionDispatcher?.GetExecutionStatus(status.ExecutionId));
             case EnableServiceLoggingMessage:
                 this.logForwarder?.Enable();
+                break;
+            case RunIssueSourceExecutionMessage issues:
+                // Queued as the web application's refresh page queues it; the execution dispatcher runs it.
+                DB.Executions_CreateManualExecution(
+                    "Issue Source Refresh",
+                    Persistence.SerializeToPersistedObjectXml(new IssueSourceExecution { IssueSourceId = issues.IssueSourceId, ApplicationId = issues.ApplicationId, ReleaseId = issues.ReleaseId })
+                );
+                this.ExecutionDispatcher?.Trigger();
                 break;
             case ReloadExtensionsMessage:
                 ExtensionsManager.Reload();
