@@ -48,7 +48,6 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.DP;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
-using ModalHyperLink = Privobex.BuildMaster.Web.Controls.ModalHyperLink;
 
 
 namespace Privobex.BuildMaster.Web.WebApplication
