@@ -5,5 +5,6 @@ public enum DateTimeFormat
     Full,
     Short,
     Relative,
-    DateOnly
+    DateOnly,
+    DateTime24Short
 }

@@ -26,6 +26,8 @@ namespace Privobex.BuildMaster.Web
                     return local.ToString("g", culture);
                 case DateTimeFormat.DateOnly:
                     return local.ToString("d", culture);
+                case DateTimeFormat.DateTime24Short:
+                    return local.ToString("yyyy-MM-dd HH:mm", culture);
                 case DateTimeFormat.Relative:
                     // today's times show the time alone; other days the date as well
                     return local.Date == DateTime.Now.Date ? local.ToString("t", culture) : local.ToString("g", culture);

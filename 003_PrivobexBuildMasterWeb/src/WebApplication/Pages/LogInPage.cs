@@ -22,7 +22,6 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.TabControls;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
-using PasswordTextBox = Privobex.BuildMaster.Web.Controls.PasswordTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages
 {

@@ -11,6 +11,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.PageFree;
 using Privobex.Web.Rendering;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing
 {

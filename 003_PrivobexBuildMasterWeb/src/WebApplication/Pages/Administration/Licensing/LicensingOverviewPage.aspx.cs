@@ -22,6 +22,10 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Security;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
+using StyledTable = Privobex.Web.Controls.StyledTable;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing
 {
