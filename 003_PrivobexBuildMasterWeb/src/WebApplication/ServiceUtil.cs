@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
+using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
 using Privobex.BuildMaster.ClusterManagement;
+using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Messaging;
+using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Diagnostics;
 
 namespace Privobex.BuildMaster.Web.WebApplication
@@ -18,12 +23,71 @@ namespace Privobex.BuildMaster.Web.WebApplication
         private static readonly Lazy<DatabaseMessageQueue> queue = new(CreateQueue, LazyThreadSafetyMode.ExecutionAndPublication);
         private static readonly object statusLock = new();
         private static (ExtendedServiceStatus Status, DateTime Read) status = (ExtendedServiceStatus.Unknown, DateTime.MinValue);
+        private static readonly ConcurrentDictionary<Guid, LogSession> logSessions = new();
 
         /// <summary>Sends messages to the service nodes.</summary>
         public static ServiceMessenger Messenger { get; } = new ServiceMessenger();
 
         /// <summary>The last database error a service reported (null once it reports the database is back).</summary>
         public static string DatabaseConnectionErrorMessage { get; private set; }
+
+        /// <summary>The name the service is installed under.</summary>
+        public static string ServiceName => BuildMasterConfig.Service.Name;
+
+        /// <summary>Whether this machine's service manager knows the service (a Windows service), so it can be started and stopped here.</summary>
+        public static bool CanStart => TryGetController() != null;
+        public static bool CanStop => TryGetController() != null;
+
+        public static void Start() => GetController().Start();
+        public static void Stop() => GetController().Stop();
+
+        /// <summary>Asks the service to restart its process.</summary>
+        public static void RestartService() => Messenger.SendMessage(new RestartServiceMessage());
+
+        /// <summary>Each runner of the service with its last and next run; none when no service answers.</summary>
+        public static TaskRunnerStatus[] GetExecuterStatus()
+        {
+            try
+            {
+                return Messenger.SendMessageWithResponse(new GetExecuterStatusMessage()) as TaskRunnerStatus[] ?? [];
+            }
+            catch (OperationCanceledException)
+            {
+                return [];
+            }
+        }
+
+        /// <summary>The service's view of a running execution; null when it is not running there.</summary>
+        public static ActiveExecutionStatus GetExecutionStatus(int executionId) => (ActiveExecutionStatus)Messenger.SendMessageWithResponse(new GetExecutionStatusMessage(executionId));
+
+        /// <summary>
+        /// Asks the service to send its log for the next minutes; the messages that arrive are kept for
+        /// the returned session until <see cref="GetServiceLogMessages"/> takes them. Sessions not read for
+        /// five minutes are dropped.
+        /// </summary>
+        public static Guid SubscribeToServiceLogs()
+        {
+            foreach (var old in logSessions.Where(s => DateTime.UtcNow - s.Value.LastRead > TimeSpan.FromMinutes(5)).ToList())
+                logSessions.TryRemove(old.Key, out _);
+
+            var id = Guid.NewGuid();
+            logSessions[id] = new LogSession();
+            Messenger.SendMessage(new EnableServiceLoggingMessage());
+            return id;
+        }
+
+        /// <summary>The service log messages received for the session since the last call; null for an unknown session.</summary>
+        public static ServiceLogMessage[] GetServiceLogMessages(Guid sessionId)
+        {
+            if (!logSessions.TryGetValue(sessionId, out var session))
+                return null;
+
+            session.LastRead = DateTime.UtcNow;
+            var messages = new List<ServiceLogMessage>();
+            while (session.Messages.TryDequeue(out var message))
+                messages.Add(message);
+            return messages.ToArray();
+        }
 
         /// <summary>
         /// Running when a service node answers within the queue's timeout, Stopped when one is
@@ -74,8 +138,35 @@ namespace Privobex.BuildMaster.Web.WebApplication
                 DatabaseConnectionErrorMessage = error.Message;
             else if (message is DatabaseOkMessage)
                 DatabaseConnectionErrorMessage = null;
+            else if (message is ServiceLogMessage log)
+            {
+                foreach (var session in logSessions.Values)
+                    session.Messages.Enqueue(log);
+            }
 
             return Task.FromResult<object>(null);
+        }
+
+        private static ServiceController TryGetController()
+        {
+            try
+            {
+                var controller = new ServiceController(ServiceName);
+                _ = controller.Status;
+                return controller;
+            }
+            catch (Exception ex) when (ex is InvalidOperationException || ex is PlatformNotSupportedException || ex is NotImplementedException || ex is System.ComponentModel.Win32Exception)
+            {
+                return null;
+            }
+        }
+
+        private static ServiceController GetController() => TryGetController() ?? throw new InvalidOperationException("The " + ServiceName + " service is not installed with this machine's service manager; it is started with \"bmservice.exe run\".");
+
+        private sealed class LogSession
+        {
+            public ConcurrentQueue<ServiceLogMessage> Messages { get; } = new();
+            public DateTime LastRead { get; set; } = DateTime.UtcNow;
         }
 
         public sealed class ServiceMessenger

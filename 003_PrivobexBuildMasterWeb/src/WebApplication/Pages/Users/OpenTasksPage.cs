@@ -21,6 +21,8 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users
 {
@@ -39,7 +41,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users
         {
             // The principal is resolved on every request rather than cached, so a reassignment or
             // a change in group membership shows up on the next page load.
-            var latestAssignedTo = WebUserContext.CurrentUserDirectory.TryGetPrincipal(action.AssignedTo_Principal_Name);
+            var latestAssignedTo = (IUserDirectoryPrincipal)WebSecurity.GetUser(action.AssignedTo_Principal_Name) ?? WebSecurity.GetGroup(action.AssignedTo_Principal_Name);
             return (latestAssignedTo as IUserDirectoryUser)?.Equals(WebUserContext.UserInfo) == true || WebUserContext.UserInfo.IsMemberOfGroup((latestAssignedTo as IUserDirectoryGroup)?.Name);
         }
 

@@ -16,6 +16,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Users;
 using Privobex.Extensibility;
+using Privobex.Extensibility.UserDirectories;
 using Privobex.Messaging;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -216,7 +217,7 @@ namespace Privobex.BuildMaster.WebApplication.Controls
             }
 
             // Shows only when a manual task is assigned to the current user.
-            if (alerts.Descendants("ManualAction").Select(m => WebUserContext.CurrentUserDirectory.TryGetPrincipal((string)m.Attribute("AssignedTo_Principal_Name"))).Where(p => p.IsCurrentUser()).Any())
+            if (alerts.Descendants("ManualAction").Select(m => ((IUserDirectoryPrincipal)WebSecurity.GetUser((string)m.Attribute("AssignedTo_Principal_Name")) ?? WebSecurity.GetGroup((string)m.Attribute("AssignedTo_Principal_Name")))).Where(p => p.IsCurrentUser()).Any())
             {
                 return new Notification(
                     NotificationType.task,
