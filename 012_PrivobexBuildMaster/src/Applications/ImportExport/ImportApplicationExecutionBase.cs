@@ -239,11 +239,11 @@ public abstract class ImportApplicationExecutionBase : GeneralExecution
                 // Unprefixed names are looked up within the target application.
                 if (monitor.Resource.StartsWith("global::"))
                 {
-                    resourceId = (await db.SecureResources_GetSecureResourceByNameAsync(monitor.Resource.Substring("global::".Length), resourceType: resourceType))?.SecureResource_Id;
+                    resourceId = (await db.SecureResources_GetSecureResourceByNameAsync(monitor.Resource.Substring("global::".Length), ResourceType_Code: resourceType))?.SecureResource_Id;
                 }
                 else
                 {
-                    resourceId = (await db.SecureResources_GetSecureResourceByNameAsync(monitor.Resource, applicationId: this.TargetApplicationId, resourceType: resourceType))?.SecureResource_Id;
+                    resourceId = (await db.SecureResources_GetSecureResourceByNameAsync(monitor.Resource, Application_Id: this.TargetApplicationId, ResourceType_Code: resourceType))?.SecureResource_Id;
                 }
 
                 if (!resourceId.HasValue)
@@ -256,9 +256,9 @@ public abstract class ImportApplicationExecutionBase : GeneralExecution
             await db.ResourceMonitors_CreateOrUpdateResourceMonitorAsync(
                 monitor.Config,
                 monitor.Trigger,
-                applicationId: this.TargetApplicationId,
-                secureResourceId: resourceId,
-                inactive: (YNIndicator)(monitor.Inactive ?? false)
+                Application_Id: this.TargetApplicationId,
+                SecureResource_Id: resourceId,
+                Inactive_Indicator: (YNIndicator)(monitor.Inactive ?? false)
             );
         }
     }
