@@ -81,6 +81,26 @@ public sealed class ReleaseAndPipelineTests
     }
 
     [Fact]
+    public void PipelineStoredInTheOlderXmlFormLoadsWithItsStagesInOrder()
+    {
+        var appId = NewApplication("xml", new Pipeline { Name = "Unused" });
+        const string stage = "Privobex.BuildMaster.Pipelines.PipelineStage";
+        RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Legacy",
+            "<Privobex.BuildMaster.Pipelines.Pipeline><Properties Name=\"Legacy\" EnforceStageSequence=\"False\"><Stages>"
+            + $"<{stage}><Properties Name=\"Integration\" /></{stage}>"
+            + $"<{stage}><Properties Name=\"Production\"><Gate><Privobex.BuildMaster.Pipelines.PipelineStageGate><Properties><GroupApprovals>"
+            + "<Privobex.BuildMaster.Pipelines.GroupApproval><Properties Name=\"QA\" Count=\"2\" /></Privobex.BuildMaster.Pipelines.GroupApproval>"
+            + $"</GroupApprovals></Properties></Privobex.BuildMaster.Pipelines.PipelineStageGate></Gate></Properties></{stage}>"
+            + "</Stages></Properties></Privobex.BuildMaster.Pipelines.Pipeline>");
+
+        var pipeline = Pipeline.LoadFromRaft(appId, "Legacy").Pipeline!;
+
+        Assert.False(pipeline.EnforceStageSequence);
+        Assert.Equal(["Integration", "Production"], pipeline.Stages.Select(s => s.Name));
+        Assert.Equal(2, Assert.Single(pipeline.Stages[1].Gate.GroupApprovals).Count);
+    }
+
+    [Fact]
     public void GroupApprovalIsMetOnceEnoughMembersApproved()
     {
         var group = new GroupApproval { Name = "QA", Count = 2 };
