@@ -8,3 +8,4 @@ namespace Privobex.BuildMaster.Extensibility.DatabaseConnections { }
 namespace Privobex.BuildMaster.Model { }
 namespace Privobex.BuildMaster.Security { }
 namespace Privobex.BuildMaster.Deployment.Planning { }
+namespace Privobex.UI { }

@@ -64,6 +64,25 @@ namespace Privobex.BuildMaster
             public static string SerializeStringArray(IEnumerable<string> values) => global::Privobex.Serialization.Persistence.SerializeStringArray(values);
 
             public static string[] DeserializeToStringArray(string value) => global::Privobex.Serialization.Persistence.DeserializeToStringArray(value);
+
+            /// <summary>
+            /// The persisted properties of the XML as members of a dynamic object, for a type this
+            /// program no longer has: scalars as their text, lists of items as string arrays, other
+            /// values as their XML.
+            /// </summary>
+            public static dynamic CreateDynamicInstanceFromXml(string xml)
+            {
+                IDictionary<string, object> instance = new System.Dynamic.ExpandoObject();
+                var properties = System.Xml.Linq.XElement.Parse(xml).Element("Properties");
+                if (properties != null)
+                {
+                    foreach (var a in properties.Attributes())
+                        instance[a.Name.LocalName] = a.Value;
+                    foreach (var e in properties.Elements())
+                        instance[e.Name.LocalName] = e.Elements().All(i => i.Name.LocalName == "Item") ? e.Elements().Select(i => i.Value).ToArray() : e.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+                }
+                return instance;
+            }
         }
 
         public static class Reflection

@@ -15,6 +15,22 @@ public static class LogSink
     public static void LogError(this ILogSink sink, string message) => sink.Log(MessageLevel.Error, message);
     public static void LogError(this ILogSink sink, string message, Exception exception) => sink.Log(MessageLevel.Error, message, exception);
 
+    /// <summary>
+    /// A debug message from <paramref name="source"/>: to it when it is a log sink, else to the
+    /// program's <see cref="Logger"/> under the source's type name.
+    /// </summary>
+    public static void LogDebug(object source, string message) => Log(source, MessageLevel.Debug, message);
+    /// <summary>As <see cref="LogDebug(object, string)"/>, a warning.</summary>
+    public static void LogWarning(object source, string message) => Log(source, MessageLevel.Warning, message);
+
+    private static void Log(object source, MessageLevel level, string message)
+    {
+        if (source is ILogSink sink)
+            sink.Log(level, message);
+        else
+            Logger.Log(level, message, source?.GetType().Name);
+    }
+
     public static void LogDebug(this ILogSink sink, string format, params object[] args) => sink.Log(MessageLevel.Debug, Format(format, args));
     public static void LogInformation(this ILogSink sink, string format, params object[] args) => sink.Log(MessageLevel.Information, Format(format, args));
     public static void LogWarning(this ILogSink sink, string format, params object[] args) => sink.Log(MessageLevel.Warning, Format(format, args));

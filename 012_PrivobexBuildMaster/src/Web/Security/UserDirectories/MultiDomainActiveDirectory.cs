@@ -14,6 +14,7 @@ using Forest = System.DirectoryServices.ActiveDirectory.Forest;
 
 namespace Privobex.BuildMaster.Web.Security.UserDirectories
 {
+    using Diagnostics = Privobex.Diagnostics; // the product namespace Diagnostics hides the library's
     [DisplayName("V2: Active Directory Domain Forest (Legacy)")]
     [Description("BuildMaster will use the global catalog for the current forest, and also all domains which have an inbound trust. If you only have one domain, the LDAP directory should be used instead.")]
     [PersistFrom("Privobex.BuildMaster.Web.Security.UserDirectory.MultiDomainActiveDirectory,BuildMaster")]//<-- this tricks legacy UserDirectory into behaving like a new one
