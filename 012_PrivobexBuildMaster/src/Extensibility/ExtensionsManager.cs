@@ -79,6 +79,9 @@ public static class ExtensionsManager
         ExtensionsTempPath = extensionsTempPath;
         BuiltInExtensionsPath = builtInExtensionsPath;
     }
+    // The older form's last argument chose between two loaders; only the newer one is here.
+    public static void SetEnvironmentConfiguration(string extensionsPath, string extensionsTempPath, string builtInExtensionsPath, bool useNewExtensionLoader)
+        => SetEnvironmentConfiguration(extensionsPath, extensionsTempPath, builtInExtensionsPath);
 
     /// <summary>
     /// Touching Value forces initialization and blocks until it finishes.
@@ -201,6 +204,13 @@ public static class ExtensionsManager
                     typeof(GitService),
                     typeof(CIService),
                     typeof(IssueTrackerService),
+                    // the older model's components (recipes, actions, providers, variables, predicates, agents)
+                    typeof(Recipes.RecipeBase),
+                    typeof(Actions.ActionBase),
+                    typeof(Providers.ProviderBase),
+                    typeof(Variables.VariableBase),
+                    typeof(Predicates.PredicateBase),
+                    typeof(Agents.AgentBase),
                 ],
             }
         );
