@@ -30,6 +30,46 @@ namespace Privobex.BuildMaster
             public static bool? ParseN(string value) => bool.TryParse(value?.Trim(), out var result) ? result : null;
         }
 
+        public static class Files
+        {
+            /// <summary>
+            /// The local directory the command names, with its files (size, date and attributes)
+            /// and, when it asks, its subdirectories; paths start with the root's full path when it
+            /// asks for that, else they are relative. A folder that can't be read is listed empty
+            /// and its error returned with the result.
+            /// </summary>
+            public static Privobex.BuildMaster.Files.GetDirectoryEntryResult GetDirectoryEntry(Privobex.BuildMaster.Files.GetDirectoryEntryCommand command)
+            {
+                if (command == null)
+                    throw new ArgumentNullException(nameof(command));
+
+                var root = new DirectoryInfo(command.Path);
+                var errors = new List<Exception>();
+                var entry = ReadDirectory(root, command.IncludeRootPath ? root.FullName : string.Empty, command.Recurse, errors);
+                return new Privobex.BuildMaster.Files.GetDirectoryEntryResult(entry, errors.ToArray());
+            }
+
+            private static Privobex.BuildMaster.Files.DirectoryEntryInfo ReadDirectory(DirectoryInfo directory, string path, bool recurse, List<Exception> errors)
+            {
+                Privobex.BuildMaster.Files.FileEntryInfo[] files = null;
+                Privobex.BuildMaster.Files.DirectoryEntryInfo[] subdirectories = null;
+                try
+                {
+                    files = directory.GetFiles()
+                        .Select(f => (Privobex.BuildMaster.Files.FileEntryInfo)new Privobex.BuildMaster.Files.ExtendedFileEntryInfo(f.Name, Path.Combine(path, f.Name), f.Length, f.LastWriteTimeUtc, f.Attributes))
+                        .ToArray();
+                    if (recurse)
+                        subdirectories = directory.GetDirectories().Select(d => ReadDirectory(d, Path.Combine(path, d.Name), true, errors)).ToArray();
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    errors.Add(ex);
+                }
+
+                return new Privobex.BuildMaster.Files.DirectoryEntryInfo(directory.Name, path, subdirectories, files);
+            }
+        }
+
         public static class Int
         {
             /// <summary>The value as an int; null when it is not one.</summary>
