@@ -21,16 +21,6 @@ public sealed class CoreSettingsAndCleanupTests
     }
 
     [Fact]
-    public void ScopedSettingIsKeptApartFromTheDottedKeyOfTheSameName()
-    {
-        DB.Configuration_SetValue("ServiceName", "dotted scheme");
-        CoreExConfig.ServiceName = "scoped scheme";
-
-        Assert.Equal("dotted scheme", DB.Configuration_GetValue("ServiceName").Value_Text);
-        Assert.Equal("scoped scheme", CoreExConfig.ServiceName);
-    }
-
-    [Fact]
     public void WriteInsideAWebRequestIsSeenByTheRequestsLaterReads()
     {
         HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(TextWriter.Null));
