@@ -294,7 +294,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
                 var valargs = this.ExtensionEditor.DoValidateBeforeSave(this.Extension);
                 // A warning blocks only the first attempt. The "Warned" ViewState flag lets the
                 // next click save. Errors always block.
-                if (valargs.ValidLevel == ValidationLevel.Success || YN.Yes.Equals(this.ViewState["Warned"]))
+                if (valargs.ValidLevel == ValidationLevel.Valid || YN.Yes.Equals(this.ViewState["Warned"]))
                 {
                     try
                     {
