@@ -24,7 +24,6 @@ public static class PrivobexExtensions
 
     /// <summary>The type's attribute of type <typeparamref name="T"/> (inherited ones included), or null.</summary>
     public static T GetCustomAttribute<T>(this Type type) where T : Attribute => System.Reflection.CustomAttributeExtensions.GetCustomAttribute<T>(type, true);
-    public static T GetCustomAttribute<T>(this System.Reflection.Assembly assembly) where T : Attribute => System.Reflection.CustomAttributeExtensions.GetCustomAttribute<T>(assembly);
 
     /// <summary>The value, or the first of the others that is neither null nor empty.</summary>
     public static string CoalesceString(this string value, params string[] others)
