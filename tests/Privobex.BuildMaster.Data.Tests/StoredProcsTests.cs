@@ -44,8 +44,23 @@ public sealed class StoredProcsTests
     }
 
     [Fact]
+    public void UserSettingWrittenIsReadBackThroughTheOutputArgument()
+    {
+        var user = "sp-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        StoredProcs.UserConfiguration_SetValue(user, "LastVisitedUrl", "/applications").ExecuteNonQuery();
+
+        var proc = StoredProcs.UserConfiguration_GetValue(user, "LastVisitedUrl", null);
+        proc.ExecuteNonQuery();
+
+        Assert.Equal("/applications", proc.Value_Text);
+    }
+
+    [Fact]
     public void UnknownIdGivesNoRow()
     {
+        var unset = StoredProcs.UserConfiguration_GetValue("sp-nobody", "LastVisitedUrl", null);
+        unset.ExecuteNonQuery();
+        Assert.Null(unset.Value_Text);
         Assert.Empty(StoredProcs.Applications_GetApplication(-1).Execute());
         Assert.Null(StoredProcs.Environments_GetServer(-1).ExecuteDataRow());
         Assert.Null(new StoredProcedure("Servers_GetServer", new GenericDbParameter("@Server_Id", DbType.Int32, -1, ParameterDirection.Input, -1)).ExecuteDataRow());

@@ -119,4 +119,51 @@ public static partial class StoredProcs
     public static Environments_GetServers Environments_GetServers(string IncludeInactive_Indicator = null) => new(IncludeInactive_Indicator);
     public static Environments_GetServer Environments_GetServer(int? Server_Id) => new(Server_Id);
     public static Environments_DeleteServer Environments_DeleteServer(int? Server_Id) => new(Server_Id);
+    public static UserConfiguration_GetValue UserConfiguration_GetValue(string User_Name, string Key_Name, string Value_Text) => new(User_Name, Key_Name, Value_Text);
+    public static Workflows_GetWorkflowStep Workflows_GetWorkflowStep(int? Workflow_Id, int? Environment_Id) => new(Workflow_Id, Environment_Id);
+    public static Workflows_GetGlobalWorkflows Workflows_GetGlobalWorkflows(string IncludeInactive_Indicator) => new(IncludeInactive_Indicator);
+    public static StoredProcedure Workflows_GetPromotionApprovalRequirements(int? Workflow_Id, int? Environment_Id)
+        => new("Workflows_GetPromotionApprovalRequirements", Arg.Int("@Workflow_Id", Workflow_Id), Arg.Int("@Environment_Id", Environment_Id));
+    public static StoredProcedure Workflows_MakeGlobal(int? Workflow_Id) => new("Workflows_MakeGlobal", Arg.Int("@Workflow_Id", Workflow_Id));
+    public static StoredProcedure Workflows_DeleteApplicationWorkflow(int? Application_Id, int? Workflow_Id)
+        => new("Workflows_DeleteApplicationWorkflow", Arg.Int("@Application_Id", Application_Id), Arg.Int("@Workflow_Id", Workflow_Id));
+    public static StoredProcedure Workflows_AssignGlobalWorkflowToApplication(int? Application_Id, int? Workflow_Id)
+        => new("Workflows_AssignGlobalWorkflowToApplication", Arg.Int("@Application_Id", Application_Id), Arg.Int("@Workflow_Id", Workflow_Id));
+    public static StoredProcedure Workflows_DeleteStep(int? Workflow_Id, int? Step_Sequence) => new("Workflows_DeleteStep", Arg.Int("@Workflow_Id", Workflow_Id), Arg.Int("@Step_Sequence", Step_Sequence));
+    public static StoredProcedure Workflows_MoveWorkflowStep(int? Workflow_Id, int? Step_Sequence, int? New_Step_Sequence)
+        => new("Workflows_MoveWorkflowStep", Arg.Int("@Workflow_Id", Workflow_Id), Arg.Int("@Step_Sequence", Step_Sequence), Arg.Int("@New_Step_Sequence", New_Step_Sequence));
+    public static StoredProcedure Workflows_SetBuildStep(int? Workflow_Id, int? Build_DeploymentPlan_Id, string BuildImporterTemplate_Configuration)
+        => new("Workflows_SetBuildStep", Arg.Int("@Workflow_Id", Workflow_Id), Arg.Int("@Build_DeploymentPlan_Id", Build_DeploymentPlan_Id), Arg.Text("@BuildImporterTemplate_Configuration", BuildImporterTemplate_Configuration));
+    public static StoredProcedure Applications_AddImportedDeployable(int? Deployable_Id, int? Application_Id)
+        => new("Applications_AddImportedDeployable", Arg.Int("@Deployable_Id", Deployable_Id), Arg.Int("@Application_Id", Application_Id));
+    public static StoredProcedure Environments_AddOrRemoveServer(int? Server_Id, int? Environment_Id, string AddRemove_Indicator)
+        => new("Environments_AddOrRemoveServer", Arg.Int("@Server_Id", Server_Id), Arg.Int("@Environment_Id", Environment_Id), Arg.Code("@AddRemove_Indicator", AddRemove_Indicator));
+    public static StoredProcedure Environments_UpdateServerGroupServers(int? ServerGroup_Id, string ServerIds_Csv)
+        => new("Environments_UpdateServerGroupServers", Arg.Int("@ServerGroup_Id", ServerGroup_Id), Arg.Text("@ServerIds_Csv", ServerIds_Csv));
+    public static Environments_UpdateServerStatus Environments_UpdateServerStatus(int? Server_Id, string ServerStatus_Code) => new(Server_Id, ServerStatus_Code);
+    public static StoredProcedure Plans_ResequenceAction(int? PlanActionGroup_Id, int? Action_Sequence, int? New_Action_Sequence)
+        => new("Plans_ResequenceAction", Arg.Int("@PlanActionGroup_Id", PlanActionGroup_Id), Arg.Int("@Action_Sequence", Action_Sequence), Arg.Int("@New_Action_Sequence", New_Action_Sequence));
+    public static StoredProcedure Plans_ChangeActionGroupEnvironment(int? PlanActionGroup_Id, int? Environment_Id)
+        => new("Plans_ChangeActionGroupEnvironment", Arg.Int("@PlanActionGroup_Id", PlanActionGroup_Id), Arg.Int("@Environment_Id", Environment_Id));
+    public static StoredProcedure PromotionRequirements_DeletePromotionRequirement(int? Workflow_Id, int? Environment_Id, int? PromotionRequirement_Sequence)
+        => new("PromotionRequirements_DeletePromotionRequirement", Arg.Int("@Workflow_Id", Workflow_Id), Arg.Int("@Environment_Id", Environment_Id), Arg.Int("@PromotionRequirement_Sequence", PromotionRequirement_Sequence));
+    public static StoredProcedure Promotions_DeleteRequirement(int? Requirement_Id) => new("Promotions_DeleteRequirement", Arg.Int("@Requirement_Id", Requirement_Id));
+    public static StoredProcedure<Tables.BuildPromotionRequirements_Extended> Promotions_GetRequirements(int? Environment_Id, int? Workflow_Id)
+        => new("Promotions_GetRequirements", Arg.Int("@Environment_Id", Environment_Id), Arg.Int("@Workflow_Id", Workflow_Id));
+    public static StoredProcedure Variables_DeleteVariableDeclaration(int? VariableDeclaration_Id) => new("Variables_DeleteVariableDeclaration", Arg.Int("@VariableDeclaration_Id", VariableDeclaration_Id));
+    public static StoredProcedure Variables_DeleteVariableDefinition(int? VariableDefinition_Id) => new("Variables_DeleteVariableDefinition", Arg.Int("@VariableDefinition_Id", VariableDefinition_Id));
+    public static StoredProcedure Releases_GetRequiredPromotions(int? Application_Id, string Release_Number)
+        => new("Releases_GetRequiredPromotions", Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number));
+    public static StoredProcedure ConfigurationFiles_GetConfigurationFileVersionsByRelease(int? ConfigurationFile_Id, int? Application_Id, string Release_Number, string Instance_Name)
+        => new("ConfigurationFiles_GetConfigurationFileVersionsByRelease", Arg.Int("@ConfigurationFile_Id", ConfigurationFile_Id), Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number), Arg.Text("@Instance_Name", Instance_Name));
+    public static StoredProcedure Events_GetEventOccurence(int? EventOccurence_Id) => new("Events_GetEventOccurence", Arg.Int("@EventOccurence_Id", EventOccurence_Id));
+    public static StoredProcedure Executions_GetManualActionsInProgressForUser(string User_Name, string GroupNames_Csv)
+        => new("Executions_GetManualActionsInProgressForUser", Arg.Text("@User_Name", User_Name), Arg.Text("@GroupNames_Csv", GroupNames_Csv));
+    public static StoredProcedure Dashboards_GetGadget(int? Gadget_Id) => new("Dashboards_GetGadget", Arg.Int("@Gadget_Id", Gadget_Id));
+    public static StoredProcedure<Tables.DatabaseChangeScriptProviders_Extended> DatabaseChangeScripts_GetDatabaseProviders(int? Application_Id, int? Environment_Id = null)
+        => new("DatabaseChangeScripts_GetDatabaseProviders", Arg.Int("@Application_Id", Application_Id), Arg.Int("@Environment_Id", Environment_Id));
+    public static StoredProcedure<Tables.ActionGroupActions_Extended> Plans_GetAction(int? Plan_Id, int? Action_Sequence)
+        => new("Plans_GetAction", Arg.Int("@Plan_Id", Plan_Id), Arg.Int("@Action_Sequence", Action_Sequence));
+    public static StoredProcedure<Tables.Plans_InApplications> Plans_GetPlansInApplications(int? Application_Id, int? Environment_Id, int? Deployable_Id)
+        => new("Plans_GetPlansInApplications", Arg.Int("@Application_Id", Application_Id), Arg.Int("@Environment_Id", Environment_Id), Arg.Int("@Deployable_Id", Deployable_Id));
 }
