@@ -5,7 +5,9 @@ namespace Privobex.BuildMaster.Data;
 
 /// <summary>
 /// The older way of calling procedures: each method returns a command object that runs the
-/// procedure when executed, through the same <see cref="DB"/> wrapper the rest of the program uses.
+/// procedure when executed, through the same <see cref="DB"/> wrapper the rest of the program uses
+/// (some under the procedure's current name), or, for a procedure DB does not wrap, by name through
+/// <see cref="DB.Context"/> with the same parameter names.
 /// </summary>
 public static partial class StoredProcs
 {
@@ -83,7 +85,6 @@ public static partial class StoredProcs
     public static Applications_CreateApplication Applications_CreateApplication(string Application_Name, string ReleaseNumber_Scheme_Name = null, string BuildNumber_Scheme_Name = null, int? ApplicationGroup_Id = null, string CreatedBy_User_Name = null, System.DateTime? CreatedOn_Date = null, string ModifiedBy_User_Name = null, System.DateTime? ModifiedOn_Date = null, string Application_Description = null, string ApplicationConfiguration_Xml = null, string Raft_Name = null, int? Application_Id = null) => new(Application_Name, ReleaseNumber_Scheme_Name, BuildNumber_Scheme_Name, ApplicationGroup_Id, CreatedBy_User_Name, CreatedOn_Date, ModifiedBy_User_Name, ModifiedOn_Date, Application_Description, ApplicationConfiguration_Xml, Raft_Name, Application_Id);
     public static ApplicationGroups_DeleteApplicationGroup ApplicationGroups_DeleteApplicationGroup(int? ApplicationGroup_Id) => new(ApplicationGroup_Id);
     public static ApplicationGroups_CreateOrUpdateApplicationGroup ApplicationGroups_CreateOrUpdateApplicationGroup(int? ApplicationGroup_Id, string ApplicationGroup_Name, string ApplicationGroup_Description, int? Parent_ApplicationGroup_Id = null) => new(ApplicationGroup_Id, ApplicationGroup_Name, ApplicationGroup_Description, Parent_ApplicationGroup_Id);
-    // Procedures DB does not wrap, run by name through DB.Context with the same parameter names.
     public static StoredProcedure<Tables.Workflows_Extended> Workflows_GetWorkflows(int? Application_Id, string IncludeGlobal_Indicator, string IncludeInactive_Indicator = null)
         => new("Workflows_GetWorkflows", Arg.Int("@Application_Id", Application_Id), Arg.YN("@IncludeGlobal_Indicator", IncludeGlobal_Indicator), Arg.YN("@IncludeInactive_Indicator", IncludeInactive_Indicator));
     public static Workflows_GetWorkflow Workflows_GetWorkflow(int? Workflow_Id) => new(Workflow_Id);
@@ -115,7 +116,6 @@ public static partial class StoredProcs
     public static StoredProcedure Builds_GetPromotionRequiredApprovals(int? Application_Id, string Release_Number, string Build_Number, int? Environment_Id)
         => new("Builds_GetPromotionRequiredApprovals", Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number), Arg.Text("@Build_Number", Build_Number), Arg.Int("@Environment_Id", Environment_Id));
 
-    // Older names of procedures DB wraps under their current names.
     public static Environments_GetServers Environments_GetServers(string IncludeInactive_Indicator = null) => new(IncludeInactive_Indicator);
     public static Environments_GetServer Environments_GetServer(int? Server_Id) => new(Server_Id);
     public static Environments_DeleteServer Environments_DeleteServer(int? Server_Id) => new(Server_Id);
@@ -156,7 +156,6 @@ public static partial class StoredProcs
         => new("Releases_GetRequiredPromotions", Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number));
     public static StoredProcedure ConfigurationFiles_GetConfigurationFileVersionsByRelease(int? ConfigurationFile_Id, int? Application_Id, string Release_Number, string Instance_Name)
         => new("ConfigurationFiles_GetConfigurationFileVersionsByRelease", Arg.Int("@ConfigurationFile_Id", ConfigurationFile_Id), Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number), Arg.Text("@Instance_Name", Instance_Name));
-    public static StoredProcedure Events_GetEventOccurence(int? EventOccurence_Id) => new("Events_GetEventOccurence", Arg.Int("@EventOccurence_Id", EventOccurence_Id));
     public static StoredProcedure Executions_GetManualActionsInProgressForUser(string User_Name, string GroupNames_Csv)
         => new("Executions_GetManualActionsInProgressForUser", Arg.Text("@User_Name", User_Name), Arg.Text("@GroupNames_Csv", GroupNames_Csv));
     public static StoredProcedure Dashboards_GetGadget(int? Gadget_Id) => new("Dashboards_GetGadget", Arg.Int("@Gadget_Id", Gadget_Id));
@@ -166,4 +165,19 @@ public static partial class StoredProcs
         => new("Plans_GetAction", Arg.Int("@Plan_Id", Plan_Id), Arg.Int("@Action_Sequence", Action_Sequence));
     public static StoredProcedure<Tables.Plans_InApplications> Plans_GetPlansInApplications(int? Application_Id, int? Environment_Id, int? Deployable_Id)
         => new("Plans_GetPlansInApplications", Arg.Int("@Application_Id", Application_Id), Arg.Int("@Environment_Id", Environment_Id), Arg.Int("@Deployable_Id", Deployable_Id));
+    public static Events_GetEventOccurence Events_GetEventOccurence(int? EventOccurence_Id) => new(EventOccurence_Id);
+    public static Events_GetEventOccurences Events_GetEventOccurences(int? Application_Id, int? Event_Count) => new(Application_Id, Event_Count);
+    public static Security_GetRole Security_GetRole(int? Role_Id) => new(Role_Id);
+    public static StoredProcedure Workflows_CreateOrUpdateWorkflowStep(int? Workflow_Id, int? Environment_Id, int? DeploymentPlan_Id = null, string AutoPromote_Indicator = null, int? Step_Sequence = null)
+        => new("Workflows_CreateOrUpdateWorkflowStep", Arg.Int("@Workflow_Id", Workflow_Id), Arg.Int("@Environment_Id", Environment_Id), Arg.Int("@DeploymentPlan_Id", DeploymentPlan_Id), Arg.YN("@AutoPromote_Indicator", AutoPromote_Indicator), Arg.Int("@Step_Sequence", Step_Sequence));
+    public static StoredProcedure Workflows_MoveApproval(int? Workflow_Id, int? Environment_Id, int? Approval_Sequence, string Direction_Code)
+        => new("Workflows_MoveApproval", Arg.Int("@Workflow_Id", Workflow_Id), Arg.Int("@Environment_Id", Environment_Id), Arg.Int("@Approval_Sequence", Approval_Sequence), Arg.Code("@Direction_Code", Direction_Code));
+    public static StoredProcedure Environments_ResequenceEnvironment(int? Environment_Id, int? Swapped_Environment_Id)
+        => new("Environments_ResequenceEnvironment", Arg.Int("@Environment_Id", Environment_Id), Arg.Int("@Swapped_Environment_Id", Swapped_Environment_Id));
+    public static StoredProcedure Plans_DeleteAction(int? PlanActionGroup_Id, int? Action_Sequence)
+        => new("Plans_DeleteAction", Arg.Int("@PlanActionGroup_Id", PlanActionGroup_Id), Arg.Int("@Action_Sequence", Action_Sequence));
+    public static StoredProcedure PromotionRequirements_GetPromotionRequirements(int? Workflow_Id, int? Environment_Id)
+        => new("PromotionRequirements_GetPromotionRequirements", Arg.Int("@Workflow_Id", Workflow_Id), Arg.Int("@Environment_Id", Environment_Id));
+    public static Builds_GetExecution Builds_GetExecution(int? Execution_Id) => new(Execution_Id);
+    public static DatabaseChangeScripts_GetDatabaseChangeScriptExecution DatabaseChangeScripts_GetDatabaseChangeScriptExecution(int? ScriptExecution_Id) => new(ScriptExecution_Id);
 }
