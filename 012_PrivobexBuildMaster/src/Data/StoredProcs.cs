@@ -180,4 +180,11 @@ public static partial class StoredProcs
         => new("PromotionRequirements_GetPromotionRequirements", Arg.Int("@Workflow_Id", Workflow_Id), Arg.Int("@Environment_Id", Environment_Id));
     public static Builds_GetExecution Builds_GetExecution(int? Execution_Id) => new(Execution_Id);
     public static DatabaseChangeScripts_GetDatabaseChangeScriptExecution DatabaseChangeScripts_GetDatabaseChangeScriptExecution(int? ScriptExecution_Id) => new(ScriptExecution_Id);
+    public static Plans_GetPlanActionGroup Plans_GetPlanActionGroup(int? PlanActionGroup_Id) => new(PlanActionGroup_Id);
+    public static StoredProcedure Plans_ResequenceActionGroup(int? actionGroupId, int? newSequence)
+        => new("Plans_ResequenceActionGroup", Arg.Int("@PlanActionGroup_Id", actionGroupId), Arg.Int("@PlanActionGroup_Sequence", newSequence));
+    public static Notifiers_GetNotifier Notifiers_GetNotifier(int? Notifier_Id) => new(Notifier_Id);
+    public static StoredProcedure<Tables.Notifiers> Notifiers_GetNotifiers(string Owner_User_Name) => new("Notifiers_GetNotifiers", Arg.Text("@Owner_User_Name", Owner_User_Name));
+    public static StoredProcedure<Tables.VariableDeclarations> Variables_GetVariableDeclaration(int? VariableDeclaration_Id)
+        => new("Variables_GetVariableDeclaration", Arg.Int("@VariableDeclaration_Id", VariableDeclaration_Id));
 }
