@@ -98,7 +98,7 @@ SELECT X.*, X."ExecutionType_Name" AS "ManualExecutionType_Name", X."Execution_C
 CREATE VIEW "BuildExecutions_Extended" AS
 SELECT X."Execution_Id", X."Build_Id", X."Promotion_Id", X."Environment_Id", X."Environment_Name", X."Plan_Name",
        B."Application_Id", X."Application_Name", X."Build_Number", X."Release_Id", X."Release_Number", X."Release_Name",
-       X."PipelineStage_Name", X."PipelineStageTarget_Index", X."ExecutionMode_Code",
+       X."PipelineStage_Name", X."PipelineStageTarget_Index", X."PipelineStageDeploymentExecution_Id", X."ExecutionMode_Code",
        X."Start_Date" AS "ExecutionStart_Date", X."End_Date" AS "ExecutionEnded_Date",
        X."ExecutionRunState_Code", X."ExecutionStatus_Code",
        CASE WHEN X."ExecutionRunState_Code" <> 'C' THEN 'Executing'

@@ -35,7 +35,7 @@ namespace Privobex.BuildMaster.Extensibility.EventListeners
                 { "ApplicationName", release.Application_Name },
                 { "ReleaseName", release.Release_Name },
                 { "EnvironmentName", release.Furthest_PipelineStage_Name },
-                { "TargetDate", WUtil.FormatUtcDateTime(release.Target_Date, DateTimeFormat.AsLocalLongDateLongTime)! ?? "N/A" }
+                { "TargetDate", WUtil.FormatUtcDateTime(release.Target_Date, DateTimeFormat.Full)! ?? "N/A" }
             });
 
             return Task.CompletedTask;

@@ -26,7 +26,7 @@ namespace Privobex.BuildMaster.Extensibility.ManualExecutions
             // Deferred so the file row is loaded once and shared by the ApplicationId lookup and
             // ExecuteAsync.
             this.configFileInfo = new Lazy<DB.Outputs.ConfigurationFiles_GetConfigurationFile>(
-                () => DB.ConfigurationFiles_GetConfigurationFile(ConfigurationId: this.ConfigFileId)
+                () => DB.ConfigurationFiles_GetConfigurationFile(ConfigurationFile_Id: this.ConfigFileId)
             );
         }
 
@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Extensibility.ManualExecutions
         {
             // Server, file and version are each resolved before an agent is opened; any missing
             // one logs an error and ends the run without deploying.
-            var server = (await DB.Servers_GetServerAsync(ServerId: this.ServerId)).Servers.FirstOrDefault();
+            var server = (await DB.Servers_GetServerAsync(Server_Id: this.ServerId)).Servers.FirstOrDefault();
             if (server is null)
             {
                 context.Log.LogError($"Could not resolve server ID={this.ServerId}.");
@@ -65,7 +65,7 @@ namespace Privobex.BuildMaster.Extensibility.ManualExecutions
                 context.Log.LogError($"Could not resolve configuration file ID={this.ConfigFileId}.");
                 return;
             }
-            var instances = await DB.ConfigurationFiles_GetConfigurationFileVersionAsync(ConfigurationId: this.ConfigFileId, InstanceName: this.InstanceName, Version_Number: this.Version);
+            var instances = await DB.ConfigurationFiles_GetConfigurationFileVersionAsync(ConfigurationFile_Id: this.ConfigFileId, Instance_Name: this.InstanceName, Version_Number: this.Version);
             var version = instances.FirstOrDefault();
 
             if (version is null)

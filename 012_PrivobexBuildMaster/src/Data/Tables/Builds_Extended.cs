@@ -7,12 +7,24 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class Builds_Extended : Privobex.BuildMaster.Data.IBuildData
 {
+    private string buildConfigurationXml;
+    private DataModels.BuildConfiguration buildConfiguration;
+
     public YNIndicator AllowOutOfSequencePromotions_Indicator { get; set; }
     public int Application_Id { get; set; }
     public string Application_Name { get; set; }
     public YNIndicator AutoDeployRelease_Indicator { get; set; }
-    public string BuildConfiguration { get; set; }
-    public string BuildConfiguration_Xml { get; set; }
+    /// <summary>The settings read from BuildConfiguration_Xml (defaults when none are stored).</summary>
+    public DataModels.BuildConfiguration BuildConfiguration => this.buildConfiguration ??= (Privobex.Serialization.Persistence.TryDeserializeFromPersistedObjectXml<DataModels.BuildConfiguration>(this.buildConfigurationXml, out var config) ? config : null) ?? new();
+    public string BuildConfiguration_Xml
+    {
+        get => this.buildConfigurationXml;
+        set
+        {
+            this.buildConfigurationXml = value;
+            this.buildConfiguration = null;
+        }
+    }
     public string BuildStatus_Name { get; set; }
     public int Build_Id { get; set; }
     public string Build_Number { get; set; }

@@ -12,4 +12,5 @@ public sealed partial class EnvironmentServers_Extended
     public string ServerType_Code { get; set; }
     public YNIndicator Server_Active_Indicator { get; set; }
     public int Server_Id { get; set; }
+    public string Server_Name { get; set; }
 }

@@ -10,6 +10,7 @@ public sealed partial class Packages_Extended
     public YNIndicator Active_Indicator { get; set; }
     public int? Application_Id { get; set; }
     public string Feed_Url { get; set; }
+    public byte[] InitialMetadata_SHA1_Bytes { get; set; }
     public string PackageSourceType_Code { get; set; }
     public string PackageSource_Name { get; set; }
     public string PackageType_Code { get; set; }

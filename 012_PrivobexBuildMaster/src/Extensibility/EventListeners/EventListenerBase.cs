@@ -22,8 +22,11 @@ public abstract class EventListenerBase : ILogSink
 
     public abstract Task EventOccurredAsync(BuildMasterEvent eventDetails);
 
-    /// <summary>What the listener does, in a sentence, for lists of listeners.</summary>
-    public abstract RichDescription GetCustomDescription();
+    /// <summary>
+    /// What the listener does, in a sentence, for lists of listeners; a listener that says nothing
+    /// of its own is named by its display name.
+    /// </summary>
+    public virtual RichDescription GetCustomDescription() => new(this.GetType().GetCustomAttribute<System.ComponentModel.DisplayNameAttribute>()?.DisplayName ?? this.GetType().Name);
 
     public void Log(IMessage message)
     {

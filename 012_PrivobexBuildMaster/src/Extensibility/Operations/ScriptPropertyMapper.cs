@@ -47,7 +47,7 @@ public static class ScriptPropertyMapper
         SetValues(target, values, properties);
     }
 
-    public static Task SetNamedPropertiesAsync(object target, IDictionary<string, RuntimeValue> arguments, IVariableEvaluationContext context)
+    public static Task SetNamedPropertiesAsync(object target, IDictionary<string, RuntimeValue> arguments, IOperationExecutionContext context)
     {
         SetValues(target, arguments, GetAliasedProperties(target.GetType()));
         return Task.CompletedTask;

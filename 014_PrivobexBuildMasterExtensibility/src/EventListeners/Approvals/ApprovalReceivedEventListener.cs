@@ -22,7 +22,7 @@ public sealed class ApprovalReceivedEventListener : EmailEventListenerBase<Build
     {
         // Failures below are logged and the event is dropped, so a bad approval never throws out
         // of the listener.
-        var approval = DB.Promotions_GetApprovalsReceived(approvalId: eventDetails.ApprovalId).FirstOrDefault();
+        var approval = DB.Promotions_GetApprovalsReceived(null, null, eventDetails.ApprovalId).FirstOrDefault();
         if (approval == null)
         {
             this.LogError($"Error sending approval received notification in event listener - invalid approval (ID={eventDetails.ApprovalId}).");

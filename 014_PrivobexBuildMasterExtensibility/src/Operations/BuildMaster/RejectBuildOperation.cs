@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Privobex.Agents;
 using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.DB;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.DataModels;
 using Privobex.Diagnostics;

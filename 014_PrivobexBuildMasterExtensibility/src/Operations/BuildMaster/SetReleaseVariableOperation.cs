@@ -131,7 +131,7 @@ namespace Privobex.BuildMaster.Extensibility.Operations.BuildMaster
                 // the first match wins.
                 var builds = release != null
                     ? await db.Builds_GetBuildsForReleaseAsync(release.Release_Id, "Active")
-                    : await db.Builds_GetBuildsAsync(bmContext.ApplicationId, statusCode: "Active");
+                    : await db.Builds_GetBuildsAsync(bmContext.ApplicationId, BuildStatus_Name: "Active");
 
                 // Build numbers match ignoring case, so "1a" and "1A" select the same build.
                 build = builds.FirstOrDefault(

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.Diagnostics;

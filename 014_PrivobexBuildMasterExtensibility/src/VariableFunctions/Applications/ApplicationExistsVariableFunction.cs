@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using System.Data.SqlTypes;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.Documentation;
 using Privobex.Extensibility;

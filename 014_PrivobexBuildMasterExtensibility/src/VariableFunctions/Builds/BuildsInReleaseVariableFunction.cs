@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Data.SqlTypes;
 using System.Linq;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.Documentation;
 using Privobex.Extensibility;

@@ -32,7 +32,7 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Containers
             var repositoryName = this.RepositoryName;
             var sourceName = AH.NullIf(this.SourceName, string.Empty);
 
-            return DB.Containers_GetContainers(repositoryName, sourceName, buildId: bmContext.BuildId)
+            return DB.Containers_GetContainers(repositoryName, sourceName, Build_Id: bmContext.BuildId)
                 .FirstOrDefault()?.Tag_Name ?? string.Empty;
         }
     }

@@ -33,7 +33,7 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Containers
 
             // An empty or absent repository name keeps every image; otherwise the secure resource
             // name must match case-insensitively.
-            return DB.Containers_GetContainers(buildId: bmContext.BuildId).Where(p => string.IsNullOrEmpty(this.RepositoryName) || string.Equals(this.RepositoryName, p.SecureResource_Name, System.StringComparison.OrdinalIgnoreCase)).Select(getValue).ToList();
+            return DB.Containers_GetContainers(Build_Id: bmContext.BuildId).Where(p => string.IsNullOrEmpty(this.RepositoryName) || string.Equals(this.RepositoryName, p.SecureResource_Name, System.StringComparison.OrdinalIgnoreCase)).Select(getValue).ToList();
             // Keys are case-insensitive, so scripts may read "tag" or "Tag"; a missing digest
             // becomes an empty string.
             static RuntimeValue getValue(Containers_Extended container)

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.Documentation;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.Extensibility;

@@ -1,5 +1,5 @@
 using System.ComponentModel;
-using Privobex.BuildMaster.Data.Domains;
+using static Privobex.BuildMaster.Data.Domains;
 using Privobex.ExecutionEngine;
 using Privobex.Extensibility;
 using Privobex.Extensibility.VariableFunctions;

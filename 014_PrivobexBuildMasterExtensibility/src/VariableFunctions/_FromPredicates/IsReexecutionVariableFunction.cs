@@ -20,6 +20,6 @@ public sealed class IsReexecutionVariableFunction : ScalarVariableFunction
         var execution = DB.Builds_GetPipelineStageTargetExecution(context.ExecutionId);
         // Take(2) stops the count at two, because the result only depends on whether more than one
         // execution of this stage exists for the build.
-        return DB.Builds_GetStageTargetExecutions(buildId: bmContext.BuildId, stageName: execution.PipelineStage_Name).Take(2).Count() > 1;
+        return DB.Builds_GetStageTargetExecutions(null, null, null, bmContext.BuildId, execution.PipelineStage_Name).Take(2).Count() > 1;
     }
 }
