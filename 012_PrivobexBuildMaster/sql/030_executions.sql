@@ -203,7 +203,7 @@ END $$;
 
 -- Promotions of a build to a pipeline stage, and the executions that deploy them
 CREATE VIEW "BuildPromotions_Extended" AS
-SELECT BP.*, BP."PromotedBy_User_Name" AS "PromotedBy_Name", B."Build_Number", B."Application_Id", B."Release_Id", R."Release_Number"
+SELECT BP.*, BP."PromotedBy_User_Name" AS "PromotedBy_Name", B."Build_Number", B."Application_Id", B."Release_Id", R."Release_Number", B."Pipeline_Name"
   FROM "BuildPromotions" BP
        JOIN "Builds" B ON B."Build_Id" = BP."Build_Id"
        LEFT JOIN "Releases" R ON R."Release_Id" = B."Release_Id";

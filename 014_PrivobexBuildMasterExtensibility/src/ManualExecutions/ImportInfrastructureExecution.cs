@@ -182,10 +182,9 @@ public sealed class ImportInfrastructureExecution : GeneralExecution
                                 (
                                     await db.Variables_GetVariablesForScopeAsync(
                                         Environment_Id: default,
-                                        Server_Role_Id: importedRoleModified.Id,
+                                        ServerRole_Id: importedRoleModified.Id,
                                         Server_Id: default,
-                                        Application_Id: default,
-                                        Deployable_Id: default
+                                        Application_Id: default
                                     )
                                 ).Where(v => string.Equals(v.Variable_Name, name, StringComparison.OrdinalIgnoreCase))
                                 .Select(v => v.Variable_Id)
@@ -317,10 +316,9 @@ public sealed class ImportInfrastructureExecution : GeneralExecution
                         (
                             await db.Variables_GetVariablesForScopeAsync(
                                 Environment_Id: importedEnv.Id,
-                                Server_Role_Id: default,
+                                ServerRole_Id: default,
                                 Server_Id: default,
-                                Application_Id: default,
-                                Deployable_Id: default
+                                Application_Id: default
                             )
                         ).Where(v => string.Equals(v.Variable_Name, name, StringComparison.OrdinalIgnoreCase))
                         .Select(v => v.Variable_Id)
@@ -406,10 +404,9 @@ public sealed class ImportInfrastructureExecution : GeneralExecution
                             (
                                 await db.Variables_GetVariablesForScopeAsync(
                                     Environment_Id: default,
-                                    Server_Role_Id: default,
+                                    ServerRole_Id: default,
                                     Server_Id: importedServer.Id,
-                                    Application_Id: default,
-                                    Deployable_Id: default
+                                    Application_Id: default
                                 )
                             ).Where(v => string.Equals(v.Variable_Name, name, StringComparison.OrdinalIgnoreCase))
                             .Select(v => v.Variable_Id)

@@ -121,7 +121,8 @@ public sealed class UpgradeAgentExecution : GeneralExecution
                 AgentType.Standard,
                 Directory.GetFiles(downloadedAgentPath),
                 Enumerable.Empty<string>(),
-                Enumerable.Empty<string>()
+                Enumerable.Empty<string>(),
+                null
             );
         }
         finally
@@ -153,7 +154,7 @@ public sealed class UpgradeAgentExecution : GeneralExecution
                     log.LogDebug("Agent connection established.");
                     // The server status is only updated once a reconnect succeeds; a failure here
                     // also counts as a failed try.
-                    await DB.Servers_UpdateServerStatusAsync(serverId, metaServerVersion: agent.MetaServerVersion?.ToString());
+                    await DB.Servers_UpdateServerStatusAsync(serverId, Domains.ServerStatus.Ready, Agent_Version: agent.MetaServerVersion?.ToString());
                     break;
                 }
                 catch

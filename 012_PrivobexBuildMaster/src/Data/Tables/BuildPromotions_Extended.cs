@@ -14,6 +14,7 @@ public sealed partial class BuildPromotions_Extended
     public string Environment_Name { get; set; }
     public YNIndicator Forced_Indicator { get; set; }
     public string PipelineStage_Name { get; set; }
+    public string Pipeline_Name { get; set; }
     public string PromotedBy_Name { get; set; }
     public DateTime Promoted_Date { get; set; }
     public string PromotionStatus_Name { get; set; }

@@ -237,7 +237,7 @@ public abstract class InvokeScriptOperationBase : ExecuteOperation
 
         // Recursive source, so items can be found beyond the application's own raft; disposed when
         // the method exits.
-        using var raftItems = new RaftItemSource(isRecursive: true);
+        using var raftItems = new RaftItemSource();
 
         var uri = await raftItems.GetItemAsync(planType, (ApplicationId)pipelineContext.ApplicationId, planName).ConfigureAwait(false);
         if (!uri.Exists)

@@ -50,7 +50,7 @@ public sealed class ExecuteStatementOperation : DatabaseOperationBase
 
     public override async Task ExecuteAsync(IOperationExecutionContext context)
     {
-        var remoteExec = context.Agent.GetService<Agents.IRemoteJobExecuter>();
+        var remoteExec = context.Agent.GetService<Privobex.Agents.IRemoteJobExecuter>();
 
         this.LogDebug("Resolving database connection \"" + this.DatabaseConnectionName + "\"...");
 
@@ -66,7 +66,7 @@ public sealed class ExecuteStatementOperation : DatabaseOperationBase
 
         // MessageLogged is not subscribed here, so the job's own messages are not forwarded as
         // they are in the other operations.
-        var job = new DatabaseConnections.ExecuteStatementJob { DbConnection = dbconnection, Statement = this.Statement };
+        var job = new Privobex.BuildMaster.DatabaseConnections.ExecuteStatementJob { DbConnection = dbconnection, Statement = this.Statement };
         await remoteExec.ExecuteJobAsync(job, context.CancellationToken);
 
         // Reached only if the job does not throw; a failure propagates and this line is skipped.
