@@ -103,5 +103,16 @@ namespace Privobex.Web.Controls
             using (var slim = new SlimHtmlTextWriter(writer, writer.Indent))
                 this.WriteHtml(slim);
         }
+
+        /// <summary>The control's HTML, as <see cref="WriteHtml"/> writes it.</summary>
+        public override string ToString()
+        {
+            using (var sw = new StringWriter())
+            {
+                using (var slim = new SlimHtmlTextWriter(sw))
+                    this.WriteHtml(slim);
+                return sw.ToString();
+            }
+        }
     }
 }
