@@ -99,7 +99,7 @@ namespace Privobex.BuildMaster.Web.Controls
                 }
             }
 
-            if (this.displayMode == SourceControlBrowser.DisplayModes.FilesAndFolders && rootDirectory.Files != null)
+            if (this.displayMode == SourceControlBrowser.DisplayModes.FoldersAndFiles && rootDirectory.Files != null)
             {
                 foreach (FileEntryInfo file in rootDirectory.Files)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Web.UI;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.Configurers.Extension;
