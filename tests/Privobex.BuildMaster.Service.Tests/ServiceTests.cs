@@ -5,8 +5,10 @@ using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Extensibility.Agents.Local;
 using Privobex.BuildMaster.Extensibility.Agents.Ssh;
 using Privobex.BuildMaster.Messaging;
+using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
 using Privobex.Extensibility.RaftRepositories;
@@ -57,6 +59,39 @@ public sealed class ServiceTests
         Assert.Equal("before", log[0]);
         Assert.Contains(log, l => l.StartsWith("The script has errors: "));
         Assert.DoesNotContain("never", log);
+    }
+
+    [Fact]
+    public async Task DeploymentQueuedThroughTheApiRunsTheStageTargetOnTheLocalAgent()
+    {
+        _ = database.Value;
+        var suffix = Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Servers_CreateOrUpdateServer("local-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        DB.Environments_CreateOrUpdateEnvironment(Environment_Name: "Integration-" + suffix);
+        var pipeline = new Pipeline
+        {
+            Name = "Deploy",
+            Stages = [new PipelineStage { Name = "Integration", Targets = [new PipelineStageTarget { ScriptId = "DeployPlan", EnvironmentName = "Integration-" + suffix, DefaultServerContext = DefaultTargetServerContext.Specific, ServerNames = ["local-" + suffix] }] }]
+        };
+        var appId = DB.Applications_CreateApplication("dep-" + suffix);
+        var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
+        DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Pipeline, "Deploy", null, null, PrivobexLib.UTF8Encoding.GetBytes(pipeline.ToJson()), appId);
+        DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Plan, "DeployPlan", null, null, PrivobexLib.UTF8Encoding.GetBytes("Log-Information \"Deployed to $EnvironmentName from $ApplicationDirectory\";"), appId);
+        DB.Releases_CreateOrUpdateRelease(appId, "3.0", "Deploy", null);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null);
+
+        // What the JSON API's Builds_PromoteBuild and Executions_CreatePipelineStageDeploymentExecution methods run.
+        var promotionId = DB.Builds_PromoteBuild(buildId, "to integration", YNIndicator.No, "Integration");
+        var executionId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null).Value;
+
+        var execution = await RunServiceUntilCompleteAsync(executionId);
+
+        var target = DB.Executions_GetExecutions(100, "C", null).Single(x => x.PipelineStageDeploymentExecution_Id == executionId);
+        Assert.True(execution.ExecutionStatus_Code == "S", string.Join("\n", LogTexts(executionId).Concat(LogTexts(target.Execution_Id))));
+        Assert.Equal("Integration-" + suffix, target.Environment_Name);
+        Assert.Equal("S", target.ExecutionStatus_Code);
+        Assert.Matches("^Deployed to Integration-" + suffix + " from /", Assert.Single(LogTexts(target.Execution_Id)));
+        Assert.Equal("Completed", DB.Builds_GetPromotion(promotionId).PromotionStatus_Name);
     }
 
     [Fact]

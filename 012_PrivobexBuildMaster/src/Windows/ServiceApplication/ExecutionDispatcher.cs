@@ -139,6 +139,9 @@ public sealed class ExecutionDispatcher : TaskRunner
                 }
                 return await RunPlanAsync(execution, planText, log, run, cancellationToken).ConfigureAwait(false);
 
+            case "S":
+                return await StageDeployment.RunAsync(execution, log, this.Trigger, cancellationToken).ConfigureAwait(false);
+
             case "R":
                 return await RetentionPolicyExecution.ExecuteAsync(execution.RetentionPolicy_Id, execution.Simulation_Indicator == YNIndicator.Yes, log, cancellationToken).ConfigureAwait(false);
 
@@ -158,12 +161,21 @@ public sealed class ExecutionDispatcher : TaskRunner
             return "E";
         }
 
-        using var host = new PlanExecutionHost(execution, log);
-        if (execution.Server_Id != null)
-            host.DefaultServerName = DB.Servers_GetServer(execution.Server_Id).Servers.FirstOrDefault()?.Server_Name;
-
-        run.GetProgress = host.GetProgress;
-        var status = await host.RunAsync(compiled.Script, cancellationToken).ConfigureAwait(false);
+        // The execution's server, else the servers of the pipeline target it deploys (the plan runs for each in turn), else none.
+        IList<string> servers = execution.Server_Id != null
+            ? [DB.Servers_GetServer(execution.Server_Id).Servers.FirstOrDefault()?.Server_Name]
+            : StageDeployment.GetTargetServers(execution);
+        var status = ExecutionStatus.Normal;
+        foreach (var server in servers.DefaultIfEmpty())
+        {
+            using var host = new PlanExecutionHost(execution, log) { DefaultServerName = server };
+            run.GetProgress = host.GetProgress;
+            var serverStatus = await host.RunAsync(compiled.Script, cancellationToken).ConfigureAwait(false);
+            if (serverStatus > status)
+                status = serverStatus;
+            if (status >= ExecutionStatus.Error)
+                break;
+        }
         return status switch
         {
             ExecutionStatus.Normal => "S",

@@ -1,0 +1,101 @@
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Execution;
+using Privobex.BuildMaster.Pipelines;
+using Privobex.Diagnostics;
+
+namespace Privobex.BuildMaster.Windows.ServiceApplication;
+
+/// <summary>
+/// A deployment of a build to a pipeline stage (the execution that Executions_CreatePipelineStageDeploymentExecution
+/// queues for a promotion): one target execution per target of the stage (its plan, in its environment),
+/// queued for the execution dispatcher, all at once or one after another as the stage says; the deployment
+/// ends with the worst status its targets reached, and a failed target stops the ones after it.
+/// </summary>
+internal static class StageDeployment
+{
+    public static async Task<string> RunAsync(Executions_Extended execution, ScopedExecutionLog log, Action runExecutions, CancellationToken cancellationToken)
+    {
+        var (stage, error) = GetStage(execution);
+        if (stage == null)
+        {
+            log.Log(new LogMessageEventArgs(MessageLevel.Error, error));
+            return "E";
+        }
+        if (stage.Targets.Count == 0)
+        {
+            log.Log(new LogMessageEventArgs(MessageLevel.Warning, $"Stage \"{stage.Name}\" has no targets."));
+            return "W";
+        }
+
+        var status = "S";
+        var targets = stage.Targets.Select((t, i) => (Target: t, Index: i)).ToList();
+        var groups = stage.TargetExecutionMode == TargetExecutionMode.Parallel ? [targets] : targets.Select(t => new[] { t }.ToList()).ToList();
+        foreach (var group in groups)
+        {
+            var ids = new List<int>();
+            foreach (var (target, index) in group)
+            {
+                var planName = target.ScriptId ?? target.PlanName;
+                var id = DB.Builds_InitiateBuildExecution(execution.Promotion_Id, planName, null, target.EnvironmentName, index, execution.Execution_Id).Value;
+                log.Log(new LogMessageEventArgs(MessageLevel.Information, $"Deploying plan \"{planName}\" to {target.EnvironmentName ?? "(no environment)"} as execution #{id}..."));
+                ids.Add(id);
+            }
+            runExecutions();
+
+            foreach (var id in ids)
+            {
+                var result = await WaitForExecutionAsync(id, cancellationToken).ConfigureAwait(false);
+                log.Log(new LogMessageEventArgs(result == "E" ? MessageLevel.Error : result == "W" ? MessageLevel.Warning : MessageLevel.Information, $"Execution #{id} {(result == "E" ? "failed" : result == "W" ? "ended with warnings" : "succeeded")}."));
+                if (result == "E" || (result == "W" && status == "S"))
+                    status = result;
+            }
+            if (status == "E")
+                break;
+        }
+        return status;
+    }
+
+    /// <summary>The servers a target deploys to when its plan names none, or an empty list when the plan runs with no server.</summary>
+    public static IList<string> GetTargetServers(Executions_Extended execution)
+    {
+        if (execution.PipelineStageDeploymentExecution_Id == null || execution.PipelineStageTarget_Index == null)
+            return [];
+        var (stage, _) = GetStage(execution);
+        var target = stage?.Targets.ElementAtOrDefault(execution.PipelineStageTarget_Index.Value);
+        return target?.DefaultServerContext switch
+        {
+            DefaultTargetServerContext.Specific => target.ServerNames,
+            DefaultTargetServerContext.AllInEnvironment when execution.Environment_Id != null
+                => DB.Environments_GetEnvironment(execution.Environment_Id).Servers.Select(s => s.Server_Name).ToList(),
+            _ => []
+        };
+    }
+
+    private static (PipelineStage Stage, string Error) GetStage(Executions_Extended execution)
+    {
+        var build = DB.Builds_GetBuildById(execution.Build_Id);
+        if (build?.Pipeline_Name == null)
+            return (null, $"Build {execution.Build_Number} has no pipeline.");
+        var pipeline = Pipeline.LoadFromRaft(build.Application_Id, build.Pipeline_Name);
+        if (!pipeline.Valid)
+            return (null, $"Pipeline \"{build.Pipeline_Name}\" could not be loaded: {pipeline.Error}");
+        var stage = pipeline.Pipeline.TryGetStage(execution.PipelineStage_Name);
+        return stage == null ? (null, $"Pipeline \"{build.Pipeline_Name}\" has no stage \"{execution.PipelineStage_Name}\".") : (stage, null);
+    }
+
+    /// <summary>Waits for the execution to complete and returns its status; canceling the wait cancels it.</summary>
+    private static async Task<string> WaitForExecutionAsync(int executionId, CancellationToken cancellationToken)
+    {
+        using (cancellationToken.Register(() => DB.Executions_CancelExecution(executionId)))
+        {
+            while (true)
+            {
+                var execution = DB.Executions_GetExecution(executionId);
+                if (execution.ExecutionRunState_Code == "C")
+                    return execution.ExecutionStatus_Code;
+                await Task.Delay(500, cancellationToken).ConfigureAwait(false);
+            }
+        }
+    }
+}
