@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Privobex.BuildMaster.ClusterManagement;
+using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Messaging;
 using Privobex.Diagnostics;
 
@@ -58,6 +59,23 @@ namespace Privobex.BuildMaster.Web.WebApplication
                 status = (current, DateTime.UtcNow);
                 return current;
             }
+        }
+
+        /// <summary>Runs the named runner on every service node now (the execution dispatcher when none is named).</summary>
+        public static void RunExecuter(string name = TaskRunnerNames.ExecutionDispatcher) => Messenger.SendMessage(new RunExecuterMessage(name));
+
+        /// <summary>The progress of a running execution, from the service node that runs it; null when no node runs it.</summary>
+        public static ActiveExecutionStatus GetExecutionStatus(int executionId)
+        {
+            return Task.Run(async () =>
+            {
+                await foreach (var response in queue.Value.BroadcastMessageWithResponsesAsync(new GetExecutionStatusMessage(executionId), "S").ConfigureAwait(false))
+                {
+                    if (response is ActiveExecutionStatus status)
+                        return status;
+                }
+                return null;
+            }).GetAwaiter().GetResult();
         }
 
         private static DatabaseMessageQueue CreateQueue()
