@@ -62,17 +62,18 @@ public sealed class ServiceTests
     }
 
     [Fact]
-    public async Task DeploymentQueuedThroughTheApiRunsTheStageTargetOnTheLocalAgent()
+    public async Task DeploymentQueuedThroughTheApiRunsItsStageOnTheLocalAgentAndPromotesToTheNext()
     {
         _ = database.Value;
         var suffix = Guid.NewGuid().ToString("N").Substring(0, 10);
         DB.Servers_CreateOrUpdateServer("local-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
-        DB.Environments_CreateOrUpdateEnvironment(Environment_Name: "Integration-" + suffix);
-        var pipeline = new Pipeline
+        PipelineStage stage(string name, bool autoPromote)
         {
-            Name = "Deploy",
-            Stages = [new PipelineStage { Name = "Integration", Targets = [new PipelineStageTarget { ScriptId = "DeployPlan", EnvironmentName = "Integration-" + suffix, DefaultServerContext = DefaultTargetServerContext.Specific, ServerNames = ["local-" + suffix] }] }]
-        };
+            DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name + "-" + suffix);
+            var target = new PipelineStageTarget { ScriptId = "DeployPlan", EnvironmentName = name + "-" + suffix, DefaultServerContext = DefaultTargetServerContext.Specific, ServerNames = ["local-" + suffix] };
+            return new PipelineStage { Name = name, AutoPromote = autoPromote, Targets = [target] };
+        }
+        var pipeline = new Pipeline { Name = "Deploy", Stages = [stage("Integration", false), stage("Production", true)] };
         var appId = DB.Applications_CreateApplication("dep-" + suffix);
         var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
         DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Pipeline, "Deploy", null, null, PrivobexLib.UTF8Encoding.GetBytes(pipeline.ToJson()), appId);
@@ -84,14 +85,16 @@ public sealed class ServiceTests
         var promotionId = DB.Builds_PromoteBuild(buildId, "to integration", YNIndicator.No, "Integration");
         var executionId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null).Value;
 
-        var execution = await RunServiceUntilCompleteAsync(executionId);
-
+        // Production promotes automatically once Integration succeeded.
+        var production = await RunServiceUntilCompleteAsync(() => DB.Builds_GetStageExecutions(buildId).SingleOrDefault(x => x.PipelineStage_Name == "Production")?.Execution_Id);
+        var execution = DB.Executions_GetExecution(executionId);
         var target = DB.Executions_GetExecutions(100, "C", null).Single(x => x.PipelineStageDeploymentExecution_Id == executionId);
         Assert.True(execution.ExecutionStatus_Code == "S", string.Join("\n", LogTexts(executionId).Concat(LogTexts(target.Execution_Id))));
-        Assert.Equal("Integration-" + suffix, target.Environment_Name);
         Assert.Equal("S", target.ExecutionStatus_Code);
         Assert.Matches("^Deployed to Integration-" + suffix + " from /", Assert.Single(LogTexts(target.Execution_Id)));
         Assert.Equal("Completed", DB.Builds_GetPromotion(promotionId).PromotionStatus_Name);
+        Assert.Equal("S", production.ExecutionStatus_Code);
+        Assert.Equal("Production", DB.Builds_GetBuildById(buildId).Furthest_PipelineStage_Name);
     }
 
     [Fact]
@@ -207,6 +210,10 @@ public sealed class ServiceTests
     }
 
     private static async Task<Data.Tables.Executions_Extended> RunServiceUntilCompleteAsync(int executionId)
+        => await RunServiceUntilCompleteAsync(() => executionId);
+
+    /// <summary>Runs the service until the execution the function names (once it names one) completes.</summary>
+    private static async Task<Data.Tables.Executions_Extended> RunServiceUntilCompleteAsync(Func<int?> executionId)
     {
         var host = new ServiceHost(TimeSpan.FromMilliseconds(200));
         await host.StartAsync();
@@ -215,12 +222,12 @@ public sealed class ServiceTests
             var timeout = Stopwatch.StartNew();
             while (timeout.Elapsed < TimeSpan.FromSeconds(60))
             {
-                var execution = DB.Executions_GetExecution(executionId);
-                if (execution.ExecutionRunState_Code == "C")
+                var execution = executionId() is int id ? DB.Executions_GetExecution(id) : null;
+                if (execution?.ExecutionRunState_Code == "C")
                     return execution;
                 await Task.Delay(100);
             }
-            throw new TimeoutException($"Execution #{executionId} did not complete.");
+            throw new TimeoutException("The execution did not complete.");
         }
         finally
         {

@@ -1,7 +1,10 @@
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Pipelines.Events;
+using Privobex.Data;
 using Privobex.Diagnostics;
 
 namespace Privobex.BuildMaster.Windows.ServiceApplication;
@@ -10,18 +13,23 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 /// A deployment of a build to a pipeline stage (the execution that Executions_CreatePipelineStageDeploymentExecution
 /// queues for a promotion): one target execution per target of the stage (its plan, in its environment),
 /// queued for the execution dispatcher, all at once or one after another as the stage says; the deployment
-/// ends with the worst status its targets reached, and a failed target stops the ones after it.
+/// ends with the worst status its targets reached, and a failed target stops the ones after it. The
+/// pipeline's event listeners hear of the deployment; after a successful one, a next stage marked to
+/// promote automatically (and with no approvals to wait for) is deployed next.
 /// </summary>
 internal static class StageDeployment
 {
     public static async Task<string> RunAsync(Executions_Extended execution, ScopedExecutionLog log, Action runExecutions, CancellationToken cancellationToken)
     {
-        var (stage, error) = GetStage(execution);
+        var (pipeline, stage, error) = GetStage(execution);
         if (stage == null)
         {
             log.Log(new LogMessageEventArgs(MessageLevel.Error, error));
             return "E";
         }
+        var build = DB.Builds_GetBuildById(execution.Build_Id);
+        await pipeline.HandleEventAsync(build, PipelineEvent.BeforeExecution).ConfigureAwait(false);
+
         if (stage.Targets.Count == 0)
         {
             log.Log(new LogMessageEventArgs(MessageLevel.Warning, $"Stage \"{stage.Name}\" has no targets."));
@@ -53,6 +61,23 @@ internal static class StageDeployment
             if (status == "E")
                 break;
         }
+
+        await pipeline.HandleEventAsync(build, status == "E" ? PipelineEvent.AfterFailedExecution : PipelineEvent.AfterSuccessfulExecution).ConfigureAwait(false);
+        if (status != "E")
+        {
+            var next = pipeline.TryGetNextStage(stage);
+            if (next == null)
+            {
+                await pipeline.HandleEventAsync(build, PipelineEvent.AfterPipelineCompletion).ConfigureAwait(false);
+            }
+            else if (next.AutoPromote && !next.Gate.HasApprovals)
+            {
+                var promotionId = DB.Builds_PromoteBuild(execution.Build_Id, "Promoted automatically.", YNIndicator.No, next.Name);
+                var nextId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null);
+                log.Log(new LogMessageEventArgs(MessageLevel.Information, $"Stage \"{next.Name}\" promotes automatically: deploying it as execution #{nextId}."));
+                runExecutions();
+            }
+        }
         return status;
     }
 
@@ -61,7 +86,7 @@ internal static class StageDeployment
     {
         if (execution.PipelineStageDeploymentExecution_Id == null || execution.PipelineStageTarget_Index == null)
             return [];
-        var (stage, _) = GetStage(execution);
+        var (_, stage, _) = GetStage(execution);
         var target = stage?.Targets.ElementAtOrDefault(execution.PipelineStageTarget_Index.Value);
         return target?.DefaultServerContext switch
         {
@@ -72,16 +97,16 @@ internal static class StageDeployment
         };
     }
 
-    private static (PipelineStage Stage, string Error) GetStage(Executions_Extended execution)
+    private static (Pipeline Pipeline, PipelineStage Stage, string Error) GetStage(Executions_Extended execution)
     {
         var build = DB.Builds_GetBuildById(execution.Build_Id);
         if (build?.Pipeline_Name == null)
-            return (null, $"Build {execution.Build_Number} has no pipeline.");
+            return (null, null, $"Build {execution.Build_Number} has no pipeline.");
         var pipeline = Pipeline.LoadFromRaft(build.Application_Id, build.Pipeline_Name);
         if (!pipeline.Valid)
-            return (null, $"Pipeline \"{build.Pipeline_Name}\" could not be loaded: {pipeline.Error}");
+            return (null, null, $"Pipeline \"{build.Pipeline_Name}\" could not be loaded: {pipeline.Error}");
         var stage = pipeline.Pipeline.TryGetStage(execution.PipelineStage_Name);
-        return stage == null ? (null, $"Pipeline \"{build.Pipeline_Name}\" has no stage \"{execution.PipelineStage_Name}\".") : (stage, null);
+        return stage == null ? (null, null, $"Pipeline \"{build.Pipeline_Name}\" has no stage \"{execution.PipelineStage_Name}\".") : (pipeline.Pipeline, stage, null);
     }
 
     /// <summary>Waits for the execution to complete and returns its status; canceling the wait cancels it.</summary>
