@@ -64,26 +64,7 @@ public sealed class ServiceTests
     [Fact]
     public async Task DeploymentQueuedThroughTheApiRunsItsStageOnTheLocalAgentAndPromotesToTheNext()
     {
-        _ = database.Value;
-        var suffix = Guid.NewGuid().ToString("N").Substring(0, 10);
-        DB.Servers_CreateOrUpdateServer("local-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
-        PipelineStage stage(string name, bool autoPromote)
-        {
-            DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name + "-" + suffix);
-            var target = new PipelineStageTarget { ScriptId = "DeployPlan", EnvironmentName = name + "-" + suffix, DefaultServerContext = DefaultTargetServerContext.Specific, ServerNames = ["local-" + suffix] };
-            return new PipelineStage { Name = name, AutoPromote = autoPromote, Targets = [target] };
-        }
-        var pipeline = new Pipeline { Name = "Deploy", Stages = [stage("Integration", false), stage("Production", true)] };
-        var appId = DB.Applications_CreateApplication("dep-" + suffix);
-        var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
-        DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Pipeline, "Deploy", null, null, PrivobexLib.UTF8Encoding.GetBytes(pipeline.ToJson()), appId);
-        DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Plan, "DeployPlan", null, null, PrivobexLib.UTF8Encoding.GetBytes("Log-Information \"Deployed to $EnvironmentName from $ApplicationDirectory\";"), appId);
-        DB.Releases_CreateOrUpdateRelease(appId, "3.0", "Deploy", null);
-        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null);
-
-        // What the JSON API's Builds_PromoteBuild and Executions_CreatePipelineStageDeploymentExecution methods run.
-        var promotionId = DB.Builds_PromoteBuild(buildId, "to integration", YNIndicator.No, "Integration");
-        var executionId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null).Value;
+        var (suffix, buildId, promotionId, executionId) = QueueDeployment("Log-Information \"Deployed to $EnvironmentName from $ApplicationDirectory\";");
 
         // Production promotes automatically once Integration succeeded.
         var production = await RunServiceUntilCompleteAsync(() => DB.Builds_GetStageExecutions(buildId).SingleOrDefault(x => x.PipelineStage_Name == "Production")?.Execution_Id);
@@ -95,6 +76,19 @@ public sealed class ServiceTests
         Assert.Equal("Completed", DB.Builds_GetPromotion(promotionId).PromotionStatus_Name);
         Assert.Equal("S", production.ExecutionStatus_Code);
         Assert.Equal("Production", DB.Builds_GetBuildById(buildId).Furthest_PipelineStage_Name);
+    }
+
+    [Fact]
+    public async Task DeploymentWhoseTargetFailsFailsItsPromotionAndGoesNoFurther()
+    {
+        var (_, buildId, promotionId, executionId) = QueueDeployment("Log-Information missing its semicolon");
+
+        var execution = await RunServiceUntilCompleteAsync(executionId);
+
+        Assert.Equal("E", execution.ExecutionStatus_Code);
+        Assert.Contains(LogTexts(executionId), l => l.StartsWith("Execution #") && l.EndsWith(" failed."));
+        Assert.Equal("Failed", DB.Builds_GetPromotion(promotionId).PromotionStatus_Name);
+        Assert.Equal(["Integration"], DB.Builds_GetStageExecutions(buildId).Select(x => x.PipelineStage_Name));
     }
 
     [Fact]
@@ -194,6 +188,35 @@ public sealed class ServiceTests
 
         var build = Assert.Single(DB.Builds_GetBuilds(appId));
         Assert.Equal("2.0", build.Release_Number);
+    }
+
+    /// <summary>
+    /// A build of an application whose pipeline deploys the plan to Integration and then, promoting
+    /// automatically, to Production (each on a local agent server), promoted to Integration and its
+    /// deployment queued as the JSON API's Builds_PromoteBuild and Executions_CreatePipelineStageDeploymentExecution do.
+    /// </summary>
+    private static (string Suffix, int BuildId, int? PromotionId, int ExecutionId) QueueDeployment(string plan)
+    {
+        _ = database.Value;
+        var suffix = Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Servers_CreateOrUpdateServer("local-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        PipelineStage stage(string name, bool autoPromote)
+        {
+            DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name + "-" + suffix);
+            var target = new PipelineStageTarget { ScriptId = "DeployPlan", EnvironmentName = name + "-" + suffix, DefaultServerContext = DefaultTargetServerContext.Specific, ServerNames = ["local-" + suffix] };
+            return new PipelineStage { Name = name, AutoPromote = autoPromote, Targets = [target] };
+        }
+        var pipeline = new Pipeline { Name = "Deploy", Stages = [stage("Integration", false), stage("Production", true)] };
+        var appId = DB.Applications_CreateApplication("dep-" + suffix);
+        var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
+        DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Pipeline, "Deploy", null, null, PrivobexLib.UTF8Encoding.GetBytes(pipeline.ToJson()), appId);
+        DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Plan, "DeployPlan", null, null, PrivobexLib.UTF8Encoding.GetBytes(plan), appId);
+        DB.Releases_CreateOrUpdateRelease(appId, "3.0", "Deploy", null);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
+
+        var promotionId = DB.Builds_PromoteBuild(buildId, "to integration", YNIndicator.No, "Integration");
+        var executionId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null).Value;
+        return (suffix, buildId, promotionId, executionId);
     }
 
     /// <summary>An application with a plan and a build, and an execution of the plan queued for the build, as the web application does.</summary>
