@@ -57,9 +57,6 @@ namespace Privobex.BuildMaster.Web.WebApplication
             }
         }
 
-        /// <summary>The service's view of a running execution; null when it is not running there.</summary>
-        public static ActiveExecutionStatus GetExecutionStatus(int executionId) => (ActiveExecutionStatus)Messenger.SendMessageWithResponse(new GetExecutionStatusMessage(executionId));
-
         /// <summary>
         /// Asks the service to send its log for the next minutes; the messages that arrive are kept for
         /// the returned session until <see cref="GetServiceLogMessages"/> takes them. Sessions not read for
