@@ -92,6 +92,25 @@ public sealed class ServiceTests
     }
 
     [Fact]
+    public async Task ServerAcquiredFromAPoolGoesBackWhenItsExecutionEnds()
+    {
+        _ = database.Value;
+        var suffix = Guid.NewGuid().ToString("N").Substring(0, 10);
+        var serverId = DB.Servers_CreateOrUpdateServer("pool-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        DB.ServerRoles_CreateOrUpdateServerRole("pool-" + suffix, serverId.ToString());
+        // Neither plan releases the role's one server: the second gets it only once the first execution has ended.
+        var plan = $"Acquire-Server (Role: pool-{suffix}, ServerName => $Held);\nLog-Information \"holding $Held\";";
+        var first = QueueBuild(plan);
+        var second = QueueBuild(plan);
+
+        var execution = await RunServiceUntilCompleteAsync(() => DB.Executions_GetExecution(first).ExecutionRunState_Code == "C" ? second : null);
+
+        Assert.Equal("S", DB.Executions_GetExecution(first).ExecutionStatus_Code);
+        Assert.Equal("S", execution.ExecutionStatus_Code);
+        Assert.Contains("holding pool-" + suffix, LogTexts(second));
+    }
+
+    [Fact]
     public async Task RetentionPolicyExecutionPurgesTheBuildsItsPolicyNames()
     {
         _ = database.Value;
