@@ -30,6 +30,46 @@ namespace Privobex.BuildMaster
             public static bool? ParseN(string value) => bool.TryParse(value?.Trim(), out var result) ? result : null;
         }
 
+        public static class Files
+        {
+            /// <summary>
+            /// The local directory the command names, with its files (size, date and attributes)
+            /// and, when it asks, its subdirectories; paths start with the root's full path when it
+            /// asks for that, else they are relative. A folder that can't be read is listed empty
+            /// and its error returned with the result.
+            /// </summary>
+            public static Privobex.BuildMaster.Files.GetDirectoryEntryResult GetDirectoryEntry(Privobex.BuildMaster.Files.GetDirectoryEntryCommand command)
+            {
+                if (command == null)
+                    throw new ArgumentNullException(nameof(command));
+
+                var root = new DirectoryInfo(command.Path);
+                var errors = new List<Exception>();
+                var entry = ReadDirectory(root, command.IncludeRootPath ? root.FullName : string.Empty, command.Recurse, errors);
+                return new Privobex.BuildMaster.Files.GetDirectoryEntryResult(entry, errors.ToArray());
+            }
+
+            private static Privobex.BuildMaster.Files.DirectoryEntryInfo ReadDirectory(DirectoryInfo directory, string path, bool recurse, List<Exception> errors)
+            {
+                Privobex.BuildMaster.Files.FileEntryInfo[] files = null;
+                Privobex.BuildMaster.Files.DirectoryEntryInfo[] subdirectories = null;
+                try
+                {
+                    files = directory.GetFiles()
+                        .Select(f => (Privobex.BuildMaster.Files.FileEntryInfo)new Privobex.BuildMaster.Files.ExtendedFileEntryInfo(f.Name, Path.Combine(path, f.Name), f.Length, f.LastWriteTimeUtc, f.Attributes))
+                        .ToArray();
+                    if (recurse)
+                        subdirectories = directory.GetDirectories().Select(d => ReadDirectory(d, Path.Combine(path, d.Name), true, errors)).ToArray();
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    errors.Add(ex);
+                }
+
+                return new Privobex.BuildMaster.Files.DirectoryEntryInfo(directory.Name, path, subdirectories, files);
+            }
+        }
+
         public static class Int
         {
             /// <summary>The value as an int; null when it is not one.</summary>
@@ -64,6 +104,25 @@ namespace Privobex.BuildMaster
             public static string SerializeStringArray(IEnumerable<string> values) => global::Privobex.Serialization.Persistence.SerializeStringArray(values);
 
             public static string[] DeserializeToStringArray(string value) => global::Privobex.Serialization.Persistence.DeserializeToStringArray(value);
+
+            /// <summary>
+            /// The persisted properties of the XML as members of a dynamic object, for a type this
+            /// program no longer has: scalars as their text, lists of items as string arrays, other
+            /// values as their XML.
+            /// </summary>
+            public static dynamic CreateDynamicInstanceFromXml(string xml)
+            {
+                IDictionary<string, object> instance = new System.Dynamic.ExpandoObject();
+                var properties = System.Xml.Linq.XElement.Parse(xml).Element("Properties");
+                if (properties != null)
+                {
+                    foreach (var a in properties.Attributes())
+                        instance[a.Name.LocalName] = a.Value;
+                    foreach (var e in properties.Elements())
+                        instance[e.Name.LocalName] = e.Elements().All(i => i.Name.LocalName == "Item") ? e.Elements().Select(i => i.Value).ToArray() : e.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+                }
+                return instance;
+            }
         }
 
         public static class Reflection
