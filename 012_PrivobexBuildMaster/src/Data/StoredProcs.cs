@@ -187,4 +187,17 @@ public static partial class StoredProcs
     public static StoredProcedure<Tables.Notifiers> Notifiers_GetNotifiers(string Owner_User_Name) => new("Notifiers_GetNotifiers", Arg.Text("@Owner_User_Name", Owner_User_Name));
     public static StoredProcedure<Tables.VariableDeclarations> Variables_GetVariableDeclaration(int? VariableDeclaration_Id)
         => new("Variables_GetVariableDeclaration", Arg.Int("@VariableDeclaration_Id", VariableDeclaration_Id));
+    public static StoredProcedure<Tables.DatabaseChangeScriptExecutions_Extended> DatabaseChangeScripts_GetDatabaseChangeScriptExecutions(int? Script_Id, int? Application_Id, string IncludeInactive_Indicator, string Release_Number, string ExecutionStatus_Code, int? Execution_Count, int? Environment_Id)
+        => new("DatabaseChangeScripts_GetDatabaseChangeScriptExecutions", Arg.Int("@Script_Id", Script_Id), Arg.Int("@Application_Id", Application_Id), Arg.YN("@IncludeInactive_Indicator", IncludeInactive_Indicator),
+            Arg.Text("@Release_Number", Release_Number), Arg.Code("@ExecutionStatus_Code", ExecutionStatus_Code), Arg.Int("@Execution_Count", Execution_Count), Arg.Int("@Environment_Id", Environment_Id));
+    public static StoredProcedure Builds_GetPromotionRequiredApprovalsByUser(int? Application_Id, string Release_Number, string Build_Number, int? Environment_Id, string User_Name, string GroupNames_Text)
+        => new("Builds_GetPromotionRequiredApprovalsByUser", Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number), Arg.Text("@Build_Number", Build_Number), Arg.Int("@Environment_Id", Environment_Id),
+            Arg.Text("@User_Name", User_Name), Arg.Text("@GroupNames_Text", GroupNames_Text));
+    public static StoredProcedure Builds_AddApproval(int? Application_Id, string Release_Number, string Build_Number, int? Environment_Id, int? Approval_Sequence, string User_Name, string GroupNames_Text, string comments = null)
+        => new("Builds_AddApproval", Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number), Arg.Text("@Build_Number", Build_Number), Arg.Int("@Environment_Id", Environment_Id),
+            Arg.Int("@Approval_Sequence", Approval_Sequence), Arg.Text("@User_Name", User_Name), Arg.Text("@GroupNames_Text", GroupNames_Text), Arg.Text("@Comments_Text", comments));
+    public static StoredProcedure BuildSchedules_SetVariableDefinition(int? BuildSchedule_Id, int? VariableDeclaration_Id, string Value_Text)
+        => new("BuildSchedules_SetVariableDefinition", Arg.Int("@BuildSchedule_Id", BuildSchedule_Id), Arg.Int("@VariableDeclaration_Id", VariableDeclaration_Id), Arg.Text("@Value_Text", Value_Text));
+    public static ScalarProcedure<int?> Plans_CreateOrUpdateDeploymentPlan(int? DeploymentPlan_Id, string DeploymentPlan_Name, byte[] OtterScript_Bytes)
+        => new("Plans_CreateOrUpdateDeploymentPlan", "@DeploymentPlan_Id", Arg.Int("@DeploymentPlan_Id", DeploymentPlan_Id, System.Data.ParameterDirection.InputOutput), Arg.Text("@DeploymentPlan_Name", DeploymentPlan_Name), Arg.Bytes("@OtterScript_Bytes", OtterScript_Bytes));
 }
