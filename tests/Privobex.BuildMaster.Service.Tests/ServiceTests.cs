@@ -5,8 +5,10 @@ using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Extensibility.Agents.Local;
 using Privobex.BuildMaster.Extensibility.Agents.Ssh;
 using Privobex.BuildMaster.Messaging;
+using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
 using Privobex.Extensibility.RaftRepositories;
@@ -57,6 +59,36 @@ public sealed class ServiceTests
         Assert.Equal("before", log[0]);
         Assert.Contains(log, l => l.StartsWith("The script has errors: "));
         Assert.DoesNotContain("never", log);
+    }
+
+    [Fact]
+    public async Task DeploymentQueuedThroughTheApiRunsItsStageOnTheLocalAgentAndPromotesToTheNext()
+    {
+        var (suffix, buildId, promotionId, executionId) = QueueDeployment("Log-Information \"Deployed to $EnvironmentName from $ApplicationDirectory\";");
+
+        // Production promotes automatically once Integration succeeded.
+        var production = await RunServiceUntilCompleteAsync(() => DB.Builds_GetStageExecutions(buildId).SingleOrDefault(x => x.PipelineStage_Name == "Production")?.Execution_Id);
+        var execution = DB.Executions_GetExecution(executionId);
+        var target = DB.Executions_GetExecutions(100, "C", null).Single(x => x.PipelineStageDeploymentExecution_Id == executionId);
+        Assert.True(execution.ExecutionStatus_Code == "S", string.Join("\n", LogTexts(executionId).Concat(LogTexts(target.Execution_Id))));
+        Assert.Equal("S", target.ExecutionStatus_Code);
+        Assert.Matches("^Deployed to Integration-" + suffix + " from /", Assert.Single(LogTexts(target.Execution_Id)));
+        Assert.Equal("Completed", DB.Builds_GetPromotion(promotionId).PromotionStatus_Name);
+        Assert.Equal("S", production.ExecutionStatus_Code);
+        Assert.Equal("Production", DB.Builds_GetBuildById(buildId).Furthest_PipelineStage_Name);
+    }
+
+    [Fact]
+    public async Task DeploymentWhoseTargetFailsFailsItsPromotionAndGoesNoFurther()
+    {
+        var (_, buildId, promotionId, executionId) = QueueDeployment("Log-Information missing its semicolon");
+
+        var execution = await RunServiceUntilCompleteAsync(executionId);
+
+        Assert.Equal("E", execution.ExecutionStatus_Code);
+        Assert.Contains(LogTexts(executionId), l => l.StartsWith("Execution #") && l.EndsWith(" failed."));
+        Assert.Equal("Failed", DB.Builds_GetPromotion(promotionId).PromotionStatus_Name);
+        Assert.Equal(["Integration"], DB.Builds_GetStageExecutions(buildId).Select(x => x.PipelineStage_Name));
     }
 
     [Fact]
@@ -158,6 +190,35 @@ public sealed class ServiceTests
         Assert.Equal("2.0", build.Release_Number);
     }
 
+    /// <summary>
+    /// A build of an application whose pipeline deploys the plan to Integration and then, promoting
+    /// automatically, to Production (each on a local agent server), promoted to Integration and its
+    /// deployment queued as the JSON API's Builds_PromoteBuild and Executions_CreatePipelineStageDeploymentExecution do.
+    /// </summary>
+    private static (string Suffix, int BuildId, int? PromotionId, int ExecutionId) QueueDeployment(string plan)
+    {
+        _ = database.Value;
+        var suffix = Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Servers_CreateOrUpdateServer("local-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        PipelineStage stage(string name, bool autoPromote)
+        {
+            DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name + "-" + suffix);
+            var target = new PipelineStageTarget { ScriptId = "DeployPlan", EnvironmentName = name + "-" + suffix, DefaultServerContext = DefaultTargetServerContext.Specific, ServerNames = ["local-" + suffix] };
+            return new PipelineStage { Name = name, AutoPromote = autoPromote, Targets = [target] };
+        }
+        var pipeline = new Pipeline { Name = "Deploy", Stages = [stage("Integration", false), stage("Production", true)] };
+        var appId = DB.Applications_CreateApplication("dep-" + suffix);
+        var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
+        DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Pipeline, "Deploy", null, null, PrivobexLib.UTF8Encoding.GetBytes(pipeline.ToJson()), appId);
+        DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Plan, "DeployPlan", null, null, PrivobexLib.UTF8Encoding.GetBytes(plan), appId);
+        DB.Releases_CreateOrUpdateRelease(appId, "3.0", "Deploy", null);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
+
+        var promotionId = DB.Builds_PromoteBuild(buildId, "to integration", YNIndicator.No, "Integration");
+        var executionId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null).Value;
+        return (suffix, buildId, promotionId, executionId);
+    }
+
     /// <summary>An application with a plan and a build, and an execution of the plan queued for the build, as the web application does.</summary>
     private static int QueueBuild(string plan)
     {
@@ -172,6 +233,10 @@ public sealed class ServiceTests
     }
 
     private static async Task<Data.Tables.Executions_Extended> RunServiceUntilCompleteAsync(int executionId)
+        => await RunServiceUntilCompleteAsync(() => executionId);
+
+    /// <summary>Runs the service until the execution the function names (once it names one) completes.</summary>
+    private static async Task<Data.Tables.Executions_Extended> RunServiceUntilCompleteAsync(Func<int?> executionId)
     {
         var host = new ServiceHost(TimeSpan.FromMilliseconds(200));
         await host.StartAsync();
@@ -180,12 +245,12 @@ public sealed class ServiceTests
             var timeout = Stopwatch.StartNew();
             while (timeout.Elapsed < TimeSpan.FromSeconds(60))
             {
-                var execution = DB.Executions_GetExecution(executionId);
-                if (execution.ExecutionRunState_Code == "C")
+                var execution = executionId() is int id ? DB.Executions_GetExecution(id) : null;
+                if (execution?.ExecutionRunState_Code == "C")
                     return execution;
                 await Task.Delay(100);
             }
-            throw new TimeoutException($"Execution #{executionId} did not complete.");
+            throw new TimeoutException("The execution did not complete.");
         }
         finally
         {
