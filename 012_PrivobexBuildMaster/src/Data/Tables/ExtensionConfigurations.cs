@@ -7,4 +7,5 @@ public sealed partial class ExtensionConfigurations
 {
     public int ExtensionConfiguration_Id { get; set; }
     public string Profile_Name { get; set; }
+    public string Extension_Configuration { get; set; }
 }
