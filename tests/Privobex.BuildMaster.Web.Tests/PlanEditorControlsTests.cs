@@ -16,6 +16,8 @@ using Privobex.Web.DP;
 using Privobex.Web.Handlers;
 using Xunit;
 
+[assembly: Privobex.BuildMaster.Extensibility.Configurers.Extension.ExtensionConfigurer(typeof(Privobex.BuildMaster.Web.Tests.PlanEditorControlsTests.MailConfigurer))]
+
 namespace Privobex.BuildMaster.Web.Tests
 {
     /// <summary>The plan editor's operation editor (001) as its handler opens and saves a statement, and action links.</summary>
@@ -98,6 +100,49 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal(20, Rules(context, "Host")["MaximumLength"]);
             Assert.NotNull(Rules(context, "Status")["Pattern"]);
             Assert.Equal("$s", ((IDictionary<string, string>)context.Data)["Status"]);
+        }
+
+        /// <summary>The configurer of this assembly's extensions: what their editors read from its stored profile.</summary>
+        public sealed class MailConfigurer : Privobex.BuildMaster.Extensibility.Configurers.Extension.ExtensionConfigurerBase
+        {
+            [Privobex.Serialization.Persistent]
+            public string Server { get; set; }
+        }
+
+        /// <summary>A variable editor of this assembly, as an extension ships one.</summary>
+        private sealed class MailVariableEditor : Privobex.BuildMaster.Web.Controls.Extensions.VariableEditorBase
+        {
+            public MailConfigurer Configurer => (MailConfigurer)this.GetExtensionConfigurer();
+            public override void BindToForm(Privobex.BuildMaster.Extensibility.Variables.VariableBase extension) { }
+            public override Privobex.BuildMaster.Extensibility.Variables.VariableBase CreateFromForm() => null;
+        }
+
+        private static void StoreProfile(string name, string server, bool isDefault)
+        {
+            var xml = Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new MailConfigurer { Server = server });
+            using (var conn = new Npgsql.NpgsqlConnection(System.Environment.GetEnvironmentVariable("BUILDMASTER_POSTGRES_CONNECTION_STRING")))
+            {
+                conn.Open();
+                using (var cmd = new Npgsql.NpgsqlCommand("INSERT INTO \"ExtensionConfigurations\" (\"ExtensionConfigurer_Name\", \"Profile_Name\", \"Extension_Configuration\", \"Default_Indicator\") VALUES ($1, $2, $3, $4)", conn))
+                {
+                    cmd.Parameters.Add(new Npgsql.NpgsqlParameter { Value = typeof(MailConfigurer).FullName + "," + typeof(MailConfigurer).Assembly.GetName().Name });
+                    cmd.Parameters.Add(new Npgsql.NpgsqlParameter { Value = name });
+                    cmd.Parameters.Add(new Npgsql.NpgsqlParameter { Value = xml });
+                    cmd.Parameters.Add(new Npgsql.NpgsqlParameter { Value = isDefault });
+                    cmd.ExecuteNonQuery();
+                }
+            }
+        }
+
+        [Fact]
+        public void VariableEditor_ReadsItsExtensionsDefaultConfigurationProfile()
+        {
+            Assert.Null(new MailVariableEditor().Configurer.Server);
+
+            StoreProfile("test", "test.example", false);
+            StoreProfile("production", "mail.example", true);
+
+            Assert.Equal("mail.example", new MailVariableEditor().Configurer.Server);
         }
 
         private static readonly List<string> calls = new List<string>();
