@@ -1,13 +1,18 @@
 using System.IO;
 using System.Web;
+using Newtonsoft.Json;
 using Privobex.BuildMaster.Configuration;
+using Privobex.BuildMaster.Extensibility.Agents.Local;
+using Privobex.BuildMaster.Infrastructure;
+using Privobex.Data;
+using Privobex.Serialization;
 using Xunit;
 
 namespace Privobex.BuildMaster.Data.Tests;
 
 /// <summary>
-/// The older scope-and-key settings (CoreExConfig over DatabaseConfigSource) and the database
-/// cleanup (DbCleanupMan), on the database tests/run sets up.
+/// The older scope-and-key settings (CoreExConfig over DatabaseConfigSource), the database
+/// cleanup (DbCleanupMan) and the infrastructure JSON, on the database tests/run sets up.
 /// </summary>
 public sealed class CoreSettingsAndCleanupTests
 {
@@ -54,5 +59,35 @@ public sealed class CoreSettingsAndCleanupTests
         }
 
         Assert.Equal(name, DB.Applications_GetApplication(Application_Name: name).Application_Name);
+    }
+
+    [Fact]
+    public void ServerExportedAsInfrastructureJsonIsImportedWithItsAgent()
+    {
+        var suffix = Guid.NewGuid().ToString("N").Substring(0, 10);
+        var environmentId = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: "infra-" + suffix);
+        DB.Servers_CreateOrUpdateServer("infra-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes, EnvironmentIds_Csv: environmentId.ToString());
+
+        // the export as the program makes it, of this test's server alone (other tests' servers share the database)
+        var all = DB.Infrastructure_GetInfrastructure();
+        var infrastructure = new DB.Outputs.Infrastructure_GetInfrastructure
+        {
+            Servers = all.Servers.Where(s => s.Server_Name == "infra-" + suffix).ToList(),
+            Environments_Extended = all.Environments_Extended,
+            ServerRoles_Extended = all.ServerRoles_Extended,
+            EnvironmentServers_Extended = all.EnvironmentServers_Extended,
+            ServerRoleServers = all.ServerRoleServers,
+            Variables = all.Variables
+        };
+        var json = new StringWriter();
+        new AllInfrastructureJsonModel(infrastructure).Write(json, true);
+
+        var imported = new JsonSerializer().Deserialize<AllInfrastructureJsonModel>(new JsonTextReader(new StringReader(json.ToString())));
+        imported.ValidateForImport();
+        var server = Assert.Single(imported.Servers);
+        Assert.Equal("local", server.ServerType);
+        Assert.Equal("LocalAgent", server.AgentType);
+        Assert.Equal(["infra-" + suffix], server.Environments);
+        Assert.IsType<LocalAgent>(Persistence.DeserializeFromPersistedObjectXml(server.GetAgentXml()));
     }
 }
