@@ -3,7 +3,6 @@
 namespace Privobex.BuildMaster.Deployment { }
 namespace Privobex.BuildMaster.Extensibility.BuildImporters { }
 namespace Privobex.BuildMaster.Extensibility.Configurers { }
-namespace Privobex.BuildMaster.Extensibility.Credentials { }
 namespace Privobex.BuildMaster.Extensibility.DatabaseConnections { }
 namespace Privobex.BuildMaster.Model { }
 namespace Privobex.BuildMaster.Security { }

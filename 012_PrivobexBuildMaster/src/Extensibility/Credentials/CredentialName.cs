@@ -6,15 +6,16 @@ namespace Privobex.BuildMaster.Extensibility.Credentials;
 /// </summary>
 public sealed class CredentialName
 {
+    private readonly string? applicationName;
+    private readonly string name;
+
     private CredentialName(string? applicationName, string name)
     {
-        this.ApplicationName = applicationName;
-        this.Name = name;
+        this.applicationName = applicationName;
+        this.name = name;
     }
 
-    public string? ApplicationName { get; }
-    public string Name { get; }
-    public string FullName => this.ApplicationName == null ? this.Name : this.ApplicationName + "::" + this.Name;
+    public string FullName => this.applicationName == null ? this.name : this.applicationName + "::" + this.name;
 
     /// <summary>
     /// Null for a missing name, or for one with an empty application or name part.
