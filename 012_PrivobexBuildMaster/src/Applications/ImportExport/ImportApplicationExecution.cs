@@ -31,7 +31,7 @@ public sealed class ImportApplicationExecution : ImportApplicationExecutionBase
     [Persistent]
     public bool ImportHistory { get; set; }
     [Persistent]
-    public OverwriteBehavior OverwriteBehavior { get; set; } = OverwriteBehavior.DoNotOverwriteExisting;
+    public OverwriteBehavior OverwriteBehavior { get; set; } = OverwriteBehavior.DoNotOverwrite;
     [Persistent]
     public bool Clone { get; set; } = false;
     [Persistent]
@@ -106,7 +106,7 @@ public sealed class ImportApplicationExecution : ImportApplicationExecutionBase
 
                 // The raft is created only after ImportApplication has set applicationId, because
                 // it is bound to that application.
-                raft = await this.Factory.CreateApplicationRaftAsync(this.applicationId);
+                raft = await Factory.CreateApplicationRaftAsync(this.applicationId);
                 bool commitRaft = true;
                 // A database-backed raft shares this Context so its writes go through the same
                 // connection as the rest of the import. Only other raft types need the explicit
@@ -720,11 +720,11 @@ public sealed class ImportApplicationExecution : ImportApplicationExecutionBase
             this.currentOperationPercent = Percent(counter++, this.counts.Artifacts);
 
             await db.Artifacts_ImportArtifactAsync(
-                buildId: this.builds[new ReleaseBuild(artifact.ReleaseNumber, artifact.BuildNumber)],
-                name: artifact.Name,
-                createdDate: artifact.CreatedOn.UtcDateTime,
-                path: artifact.Path,
-                executionId: this.executions.TryGetValue(artifact.ExecutionId.GetValueOrDefault(), out int v) ? v : null
+                Build_Id: this.builds[new ReleaseBuild(artifact.ReleaseNumber, artifact.BuildNumber)],
+                Artifact_Name: artifact.Name,
+                Created_Date: artifact.CreatedOn.UtcDateTime,
+                Artifact_Path: artifact.Path,
+                Execution_Id: this.executions.TryGetValue(artifact.ExecutionId.GetValueOrDefault(), out int v) ? v : null
             );
         }
     }
@@ -740,7 +740,7 @@ public sealed class ImportApplicationExecution : ImportApplicationExecutionBase
         int? existingAppId = db.Applications_GetApplication(null, appName)?.Application_Id;
         if (existingAppId != null)
         {
-            if (this.OverwriteBehavior is OverwriteBehavior.DoNotOverwriteExisting)
+            if (this.OverwriteBehavior is OverwriteBehavior.DoNotOverwrite)
             {
                 throw new ExecutionFailureException($"Cannot restore application {appName}: there is already an application with that name and overwrite behavior is set to do not overwrite.");
             }
@@ -818,7 +818,7 @@ public sealed class ImportApplicationExecution : ImportApplicationExecutionBase
                     null,
                     null,
                     null,
-                    raftName: this.RaftName
+                    Raft_Name: this.RaftName
                 );
             }
         }
@@ -829,10 +829,10 @@ public sealed class ImportApplicationExecution : ImportApplicationExecutionBase
                 appName,
                 exportedApp.Description,
                 appGroupId,
-                releaseNumberScheme: exportedApp.ReleaseNumberScheme,
-                buildNumberScheme: exportedApp.BuildNumberScheme,
-                config: exportedApp.AdvancedConfiguration.SerializeToPersistedObjectXml(),
-                raftName: null
+                ReleaseNumber_Scheme_Name: exportedApp.ReleaseNumberScheme,
+                BuildNumber_Scheme_Name: exportedApp.BuildNumberScheme,
+                ApplicationConfiguration_Xml: exportedApp.AdvancedConfiguration.SerializeToPersistedObjectXml(),
+                Raft_Name: null
             );
 
             this.applicationId = existingAppId.Value;
@@ -844,9 +844,9 @@ public sealed class ImportApplicationExecution : ImportApplicationExecutionBase
                 item.Name,
                 item.Type,
                 PrivobexLib.UTF8Encoding.GetBytes(item.Value),
-                applicationId: this.applicationId,
-                sensitive: item.Sensitive,
-                evaluate: item.Evaluate
+                Application_Id: this.applicationId,
+                Sensitive_Indicator: item.Sensitive,
+                EvaluateVariables_Indicator: item.Evaluate
             );
         }
     }

@@ -101,6 +101,11 @@ public abstract class RaftRepository2 : IDisposable
         this.Commit(user);
         return Task.CompletedTask;
     }
+    public Task CommitAsync(IUserDirectoryUser user, CancellationToken cancellationToken)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        return this.CommitAsync(user);
+    }
 
     public void Dispose()
     {
