@@ -3,6 +3,7 @@ using Privobex.BuildMaster;
 using Privobex.BuildMaster.Artifacts;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
+using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Agents.Local;
@@ -118,14 +119,33 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal("built", reader.ReadToEnd());
     }
 
+    [Fact]
+    public async Task InvokeOperationRunsTheOperationItNamesWithItsArguments()
+    {
+        var (status, log, _) = await RunPlanAsync("Invoke-Operation (Name: \"Mocks::Start-Service\", Arguments: %(Name: MyService));");
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Contains(log, m => m.Contains("mocks starting a Windows service named MyService"));
+    }
+
+    [Fact]
+    public async Task PullRequestIdIsReadFromTheBuildsConfiguration()
+    {
+        var config = Persistence.SerializeToPersistedObjectXml(new BuildConfiguration { GitLastPullReqId = "42" });
+
+        var (_, log, _) = await RunPlanAsync("Log-Information \"pr $PullRequestId()\";", buildConfigurationXml: config);
+
+        Assert.Equal(["pr 42"], log);
+    }
+
     /// <summary>
     /// Runs a plan as the service runs a build's: an execution queued for a new build, its log, and the
     /// service's plan host, which finds operations and functions by script name through the extensions manager.
     /// </summary>
-    private static async Task<(ExecutionStatus Status, List<string> Log, int BuildId)> RunPlanAsync(string plan, int? environmentId = null)
+    private static async Task<(ExecutionStatus Status, List<string> Log, int BuildId)> RunPlanAsync(string plan, int? environmentId = null, string buildConfigurationXml = null)
     {
         var appId = DB.Applications_CreateApplication("ext-" + Guid.NewGuid().ToString("N").Substring(0, 12));
-        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, null, null);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, buildConfigurationXml, null);
         var executionId = new DB.Context().Executions_CreateBuildExecution<DeploymentVariableEntry>(buildId, "Build", null, null, [], null, null).Value;
         var execution = DB.Executions_GetExecution(executionId);
         execution.Environment_Id = environmentId;

@@ -17,5 +17,6 @@ public sealed partial class Credentials_Extended
     public int? Environment_Id { get; set; }
     public string Environment_Name { get; set; }
     public string LegacyResourceCredentialType_Name { get; set; }
-    public string SecureCredentials { get; set; }
+    /// <summary>The credentials read from Configuration_Xml, or null when it holds none.</summary>
+    public Privobex.Extensibility.Credentials.SecureCredentials SecureCredentials => Privobex.Serialization.Persistence.TryDeserializeFromPersistedObjectXml<Privobex.Extensibility.Credentials.SecureCredentials>(this.Configuration_Xml, out var credentials) ? credentials : null;
 }
