@@ -245,7 +245,7 @@ CREATE FUNCTION "Releases_GetReleasesSlim"("Application_Id" integer, "ReleaseSta
 RETURNS SETOF "Releases_Slim"
 LANGUAGE sql STABLE AS $$
     SELECT * FROM "Releases_Slim" R
-     WHERE ($1 IS NULL OR R."Application_Id" = $1) AND ($2 IS NULL OR R."ReleaseStatus_Name" = $2)
+     WHERE ($1 IS NULL OR R."Application_Id" = $1) AND ($2 IS NULL OR lower(R."ReleaseStatus_Name") = lower($2))
      ORDER BY R."Application_Id", R."Release_Sequence" DESC
      LIMIT $3
 $$;

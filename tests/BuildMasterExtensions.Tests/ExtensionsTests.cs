@@ -10,11 +10,14 @@ using Privobex.BuildMaster.Extensibility.Agents.Local;
 using Privobex.BuildMaster.Extensibility.Operations.Mocks;
 using Privobex.BuildMaster.Extensibility.Operations.OtterScript;
 using Privobex.BuildMaster.Extensibility.VariableFunctions;
+using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Parser;
 using Privobex.Extensibility.Operations;
+using Privobex.Extensibility.RaftRepositories;
 using Privobex.Serialization;
 using Xunit;
 
@@ -136,6 +139,34 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         var (_, log, _) = await RunPlanAsync("Log-Information \"pr $PullRequestId()\";", buildConfigurationXml: config);
 
         Assert.Equal(["pr 42"], log);
+    }
+
+    [Fact]
+    public async Task AcquireServerTakesAServerOfTheRoleAndReleaseServerGivesItBack()
+    {
+        var name = "pool-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        var serverId = DB.Servers_CreateOrUpdateServer(name, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        DB.ServerRoles_CreateOrUpdateServerRole(name, serverId.ToString());
+
+        var (status, log, _) = await RunPlanAsync($"Acquire-Server (Role: {name}, ServerName => $Server);\nLog-Information \"acquired $Server\";\nRelease-Server (Role: {name}, Server: $Server);");
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Contains("acquired " + name, log);
+    }
+
+    [Fact]
+    public async Task ReleaseNumbersAreIncrementedAndListedByFunctions()
+    {
+        var name = "rel-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        var appId = DB.Applications_CreateApplication(name, "MajorMinor").Value;
+        var pipeline = new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] };
+        RaftItems.WriteItem(RaftItemType.Pipeline, appId, pipeline.Name, pipeline.ToJson());
+        API.Releases.CreateRelease(appId, "Release", "1.9");
+        API.Releases.CreateRelease(appId, "Release", "1.10");
+
+        var (_, log, _) = await RunPlanAsync($"Log-Information \"next $IncrementReleaseNumber(1.9, MajorMinor)\";\nforeach $Number in @ReleasesInApplication({name}, active)\n{{\n    Log-Information \"release $Number\";\n}}");
+
+        Assert.Equal(["next 1.10", "release 1.10", "release 1.9"], log.OrderBy(m => m));
     }
 
     /// <summary>
