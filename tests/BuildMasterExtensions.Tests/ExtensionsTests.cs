@@ -157,16 +157,34 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     [Fact]
     public async Task ReleaseNumbersAreIncrementedAndListedByFunctions()
     {
-        var name = "rel-" + Guid.NewGuid().ToString("N").Substring(0, 10);
-        var appId = DB.Applications_CreateApplication(name, "MajorMinor").Value;
-        var pipeline = new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] };
-        RaftItems.WriteItem(RaftItemType.Pipeline, appId, pipeline.Name, pipeline.ToJson());
+        var (name, appId) = NewApplicationWithPipeline();
         API.Releases.CreateRelease(appId, "Release", "1.9");
         API.Releases.CreateRelease(appId, "Release", "1.10");
 
         var (_, log, _) = await RunPlanAsync($"Log-Information \"next $IncrementReleaseNumber(1.9, MajorMinor)\";\nforeach $Number in @ReleasesInApplication({name}, active)\n{{\n    Log-Information \"release $Number\";\n}}");
 
         Assert.Equal(["next 1.10", "release 1.10", "release 1.9"], log.OrderBy(m => m));
+    }
+
+    [Fact]
+    public async Task CreateReleaseCreatesTheReleaseWithTheApplicationsPipeline()
+    {
+        var (name, appId) = NewApplicationWithPipeline();
+
+        var (status, _, _) = await RunPlanAsync($"Create-Release (Application: {name}, ReleaseNumber: 3.0, Pipeline: Release);");
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Equal("Release", DB.Releases_GetReleaseSlim(appId, "3.0").Pipeline_Name);
+    }
+
+    /// <summary>An application whose raft holds a one-stage pipeline named Release.</summary>
+    private static (string Name, int Id) NewApplicationWithPipeline()
+    {
+        var name = "rel-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        var appId = DB.Applications_CreateApplication(name, "MajorMinor").Value;
+        var pipeline = new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] };
+        RaftItems.WriteItem(RaftItemType.Pipeline, appId, pipeline.Name, pipeline.ToJson());
+        return (name, appId);
     }
 
     /// <summary>
