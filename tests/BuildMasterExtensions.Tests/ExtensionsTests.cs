@@ -177,6 +177,29 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal("Release", DB.Releases_GetReleaseSlim(appId, "3.0").Pipeline_Name);
     }
 
+    [Fact]
+    public async Task BuildsInReleaseListsTheReleasesBuilds()
+    {
+        var (name, appId) = NewApplicationWithPipeline();
+        API.Releases.CreateRelease(appId, "Release", "1.0");
+        var releaseId = DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id;
+        DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, releaseId, "7", [], "Release", null, null);
+        DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, releaseId, "8", [], "Release", null, null);
+
+        var (_, log, _) = await RunPlanAsync($"foreach $Build in @BuildsInRelease(1.0, {name})\n{{\n    Log-Information \"build $Build\";\n}}");
+
+        Assert.Equal(["build 7", "build 8"], log.OrderBy(m => m));
+    }
+
+    [Fact]
+    public async Task PackageHashIsTheHexOfTheBuildsPackageHash()
+    {
+        var (_, log, _) = await RunPlanAsync("Log-Information \"hash $PackageHash(lib)\";",
+            prepareBuild: buildId => DB.Packages_CreatePackage("lib", "feed", "1.0", buildId, InitialMetadata_SHA1_Bytes: [0x0a, 0xbc, 0xff]));
+
+        Assert.Equal(["hash 0ABCFF"], log);
+    }
+
     /// <summary>An application whose raft holds a one-stage pipeline named Release.</summary>
     private static (string Name, int Id) NewApplicationWithPipeline()
     {
@@ -191,10 +214,11 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     /// Runs a plan as the service runs a build's: an execution queued for a new build, its log, and the
     /// service's plan host, which finds operations and functions by script name through the extensions manager.
     /// </summary>
-    private static async Task<(ExecutionStatus Status, List<string> Log, int BuildId)> RunPlanAsync(string plan, int? environmentId = null, string buildConfigurationXml = null)
+    private static async Task<(ExecutionStatus Status, List<string> Log, int BuildId)> RunPlanAsync(string plan, int? environmentId = null, string buildConfigurationXml = null, Action<int> prepareBuild = null)
     {
         var appId = DB.Applications_CreateApplication("ext-" + Guid.NewGuid().ToString("N").Substring(0, 12));
         var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, buildConfigurationXml, null);
+        prepareBuild?.Invoke(buildId.Value);
         var executionId = new DB.Context().Executions_CreateBuildExecution<DeploymentVariableEntry>(buildId, "Build", null, null, [], null, null).Value;
         var execution = DB.Executions_GetExecution(executionId);
         execution.Environment_Id = environmentId;
