@@ -200,6 +200,19 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal(["hash 0ABCFF"], log);
     }
 
+    [Fact]
+    public async Task SetReleaseVariableStoresTheVariableOnTheRelease()
+    {
+        var (_, appId) = NewApplicationWithPipeline();
+        API.Releases.CreateRelease(appId, "Release", "1.0");
+
+        var (status, _, _) = await RunPlanAsync("Set-ReleaseVariable (Variable: Owner, Value: ops, Release: 1.0);", applicationId: appId);
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        var variable = Assert.Single(new ReleaseModel(DB.Releases_GetReleaseSlim(appId, "1.0")).Variables);
+        Assert.Equal("Owner", variable.Variable_Name);
+    }
+
     /// <summary>An application whose raft holds a one-stage pipeline named Release.</summary>
     private static (string Name, int Id) NewApplicationWithPipeline()
     {
@@ -214,9 +227,9 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     /// Runs a plan as the service runs a build's: an execution queued for a new build, its log, and the
     /// service's plan host, which finds operations and functions by script name through the extensions manager.
     /// </summary>
-    private static async Task<(ExecutionStatus Status, List<string> Log, int BuildId)> RunPlanAsync(string plan, int? environmentId = null, string buildConfigurationXml = null, Action<int> prepareBuild = null)
+    private static async Task<(ExecutionStatus Status, List<string> Log, int BuildId)> RunPlanAsync(string plan, int? environmentId = null, string buildConfigurationXml = null, Action<int> prepareBuild = null, int? applicationId = null)
     {
-        var appId = DB.Applications_CreateApplication("ext-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+        var appId = applicationId ?? DB.Applications_CreateApplication("ext-" + Guid.NewGuid().ToString("N").Substring(0, 12));
         var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, buildConfigurationXml, null);
         prepareBuild?.Invoke(buildId.Value);
         var executionId = new DB.Context().Executions_CreateBuildExecution<DeploymentVariableEntry>(buildId, "Build", null, null, [], null, null).Value;
