@@ -213,6 +213,26 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal("Owner", variable.Variable_Name);
     }
 
+    [Fact]
+    public async Task EnsureReleaseCreatesAMissingReleaseWithItsName()
+    {
+        var (name, appId) = NewApplicationWithPipeline();
+
+        var (status, _, _) = await RunPlanAsync($"Ensure-Release (Application: {name}, ReleaseNumber: 4.0, Pipeline: Release, ReleaseName: Spring);");
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Equal("Spring", DB.Releases_GetReleaseSlim(appId, "4.0").Release_Name);
+    }
+
+    [Fact]
+    public async Task ContainerTagIsTheTagOfTheBuildsImage()
+    {
+        var (_, log, _) = await RunPlanAsync("Log-Information \"tag $ContainerTag(web)\";",
+            prepareBuild: buildId => DB.Containers_CreateContainer("web", "registry", "1.4.2", buildId));
+
+        Assert.Equal(["tag 1.4.2"], log);
+    }
+
     /// <summary>An application whose raft holds a one-stage pipeline named Release.</summary>
     private static (string Name, int Id) NewApplicationWithPipeline()
     {
