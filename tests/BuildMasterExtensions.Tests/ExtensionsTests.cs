@@ -7,6 +7,7 @@ using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Agents.Local;
+using Privobex.BuildMaster.Extensibility.ListVariableSources;
 using Privobex.BuildMaster.Extensibility.Operations.Mocks;
 using Privobex.BuildMaster.Extensibility.Operations.OtterScript;
 using Privobex.BuildMaster.Extensibility.VariableFunctions;
@@ -18,6 +19,7 @@ using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Parser;
 using Privobex.Extensibility.Operations;
 using Privobex.Extensibility.RaftRepositories;
+using Privobex.Extensibility.VariableTemplates;
 using Privobex.Serialization;
 using Xunit;
 
@@ -231,6 +233,22 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
             prepareBuild: buildId => DB.Containers_CreateContainer("web", "registry", "1.4.2", buildId));
 
         Assert.Equal(["tag 1.4.2"], log);
+    }
+
+    [Fact]
+    public async Task ServerListHoldsTheActiveServersOfTheEnvironment()
+    {
+        var name = "env-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        var environmentId = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name);
+        DB.Servers_CreateOrUpdateServer(name + "-a", Active_Indicator: YNIndicator.Yes, EnvironmentIds_Csv: environmentId.ToString());
+        DB.Servers_CreateOrUpdateServer(name + "-b", Active_Indicator: YNIndicator.No, EnvironmentIds_Csv: environmentId.ToString());
+        DB.Servers_CreateOrUpdateServer(name + "-c", Active_Indicator: YNIndicator.Yes);
+
+        var servers = new List<string>();
+        await foreach (var server in new ServerListVariableSource { EnvironmentsFilter = name }.EnumerateListValuesAsync(new VariableTemplateContext()))
+            servers.Add(server);
+
+        Assert.Equal([name + "-a"], servers);
     }
 
     /// <summary>An application whose raft holds a one-stage pipeline named Release.</summary>
