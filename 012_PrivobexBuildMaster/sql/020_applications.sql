@@ -8,7 +8,9 @@ SELECT A.*, AG."ApplicationGroup_Name"
 CREATE VIEW "Releases_Extended" AS
 SELECT R.*, A."Application_Name", P."Pipeline_Id", P."Pipeline_Color",
        FB."Build_Id" AS "Furthest_Build_Id", FB."Furthest_PipelineStage_Name",
-       LB."Build_Id" AS "Latest_Build_Id", LB."Build_Number" AS "Latest_Build_Number", LB."CreatedOn_Date" AS "Latest_Build_CreatedOn_Date"
+       LB."Build_Id" AS "Latest_Build_Id", LB."Build_Number" AS "Latest_Build_Number", LB."CreatedOn_Date" AS "Latest_Build_CreatedOn_Date",
+       LP."PipelineStage_Name" AS "Latest_Promotion_PipelineStage_Name", LP."PromotionStatus_Name" AS "Latest_PromotionStatus_Name",
+       LP."Promoted_Date" AS "Latest_Promoted_Date"
   FROM "Releases" R
        JOIN "Applications" A ON A."Application_Id" = R."Application_Id"
        LEFT JOIN LATERAL (SELECT * FROM "Pipelines" P
@@ -16,7 +18,10 @@ SELECT R.*, A."Application_Name", P."Pipeline_Id", P."Pipeline_Color",
                            ORDER BY P."Application_Id" NULLS LAST LIMIT 1) P ON TRUE
        LEFT JOIN "Builds" FB ON FB."Release_Id" = R."Release_Id" AND FB."Build_Number" = R."Furthest_Build_Number"
        LEFT JOIN LATERAL (SELECT * FROM "Builds" B WHERE B."Release_Id" = R."Release_Id"
-                           ORDER BY B."Build_Sequence" DESC LIMIT 1) LB ON TRUE;
+                           ORDER BY B."Build_Sequence" DESC LIMIT 1) LB ON TRUE
+       LEFT JOIN LATERAL (SELECT BP.* FROM "BuildPromotions" BP JOIN "Builds" PB ON PB."Build_Id" = BP."Build_Id"
+                           WHERE PB."Release_Id" = R."Release_Id"
+                           ORDER BY BP."Promoted_Date" DESC LIMIT 1) LP ON TRUE;
 
 CREATE VIEW "Releases_Slim" AS
 SELECT R.*, A."Application_Name", P."Pipeline_Id", P."Pipeline_Color"

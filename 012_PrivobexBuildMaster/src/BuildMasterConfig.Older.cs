@@ -59,6 +59,16 @@ public static partial class BuildMasterConfig
         }
     }
 
+    public static partial class Service
+    {
+        [Undisclosed]
+        public static bool RestartRequested
+        {
+            get => ReadValue<bool>() ?? false;
+            set => WriteValue(value);
+        }
+    }
+
     public static partial class Web
     {
         [Undisclosed]

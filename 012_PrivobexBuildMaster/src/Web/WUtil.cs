@@ -12,7 +12,7 @@ namespace Privobex.BuildMaster.Web
     public static partial class WUtil
     {
         /// <summary>The date, stored in UTC, in the server's local time; null gives null.</summary>
-        public static string FormatUtcDateTime(DateTime? utcDate, DateTimeFormat format = DateTimeFormat.Full)
+        public static string FormatUtcDateTime(this DateTime? utcDate, DateTimeFormat format = DateTimeFormat.Full)
         {
             if (utcDate == null)
                 return null;
@@ -28,6 +28,8 @@ namespace Privobex.BuildMaster.Web
                     return local.ToString("d", culture);
                 case DateTimeFormat.DateTime24Short:
                     return local.ToString("yyyy-MM-dd HH:mm", culture);
+                case DateTimeFormat.ISO8601:
+                    return local.ToString("s", CultureInfo.InvariantCulture);
                 case DateTimeFormat.Relative:
                     // today's times show the time alone; other days the date as well
                     return local.Date == DateTime.Now.Date ? local.ToString("t", culture) : local.ToString("g", culture);

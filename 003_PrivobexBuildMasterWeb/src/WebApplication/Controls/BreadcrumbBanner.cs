@@ -44,7 +44,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         public BreadcrumbBanner(PipelineStageTargetExecutions_Extended exec) : this()
         {
             if (exec.Application_Id != null)
-                this.Add(exec.Application_Name, ApplicationOverviewPage.BuildUrl(exec.Application_Id.Value));
+                this.Add(exec.Application_Name, ApplicationOverviewPage.BuildUrl(exec.Application_Id));
 
             if (exec.Release_Id != null)
                 this.Add("Release " + exec.Release_Name, ReleaseOverviewPage.BuildUrl(exec.Application_Id, exec.Release_Id.Value));

@@ -18,6 +18,7 @@ using Privobex.Web.PageFree;
 using Privobex.Serialization;
 using Privobex.Web.Forms;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages
 {
     partial class BuildMasterOverviewPage

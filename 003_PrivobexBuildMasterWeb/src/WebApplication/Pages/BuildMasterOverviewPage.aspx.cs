@@ -96,12 +96,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
             // none exists. When the tutorial name is unset, any application counts here.
             var otherApplicationId = topthreeApps.FirstOrDefault(a => !a.Application_Name.Equals(BuildMasterConfig.Onboarding.TutorialApplicationName, StringComparison.OrdinalIgnoreCase))?.Application_Id;
 
-            var users = (await db.Users_GetUsersAsync()).Users;
+            var users = await db.Users_GetUsersAsync();
             // All() is true on an empty list. With no users at all, and the built-in directory in
             // use, the user step therefore counts as not done.
-            var onlyBuiltInAdmin = users.All(u => u.User_Name.Equals("Admin", StringComparison.OrdinalIgnoreCase)) && User.CurrentUserDirectory is Extensibility.UserDirectories.BuiltInDirectory;
+            var onlyBuiltInAdmin = users.All(u => u.User_Name.Equals("Admin", StringComparison.OrdinalIgnoreCase)) && User.CurrentUserDirectory is Privobex.BuildMaster.Extensibility.UserDirectories.BuiltInDirectory;
 
-            var privileges = await db.Security_GetPrivilegesAsync(BuildMasterConfig.Web.UserDirectoryId);
+            var privileges = await db.Security_GetPrivilegesAsync();
             // The security step counts as done only when no privilege grants the Administer role
             // to Anonymous.
             var anonymousHasAdminAccess = privileges.Any(p => p.Role_Name == "Administer" && p.Principal_Name == "Anonymous");
@@ -114,7 +114,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
             {
                 try
                 {
-                    return Persistence.DeserializeFromPersistedObjectXml(s.Agent_Configuration) is Extensibility.Agents.Local.LocalAgent;
+                    return Persistence.DeserializeFromPersistedObjectXml(s.Agent_Configuration) is Privobex.BuildMaster.Extensibility.Agents.Local.LocalAgent;
                 }
                 catch
                 {
@@ -150,7 +150,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
             // exists, so a fresh install sees them and later visits do not.
             if (tutorialApplicationId == null)
             {
-                control.Controls.Add(
+                control.Add(
                     new InfoBox(InfoBoxType.Success, // Welcome
                         new H2("BuildMaster has been installed successfully!"),
                         new P("To get started, we've created the following guide that will walk you through the recommended steps to get up and running with BuildMaster."),
@@ -322,7 +322,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
         {
             // Latest_Build_Id.Value is read further down. A release that has a stage but no build
             // would throw here, and GetActiveReleases would show that as an error box.
-            var releases = (await db.Releases_GetReleasesAsync(status: ReleaseStatus.Active))
+            var releases = (await db.Releases_GetReleasesAsync(null, ReleaseStatus.Active))
                 .Where(r => r.Furthest_PipelineStage_Name != null)
                 .Where(r => WebUserContext.CanPerformTask(BuildMasterSecuredTask.ViewRelease, applicationId: r.Application_Id))
                 .OrderByDescending(r => r.Latest_Promoted_Date)

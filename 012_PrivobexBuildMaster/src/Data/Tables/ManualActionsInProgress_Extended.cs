@@ -14,7 +14,7 @@ public sealed partial class ManualActionsInProgress_Extended
     public string AssignedTo_Principal_Name { get; set; }
     public string Build_Number { get; set; }
     public int Execution_Id { get; set; }
-    public int? ManualAction_Sequence { get; set; }
+    public int ManualAction_Sequence { get; set; }
     public int? Release_Id { get; set; }
     public string Release_Name { get; set; }
     public string Task_Description { get; set; }

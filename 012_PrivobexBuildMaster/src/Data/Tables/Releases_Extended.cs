@@ -19,6 +19,9 @@ public sealed partial class Releases_Extended : Privobex.BuildMaster.Data.IRelea
     public DateTime? Latest_Build_CreatedOn_Date { get; set; }
     public int? Latest_Build_Id { get; set; }
     public string Latest_Build_Number { get; set; }
+    public DateTime? Latest_Promoted_Date { get; set; }
+    public string Latest_PromotionStatus_Name { get; set; }
+    public string Latest_Promotion_PipelineStage_Name { get; set; }
     public int? Latest_Execution_Environment_Id { get; set; }
     public int? Latest_Execution_Id { get; set; }
     public string Latest_Execution_RunState_Code { get; set; }

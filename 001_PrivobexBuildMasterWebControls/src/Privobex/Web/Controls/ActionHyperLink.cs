@@ -26,6 +26,7 @@ namespace Privobex.Web.Controls
         public ActionHandlerDirective ActionHandler { get; set; }
         public PartialRenderDirective UpdateOnClose { get; set; }
         public bool RefreshOnClose { get; set; }
+        public string RedirectToOnClose { get; set; }
         public string ConfirmationMessage { get; set; }
 
         public string CssClass
@@ -63,6 +64,8 @@ namespace Privobex.Web.Controls
             }
             if (this.RefreshOnClose)
                 options.Add("refreshOnClose:true");
+            if (!string.IsNullOrEmpty(this.RedirectToOnClose))
+                options.Add("redirectOnClose:" + HttpUtility.JavaScriptStringEncode(this.RedirectToOnClose, true));
 
             // With a confirmation message the call runs only if the user confirms; "return false" keeps
             // the browser from also following the href.

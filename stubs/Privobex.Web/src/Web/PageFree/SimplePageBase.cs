@@ -16,7 +16,7 @@ namespace Privobex.Web.PageFree
     /// state, posted values, postback events such as a button's click) and is written as a whole HTML document, as
     /// the element a partial-render request names, or as the script that closes a modal page.
     /// </summary>
-    public abstract class SimplePageBase : IHttpAsyncHandler, IClientResourceHost
+    public abstract class SimplePageBase : IHttpAsyncHandler, IClientResourceHost, IPrivobexPage
     {
         private readonly ClientResourceManager resources = new ClientResourceManager();
         private bool completed;
@@ -27,6 +27,9 @@ namespace Privobex.Web.PageFree
         }
 
         public HttpContext Context { get; private set; }
+
+        /// <summary>False once a posted value failed its validation (then no post action runs).</summary>
+        public bool IsValid { get; private set; } = true;
         public string Title { get; set; }
         public SimpleVirtualCompositeControl HeadContent { get; } = new SimpleVirtualCompositeControl();
         public SimpleVirtualCompositeControl MainContent { get; } = new SimpleVirtualCompositeControl();
@@ -166,7 +169,8 @@ namespace Privobex.Web.PageFree
                 var results = new List<ValidationResults>();
                 foreach (var listener in simple.OfType<ISimplePostListener>())
                     listener.ProcessPost(results, null);
-                if (results.All(r => r.IsValid))
+                this.owner.IsValid = results.All(r => r.IsValid);
+                if (this.owner.IsValid)
                 {
                     foreach (var control in posted)
                         control.ProcessValidPost();

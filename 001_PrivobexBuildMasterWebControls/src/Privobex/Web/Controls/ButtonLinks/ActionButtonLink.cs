@@ -31,6 +31,14 @@ namespace Privobex.Web.Controls.ButtonLinks
             };
         }
 
+        public ActionButtonLink(ActionHandlerDirective actionHandler, params object[] content)
+            : this()
+        {
+            this.ActionHandler = actionHandler;
+            foreach (var item in content)
+                this.Add(item);
+        }
+
         public PartialRenderDirective UpdateOnClose { get; set; }
         public ActionHandlerDirective ActionHandler { get; set; }
         public string ConfirmationMessage { get; set; }

@@ -6,12 +6,12 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
-using Privobex.BuildMaster.WebApplication.Pages.Administration.ErrorLogs;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.Security;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ErrorLogs
 {
@@ -68,7 +68,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ErrorLogs
                         new Tab
                         (
                             "Log Messages",
-                            Privobex.BuildMaster.WebApplication.Pages.Administration.ErrorLogs.ErrorLogPage.BuildUrl(),
+                            ErrorLogPage.BuildUrl(),
                             false
                         ),
                         new Tab

@@ -10,6 +10,7 @@ using Privobex.Web.Handlers;
 using Privobex.Web.PageFree;
 using Privobex.Web.HttpArgs;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ErrorLogs
 {
@@ -65,7 +66,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ErrorLogs
                 .Select(m => new StyledTableRow(
                     new InfoBlock(new ModalHyperLink(ViewErrorLogEntryPage.BuildUrl(m.LogMessage_Id), m.Message_Text) { Style = "color:inherit;" }) { Solid = false, BlockType = blockTypes[m.Message_Level], Style = "max-width: 500px; white-space: nowrap; overflow:hidden; text-overflow: ellipsis;" },
                     m.Category_Name ?? "-",
-                    m.Logged_Date.ToLocalTime().ToString(),
+                    m.Logged_Date?.ToLocalTime().ToString(),
                     new SmallDeleteActionButton(ActionHandlerDirective.Create<int>(DeleteLogMessage, m.LogMessage_Id)) { UpdateOnClose = tblEvents }
                 ) )
                 .ToList();

@@ -14,6 +14,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.PageFree;
 using Privobex.Web.HttpArgs;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ErrorLogs
 {
@@ -63,7 +64,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ErrorLogs
             }
 
             base.MainContent.Add(
-                 new SlimFormField("Logged:", msg.Logged_Date.ToLocalTime()),
+                 new SlimFormField("Logged:", msg.Logged_Date?.ToLocalTime()),
                  new SlimFormField("Level:", GetInfoBlock((MessageLevel)msg.Message_Level)),
                  new SlimFormField("Category:", msg.Category_Name ?? "N/A"),
                  new SlimFormField("Message:", msg.Message_Text),
