@@ -1,0 +1,146 @@
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Data.TableTypes;
+using Privobex.BuildMaster.Pipelines;
+using Privobex.Data;
+using static Privobex.BuildMaster.Data.DB;
+
+namespace Privobex.BuildMaster.DataModels;
+
+/// <summary>
+/// A build and what is done to it: created in a release, promoted to a stage of its pipeline, and the
+/// stage's deployment queued for the service (the same Builds_PromoteBuild and
+/// Executions_CreatePipelineStageDeploymentExecution the service's automatic promotion runs). Each value
+/// is read at most once per instance.
+/// </summary>
+public sealed class BuildModel
+{
+    /// <summary>
+    /// Null means every call uses Context.Default.
+    /// </summary>
+    private readonly Context? db;
+    private readonly Lazy<Builds_Extended> build;
+    private readonly Lazy<PipelineLoadResults> pipeline;
+
+    public BuildModel(int buildId, Context? externalDbContext = null)
+        : this(externalDbContext)
+    {
+        this.BuildId = buildId;
+        this.build = new Lazy<Builds_Extended>(() => this.Db.Builds_GetBuildById(this.BuildId) ?? throw new ArgumentException($"Build {buildId} was not found."));
+    }
+    public BuildModel(Builds_Extended build, Context? externalDbContext = null)
+        : this(externalDbContext)
+    {
+        ArgumentNullException.ThrowIfNull(build);
+
+        this.BuildId = build.Build_Id;
+        this.build = new Lazy<Builds_Extended>(() => build);
+    }
+    private BuildModel(Context? db)
+    {
+        this.db = db;
+        this.pipeline = new(() => PipelineCache.GetPipeline(new(this.Build.Application_Id), this.Build.Pipeline_Name));
+    }
+
+    public int BuildId { get; }
+    public Builds_Extended Build => this.build.Value;
+    public Pipeline Pipeline => this.pipeline.Value.Pipeline;
+
+    private Context Db => this.db ?? Context.Default;
+
+    /// <summary>
+    /// Creates a build of the release (none when releaseNumber is null) with the given number (the next one
+    /// when null), on the given pipeline (the release's when null), with the variables as build variables.
+    /// </summary>
+    public static async Task<BuildModel> CreateBuildAsync(int applicationId, string? releaseNumber, string? buildNumber, string? pipelineId, IDictionary<string, string>? variables, Context? db)
+    {
+        var context = db ?? Context.Default;
+        int? releaseId = null;
+        if (releaseNumber != null)
+        {
+            var release = await context.Releases_GetReleaseSlimAsync(applicationId, releaseNumber).ConfigureAwait(false)
+                ?? throw new ArgumentException($"Release {releaseNumber} was not found.");
+            releaseId = release.Release_Id;
+            pipelineId ??= release.Pipeline_Name;
+        }
+
+        var buildId = await context.Builds_CreateBuildAsync(applicationId, releaseId, buildNumber, ToEntries(variables), pipelineId, null, null).ConfigureAwait(false);
+        return new BuildModel(buildId!.Value, db);
+    }
+
+    /// <summary>
+    /// Whether the build may be promoted to the stage: it must be active, the stage must be in its pipeline,
+    /// and where the pipeline enforces the stage sequence, the stage before it must have completed.
+    /// </summary>
+    public async Task<AnnotatedBool> CanPromoteAsync(string stageName)
+    {
+        if (this.Build.BuildStatus_Name != Domains.BuildStatus.Active)
+            return new AnnotatedBool($"The build is {this.Build.BuildStatus_Name}.");
+        var pipeline = this.Pipeline;
+        if (pipeline == null)
+            return new AnnotatedBool($"Pipeline \"{this.Build.Pipeline_Name}\" could not be loaded.");
+        var stage = pipeline.TryGetStage(stageName);
+        if (stage == null)
+            return new AnnotatedBool($"Pipeline \"{pipeline.Name}\" has no stage \"{stageName}\".");
+
+        var index = pipeline.Stages.IndexOf(stage);
+        if (pipeline.EnforceStageSequence && index > 0)
+        {
+            var previous = pipeline.Stages[index - 1].Name;
+            var promotions = await this.Db.Builds_GetPromotionsAsync(this.BuildId).ConfigureAwait(false);
+            if (!promotions.Any(p => string.Equals(p.PipelineStage_Name, previous, StringComparison.OrdinalIgnoreCase) && p.PromotionStatus_Name == Domains.PromotionStatus.Completed))
+                return new AnnotatedBool($"The build has not completed stage \"{previous}\".");
+        }
+
+        return true;
+    }
+
+    /// <summary>
+    /// Promotes the build to the stage and returns the promotion's id.
+    /// </summary>
+    public async Task<int> PromoteBuildAsync(string stageName, string? comments = null, bool force = false)
+    {
+        var promotionId = await this.Db.Builds_PromoteBuildAsync(this.BuildId, comments, force ? YNIndicator.Yes : YNIndicator.No, stageName).ConfigureAwait(false);
+        return promotionId!.Value;
+    }
+
+    /// <summary>
+    /// Queues the deployment of the promotion's stage (at startDate, or now) with the given deployment
+    /// variables, has the service's dispatcher look for it, and returns the execution's id.
+    /// </summary>
+    public async Task<int> DeployBuildAsync(int promotionId, IDictionary<string, string>? variables = null, DateTime? startDate = null)
+    {
+        var executionId = await this.Db.Executions_CreatePipelineStageDeploymentExecutionAsync(promotionId, startDate, ToEntries(variables), null, null).ConfigureAwait(false);
+        API.RunExecuter("Execution Dispatcher", null);
+        return executionId!.Value;
+    }
+
+    public static Task RejectAsync(Builds_Extended build, string? rejectionNotes, Context? db)
+    {
+        ArgumentNullException.ThrowIfNull(build);
+        return (db ?? Context.Default).Builds_RejectBuildAsync(build.Build_Id, rejectionNotes);
+    }
+
+    /// <summary>
+    /// Waits until the execution has ended (whatever its status); canceling stops the wait, not the execution.
+    /// </summary>
+    public static async Task WaitForExecutionAsync(int executionId, CancellationToken cancellationToken)
+    {
+        while ((await DB.Executions_GetExecutionAsync(executionId).ConfigureAwait(false))?.ExecutionRunState_Code != Domains.ExecutionRunState.Completed)
+            await Task.Delay(1000, cancellationToken).ConfigureAwait(false);
+    }
+
+    private static List<DeploymentVariableEntry> ToEntries(IDictionary<string, string>? variables)
+    {
+        return (variables ?? new Dictionary<string, string>())
+            .Select(v => new DeploymentVariableEntry
+            {
+                Variable_Name = v.Key,
+                ValueType_Code = "S", // Domains.VariableValueType.Scalar
+                Variable_Value = PrivobexLib.UTF8Encoding.GetBytes(v.Value ?? string.Empty),
+                Sensitive_Indicator = YNIndicator.No,
+                EvaluateVariables_Indicator = YNIndicator.No
+            })
+            .ToList();
+    }
+}
