@@ -42,7 +42,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api
                     return ApiMethodReturnType.Table;
                 if (type.IsNested && type.DeclaringType == typeof(DB.Outputs))
                     return ApiMethodReturnType.Set;
-                if (type.IsNested && type.DeclaringType == typeof(Tables))
+                if (type.Namespace == typeof(Privobex.BuildMaster.Data.Tables.Builds_Extended).Namespace) // the row types (Data.Tables) are a namespace here
                     return ApiMethodReturnType.Row;
                 return ApiMethodReturnType.OutParameter;
             }

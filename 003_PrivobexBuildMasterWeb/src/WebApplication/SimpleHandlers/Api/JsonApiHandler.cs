@@ -21,7 +21,7 @@ using BMWeb = Privobex.BuildMaster.Web;
 namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api
 {
     [RegexUrl("/api/json", "(?>.*)")]
-    internal sealed class JsonApiHandler : ApiKeySecuredHandler
+    internal sealed class JsonApiHandler : Privobex.Web.Handlers.Api.ApiKeySecuredHandler // the library's; this namespace holds an older one (Types.cs)
     {
         /// <summary>
         /// Group 1 is the method name: exactly one path segment after /api/json, with an optional
