@@ -73,6 +73,12 @@ namespace Privobex.BuildMaster.Web.Tests
             private readonly string url;
 
             public WebHost()
+                : this(typeof(TestWebModule))
+            {
+            }
+
+            /// <summary>A web root whose web.config registers the given module.</summary>
+            public WebHost(System.Type module)
             {
                 this.root = Path.Combine(Path.GetTempPath(), "web-pipeline-test-" + System.Guid.NewGuid().ToString("N"));
                 var bin = Path.Combine(this.root, "bin");
@@ -81,7 +87,7 @@ namespace Privobex.BuildMaster.Web.Tests
                     File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
                 File.WriteAllText(Path.Combine(this.root, "web.config"),
                     "<?xml version=\"1.0\"?>\n<configuration>\n  <system.web>\n    <compilation debug=\"true\" />\n    <httpModules>\n" +
-                    "      <add name=\"TestModule\" type=\"" + typeof(TestWebModule).FullName + ", " + typeof(TestWebModule).Assembly.GetName().Name + "\" />\n" +
+                    "      <add name=\"TestModule\" type=\"" + module.FullName + ", " + module.Assembly.GetName().Name + "\" />\n" +
                     "    </httpModules>\n  </system.web>\n</configuration>\n");
 
                 var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -1,0 +1,29 @@
+-- The procedures the JSON API (/api/json) offers: each function of the schema (one row a name: of a name
+-- declared with several argument lists, the first) with the names of its output parameters. Triggers,
+-- names beginning with "__", and the procedures the DB class has no static method for (helpers of other
+-- procedures or of the data context, and those the program calls only through a context) are internal.
+
+CREATE FUNCTION "__BuildMaster_GetStoredProcInfo"()
+RETURNS TABLE ("StoredProc_Name" varchar, "Internal_Indicator" boolean, "ReturnType_Name" varchar,
+    "DataTableNames_Csv" varchar, "OutputPropertyNames_Csv" varchar, "Description_Text" text, "Remarks_Text" text)
+LANGUAGE sql STABLE AS $$
+    SELECT DISTINCT ON (P.proname) P.proname::varchar,
+           P.proname LIKE '\_\_%' OR P.prorettype = 'trigger'::regtype OR P.proname IN (
+               'Environments_GetAncestorEnvironments', 'Executions_SetVariables', 'RetentionPolicies_BuildsInScope',
+               'RetentionPolicies_IsPastRetention', 'Session_GetUserName', 'Session_SetUserName',
+               'BuildSchedules_GetBuildSchedules', 'IssueSources_GetIssueSource', 'IssueSources_GetIssueSources',
+               'IssueSources_UpdateLastPull', 'Users_GetUser', 'VariableValueRenderers_CreateOrUpdateVariableValueRenderer',
+               'VariableValueRenderers_DeleteVariableValueRenderer', 'VariableValueRenderers_GetVariableValueRenderer',
+               'LicenseKeys_ActivateLicenseKey', 'LicenseKeys_AddLicenseKey', 'LicenseKeys_DeleteLicenseKey',
+               'UserConfiguration_GetValue'),
+           NULL::varchar,
+           NULL::varchar,
+           (SELECT string_agg(A.name, ',')
+              FROM unnest(P.proargnames, P.proargmodes) AS A(name, mode)
+             WHERE A.mode IN ('o', 'b'))::varchar,
+           obj_description(P.oid, 'pg_proc'),
+           NULL::text
+      FROM pg_proc P
+     WHERE P.pronamespace = current_schema()::regnamespace
+     ORDER BY P.proname, P.pronargs
+$$;

@@ -1,0 +1,51 @@
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Web;
+using Newtonsoft.Json.Linq;
+using ApiKey = Privobex.BuildMaster.ApiKeys.ApiKey;
+using Privobex.BuildMaster.Data;
+using Privobex.Serialization;
+using Privobex.Web;
+using Privobex.Web.Handlers;
+using Privobex.Web.PageFree;
+using Xunit;
+
+namespace Privobex.BuildMaster.Web.Tests
+{
+    /// <summary>
+    /// The native JSON API (/api/json/{procedure}) over HTTP on the schema that BUILDMASTER_POSTGRES_CONNECTION_STRING
+    /// names: the web application's handler, reached by its URL, with the API keys stored in the database.
+    /// </summary>
+    public sealed class JsonApiTests
+    {
+        [Fact]
+        public async Task JsonApi_WithANativeKey_AnswersAProceduresRows()
+        {
+            var suffix = System.Guid.NewGuid().ToString("N").Substring(0, 10);
+            DB.ApiKeys_CreateOrUpdateApiKey("json-" + suffix, null, Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowNativeApi = true }));
+            DB.Applications_CreateApplication("json-app-" + suffix);
+
+            using (var host = new PipelineTests.WebHost(typeof(JsonApiWebModule)))
+            {
+                var (status, body) = await host.SendAsync(HttpMethod.Get, "api/json/Applications_GetApplications?IncludeInactive_Indicator=Y", header: ("X-ApiKey", "json-" + suffix));
+
+                Assert.True(status == HttpStatusCode.OK, body);
+                Assert.Contains(JArray.Parse(body), a => (string)a["Application_Name"] == "json-app-" + suffix);
+            }
+        }
+    }
+
+    /// <summary>What the web application's module does on its first request for the API: the key-secured handlers'
+    /// key lookups and request log, and the page-free routes of the web application.</summary>
+    public sealed class JsonApiWebModule : PrivobexHttpModule
+    {
+        protected override Task BeginFirstRequestAsync(HttpApplication app)
+        {
+            var web = System.Reflection.Assembly.Load("Privobex.BuildMaster.Web");
+            web.GetType("Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.BuildMasterApiKeySecuredHandler").GetMethod("Initialize", System.Type.EmptyTypes).Invoke(null, null);
+            DynamicHttpHandling.AddHandler(new PageFreeHandler(web));
+            return Complete;
+        }
+    }
+}
