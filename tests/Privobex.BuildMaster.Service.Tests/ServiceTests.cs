@@ -4,6 +4,7 @@ using Npgsql;
 using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
+using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Agents.Local;
 using Privobex.BuildMaster.Extensibility.Agents.Ssh;
@@ -209,12 +210,47 @@ public sealed class ServiceTests
         Assert.Equal("2.0", build.Release_Number);
     }
 
+    [Fact]
+    public async Task DeploymentQueuedThroughTheBuildModelRunsToSuccess()
+    {
+        var (_, appId) = CreateDeployableApplication("Log-Information \"Deployed to $EnvironmentName\";");
+        var model = await BuildModel.CreateBuildAsync(appId, "3.0", null, null, new Dictionary<string, string> { ["Color"] = "blue" }, null);
+        var executionId = await model.DeployBuildAsync(await model.PromoteBuildAsync(model.Pipeline.Stages[0].Name));
+
+        var host = new ServiceHost(TimeSpan.FromMilliseconds(200));
+        await host.StartAsync();
+        try
+        {
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(60));
+            await BuildModel.WaitForExecutionAsync(executionId, timeout.Token);
+        }
+        finally
+        {
+            await host.StopAsync();
+        }
+
+        Assert.True(DB.Executions_GetExecution(executionId).ExecutionStatus_Code == "S", string.Join("\n", LogTexts(executionId)));
+        Assert.Equal("Deploy", DB.Builds_GetBuildById(model.BuildId).Pipeline_Name);
+        Assert.Equal("Color", Assert.Single(DB.Variables_GetBuildVariables(model.BuildId)).Variable_Name);
+    }
+
     /// <summary>
     /// A build of an application whose pipeline deploys the plan to Integration and then, promoting
     /// automatically, to Production (each on a local agent server), promoted to Integration and its
     /// deployment queued as the JSON API's Builds_PromoteBuild and Executions_CreatePipelineStageDeploymentExecution do.
     /// </summary>
     private static (string Suffix, int BuildId, int? PromotionId, int ExecutionId) QueueDeployment(string plan)
+    {
+        var (suffix, appId) = CreateDeployableApplication(plan);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
+
+        var promotionId = DB.Builds_PromoteBuild(buildId, "to integration", YNIndicator.No, "Integration");
+        var executionId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null).Value;
+        return (suffix, buildId, promotionId, executionId);
+    }
+
+    /// <summary>An application whose release 3.0 has the pipeline described above.</summary>
+    private static (string Suffix, int ApplicationId) CreateDeployableApplication(string plan)
     {
         _ = database.Value;
         var suffix = Guid.NewGuid().ToString("N").Substring(0, 10);
@@ -231,11 +267,7 @@ public sealed class ServiceTests
         DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Pipeline, "Deploy", null, null, PrivobexLib.UTF8Encoding.GetBytes(pipeline.ToJson()), appId);
         DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Plan, "DeployPlan", null, null, PrivobexLib.UTF8Encoding.GetBytes(plan), appId);
         DB.Releases_CreateOrUpdateRelease(appId, "3.0", "Deploy", null);
-        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
-
-        var promotionId = DB.Builds_PromoteBuild(buildId, "to integration", YNIndicator.No, "Integration");
-        var executionId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null).Value;
-        return (suffix, buildId, promotionId, executionId);
+        return (suffix, appId.Value);
     }
 
     /// <summary>An application with a plan and a build, and an execution of the plan queued for the build, as the web application does.</summary>
