@@ -3,17 +3,23 @@ using Privobex.BuildMaster;
 using Privobex.BuildMaster.Artifacts;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
+using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Agents.Local;
+using Privobex.BuildMaster.Extensibility.ListVariableSources;
 using Privobex.BuildMaster.Extensibility.Operations.Mocks;
 using Privobex.BuildMaster.Extensibility.Operations.OtterScript;
 using Privobex.BuildMaster.Extensibility.VariableFunctions;
+using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Parser;
 using Privobex.Extensibility.Operations;
+using Privobex.Extensibility.RaftRepositories;
+using Privobex.Extensibility.VariableTemplates;
 using Privobex.Serialization;
 using Xunit;
 
@@ -118,14 +124,152 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal("built", reader.ReadToEnd());
     }
 
+    [Fact]
+    public async Task InvokeOperationRunsTheOperationItNamesWithItsArguments()
+    {
+        var (status, log, _) = await RunPlanAsync("Invoke-Operation (Name: \"Mocks::Start-Service\", Arguments: %(Name: MyService));");
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Contains(log, m => m.Contains("mocks starting a Windows service named MyService"));
+    }
+
+    [Fact]
+    public async Task PullRequestIdIsReadFromTheBuildsConfiguration()
+    {
+        var config = Persistence.SerializeToPersistedObjectXml(new BuildConfiguration { GitLastPullReqId = "42" });
+
+        var (_, log, _) = await RunPlanAsync("Log-Information \"pr $PullRequestId()\";", buildConfigurationXml: config);
+
+        Assert.Equal(["pr 42"], log);
+    }
+
+    [Fact]
+    public async Task AcquireServerTakesAServerOfTheRoleAndReleaseServerGivesItBack()
+    {
+        var name = "pool-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        var serverId = DB.Servers_CreateOrUpdateServer(name, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        DB.ServerRoles_CreateOrUpdateServerRole(name, serverId.ToString());
+
+        var (status, log, _) = await RunPlanAsync($"Acquire-Server (Role: {name}, ServerName => $Server);\nLog-Information \"acquired $Server\";\nRelease-Server (Role: {name}, Server: $Server);");
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Contains("acquired " + name, log);
+    }
+
+    [Fact]
+    public async Task ReleaseNumbersAreIncrementedAndListedByFunctions()
+    {
+        var (name, appId) = NewApplicationWithPipeline();
+        API.Releases.CreateRelease(appId, "Release", "1.9");
+        API.Releases.CreateRelease(appId, "Release", "1.10");
+
+        var (_, log, _) = await RunPlanAsync($"Log-Information \"next $IncrementReleaseNumber(1.9, MajorMinor)\";\nforeach $Number in @ReleasesInApplication({name}, active)\n{{\n    Log-Information \"release $Number\";\n}}");
+
+        Assert.Equal(["next 1.10", "release 1.10", "release 1.9"], log.OrderBy(m => m));
+    }
+
+    [Fact]
+    public async Task CreateReleaseCreatesTheReleaseWithTheApplicationsPipeline()
+    {
+        var (name, appId) = NewApplicationWithPipeline();
+
+        var (status, _, _) = await RunPlanAsync($"Create-Release (Application: {name}, ReleaseNumber: 3.0, Pipeline: Release);");
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Equal("Release", DB.Releases_GetReleaseSlim(appId, "3.0").Pipeline_Name);
+    }
+
+    [Fact]
+    public async Task BuildsInReleaseListsTheReleasesBuilds()
+    {
+        var (name, appId) = NewApplicationWithPipeline();
+        API.Releases.CreateRelease(appId, "Release", "1.0");
+        var releaseId = DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id;
+        DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, releaseId, "7", [], "Release", null, null);
+        DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, releaseId, "8", [], "Release", null, null);
+
+        var (_, log, _) = await RunPlanAsync($"foreach $Build in @BuildsInRelease(1.0, {name})\n{{\n    Log-Information \"build $Build\";\n}}");
+
+        Assert.Equal(["build 7", "build 8"], log.OrderBy(m => m));
+    }
+
+    [Fact]
+    public async Task PackageHashIsTheHexOfTheBuildsPackageHash()
+    {
+        var (_, log, _) = await RunPlanAsync("Log-Information \"hash $PackageHash(lib)\";",
+            prepareBuild: buildId => DB.Packages_CreatePackage("lib", "feed", "1.0", buildId, InitialMetadata_SHA1_Bytes: [0x0a, 0xbc, 0xff]));
+
+        Assert.Equal(["hash 0ABCFF"], log);
+    }
+
+    [Fact]
+    public async Task SetReleaseVariableStoresTheVariableOnTheRelease()
+    {
+        var (_, appId) = NewApplicationWithPipeline();
+        API.Releases.CreateRelease(appId, "Release", "1.0");
+
+        var (status, _, _) = await RunPlanAsync("Set-ReleaseVariable (Variable: Owner, Value: ops, Release: 1.0);", applicationId: appId);
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        var variable = Assert.Single(new ReleaseModel(DB.Releases_GetReleaseSlim(appId, "1.0")).Variables);
+        Assert.Equal("Owner", variable.Variable_Name);
+    }
+
+    [Fact]
+    public async Task EnsureReleaseCreatesAMissingReleaseWithItsName()
+    {
+        var (name, appId) = NewApplicationWithPipeline();
+
+        var (status, _, _) = await RunPlanAsync($"Ensure-Release (Application: {name}, ReleaseNumber: 4.0, Pipeline: Release, ReleaseName: Spring);");
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Equal("Spring", DB.Releases_GetReleaseSlim(appId, "4.0").Release_Name);
+    }
+
+    [Fact]
+    public async Task ContainerTagIsTheTagOfTheBuildsImage()
+    {
+        var (_, log, _) = await RunPlanAsync("Log-Information \"tag $ContainerTag(web)\";",
+            prepareBuild: buildId => DB.Containers_CreateContainer("web", "registry", "1.4.2", buildId));
+
+        Assert.Equal(["tag 1.4.2"], log);
+    }
+
+    [Fact]
+    public async Task ServerListHoldsTheActiveServersOfTheEnvironment()
+    {
+        var name = "env-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        var environmentId = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name);
+        DB.Servers_CreateOrUpdateServer(name + "-a", Active_Indicator: YNIndicator.Yes, EnvironmentIds_Csv: environmentId.ToString());
+        DB.Servers_CreateOrUpdateServer(name + "-b", Active_Indicator: YNIndicator.No, EnvironmentIds_Csv: environmentId.ToString());
+        DB.Servers_CreateOrUpdateServer(name + "-c", Active_Indicator: YNIndicator.Yes);
+
+        var servers = new List<string>();
+        await foreach (var server in new ServerListVariableSource { EnvironmentsFilter = name }.EnumerateListValuesAsync(new VariableTemplateContext()))
+            servers.Add(server);
+
+        Assert.Equal([name + "-a"], servers);
+    }
+
+    /// <summary>An application whose raft holds a one-stage pipeline named Release.</summary>
+    private static (string Name, int Id) NewApplicationWithPipeline()
+    {
+        var name = "rel-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        var appId = DB.Applications_CreateApplication(name, "MajorMinor").Value;
+        var pipeline = new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] };
+        RaftItems.WriteItem(RaftItemType.Pipeline, appId, pipeline.Name, pipeline.ToJson());
+        return (name, appId);
+    }
+
     /// <summary>
     /// Runs a plan as the service runs a build's: an execution queued for a new build, its log, and the
     /// service's plan host, which finds operations and functions by script name through the extensions manager.
     /// </summary>
-    private static async Task<(ExecutionStatus Status, List<string> Log, int BuildId)> RunPlanAsync(string plan, int? environmentId = null)
+    private static async Task<(ExecutionStatus Status, List<string> Log, int BuildId)> RunPlanAsync(string plan, int? environmentId = null, string buildConfigurationXml = null, Action<int> prepareBuild = null, int? applicationId = null)
     {
-        var appId = DB.Applications_CreateApplication("ext-" + Guid.NewGuid().ToString("N").Substring(0, 12));
-        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, null, null);
+        var appId = applicationId ?? DB.Applications_CreateApplication("ext-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, buildConfigurationXml, null);
+        prepareBuild?.Invoke(buildId.Value);
         var executionId = new DB.Context().Executions_CreateBuildExecution<DeploymentVariableEntry>(buildId, "Build", null, null, [], null, null).Value;
         var execution = DB.Executions_GetExecution(executionId);
         execution.Environment_Id = environmentId;

@@ -1,52 +1,55 @@
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Data.Tables;
-using Privobex.BuildMaster.Data.TableTypes;
-using Privobex.BuildMaster.Pipelines;
-using Privobex.Data;
 using static Privobex.BuildMaster.Data.DB;
+using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Data.TableTypes;
+using Privobex.Data;
+
+#nullable enable
 
 namespace Privobex.BuildMaster.DataModels;
 
 /// <summary>
-/// A build and what is done to it: created in a release, promoted to a stage of its pipeline, and the
-/// stage's deployment queued for the service (the same Builds_PromoteBuild and
-/// Executions_CreatePipelineStageDeploymentExecution the service's automatic promotion runs). Each value
-/// is read at most once per instance.
+/// Lazily loads a build and its pipeline; each value is read at most once per instance and then
+/// cached. A build is created in a release, promoted to a stage of its pipeline, and the stage's
+/// deployment queued for the service (the same Builds_PromoteBuild and
+/// Executions_CreatePipelineStageDeploymentExecution the service's automatic promotion runs).
 /// </summary>
 public sealed class BuildModel
 {
     /// <summary>
-    /// Null means every call uses Context.Default.
+    /// How often a wait for an execution reads its run state again.
+    /// </summary>
+    private static readonly TimeSpan ExecutionPollInterval = TimeSpan.FromSeconds(1);
+
+    /// <summary>
+    /// Null means every load uses Context.Default.
     /// </summary>
     private readonly Context? db;
     private readonly Lazy<Builds_Extended> build;
     private readonly Lazy<PipelineLoadResults> pipeline;
 
     public BuildModel(int buildId, Context? externalDbContext = null)
-        : this(externalDbContext)
     {
+        this.db = externalDbContext;
         this.BuildId = buildId;
-        this.build = new Lazy<Builds_Extended>(() => this.Db.Builds_GetBuildById(this.BuildId) ?? throw new ArgumentException($"Build {buildId} was not found."));
+        this.build = new Lazy<Builds_Extended>(() => this.Db.Builds_GetBuildById(this.BuildId) ?? throw new ArgumentException($"Build {buildId} not found.", nameof(buildId)));
+        this.pipeline = new(() => PipelineCache.GetPipeline(new(this.Build.Application_Id), this.Build.Pipeline_Name));
     }
     public BuildModel(Builds_Extended build, Context? externalDbContext = null)
-        : this(externalDbContext)
     {
         ArgumentNullException.ThrowIfNull(build);
 
+        this.db = externalDbContext;
         this.BuildId = build.Build_Id;
         this.build = new Lazy<Builds_Extended>(() => build);
-    }
-    private BuildModel(Context? db)
-    {
-        this.db = db;
         this.pipeline = new(() => PipelineCache.GetPipeline(new(this.Build.Application_Id), this.Build.Pipeline_Name));
     }
 
     public int BuildId { get; }
     public Builds_Extended Build => this.build.Value;
-    public Pipeline Pipeline => this.pipeline.Value.Pipeline;
-
-    private Context Db => this.db ?? Context.Default;
+    public Pipeline? Pipeline => this.pipeline.Value.Pipeline;
+    public PipelineLoadResults PipelineLoadResults => this.pipeline.Value;
 
     /// <summary>
     /// Creates a build of the release (none when releaseNumber is null) with the given number (the next one
@@ -115,20 +118,35 @@ public sealed class BuildModel
         return executionId!.Value;
     }
 
-    public static Task RejectAsync(Builds_Extended build, string? rejectionNotes, Context? db)
+    /// <summary>
+    /// Marks the build rejected, with the notes given, inside the caller's transaction when db is
+    /// one that has begun.
+    /// </summary>
+    public static Task RejectAsync(Builds_Extended build, string? rejectionNotes, Context? db = null)
     {
         ArgumentNullException.ThrowIfNull(build);
         return (db ?? Context.Default).Builds_RejectBuildAsync(build.Build_Id, rejectionNotes);
     }
 
     /// <summary>
-    /// Waits until the execution has ended (whatever its status); canceling stops the wait, not the execution.
+    /// Completes when the execution's run state is Completed, whatever its status; the caller reads
+    /// the status after. Canceling the token ends the wait, not the execution.
     /// </summary>
-    public static async Task WaitForExecutionAsync(int executionId, CancellationToken cancellationToken)
+    public static async Task WaitForExecutionAsync(int executionId, CancellationToken cancellationToken = default)
     {
-        while ((await DB.Executions_GetExecutionAsync(executionId).ConfigureAwait(false))?.ExecutionRunState_Code != Domains.ExecutionRunState.Completed)
-            await Task.Delay(1000, cancellationToken).ConfigureAwait(false);
+        while (true)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            var execution = await DB.Executions_GetExecutionAsync(executionId).ConfigureAwait(false)
+                ?? throw new ArgumentException($"Execution {executionId} not found.", nameof(executionId));
+            if (execution.ExecutionRunState_Code == Domains.ExecutionRunState.Completed)
+                return;
+
+            await Task.Delay(ExecutionPollInterval, cancellationToken).ConfigureAwait(false);
+        }
     }
+
+    private Context Db => this.db ?? Context.Default;
 
     private static List<DeploymentVariableEntry> ToEntries(IDictionary<string, string>? variables)
     {
@@ -144,3 +162,4 @@ public sealed class BuildModel
             .ToList();
     }
 }
+
