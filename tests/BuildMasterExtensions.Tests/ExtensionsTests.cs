@@ -134,6 +134,15 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public async Task InvokeOtterScriptRunsItsTextAsANestedExecution()
+    {
+        var (status, log, _) = await RunPlanAsync("Invoke-OtterScript (Text: \"Log-Information `\"nested-`$Where`\";\", AdditionalVariables: %(Where: inside));");
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Contains(log, m => m.Contains("nested-inside"));
+    }
+
+    [Fact]
     public async Task PullRequestIdIsReadFromTheBuildsConfiguration()
     {
         var config = Persistence.SerializeToPersistedObjectXml(new BuildConfiguration { GitLastPullReqId = "42" });

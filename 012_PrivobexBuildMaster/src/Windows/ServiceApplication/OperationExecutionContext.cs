@@ -1,4 +1,5 @@
 using Privobex.Agents;
+using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Rafts;
 using Privobex.ExecutionEngine;
@@ -17,7 +18,7 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 /// block names, its working directory there (the block's directory, under the execution's own folder on the
 /// agent), and the plan's variables.
 /// </summary>
-public sealed class OperationExecutionContext : IOperationExecutionContext, IBuildMasterContext, IVariableEvaluationContext
+public sealed class OperationExecutionContext : IOperationExecutionContext, IBuildMasterContext, IVariableEvaluationContext, IBuildMasterExecutionContext
 {
     private readonly PlanExecutionHost host;
     private readonly IExecuterContext context;
@@ -69,6 +70,9 @@ public sealed class OperationExecutionContext : IOperationExecutionContext, IBui
     public string PipelineStageName => this.host.PipelineStageName;
     public int? ExecutionId => this.host.ExecutionId;
     public CancellationToken CancellationToken => this.context.CancellationToken;
+    public ActiveNamedScope? CurrentLogScope { get; set; }
+
+    public INestedExecution CreateNestedExecution(ScopedStatementBlock plan) => new NestedExecution(this.host, plan, this.CancellationToken);
 
     public string ResolvePath(string path)
     {
