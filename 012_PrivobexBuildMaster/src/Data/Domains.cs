@@ -1597,4 +1597,61 @@ public static class Domains
             return code;
         }
     }
+
+    /// <summary>
+    /// The kind of a deployable of the older application model, given when one is created.
+    /// </summary>
+    [DbDataDomain]
+    public static class DeployableTypes
+    {
+        public const string Other = "O";
+
+        private static readonly ReadOnlyCollection<string> values = new([Other]);
+
+        public static string[] ToArray()
+        {
+            return values.ToArray();
+        }
+        public static string GetName(string code)
+        {
+            switch (code)
+            {
+                case "O": return "Other";
+                default: throw new ArgumentOutOfRangeException(nameof(code));
+            }
+        }
+    }
+
+    /// <summary>
+    /// The kind of a provider of the older extensibility model, named after its base class
+    /// (<c>Util.Providers.GetProviderTypeCode</c> maps one to the other).
+    /// </summary>
+    [DbDataDomain]
+    public static class ProviderTypes
+    {
+        public const string Database = "D";
+        public const string IssueTracking = "I";
+        public const string SourceControl = "S";
+
+        private static readonly ReadOnlyCollection<string> values = new([Database, IssueTracking, SourceControl]);
+
+        public static string[] ToArray()
+        {
+            return values.ToArray();
+        }
+        public static string GetName(string code)
+        {
+            switch (code)
+            {
+                case "D": return "Database";
+                case "I": return "Issue Tracking";
+                case "S": return "Source Control";
+                default: throw new ArgumentOutOfRangeException(nameof(code));
+            }
+        }
+        public static void Validate(string code)
+        {
+            GetName(code);
+        }
+    }
 }

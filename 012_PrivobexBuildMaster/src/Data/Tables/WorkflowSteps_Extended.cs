@@ -12,6 +12,7 @@ public sealed partial class WorkflowSteps_Extended
     public string DeploymentPlan_Name { get; set; }
     public int Environment_Id { get; set; }
     public string Environment_Name { get; set; }
+    public int? Next_Environment_Id { get; set; }
     public int Step_Sequence { get; set; }
     public int Workflow_Id { get; set; }
 }
