@@ -244,7 +244,7 @@ public sealed class DeployBuildOperation : CreateOrDeployBuildOperationBase
                 {
                     // Variables are converted to strings for each build; keys that differ only by
                     // case would throw here.
-                    vars = this.DeploymentVariables.ToDictionary(v => v.Key, v => Variables.ProcessedString.FromRuntimeValue(v.Value).ToString(), StringComparer.OrdinalIgnoreCase);
+                    vars = this.DeploymentVariables.ToDictionary(v => v.Key, v => Privobex.ExecutionEngine.Variables.ProcessedString.FromRuntimeValue(v.Value).ToString(), StringComparer.OrdinalIgnoreCase);
                 }
 
                 int executionId = await buildModel.DeployBuildAsync(promotionId, vars);
