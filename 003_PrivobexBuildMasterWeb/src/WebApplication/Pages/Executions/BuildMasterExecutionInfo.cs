@@ -61,7 +61,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
 
             // Build mode dereferences the build row without a null check, so it relies on a build
             // row existing for build runs.
-            if (exec.ExecutionMode_Code == ExecutionMode.Build)
+            if (exec.ExecutionMode_Code == ExecutionMode.PipelineStageTarget)
             {
                 info.PageTitle = $"{buildExecution.Application_Name} {buildExecution.Release_Name} (Build {buildExecution.Build_Number}), {WUtil.FormatUtcDateTime(exec.Start_Date)} Execution";
                 if (buildExecution.Environment_Id != null)

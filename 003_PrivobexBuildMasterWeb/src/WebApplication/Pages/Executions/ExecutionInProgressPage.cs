@@ -19,6 +19,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
+using Tables = Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Issues;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
@@ -68,7 +69,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
             if (execution == null)
                 return;
 
-            if (execution.ExecutionMode_Code == ExecutionMode.Build || execution.ExecutionMode_Code == ExecutionMode.BuildTrigger || execution.ExecutionMode_Code == ExecutionMode.PipelineStage)
+            if (execution.ExecutionMode_Code == ExecutionMode.PipelineStageTarget || execution.ExecutionMode_Code == ExecutionMode.BuildTrigger || execution.ExecutionMode_Code == ExecutionMode.PipelineStage)
             {
                 WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.TriggerBuilds, applicationId: execution.Application_Id, environmentId: execution.Environment_Id);
             }
@@ -152,14 +153,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
                 );
             }
 
-            if (exec.ExecutionMode_Code == ExecutionMode.PipelineStage || exec.ExecutionMode_Code == ExecutionMode.Build)
+            if (exec.ExecutionMode_Code == ExecutionMode.PipelineStage || exec.ExecutionMode_Code == ExecutionMode.PipelineStageTarget)
             {
                 var title = "Build " + exec.Build_Number;
                 if (exec.Release_Id != null)
                     title = exec.Release_Name + " (" + title + ")";
 
                 var toTitle = exec.PipelineStage_Name;
-                if (exec.ExecutionMode_Code == ExecutionMode.Build)
+                if (exec.ExecutionMode_Code == ExecutionMode.PipelineStageTarget)
                 {
                     var build = new BuildModel(exec.Build_Id.Value);
                     var target = build.Pipeline?.TryDescribeTarget(exec.PipelineStage_Name, exec.PipelineStageTarget_Index.Value);
@@ -213,7 +214,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
                 redirectUrl = BuildRedirectUrl(exec);
 
             var canCancel = CanCancel(exec);
-            if (exec.ExecutionMode_Code == ExecutionMode.Build || exec.ExecutionMode_Code == ExecutionMode.PipelineStage || exec.ExecutionMode_Code == ExecutionMode.BuildTrigger)
+            if (exec.ExecutionMode_Code == ExecutionMode.PipelineStageTarget || exec.ExecutionMode_Code == ExecutionMode.PipelineStage || exec.ExecutionMode_Code == ExecutionMode.BuildTrigger)
             {
                 if (redirectUrl == null)
                     redirectUrl = BuildOverviewPage.BuildUrl(exec);
@@ -255,7 +256,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
                 if (exec == null || exec.CanceledOn_Date != null)
                     return;
 
-                if (exec.ExecutionMode_Code == ExecutionMode.Build || exec.ExecutionMode_Code == ExecutionMode.PipelineStage || exec.ExecutionMode_Code == ExecutionMode.BuildTrigger)
+                if (exec.ExecutionMode_Code == ExecutionMode.PipelineStageTarget || exec.ExecutionMode_Code == ExecutionMode.PipelineStage || exec.ExecutionMode_Code == ExecutionMode.BuildTrigger)
                 {
                     WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.CancelBuilds, applicationId: exec.Application_Id, environmentId: exec.Environment_Id);
                 }
@@ -267,7 +268,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
                 await db.Executions_CancelExecutionAsync(executionId);
                 db.CommitTransaction();
 
-                if (exec.ExecutionMode_Code == ExecutionMode.Build || exec.ExecutionMode_Code == ExecutionMode.PipelineStage)
+                if (exec.ExecutionMode_Code == ExecutionMode.PipelineStageTarget || exec.ExecutionMode_Code == ExecutionMode.PipelineStage)
                 {
                     context.Response.Redirect(BuildOverviewPage.BuildUrl(exec));
                 }
@@ -280,7 +281,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
 
         private static bool CanCancel(Tables.Executions_Related exec)
         {
-            if (exec.ExecutionMode_Code == ExecutionMode.Build || exec.ExecutionMode_Code == ExecutionMode.PipelineStage || exec.ExecutionMode_Code == ExecutionMode.BuildTrigger)
+            if (exec.ExecutionMode_Code == ExecutionMode.PipelineStageTarget || exec.ExecutionMode_Code == ExecutionMode.PipelineStage || exec.ExecutionMode_Code == ExecutionMode.BuildTrigger)
             {
                 return WebUserContext.CanPerformTask(BuildMasterSecuredTask.CancelBuilds, applicationId: exec.Application_Id, environmentId: exec.Environment_Id);
             }
@@ -292,7 +293,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
 
         private static string BuildRedirectUrl(Tables.Executions_Related exec)
         {
-            if (exec.ExecutionMode_Code == ExecutionMode.Build || exec.ExecutionMode_Code == ExecutionMode.PipelineStage)
+            if (exec.ExecutionMode_Code == ExecutionMode.PipelineStageTarget || exec.ExecutionMode_Code == ExecutionMode.PipelineStage)
             {
                 return BuildOverviewPage.BuildUrl(exec);
             }
@@ -325,7 +326,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
             var executionModels = await ExecutionModel.GetModelsAsync(executionId, nextLogSequence, showDebug);
             var exec = executionModels.First(e => e.Id == executionId);
 
-            if (exec.Mode == ExecutionMode.Build || exec.Mode == ExecutionMode.PipelineStage)
+            if (exec.Mode == ExecutionMode.PipelineStageTarget || exec.Mode == ExecutionMode.PipelineStage)
             {
                 WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.TriggerBuilds, applicationId: exec.Execution.Application_Id, environmentId: exec.Execution.Environment_Id);
             }

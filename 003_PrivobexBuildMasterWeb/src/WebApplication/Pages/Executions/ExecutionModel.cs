@@ -102,9 +102,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
 
                 // Only the stage-versus-build pair is reordered; every other pair, including two
                 // runs of the same mode, falls back to id order.
-                if (x.ExecutionMode_Code == ExecutionMode.PipelineStage && y.ExecutionMode_Code == ExecutionMode.Build)
+                if (x.ExecutionMode_Code == ExecutionMode.PipelineStage && y.ExecutionMode_Code == ExecutionMode.PipelineStageTarget)
                     return -1;
-                if (x.ExecutionMode_Code == ExecutionMode.Build && y.ExecutionMode_Code == ExecutionMode.PipelineStage)
+                if (x.ExecutionMode_Code == ExecutionMode.PipelineStageTarget && y.ExecutionMode_Code == ExecutionMode.PipelineStage)
                     return +1;
 
                 // Example: two build runs with ids 7 and 12 sort as 7 then 12.
@@ -131,7 +131,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
         {
             get
             {
-                if (this.Mode == ExecutionMode.Build || this.Mode == ExecutionMode.PipelineStage || this.Mode == ExecutionMode.BuildTrigger)
+                if (this.Mode == ExecutionMode.PipelineStageTarget || this.Mode == ExecutionMode.PipelineStage || this.Mode == ExecutionMode.BuildTrigger)
                 {
                     return WebUserContext.CanPerformTask(
                         BuildMasterSecuredTask.Builds_CancelExecution,
@@ -159,7 +159,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
         /// </summary>
         private string getReexecuteUrl()
         {
-            if (Mode == ExecutionMode.Build || Mode == ExecutionMode.PipelineStage || Mode == ExecutionMode.BuildTrigger)
+            if (Mode == ExecutionMode.PipelineStageTarget || Mode == ExecutionMode.PipelineStage || Mode == ExecutionMode.BuildTrigger)
             {
                 if (Execution.Promotion_Id != null && CanCancel)
                     return ScheduleExecutionPage.BuildUrl(Execution.Promotion_Id.Value);
@@ -193,7 +193,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
                 // Build titles show the target index plus one, so index 0 reads "Target: 1.".
                 return Switch<string, string>(this.Mode)
                     .Case(ExecutionMode.PipelineStage, "Stage: " + this.Execution.PipelineStage_Name)
-                    .Case(ExecutionMode.Build, $"Target: {this.Execution.PipelineStageTarget_Index + 1}. " + this.Execution.Plan_Name)
+                    .Case(ExecutionMode.PipelineStageTarget, $"Target: {this.Execution.PipelineStageTarget_Index + 1}. " + this.Execution.Plan_Name)
                     .Default(this.Execution.ManualExecutionType_Name ?? "")
                     .End();
             }

@@ -111,7 +111,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
 
         private static async Task<ExecutionLogToken> GetInitialTokenAsync(Context db, int executionId)
         {
-            var exec = await db.Builds_GetExecutionAsync(executionId).ConfigureAwait(false);
+            var exec = await db.Builds_GetBuildExecutionAsync(executionId).ConfigureAwait(false);
             if (exec == null)
             {
                 // A missing execution falls back to scoped mode at position zero.

@@ -49,7 +49,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
             // Null when the execution is missing or is not a build. The null-conditional operator
             // makes a missing execution compare unequal, so no build query is made.
             this.getBuildExecution = new Lazy<BuildExecutions_Extended>(
-                () => this.getExecution.Value?.ExecutionMode_Code != Domains.ExecutionMode.Build ? null : DB.Builds_GetExecution(this.ExecutionId)
+                () => this.getExecution.Value?.ExecutionMode_Code != Domains.ExecutionMode.PipelineStageTarget ? null : DB.Builds_GetBuildExecution(this.ExecutionId)
             );
             // Handled the same way as the build case, for change script executions.
             this.getChangeScriptExecution = new Lazy<DatabaseChangeScriptExecutions_Extended>(
@@ -105,7 +105,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
             // Static Ajax method, so the page-level checks do not run. ForceManualTaskValidation
             // means the check on the next line is the only one.
             var execution = await new DB.Context(false).Executions_GetExecutionAsync(executionId);
-            WebUserContext.ValidatePrivileges(execution.ExecutionMode_Code == Domains.ExecutionMode.Build ? SecuredTask.Builds_View : SecuredTask.ChangeScripts_Deploy, null, execution.Application_Id, execution.Environment_Id);
+            WebUserContext.ValidatePrivileges(execution.ExecutionMode_Code == Domains.ExecutionMode.PipelineStageTarget ? SecuredTask.Builds_View : SecuredTask.ChangeScripts_Deploy, null, execution.Application_Id, execution.Environment_Id);
 
             // The token marks how far the client has read the log, so only newer entries are
             // returned.
@@ -116,9 +116,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
 
             // The build link is only given for completed, non-error build executions, so the
             // client can move on to the finished build.
-            if (execution.ExecutionRunState_Code == Domains.ExecutionRunState.Completed && execution.ExecutionStatus_Code != Domains.ExecutionStatus.Error && execution.ExecutionMode_Code == Domains.ExecutionMode.Build)
+            if (execution.ExecutionRunState_Code == Domains.ExecutionRunState.Completed && execution.ExecutionStatus_Code != Domains.ExecutionStatus.Error && execution.ExecutionMode_Code == Domains.ExecutionMode.PipelineStageTarget)
             {
-                var exec = await new DB.Context(false).Builds_GetExecutionAsync(executionId);
+                var exec = await new DB.Context(false).Builds_GetBuildExecutionAsync(executionId);
                 link = BuildOverviewPage.BuildUrl(exec.Application_Id, exec.Release_Number, exec.Build_Number);
             }
 
@@ -147,7 +147,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
             var executionId = int.Parse(context.Request.QueryString["executionId"]);
             // Tries build executions first, then change scripts. Each uses its own cancel
             // privilege. If the ID matches neither, nothing happens and there is no redirect.
-            var buildExec = DB.Builds_GetExecution(executionId);
+            var buildExec = DB.Builds_GetBuildExecution(executionId);
             if (buildExec != null)
             {
                 WebUserContext.ValidatePrivileges(SecuredTask.Builds_Cancel, null, buildExec.Application_Id, buildExec.Environment_Id);

@@ -148,7 +148,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
 
         private static async Task<ExecutionLogToken> GetInitialTokenAsync(DB.Context db, int executionId)
         {
-            var exec = await db.Builds_GetExecutionAsync(executionId).ConfigureAwait(false);
+            var exec = await db.Builds_GetBuildExecutionAsync(executionId).ConfigureAwait(false);
             // With no execution row the Scoped mode is assumed rather than failing.
             if (exec == null)
                 return new ExecutionLogToken { mode = ExecutionLogToken.Mode.Scoped };
