@@ -6,4 +6,6 @@ namespace Privobex.BuildMaster.Data.Tables;
 public sealed partial class BuildTriggerExecutions_Extended
 {
     public int? Application_Id { get; set; }
+    public string Plan_Name { get; set; }
+    public int? RepositoryMonitor_Id { get; set; }
 }

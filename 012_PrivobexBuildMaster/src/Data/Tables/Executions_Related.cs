@@ -19,11 +19,11 @@ public sealed partial class Executions_Related
     public int Execution_Id { get; set; }
     public string ManualExecutionType_Name { get; set; }
     public string ManualExecution_Configuration { get; set; }
-    public string PipelineStageTarget_Index { get; set; }
+    public int? PipelineStageTarget_Index { get; set; }
     public string PipelineStage_Name { get; set; }
     public string Plan_Name { get; set; }
     public int? Promotion_Id { get; set; }
     public int? Release_Id { get; set; }
     public string Release_Name { get; set; }
-    public DateTime? Start_Date { get; set; }
+    public DateTime Start_Date { get; set; }
 }

@@ -35,7 +35,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
                 StatusCode = exec.ExecutionStatus_Code,
                 StartDate = exec.Start_Date.SetKind(DateTimeKind.Utc),
                 EndDate = exec.End_Date?.SetKind(DateTimeKind.Utc),
-                CreatedOnDate = exec.CreatedOn_Date.SetKind(DateTimeKind.Utc),
+                CreatedOnDate = exec.CreatedOn_Date?.SetKind(DateTimeKind.Utc),
                 CreatedByUserName = stageDeployment?.CreatedBy_User_Name ?? exec.CreatedBy_User_Name,
                 CanceledOnDate = (stageDeployment?.CanceledOn_Date ?? exec.CanceledOn_Date)?.SetKind(DateTimeKind.Utc),
                 CanceledByUserName = stageDeployment?.CanceledBy_User_Name ?? exec.CanceledBy_User_Name,

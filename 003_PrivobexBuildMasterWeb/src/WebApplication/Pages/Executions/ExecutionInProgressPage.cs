@@ -34,6 +34,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
 {
@@ -345,7 +346,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
                 ServiceError = executionModels.Any(m => m.ServiceError),
                 RedirectUrl = executionModels.Select(m => BuildRedirectUrl(m.Execution)).FirstOrDefault(u => u != null),
                 ExecutionsEnded = executionModels.All(m => m.RunState == ExecutionRunState.Completed),
-                AnyExecutionsFailed = executionModels.Any(m => m.Status == ExecutionStatus.Error)
+                AnyExecutionsFailed = executionModels.Any(m => m.Status == Domains.ExecutionStatus.Error)
             };
         }
 

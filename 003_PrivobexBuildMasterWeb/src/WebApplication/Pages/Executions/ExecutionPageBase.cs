@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
             {
                 // show (naturally informative) run state, unless it's completed, 
                 // in which case we use the status field instead
-                return runState == ExecutionRunState.Completed ? ExecutionStatus.GetName(status) : ExecutionRunState.GetName(runState);
+                return runState == ExecutionRunState.Completed ? Privobex.BuildMaster.Data.Domains.ExecutionStatus.GetName(status) : ExecutionRunState.GetName(runState);
             }
 
             public ExecutionData(BuildMasterExecutionInfo execution)

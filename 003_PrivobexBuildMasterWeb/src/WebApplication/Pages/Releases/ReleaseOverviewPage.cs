@@ -26,6 +26,7 @@ using Privobex.Security;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using StyledTable = Privobex.Web.Controls.StyledTable;
 using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
 {

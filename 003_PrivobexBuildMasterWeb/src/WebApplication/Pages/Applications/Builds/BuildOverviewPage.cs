@@ -42,6 +42,10 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using StyledTable = Privobex.Web.Controls.StyledTable;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 {
