@@ -27,6 +27,8 @@ using Privobex.Web.Handlers;
 using Privobex.Web.PageFree;
 using Privobex.Web;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
+using ExecutionStatus = Privobex.BuildMaster.Data.Domains.ExecutionStatus;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
 

@@ -21,6 +21,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Tables = Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Issues;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
 using Privobex.Security;

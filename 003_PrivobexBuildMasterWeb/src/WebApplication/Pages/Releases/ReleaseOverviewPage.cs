@@ -12,6 +12,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScripts;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles;
 using Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Variables;

@@ -46,6 +46,7 @@ using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer
 using StyledTable = Privobex.Web.Controls.StyledTable;
 using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
 using InfoBox = Privobex.Web.Controls.InfoBox;
+using ExecutionStatus = Privobex.BuildMaster.Data.Domains.ExecutionStatus;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 {
