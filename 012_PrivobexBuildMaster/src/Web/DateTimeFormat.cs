@@ -6,5 +6,9 @@ public enum DateTimeFormat
     Short,
     Relative,
     DateOnly,
-    DateTime24Short
+    DateTime24Short,
+    DateAndTime,
+    FullDateAndFullTime,
+    Long,
+    FriendlyPhrase
 }

@@ -23,12 +23,17 @@ namespace Privobex.BuildMaster.Web
             switch (format)
             {
                 case DateTimeFormat.Short:
+                case DateTimeFormat.DateAndTime:
                     return local.ToString("g", culture);
+                case DateTimeFormat.FullDateAndFullTime:
+                case DateTimeFormat.Long:
+                    return local.ToString("F", culture);
                 case DateTimeFormat.DateOnly:
                     return local.ToString("d", culture);
                 case DateTimeFormat.DateTime24Short:
                     return local.ToString("yyyy-MM-dd HH:mm", culture);
                 case DateTimeFormat.Relative:
+                case DateTimeFormat.FriendlyPhrase:
                     // today's times show the time alone; other days the date as well
                     return local.Date == DateTime.Now.Date ? local.ToString("t", culture) : local.ToString("g", culture);
                 default:

@@ -39,6 +39,10 @@ public static class WebUserContext
         return UserContext.Current?.CanPerformTask(ref scopedTask) ?? false;
     }
     /// <summary>
+    /// The check for one application; the global id checks no application.
+    /// </summary>
+    public static bool CanPerformTask(BuildMasterSecuredTask task, ApplicationId application) => CanPerformTask(task, applicationId: application.IsGlobal ? null : application.Id);
+    /// <summary>
     /// Returns false when there is no user context. serverId is not part of the check.
     /// </summary>
     public static bool CanPerformTask(BuildMasterSecuredTask task, int? applicationGroupId = null, int? applicationId = null, int? environmentId = null, int? serverId = null)
