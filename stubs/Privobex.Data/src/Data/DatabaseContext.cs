@@ -68,12 +68,13 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
     protected virtual IGenericDbCommand CreateCommand(string storedProcName, ReadOnlySpan<GenericDbParameter> parameters, DatabaseCommandReturnType returnType, DbConnection connection)
         => new SqlServerCommand(storedProcName, parameters, (SqlConnection)connection, this.Timeout);
 
-    public void BeginTransaction()
+    public void BeginTransaction() => this.BeginTransaction(System.Data.IsolationLevel.Unspecified);
+    public void BeginTransaction(System.Data.IsolationLevel isolationLevel)
     {
         if (this.transaction != null)
             throw new InvalidOperationException("A transaction is already open.");
         this.connection ??= this.CreateConnection();
-        this.transaction = this.connection.BeginTransaction();
+        this.transaction = this.connection.BeginTransaction(isolationLevel);
     }
     public void CommitTransaction() => this.EndTransaction(true);
     public void RollbackTransaction() => this.EndTransaction(false);

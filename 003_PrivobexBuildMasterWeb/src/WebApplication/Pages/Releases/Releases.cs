@@ -42,7 +42,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
 
             // Versions are listed newest first, each shown as "number: creation date" and posted
             // back as the bare version number, e.g. key "3", text "3: <date>".
-            var versions = DB.ConfigurationFiles_GetConfigurationFile(this.ConfigurationFileId, YN.Yes).ConfigurationFileVersions_Combined
+            var versions = DB.ConfigurationFiles_GetConfigurationFile(this.ConfigurationFileId, YNIndicator.Yes).ConfigurationFileVersions_Combined
                 .OrderByDescending(v => v.Version_Number)
                 .Select(v => new KeyValuePair<string, string>(v.Version_Number.ToString(), v.Version_Number + ": " + WUtil.FormatUtcDateTime(v.Version_CreatedOn_Date)))
                 .ToList();
