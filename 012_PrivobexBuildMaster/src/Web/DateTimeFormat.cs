@@ -7,5 +7,9 @@ public enum DateTimeFormat
     Relative,
     DateOnly,
     DateTime24Short,
+    DateAndTime,
+    FullDateAndFullTime,
+    Long,
+    FriendlyPhrase,
     ISO8601
 }
