@@ -20,6 +20,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using System;
 using B = Privobex.Web.Controls.SimpleHtml.B;
+using Tables = Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines;
 using Privobex.Serialization;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
-using R = Privobex.BuildMaster.Web.Resources;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 {

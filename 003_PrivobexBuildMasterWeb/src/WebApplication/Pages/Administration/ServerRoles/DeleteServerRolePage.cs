@@ -9,7 +9,6 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using Privobex.Web.PageFree.Attributes;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ServerRoles
 {

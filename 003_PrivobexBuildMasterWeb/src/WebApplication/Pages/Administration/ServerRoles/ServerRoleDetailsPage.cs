@@ -8,7 +8,6 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
-using Privobex.Web.PageFree.Attributes;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ServerRoles
 {

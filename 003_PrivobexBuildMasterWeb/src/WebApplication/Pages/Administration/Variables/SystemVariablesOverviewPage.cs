@@ -10,7 +10,6 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Servers;
 using Privobex.BuildMaster.Web.WebApplication.Properties;
 using Privobex.Security;
 using Privobex.Web;

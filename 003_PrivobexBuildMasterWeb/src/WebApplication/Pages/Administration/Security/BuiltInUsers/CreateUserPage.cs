@@ -40,7 +40,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
         /// A null user means create mode: the name is editable and the password is required. A null
         /// userGroups leaves the group selection empty.
         /// </summary>
-        protected void CreateChildControls(Users user, IEnumerable<UserGroups> userGroups)
+        protected void CreateChildControls(Data.Tables.Users user, IEnumerable<UserGroups> userGroups)
         {
             var txtUsername = new ValidatingTextBox { Required = true, MaxLength = 250 };
             var txtPassword = new PasswordTextBox { Required = true };
