@@ -6,5 +6,6 @@ public enum DateTimeFormat
     Short,
     Relative,
     DateOnly,
-    DateTime24Short
+    DateTime24Short,
+    DateAndTime
 }

@@ -45,7 +45,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
                             "Security & Authentication",
                             new AdminBlockLink("Users & Tasks", Pages.Administration.Security.UsersPage.BuildUrl(), BuildMasterSecuredTask.AdministrationManageSystem),
                             new AdminBlockLink("Change User Directory (LDAP)", Pages.Administration.Security.UserDirectories.SelectUserDirectoryPage.BuildUrl(), BuildMasterSecuredTask.AdministrationManageSystem, modal: true),
-                            new AdminBlockLink("Integrated Authentication", Pages.Administration.Security.UserDirectories.ToggleIntegratedAuthenticationPage.BuildUrl(), BuildMasterSecuredTask.AdministrationManageSystem, modal: true),
+                            new AdminBlockLink("Integrated Authentication", Pages.Administration.Security.ToggleIntegratedAuthenticationPage.BuildUrl(), BuildMasterSecuredTask.AdministrationManageSystem, modal: true),
                             new AdminBlockLink("API Keys & Access Logs", Pages.Administration.ApiKeys.ApiKeysOverviewPage.BuildUrl(), BuildMasterSecuredTask.AdministrationManageSystem),
                             new AdminBlockLink("Secure Credentials", Pages.Credentials.ListSecureCredentialsPage.BuildUrl(), BuildMasterSecuredTask.Credentials_View)),
                         new AdminBlock(
@@ -219,7 +219,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
                 // Only the 20 newest messages at level 5 are requested. An empty result is
                 // expected and handled below by the "no recent errors" row rather than an empty
                 // table.
-                var recentMessages = DB.LogMessages_GetMessages(MessageLevel: 5, Max: 20);
+                var recentMessages = DB.LogMessages_GetMessages(Row_Count: 20, Message_Level: 5);
                 this.Controls.Add(
                     new H2("Diagnostic Center"),
                     new StyledTable(

@@ -15,6 +15,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Htm = Privobex.Web.Controls.HtmlBuilder;
+using ExecutionStatus = Privobex.BuildMaster.Data.Domains.ExecutionStatus;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Executions
 {

@@ -26,6 +26,9 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applications;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions;
 using static Privobex.BuildMaster.Data.Domains;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
 {
