@@ -49,7 +49,15 @@ namespace Privobex.Web.PageFree
         protected virtual string GetProductVersionText() => this.GetType().Assembly.GetName().Version?.ToString();
 
         /// <summary>Builds the page's content; runs before the posted values and events of a postback.</summary>
-        protected virtual Task InitializeAsync() => Task.CompletedTask;
+        protected virtual Task InitializeAsync()
+        {
+            this.Initialize();
+            return Task.CompletedTask;
+        }
+
+        protected virtual void Initialize()
+        {
+        }
 
         /// <summary>Adds the scripts and styles the page needs.</summary>
         protected virtual void IncludePageClientResources()

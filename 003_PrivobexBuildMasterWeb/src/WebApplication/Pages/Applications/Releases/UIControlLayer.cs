@@ -6,7 +6,6 @@ using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
-using Privobex.BuildMaster.Web.WebApplication.Html;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ReleaseTemplates;
 using Privobex.Documentation;
 using Privobex.Security;
