@@ -7,5 +7,9 @@ public enum DateTimeFormat
     Relative,
     DateOnly,
     DateTime24Short,
-    ISO8601
+    ISO8601,
+    DateAndTime,
+    FullDateAndFullTime,
+    Long,
+    FriendlyPhrase
 }

@@ -23,7 +23,11 @@ namespace Privobex.BuildMaster.Web
             switch (format)
             {
                 case DateTimeFormat.Short:
+                case DateTimeFormat.DateAndTime:
                     return local.ToString("g", culture);
+                case DateTimeFormat.FullDateAndFullTime:
+                case DateTimeFormat.Long:
+                    return local.ToString("F", culture);
                 case DateTimeFormat.DateOnly:
                     return local.ToString("d", culture);
                 case DateTimeFormat.DateTime24Short:
@@ -31,6 +35,7 @@ namespace Privobex.BuildMaster.Web
                 case DateTimeFormat.ISO8601:
                     return local.ToString("s", CultureInfo.InvariantCulture);
                 case DateTimeFormat.Relative:
+                case DateTimeFormat.FriendlyPhrase:
                     // today's times show the time alone; other days the date as well
                     return local.Date == DateTime.Now.Date ? local.ToString("t", culture) : local.ToString("g", culture);
                 default:
