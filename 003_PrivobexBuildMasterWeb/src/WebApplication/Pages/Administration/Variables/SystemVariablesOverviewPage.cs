@@ -10,7 +10,6 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Servers;
 using Privobex.BuildMaster.Web.WebApplication.Properties;
 using Privobex.Security;
 using Privobex.Web;
@@ -27,6 +26,9 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applications;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions;
 using static Privobex.BuildMaster.Data.Domains;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
 {
