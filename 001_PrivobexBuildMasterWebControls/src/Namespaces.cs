@@ -1,6 +1,8 @@
 // Namespaces that files of this part import but that hold none of the types they use in this
 // build: the declarations let those using directives resolve.
 namespace Privobex.BuildMaster.Auditing { }
+namespace Privobex.BuildMaster.Extensibility.DatabaseConnections { }
+namespace Privobex.BuildMaster.Extensibility.Resources { }
 namespace Privobex.BuildMaster.Security { }
 namespace Privobex.BuildMaster.Web.Configuration { }
 namespace Privobex.BuildMaster.Web.Controls.Layout { }
