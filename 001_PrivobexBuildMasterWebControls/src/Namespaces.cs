@@ -2,6 +2,7 @@
 // build: the declarations let those using directives resolve.
 namespace Privobex.BuildMaster.Auditing { }
 namespace Privobex.BuildMaster.Extensibility.DatabaseConnections { }
+namespace Privobex.BuildMaster.Extensibility.ListVariableSources { }
 namespace Privobex.BuildMaster.Extensibility.Resources { }
 namespace Privobex.BuildMaster.Security { }
 namespace Privobex.BuildMaster.Web.Configuration { }
