@@ -1,0 +1,100 @@
+using System.IO;
+using System.IO.Compression;
+using System.Threading;
+using Newtonsoft.Json;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.GeneralExecutions;
+using Privobex.Diagnostics;
+using Privobex.Serialization;
+
+namespace Privobex.BuildMaster.Applications.ImportExport;
+
+/// <summary>
+/// Exports applications as universal packages that <see cref="ImportApplicationExecution"/>
+/// reads back: upack.json at the root, and package/app.json (the application, its settings and
+/// its variables) and package/counts.json beside it.
+/// </summary>
+public sealed class ExportApplicationExecution : GeneralExecution
+{
+    [Persistent]
+    public int[] ApplicationIds { get; set; } = [];
+    /// <summary>The folder each package is written in, as {name}-{version}.upack.</summary>
+    [Persistent]
+    public string OutputDirectory { get; set; }
+    /// <summary>The package's name; the application's name when null.</summary>
+    [Persistent]
+    public string PackageName { get; set; }
+    [Persistent]
+    public string PackageVersion { get; set; }
+    [Persistent]
+    public int PackageSourceId { get; set; }
+    [Persistent]
+    public bool IncludeHistory { get; set; }
+
+    public override async Task ExecuteAsync(IGeneralExecutionContext context)
+    {
+        if (string.IsNullOrEmpty(this.OutputDirectory))
+        {
+            context.Log.LogError("No output directory is set; packages can only be written to a folder.");
+            return;
+        }
+
+        Directory.CreateDirectory(this.OutputDirectory);
+        foreach (var applicationId in this.ApplicationIds ?? [])
+        {
+            var application = DB.Applications_GetApplication(applicationId);
+            if (application == null)
+            {
+                context.Log.LogError($"Could not find application ID={applicationId}.");
+                continue;
+            }
+
+            var path = Path.Combine(this.OutputDirectory, $"{this.PackageName ?? application.Application_Name}-{this.PackageVersion}.upack");
+            context.Log.LogInformation($"Exporting {application.Application_Name} to {path}...");
+            using var stream = await this.ExportApplicationAsync(applicationId, context.Log, context.CancellationToken);
+            using var file = File.Create(path);
+            await stream.CopyToAsync(file, 81920, context.CancellationToken);
+        }
+    }
+
+    /// <summary>The package of one application, as a stream positioned at its start.</summary>
+    public async Task<Stream> ExportApplicationAsync(int applicationId, ILogSink log, CancellationToken cancellationToken)
+    {
+        var application = DB.Applications_GetApplication(applicationId) ?? throw new ArgumentException($"There is no application with ID={applicationId}.", nameof(applicationId));
+        var variables = await DB.Variables_GetVariablesForScopeAsync(Application_Id: applicationId);
+        cancellationToken.ThrowIfCancellationRequested();
+
+        var buffer = new MemoryStream();
+        using (var zip = new ZipArchive(buffer, ZipArchiveMode.Create, true))
+        {
+            WriteJson(zip, "upack.json", new MinimalUpackData
+            {
+                Name = this.PackageName ?? application.Application_Name,
+                Title = application.Application_Name,
+                Version = this.PackageVersion,
+                Description = application.Application_Description,
+                ExportDate = DateTimeOffset.Now
+            });
+            WriteJson(zip, "package/app.json", new ExportedApplication
+            {
+                Description = application.Application_Description,
+                ApplicationGroup = application.ApplicationGroup_Name,
+                ReleaseNumberScheme = application.ReleaseNumber_Scheme_Name,
+                BuildNumberScheme = application.BuildNumber_Scheme_Name,
+                AdvancedConfiguration = application.ApplicationConfiguration,
+                Variables = variables.Where(v => v.Application_Id == applicationId).Select(v => new ExportedVariable(v)).ToArray()
+            });
+            WriteJson(zip, "package/counts.json", new ListCounts());
+        }
+
+        log?.LogInformation($"Exported {application.Application_Name} with {variables.Count} variables.");
+        buffer.Position = 0;
+        return buffer;
+    }
+
+    private static void WriteJson(ZipArchive zip, string entryName, object value)
+    {
+        using var writer = new StreamWriter(zip.CreateEntry(entryName).Open(), PrivobexLib.UTF8Encoding);
+        new JsonSerializer().Serialize(writer, value);
+    }
+}
