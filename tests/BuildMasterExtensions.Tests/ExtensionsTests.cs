@@ -125,6 +125,46 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public async Task DeployConfigFileWritesTheInstanceWithItsVariablesReplacedOnTheLocalAgent()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "bm-config-" + Guid.NewGuid().ToString("N"));
+        var appId = DB.Applications_CreateApplication("cfg-" + Guid.NewGuid().ToString("N").Substring(0, 12)).Value;
+        DB.Variables_CreateOrUpdateVariable("DbHost", "S", PrivobexLib.UTF8Encoding.GetBytes("db.test"), Application_Id: appId);
+        var fileId = DB.ConfigurationFiles_CreateConfigurationFile(appId, "app.config", "app", null, null, Domains.ConfigurationFileVariableReplacementCodes.Simple);
+        DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Testing", null, YNIndicator.No, null, null, null);
+        DB.ConfigurationFiles_CreateConfigurationFileVersions(fileId, "<ConfigFiles><Version Instance_Name=\"Testing\" File_Bytes=\"" + Convert.ToBase64String(PrivobexLib.UTF8Encoding.GetBytes("host=$DbHost")) + "\"/></ConfigFiles>", null);
+        var server = "local-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Servers_CreateOrUpdateServer(server, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+
+        var (status, _, _) = await RunPlanAsync($"for server {server}\n{{\n    Deploy-ConfigFile (ConfigFileName: app, Instance: Testing, To: {root});\n}}", applicationId: appId);
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Equal("host=db.test", File.ReadAllText(Path.Combine(root, "app.config")));
+        Assert.Single(DB.ConfigurationFiles_GetConfigurationFileDeployments(appId, fileId, "Testing", null, 10));
+    }
+
+    [Fact]
+    public async Task ExportedApplicationIsImportedBackWithItsVariables()
+    {
+        var name = "exp-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        var appId = DB.Applications_CreateApplication(name).Value;
+        DB.Variables_CreateOrUpdateVariable("Greeting", "S", PrivobexLib.UTF8Encoding.GetBytes("hello"), Application_Id: appId);
+        var directory = Path.Combine(Path.GetTempPath(), "bm-export-" + Guid.NewGuid().ToString("N"));
+        var executionId = DB.Executions_CreateManualExecution("Export", null).Value;
+
+        using (var log = ScopedExecutionLog.Create(executionId, "Export"))
+        {
+            var context = new GeneralExecutionContext(executionId, log, CancellationToken.None);
+            await new Privobex.BuildMaster.Applications.ImportExport.ExportApplicationExecution { ApplicationIds = [appId], OutputDirectory = directory, PackageVersion = "1.0.0" }.ExecuteAsync(context);
+            await new Privobex.BuildMaster.Applications.ImportExport.ImportApplicationExecution { FileName = Path.Combine(directory, name + "-1.0.0.upack"), ApplicationName = name + "-copy" }.ExecuteAsync(context);
+        }
+
+        var copy = DB.Applications_GetApplication(null, name + "-copy");
+        var variable = Assert.Single(DB.Variables_GetVariablesForScope(Application_Id: copy.Application_Id), v => v.Application_Id == copy.Application_Id);
+        Assert.Equal(("Greeting", "hello"), (variable.Variable_Name, PrivobexLib.UTF8Encoding.GetString(variable.Variable_Value)));
+    }
+
+    [Fact]
     public async Task InvokeOperationRunsTheOperationItNamesWithItsArguments()
     {
         var (status, log, _) = await RunPlanAsync("Invoke-Operation (Name: \"Mocks::Start-Service\", Arguments: %(Name: MyService));");
