@@ -144,10 +144,9 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
-    public async Task ExportedApplicationIsImportedBackWithItsVariables()
+    public async Task ExportedApplicationIsImportedBackWithItsVariablesAndPipelines()
     {
-        var name = "exp-" + Guid.NewGuid().ToString("N").Substring(0, 12);
-        var appId = DB.Applications_CreateApplication(name).Value;
+        var (name, appId) = NewApplicationWithPipeline();
         DB.Variables_CreateOrUpdateVariable("Greeting", "S", PrivobexLib.UTF8Encoding.GetBytes("hello"), Application_Id: appId);
         var directory = Path.Combine(Path.GetTempPath(), "bm-export-" + Guid.NewGuid().ToString("N"));
         var executionId = DB.Executions_CreateManualExecution("Export", null).Value;
@@ -162,6 +161,7 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         var copy = DB.Applications_GetApplication(null, name + "-copy");
         var variable = Assert.Single(DB.Variables_GetVariablesForScope(Application_Id: copy.Application_Id), v => v.Application_Id == copy.Application_Id);
         Assert.Equal(("Greeting", "hello"), (variable.Variable_Name, PrivobexLib.UTF8Encoding.GetString(variable.Variable_Value)));
+        Assert.Equal("Production", Assert.Single(PipelineCache.GetApplicationPipelines(copy.Application_Id)).Pipeline.Stages.Single().Name);
     }
 
     [Fact]

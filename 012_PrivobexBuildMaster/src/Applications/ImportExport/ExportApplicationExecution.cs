@@ -4,6 +4,7 @@ using System.Threading;
 using Newtonsoft.Json;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.GeneralExecutions;
+using Privobex.BuildMaster.Pipelines;
 using Privobex.Diagnostics;
 using Privobex.Serialization;
 
@@ -12,7 +13,7 @@ namespace Privobex.BuildMaster.Applications.ImportExport;
 /// <summary>
 /// Exports applications as universal packages that <see cref="ImportApplicationExecution"/>
 /// reads back: upack.json at the root, and package/app.json (the application, its settings and
-/// its variables) and package/counts.json beside it.
+/// its variables), package/pipelines.json (its own pipelines) and package/counts.json beside it.
 /// </summary>
 public sealed class ExportApplicationExecution : GeneralExecution
 {
@@ -62,6 +63,7 @@ public sealed class ExportApplicationExecution : GeneralExecution
     {
         var application = DB.Applications_GetApplication(applicationId) ?? throw new ArgumentException($"There is no application with ID={applicationId}.", nameof(applicationId));
         var variables = await DB.Variables_GetVariablesForScopeAsync(Application_Id: applicationId);
+        var pipelines = PipelineCache.GetApplicationPipelines(applicationId, includeInvalid: false, includeInactive: true).Select(p => new ExportedPipeline(p)).ToArray();
         cancellationToken.ThrowIfCancellationRequested();
 
         var buffer = new MemoryStream();
@@ -84,10 +86,11 @@ public sealed class ExportApplicationExecution : GeneralExecution
                 AdvancedConfiguration = application.ApplicationConfiguration,
                 Variables = variables.Where(v => v.Application_Id == applicationId).Select(v => new ExportedVariable(v)).ToArray()
             });
-            WriteJson(zip, "package/counts.json", new ListCounts());
+            WriteJson(zip, "package/pipelines.json", pipelines);
+            WriteJson(zip, "package/counts.json", new ListCounts { Pipelines = pipelines.Length });
         }
 
-        log?.LogInformation($"Exported {application.Application_Name} with {variables.Count} variables.");
+        log?.LogInformation($"Exported {application.Application_Name} with {variables.Count} variables and {pipelines.Length} pipelines.");
         buffer.Position = 0;
         return buffer;
     }
