@@ -33,15 +33,7 @@ namespace Privobex.Web.Controls
 
         private void SetModalAttributes()
         {
-            var options = new List<string>();
-            if (this.ModalWidth > 0)
-                options.Add("width:" + this.ModalWidth);
-            if (this.ModalHeight > 0)
-                options.Add("height:" + this.ModalHeight);
-            if (this.Resizable)
-                options.Add("resizable:true");
-            if (this.RefreshOnClose)
-                options.Add("refreshOnClose:true");
+            var options = ButtonLinks.OpenModalButtonLink.ModalOptions(this.ModalWidth, this.ModalHeight, this.Resizable, this.RefreshOnClose);
             this.Attributes["onclick"] = "$.inedojq_frameddialog(this.href,{" + string.Join(",", options) + "});return false;";
         }
 

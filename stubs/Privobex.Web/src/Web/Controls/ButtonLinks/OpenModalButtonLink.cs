@@ -35,15 +35,7 @@ namespace Privobex.Web.Controls.ButtonLinks
 
         private void SetModalAttributes()
         {
-            var options = new List<string>();
-            if (this.ModalWidth > 0)
-                options.Add("width:" + this.ModalWidth);
-            if (this.ModalHeight > 0)
-                options.Add("height:" + this.ModalHeight);
-            if (this.Resizable)
-                options.Add("resizable:true");
-            if (this.RefreshOnClose)
-                options.Add("refreshOnClose:true");
+            var options = ModalOptions(this.ModalWidth, this.ModalHeight, this.Resizable, this.RefreshOnClose);
             if (!string.IsNullOrEmpty(this.RedirectToOnClose))
                 options.Add("redirectOnClose:" + HttpUtility.JavaScriptStringEncode(this.RedirectToOnClose, true));
             var update = GetUpdateTarget(this.UpdateOnClose, out var data);
@@ -53,6 +45,21 @@ namespace Privobex.Web.Controls.ButtonLinks
                     (data == null ? string.Empty : ",headerArgs:" + HttpUtility.JavaScriptStringEncode(data, true)) + "}");
             }
             this.Attributes["onclick"] = "$.inedojq_frameddialog(this.href,{" + string.Join(",", options) + "});return false;";
+        }
+
+        /// <summary>The framed dialog's size and close options, shared with <see cref="ModalHyperLink"/>.</summary>
+        internal static List<string> ModalOptions(int width, int height, bool resizable, bool refreshOnClose)
+        {
+            var options = new List<string>();
+            if (width > 0)
+                options.Add("width:" + width);
+            if (height > 0)
+                options.Add("height:" + height);
+            if (resizable)
+                options.Add("resizable:true");
+            if (refreshOnClose)
+                options.Add("refreshOnClose:true");
+            return options;
         }
 
         private static Control GetUpdateTarget(object updateOnClose, out string data)
