@@ -108,7 +108,7 @@ namespace Privobex.BuildMaster.Web.Controls
                 if( customSetterAttribute != null )
                     _Setters[name] = (VariableSetterBase)this.Page.LoadControl( customSetterAttribute.ControlType, null );
                 else
-                    _Setters[name] = (VariableSetterBase)this.Page.LoadControl( typeof( Internal.GenericVariableSetter ), null );
+                    _Setters[name] = (VariableSetterBase)this.Page.LoadControl( typeof( Extensions.Internal.GenericVariableSetter ), null );
                 if( _Setters[name] == null )
                     throw new InvalidOperationException( "Unexpected null setter." );
 
