@@ -7,6 +7,7 @@ public enum DateTimeFormat
     Relative,
     DateOnly,
     DateTime24Short,
+    ISO8601,
     DateAndTime,
     FullDateAndFullTime,
     Long,

@@ -12,7 +12,7 @@ namespace Privobex.BuildMaster.Web
     public static partial class WUtil
     {
         /// <summary>The date, stored in UTC, in the server's local time; null gives null.</summary>
-        public static string FormatUtcDateTime(DateTime? utcDate, DateTimeFormat format = DateTimeFormat.Full)
+        public static string FormatUtcDateTime(this DateTime? utcDate, DateTimeFormat format = DateTimeFormat.Full)
         {
             if (utcDate == null)
                 return null;
@@ -32,6 +32,8 @@ namespace Privobex.BuildMaster.Web
                     return local.ToString("d", culture);
                 case DateTimeFormat.DateTime24Short:
                     return local.ToString("yyyy-MM-dd HH:mm", culture);
+                case DateTimeFormat.ISO8601:
+                    return local.ToString("s", CultureInfo.InvariantCulture);
                 case DateTimeFormat.Relative:
                 case DateTimeFormat.FriendlyPhrase:
                     // today's times show the time alone; other days the date as well
