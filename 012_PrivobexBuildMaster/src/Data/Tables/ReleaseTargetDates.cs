@@ -7,7 +7,7 @@ public sealed partial class ReleaseTargetDates
 {
     public DateTime? End_Date { get; set; }
     public int ReleaseTargetDate_Id { get; set; }
-    public int? Release_Id { get; set; }
+    public int Release_Id { get; set; }
     public DateTime? Start_Date { get; set; }
     public string Target_Name { get; set; }
 }
