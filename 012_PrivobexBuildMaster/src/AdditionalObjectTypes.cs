@@ -94,7 +94,7 @@ namespace Privobex.BuildMaster
         {
             var client = new ProGetClient(p.PackageSource_Name, new CredentialResolutionContext(p.Application_Id, null));
             var package = await client.UpackFeed.GetPackageVersionAsync(Privobex.UPack.UniversalPackageId.Parse(p.Package_Name), Privobex.UPack.UniversalPackageVersion.Parse(p.Version_Text)).ConfigureAwait(false);
-            var rompPackInfo = await client.GetRompPackInfoAsync(package.FullName, package.Version);
+            var rompPackInfo = await client.GetRompPackInfoAsync(package.FullName, package.Version, default);
             return new PackageInfo(p.PackageSource_Name, package.FullName.ToString(), package.Version.ToString(), package.SHA1, rompPackInfo);
         }
 

@@ -28,6 +28,13 @@ public class BuildMasterVariableEvaluationContext : IVariableEvaluationContext, 
         this.additionalVariables = additionalVariables?.ToArray() ?? [];
         this.scopedVariables = new Lazy<List<BuildMasterVariable>>(this.LoadVariables);
     }
+    /// <summary>
+    /// For the older model's contexts, which give release and build by number.
+    /// </summary>
+    protected BuildMasterVariableEvaluationContext(IGenericBuildMasterContext context, IEnumerable<BuildMasterVariable> additionalVariables)
+        : this(context as IBuildMasterContext ?? new SimpleBuildMasterContext(context ?? throw new ArgumentNullException(nameof(context))), additionalVariables)
+    {
+    }
 
     public IBuildMasterContext BuildMasterContext { get; }
     public int? ApplicationId => this.BuildMasterContext.ApplicationId;

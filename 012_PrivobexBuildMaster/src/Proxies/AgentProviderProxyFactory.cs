@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Extensibility.Providers;
+using Privobex.Agents;
 
 namespace Privobex.BuildMaster.Proxies
 {

@@ -46,7 +46,7 @@ namespace Privobex.BuildMaster.Variables
         /// <remarks>
         /// This is used by legacy variable functions.
         /// </remarks>
-        public IGenericBuildMasterContext GenericContext => this.BuildMasterContext;
+        public IGenericBuildMasterContext GenericContext => (IGenericBuildMasterContext)this.BuildMasterContext;
 
         /// <summary>
         /// Returns an instance of the requested variable function.

@@ -25,6 +25,9 @@ public static class PrivobexExtensions
     /// <summary>The type's attribute of type <typeparamref name="T"/> (inherited ones included), or null.</summary>
     public static T GetCustomAttribute<T>(this Type type) where T : Attribute => System.Reflection.CustomAttributeExtensions.GetCustomAttribute<T>(type, true);
 
+    /// <summary>The type's attributes of type <typeparamref name="T"/> (inherited ones included).</summary>
+    public static IEnumerable<T> GetCustomAttributes<T>(this Type type) where T : Attribute => System.Reflection.CustomAttributeExtensions.GetCustomAttributes<T>(type, true);
+
     /// <summary>The value, or the first of the others that is neither null nor empty.</summary>
     public static string CoalesceString(this string value, params string[] others)
         => string.IsNullOrEmpty(value) ? AH.CoalesceString(others) : value;

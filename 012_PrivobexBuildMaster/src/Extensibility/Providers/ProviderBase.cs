@@ -1,3 +1,5 @@
+using Privobex.BuildMaster.Extensibility.Agents;
+
 namespace Privobex.BuildMaster.Extensibility.Providers;
 
 /// <summary>
@@ -6,6 +8,8 @@ namespace Privobex.BuildMaster.Extensibility.Providers;
 /// </summary>
 public abstract class ProviderBase : IExtensible, IDisposable
 {
+    private bool ownsAgent;
+
     /// <summary>
     /// Whether what the provider needs (client libraries, tools) is present on this machine.
     /// </summary>
@@ -16,7 +20,24 @@ public abstract class ProviderBase : IExtensible, IDisposable
     /// </summary>
     public abstract void ValidateConnection();
 
+    /// <summary>
+    /// The agent the provider works through, or null when it works on this machine.
+    /// </summary>
+    public AgentBase Agent { get; private set; }
+
+    /// <summary>
+    /// Sets the agent the provider works through; when <paramref name="ownsAgent"/> is true the
+    /// provider disposes it with itself.
+    /// </summary>
+    public void SetAgent(AgentBase agent, bool ownsAgent)
+    {
+        this.Agent = agent;
+        this.ownsAgent = ownsAgent;
+    }
+
     public virtual void Dispose()
     {
+        if (this.ownsAgent)
+            this.Agent?.Dispose();
     }
 }

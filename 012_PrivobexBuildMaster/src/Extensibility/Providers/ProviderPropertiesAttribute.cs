@@ -10,4 +10,10 @@ public sealed class ProviderPropertiesAttribute : ExtensionPropertiesAttribute
         : base(name, description)
     {
     }
+
+    /// <summary>
+    /// Whether the provider must run on its agent behind a transparent proxy rather than in this
+    /// process.
+    /// </summary>
+    public bool RequiresTransparentProxy { get; set; }
 }
