@@ -6,5 +6,10 @@ public enum DateTimeFormat
     Short,
     Relative,
     DateOnly,
-    DateTime24Short
+    DateTime24Short,
+    ISO8601,
+    DateAndTime,
+    FullDateAndFullTime,
+    Long,
+    FriendlyPhrase
 }
