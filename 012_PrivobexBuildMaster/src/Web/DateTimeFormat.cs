@@ -7,9 +7,9 @@ public enum DateTimeFormat
     Relative,
     DateOnly,
     DateTime24Short,
+    ISO8601,
     DateAndTime,
     FullDateAndFullTime,
     Long,
-    FriendlyPhrase,
-    ISO8601
+    FriendlyPhrase
 }
