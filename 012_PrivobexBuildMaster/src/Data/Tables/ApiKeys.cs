@@ -5,5 +5,8 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class ApiKeys
 {
+    public int ApiKey_Id { get; set; }
+    public string ApiKey_Text { get; set; }
+    public string ApiKey_Description { get; set; }
     public string ApiKey_Configuration { get; set; }
 }

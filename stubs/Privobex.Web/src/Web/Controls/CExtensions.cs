@@ -50,5 +50,11 @@ namespace Privobex.Web.Controls
             foreach (var item in items ?? Enumerable.Empty<Control>())
                 controls.Add(item);
         }
+
+        /// <summary>Adds controls to a control collection, in order.</summary>
+        public static void AddRange(this ControlCollection controls, IEnumerable<Control> items) => controls.Add(items);
+
+        /// <summary>Adds options to a select's children.</summary>
+        public static void AddRange(this ControlCollection controls, IEnumerable<SimpleHtml.Option> options) => controls.Add((options ?? Enumerable.Empty<SimpleHtml.Option>()).ToArray());
     }
 }

@@ -25,6 +25,8 @@ namespace Privobex.Web.Controls
         public int ModalHeight { get; set; }
         public bool Resizable { get; set; }
         public bool RefreshOnClose { get; set; }
+        /// <summary>The control to reload when the modal closes.</summary>
+        public Control UpdateOnClose { get; set; }
 
         protected override IEnumerable<ClientResource> GetClientResources()
         {
@@ -42,6 +44,8 @@ namespace Privobex.Web.Controls
                 options.Add("resizable:true");
             if (this.RefreshOnClose)
                 options.Add("refreshOnClose:true");
+            if (this.UpdateOnClose != null)
+                options.Add("partialRender:{selector:" + HttpUtility.JavaScriptStringEncode("#" + this.UpdateOnClose.ClientID, true) + "}");
             this.Attributes["onclick"] = "$.inedojq_frameddialog(this.href,{" + string.Join(",", options) + "});return false;";
         }
 

@@ -1,6 +1,6 @@
 using System.Web;
 using Privobex.Extensibility.RepositoryMonitors;
-using Privobex.BuildMaster.Extensibility.RepositoryMonitors;
+using Privobex.BuildMaster.Extensibility.ResourceMonitors;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Web.Controls.ButtonLinks;

@@ -39,7 +39,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
         private static StyledTable CreateGroupsTable()
         {
             var users = DB.Users_GetUsers();
-            var allAssignments = users.UserGroups;
+            var allAssignments = DB.Users_GetUserGroups();
 
             var tblGroups = new StyledTable(
                 new StyledTableHeaderRow("Name", new StyledTableHeaderCell("Members") { Width = 350 }, new StyledTableHeaderCell() { Width = 50 })

@@ -44,8 +44,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
         {
             var dbResults = DB.Users_GetUsers();
 
-            var users = dbResults.Users;
-            var allGroups = dbResults.UserGroups;
+            var users = dbResults;
+            var allGroups = DB.Users_GetUserGroups();
 
             // The group join keeps every user even with no memberships, since each user gets a
             // possibly empty group sequence; such rows show "none".

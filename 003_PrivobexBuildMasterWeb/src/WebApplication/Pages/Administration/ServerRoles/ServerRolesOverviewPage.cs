@@ -33,7 +33,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ServerRol
 
         protected override void CreateChildControls()
         {
-            var canManage = Security.WebUserContext.CanPerformTask(Privobex.Security.BuildMasterSecuredTask.ManageServerRoles);
+            var canManage = Web.Security.WebUserContext.CanPerformTask(Privobex.Security.BuildMasterSecuredTask.ManageServerRoles);
 
             // The empty option value stands for no environment filter, which binds EnvironmentId
             // to null on the next request.
@@ -68,7 +68,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ServerRol
         {
             // Computed separately from CreateChildControls so the per-row delete buttons follow
             // the same rule as the create button.
-            bool canManage = Security.WebUserContext.CanPerformTask(Privobex.Security.BuildMasterSecuredTask.ManageServerRoles)
+            bool canManage = Web.Security.WebUserContext.CanPerformTask(Privobex.Security.BuildMasterSecuredTask.ManageServerRoles)
                 && !BuildMasterConfig.InfrastructureSync.Enabled;
 
             using (var db = new DB.Context())

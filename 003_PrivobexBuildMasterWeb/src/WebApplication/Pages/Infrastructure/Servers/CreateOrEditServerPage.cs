@@ -132,7 +132,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers
             public string SelectedEnvironmentIdsCsv => string.Join(",", base.SelectedTags.Select(tag => this.environmentNameToIdMap[tag].ToString()));
         }
 
-        private sealed class FauxAgentEditor : SimpleHtml.Div
+        private sealed class FauxAgentEditor : Privobex.Web.Controls.SimpleHtml.Div
         {
             public const int PrivobexDefaultPort = 46336;
 

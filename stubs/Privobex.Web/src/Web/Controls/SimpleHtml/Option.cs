@@ -15,6 +15,12 @@ namespace Privobex.Web.Controls.SimpleHtml
             this.Value = value;
         }
 
+        public Option(string text, string value, bool selected)
+            : this(text, value)
+        {
+            this.Selected = selected;
+        }
+
         public string InnerText { get; set; }
         public string Value { get; set; }
         public bool Selected { get; set; }
