@@ -16,6 +16,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using InfoBox = Privobex.Web.Controls.InfoBox;
+using ApplicationPicker = Privobex.BuildMaster.Web.WebApplication.Controls.ApplicationPicker;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applications
 {
