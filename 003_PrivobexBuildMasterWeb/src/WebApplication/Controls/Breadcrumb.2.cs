@@ -53,7 +53,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
 
             this.Add(build.Application_Name, ApplicationOverviewPage.BuildUrl(applicationId));
             this.Add("Release " + build.Release_Name, ReleaseOverviewPage.BuildUrl(build.Application_Id, build.Release_Number));
-            this.Add("Build " + build.Build_Number, BuildOverviewPage.BuildUrl(build.Application_Id, build.Release_Number, build.Build_Number));
+            this.Add("Build " + build.Build_Number, BuildOverviewPage.BuildUrl(build));
         }
 
         internal void AddExecutionLinks(int executionId)

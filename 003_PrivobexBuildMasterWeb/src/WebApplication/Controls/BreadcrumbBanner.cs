@@ -4,6 +4,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScripts;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Releases;

@@ -19,6 +19,7 @@ using Privobex.Serialization;
 using Privobex.Web.Forms;
 
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages
 {
     partial class BuildMasterOverviewPage

@@ -239,12 +239,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
                             "You can scope these permissions to be environment- or application-specific."),
                     new P("For example, you can create a policy such as:", new I("The JALVORIA Developers group may Deploy to the Development environment.")),
                     new ActionButtonContainer(
-                        new ButtonLink(Administration.Security.TasksPage.BuildUrl(), "Edit Tasks")
+                        new ButtonLink(Administration.Security.TasksPage.BuildUrl(null), "Edit Tasks")
                     )
                 ) { Visible = !onlyBuiltInAdmin && anonymousHasAdminAccess },
                 new InfoBox(InfoBoxType.Success, // done: edited tasks!
                     new H2("✓ Secure this instance of BuildMaster",
-                        new ActionButtonContainer(new ButtonLink(Administration.Security.TasksPage.BuildUrl(), "Edit Tasks")) { Style = "float: right;margin-top:-6px;" }
+                        new ActionButtonContainer(new ButtonLink(Administration.Security.TasksPage.BuildUrl(null), "Edit Tasks")) { Style = "float: right;margin-top:-6px;" }
                 )) { Visible = !anonymousHasAdminAccess },
 
                 new InfoBox(InfoBoxType.Information, // next step: create new servers
@@ -344,7 +344,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
                         new A(Releases.ReleaseOverviewPage.BuildUrl(r.Application_Id, r.Release_Id), r.Release_Name) { Visible = string.IsNullOrWhiteSpace(p.Pipeline?.Color) },
                         new A(Releases.ReleaseOverviewPage.BuildUrl(r.Application_Id, r.Release_Id), r.Release_Name) { Visible = !string.IsNullOrWhiteSpace(p.Pipeline?.Color), Class = "pipeline-block", Attributes = { { "title", r.Pipeline_Name } }, Style = "background-color: " + p.Pipeline?.Color + "; color: " + WUtil.GetContrastingTextColor(p.Pipeline?.Color ?? "#ffffff") }
                     ),
-                    new InfoBlock(new A(Builds.BuildOverviewPage.BuildUrl(r.Application_Id, r.Latest_Build_Id.Value), r.Latest_Promotion_PipelineStage_Name + " (Bld " + r.Latest_Build_Number + ", " + ((DateTime?)r.Latest_Promoted_Date).FormatUtcDateTime() + ")"))
+                    new InfoBlock(new A(Applications.Builds.BuildOverviewPage.BuildUrl(r.Application_Id, r.Latest_Build_Id.Value), r.Latest_Promotion_PipelineStage_Name + " (Bld " + r.Latest_Build_Number + ", " + ((DateTime?)r.Latest_Promoted_Date).FormatUtcDateTime() + ")"))
                     {
                         // A failed promotion maps to Error, a completed one to Success, and any
                         // other status to Information.
@@ -573,7 +573,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
             var anchor = new A
             {
                 Href = e.ExecutionRunState_Code == ExecutionRunState.Completed
-                    ? Builds.BuildOverviewPage.BuildUrl(e)
+                    ? Applications.Builds.BuildOverviewPage.BuildUrl(e)
                     : Executions.ExecutionInProgressPage.BuildUrl(e.Execution_Id),
 
                 InnerText = e.Environment_Id != null

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Pipelines;
-using Privobex.BuildMaster.Properties;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Security;

@@ -21,9 +21,11 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using StyledTable = Privobex.Web.Controls.StyledTable;
 
+using InfoBox = Privobex.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users
 {
     [PageTitle("My Tasks")]

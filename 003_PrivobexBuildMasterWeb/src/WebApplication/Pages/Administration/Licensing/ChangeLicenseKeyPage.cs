@@ -9,6 +9,7 @@ using Privobex.Web.PageFree;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
+using InfoBox = Privobex.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing
 {
     /// <summary>

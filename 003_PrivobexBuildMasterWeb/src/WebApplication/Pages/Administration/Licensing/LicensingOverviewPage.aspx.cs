@@ -27,6 +27,7 @@ using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 using StyledTable = Privobex.Web.Controls.StyledTable;
 using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
 
+using InfoBox = Privobex.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing
 {
     /// <summary>

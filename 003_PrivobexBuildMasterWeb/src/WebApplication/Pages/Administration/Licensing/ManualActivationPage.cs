@@ -10,6 +10,7 @@ using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer
 using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 using StyledTable = Privobex.Web.Controls.StyledTable;
 
+using InfoBox = Privobex.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing
 {
     /// <summary>

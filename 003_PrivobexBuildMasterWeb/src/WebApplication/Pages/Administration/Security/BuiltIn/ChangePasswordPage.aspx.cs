@@ -1,7 +1,6 @@
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Extensibility.UserDirectories;
 using Privobex.BuildMaster.Web.Security;
-using Privobex.Extensions.UserDirectories.HybridUserDirectory;
 using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
