@@ -48,7 +48,10 @@ public class PersistenceTests
             Assert.Equal(magic, Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml<EncryptedValue>(xml, false).Value);
 
             Privobex.Serialization.Persistence.SetEncryptionMode(PersistenceEncryptionMode.Rijndael, Enumerable.Range(2, 16).Select(i => (byte)i).ToArray());
-            Assert.NotEqual(magic, Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml<EncryptedValue>(xml, false).Value);
+            // Another key reads garbage: now and then it passes the padding check and then fails to parse.
+            byte[] other = null;
+            Record.Exception(() => other = Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml<EncryptedValue>(xml, false).Value);
+            Assert.NotEqual(magic, other);
         }
         finally
         {
