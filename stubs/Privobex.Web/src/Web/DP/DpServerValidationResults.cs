@@ -1,3 +1,4 @@
+// The first commit held this file in 003; it is the maker's Privobex.Web library namespace, moved here so 001 and 003 share one copy.
 namespace Privobex.Web.DP
 {
     /// <summary>
