@@ -42,3 +42,15 @@ namespace Privobex.Internal { }
 namespace Privobex.Web.Forms { }
 namespace Privobex.Web.Rendering { }
 namespace Privobex.BuildMaster.Web.Pages { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.BuiltIn { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.Privileges { }
+namespace Privobex.BuildMaster.Web.WebApplication.Controls.Pipelines { }
+namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Providers { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.SetupTemplates { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Pipelines { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.WorkflowDetails { }
+namespace Privobex.Web.PageFree.HtmlControlTree { }
+namespace Privobex.Web.Startup { }
