@@ -23,7 +23,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
     [Tag("change-controls")]
     [Privobex.BuildMaster.Web.WebApplication.PageFree.ApplicationCanonicalUrl("/releases/edit-release-deployables")]
     [ApplicationNavigationCategory(Controls.CoreLayout.PrimaryApplicationNavigationCategory.ConfigurationAndDatabases)]
-    [SecuredTaskRequired(ApplicationTasks.ManageApplicationReleases)]
+    [SecuredTaskRequired(BuildMasterSecuredTask.ManageReleases)]
     internal sealed class EditReleaseDeployablesPage : ApplicationSimplePageBase
     {
         [QueryStringArgument]
