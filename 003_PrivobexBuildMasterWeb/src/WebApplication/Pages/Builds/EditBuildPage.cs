@@ -17,6 +17,8 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
 {
@@ -107,7 +109,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
                                 // change is applied as one unit.
                                 db.BeginTransaction();
 
-                                var buildSlim = await db.Builds_GetBuildSlimByIdAsync(this.BuildId);
+                                var buildSlim = await db.Builds_GetBuildByIdAsync(this.BuildId);
 
                                 int? releaseId = null;
                                 if (!string.IsNullOrEmpty(ddlRelease.SelectedValue))

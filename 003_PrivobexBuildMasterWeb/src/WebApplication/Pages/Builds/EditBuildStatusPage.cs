@@ -37,13 +37,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
             var table = new StyledTable(
                 new StyledTableRow("Release:", build.Release_Name ?? "none"),
                 new StyledTableRow("Build:", build.Build_Number),
-                new StyledTableRow("Current status:", DataDomain<BuildStatus>.GetName(build.BuildStatus_Name))
+                new StyledTableRow("Current status:", BuildStatus.GetName(build.BuildStatus_Name))
             );
 
             // The build's current status is left out of the choices, so every submission requests
             // an actual change.
             var dll = new SelectList(
-                DataDomain<BuildStatus>.GetValues().Where(v => v != build.BuildStatus_Name).Select(v => new SelectListItem(DataDomain<BuildStatus>.GetName(v), v))
+                BuildStatus.GetValues().Where(v => v != build.BuildStatus_Name).Select(v => new SelectListItem(BuildStatus.GetName(v), v))
             );
 
             var saveLink = new PostBackButtonLink

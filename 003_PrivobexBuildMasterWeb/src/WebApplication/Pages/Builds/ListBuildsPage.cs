@@ -8,6 +8,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls.Layout;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.Security;
@@ -19,6 +20,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using A = Privobex.Web.Controls.SimpleHtml.A;
+using ExecutionStatus = Privobex.BuildMaster.Data.Domains.ExecutionStatus;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
 {
@@ -87,7 +89,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
 
             var statusSelect = new Select(
                 new Option("any status", string.Empty),
-                DataDomain<BuildStatus>.ToArray().Select(s => new Option(s))
+                BuildStatus.ToArray().Select(s => new Option(s))
             );
 
             // Releases belong to one application, so the release filter is only filled and shown
@@ -158,7 +160,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
                     {
                         var row = new StyledTableRow();
                         if (global)
-                            row.AddCell(new A(ApplicationOverviewPage.BuildUrl(b.Application_Id.Value), b.Application_Name));
+                            row.AddCell(new A(ApplicationOverviewPage.BuildUrl(b.Application_Id), b.Application_Name));
                         row.AddCell(new A(BuildOverviewPage.BuildUrl(b), b.Release_Name + " #" + b.Build_Number));
                         row.AddCell(new InfoBlock(b.BuildStatus_Name) { Solid = false, BlockType = this.GetBlockTypeFromBuildStatus(b.BuildStatus_Name) });
                         // The cast to object lets the two branches share a type, showing either
@@ -184,7 +186,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
                         row.AddCell(
                             new ActionButtonContainer(
                                 new A(
-                                    ExecutionHistoryPage.BuildUrl(b.Application_Id.Value, b.Release_Number, b.Build_Number),
+                                    ExecutionHistoryPage.BuildUrl(b.Application_Id, b.Release_Number, b.Build_Number),
                                     "view deployments"
                                 ).ToSecuredLink(BuildMasterSecuredTask.ViewExecution, b.Application_Id, null, null)
                             )

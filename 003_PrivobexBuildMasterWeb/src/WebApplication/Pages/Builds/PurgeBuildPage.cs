@@ -26,7 +26,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
 
         protected override void CreateChildControls()
         {
-            var build = DB.Builds_GetBuildSlimById(BuildId);
+            var build = DB.Builds_GetBuildById(BuildId);
             this.Title = "Purge Build " + build.Build_Number;
 
             var purgeButton = new PostBackButtonLink

@@ -26,11 +26,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
     [CanonicalUrl("/variables/edit-build-variable")]
     internal sealed class CreateOrEditPackageVariablePage : BuildMasterSimplePage, ISecuredByApplication
     {
-        Lazy<Builds_Slim> getBuild;
+        Lazy<Builds_Extended> getBuild;
 
         public CreateOrEditPackageVariablePage()
         {
-            this.getBuild = new Lazy<Builds_Slim>(() => DB.Builds_GetBuildSlimById(this.BuildId));
+            this.getBuild = new Lazy<Builds_Extended>(() => DB.Builds_GetBuildById(this.BuildId));
         }
 
         public static string BuildUrl(int buildId, string variableName = null)

@@ -14,6 +14,9 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScripts
 {
