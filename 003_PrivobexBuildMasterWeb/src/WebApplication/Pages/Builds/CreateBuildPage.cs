@@ -32,7 +32,6 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using Privobex.Web.RenderEmitters;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
 {

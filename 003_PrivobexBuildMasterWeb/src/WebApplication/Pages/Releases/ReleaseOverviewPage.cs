@@ -11,6 +11,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScripts;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles;
@@ -258,7 +259,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
                             },
                             new ActionButtonContainer(
                                 new BuildMaster.Web.WebApplication.Controls.SmallDeleteActionButton(
-                                    ActionHandlerDirective.Create(DeleteReleaseVariable, variable.Release_Id, variable.Variable_Name),
+                                    ActionHandlerDirective.Create(DeleteReleaseVariable, (int)variable.Release_Id, variable.Variable_Name),
                                     "Deleting a variable may affect plan executions. Are you sure you want to delete this variable?"
                                 )
                                 {
@@ -317,7 +318,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
                                 new ModalHyperLink
                                 {
                                     InnerText = "edit",
-                                    Href = EditReleaseDeployablesPage.BuildUrl(model.Release.Release_Id),
+                                    Href = EditReleaseDeployablesPage.BuildUrl(model.Release.Application_Id, model.Release.Release_Number),
                                     RefreshOnClose = true
                                 }
                             )
@@ -349,7 +350,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
                     table.Rows.Add(
                         new StyledTableRow(
                             !canManage ? (object)new Span(target.Target_Name) : new ModalHyperLink(EditReleaseTargetDatePage.BuildUrl(release.Release_Id, target.ReleaseTargetDate_Id), target.Target_Name),
-                            target.Start_Date == target.End_Date ? target.Start_Date.ToShortDateString() : target.Start_Date.ToShortDateString() + " - " + target.End_Date.ToShortDateString(),
+                            target.Start_Date == target.End_Date ? target.Start_Date?.ToShortDateString() : target.Start_Date?.ToShortDateString() + " - " + target.End_Date?.ToShortDateString(),
                             new ActionButtonContainer(
                                 new BuildMaster.Web.WebApplication.Controls.SmallDeleteActionButton(
                                     ActionHandlerDirective.Create(DeleteTargetDate, target.Release_Id, target.ReleaseTargetDate_Id),
@@ -430,7 +431,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
 
             private IEnumerable<StyledTableRow> EnumerateRows(BuildMaster.Data.Tables.Releases_Slim release, IEnumerable<BuildMaster.Data.Tables.ReleaseConfigurationFiles> releaseConfigFiles)
             {
-                var appConfigFiles = DB.ConfigurationFiles_GetConfigurationFiles(release.Application_Id, null, null, null, null).ConfigurationFiles_Extended;
+                var appConfigFiles = DB.ConfigurationFiles_GetConfigurationFiles(release.Application_Id, null, null, null).ConfigurationFiles_Extended;
 
                 // This group join acts as a left outer join. Every configuration file of the
                 // application gets a row, and ReleaseConfigFile is null when the release has no
