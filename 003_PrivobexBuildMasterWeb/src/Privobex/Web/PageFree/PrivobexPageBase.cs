@@ -17,6 +17,8 @@ namespace Privobex.Web.PageFree
     [Undisclosed]
     public abstract class PrivobexPageBase : Page, IPrivobexPage, IClientResourceHost
     {
+        public static KeyValuePair<string, object> Arg(string name, object value) => new KeyValuePair<string, object>(name, value);
+
         // backing controls
         private IClientResourceManager ctlClientResourceManager = new ClientResourceManager2();
         /// <summary>

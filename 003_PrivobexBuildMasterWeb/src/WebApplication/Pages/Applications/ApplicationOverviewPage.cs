@@ -387,7 +387,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                             row.AddCell(
                                 new ActionButtonContainer(
                                     new A(
-                                        ExecutionHistoryPage.BuildUrl(build.Application_Id.Value, build.Release_Number, build.Build_Number),
+                                        ExecutionHistoryPage.BuildUrl(build.Application_Id, build.Release_Number, build.Build_Number),
                                         "view deployments"
                                     ).ToSecuredLink(
                                         BuildMasterSecuredTask.ManageExecutions,

@@ -121,10 +121,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
                                 }
 
                                 await db.Builds_UpdateBuildAsync(
-                                    buildId: buildSlim.Build_Id,
-                                    buildNumber: txtBuildNumber.Value.Trim(),
-                                    releaseId: releaseId,
-                                    pipelineName: releaseId == null ? ddlPipeline.SelectedValue : null
+                                    Build_Id: buildSlim.Build_Id,
+                                    Build_Number: txtBuildNumber.Value.Trim(),
+                                    Release_Id: releaseId,
+                                    Pipeline_Name: releaseId == null ? ddlPipeline.SelectedValue : null
                                 );
 
                                 db.CommitTransaction();

@@ -42,8 +42,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
 
                 // A build without an application falls back to the main overview page, since there
                 // is no application page to return to.
-                if (build.Application_Id.HasValue)
-                    this.CloseModalWindow(ApplicationOverviewPage.BuildUrl(build.Application_Id.Value));
+                if (build.Application_Id > 0)
+                    this.CloseModalWindow(ApplicationOverviewPage.BuildUrl(build.Application_Id));
                 else
                     this.CloseModalWindow(BuildMasterOverviewPage.BuildUrl());
             };

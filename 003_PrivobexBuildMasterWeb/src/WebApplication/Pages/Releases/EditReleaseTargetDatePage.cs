@@ -4,6 +4,7 @@ using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Security;
 using Privobex.Web.Controls;
+using Privobex.BuildMaster.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;

@@ -24,7 +24,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 
         public static string BuildUrl(int buildId)
         {
-            return BuildUrl<RejectBuildPage>(Arg(nameof(BuildId), buildId));
+            return HttpArgumentProvider.BuildUrl<RejectBuildPage>(Arg(nameof(BuildId), buildId));
         }
 
         protected override void CreateChildControls()

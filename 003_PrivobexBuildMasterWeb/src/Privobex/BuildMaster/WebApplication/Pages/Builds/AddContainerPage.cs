@@ -15,6 +15,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.WebApplication.Pages.Builds
 {

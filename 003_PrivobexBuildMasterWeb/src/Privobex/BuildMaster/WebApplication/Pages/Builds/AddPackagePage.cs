@@ -19,6 +19,8 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.UPack;
 using Privobex.BuildMaster.Packages;
 using Privobex.Extensibility.Credentials;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.WebApplication.Pages.Builds
 {
