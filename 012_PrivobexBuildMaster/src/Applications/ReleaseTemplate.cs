@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
+using Privobex.BuildMaster.Rafts;
+using Privobex.Extensibility.RaftRepositories;
 
 namespace Privobex.BuildMaster.Applications;
 
@@ -11,4 +14,42 @@ public sealed class ReleaseTemplate
     public string Name { get; set; }
     public string Pipeline { get; set; }
     public IList<ReleaseDeployableTemplate> Deployables { get; set; }
+
+    /// <summary>
+    /// Loads a release template by name from the rafts the application sees; errors (an empty or
+    /// unparsable name, a missing item, bad JSON) come back inside the results.
+    /// </summary>
+    public static ReleaseTemplateLoadResults LoadFromRaft(ApplicationId applicationId, string templateName)
+    {
+        if (string.IsNullOrEmpty(templateName))
+            return new ReleaseTemplateLoadResults(new RaftItemId(RaftId.DefaultRaftId, applicationId, RaftItemType.ReleaseTemplate, "(empty)"), "The release template name is null or empty.");
+
+        try
+        {
+            return LoadFromRaft(RaftItemId.Parse(RaftItemType.ReleaseTemplate, applicationId, templateName));
+        }
+        catch (Exception ex)
+        {
+            return new ReleaseTemplateLoadResults(new RaftItemId(RaftId.DefaultRaftId, applicationId, RaftItemType.ReleaseTemplate, templateName), ex.Message);
+        }
+    }
+
+    public static ReleaseTemplateLoadResults LoadFromRaft(RaftItemId releaseTemplateId)
+    {
+        var item = RaftItems.GetItem(releaseTemplateId);
+        if (!item.Exists)
+            return new ReleaseTemplateLoadResults(item.RaftItemId, $"\"{item.RaftItemId.ItemName}\" was not found.");
+        if (item.Item.ItemType != RaftItemType.ReleaseTemplate)
+            return new ReleaseTemplateLoadResults(item, $"\"{item.ItemName}\" is a {item.Item.ItemType} and not a release template.");
+
+        using var reader = item.Item.OpenTextReader();
+        try
+        {
+            return new ReleaseTemplateLoadResults(item, JsonSerializer.CreateDefault().Deserialize<ReleaseTemplate>(new JsonTextReader(reader)));
+        }
+        catch (Exception ex)
+        {
+            return new ReleaseTemplateLoadResults(item, ex.Message);
+        }
+    }
 }
