@@ -6,6 +6,7 @@ using Privobex.BuildMaster.Extensibility.UserDirectories;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.UserDirectories;
 using Privobex.Extensibility.Recipes;
+using Privobex.Extensibility.UserDirectories;
 using static Privobex.PrivobexLib.Util;
 using Privobex.Serialization;
 using Privobex.Web;
@@ -104,7 +105,7 @@ namespace Privobex.BuildMaster.Web.Controls
             // directory.
             var directoryId = context.Request.QueryString["directoryId"].ParseInt() ?? 0;
 
-            UserDirectory directory = directoryId == 0 ? WebUserContext.CurrentUserDirectory : UserDirectory.Create(directoryId);
+            UserDirectory directory = directoryId == 0 ? WebUserContext.CurrentUserDirectory : Factory.CreateUserDirectory(directoryId);
 
             var principal = directory.TryGetPrincipal(name);
 

@@ -14,6 +14,8 @@ public static class WebUserContext
     public static bool IsAnonymous => object.Equals(UserContext.Current?.UserInfo, UserDirectory.AnonymousUser);
     public static bool IsAvailable => UserContext.Current?.IsAvailable ?? false;
     public static IUserDirectoryUser UserInfo => UserContext.Current?.UserInfo;
+    /// <summary>The directory users sign in with (the configured one), where principals are looked up by name.</summary>
+    public static UserDirectory CurrentUserDirectory => Factory.CreateUserDirectory(BuildMasterConfig.Web.UserDirectoryId);
 
     /// <summary>
     /// With no user context this returns without checking, so the call never denies. serverId is

@@ -25,6 +25,15 @@ public abstract class UserDirectory
     public abstract IAsyncEnumerable<IUserDirectoryGroup> FindGroupsAsync(string searchTerm, CancellationToken cancellationToken = default);
     public abstract IAsyncEnumerable<IUserDirectoryPrincipal> FindPrincipalsAsync(string searchTerm, CancellationToken cancellationToken = default);
     public abstract IAsyncEnumerable<IUserDirectoryUser> GetGroupMembersAsync(string groupName, CancellationToken cancellationToken = default);
+    /// <summary>The user with the name, else the group with the name; null when the directory knows neither.</summary>
+    public IUserDirectoryPrincipal TryGetPrincipal(string principalName)
+    {
+        if (string.IsNullOrEmpty(principalName))
+            return null;
+
+        return (IUserDirectoryPrincipal)this.TryGetUserAsync(principalName).GetAwaiter().GetResult()
+            ?? this.TryGetGroupAsync(principalName).GetAwaiter().GetResult();
+    }
     /// <summary>
     /// The user named by a web server's logon name ("DOMAIN\user", "user@domain" or "user"); this
     /// directory looks up the bare user name.
