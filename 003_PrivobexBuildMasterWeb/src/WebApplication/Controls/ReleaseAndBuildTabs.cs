@@ -1,6 +1,7 @@
 using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Releases;
+using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
