@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Reflection;
 using Privobex.ExecutionEngine;
+using Privobex.ExecutionEngine.Variables;
 
 namespace Privobex.BuildMaster
 {
@@ -177,6 +178,74 @@ namespace Privobex.BuildMaster
                 };
 
                 return new VariableInputParseResult(new RuntimeVariableName(text, type), typeCode, PrivobexLib.UTF8Encoding.GetBytes(value ?? string.Empty));
+            }
+
+            /// <summary>
+            /// Replaces variables in the object's persistent string and string[] properties, in place, through the
+            /// older evaluation context: a function's legacy alias as %ALIAS%, then $Name, ${Name} and $Function(...).
+            /// </summary>
+            public static void ApplyVariableReplacementsToPersistentProperties(Extensibility.IExtensible obj, Extensibility.VariableFunctions.ILegacyVariableEvaluationContext context)
+                => ApplyVariableReplacementsToPersistentProperties(obj, context, null);
+
+            /// <summary>
+            /// As the overload without a code; <paramref name="variableSupportCode"/> "L" replaces only the legacy
+            /// %ALIAS% form and "N" only the $ forms.
+            /// </summary>
+            public static void ApplyVariableReplacementsToPersistentProperties(Extensibility.IExtensible obj, Extensibility.VariableFunctions.ILegacyVariableEvaluationContext context, string variableSupportCode)
+            {
+                if (obj == null)
+                    throw new ArgumentNullException(nameof(obj));
+                if (context == null)
+                    throw new ArgumentNullException(nameof(context));
+
+                string replace(string text)
+                {
+                    if (string.IsNullOrEmpty(text))
+                        return text;
+                    if (variableSupportCode != "N")
+                    {
+                        text = System.Text.RegularExpressions.Regex.Replace(
+                            text,
+                            "%([A-Za-z0-9_]+)%",
+                            m => context.GetFunctionByAlias(m.Groups[1].Value)?.Evaluate(context.GenericContext).AsString() ?? m.Value
+                        );
+                    }
+                    if (variableSupportCode != "L")
+                        text = ProcessedString.Parse(text).Evaluate(new LegacyContextEvaluation(context)).AsString();
+                    return text;
+                }
+
+                foreach (var property in Serialization.Persistence.GetPersistentProperties(obj.GetType(), false))
+                {
+                    if (property.GetValue(obj) is string text)
+                    {
+                        property.SetValue(obj, replace(text));
+                    }
+                    else if (property.GetValue(obj) is string[] values)
+                    {
+                        for (int i = 0; i < values.Length; i++)
+                            values[i] = replace(values[i]);
+                    }
+                }
+            }
+
+            /// <summary>The plan engine's questions answered by the older context: scalar variables and functions by name.</summary>
+            private sealed class LegacyContextEvaluation(Extensibility.VariableFunctions.ILegacyVariableEvaluationContext context) : ExecutionEngine.Variables.IVariableEvaluationContext
+            {
+                public RuntimeValue? TryGetVariableValue(RuntimeVariableName variableName)
+                {
+                    var value = variableName.Type == RuntimeValueType.Scalar ? context.GetVariableValue(variableName.Name) : null;
+                    return value == null ? null : new RuntimeValue(value);
+                }
+
+                public async ValueTask<RuntimeValue?> TryEvaluateFunctionAsync(RuntimeVariableName functionName, IList<RuntimeValue> arguments)
+                {
+                    var function = context.GetFunction(functionName.Name);
+                    if (function == null)
+                        return null;
+                    function.Initialize(arguments);
+                    return await function.EvaluateAsync(context.GenericContext).ConfigureAwait(false);
+                }
             }
 
             /// <summary>A variable as entered: its name and type, the type's stored code (S, V or M) and its value as UTF-8.</summary>

@@ -11,6 +11,9 @@ using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Collections;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Variables;
+using Privobex.ExecutionEngine.Mapping; // mended: these types now live in the SDK's and the engine's namespaces
+using Privobex.Extensibility;
+using Privobex.Extensibility.Credentials;
 
 namespace Privobex.BuildMaster.PlanExecuter
 {

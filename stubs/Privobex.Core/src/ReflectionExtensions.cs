@@ -43,6 +43,15 @@ public static class ReflectionExtensions
         return Type.EmptyTypes;
     }
 
+    /// <summary>The type itself, then each of its base classes in turn, up to <see cref="object"/>.</summary>
+    public static IEnumerable<Type> GetBaseTypes(this Type type)
+    {
+        if (type == null)
+            throw new ArgumentNullException(nameof(type));
+        for (var t = type; t != null; t = t.BaseType)
+            yield return t;
+    }
+
     /// <summary>Pushes <paramref name="value"/> with the shortest ldc.i4 form.</summary>
     public static void EmitLoadInt32(this System.Reflection.Emit.ILGenerator il, int value)
     {

@@ -8,6 +8,9 @@ public static class SlimActivator
 {
     public static T CreateInstance<T>() => Factory<T>.Create();
 
+    /// <summary>A new instance of a type known only at run time, through its parameterless constructor (public or not).</summary>
+    public static object CreateInstance(Type type) => Activator.CreateInstance(type ?? throw new ArgumentNullException(nameof(type)), true);
+
     private static class Factory<T>
     {
         public static readonly Func<T> Create = Build();
