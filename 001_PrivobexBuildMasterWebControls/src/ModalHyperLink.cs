@@ -32,6 +32,10 @@ namespace Privobex.BuildMaster.Web.Controls
         }
 
         public PartialRenderDirective UpdateOnClose { get; set; }
+        public string Href { get { return this.NavigateUrl; } set { this.NavigateUrl = value; } }
+        public bool Resizable { get; set; }
+        public bool RefreshOnClose { get; set; }
+        public string RedirectToOnClose { get; set; }
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {

@@ -39,7 +39,7 @@ namespace Privobex.BuildMaster.Web.Controls
             }
 
             // The rule is added after the items, so it renders last in the div.
-            this.Controls.Add(new Privobex.Web.Controls.Element("hr"));
+            this.Controls.Add(new Privobex.Web.Controls.SimpleHtml.Element("hr"));
         }
 
         public IEnumerable<TimelineItem2> TimelineItems
@@ -80,7 +80,7 @@ namespace Privobex.BuildMaster.Web.Controls
 
         protected override void Initialize()
         {
-            Privobex.Web.Controls.Element img;
+            Privobex.Web.Controls.SimpleHtml.Element img;
             if (this.Enabled && this.Href != null)
             {
                 img = new A(new StatusImg { Status = this.Status, Size = 32, Class = "timeline-img", })
@@ -110,7 +110,7 @@ namespace Privobex.BuildMaster.Web.Controls
                 img.Attributes["onclick"] = onclick;
             }
 
-            Privobex.Web.Controls.Element label;
+            Privobex.Web.Controls.SimpleHtml.Element label;
             if (this.Enabled && this.Href != null)
             {
                 label = new A(this.Title ?? "") { Class = "timeline-title", Href = this.Href };

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.UserDirectories;
@@ -41,6 +42,25 @@ namespace Privobex.BuildMaster.Web.Tests
             // Groups are left out when the filter asks for users only.
             Assert.DoesNotContain("\"type\":\"G\"", found);
             Assert.Throws<System.Security.SecurityException>(() => Request(url + "?term=adm&typeFilter=1&directoryId=" + directoryId, signedIn: false));
+        }
+        [Fact]
+        public void Timeline2_SharesTheWidthAndOpensLinkedStepsInADialog()
+        {
+            var id = DB.Applications_CreateApplication("timeline " + System.Guid.NewGuid().ToString("N"));
+            var app = DB.Applications_GetApplications(null).Single(a => a.Application_Id == id);
+            var timeline = new Timeline2(
+                new TimelineItem2 { Title = app.Application_Name, Status = StatusType.Success, Href = "/applications/" + id, OpenModal = true, ModalWidth = 500, RefreshOnClose = true },
+                new TimelineItem2 { Title = "Deploy", Href = "/deploy", Enabled = false });
+
+            var html = timeline.ToString();
+
+            Assert.Equal(2, Regex.Matches(html, "width: 50%;").Count);
+            Assert.Contains("<hr", html);
+            Assert.Contains("status-success.svg", html);
+            Assert.Contains(">" + app.Application_Name + "</a>", html);
+            Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{resizable: false,refreshOnClose: true,width:500});return false;\"", html);
+            // A disabled step is a plain title, not a link.
+            Assert.DoesNotContain("/deploy", html);
         }
     }
 }

@@ -1,0 +1,44 @@
+using System;
+using System.Globalization;
+using Privobex.Web.Controls.SimpleHtml;
+
+namespace Privobex.BuildMaster.Web.Controls
+{
+    /// <summary>
+    /// The icon of a status, as an img element of <see cref="Size"/> pixels square (14 unless set).
+    /// </summary>
+    public sealed class StatusImg : Img
+    {
+        public StatusType Status { get; set; } = StatusType.NotApplicable;
+        public int Size { get; set; } = 14;
+
+        protected override void Initialize()
+        {
+            this.Src = GetImageUrl(this.Status);
+            this.Alt = this.Status.ToString();
+            this.Attributes["width"] = this.Size.ToString(CultureInfo.InvariantCulture);
+            this.Attributes["height"] = this.Size.ToString(CultureInfo.InvariantCulture);
+        }
+
+        private static string GetImageUrl(StatusType status)
+        {
+            switch (status)
+            {
+                case StatusType.Success:
+                    return "/Resources/Images/Icons/status-success.svg";
+                case StatusType.NotApplicable:
+                    return "/Resources/Images/Icons/status-na.svg";
+                case StatusType.Pending:
+                    return "/Resources/Images/Icons/status-pending.svg";
+                case StatusType.Loading:
+                    return "/Resources/Images/Icons/status-spinner.gif";
+                case StatusType.Warning:
+                    return "/Resources/Images/Icons/status-warning.svg";
+                case StatusType.Failed:
+                    return "/Resources/Images/Icons/status-fail.svg";
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(status));
+            }
+        }
+    }
+}
