@@ -15,7 +15,7 @@ LANGUAGE sql STABLE AS $$
                'IssueSources_UpdateLastPull', 'Users_GetUser', 'VariableValueRenderers_CreateOrUpdateVariableValueRenderer',
                'VariableValueRenderers_DeleteVariableValueRenderer', 'VariableValueRenderers_GetVariableValueRenderer',
                'LicenseKeys_ActivateLicenseKey', 'LicenseKeys_AddLicenseKey', 'LicenseKeys_DeleteLicenseKey',
-               'UserConfiguration_GetValue'),
+               'UserConfiguration_GetValue', 'Providers_GetProvider', 'Providers_CreateOrUpdateProvider'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')

@@ -1,11 +1,15 @@
 using System.IO;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Extensibility.Operations.SourceControl;
 using Privobex.BuildMaster.Extensibility.UserDirectories;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Serialization;
+using Privobex.Web.ClientResources;
 using Privobex.Web;
 using Privobex.Web.Handlers;
 using Xunit;
@@ -15,6 +19,26 @@ namespace Privobex.BuildMaster.Web.Tests
     /// <summary>001's pickers and editors that came into the build last, on the schema's database.</summary>
     public class OlderControlsOnSchemaTests
     {
+        /// <summary>A page that holds the given controls in its form.</summary>
+        private sealed class HostPage : Page, IClientResourceHost
+        {
+            private readonly ClientResourceManager resources = new ClientResourceManager();
+            private readonly Control[] controls;
+
+            public HostPage(params Control[] controls) => this.controls = controls;
+
+            public void IncludeClientResource(IClientResource resource) => this.resources.IncludeClientResource(resource);
+
+            protected override void OnInit(System.EventArgs e)
+            {
+                var form = new HtmlForm { ID = "form" };
+                this.Controls.Add(form);
+                foreach (var control in this.controls)
+                    form.Controls.Add(control);
+                base.OnInit(e);
+            }
+        }
+
         private static string Request(string url, bool signedIn = true)
             => PageHost.Run(null, "GET", url, null, ctx =>
             {
@@ -61,6 +85,22 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{resizable: false,refreshOnClose: true,width:500});return false;\"", html);
             // A disabled step is a plain title, not a link.
             Assert.DoesNotContain("/deploy", html);
+        }
+        [Fact]
+        public void ActionProviderPicker_OffersTheStoredProvidersOfItsType()
+        {
+            var name = "scm " + System.Guid.NewGuid().ToString("N");
+            var id = StoredProcs.Providers_CreateOrUpdateProvider(null, Domains.ProviderTypes.SourceControl, null, name, null, "<GitProvider Assembly=\"Nowhere\" />", Domains.YN.No).Execute().Value;
+            StoredProcs.Providers_CreateOrUpdateProvider(null, Domains.ProviderTypes.IssueTracking, null, "issues " + name, null, "<Tracker />", Domains.YN.No).Execute();
+            var picker = new ActionProviderPicker { ProviderTypeCode = Domains.ProviderTypes.SourceControl, ProviderName = "typed", GetExtensionTypeUrl = t => "/icons/" + t };
+
+            var html = PageHost.Get(new HostPage(picker));
+
+            Assert.Contains("$('#bm-action-provider-picker').inedobm_actionproviderpicker({\"data\":[{\"id\":\"n:typed\",\"text\":\"typed\"}", html);
+            Assert.Contains("{\"id\":" + id + ",\"text\":\"" + name + "\",\"iconUrl\":\"/icons/GitProvider,Nowhere\",\"requiredServerId\":null}", html);
+            Assert.DoesNotContain("issues " + name, html);
+            // The source control providers' names are what the older operations suggest.
+            Assert.Contains(name, ((Privobex.BuildMaster.Web.Controls.ISuggestionProvider)new SourceControlProviderNameSuggestionProvider()).GetSuggestionsAsync(null).Result);
         }
     }
 }

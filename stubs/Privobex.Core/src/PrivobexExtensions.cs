@@ -25,6 +25,9 @@ public static class PrivobexExtensions
     /// <summary>The type's attribute of type <typeparamref name="T"/> (inherited ones included), or null.</summary>
     public static T GetCustomAttribute<T>(this Type type) where T : Attribute => System.Reflection.CustomAttributeExtensions.GetCustomAttribute<T>(type, true);
 
+    /// <summary>The assembly's attribute of type <typeparamref name="T"/>, or null.</summary>
+    public static T GetCustomAttribute<T>(this System.Reflection.Assembly assembly) where T : Attribute => System.Reflection.CustomAttributeExtensions.GetCustomAttribute<T>(assembly);
+
     /// <summary>The type's attributes of type <typeparamref name="T"/> (inherited ones included).</summary>
     public static IEnumerable<T> GetCustomAttributes<T>(this Type type) where T : Attribute => System.Reflection.CustomAttributeExtensions.GetCustomAttributes<T>(type, true);
 

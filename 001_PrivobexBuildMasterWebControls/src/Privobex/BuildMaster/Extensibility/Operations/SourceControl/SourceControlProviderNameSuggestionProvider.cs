@@ -9,6 +9,7 @@ using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Providers.SourceControl;
 using Privobex.Extensibility;
 using Privobex.Web;
+using ISuggestionProvider = Privobex.BuildMaster.Web.Controls.ISuggestionProvider;
 
 namespace Privobex.BuildMaster.Extensibility.Operations.SourceControl 
 {
