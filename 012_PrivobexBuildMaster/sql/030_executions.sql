@@ -126,7 +126,7 @@ CREATE VIEW "ManualExecutions_Extended" AS
 SELECT * FROM "Executions_Extended" WHERE "ExecutionMode_Code" = 'M';
 
 CREATE VIEW "ManualActionsInProgress_Extended" AS
-SELECT MA.*, X."Application_Id", X."Application_Name", X."Build_Id", X."Build_Number", X."Release_Number", X."Environment_Name"
+SELECT MA.*, X."Application_Id", X."Application_Name", X."Build_Id", X."Build_Number", X."Release_Id", X."Release_Number", X."Release_Name", X."Environment_Name"
   FROM "ManualActions" MA JOIN "Executions_Extended" X ON X."Execution_Id" = MA."Execution_Id"
  WHERE MA."CompletedBy_User_Name" IS NULL AND X."ExecutionRunState_Code" <> 'C';
 

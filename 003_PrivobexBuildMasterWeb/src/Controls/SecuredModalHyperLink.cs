@@ -6,7 +6,7 @@ using Privobex.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.Controls
 {
-    public class SecuredModalHyperLink : ModalHyperLink
+    public class SecuredModalHyperLink : Privobex.Web.Controls.ModalHyperLink
     {
         public enum TaskValidationMode
         {

@@ -8,7 +8,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 using Privobex.BuildMaster.Web.WebApplication.Pages;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScripts;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Releases;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -105,7 +105,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         )
             : this(applicationId, exec.Application_Name, bannerTitle, sections)
         {
-            if (exec.ExecutionMode_Code == ExecutionMode.Build || exec.ExecutionMode_Code == ExecutionMode.BuildTrigger || exec.ExecutionMode_Code == ExecutionMode.PipelineStage)
+            if (exec.ExecutionMode_Code == ExecutionMode.PipelineStageTarget || exec.ExecutionMode_Code == ExecutionMode.BuildTrigger || exec.ExecutionMode_Code == ExecutionMode.PipelineStage)
             {
                 if (exec.Release_Id != null)
                 {

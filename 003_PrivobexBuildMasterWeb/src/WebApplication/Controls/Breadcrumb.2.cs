@@ -7,6 +7,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
+using ReleaseOverviewPage = Privobex.BuildMaster.Web.WebApplication.Pages.Releases.ReleaseOverviewPage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
@@ -38,7 +39,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 return;
 
             this.Add(release.Application_Name, ApplicationOverviewPage.BuildUrl(applicationId));
-            this.Add("Release " + release.Release_Name, ReleaseOverviewPage.BuildUrl(release.Application_Id, release.Release_Number));
+            this.Add("Release " + release.Release_Name, ReleaseOverviewPage.BuildUrl(release.Application_Id, release.Release_Id));
         }
 
         internal void AddBuildLinks(int applicationId, string releaseNumber, string buildNumber)
@@ -52,7 +53,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 return;
 
             this.Add(build.Application_Name, ApplicationOverviewPage.BuildUrl(applicationId));
-            this.Add("Release " + build.Release_Name, ReleaseOverviewPage.BuildUrl(build.Application_Id, build.Release_Number));
+            this.Add("Release " + build.Release_Name, ReleaseOverviewPage.BuildUrl(build.Application_Id, build.Release_Id.GetValueOrDefault()));
             this.Add("Build " + build.Build_Number, BuildOverviewPage.BuildUrl(build));
         }
 

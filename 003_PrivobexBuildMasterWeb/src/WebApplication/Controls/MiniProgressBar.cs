@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls

@@ -14,14 +14,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             if (!string.IsNullOrEmpty(release.Pipeline_Color))
             {
                 string color = release.Pipeline_Color;
-                this.Style += "background-color: " + color + "; color: " + ReleaseOverview.GetContrastingTextColor(color);
+                this.Style += "background-color: " + color + "; color: " + WUtil.GetContrastingTextColor(color);
             }
 
             this.Text = release.Pipeline_Name;
             this.Href = PipelineDetailsPage.BuildUrl(release.Pipeline_Id.GetValueOrDefault());
 
             this.Tasks = new[] { BuildMasterSecuredTask.Releases_PromoteStage, BuildMasterSecuredTask.PipelineManager_View };
-            this.TaskMode = SecuredLink.TaskValidationMode.RequiresPrivilege;
+            this.TaskMode = SecuredLink.TaskValidationMode.RequireAny;
             this.ApplicationId = release.Application_Id;
         }
         public PipelineBlock(Releases_Slim release)
@@ -30,14 +30,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             if (!string.IsNullOrEmpty(release.Pipeline_Color))
             {
                 string color = release.Pipeline_Color;
-                this.Style += "background-color: " + color + "; color: " + ReleaseOverview.GetContrastingTextColor(color);
+                this.Style += "background-color: " + color + "; color: " + WUtil.GetContrastingTextColor(color);
             }
 
             this.Text = release.Pipeline_Name;
             this.Href = PipelineDetailsPage.BuildUrl(release.Pipeline_Id.GetValueOrDefault());
 
             this.Tasks = new[] { BuildMasterSecuredTask.Releases_PromoteStage, BuildMasterSecuredTask.PipelineManager_View };
-            this.TaskMode = SecuredLink.TaskValidationMode.RequiresPrivilege;
+            this.TaskMode = SecuredLink.TaskValidationMode.RequireAny;
             this.ApplicationId = release.Application_Id;
         }
         public PipelineBlock(Privobex.BuildMaster.Pipelines.Pipeline p, Privobex.BuildMaster.Data.Tables.Pipelines data)
@@ -45,14 +45,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             this.Class = "pipeline-block";
             if (!string.IsNullOrEmpty(p.Color))
             {
-                this.Style += "background-color: " + p.Color + "; color: " + ReleaseOverview.GetContrastingTextColor(p.Color);
+                this.Style += "background-color: " + p.Color + "; color: " + WUtil.GetContrastingTextColor(p.Color);
             }
 
             this.Text = p.Name;
             this.Href = PipelineDetailsPage.BuildUrl(data.Pipeline_Id);
 
             this.Tasks = new[] { BuildMasterSecuredTask.Releases_PromoteStage, BuildMasterSecuredTask.PipelineManager_View };
-            this.TaskMode = SecuredLink.TaskValidationMode.RequiresPrivilege;
+            this.TaskMode = SecuredLink.TaskValidationMode.RequireAny;
             this.ApplicationId = data.Application_Id;
         }
     }

@@ -47,7 +47,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                             Privobex.Security.BuildMasterSecuredTask.Pipelines_View,
                             Privobex.Security.BuildMasterSecuredTask.GlobalConfig_ManagePipelines
                         },
-                        TaskMode = SecuredLink.TaskValidationMode.AnyGranted,
+                        TaskMode = SecuredLink.TaskValidationMode.RequireAny,
                         ApplicationId = (int?)info.PipelineId.ApplicationId,
                         Visible = true
                     }

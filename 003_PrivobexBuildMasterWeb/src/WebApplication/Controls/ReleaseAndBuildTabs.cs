@@ -1,5 +1,5 @@
 using Privobex.BuildMaster.DataModels;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Releases;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;

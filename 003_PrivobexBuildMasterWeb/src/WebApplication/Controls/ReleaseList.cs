@@ -14,6 +14,10 @@ using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
+using StyledTable = Privobex.Web.Controls.StyledTable;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ReleaseOverviewPage = Privobex.BuildMaster.Web.WebApplication.Pages.Releases.ReleaseOverviewPage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
@@ -32,11 +36,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             // properties as set by then rather than their values during construction.
             this.getReleases = new Lazy<IList<Releases_Extended>>(
                 () => Data.DB.Releases_GetReleases(
-                    ApplicationId: this.ApplicationId,
-                    ReleaseStatus: this.ReleaseStatus,
-                    PipelineName: this.PipelineName,
-                    DeployableName: this.DeployableName,
-                    Count: this.Count
+                    Application_Id: this.ApplicationId,
+                    ReleaseStatus_Name: this.ReleaseStatus,
+                    Pipeline_Name: this.PipelineName,
+                    // The schema has no deployables, so DeployableName filters nothing.
+                    Release_Count: this.Count
                 )
             );
         }
@@ -120,7 +124,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                                           ? (object)new SecuredLink
                                           {
                                               Text ="#" + r.Latest_Build_Number,
-                                              NavigateUrl = Privobex.BuildMaster.Web.WebApplication.Pages.Builds.BuildOverviewPage.BuildUrl(r.Application_Id, r.Latest_Build_Id.Value),
+                                              NavigateUrl = Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.BuildOverviewPage.BuildUrl(r.Application_Id, r.Latest_Build_Id.Value),
                                               Tasks = new[] { BuildMasterSecuredTask.Application_Releases_Read },
                                               ApplicationId = r.Application_Id
                                           }
@@ -148,7 +152,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                         new ActionButtonContainer(
                             new A(ResequenceReleasesPage.BuildUrl(this.ApplicationId.GetValueOrDefault()), "resequence"),
                             " | ",
-                            new ModalHyperLink(CreateOrEditReleasePage.BuildUrl(this.ApplicationId.GetValueOrDefault(), applicationGroup: null, returnCustomUrl: null), "create")
+                            new ModalHyperLink(CreateOrEditReleasePage.BuildUrl(this.ApplicationId.GetValueOrDefault()), "create")
                         )
                         {
                             // The resequence and create links need a single application, so they

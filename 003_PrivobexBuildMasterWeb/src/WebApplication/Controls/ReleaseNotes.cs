@@ -11,6 +11,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
@@ -70,7 +72,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                             new ModalHyperLink
                             {
                                 InnerText = "add",
-                                UpdateOnClose = new PartialRenderDirective(this.tblReleaseNotes),
+                                UpdateOnClose = this.tblReleaseNotes,
                                 Href = EditReleaseNotePage.BuildUrl(this.releaseModel.ReleaseId, this.buildModel?.Build?.Build_Id)
                             }
                         )
@@ -121,8 +123,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                         new ModalHyperLink
                         {
                             InnerText = "#" + note.ReleaseNote_Sequence.ToString(),
-                            Href = EditReleaseNotePage.BuildUrl(note.Release_Id, releaseNoteSequence: note.ReleaseNote_Sequence),
-                            UpdateOnClose = new PartialRenderDirective(this.tblReleaseNotes),
+                            Href = EditReleaseNotePage.BuildUrl(note.Release_Id, sequenceNumber: note.ReleaseNote_Sequence),
+                            UpdateOnClose = this.tblReleaseNotes,
                             Visible = this.canManage
                         }
                     )
@@ -152,7 +154,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                         new ActionButtonContainer(
                             new Web.Controls.SmallDeleteButton
                             {
-                                UpdateOnClose = new PartialRenderDirective(this.tblReleaseNotes),
+                                UpdateOnClose = this.tblReleaseNotes,
                                 Visible = this.canManage,
                                 Href = DeleteReleaseNotePage.BuildUrl(note.Release_Id, note.ReleaseNote_Sequence),
                                 ModalWidth = 500,

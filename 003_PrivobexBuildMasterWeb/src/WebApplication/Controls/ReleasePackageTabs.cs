@@ -35,7 +35,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             tabs.Add(new Tab("Release Overview", ReleaseOverviewPage.BuildUrl(applicationId, releaseNumber), buildNumber == null));
             
             foreach (var build in builds)
-                tabs.Add(new Tab("#" + build.Build_Number, BuildOverviewPage.BuildUrl(applicationId, releaseNumber, build.Build_Number), build.Build_Number == buildNumber));
+                tabs.Add(new Tab("#" + build.Build_Number, BuildOverviewPage.BuildUrl(applicationId, build.Build_Id), build.Build_Number == buildNumber));
 
             this.Controls.Add(new UnderlinedTabs(tabs));
         }

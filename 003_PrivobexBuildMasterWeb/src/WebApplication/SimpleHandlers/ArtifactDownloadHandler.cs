@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers
 
             // An empty releaseNumber is passed as null, matching BuildUrl, which sends an empty
             // value when the release number is null.
-            var buildInfo = await new Context(false).Builds_GetBuildSlimAsync(applicationId, AH.NullIf(releaseNumber, string.Empty), buildNumber);
+            var buildInfo = await new Context(false).Builds_GetBuildAsync(applicationId, AH.NullIf(releaseNumber, string.Empty), buildNumber);
             if (buildInfo == null)
                 throw new HttpException(404, "Build not found.");
 

@@ -6,7 +6,6 @@ using Privobex.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
-using Privobex.Web.RenderingContext;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout
 {

@@ -67,7 +67,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Layout
                 EntryPoint = "MarkdownTextInput.Init",
                 GetInputArguments = c => new
                 {
-                    GetPreviewUrl = Privobex.Web.Handlers.Ajax.GetUrl((Func<string, string>)GetPreview),
+                    GetPreviewUrl = Privobex.Web.Controls.Ajax.GetUrl((Func<string, string>)GetPreview),
                     InputId = this.txtValue.ID,
                     PreviewHostId = this.ctlPreview.ID,
                     PreviewTabHeadingId = ctlPreviewTab.HeadingTab.ID

@@ -87,7 +87,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Issues
 
             var releaseSelect = new Select(
                 new Option("any release", ""),
-                from r in DB.Releases_GetReleases(applicationId: this.ApplicationId)
+                from r in DB.Releases_GetReleases(Application_Id: this.ApplicationId)
                 select new Option(r.Release_Name, r.Release_Number)
             );
 
@@ -239,7 +239,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Issues
             // Filters after the first two run in memory on the query result; only application and
             // release go to the database.
             var context = new DB.Context(false);
-            IEnumerable<Issues_Extended> issues = context.Issues_GetIssues(this.ApplicationId, this.ReleaseNumber);
+            IEnumerable<Issues_Extended> issues = context.Issues_GetIssues(this.ApplicationId, string.IsNullOrEmpty(this.ReleaseNumber) ? null : context.Releases_GetReleaseSlim(this.ApplicationId, this.ReleaseNumber)?.Release_Id);
 
             if (!string.IsNullOrEmpty(this.Status))
             {

@@ -11,5 +11,8 @@ namespace Privobex.Web.Controls.Layout
         {
             this.Classes.Add("underlined-tabs");
         }
+
+        /// <summary>Adds a tab linking to the URL, marked as the current one when selected.</summary>
+        public void Add(string text, string url, bool selected = false) => this.Controls.Add(new Tab(text, url, selected));
     }
 }
