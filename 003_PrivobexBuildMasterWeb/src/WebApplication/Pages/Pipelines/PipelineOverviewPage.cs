@@ -24,7 +24,6 @@ using Span = Privobex.Web.Controls.SimpleHtml.Span;
 using Tab = Privobex.Web.Controls.Layout.Tab;
 using UnderlinedTabs = Privobex.Web.Controls.Layout.UnderlinedTabs;
 using Privobex.BuildMaster.Rafts;
-using Privobex.BuildMaster.Web.WebApplication.Controls.SimpleHtml;
 using Privobex.ExecutionEngine.Parser;
 using Privobex.Web.ClientResources;
 
