@@ -54,3 +54,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings { 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.WorkflowDetails { }
 namespace Privobex.Web.PageFree.HtmlControlTree { }
 namespace Privobex.Web.Startup { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Reference { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets { }
