@@ -32,6 +32,23 @@ namespace Privobex.BuildMaster
 
         public static class Files
         {
+            /// <summary>The size of the file at the path, as <see cref="GetShortFileSize(long)"/> gives it.</summary>
+            public static string GetShortFileSize(string fileName) => GetShortFileSize(new FileInfo(fileName).Length);
+
+            /// <summary>The size in bytes, KB, MB or GB, whichever keeps the number below 1024.</summary>
+            public static string GetShortFileSize(long bytes)
+            {
+                string[] units = { "bytes", "KB", "MB", "GB", "TB" };
+                double size = bytes;
+                int unit = 0;
+                while (size >= 1024 && unit < units.Length - 1)
+                {
+                    size /= 1024;
+                    unit++;
+                }
+                return unit == 0 ? bytes + " bytes" : size.ToString("0.#", CultureInfo.InvariantCulture) + " " + units[unit];
+            }
+
             /// <summary>
             /// The local directory the command names, with its files (size, date and attributes)
             /// and, when it asks, its subdirectories; paths start with the root's full path when it

@@ -43,6 +43,7 @@ namespace Privobex.BuildMaster.Web.WebApplication
 
         /// <summary>Asks the service to restart its process.</summary>
         public static void RestartService() => Messenger.SendMessage(new RestartServiceMessage());
+        public static void Restart() => RestartService();
 
         /// <summary>Each runner of the service with its last and next run; none when no service answers.</summary>
         public static TaskRunnerStatus[] GetExecuterStatus()

@@ -16,12 +16,23 @@ public sealed class Artifact
         this.Name = row.Artifact_Name;
         this.RelativePath = row.Artifact_Path;
         this.CreatedDate = row.Created_Date;
+        this.ApplicationId = row.Application_Id;
+        this.ApplicationName = row.Application_Name;
+        this.ReleaseNumber = row.Release_Number;
+        this.BuildNumber = row.Build_Number;
+        this.DeployableName = row.Deployable_Name;
     }
 
     public int BuildId { get; }
     public string Name { get; }
     public string RelativePath { get; }
     public DateTime? CreatedDate { get; }
+    public DateTime? Created => this.CreatedDate;
+    public int? ApplicationId { get; }
+    public string ApplicationName { get; }
+    public string ReleaseNumber { get; }
+    public string BuildNumber { get; }
+    public string DeployableName { get; }
     public string FullPath => Path.Combine(BuildMasterConfig.Artifacts.BasePath, this.RelativePath.Replace('\\', Path.DirectorySeparatorChar));
     public bool FileExists => File.Exists(this.FullPath);
 

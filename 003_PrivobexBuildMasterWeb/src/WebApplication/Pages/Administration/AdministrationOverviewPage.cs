@@ -3,6 +3,7 @@ using System.Linq;
 using System.Web;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ErrorLogs;
 using Privobex.Diagnostics;
 using Privobex.Licensing;
 using Privobex.Security;

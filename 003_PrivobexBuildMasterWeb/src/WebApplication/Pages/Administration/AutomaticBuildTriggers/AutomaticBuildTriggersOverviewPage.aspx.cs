@@ -11,6 +11,7 @@ using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Security;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AutomaticBuildTriggers
 {
     /// <summary>

@@ -6,6 +6,7 @@ using static Privobex.BuildMaster.Data.DB;
 using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.Data;
 using Privobex.Security;
@@ -100,7 +101,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Execution
                     // This costs one extra database call per manual row.
                     return DB.Executions_GetManualExecution(e.Execution_Id).ExecutionType_Name;
                 default:
-                    return DataDomain<ExecutionMode>.GetName(e.ExecutionMode_Code);
+                    return ExecutionMode.GetName(e.ExecutionMode_Code);
             }
         }
         private static InfoBlock GetStatusBlock(Executions_Extended e)
@@ -159,17 +160,17 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Execution
 
             var runStateSelect = new Select(
                 new Option("any run state", ""),
-                DataDomain<ExecutionRunState>.GetValues().Select(v => new Option(DataDomain<ExecutionRunState>.GetName(v), v))
+                ExecutionRunState.GetValues().Select(v => new Option(ExecutionRunState.GetName(v), v))
                 );
 
             var statusSelect = new Select(
                 new Option("any status", ""),
-                DataDomain<ExecutionStatus>.GetValues().Select(v => new Option(DataDomain<ExecutionStatus>.GetName(v), v))
+                ExecutionStatus.GetValues().Select(v => new Option(ExecutionStatus.GetName(v), v))
                 );
 
             var modeSelect = new Select(
                 new Option("any mode", ""),
-                DataDomain<ExecutionMode>.GetValues().Select(v => new Option(DataDomain<ExecutionMode>.GetName(v), v))
+                ExecutionMode.GetValues().Select(v => new Option(ExecutionMode.GetName(v), v))
                 );
 
             // The same table instance is passed to the filter and to the content, so the filter
