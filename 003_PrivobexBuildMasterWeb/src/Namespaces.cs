@@ -59,3 +59,5 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans { }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Reference { }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets { }
+namespace Privobex.Web.Controls.SimpleHtml.Interfaces { }
+namespace Privobex.Web.Controls.Common { }

@@ -67,7 +67,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Rafts
                         Visible = raft is DirectoryRaftRepository2
                     },
                     new ActionButtonContainer(
-                        new PostBackButtonLink("Delete Raft", (s, e) =>
+                        new PostBackButtonLink("Delete Raft", () =>
                         {
                             // Deletion runs only on the postback from this button, keyed by the
                             // query-string id rather than the raft object loaded while building

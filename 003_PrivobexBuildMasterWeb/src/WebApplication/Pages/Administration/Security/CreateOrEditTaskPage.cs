@@ -56,7 +56,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 
             if (this.RoleId != null)
             {
-                var data = DB.Security_GetRole(this.RoleId);
+                var data = StoredProcs.Security_GetRole(this.RoleId).Execute();
                 // Single throws if the role id matches no role, or more than one.
                 var role = data.Roles.Single();
 
@@ -125,7 +125,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
                 new ActionButtonContainer(
                     new PostBackButtonLink(
                         (RoleId != null) ? "Save Task" : "Create Task",
-                        (s, e) =>
+                        () =>
                         {
                             // Stops the save when a validator fails, such as an empty name or one
                             // over 50 characters.

@@ -63,7 +63,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
         /// </summary>
         private (StyledTable privilegeTable, int? adminAnonPrivId) CreateTasksTable()
         {
-            var allPrivileges = DB.Security_GetPrivileges(this.UserDirectoryId);
+            var allPrivileges = DB.Security_GetPrivileges();
             // Groups each task's privileges by scope. The key is the group, application and
             // environment names joined by spaces, so a privilege with all three null gives a key
             // of two spaces, which later shows as "system". A group "G" with application "A" and
@@ -71,7 +71,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
             // scopes.
             var tasksByScope =
                 (
-                    from role in DB.Security_GetRoles(true).Roles
+                    from role in DB.Security_GetRoles()
                     let rolePrivs =
                         (
                             from p in allPrivileges

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Security;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -48,7 +49,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                 ID = "tblRoles"
             };
 
-            var roles = DB.Security_GetRoles();
+            var roles = StoredProcs.Security_GetRole(null).Execute();
 
             // Group join keeps roles that have no tasks, giving them an empty list; both roles and
             // their task names come out alphabetical.
@@ -95,7 +96,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                             new Breadcrumb
                             {
                                 { "Administration", AdministrationOverviewPage.BuildUrl() },
-                                { "Security", TasksPage.BuildUrl() },
+                                { "Security", TasksPage.BuildUrl(null) },
                             },
                             new H1(this.Title)
                         )
