@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using Privobex.Web.Controls;
+using Privobex.BuildMaster.Web.Controls;
+using TimePicker = Privobex.Web.Controls.TimePicker;
 using Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls

@@ -12,7 +12,7 @@ using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Files;
-using Privobex.BuildMaster.Util.Files;
+using static Privobex.BuildMaster.Util.Files;
 using Privobex.BuildMaster.Web.WebApplication.Pages;
 using Privobex.BuildMaster.Web.Security;
 using static Privobex.PrivobexLib;

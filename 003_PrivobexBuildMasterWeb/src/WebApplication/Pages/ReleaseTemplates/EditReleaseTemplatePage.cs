@@ -22,6 +22,8 @@ using System.Web.UI;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates
 {
+    using Applications = Privobex.BuildMaster.Applications;
+
     [CanonicalUrl("/release-templates/edit")]
     [SecuredTaskRequired(BuildMasterSecuredTask.ManageReleases)]
     [AllowGlobalAccess]
