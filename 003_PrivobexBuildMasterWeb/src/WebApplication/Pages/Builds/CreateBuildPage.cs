@@ -21,6 +21,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls.Variables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Releases;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.Diagnostics;
 using Privobex.Documentation;
 using Privobex.Extensibility.RaftRepositories;
@@ -148,7 +149,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
                 if (!selectedPipeline.Exists)
                 {
                     // find previous build and use that
-                    var latest = (await context.Builds_GetBuildsSlimAsync(this.ApplicationId, this.ReleaseNumber, null, 1)).FirstOrDefault();
+                    var latest = (await context.Builds_GetBuildsAsync(this.ApplicationId, this.ReleaseNumber, null, 1)).FirstOrDefault();
                     if (latest != null)
                     {
                         var latestBuildPipeline = PipelineCache.GetPipeline(this.ApplicationId, latest.Pipeline_Name);

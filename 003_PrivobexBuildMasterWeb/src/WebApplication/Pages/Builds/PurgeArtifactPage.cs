@@ -1,6 +1,7 @@
 using Privobex.BuildMaster.Artifacts;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.Security;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -30,7 +31,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
         {
             // The build is looked up only to supply the title text and the return URL after
             // purging.
-            var build = DB.Builds_GetBuildSlimById(BuildId);
+            var build = DB.Builds_GetBuildById(BuildId);
             this.Title = "Purge " + build.Application_Name + " " + build.Release_Name + " Build " + build.Build_Number + " Artifact " + this.ArtifactName;
 
             var purgeButton = new PostBackButtonLink

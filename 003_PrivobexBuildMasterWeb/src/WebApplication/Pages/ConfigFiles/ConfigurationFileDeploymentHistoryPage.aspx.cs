@@ -71,7 +71,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
                          );
 
             var countSelect = new Select(new Option("25"), new Option("50"), new Option("100"), new Option("250"), new Option("500"), new Option("1000"), new Option("all", "all"));
-            var serverSelect = new Select(new Option("any", ""), DB.Servers_GetServers(IncludeInactive_Indicator: YNIndicator.No).Select(s => new Option(s.Server_Name, s.Server_Id.ToString())));
+            var serverSelect = new Select(new Option("any", ""), DB.Servers_GetServers(IncludeInactive_Indicator: Privobex.Data.YNIndicator.No).Select(s => new Option(s.Server_Name, s.Server_Id.ToString())));
             // Files whose name is shared are suffixed with the deployable name in parentheses so
             // the options can be told apart; unique names are shown bare.
             var fileSelect = new Select(new Option("any", ""), files.OrderBy(c => c.Cfg.ConfigurationFile_Name ?? c.Cfg.FilePath_Text).ThenBy(c => c.Cfg.Deployable_Name).Select(c => new Option((c.Cfg.ConfigurationFile_Name ?? c.Cfg.FilePath_Text) + (c.Count > 1 ? "(" + c.Cfg.Deployable_Name + ")" : string.Empty), c.Cfg.ConfigurationFile_Id.ToString())));

@@ -54,6 +54,32 @@ namespace Privobex.Web.Controls
         /// <summary>Adds controls to a control collection, in order.</summary>
         public static void AddRange(this ControlCollection controls, IEnumerable<Control> items) => controls.Add(items);
 
+        /// <summary>Adds mixed content in order: controls as they are, simple controls hosted, sequences flattened, anything else as encoded text.</summary>
+        public static void Add(this ControlCollection controls, params object[] items)
+        {
+            foreach (var item in items ?? [])
+            {
+                switch (item)
+                {
+                    case null:
+                        break;
+                    case Control c:
+                        controls.Add(c);
+                        break;
+                    case ISimpleControl sc:
+                        controls.Add(new SimpleControlHost(sc));
+                        break;
+                    case System.Collections.IEnumerable e when !(item is string):
+                        foreach (var i in e)
+                            controls.Add([i]);
+                        break;
+                    default:
+                        controls.Add(new LiteralControl(HttpUtility.HtmlEncode(Convert.ToString(item, System.Globalization.CultureInfo.CurrentCulture))));
+                        break;
+                }
+            }
+        }
+
         /// <summary>Adds options to a select's children.</summary>
         public static void AddRange(this ControlCollection controls, IEnumerable<SimpleHtml.Option> options) => controls.Add((options ?? Enumerable.Empty<SimpleHtml.Option>()).ToArray());
     }
