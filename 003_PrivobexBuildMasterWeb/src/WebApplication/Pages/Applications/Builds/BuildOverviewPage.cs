@@ -109,7 +109,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 
             // The build is expected to belong to an application. A build with a null application
             // id would throw here.
-            var application = ApplicationCache.GetApplication(build.Application_Id!.Value);
+            var application = ApplicationCache.GetApplication(build.Application_Id);
             var appConfig = ApplicationConfiguration.TryCreate(application);
 
             var pipeline = model.Pipeline;
@@ -189,7 +189,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                         // for builds that are no longer active.
                         Visible = build.BuildStatus_Name == BuildStatus.Active && WebUserContext.CanPerformTask(
                             BuildMasterSecuredTask.BuildEditOther,
-                            application_id: build.Application_Id)
+                            applicationId: build.Application_Id)
                     },
                     new ActionButtonContainer(
                         btnEditStatus,
@@ -205,14 +205,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 
         private void AddNavigationBanner()
         {
-            var banner = new ApplicationNavigationBanner(this.build.Application_Id!.Value, this.Title);
+            var banner = new ApplicationNavigationBanner(this.build.Application_Id, this.Title);
 
             // Builds in a release link back to that release. Builds without one link to the
             // application's build list.
             if (this.build.Release_Id.HasValue)
                 banner.Add("Release " + this.build.Release_Name, ReleaseOverviewPage.BuildUrl(this.build.Application_Id, this.build.Release_Id.Value));
             else
-                banner.Add("Builds", ListBuildsPage.BuildUrl(this.build.Application_Id.Value));
+                banner.Add("Builds", ListBuildsPage.BuildUrl(this.build.Application_Id));
 
             this.MainContent.Add(banner);
         }
@@ -411,13 +411,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
             foreach (var output in this.model.BuildOutpus)
             {
                 // A null application id becomes 0 in report URLs.
-                var url = BuildReportHandler.MakeUrl(build.Application_Id ?? 0, output.Execution_Id, output.Output_Sequence);
+                var url = BuildReportHandler.MakeUrl(build.Application_Id, output.Execution_Id, output.Output_Sequence);
                 var iframe = new Element("iframe");
                 // Zipped HTML reports are framed through their preview URL. Other reports are
                 // framed at their full URL, and the popout link always uses the full URL.
                 if (output.OutputType_Code == BuildReportOutputTypes.ZippedHtml)
                 {
-                    iframe.Attributes["src"] = BuildReportHandler.MakePreviewUrl(build.Application_Id ?? 0, output.Execution_Id, output.Output_Sequence);
+                    iframe.Attributes["src"] = BuildReportHandler.MakePreviewUrl(build.Application_Id, output.Execution_Id, output.Output_Sequence);
                 }
                 else
                 {
@@ -426,7 +426,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 
                 iframe.Attributes["style"] = "border: none;";
                 iframe.Attributes["width"] = "100%";
-                var hasPreview = BuildReportHandler.HasPreview(build.Application_Id ?? 0, output.Execution_Id, output.Output_Sequence);
+                var hasPreview = BuildReportHandler.HasPreview(build.Application_Id, output.Execution_Id, output.Output_Sequence);
                 // Without a preview the iframe stays in the tree but is hidden, and the
                 // explanatory paragraph is shown instead.
                 if (hasPreview)
@@ -1033,7 +1033,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
             {
                 var build = model.Build;
                 this.model = model;
-                this.application = ApplicationCache.GetApplication(build.Application_Id!.Value);
+                this.application = ApplicationCache.GetApplication(build.Application_Id);
                 this.buildId = build.Build_Id;
                 this.canManage = build.BuildStatus_Name == BuildStatus.Active && UserContext.Current.CanPerformTask(BuildMasterSecuredTask.BuildEditOther, null, build.Application_Id, null, null);
                 // Variable values are evaluated in a context of this build, its release, latest
@@ -1127,7 +1127,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                 // scoped to it. Deletion runs only if that check does not throw.
                 var build = DB.Builds_GetBuildById(buildId);
 
-                WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.BuildEditOther, application_id: build.Application_Id);
+                WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.BuildEditOther, applicationId: build.Application_Id);
 
                 DB.Variables_DeleteBuildVariable(buildId, variableName);
             }
@@ -1188,7 +1188,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                 var package = await db.Packages_GetPackageAsync(packageId);
                 if (package != null)
                 {
-                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.BuildEditOther, application_id: package.Application_Id);
+                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.BuildEditOther, applicationId: package.Application_Id);
                     await db.Packages_SetActiveAsync(packageId, active);
                     db.CommitTransaction();
                 }
@@ -1202,7 +1202,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                 var package = await db.Packages_GetPackageAsync(packageId);
                 if (package != null)
                 {
-                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.BuildEditOther, application_id: package.Application_Id);
+                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.BuildEditOther, applicationId: package.Application_Id);
                     await db.Packages_DeletePackageAsync(packageId);
                     db.CommitTransaction();
                 }
@@ -1359,7 +1359,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                 var container = await db.Containers_GetContainerAsync(containerId);
                 if (container != null)
                 {
-                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.BuildEditOther, application_id: container.Application_Id);
+                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.BuildEditOther, applicationId: container.Application_Id);
                     await db.Containers_SetActiveAsync(containerId, active);
                     db.CommitTransaction();
                 }
@@ -1373,7 +1373,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                 var container = await db.Containers_GetContainerAsync(containerId);
                 if (container != null)
                 {
-                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.BuildEditOther, application_id: container.Application_Id);
+                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.BuildEditOther, applicationId: container.Application_Id);
                     await db.Containers_DeleteContainerAsync(containerId);
                     db.CommitTransaction();
                 }

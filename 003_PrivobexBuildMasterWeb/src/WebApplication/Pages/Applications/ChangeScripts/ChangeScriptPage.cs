@@ -77,7 +77,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
                     {
                         // Checked against the script's application rather than the page's, which
                         // match after the redirect above.
-                        Visible = Web.Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.EditChangeScripts, arg2: script.Application_Id)
+                        Visible = Web.Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.EditChangeScripts, applicationId: script.Application_Id)
                     }
                 ),
                 new StyledTable(
@@ -135,7 +135,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
                             InnerText = "Delete Script",
                             Href = DynamicHttpHandling.GetJavascriptDataUrl(new Action<int>(DeleteChangeScript)) + "?scriptId=" + script.Script_Id,
                             Attributes = { ["onclick"] = "return confirm('Are you sure?\\n\\nThis cannot be undone.');" },
-                            Visible = Web.Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.EditChangeScripts, arg2: script.Application_Id)
+                            Visible = Web.Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.EditChangeScripts, applicationId: script.Application_Id)
                         }
                     )
                 )
@@ -161,7 +161,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
                 if (script == null)
                     throw new HttpException(400, "Invalid script ID.");
 
-                Web.Security.WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.EditChangeScripts, arg2: script.Application_Id);
+                Web.Security.WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.EditChangeScripts, applicationId: script.Application_Id);
 
                 context.DatabaseChangeScripts_DeleteChangeScript(scriptId);
 

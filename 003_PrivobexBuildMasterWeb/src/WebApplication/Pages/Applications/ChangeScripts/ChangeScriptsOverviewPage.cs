@@ -58,7 +58,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
             // get application name
             var app = DB.Applications_GetApplication(this.ApplicationId);
             // First() throws if the application has no extended row.
-            string applicationName = app.Applications_Extended.First().Application_Name;
+            string applicationName = app.Application_Name;
 
             this.Title = applicationName + " SQL Scripts";
 

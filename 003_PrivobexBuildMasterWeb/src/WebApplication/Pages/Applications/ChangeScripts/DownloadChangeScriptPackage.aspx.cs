@@ -30,7 +30,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
         protected override void CreateChildControls()
         {
             // First() throws when no application row is returned for the id.
-            var app = Privobex.BuildMaster.Data.DB.Applications_GetApplication(this.ApplicationId, null).Applications_Extended.First();
+            var app = Privobex.BuildMaster.Data.DB.Applications_GetApplication(this.ApplicationId, null);
 
             this.Title = "Download " + app.Application_Name + " Change Script Deployment Tool";
 

@@ -25,7 +25,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Pipelines
         protected override void CreateChildControls()
         {
             // First() throws if the application does not exist.
-            var app = Data.DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First();
+            var app = Data.DB.Applications_GetApplication(this.ApplicationId);
             this.Title = app.Application_Name + " Pipelines";
 
             // The banner reuses the title, so it reads the application name followed by "

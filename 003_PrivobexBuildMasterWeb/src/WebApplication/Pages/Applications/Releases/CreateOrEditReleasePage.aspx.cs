@@ -76,7 +76,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
 
             using (var db = new DB.Context())
             {
-                application = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First();
+                application = DB.Applications_GetApplication(this.ApplicationId);
                 releases = DB.Releases_GetReleasesSlim(this.ApplicationId, null, null);
                 templates = db.ReleaseTemplates_GetTemplates(this.ApplicationId).ToList();
 
