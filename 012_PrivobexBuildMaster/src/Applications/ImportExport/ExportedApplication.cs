@@ -14,4 +14,5 @@ public sealed class ExportedApplication
     public string BuildNumberScheme { get; set; }
     public ApplicationConfiguration AdvancedConfiguration { get; set; } = new();
     public ExportedVariable[] Variables { get; set; } = [];
+    public ExportedVariableValueRenderer[] VariableValueRenderers { get; set; } = [];
 }

@@ -262,6 +262,31 @@ public abstract class ImportApplicationExecutionBase : GeneralExecution
             );
         }
     }
+    /// <summary>The import of repository monitors under the name the template application uses.</summary>
+    protected Task ImportRepositoryMonitors(ScopedExecutionLog log, DB.Context db, ZipArchive zip) => this.ImportResourceMonitors(log, db, zip);
+    protected async Task ImportReleaseTemplates(ScopedExecutionLog log, RaftRepository2 raft, ZipArchive zip)
+    {
+        this.currentOperation = "Importing release templates...";
+        this.currentOperationPercent = -1;
+
+        foreach (var template in this.EnumerateJson<ExportedReleaseTemplate>(zip, "release-templates.json"))
+        {
+            log.LogInformation("Importing " + template.Name + "...");
+            await raft.WriteRaftItemAsync(RaftItemType.ReleaseTemplate, template.Name, template.Config);
+        }
+    }
+    /// <summary>Webhooks are created in the target application, or rewritten when it has one of the same name.</summary>
+    protected async Task ImportWebhooks(ScopedExecutionLog log, DB.Context db, ZipArchive zip)
+    {
+        this.currentOperation = "Importing webhooks...";
+        this.currentOperationPercent = -1;
+
+        foreach (var webhook in this.EnumerateJson<ExportedWebhook>(zip, "webhooks.json"))
+        {
+            log.LogInformation("Importing " + webhook.Name + "...");
+            await db.Webhooks_CreateOrUpdateWebhookAsync(webhook.Name, this.TargetApplicationId, webhook.Config, webhook.Active, webhook.Plan, null, webhook.CreateVariables);
+        }
+    }
     /// <summary>
     /// Streams the array elements one at a time instead of loading the whole entry. A missing
     /// entry, or an entry whose root is not an array, yields nothing.
