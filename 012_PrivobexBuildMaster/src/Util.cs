@@ -179,6 +179,25 @@ namespace Privobex.BuildMaster
                 return new VariableInputParseResult(new RuntimeVariableName(text, type), typeCode, PrivobexLib.UTF8Encoding.GetBytes(value ?? string.Empty));
             }
 
+            /// <summary>
+            /// Stores the runtime variables as the execution's deployment variables, inside the caller's
+            /// transaction when db has begun one: a scalar as its text, a vector or map as its literal.
+            /// </summary>
+            public static async Task CreateDeploymentVariablesAsync(int executionId, IEnumerable<Privobex.ExecutionEngine.Executer.IRuntimeVariable> variables, Privobex.BuildMaster.Data.DB.Context db)
+            {
+                foreach (var variable in variables ?? [])
+                {
+                    var value = variable.GetValue();
+                    var typeCode = value.ValueType switch
+                    {
+                        RuntimeValueType.Vector => "V",
+                        RuntimeValueType.Map => "M",
+                        _ => "S"
+                    };
+                    await db.Variables_CreateDeploymentVariableAsync(executionId, variable.Name.Name, typeCode, PrivobexLib.UTF8Encoding.GetBytes(value.ToString()), Privobex.Data.YNIndicator.No, Privobex.Data.YNIndicator.No).ConfigureAwait(false);
+                }
+            }
+
             /// <summary>A variable as entered: its name and type, the type's stored code (S, V or M) and its value as UTF-8.</summary>
             public sealed class VariableInputParseResult(RuntimeVariableName name, string variableTypeCode, byte[] value)
             {

@@ -66,6 +66,51 @@ public sealed class ExecutionCompletedEventListener : EmailEventListenerBase<Exe
         return desc;
     }
 
+    // written for this build: the first commit's file has no EventOccurredAsync, which its base class requires
+    /// <summary>
+    /// Emails the failure details of a completed deployment execution (of every one when NotifyOnSuccess),
+    /// with its full log attached as AttachLog says.
+    /// </summary>
+    public override Task EventOccurredAsync(ExecutionCompleteEvent eventDetails)
+    {
+        var execution = DB.Builds_GetPipelineStageTargetExecution(eventDetails.ExecutionId);
+        if (execution == null)
+        {
+            this.LogError($"Deployment execution {eventDetails.ExecutionId} was not found.");
+            return Task.CompletedTask;
+        }
+
+        var failed = execution.ExecutionStatus_Code == Domains.ExecutionStatus.Error;
+        if (!failed && !this.NotifyOnSuccess)
+            return Task.CompletedTask;
+
+        var result = failed ? "failed" : execution.ExecutionStatus_Code == Domains.ExecutionStatus.Warning ? "completed with warnings" : "succeeded";
+        var subject = $"{execution.Application_Name} {execution.Release_Name} Build {execution.Build_Number} deployment to {execution.PipelineStage_Name} {result}";
+        var formatter = LogFormatter.Create(execution, false);
+
+        var html = new StringWriter();
+        html.Write($"<p>{System.Net.WebUtility.HtmlEncode(subject)}.</p>");
+        var text = new StringWriter();
+        text.WriteLine(subject + ".");
+        text.WriteLine();
+        if (this.IncludeActionLogInEmailBody)
+        {
+            formatter.BuildHtmlBody(html);
+            formatter.BuildTextBody(text);
+        }
+
+        using var message = this.GetMailMessage(subject, html.ToString(), text.ToString());
+        if (this.AttachLog == LogAttachmentOptions.Always || (this.AttachLog == LogAttachmentOptions.OnlyOnFailure && failed))
+        {
+            var log = new StringWriter();
+            formatter.WriteFullLog(log);
+            message.Attachments.Add(System.Net.Mail.Attachment.CreateAttachmentFromString(log.ToString(), $"execution-{execution.Execution_Id}.log"));
+        }
+
+        this.SendEmail(message);
+        return Task.CompletedTask;
+    }
+
     /// <summary>
     /// Builds the failure summary for the e-mail body and the full execution log text from the
     /// stored log scopes and entries.

@@ -2,7 +2,7 @@
 namespace Privobex;
 
 /// <summary>The value-switch that <see cref="AH.Switch{TKey, TResult}(TKey)"/> starts: Case(...).Default(...).End().</summary>
-public sealed class SwitchBuilder<TKey, TResult>
+public sealed class SwitchBuilder<TKey, TResult> : ISwitch<TResult>
 {
     private readonly TKey value;
     private readonly IEqualityComparer<TKey> comparer;

@@ -17,5 +17,6 @@ public sealed partial class BuildApprovalsReceived_Extended
     public string Release_Name { get; set; }
     public string Release_Number { get; set; }
     public string Requirement_Description { get; set; }
+    public string RequirementType_Code { get; set; }
     public string User_Name { get; set; }
 }

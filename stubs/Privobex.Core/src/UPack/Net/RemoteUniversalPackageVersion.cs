@@ -24,7 +24,8 @@ public sealed class RemoteUniversalPackageVersion
             JToken token when token.Type == JTokenType.String => (string)token,
             _ => string.Empty
         };
-        this.AllProperties = obj;
+        // every property the feed gave: a plain value as itself, an array or object as its JSON
+        this.AllProperties = obj.Properties().ToDictionary(p => p.Name, p => p.Value is JValue value ? value.Value : (object)p.Value.ToString(Newtonsoft.Json.Formatting.None));
     }
 
     public UniversalPackageId FullName { get; }
@@ -40,5 +41,5 @@ public sealed class RemoteUniversalPackageVersion
     public long Size { get; }
     public long Downloads { get; }
     public HexString? SHA1 { get; }
-    public JObject AllProperties { get; }
+    public IReadOnlyDictionary<string, object> AllProperties { get; }
 }

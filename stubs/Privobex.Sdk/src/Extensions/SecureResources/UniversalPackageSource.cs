@@ -20,5 +20,11 @@ public sealed class UniversalPackageSource : SecureResource, IUniversalPackageSo
     /// <summary>A stored source is reached through the product.</summary>
     public PackageSourceId SourceId => new PackageSourceId(PackageSourceIdFormat.BuildMasterNativeApi, this.ApiEndpointUrl ?? string.Empty);
 
+    /// <summary>The name the source is stored under, when it was found by name.</summary>
+    internal string ResourceName { get; set; }
+
     public override RichDescription GetDescription() => new RichDescription(this.ApiEndpointUrl ?? "(no URL)");
+
+    /// <summary>The name the source is stored under (what a package attached from it records).</summary>
+    public override string ToString() => this.ResourceName ?? base.ToString();
 }
