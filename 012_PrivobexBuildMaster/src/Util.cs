@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Reflection;
 using Privobex.ExecutionEngine;
+using Privobex.ExecutionEngine.Variables;
 
 namespace Privobex.BuildMaster
 {
@@ -32,6 +33,23 @@ namespace Privobex.BuildMaster
 
         public static class Files
         {
+            /// <summary>The size of the file at the path, as <see cref="GetShortFileSize(long)"/> gives it.</summary>
+            public static string GetShortFileSize(string fileName) => GetShortFileSize(new FileInfo(fileName).Length);
+
+            /// <summary>The size in bytes, KB, MB or GB, whichever keeps the number below 1024.</summary>
+            public static string GetShortFileSize(long bytes)
+            {
+                string[] units = { "bytes", "KB", "MB", "GB", "TB" };
+                double size = bytes;
+                int unit = 0;
+                while (size >= 1024 && unit < units.Length - 1)
+                {
+                    size /= 1024;
+                    unit++;
+                }
+                return unit == 0 ? bytes + " bytes" : size.ToString("0.#", CultureInfo.InvariantCulture) + " " + units[unit];
+            }
+
             /// <summary>
             /// The local directory the command names, with its files (size, date and attributes)
             /// and, when it asks, its subdirectories; paths start with the root's full path when it
@@ -195,6 +213,74 @@ namespace Privobex.BuildMaster
                         _ => "S"
                     };
                     await db.Variables_CreateDeploymentVariableAsync(executionId, variable.Name.Name, typeCode, PrivobexLib.UTF8Encoding.GetBytes(value.ToString()), Privobex.Data.YNIndicator.No, Privobex.Data.YNIndicator.No).ConfigureAwait(false);
+                }
+            }
+
+            /// <summary>
+            /// Replaces variables in the object's persistent string and string[] properties, in place, through the
+            /// older evaluation context: a function's legacy alias as %ALIAS%, then $Name, ${Name} and $Function(...).
+            /// </summary>
+            public static void ApplyVariableReplacementsToPersistentProperties(Extensibility.IExtensible obj, Extensibility.VariableFunctions.ILegacyVariableEvaluationContext context)
+                => ApplyVariableReplacementsToPersistentProperties(obj, context, null);
+
+            /// <summary>
+            /// As the overload without a code; <paramref name="variableSupportCode"/> "L" replaces only the legacy
+            /// %ALIAS% form and "N" only the $ forms.
+            /// </summary>
+            public static void ApplyVariableReplacementsToPersistentProperties(Extensibility.IExtensible obj, Extensibility.VariableFunctions.ILegacyVariableEvaluationContext context, string variableSupportCode)
+            {
+                if (obj == null)
+                    throw new ArgumentNullException(nameof(obj));
+                if (context == null)
+                    throw new ArgumentNullException(nameof(context));
+
+                string replace(string text)
+                {
+                    if (string.IsNullOrEmpty(text))
+                        return text;
+                    if (variableSupportCode != "N")
+                    {
+                        text = System.Text.RegularExpressions.Regex.Replace(
+                            text,
+                            "%([A-Za-z0-9_]+)%",
+                            m => context.GetFunctionByAlias(m.Groups[1].Value)?.Evaluate(context.GenericContext).AsString() ?? m.Value
+                        );
+                    }
+                    if (variableSupportCode != "L")
+                        text = ProcessedString.Parse(text).Evaluate(new LegacyContextEvaluation(context)).AsString();
+                    return text;
+                }
+
+                foreach (var property in Serialization.Persistence.GetPersistentProperties(obj.GetType(), false))
+                {
+                    if (property.GetValue(obj) is string text)
+                    {
+                        property.SetValue(obj, replace(text));
+                    }
+                    else if (property.GetValue(obj) is string[] values)
+                    {
+                        for (int i = 0; i < values.Length; i++)
+                            values[i] = replace(values[i]);
+                    }
+                }
+            }
+
+            /// <summary>The plan engine's questions answered by the older context: scalar variables and functions by name.</summary>
+            private sealed class LegacyContextEvaluation(Extensibility.VariableFunctions.ILegacyVariableEvaluationContext context) : ExecutionEngine.Variables.IVariableEvaluationContext
+            {
+                public RuntimeValue? TryGetVariableValue(RuntimeVariableName variableName)
+                {
+                    var value = variableName.Type == RuntimeValueType.Scalar ? context.GetVariableValue(variableName.Name) : null;
+                    return value == null ? null : new RuntimeValue(value);
+                }
+
+                public async ValueTask<RuntimeValue?> TryEvaluateFunctionAsync(RuntimeVariableName functionName, IList<RuntimeValue> arguments)
+                {
+                    var function = context.GetFunction(functionName.Name);
+                    if (function == null)
+                        return null;
+                    function.Initialize(arguments);
+                    return await function.EvaluateAsync(context.GenericContext).ConfigureAwait(false);
                 }
             }
 
