@@ -179,7 +179,7 @@ namespace Privobex.BuildMaster.Web.Controls
             this.OnFilterServers(args);
 
             // A handler may set Servers to null; that is treated as no servers.
-            var servers = (args.Servers ?? Enumerable.Empty<Servers>()).ToList();
+            var servers = (args.Servers ?? Enumerable.Empty<Data.Tables.Servers>()).ToList();
 
             var envServers = servers
             .Where(s => serversInEnvironment.Contains(s.Server_Id))

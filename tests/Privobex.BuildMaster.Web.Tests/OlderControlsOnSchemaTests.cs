@@ -102,5 +102,20 @@ namespace Privobex.BuildMaster.Web.Tests
             // The source control providers' names are what the older operations suggest.
             Assert.Contains(name, ((Privobex.BuildMaster.Web.Controls.ISuggestionProvider)new SourceControlProviderNameSuggestionProvider()).GetSuggestionsAsync(null).Result);
         }
+        [Fact]
+        public void ActionServerPicker_OffersTheEnvironmentsServersFirst()
+        {
+            var suffix = System.Guid.NewGuid().ToString("N").Substring(0, 8);
+            var inEnvironment = DB.Servers_CreateOrUpdateServer("picked " + suffix).Value;
+            var other = DB.Servers_CreateOrUpdateServer("other " + suffix).Value;
+            var environmentId = DB.Environments_CreateOrUpdateEnvironment("Env " + suffix, inEnvironment.ToString()).Value;
+            var picker = new ActionServerPicker { ID = "server", EnvironmentId = environmentId, ShowNotSpecified = true };
+
+            var html = PageHost.Get(new HostPage(picker));
+
+            Assert.Contains("$('#server').inedobm_actionserverpicker({\"servers\":[{\"text\":\"Env " + suffix + " Servers\",\"children\":[{\"id\":\"" + inEnvironment + "\",\"text\":\"picked " + suffix + "\",\"type\":\"S\"}]},{\"text\":\"Servers\",", html);
+            Assert.Contains("{\"id\":\"" + other + "\",\"text\":\"other " + suffix + "\",\"type\":\"S\"}", html);
+            Assert.Contains("\"placeholderText\":\"(not selected)\",\"allowClear\":true", html);
+        }
     }
 }

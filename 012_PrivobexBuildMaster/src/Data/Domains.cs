@@ -1654,4 +1654,15 @@ public static class Domains
             GetName(code);
         }
     }
+
+    /// <summary>
+    /// What a row of Servers is: a server, a group of servers, or a pool servers are taken from.
+    /// </summary>
+    [DbDataDomain]
+    public static class ServerTypeCodes
+    {
+        public const string Server = "S";
+        public const string Group = "G";
+        public const string Pool = "P";
+    }
 }
