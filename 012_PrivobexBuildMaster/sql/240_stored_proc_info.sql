@@ -15,7 +15,8 @@ LANGUAGE sql STABLE AS $$
                'IssueSources_UpdateLastPull', 'Users_GetUser', 'VariableValueRenderers_CreateOrUpdateVariableValueRenderer',
                'VariableValueRenderers_DeleteVariableValueRenderer', 'VariableValueRenderers_GetVariableValueRenderer',
                'LicenseKeys_ActivateLicenseKey', 'LicenseKeys_AddLicenseKey', 'LicenseKeys_DeleteLicenseKey',
-               'UserConfiguration_GetValue', 'Providers_GetProvider', 'Providers_CreateOrUpdateProvider'),
+               'UserConfiguration_GetValue', 'Providers_GetProvider', 'Providers_CreateOrUpdateProvider',
+               'Applications_CreateOrUpdateDeployable'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')

@@ -117,5 +117,25 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("{\"id\":\"" + other + "\",\"text\":\"other " + suffix + "\",\"type\":\"S\"}", html);
             Assert.Contains("\"placeholderText\":\"(not selected)\",\"allowClear\":true", html);
         }
+        private sealed class DeployableEditor : Privobex.BuildMaster.Web.Controls.Extensions.ActionEditorBase
+        {
+            public override void BindToForm(Privobex.BuildMaster.Extensibility.Actions.ActionBase extension) { }
+            public override Privobex.BuildMaster.Extensibility.Actions.ActionBase CreateFromForm() => null;
+            public int Deployable => this.DeployableId;
+        }
+
+        [Fact]
+        public void LegacyActionEditor_FindsItsPlansDeployableByName()
+        {
+            var applicationId = (int)DB.Applications_CreateApplication("deployables " + System.Guid.NewGuid().ToString("N"));
+            var deployableId = StoredProcs.Applications_CreateOrUpdateDeployable(null, applicationId, "Web", Domains.DeployableTypes.Other).Execute().Value;
+            var editor = new DeployableEditor();
+            // The editor host gives the editor its context (the plan being edited) before it is shown.
+            typeof(Privobex.BuildMaster.Web.Controls.Extensions.ActionEditorBase)
+                .GetMethod("SetEditContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(editor, new object[] { new Privobex.BuildMaster.Web.Controls.Extensions.Internal.ActionEditorContext(new Data.Tables.DeploymentPlanActionGroups_Extended { Deployable_Name = "WEB" }, null, null, null, null, applicationId, null) });
+
+            Assert.Equal(deployableId, editor.Deployable);
+        }
     }
 }
