@@ -24,6 +24,23 @@ LANGUAGE sql STABLE AS $$ SELECT * FROM "IssueSources_Extended" S WHERE S."Issue
 CREATE FUNCTION "IssueSources_GetIssueSources"("Application_Id" integer) RETURNS SETOF "IssueSources_Extended"
 LANGUAGE sql STABLE AS $$ SELECT * FROM "IssueSources_Extended" S WHERE $1 IS NULL OR S."Application_Id" = $1 ORDER BY S."IssueSource_Name" $$;
 
+CREATE FUNCTION "IssueSources_CreateOrUpdateIssueSource"("IssueSource_Name" varchar, "Application_Id" integer, "ApplicationGroup_Id" integer,
+    "IssueSource_Configuration" xml, INOUT "IssueSource_Id" integer)
+LANGUAGE plpgsql AS $$
+#variable_conflict use_column
+BEGIN
+    IF $5 IS NULL THEN
+        INSERT INTO "IssueSources" ("IssueSource_Name", "Application_Id", "ApplicationGroup_Id", "IssueSource_Configuration")
+        VALUES ($1, $2, $3, $4) RETURNING "IssueSource_Id" INTO "IssueSource_Id";
+    ELSE
+        UPDATE "IssueSources" S SET "IssueSource_Name" = $1, "Application_Id" = $2, "ApplicationGroup_Id" = $3, "IssueSource_Configuration" = $4
+         WHERE S."IssueSource_Id" = $5;
+    END IF;
+END $$;
+
+CREATE PROCEDURE "IssueSources_DeleteIssueSource"("IssueSource_Id" integer)
+LANGUAGE sql AS $$ DELETE FROM "IssueSources" S WHERE S."IssueSource_Id" = $1 $$;
+
 CREATE PROCEDURE "IssueSources_UpdateLastPull"("IssueSource_Id" integer, "Last_Pull_Date" timestamptz, "LastPull_Execution_Id" integer, "LastPull_Error_Text" text)
 LANGUAGE sql AS $$
     UPDATE "IssueSources" S SET "Last_Pull_Date" = $2, "LastPull_Execution_Id" = $3, "LastPull_Error_Text" = $4 WHERE S."IssueSource_Id" = $1

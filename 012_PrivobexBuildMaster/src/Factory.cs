@@ -18,7 +18,7 @@ namespace Privobex.BuildMaster
     /// Builds runtime objects (user directories, agents, config stores) from their stored database
     /// rows and serialized configuration.
     /// </summary>
-    public static class Factory
+    public static partial class Factory
     {
         public static UserDirectory TryCreateUserDirectory(UserDirectories d)
         {

@@ -97,7 +97,7 @@ namespace Privobex.BuildMaster.Web.Controls
                 // data-url to navigate instead.
                 createOption.Attributes.Add("disabled", "disabled");
                 // The current raw URL is passed along so the create page can return here.
-                createOption.Attributes.Add("data-url", WebApplication.Pages.Releases.CreateOrEditReleasePage.BuildUrl(this.ApplicationId, null, request.RawUrl));
+                createOption.Attributes.Add("data-url", WebApplication.Pages.Applications.Releases.CreateOrEditReleasePage.BuildUrl(this.ApplicationId, null, request.RawUrl));
 
                 this.Items.Add(createOption);
             }

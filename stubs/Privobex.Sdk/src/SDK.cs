@@ -155,6 +155,8 @@ public static class SDK
         public string ConfigurationXml { get; } = configurationXml;
         public SecureResourceType ResourceType { get; } = resourceType;
         public string QualifiedName => QualifiedNames.Get(this.ApplicationId, this.Name);
+        /// <summary>The type of the resource its configuration holds (null when it can't be read).</summary>
+        public Type InstanceType => string.IsNullOrEmpty(this.ConfigurationXml) ? null : Persistence.DeserializeFromPersistedObjectXml(this.ConfigurationXml, true)?.GetType();
     }
 
     public sealed class EnvironmentInfo(int id, string name, int parentId)

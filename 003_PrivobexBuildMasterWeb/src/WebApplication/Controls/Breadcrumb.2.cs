@@ -70,7 +70,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             // Reuses the build links so an execution trail reads application, release, build, then
             // the execution's start date.
             this.AddBuildLinks(execution.Application_Id, execution.Release_Number, execution.Build_Number);
-            this.Add(WUtil.FormatUtcDateTime(execution.ExecutionStart_Date, DateTimeFormat.Short), ExecutionDetailsPage.BuildUrl(executionId, null));
+            this.Add(WUtil.FormatUtcDateTime(execution.ExecutionStart_Date, DateTimeFormat.Short), Pages.Executions.ExecutionDetailsPage.BuildUrl(executionId, null));
         }
 
         protected override void Render(HtmlTextWriter writer)

@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             var js = WebAppExtensions.GetResourcePath(typeof(PipelinePicker)) + ".js";
             return new[]
             {
-                new JavascriptResource(js, PrivobexLibCR.select2)
+                new JavascriptResource(js, PrivobexLibCR.select2.select2_js)
             };
         }
 

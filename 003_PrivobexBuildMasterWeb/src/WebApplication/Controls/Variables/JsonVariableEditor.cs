@@ -44,7 +44,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables
         {
             var differences = new VariableDifferences();
             var db = new Context(false);
-            var variables = db.Variables_GetVariablesForScope(EnvironmentId, ServerRoleId, serverId: ServerId, applicationGroupId: ApplicationGroupId, applicationId: ApplicationId, deployableId: DeployableId);
+            var variables = db.Variables_GetVariablesForScope(EnvironmentId, ServerRoleId, ServerId, ApplicationGroupId, ApplicationId);
 
             var model = JsonConvert.DeserializeObject<VariableDictionary>(this.txtJson.Text);
 
@@ -85,7 +85,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables
             base.Initialize();
 
             var db = new Context(false);
-            var variables = db.Variables_GetVariablesForScope(EnvironmentId, ServerRoleId, serverId: ServerId, applicationGroupId: ApplicationGroupId, applicationId: ApplicationId, deployableId: DeployableId);
+            var variables = db.Variables_GetVariablesForScope(EnvironmentId, ServerRoleId, ServerId, ApplicationGroupId, ApplicationId);
 
             var model = variables.Select(v => new
             {

@@ -15,6 +15,9 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Issues
 {
@@ -98,7 +101,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Issues
                     DB.Issues_UpdateIssue(
                         this.ApplicationId,
                         IssueId,
-                        ctlRelease.SelectedValue,
+                        string.IsNullOrEmpty(ctlRelease.SelectedValue) ? null : DB.Releases_GetReleaseSlim(this.ApplicationId, ctlRelease.SelectedValue)?.Release_Id,
                         txtType.Text,
                         txtTitle.Text,
                         txtDescription.Text,
@@ -110,7 +113,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Issues
                 {
                     DB.Issues_CreateIssue(
                         this.ApplicationId,
-                        ctlRelease.SelectedValue,
+                        string.IsNullOrEmpty(ctlRelease.SelectedValue) ? null : DB.Releases_GetReleaseSlim(this.ApplicationId, ctlRelease.SelectedValue)?.Release_Id,
                         txtType.Text,
                         txtTitle.Text,
                         txtDescription.Text,

@@ -10,6 +10,7 @@ using Privobex.Extensibility.Credentials;
 using Privobex.Extensibility.IssueSources;
 using Privobex.Extensibility.SecureResources;
 using Privobex.Security;
+using Privobex.Web;
 using Privobex.Serialization;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;

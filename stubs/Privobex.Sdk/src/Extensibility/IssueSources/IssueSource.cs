@@ -15,6 +15,9 @@ public abstract class IssueSource
     [Persistent]
     public string ResourceName { get; set; }
 
+    /// <summary>The types of secure resource the source can read its issues through (none unless a source names some).</summary>
+    public virtual IEnumerable<Type> CompatibleResources => Type.EmptyTypes;
+
     public abstract RichDescription GetDescription();
     public abstract Task<IEnumerable<IIssueTrackerIssue>> EnumerateIssuesAsync(IIssueSourceEnumerationContext context);
 }

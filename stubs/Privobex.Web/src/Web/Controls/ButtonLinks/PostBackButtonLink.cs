@@ -13,11 +13,11 @@ namespace Privobex.Web.Controls.ButtonLinks
         {
         }
 
-        public PostBackButtonLink(string text, Action click)
+        public PostBackButtonLink(string text, Action action)
         {
             this.InnerText = text;
-            if (click != null)
-                this.Click += (s, e) => click();
+            if (action != null)
+                this.Click += (s, e) => action();
         }
 
         public event EventHandler Click;
