@@ -16,5 +16,8 @@ public static partial class BuildMasterSdkConfig
             ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator
         });
         Initialize(services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>());
+
+        // A hybrid user directory finds the directories it combines by their stored ids.
+        Privobex.Extensions.UserDirectories.HybridUserDirectory.DirectoryResolver = Factory.CreateUserDirectory;
     }
 }
