@@ -126,7 +126,8 @@ namespace Privobex.BuildMaster.Web.WebApplication
             ConfigureDynamicHttpHandling();
             ConfigureFormsAuthentication();
 
-            BuildMasterConfig.System.WebId = System.Security.Principal.WindowsIdentity.GetCurrent().User.Value;
+            // Mono has no account SID for the current user (WindowsIdentity.User is not implemented): its name stands in.
+            BuildMasterConfig.System.WebId = Environment.OSVersion.Platform == PlatformID.Win32NT ? System.Security.Principal.WindowsIdentity.GetCurrent().User.Value : System.Security.Principal.WindowsIdentity.GetCurrent().Name;
 
             Privobex.BuildMaster.BuildMasterSdkConfig.Initialize();
             SimpleHandlers.Api.BuildMasterApiKeySecuredHandler.Initialize();
