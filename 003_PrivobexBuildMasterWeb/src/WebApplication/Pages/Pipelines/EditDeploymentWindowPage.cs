@@ -16,7 +16,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
     [CanonicalUrl("/pipelines/deployment-window")]
     [PageTitle("Create Deployment Window")]
     [SecuredTaskRequired(BuildMasterSecuredTask.EditPipelines)]
-    internal sealed class EditDeploymentWindowPage : Privobex.BuildMaster.Web.WebApplication.PageFree.PipelineEditorPage
+    internal sealed class EditDeploymentWindowPage : PipelineEditorPage
     {
         public static string BuildUrl(Privobex.BuildMaster.Rafts.RaftItemId pipelineId, string stageName, int? index = null)
         {

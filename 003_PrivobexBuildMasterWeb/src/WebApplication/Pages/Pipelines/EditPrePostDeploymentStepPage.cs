@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Rafts;
-using Privobex.BuildMaster.Web.Rafts;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Security;
 using Privobex.Web.Controls;
@@ -10,7 +9,6 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using Privobex.Web.Pages;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 {

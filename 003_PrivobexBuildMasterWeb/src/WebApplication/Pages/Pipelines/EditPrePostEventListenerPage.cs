@@ -4,7 +4,6 @@ using System.Linq;
 using Privobex.BuildMaster.Extensibility.EventListeners;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Rafts;
-using Privobex.BuildMaster.Web.Rafts;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Extensibility;
 using Privobex.Security;
@@ -14,7 +13,6 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Editors;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using Privobex.Web.Pages;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 {

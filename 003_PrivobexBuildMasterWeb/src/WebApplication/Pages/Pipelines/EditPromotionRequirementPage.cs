@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Privobex.BuildMaster.Rafts;
-using Privobex.BuildMaster.Web.Rafts;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Extensibility.PromotionRequirements;
 using Privobex.Security;
@@ -13,7 +12,6 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Editors;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using Privobex.Web.Pages;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 {

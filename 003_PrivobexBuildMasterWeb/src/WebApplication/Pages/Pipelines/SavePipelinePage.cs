@@ -9,7 +9,7 @@ using Privobex.BuildMaster.Infrastructure;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Rafts;
 using static Privobex.BuildMaster.Util;
-using Privobex.BuildMaster.Util.Files;
+using static Privobex.BuildMaster.Util.Files;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using Privobex.Extensibility.RaftRepositories;
 using Privobex.Security;
@@ -19,9 +19,7 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
-using Privobex.Web.Html;
 using Privobex.Web.PageFree;
-using Privobex.Web.PageFree.RouteHandling;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 {
