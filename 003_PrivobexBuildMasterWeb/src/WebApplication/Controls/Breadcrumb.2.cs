@@ -5,7 +5,7 @@ using System.Web.UI;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using ReleaseOverviewPage = Privobex.BuildMaster.Web.WebApplication.Pages.Releases.ReleaseOverviewPage;
 

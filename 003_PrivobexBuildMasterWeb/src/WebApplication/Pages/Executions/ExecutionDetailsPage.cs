@@ -26,6 +26,7 @@ using Privobex.Extensibility.RaftRepositories;
 using static Privobex.PrivobexLib.Util;
 using Privobex.Web.Handlers;
 using Tables = Privobex.BuildMaster.Data.Tables;
+using ExecutionStatus = Privobex.BuildMaster.Data.Domains.ExecutionStatus;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
 {

@@ -26,6 +26,10 @@ using UnderlinedTabs = Privobex.Web.Controls.Layout.UnderlinedTabs;
 using Privobex.BuildMaster.Rafts;
 using Privobex.ExecutionEngine.Parser;
 using Privobex.Web.ClientResources;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 {

@@ -15,6 +15,7 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
 {
@@ -109,9 +110,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
             );
             var statusDropdown = new Select(
                 new Option("any", ""),
-                new Option("normal", ExecutionStatus.Normal),
-                new Option("warning", ExecutionStatus.Warning),
-                new Option("error", ExecutionStatus.Error)
+                new Option("normal", Domains.ExecutionStatus.Normal),
+                new Option("warning", Domains.ExecutionStatus.Warning),
+                new Option("error", Domains.ExecutionStatus.Error)
             );
             var filter = new SimpleFilter(table)
             {
@@ -180,7 +181,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                     // finished show "N/A".
                     if (execution.ExecutionEnded_Date != null)
                     {
-                        var time = execution.ExecutionStart_Date;
+                        var time = execution.ExecutionStart_Date.Value;
                         var span = (execution.ExecutionEnded_Date.Value - time);
                         // Minutes are the floored whole minutes and seconds are the remainder to
                         // two places, so 125.5 seconds shows as "2min, 5.50s". A span where the
@@ -198,7 +199,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                         new StyledTableCell(
                             new SecuredLink
                             {
-                                NavigateUrl = Releases.ReleaseOverviewPage.BuildUrl((Privobex.BuildMaster.ApplicationId)execution.Application_Id.Value, execution.Release_Id.GetValueOrDefault()),
+                                NavigateUrl = Pages.Releases.ReleaseOverviewPage.BuildUrl((Privobex.BuildMaster.ApplicationId)execution.Application_Id, execution.Release_Id.GetValueOrDefault()),
                                 Tasks = new[] {BuildMasterSecuredTask.ReleasesViewDetailed},
                                 Text = execution.Release_Number,
                                 Visible = execution.Release_Id.HasValue
@@ -255,7 +256,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                 ),
                 new ContentContainer(
                     new UnderlinedTabs(
-                        new Tab("Builds", Builds.ListBuildsPage.BuildUrl(this.ApplicationId)),
+                        new Tab("Builds", Pages.Builds.ListBuildsPage.BuildUrl(this.ApplicationId)),
                         new Tab("Triggers", ApplicationAutomaticBuildTriggersPage.BuildUrl(this.ApplicationId)),
                         new Tab("Deployments", BuildUrl(this.ApplicationId), true),
                         new Tab("Unit Tests", Builds.BuildTestResultsPage.BuildUrl(this.ApplicationId))
@@ -279,11 +280,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
             // A null run state is treated like pending, not as a finished run with an outcome.
             if (execution.ExecutionRunState_Code == null)
                 return InfoBlockType.Information;
-            if (execution.ExecutionStatus_Code == ExecutionStatus.Error)
+            if (execution.ExecutionStatus_Code == Domains.ExecutionStatus.Error)
                 return InfoBlockType.Error;
-            if (execution.ExecutionStatus_Code == ExecutionStatus.Warning)
+            if (execution.ExecutionStatus_Code == Domains.ExecutionStatus.Warning)
                 return InfoBlockType.ValidationError;
-            if (execution.ExecutionStatus_Code == ExecutionStatus.Normal)
+            if (execution.ExecutionStatus_Code == Domains.ExecutionStatus.Normal)
                 return InfoBlockType.Success;
             return InfoBlockType.Suggestion;
         }

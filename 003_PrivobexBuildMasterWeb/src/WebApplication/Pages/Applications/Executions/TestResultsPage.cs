@@ -13,6 +13,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using StyledTable = Privobex.Web.Controls.StyledTable;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
 {
