@@ -6,8 +6,8 @@ namespace Privobex.BuildMaster.Data.Tables;
 public sealed partial class RoleTasks_Extended
 {
     public string Role_Description { get; set; }
-    public int? Role_Id { get; set; }
+    public int Role_Id { get; set; }
     public string Role_Name { get; set; }
-    public int? Task_Id { get; set; }
+    public int Task_Id { get; set; }
     public string Task_Name { get; set; }
 }

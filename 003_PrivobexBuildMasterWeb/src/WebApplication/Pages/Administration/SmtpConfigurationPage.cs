@@ -8,6 +8,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.PageFree;
 using Privobex.Security;
 
+using Div = Privobex.Web.Controls.SimpleHtml.Div;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
 {
     /// <summary>

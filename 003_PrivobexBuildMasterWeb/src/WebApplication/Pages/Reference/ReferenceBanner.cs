@@ -5,6 +5,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.SimpleHtml.Interfaces;
 
+using Breadcrumb = Privobex.BuildMaster.Web.WebApplication.Controls.Breadcrumb;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Reference
 {
     /// <summary>

@@ -19,6 +19,7 @@ using Privobex.Web.PageFree;
 
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using InfoBox = Privobex.Web.Controls.InfoBox;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 {
     [SecuredTaskRequired(BuildMasterSecuredTask.Privileges_Editor)]
@@ -62,10 +63,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 
             // Roles and tasks are sorted by name so the client lists them alphabetically.
             var allTasks = DB.Security_GetTasks().OrderBy(t => t.Task_Name);
-            var allRoles = DB.Security_GetRoles(null).Roles.OrderBy(r => r.Role_Name);
+            var allRoles = DB.Security_GetRoles(null).OrderBy(r => r.Role_Name);
             var allApplications = ApplicationCache.GetApplications(false);
             var allApplicationGroups = DB.ApplicationGroups_GetApplicationGroups();
-            var allEnvironments = DB.Environments_GetEnvironments(null);
+            var allEnvironments = DB.Environments_GetEnvironments();
 
             // The client script receives the lookup tables keyed by id as strings; applications
             // with no group appear in allApplicationsById but under no group in

@@ -44,7 +44,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Environme
 
             // Fetches all environments including inactive ones, so the toggle below can be hidden
             // when there is nothing inactive to show.
-            var hasInactive = DB.Environments_GetEnvironments(YNIndicator.Yes).Any(e => e.Active_Indicator == YNIndicator.No);
+            var hasInactive = DB.Environments_GetEnvironments().Any(e => e.Active_Indicator == YNIndicator.No);
 
             this.MainContent.Add(
                 new SimpleAdministrationBanner(this.Title),

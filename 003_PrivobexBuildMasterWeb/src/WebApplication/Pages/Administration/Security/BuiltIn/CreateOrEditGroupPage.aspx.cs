@@ -32,7 +32,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
         {
             this.Title = string.IsNullOrEmpty(this.GroupName) ? "Create Group" : "Edit Group";
 
-            var data = DB.Users_GetUsers();
+            var data = DB.Users_GetUser(null);
 
             var txtGroupName = new ValidatingTextBox
             {
@@ -49,7 +49,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                     e.IsValid = false;
                 }
 
-                if (UsersPage.ReservedUserNames.Concat(DB.Users_GetUsers().Users.Select(u => u.User_Name)).Contains(e.Value, StringComparer.OrdinalIgnoreCase))
+                if (UsersPage.ReservedUserNames.Concat(DB.Users_GetUsers().Select(u => u.User_Name)).Contains(e.Value, StringComparer.OrdinalIgnoreCase))
                 {
                     txtGroupName.ValidatorText = "A group cannot have the same name as a user.";
                     e.IsValid = false;

@@ -100,7 +100,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                         context.CommitTransaction();
 
                         if (!string.IsNullOrEmpty(txtPassword.Value))
-                            Extensibility.UserDirectories.BuiltInDirectory.SetPassword(txtUsername.Value, txtPassword.Value);
+                            global::Privobex.BuildMaster.Extensibility.UserDirectories.BuiltInDirectory.SetPassword(txtUsername.Value, txtPassword.Value);
                     }
 
                     WebUserContext.InvalidateCache();
@@ -109,7 +109,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
             );
 
             this.MainContent.Add(
-                new SlimFormField("User name:", new[] { txtUsername, new LiteralHtml(user?.User_Name, true) { Visible = user != null } }),
+                new SlimFormField("User name:", new ISimpleControl[] { txtUsername, new LiteralHtml(user?.User_Name, true) { Visible = user != null } }),
                 new SlimFormField("Password:", txtPassword),
                 new SlimFormField("Display name:", txtDisplayName),
                 new SlimFormField("Email address:", txtEmailAddress),

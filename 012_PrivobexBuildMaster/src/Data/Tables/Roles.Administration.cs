@@ -1,0 +1,6 @@
+namespace Privobex.BuildMaster.Data.Tables;
+
+public sealed partial class Roles
+{
+    public string Role_Description { get; set; }
+}
