@@ -13,6 +13,12 @@ namespace Privobex.BuildMaster.Data
             => Security_AddPrivilege(Privilege_Id, Principal_Name, PrincipalType_Code, Role_Id, ApplicationGroup_Id, Application_Id, Environment_Id, PrivilegeType_Code);
 
         /// <summary>
+        /// The privileges (of one principal type, or all) as the user directory pages ask for them; privileges are
+        /// not kept per directory, so <paramref name="UserDirectory_Id"/> does not narrow them.
+        /// </summary>
+        public static IList<Tables.Privileges_Extended> Security_GetPrivileges(int? UserDirectory_Id, string PrincipalType_Code) => Security_GetPrivileges(PrincipalType_Code);
+
+        /// <summary>
         /// The role that holds exactly the tasks of <paramref name="Tasks_Csv"/> (task ids, comma-separated)
         /// and is named after them, created when missing.
         /// </summary>

@@ -27,6 +27,8 @@ public sealed class BuildMasterLicenseKey
     public int? MaxFullUsers { get; }
     public int? MaxLimitedUsers { get; }
     public int? MaxApprovalUsers { get; }
+    /// <summary>Whether the key allows user directories other than the built-in one.</summary>
+    public bool Ldap { get; }
 
     public override string ToString() => this.RawKey;
 }

@@ -25,6 +25,8 @@ public abstract class UserDirectory
     public abstract IAsyncEnumerable<IUserDirectoryGroup> FindGroupsAsync(string searchTerm, CancellationToken cancellationToken = default);
     public abstract IAsyncEnumerable<IUserDirectoryPrincipal> FindPrincipalsAsync(string searchTerm, CancellationToken cancellationToken = default);
     public abstract IAsyncEnumerable<IUserDirectoryUser> GetGroupMembersAsync(string groupName, CancellationToken cancellationToken = default);
+    public IUserDirectoryUser TryGetUser(string userName) => this.TryGetUserAsync(userName).GetAwaiter().GetResult();
+    public IUserDirectoryUser TryGetAndValidateUser(string userName, string password) => this.TryGetAndValidateUserAsync(userName, password).GetAwaiter().GetResult();
     /// <summary>The user with the name, else the group with the name; null when the directory knows neither.</summary>
     public IUserDirectoryPrincipal TryGetPrincipal(string principalName)
     {

@@ -14,6 +14,8 @@ using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using PrincipalPicker = Privobex.BuildMaster.Web.Controls.PrincipalPicker;
+using PrincipalPickerFilter = Privobex.BuildMaster.Web.Controls.PrincipalPickerFilter;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 {
     [SecuredTaskRequired(BuildMasterSecuredTask.ManageUsers)]
@@ -95,7 +97,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
         [AjaxMethod]
         private static object GetPrivileges(int directoryId, string userName, int? applicationId, int? environmentId, int? feedId)
         {
-            var checker = TaskChecker.Create(directoryId);
+            var checker = new TaskChecker();
             var user = Factory.CreateUserDirectory(directoryId).TryGetUser(userName);
             if (user == null)
                 return null;

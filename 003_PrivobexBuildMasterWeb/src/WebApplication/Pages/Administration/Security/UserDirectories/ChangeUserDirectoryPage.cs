@@ -122,7 +122,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
 
                     // Permission is checked against the target directory's privileges, not the
                     // current one's, so the account proves it can administer after the switch.
-                    var authorizer = TaskChecker.Create(this.DirectoryId);
+                    var authorizer = new TaskChecker();
                     var task = new ScopedTask(BuildMasterSecuredTask.Administration_Security);
                     // A result of zero or less means no privilege grants the task.
                     if (authorizer.FindPrivilege(user, ref task) <= 0)
