@@ -61,3 +61,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Reference { }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets { }
 namespace Privobex.Web.Controls.SimpleHtml.Interfaces { }
 namespace Privobex.Web.Controls.Common { }
+namespace Privobex.BuildMaster.WebApplication.Pages.Plans.Editor { }
+namespace Privobex.Web.Resources { }
+namespace Privobex.Web.Controls.Html { }
+namespace Privobex.BuildMaster.Web.WebApplication.Controls.ConfigFormFields { }
+namespace Privobex.BuildMaster.Web.Controls.Layout { }

@@ -60,7 +60,8 @@ CREATE TABLE "ReleaseVariables" (
 );
 
 CREATE VIEW "Environments_Extended" AS
-SELECT E.*, P."Environment_Name" AS "Parent_Environment_Name"
+SELECT E.*, P."Environment_Name" AS "Parent_Environment_Name",
+       (SELECT count(*)::integer FROM "EnvironmentServers" ES WHERE ES."Environment_Id" = E."Environment_Id") AS "Servers_Count"
   FROM "Environments" E LEFT JOIN "Environments" P ON P."Environment_Id" = E."Parent_Environment_Id";
 
 CREATE VIEW "EnvironmentServers_Extended" AS

@@ -10,6 +10,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.SecureResources;
 using Privobex.BuildMaster.Applications;
 using Privobex.Extensibility.SecureResources;
 
+using SlimHtmlTextWriter = Privobex.Web.SlimHtmlTextWriter;
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
     /// <summary>

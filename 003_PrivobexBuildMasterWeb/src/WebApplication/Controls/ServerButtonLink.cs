@@ -18,7 +18,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         {
         }
 
-        public ServerButtonLink(Servers server)
+        public ServerButtonLink(global::Privobex.BuildMaster.Data.Tables.Servers server)
             : base(ServerDetailsPage.BuildUrl(server.Server_Id), server.Server_Name)
         {
         }

@@ -5,9 +5,9 @@ namespace Privobex.Web.PageFree
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
     public class CanonicalUrlAttribute : Attribute
     {
-        public CanonicalUrlAttribute(string url)
+        public CanonicalUrlAttribute(string path)
         {
-            this.Url = url ?? throw new ArgumentNullException(nameof(url));
+            this.Url = path ?? throw new ArgumentNullException(nameof(path));
         }
 
         public string Url { get; }
