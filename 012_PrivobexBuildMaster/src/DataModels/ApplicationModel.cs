@@ -21,7 +21,7 @@ namespace Privobex.BuildMaster.DataModels;
 /// Per-application view that loads each list from the database at most once, on first access, and
 /// caches it for the lifetime of the instance.
 /// </summary>
-public sealed class ApplicationModel
+public sealed partial class ApplicationModel
 {
     private readonly Context Db;
     private readonly Lazy<IReadOnlyList<RaftItemLoadResults>> allRaftItems;

@@ -22,6 +22,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Releases;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using Privobex.Diagnostics;
 using Privobex.Documentation;
 using Privobex.Extensibility.RaftRepositories;

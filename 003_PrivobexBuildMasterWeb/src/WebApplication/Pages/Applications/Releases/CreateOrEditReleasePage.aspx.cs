@@ -9,6 +9,8 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls.Variables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Releases;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Pipelines;
 using Privobex.Documentation;
 using Privobex.Extensibility.ListVariableSources;
@@ -280,7 +282,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                     }
                     else
                     {
-                        this.CloseModalWindow(ReleaseOverviewPage.BuildUrl(this.ApplicationId, number));
+                        this.CloseModalWindow(ReleaseOverviewPage.BuildUrl(this.ApplicationId, DB.Context.Default.Releases_GetReleaseSlim(this.ApplicationId, number).Release_Id));
                     }
                 }
                 else
