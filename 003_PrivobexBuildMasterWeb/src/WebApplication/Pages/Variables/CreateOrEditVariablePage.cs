@@ -19,6 +19,8 @@ using Newtonsoft.Json;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
 {
+    using Rafts = Privobex.BuildMaster.Rafts;
+
     [ModalPage(Width = 650, Height = 500), CanonicalUrl("/variables/edit")]
     internal sealed class CreateOrEditVariablePage : BuildMasterSimplePage, IPrivilegesValidator
     {
@@ -323,7 +325,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
 
             int? IBuildMasterContext.ApplicationGroupId => this.applicationGroupId;
             int? IBuildMasterContext.ApplicationId => this.applicationId;
-            int? IBuildMasterContext.DeployableId => this.deployableId;
+            public int? DeployableId => this.deployableId;
             int? IVariableFunctionContext.EnvironmentId => this.environmentId;
             int? IVariableFunctionContext.ServerId => this.serverId;
             int? IVariableFunctionContext.ServerRoleId => this.roleId;
