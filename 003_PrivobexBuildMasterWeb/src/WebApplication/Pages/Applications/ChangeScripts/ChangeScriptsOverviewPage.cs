@@ -14,6 +14,7 @@ using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Releases;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using Privobex.BuildMaster.Web.WebApplication.Handlers;
 using Privobex.Security;
 using Privobex.BuildMaster.Web.Security;

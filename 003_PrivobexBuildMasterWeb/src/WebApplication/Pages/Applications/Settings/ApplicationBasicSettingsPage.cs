@@ -55,10 +55,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                     return;
 
                 Data.DB.Applications_EditApplication(
-                    applicationId: this.ApplicationId,
-                    applicationName: txtApplicationName.Value,
-                    applicationDescription: txtApplicationDescription.Text,
-                    applicationGroupId: ddlApplicationGroup.GetOrCreateApplicationGroup()
+                    Application_Id: this.ApplicationId,
+                    Application_Name: txtApplicationName.Value,
+                    Application_Description: txtApplicationDescription.Text,
+                    ApplicationGroup_Id: ddlApplicationGroup.GetOrCreateApplicationGroup()
                 );
                 // Both caches are cleared after the write so later requests read the new name and
                 // group rather than stale cached values.
