@@ -818,7 +818,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                             // Users without deploy rights see the same "automatic" label as plain
                             // text instead of a link to the promote dialog.
                             var deployItem = this.model.CanPerformDeploy(stage.Name) ? InfoBlock.Pending(
-                                new ModalHyperLink(PromoteBuildPage.BuildUrl(this.build.Build_Id, stage.Name), "automatic")
+                                new ModalHyperLink(PromoteBuildPage.BuildUrl(this.build.Application_Id, this.build.Release_Number, this.build.Build_Number, stage.Name), "automatic")
                             )
                                 :
                             InfoBlock.Pending("automatic");
@@ -841,20 +841,20 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                         }
                         else if (canPromote)
                         {
-                            var deployItem = this.model.CanPerformDeploy(stage.Name) ? InfoBlock.Pending(new ModalHyperLink(PromoteBuildPage.BuildUrl(this.build.Build_Id, stage.Name), "deploy")) : InfoBlock.Pending("deploy");
+                            var deployItem = this.model.CanPerformDeploy(stage.Name) ? InfoBlock.Pending(new ModalHyperLink(PromoteBuildPage.BuildUrl(this.build.Application_Id, this.build.Release_Number, this.build.Build_Number, stage.Name), "deploy")) : InfoBlock.Pending("deploy");
                             item.Status = StatusType.Pending;
                             item.Add(new Li(deployItem));
                         }
                         else if (prevPromotion?.PromotionStatus_Name == PromotionStatus.Completed)
                         {
-                            var forceItem = this.model.CanPerformForce(stage.Name) ? InfoBlock.Warning(new ModalHyperLink(PromoteBuildPage.BuildUrl(this.build.Build_Id, stage.Name), "force")) : InfoBlock.Warning("force");
+                            var forceItem = this.model.CanPerformForce(stage.Name) ? InfoBlock.Warning(new ModalHyperLink(PromoteBuildPage.BuildUrl(this.build.Application_Id, this.build.Release_Number, this.build.Build_Number, stage.Name), "force")) : InfoBlock.Warning("force");
                             item.Status = StatusType.Warning;
                             item.Add(new Li(forceItem));
                         }
                         else if (this.model.CanPerformDeploy(stage.Name))
                         {
                             item.Title.Controls.Clear();
-                            item.Title.Controls.Add(new ModalHyperLink(PromoteBuildPage.BuildUrl(this.build.Build_Id, stage.Name), stage.Name));
+                            item.Title.Controls.Add(new ModalHyperLink(PromoteBuildPage.BuildUrl(this.build.Application_Id, this.build.Release_Number, this.build.Build_Number, stage.Name), stage.Name));
                         }
 
                     }
