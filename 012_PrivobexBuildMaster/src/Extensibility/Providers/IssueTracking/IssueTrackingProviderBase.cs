@@ -5,4 +5,8 @@ namespace Privobex.BuildMaster.Extensibility.Providers.IssueTracking;
 /// </summary>
 public abstract class IssueTrackingProviderBase : ProviderBase
 {
+    /// <summary>The release's issues in the tracker.</summary>
+    public abstract IEnumerable<IssueTrackerIssue> GetIssues(string releaseNumber);
+    public abstract bool IsIssueClosed(IssueTrackerIssue issue);
+    public abstract string GetIssueUrl(IssueTrackerIssue issue);
 }
