@@ -84,6 +84,7 @@ public abstract class RaftRepository2 : IDisposable
     }
 
     public virtual IReadOnlyDictionary<RuntimeVariableName, string> GetVariables() => new Dictionary<RuntimeVariableName, string>();
+    public virtual Task<IReadOnlyDictionary<RuntimeVariableName, string>> GetVariablesAsync() => Task.FromResult(this.GetVariables());
     public virtual void SetVariable(RuntimeVariableName name, string value) => throw new NotSupportedException("This raft does not store variables.");
     public virtual bool DeleteVariable(RuntimeVariableName name) => false;
 
