@@ -5,4 +5,6 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class DeploymentVariables
 {
+    public string Variable_Name { get; set; }
+    public byte[] Variable_Value { get; set; }
 }
