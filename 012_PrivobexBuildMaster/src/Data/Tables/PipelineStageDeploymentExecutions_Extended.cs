@@ -15,10 +15,11 @@ public sealed partial class PipelineStageDeploymentExecutions_Extended
     public DateTime? CreatedOn_Date { get; set; }
     public DateTime? ExecutionEnded_Date { get; set; }
     public string ExecutionRunState_Code { get; set; }
-    public DateTime? ExecutionStart_Date { get; set; }
+    public DateTime ExecutionStart_Date { get; set; }
     public string ExecutionStatus_Code { get; set; }
     public int Execution_Id { get; set; }
     public string PipelineStage_Name { get; set; }
+    public int? Promotion_Id { get; set; }
     public string Pipeline_Name { get; set; }
     public int? Release_Id { get; set; }
     public string Release_Name { get; set; }

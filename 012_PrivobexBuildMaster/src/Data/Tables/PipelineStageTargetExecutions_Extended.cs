@@ -18,12 +18,13 @@ public sealed partial class PipelineStageTargetExecutions_Extended : Privobex.Bu
     public string Environment_Name { get; set; }
     public DateTime? ExecutionEnded_Date { get; set; }
     public string ExecutionRunState_Code { get; set; }
-    public DateTime? ExecutionStart_Date { get; set; }
+    public DateTime ExecutionStart_Date { get; set; }
     public string ExecutionStatus_Code { get; set; }
     public int Execution_Id { get; set; }
     public int? PipelineStageDeploymentExecution_Id { get; set; }
     public string PipelineStageTarget_Index { get; set; }
     public string PipelineStage_Name { get; set; }
+    public int? Promotion_Id { get; set; }
     public string Pipeline_Name { get; set; }
     public string Plan_Name { get; set; }
     public DateTime? Promoted_Date { get; set; }
