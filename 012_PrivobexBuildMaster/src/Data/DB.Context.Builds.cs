@@ -5,6 +5,9 @@ namespace Privobex.BuildMaster.Data
 {
     public static partial class DB
     {
+        public static IList<Tables.BuildTestResults_TestGroupResults> BuildTestResults_GetTestGroupResultsForBuild(int? Build_Id) => Context.Default.BuildTestResults_GetTestGroupResultsForBuild(Build_Id).ToList();
+        public static IList<Tables.BuildOutputs> BuildOutputs_GetOutputsForBuild(int? Build_Id) => Context.Default.BuildOutputs_GetOutputsForBuild(Build_Id).ToList();
+
         public sealed partial class Context
         {
             /// <summary>
