@@ -25,6 +25,11 @@ namespace Privobex.BuildMaster
             }
 
             /// <summary>
+            /// The stored provider with the id, of whatever type it is.
+            /// </summary>
+            public static ProviderBase CreateProviderFromId(int providerId) => CreateProviderFromId<ProviderBase>(providerId);
+
+            /// <summary>
             /// The <see cref="Domains.ProviderTypes"/> code of a provider type, from its base class;
             /// for a type of none of them, null or (when <paramref name="throwIfNotFound"/>) an error.
             /// </summary>

@@ -103,7 +103,7 @@ namespace Privobex.BuildMaster
 
             public static void WriteJson(TextWriter writer, object value) => PrivobexLib.Util.JavaScript.WriteJson(writer, value);
 
-            public static string JsonEncode(string value, bool includeQuotes = true) => PrivobexLib.Util.JavaScript.JsonEncode(value, includeQuotes);
+            public static string JsonEncode(string value, bool singleQuoted = false) => PrivobexLib.Util.JavaScript.JsonEncode(value, singleQuoted);
 
             /// <summary>The text escaped for use inside a JavaScript string literal (no quotes added).</summary>
             public static string Escape(string value) => JsonEncode(value, false);

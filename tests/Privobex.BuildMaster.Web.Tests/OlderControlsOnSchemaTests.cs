@@ -137,5 +137,31 @@ namespace Privobex.BuildMaster.Web.Tests
 
             Assert.Equal(deployableId, editor.Deployable);
         }
+        private static int StoreProvider(object provider)
+            => StoredProcs.Providers_CreateOrUpdateProvider(null, "U", null, "directory " + System.Guid.NewGuid().ToString("N"), null, Persistence.SerializeToPersistedObjectXml(provider), Domains.YN.No).Execute().Value;
+
+        [Fact]
+        public void DirectoryBrowserHandler_ListsTheProvidersUsersMatchingTheSearch()
+        {
+            var providerId = StoreProvider(new BuiltInUsersDirectoryProvider());
+
+            var html = PageHost.Run(new DirectoryBrowser_Handler(), "POST", "/dirbrowse?providerId=" + providerId + "&displayMode=Users", new System.Collections.Specialized.NameValueCollection { ["txtSearchQuery"] = "ADM" });
+
+            Assert.Contains("<div onclick=\"selectItem('U', 'Admin');\" id=\"Admin\" style=\"cursor: pointer;\"><img src=\"/Resources/Images/Icons/principal-U.gif\" />&nbsp;<b>Admin</b>", html);
+            Assert.Equal(string.Empty, PageHost.Run(new DirectoryBrowser_Handler(), "POST", "/dirbrowse?providerId=" + providerId + "&displayMode=Users", new System.Collections.Specialized.NameValueCollection { ["txtSearchQuery"] = "nobody-" + providerId }));
+        }
+
+        [Fact]
+        public void DirectoryBrowser_SearchUrlListsTheProvidersPrincipals()
+        {
+            var providerId = StoreProvider(new BuiltInUsersUserDirectoryProvider());
+            var browser = new DirectoryBrowser { ID = "principals", DirectoryProviderId = providerId, AllowMultiple = true, DisplayMode = DirectoryBrowser.DisplayModes.UsersAndGroups };
+            var html = PageHost.Get(new HostPage(browser));
+            var url = Regex.Match(html, "inedobm_dirbrowse\\('([^?']+)\\?providerId=" + providerId + "',").Groups[1].Value;
+
+            var found = PageHost.Run(null, "POST", url + "?providerId=" + providerId, new System.Collections.Specialized.NameValueCollection { ["displayMode"] = "UsersAndGroups", ["searchText"] = "adm" },
+                ctx => DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, null, null, null)));
+            Assert.Contains("<td><input type=\"checkbox\" value=\"Admin\" /></td><td><img src=\"/Resources/Images/Icons/principal-U.svg\" alt=\"User\" /></td>", found);
+        }
     }
 }

@@ -70,11 +70,14 @@ public static partial class PrivobexLib
                 jsonWriter.Flush();
             }
 
-            /// <summary>A string as a JavaScript string literal; with quotes when <paramref name="includeQuotes"/> is set.</summary>
-            public static string JsonEncode(string value, bool includeQuotes = true)
+            /// <summary>
+            /// A string escaped for the inside of a JavaScript string literal (the callers write the
+            /// quotes): one in single quotes when <paramref name="singleQuoted"/> is set, else in double quotes.
+            /// </summary>
+            public static string JsonEncode(string value, bool singleQuoted = false)
             {
-                var json = JsonConvert.ToString(value ?? string.Empty, '"', StringEscapeHandling.EscapeHtml);
-                return includeQuotes ? json : json.Substring(1, json.Length - 2);
+                var json = JsonConvert.ToString(value ?? string.Empty, singleQuoted ? '\'' : '"', StringEscapeHandling.EscapeHtml);
+                return json.Substring(1, json.Length - 2);
             }
 
             /// <summary>Raw script text that <see cref="ToJson"/> writes as it is, not as a string.</summary>
