@@ -198,6 +198,25 @@ namespace Privobex.BuildMaster
             }
 
             /// <summary>
+            /// Stores the runtime variables as the execution's deployment variables, inside the caller's
+            /// transaction when db has begun one: a scalar as its text, a vector or map as its literal.
+            /// </summary>
+            public static async Task CreateDeploymentVariablesAsync(int executionId, IEnumerable<Privobex.ExecutionEngine.Executer.IRuntimeVariable> variables, Privobex.BuildMaster.Data.DB.Context db)
+            {
+                foreach (var variable in variables ?? [])
+                {
+                    var value = variable.GetValue();
+                    var typeCode = value.ValueType switch
+                    {
+                        RuntimeValueType.Vector => "V",
+                        RuntimeValueType.Map => "M",
+                        _ => "S"
+                    };
+                    await db.Variables_CreateDeploymentVariableAsync(executionId, variable.Name.Name, typeCode, PrivobexLib.UTF8Encoding.GetBytes(value.ToString()), Privobex.Data.YNIndicator.No, Privobex.Data.YNIndicator.No).ConfigureAwait(false);
+                }
+            }
+
+            /// <summary>
             /// Replaces variables in the object's persistent string and string[] properties, in place, through the
             /// older evaluation context: a function's legacy alias as %ALIAS%, then $Name, ${Name} and $Function(...).
             /// </summary>

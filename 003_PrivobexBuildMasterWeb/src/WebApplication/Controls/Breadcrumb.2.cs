@@ -5,7 +5,7 @@ using System.Web.UI;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using ReleaseOverviewPage = Privobex.BuildMaster.Web.WebApplication.Pages.Releases.ReleaseOverviewPage;
 
@@ -70,7 +70,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             // Reuses the build links so an execution trail reads application, release, build, then
             // the execution's start date.
             this.AddBuildLinks(execution.Application_Id, execution.Release_Number, execution.Build_Number);
-            this.Add(WUtil.FormatUtcDateTime(execution.ExecutionStart_Date, DateTimeFormat.Short), ExecutionDetailsPage.BuildUrl(executionId, null));
+            this.Add(WUtil.FormatUtcDateTime(execution.ExecutionStart_Date, DateTimeFormat.Short), Pages.Executions.ExecutionDetailsPage.BuildUrl(executionId, null));
         }
 
         protected override void Render(HtmlTextWriter writer)
