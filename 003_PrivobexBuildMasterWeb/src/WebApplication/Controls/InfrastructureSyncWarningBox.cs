@@ -19,7 +19,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         {
             this.Visible = BuildMasterConfig.InfrastructureSync.Enabled
                 && BuildMasterConfig.InfrastructureSync.ShowBanner
-                && Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.AgentsConfigure);
+                && Web.Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.AgentsConfigure);
 
             // No box type is applied, so the box carries no warning styling.
             this.BoxType = InfoBoxType.None;
@@ -39,7 +39,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         [AjaxMethod]
         private static void HideBanner()
         {
-            Security.WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.Admin_ConfigureBuildMaster);
+            Web.Security.WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.Admin_ConfigureBuildMaster);
             // This is a global setting, so dismissing hides the box for every user.
             BuildMasterConfig.InfrastructureSync.ShowBanner = false;
         }

@@ -6,7 +6,7 @@ namespace Privobex.BuildMaster.Data.Tables;
 public sealed partial class ScopedExecutionLogEntries
 {
     public int? Execution_Id { get; set; }
-    public DateTime? LogEntry_Date { get; set; }
+    public DateTime LogEntry_Date { get; set; }
     public int LogEntry_Level { get; set; }
     public int LogEntry_Sequence { get; set; }
     public byte[] LogEntry_Text { get; set; }

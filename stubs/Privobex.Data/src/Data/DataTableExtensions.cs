@@ -15,6 +15,29 @@ public static class DataTableExtensions
         return DatabaseContext.ReadAndAdvance<T>(new TableResult(reader));
     }
 
+    /// <summary>Fills the table with the reader's current result set: a column per field (added when missing), a row per record.</summary>
+    public static void Load(this DataTable table, IGenericDbReader reader)
+    {
+        if (table == null)
+            throw new ArgumentNullException(nameof(table));
+        if (reader == null)
+            throw new ArgumentNullException(nameof(reader));
+
+        for (int i = 0; i < reader.FieldCount; i++)
+        {
+            if (!table.Columns.Contains(reader.GetName(i)))
+                table.Columns.Add(reader.GetName(i), typeof(object));
+        }
+
+        while (reader.Read())
+        {
+            var row = table.NewRow();
+            for (int i = 0; i < reader.FieldCount; i++)
+                row[reader.GetName(i)] = reader.IsDBNull(i) ? DBNull.Value : reader.GetValue(i);
+            table.Rows.Add(row);
+        }
+    }
+
     private sealed class TableResult(IGenericDbReader reader) : IDbDataResult
     {
         public IGenericDbReader Reader => reader;

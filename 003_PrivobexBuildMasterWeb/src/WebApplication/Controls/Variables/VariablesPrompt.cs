@@ -135,7 +135,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables
                     {
                         vcontext = FromNameValueCollection(db, context.Request.QueryString);
 
-                        var bmContext = new Extensibility.SimpleBuildMasterContext(vcontext);
+                        var bmContext = new BuildMaster.Extensibility.SimpleBuildMasterContext(vcontext);
                         await PersistentPropertyMapper.SetPropertiesAsync(
                             listSource,
                             new BuildMasterVariableEvaluationContext(
@@ -172,27 +172,27 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables
             BuildMasterVariableScope scope;
             if (context.ReleaseId == null)
             {
-                scope = BuildMasterVariableScope.LocalPipeline;
+                scope = BuildMasterVariableScope.Pipeline;
             }
             else
             {
                 var release = db.Releases_GetReleaseById(context.ReleaseId) ?? throw new InvalidOperationException($"Release (ID={context.ReleaseId}) in Application (ID={context.ProjectId}) not found.");
-                var pipeline = Pipelines.PipelineCache.GetPipeline(release.Application_Id, release.Pipeline_Name).Pipeline;
+                var pipeline = BuildMaster.Pipelines.PipelineCache.GetPipeline(release.Application_Id, release.Pipeline_Name).Pipeline;
 
                 foreach (var vari in pipeline.Variables)
-                    yield return new BuildMasterVariable(vari.Key, vari.Value.Value, BuildMasterVariableScope.LocalRelease, vari.Value.Sensitive);
+                    yield return new BuildMasterVariable(vari.Key, vari.Value.Value, BuildMasterVariableScope.Release, vari.Value.Sensitive);
 
                 var stage = pipeline.Stages.FirstOrDefault(s => string.Equals(s.Name, context.PipelineStageName, StringComparison.OrdinalIgnoreCase));
                 if (stage != null)
                 {
                     foreach (var vari in stage.Variables)
-                        yield return new BuildMasterVariable(vari.Key, vari.Value.Value, BuildMasterVariableScope.LocalPipelineStage, vari.Value.Sensitive);
+                        yield return new BuildMasterVariable(vari.Key, vari.Value.Value, BuildMasterVariableScope.PipelineStage, vari.Value.Sensitive);
 
-                    scope = BuildMasterVariableScope.LocalWorkflowStage;
+                    scope = BuildMasterVariableScope.PipelineStage;
                 }
                 else
                 {
-                    scope = BuildMasterVariableScope.LocalWorkflow;
+                    scope = BuildMasterVariableScope.Pipeline;
                 }
             }
 
@@ -249,7 +249,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables
 
             var vars = raft.ReleaseTemplate?.DeploymentVariables ?? new List<TemplateVariable>();
 
-            return new VariablesPrompt(vars, new ValueEnumerationContext(buildModel.Build.Application_Id.Value, buildModel.Build.Release_Id, buildModel.Build.Build_Id, stageName));
+            return new VariablesPrompt(vars, new ValueEnumerationContext(buildModel.Build.Application_Id, buildModel.Build.Release_Id, buildModel.Build.Build_Id, stageName));
         }
 
         [Newtonsoft.Json.JsonObject]
@@ -303,7 +303,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables
                             listMultiple = v.ListMultiple,
                             staticValues = new List<string>(v.ListValues),
                             listSourceXml = v.ListSourceXml,
-                            listSourceUrl = Privobex.Web.Handlers.Ajax.GetUrl(EnumerateVariableValues) + ToQueryString(valueContext)
+                            listSourceUrl = Privobex.Web.Controls.Ajax.GetUrl(EnumerateVariableValues) + ToQueryString(valueContext)
                         };
                     }
                 }

@@ -12,6 +12,12 @@ public sealed class ValueEnumerationContext
         this.PipelineStageName = pipelineStageName;
     }
 
+    public ValueEnumerationContext(int? applicationId, int? releaseId, int? buildId, string pipelineStageName, IReadOnlyDictionary<string, string> variables)
+        : this(applicationId, releaseId, buildId, pipelineStageName)
+    {
+        this.Variables = variables;
+    }
+
     public int? ApplicationId { get; }
     public int? ProjectId => this.ApplicationId;
     public int? ReleaseId { get; }

@@ -38,6 +38,8 @@ namespace Privobex.Web.Controls
         public IEnumerable<string> AutoCompleteValues { get; set; }
         /// <summary>Looks up suggestions for the text typed so far; the input names the URL that answers them (a JSON array) in data-autocomplete-url.</summary>
         public Func<string, Task<IEnumerable<string>>> GetAutoCompleteValues { get; set; }
+        /// <summary>Like <see cref="GetAutoCompleteValues"/>, also given the lookup request (whose form carries the page's other fields).</summary>
+        public Func<string, System.Web.HttpContext, Task<IEnumerable<string>>> GetAutoCompleteValuesWithContext { get; set; }
         public Func<string, ValidationResults> ServerValidate { get; set; }
         /// <summary>Calls <see cref="ServerValidate"/> for an empty value too.</summary>
         public bool ServerValidateIfNullOrEmpty { get; set; }
@@ -107,9 +109,11 @@ namespace Privobex.Web.Controls
             this.Attributes["pattern"] = string.IsNullOrEmpty(this.Pattern) ? null : this.Pattern;
             this.Attributes["readonly"] = this.ReadOnly ? "readonly" : null;
             var lookup = this.GetAutoCompleteValues;
-            this.Attributes["data-autocomplete-url"] = lookup == null ? null : Handlers.DynamicHttpHandling.GetProcessRequestDelegateUrl((Handlers.ProcessRequestDelegate)(context =>
+            var lookupWithContext = this.GetAutoCompleteValuesWithContext;
+            this.Attributes["data-autocomplete-url"] = lookup == null && lookupWithContext == null ? null : Handlers.DynamicHttpHandling.GetProcessRequestDelegateUrl((Handlers.ProcessRequestDelegate)(context =>
             {
-                var values = lookup(context.Request.QueryString["term"]).GetAwaiter().GetResult() ?? Enumerable.Empty<string>();
+                var term = context.Request.QueryString["term"];
+                var values = (lookupWithContext != null ? lookupWithContext(term, context) : lookup(term)).GetAwaiter().GetResult() ?? Enumerable.Empty<string>();
                 context.Response.ContentType = "application/json";
                 context.Response.Write(Newtonsoft.Json.JsonConvert.SerializeObject(values));
             }));

@@ -13,7 +13,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Administration;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ErrorLogs;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Users;
 using Privobex.Extensibility;
 using Privobex.Extensibility.UserDirectories;
@@ -245,7 +245,7 @@ namespace Privobex.BuildMaster.WebApplication.Controls
                 string url;
                 // A single execution links straight to its page; several link to the overview.
                 if (exec.Count == 1)
-                    url = ExecutionInProgressPage.BuildUrl(exec[0].ApplicationId, exec[0].ExecutionId);
+                    url = ExecutionInProgressPage.BuildUrl(exec[0].ExecutionId);
                 else
                     url = BuildMasterOverviewPage.BuildUrl();
 
