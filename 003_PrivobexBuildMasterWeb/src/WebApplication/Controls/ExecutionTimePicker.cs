@@ -1,11 +1,9 @@
 using System;
 using System.IO;
-using Privobex.BuildMaster.Web.Controls;
 using Privobex.Web.Controls;
 using Privobex.BuildMaster.Web.Controls;
 using TimePicker = Privobex.Web.Controls.TimePicker;
 using Privobex.Web.Controls.SimpleHtml;
-using TimePicker = Privobex.Web.Controls.TimePicker;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
