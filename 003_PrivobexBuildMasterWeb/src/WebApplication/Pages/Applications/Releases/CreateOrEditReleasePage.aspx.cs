@@ -9,6 +9,8 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls.Variables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Releases;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Pipelines;
 using Privobex.Documentation;
 using Privobex.Extensibility.ListVariableSources;
@@ -76,7 +78,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
 
             using (var db = new DB.Context())
             {
-                application = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First();
+                application = DB.Applications_GetApplication(this.ApplicationId);
                 releases = DB.Releases_GetReleasesSlim(this.ApplicationId, null, null);
                 templates = db.ReleaseTemplates_GetTemplates(this.ApplicationId).ToList();
 
@@ -280,7 +282,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                     }
                     else
                     {
-                        this.CloseModalWindow(ReleaseOverviewPage.BuildUrl(this.ApplicationId, number));
+                        this.CloseModalWindow(ReleaseOverviewPage.BuildUrl(this.ApplicationId, DB.Context.Default.Releases_GetReleaseSlim(this.ApplicationId, number).Release_Id));
                     }
                 }
                 else
