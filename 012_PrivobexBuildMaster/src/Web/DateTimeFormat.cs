@@ -11,5 +11,9 @@ public enum DateTimeFormat
     DateAndTime,
     FullDateAndFullTime,
     Long,
-    FriendlyPhrase
+    FriendlyPhrase,
+    Friendly,
+    AbsoluteDateTime,
+    Default,
+    R
 }

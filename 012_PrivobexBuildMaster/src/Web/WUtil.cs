@@ -24,6 +24,7 @@ namespace Privobex.BuildMaster.Web
             {
                 case DateTimeFormat.Short:
                 case DateTimeFormat.DateAndTime:
+                case DateTimeFormat.AbsoluteDateTime:
                     return local.ToString("g", culture);
                 case DateTimeFormat.FullDateAndFullTime:
                 case DateTimeFormat.Long:
@@ -32,10 +33,13 @@ namespace Privobex.BuildMaster.Web
                     return local.ToString("d", culture);
                 case DateTimeFormat.DateTime24Short:
                     return local.ToString("yyyy-MM-dd HH:mm", culture);
+                case DateTimeFormat.R:
+                    return DateTime.SpecifyKind(date, DateTimeKind.Utc).ToString("R", CultureInfo.InvariantCulture);
                 case DateTimeFormat.ISO8601:
                     return local.ToString("s", CultureInfo.InvariantCulture);
                 case DateTimeFormat.Relative:
                 case DateTimeFormat.FriendlyPhrase:
+                case DateTimeFormat.Friendly:
                     // today's times show the time alone; other days the date as well
                     return local.Date == DateTime.Now.Date ? local.ToString("t", culture) : local.ToString("g", culture);
                 default:

@@ -22,7 +22,7 @@ public sealed partial class PipelineStageTargetExecutions_Extended : Privobex.Bu
     public string ExecutionStatus_Code { get; set; }
     public int Execution_Id { get; set; }
     public int? PipelineStageDeploymentExecution_Id { get; set; }
-    public string PipelineStageTarget_Index { get; set; }
+    public int? PipelineStageTarget_Index { get; set; }
     public string PipelineStage_Name { get; set; }
     public string Pipeline_Name { get; set; }
     public string Plan_Name { get; set; }

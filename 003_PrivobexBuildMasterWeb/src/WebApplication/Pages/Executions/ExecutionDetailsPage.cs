@@ -50,7 +50,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
         {
             // At most one of these four lookups runs, chosen by execution mode; the rest stay
             // null.
-            Tables.PipelineStageTargetExecutions_Extended build = (this.ExecutionInfo.ModeCode == ExecutionMode.Build) ? DB.Builds_GetPipelineStageTargetExecution(this.ExecutionId) : null;
+            Tables.PipelineStageTargetExecutions_Extended build = (this.ExecutionInfo.ModeCode == ExecutionMode.PipelineStageTarget) ? DB.Builds_GetPipelineStageTargetExecution(this.ExecutionId) : null;
             Tables.DatabaseChangeScriptExecutions_Extended dcs = (this.ExecutionInfo.ModeCode == ExecutionMode.DatabaseChangeScript) ? DB.DatabaseChangeScripts_GetExecution(this.ExecutionId) : null;
             Tables.ManualExecutions_Extended manual = (this.ExecutionInfo.ModeCode == ExecutionMode.Manual) ? DB.Executions_GetManualExecution(this.ExecutionId) : null;
             Tables.PipelineStageDeploymentExecutions_Extended release = (this.ExecutionInfo.ModeCode == ExecutionMode.PipelineStage) ? DB.Executions_GetPipelineStageDeploymentExecution(this.ExecutionId) : null;
@@ -80,7 +80,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
                             deployment = deployment + " (" + targetDescription + ")";
                     }
 
-                    banner = new ApplicationNavigationBanner(build.Application_Id.Value, this.Title, build);
+                    banner = new ApplicationNavigationBanner(build.Application_Id, this.Title, build);
                 }
                 else
                 {
@@ -195,7 +195,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
             if(execution == null)
                 throw new InvalidOperationException("Invalid execution ID.");
 
-            Security.WebUserContext.ValidatePrivileges(
+            WebUserContext.ValidatePrivileges(
                 BuildMasterSecuredTask.ViewExecutions,
                 applicationId: execution.Application_Id,
                 environmentId: execution.Environment_Id
@@ -203,7 +203,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
             
             // Debug entries are filtered per request, using the same application and environment
             // scope as the view check.
-            var canViewDebugLogs = Security.WebUserContext.CanPerformTask(
+            var canViewDebugLogs = WebUserContext.CanPerformTask(
                 BuildMasterSecuredTask.ViewDebugLogs,
                 applicationId: execution.Application_Id,
                 environmentId: execution.Environment_Id

@@ -7,6 +7,7 @@ using Privobex.BuildMaster.Data.Tables;
 using Privobex.Diagnostics;
 using static Privobex.PrivobexLib;
 using Privobex.Web;
+using Privobex.Web.Controls;
 using Privobex.Web.HttpArgs;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions

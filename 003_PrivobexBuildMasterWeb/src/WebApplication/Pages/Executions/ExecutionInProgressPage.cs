@@ -81,7 +81,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
             }
             else if (execution.ExecutionMode_Code == ExecutionMode.Manual && !string.IsNullOrEmpty(execution.ManualExecution_Configuration))
             {
-                var operation = (ManualExecution)Persistence.DeserializeFromPersistedObjectXml(execution.ManualExecution_Configuration);
+                object operation = Persistence.DeserializeFromPersistedObjectXml(execution.ManualExecution_Configuration);
                 if (operation is Privobex.BuildMaster.Applications.ImportExport.ApplyTemplateExecution
                     || operation is Privobex.BuildMaster.Applications.ImportExport.ExportApplicationExecution
                     || operation is Privobex.BuildMaster.Applications.ImportExport.ImportApplicationExecutionBase
@@ -301,7 +301,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
             }
             else if (exec.ExecutionMode_Code == ExecutionMode.Manual)
             {
-                var operation = (ManualExecution)Persistence.DeserializeFromPersistedObjectXml(exec.ManualExecution_Configuration);
+                object operation = Persistence.DeserializeFromPersistedObjectXml(exec.ManualExecution_Configuration);
                 if (operation is Privobex.BuildMaster.Windows.ServiceApplication.Issues.IssueSourceExecution issueOp && issueOp.ApplicationId != null)
                 {
                     string releaseNumber = null;

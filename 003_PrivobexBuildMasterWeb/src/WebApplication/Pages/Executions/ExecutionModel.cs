@@ -13,6 +13,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Builds.Promotions;
 using Privobex.Diagnostics;
 using Privobex.Security;
+using Privobex.Web.Controls;
 using Privobex.Web.Handlers;
 using Newtonsoft.Json;
 
