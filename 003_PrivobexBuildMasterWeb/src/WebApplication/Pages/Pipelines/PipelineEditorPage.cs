@@ -84,7 +84,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             if (!File.Exists(workingFile))
                 return this.RaftPipelineInfo.Pipeline;
 
-            return Pipeline.CreateFromJson(File.ReadAllText(workingFile));
+            return Pipeline.CreateFromJson(this.PipelineId, File.ReadAllText(workingFile));
         }
         /// <summary>
         /// Static form for callers that have a pipeline id but no page instance. It reads the raft
@@ -94,7 +94,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
         {
             var workingFile = GetWorkingFilePath(pipelineId);
             if (File.Exists(workingFile))
-                return Pipeline.CreateFromJson(File.ReadAllText(workingFile));
+                return Pipeline.CreateFromJson(pipelineId, File.ReadAllText(workingFile));
 
             return Pipeline.LoadFromRaft(pipelineId).Pipeline;
         }

@@ -160,7 +160,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             {
                 // A round trip through JSON confirms that the working copy can be read back as it
                 // would be after saving.
-                Pipeline.CreateFromJson(this.WorkingPipeline.ToJson());
+                Pipeline.CreateFromJson(this.PipelineId, this.WorkingPipeline.ToJson());
             }
             catch (Exception ex)
             {

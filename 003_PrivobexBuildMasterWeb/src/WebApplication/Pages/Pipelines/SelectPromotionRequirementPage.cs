@@ -3,7 +3,6 @@ using System.Linq;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.Extensibility.PromotionRequirements;
 using Privobex.BuildMaster.Rafts;
-using Privobex.BuildMaster.Web.Rafts;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
