@@ -122,8 +122,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                                     this.PipelineId.ItemName,
                                     txtName.Value,
                                     (int?)this.PipelineId.ApplicationId,
-                                    (string)(YNIndicator)chkUpdateActiveReleases.Checked,
-                                    (string)(YNIndicator)chkUpdateInactiveReleases.Checked
+                                    (YNIndicator)chkUpdateActiveReleases.Checked,
+                                    (YNIndicator)chkUpdateInactiveReleases.Checked
                                 );
                             }
                         }
