@@ -18,6 +18,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 
+using StyledTable = Privobex.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
     /// <summary>
