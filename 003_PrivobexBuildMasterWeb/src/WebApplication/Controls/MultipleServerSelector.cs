@@ -13,7 +13,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
     {
         private readonly IDictionary<string, int> serverNameToIdMap;
 
-        public MultipleServerSelector(IEnumerable<Servers> selectedServers = null, bool includeInactive = false)
+        public MultipleServerSelector(IEnumerable<global::Privobex.BuildMaster.Data.Tables.Servers> selectedServers = null, bool includeInactive = false)
         {
             var servers = DB.Servers_GetServers(includeInactive);
             this.Tags = servers.Select(s => s.Server_Name);

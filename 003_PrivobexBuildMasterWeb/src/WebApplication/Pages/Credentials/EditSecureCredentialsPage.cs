@@ -21,6 +21,7 @@ using Privobex.Web.Editors;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
 {
     [ModalPage(MinimumWidth = 600, MinimumHeight = 400), PageTitle("Create Secure Credential")]

@@ -17,6 +17,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using B = Privobex.Web.Controls.SimpleHtml.B;
 
+using Tables = Privobex.BuildMaster.Data.Tables;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Rafts
 {
     [ModalPage]

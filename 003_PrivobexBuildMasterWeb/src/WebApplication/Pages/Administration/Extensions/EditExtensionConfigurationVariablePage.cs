@@ -24,6 +24,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using ValidationDataType = System.Web.UI.WebControls.ValidationDataType;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions
 {
     [CanonicalUrl(path: "/administration/extensions/extension/variables/edit")]

@@ -78,7 +78,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Retention
                         TimePickerFormat = new TimePickerFormatConverter().GetTimePattern(),
                         AvailableRetentionPolicyTypes = DataDomain<RetentionPolicyTypeCodes>
                         .GetValues()
-                        .Select(code => new { code, name = DataDomain<RetentionPolicyTypeCodes>.GetName(code) }),
+                        .Select(code => new { code, name = RetentionPolicyTypeCodes.GetName(code) }),
                         AvailableApplications = GetApplications(),
                         AvailableApplicationGroups = GetApplicationGroups(),
                         AvailableEnvironments = GetEnvironments(),
@@ -205,7 +205,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Retention
         private static void ValidatePolicy(RetentionPolicies_Extended policy)
         {
             // An unknown purge type code throws here before any other check runs.
-            DataDomain<RetentionPolicyTypeCodes>.Validate(policy.PurgeType_Code);
+            RetentionPolicyTypeCodes.Validate(policy.PurgeType_Code);
             if (policy.PurgeIn_ApplicationGroup_Id != null && policy.PurgeIn_Application_Id != null)
                 throw new InvalidOperationException("Cannot filter by both an application and application group.");
 

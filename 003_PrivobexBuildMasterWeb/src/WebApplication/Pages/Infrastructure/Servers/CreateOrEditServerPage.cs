@@ -19,6 +19,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using B = Privobex.Web.Controls.SimpleHtml.B;
 
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers
 {
     [CanonicalUrl("/servers/edit")]
