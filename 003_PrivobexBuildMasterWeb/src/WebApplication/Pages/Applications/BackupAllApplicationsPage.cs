@@ -69,7 +69,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
 
                                 var options = new ExportApplicationExecution
                                 {
-                                    ApplicationIds = (await db.Applications_GetApplicationsAsync()).Select(a => a.Application_Id).ToArray(),
+                                    ApplicationIds = (await db.Applications_GetApplicationsAsync(null)).Select(a => a.Application_Id).ToArray(),
                                     PackageVersion = version,
                                     PackageSourceId = source.ResourceInfo.Id,
                                     IncludeHistory = true

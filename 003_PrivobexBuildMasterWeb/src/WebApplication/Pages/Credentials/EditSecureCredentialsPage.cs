@@ -22,6 +22,8 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
 using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
 {
     [ModalPage(MinimumWidth = 600, MinimumHeight = 400), PageTitle("Create Secure Credential")]

@@ -38,8 +38,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ApiKeys
         {
             var apiKeyId = this.ApiKeyId;
             var logs = DB.ApiKeys_GetAccessLogs(
-                apiKeyId: apiKeyId,
-                count: this.Count == "all" ? (int?)null : this.Count.ParseInt() ?? 25
+                ApiKey_Id: apiKeyId,
+                Log_Count: this.Count == "all" ? (int?)null : this.Count.ParseInt() ?? 25
             );
 
             var table = new StyledTable(

@@ -67,10 +67,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
             );
 
             var artifacts = DB.Artifacts_GetArtifacts(
-                applicationId: this.ApplicationId,
-                releaseNumber: this.ReleaseNumber,
-                buildNumber: this.BuildNumber,
-                topRecords: this.Count == "all" ? (int?)null : (AH.ParseInt(this.Count) ?? 25)
+                Application_Id: this.ApplicationId,
+                Release_Number: this.ReleaseNumber,
+                Build_Number: this.BuildNumber,
+                Artifact_Count: this.Count == "all" ? (int?)null : (AH.ParseInt(this.Count) ?? 25)
             );
 
             // The Deployable column appears only under legacy deployables or when some listed

@@ -25,6 +25,9 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
 using ValidationDataType = System.Web.UI.WebControls.ValidationDataType;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ISuggestionProvider = Privobex.Web.ISuggestionProvider;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions
 {
     [CanonicalUrl(path: "/administration/extensions/extension/variables/edit")]

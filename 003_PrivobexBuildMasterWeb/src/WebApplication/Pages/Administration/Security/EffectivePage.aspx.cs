@@ -46,7 +46,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
             var ctlUser = new PrincipalPicker
             {
                 ID = "ctlUser",
-                PrincipalTypeFilter = PrincipalPickerFilter.Users,
+                PrincipalTypeFilter = PrincipalPickerFilter.User,
                 AllowMultiple = false,
                 SelectedPrincipal = this.UserName
             };

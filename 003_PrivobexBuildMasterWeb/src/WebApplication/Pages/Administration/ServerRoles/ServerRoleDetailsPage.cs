@@ -9,6 +9,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ServerRoles
 {
     [CanonicalUrl("/administration/server-roles/details")]

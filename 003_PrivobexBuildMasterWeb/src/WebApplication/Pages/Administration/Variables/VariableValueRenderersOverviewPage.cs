@@ -20,6 +20,10 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.Web.Resources;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
 {
     [CanonicalUrl("/administration/variables/value-renderers")]

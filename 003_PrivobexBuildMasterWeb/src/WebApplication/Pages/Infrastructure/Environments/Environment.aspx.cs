@@ -23,6 +23,9 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Administration;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
 using Privobex.BuildMaster.Extensibility.Agents.Local;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Environments
 {
     using Outputs = Privobex.BuildMaster.Data.DB.Outputs;
