@@ -1,11 +1,5 @@
--- Deployables (the older way an application was split into parts) and the ones a release includes: its own,
--- or another application's release it references.
-
-CREATE TABLE "Deployables" (
-    "Deployable_Id" serial PRIMARY KEY,
-    "Application_Id" integer NOT NULL REFERENCES "Applications" ON DELETE CASCADE,
-    "Deployable_Name" varchar NOT NULL
-);
+-- The deployables (255_deployables.sql) a release includes: its own, or another application's release it
+-- references.
 
 CREATE TABLE "ReleaseDeployables" (
     "Release_Id" integer NOT NULL REFERENCES "Releases" ON DELETE CASCADE,
