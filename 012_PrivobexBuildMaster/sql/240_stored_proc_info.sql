@@ -16,7 +16,8 @@ LANGUAGE sql STABLE AS $$
                'VariableValueRenderers_DeleteVariableValueRenderer', 'VariableValueRenderers_GetVariableValueRenderer',
                'LicenseKeys_ActivateLicenseKey', 'LicenseKeys_AddLicenseKey', 'LicenseKeys_DeleteLicenseKey',
                'UserConfiguration_GetValue', 'Providers_GetProvider', 'Providers_CreateOrUpdateProvider',
-               'Applications_CreateOrUpdateDeployable'),
+               'Applications_CreateOrUpdateDeployable', 'BuildOutputs_GetOutputsForBuild',
+               'BuildTestResults_GetTestGroupResultsForBuild', 'Webhooks_CreateOrUpdateWebhook'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
