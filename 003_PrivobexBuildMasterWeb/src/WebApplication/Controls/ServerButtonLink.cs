@@ -19,7 +19,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         }
 
         public ServerButtonLink(global::Privobex.BuildMaster.Data.Tables.Servers server)
-            : base(ServerDetailsPage.BuildUrl(server.Server_Id), server.Server_Name)
+            : base(Pages.Administration.Environments.Servers.ServerDetailsPage.BuildUrl(server.Server_Id), server.Server_Name)
         {
         }
 
