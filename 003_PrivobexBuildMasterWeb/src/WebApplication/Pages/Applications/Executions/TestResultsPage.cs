@@ -49,7 +49,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
         /// </summary>
         public static string BuildUrl(int executionId, string groupName = null, int? originalPlanId = null, int? originalActionSequence = null)
         {
-            return BuildUrl<TestResultsPage>(Arg("ExecutionId", executionId), Arg("GroupName", groupName));
+            return HttpArgumentProvider.BuildUrl<TestResultsPage>(Arg("ExecutionId", executionId), Arg("GroupName", groupName));
         }
 
         protected override void CreateChildControls()
@@ -61,8 +61,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
 
             var statusSelect = new Select(
                 new Option("any", ""),
-                from c in Privobex.Data.DataDomain<Data.Domains.TestStatusCodes>.GetValues()
-                select new Option(Privobex.Data.DataDomain<Data.Domains.TestStatusCodes>.GetName(c).ToLower(), c)
+                from c in Data.Domains.TestStatusCodes.GetValues()
+                select new Option(Data.Domains.TestStatusCodes.GetName(c).ToLower(), c)
             );
 
             // Null group names are folded into an empty key so ungrouped tests form one group, and
@@ -130,7 +130,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                                                             ? InfoBlockType.Error
                                                             : InfoBlockType.None)
                                     },
-                                    GetFormattedTime(test.TestStarted_Date.ToLocalTime(), new TimeSpan(test.TestDuration_Milliseconds * TimeSpan.TicksPerMillisecond)),
+                                    GetFormattedTime(test.TestStarted_Date.GetValueOrDefault().ToLocalTime(), new TimeSpan(test.TestDuration_Milliseconds * TimeSpan.TicksPerMillisecond)),
                                     new ActionButtonContainer(
                                         new PopupHyperlink { InnerText = "log", Href = ViewTestLogPage.BuildUrl(test.Execution_Id, test.Group_Name, test.Test_Sequence) },
                                         " | ",
