@@ -68,8 +68,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
             );
             var statusSelect = new Select(
                 new Option("any", ""),
-                from c in Privobex.Data.DataDomain<Data.Domains.TestStatusCodes>.GetValues()
-                select new Option(Privobex.Data.DataDomain<Data.Domains.TestStatusCodes>.GetName(c).ToLower(), c)
+                from c in Data.Domains.TestStatusCodes.GetValues()
+                select new Option(Data.Domains.TestStatusCodes.GetName(c).ToLower(), c)
             );
             var groupSelect = new Select(
                 new Option("any", ""),
@@ -100,8 +100,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                     new BannerSection("Group:", groupSelect),
                     new BannerSection("Status:", statusSelect))
                 {
-                    { "Release " + execution.Release_Name, () => Privobex.BuildMaster.Web.WebApplication.Pages.Releases.ReleaseOverviewPage.BuildUrl(execution.Application_Id.Value, execution.Release_Id.Value), execution.Release_Id.HasValue },
-                    { "Build " + execution.Build_Number, Privobex.BuildMaster.Web.WebApplication.Pages.Builds.BuildOverviewPage.BuildUrl(execution) },
+                    { "Release " + execution.Release_Name, () => Privobex.BuildMaster.Web.WebApplication.Pages.Releases.ReleaseOverviewPage.BuildUrl(execution.Application_Id, execution.Release_Id.Value), execution.Release_Id.HasValue },
+                    { "Build " + execution.Build_Number, Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.BuildOverviewPage.BuildUrl(execution) },
                     { WUtil.FormatUtcDateTime(execution.CreatedOn_Date, DateTimeFormat.Short), Privobex.BuildMaster.Web.WebApplication.Pages.Executions.ExecutionDetailsPage.BuildUrl(execution.Execution_Id) },
                     { "Unit Test Results", TestResultsPage.BuildUrl(this.ExecutionId, this.GroupName) }
                 },
@@ -122,7 +122,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                         r.Application_Name,
                         r.Group_Name ?? string.Empty,
                         new A(WUtil.FormatUtcDateTime(r.TestStarted_Date, DateTimeFormat.Short)) { Href = TestResultsPage.BuildUrl(r.Execution_Id) },
-                        new StyledTableCell(new InfoBlock(Privobex.Data.DataDomain<Data.Domains.TestStatusCodes>.GetName(r.TestStatus_Code)) { BlockType = AH.Switch<string, InfoBlockType>(r.TestStatus_Code, StringComparer.OrdinalIgnoreCase).Case(Data.Domains.TestStatusCodes.Passed, InfoBlockType.Success).Case(Data.Domains.TestStatusCodes.Failed, InfoBlockType.Error).Default(InfoBlockType.None).End(), Solid = false })
+                        new StyledTableCell(new InfoBlock(Data.Domains.TestStatusCodes.GetName(r.TestStatus_Code)) { BlockType = AH.Switch<string, InfoBlockType>(r.TestStatus_Code, StringComparer.OrdinalIgnoreCase).Case(Data.Domains.TestStatusCodes.Passed, InfoBlockType.Success).Case(Data.Domains.TestStatusCodes.Failed, InfoBlockType.Error).Default(InfoBlockType.None).End(), Solid = false })
                     )
                 );
             }
