@@ -67,3 +67,4 @@ namespace Privobex.Web.Controls.Html { }
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.ConfigFormFields { }
 namespace Privobex.BuildMaster.Web.Controls.Layout { }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers { }
+namespace Privobex.Extensions.UserDirectories.UserDirectoryListEditor { }

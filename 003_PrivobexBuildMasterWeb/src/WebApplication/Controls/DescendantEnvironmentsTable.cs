@@ -21,13 +21,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
     {
         private readonly EnvironmentTreeNode rootNode;
 
-        public DescendantEnvironmentsTable(Environments_Extended rootEnvironment = null)
+        public DescendantEnvironmentsTable(Environments_Extended rootEnvironment = null, bool includeInactive = false)
         {
             this.Rows.Add(new StyledTableHeaderRow("Name", "Servers", string.Empty));
 
             // A null or unknown root environment falls back to the tree root, so the table lists
             // every environment.
-            var tree = EnvironmentTree.Create();
+            var tree = EnvironmentTree.Create(includeInactive);
             var node = tree.TryGetNode(rootEnvironment);
             this.rootNode = node ?? tree.Root;
 

@@ -115,7 +115,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
             if (this.ExpandScopes)
             {
                 ddlEnvironment.Items.AddRange(
-                    from e in DB.Environments_GetEnvironments(null) select new SelectListItem(e.Environment_Name, e.Environment_Id.ToString())
+                    from e in DB.Environments_GetEnvironments() select new SelectListItem(e.Environment_Name, e.Environment_Id.ToString())
                 );
                 ddlServerRole.Items.AddRange(
                     from r in DB.ServerRoles_GetServerRoles() select new SelectListItem(r.ServerRole_Name, r.ServerRole_Id.ToString())

@@ -76,7 +76,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Retention
                         LocalStartTime = this.ParseLocalStartTime(policy),
                         LocalEndTime = this.ParseLocalEndTime(policy),
                         TimePickerFormat = new TimePickerFormatConverter().GetTimePattern(),
-                        AvailableRetentionPolicyTypes = DataDomain<RetentionPolicyTypeCodes>
+                        AvailableRetentionPolicyTypes = RetentionPolicyTypeCodes
                         .GetValues()
                         .Select(code => new { code, name = RetentionPolicyTypeCodes.GetName(code) }),
                         AvailableApplications = GetApplications(),
