@@ -48,7 +48,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ServerRol
 
             var txtServers = new MultipleServerSelector();
             if (role != null)
-                txtServers.SelectedTags.AddRange(DB.Servers_SearchServers(serverRoleId:role.ServerRole_Id).Servers.Select(s => s.Server_Name));
+                txtServers.SelectedTags.AddRange(DB.Servers_SearchServers(Has_ServerRole_Id: role.ServerRole_Id).Servers.Select(s => s.Server_Name));
 
             var btn = new PostBackButtonLink("Save Server Role", () =>
             {

@@ -35,7 +35,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ServerRol
                 new StyledTable
                 (
                     new StyledTableRow("Name:", role.ServerRole_Name),
-                    new StyledTableRow("Servers:", new A(role.Servers_Count) { Href = ServerOverviewPage.BuildUrl(serverRoleId: role.ServerRole_Id) }),
+                    new StyledTableRow("Servers:", new A(role.Servers_Count) { Href = ServerOverviewPage.BuildUrl(roleId: role.ServerRole_Id) }),
                     new StyledTableRow("Environments:", new A(role.Environments_Count) { Href = EnvironmentOverviewPage.BuildUrl(role.ServerRole_Id) })
                 )
             );

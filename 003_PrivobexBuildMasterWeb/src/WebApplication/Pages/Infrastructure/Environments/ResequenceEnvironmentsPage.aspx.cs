@@ -57,7 +57,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Environme
 
                             // Only parent and sequence are passed; the null name and other null
                             // arguments are expected to leave those fields unchanged.
-                            context.Environments_CreateOrUpdateEnvironment(null, null, item.parentId, seq++, null, item.id.Value);
+                            context.Environments_CreateOrUpdateEnvironment(null, null, item.parentId, seq++, item.id.Value);
                         }
 
                         context.CommitTransaction();
