@@ -14,19 +14,20 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 
+using StyledTable = Privobex.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
     internal sealed class DescendantEnvironmentsTable : StyledTable
     {
         private readonly EnvironmentTreeNode rootNode;
 
-        public DescendantEnvironmentsTable(Environments_Extended rootEnvironment = null)
+        public DescendantEnvironmentsTable(Environments_Extended rootEnvironment = null, bool includeInactive = false)
         {
             this.Rows.Add(new StyledTableHeaderRow("Name", "Servers", string.Empty));
 
             // A null or unknown root environment falls back to the tree root, so the table lists
             // every environment.
-            var tree = EnvironmentTree.Create();
+            var tree = EnvironmentTree.Create(includeInactive);
             var node = tree.TryGetNode(rootEnvironment);
             this.rootNode = node ?? tree.Root;
 
