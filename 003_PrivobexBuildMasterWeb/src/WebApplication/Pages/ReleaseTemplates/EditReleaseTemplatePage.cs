@@ -27,7 +27,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates
     [CanonicalUrl("/release-templates/edit")]
     [SecuredTaskRequired(BuildMasterSecuredTask.ManageReleases)]
     [AllowGlobalAccess]
-    internal sealed class EditReleaseTemplatePage : BuildMasterSimplePage, ISecuredByApplication
+    internal sealed class EditReleaseTemplatePage : BuildMasterSimplePage, ISecuredByApplication, IApplicationHandler
     {
         [RaftItemIdQueryStringArgument]
         public RaftItemId ReleaseTemplateId { get; set; }
@@ -74,9 +74,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates
 
 
             var ddlDefaultDeployables = new SelectList(
-                new SelectListItem("From previous release", Applications.DefaultDeployableOption.FromPreviousRelease.ToString()),
-                new SelectListItem("From previous release with same template", Applications.DefaultDeployableOption.FromPreviousReleaseWithSameTemplate.ToString()),
-                new SelectListItem("Specify versions...", Applications.DefaultDeployableOption.Specify.ToString())
+                new SelectListItem("From previous release", Applications.DefaultDeployableOption.PreviousRelease.ToString()),
+                new SelectListItem("From previous release with same template", Applications.DefaultDeployableOption.PreviousReleaseSameTemplate.ToString()),
+                new SelectListItem("Specify versions...", Applications.DefaultDeployableOption.SpecificVersions.ToString())
             )
             {
                 SelectedValue = template?.DefaultDeployableOption.ToString()
@@ -129,7 +129,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates
                         ReleaseVariables = ctlReleaseVariables.GetTemplateVariables(),
                         BuildVariables = ctlBuildVariables.GetTemplateVariables(),
                         DeploymentVariables = ctlDeploymentVariables.GetTemplateVariables(),
-                        DefaultDeployableOption = Enum.TryParse(ddlDefaultDeployables.SelectedValue, out Applications.DefaultDeployableOption option) ? option : Applications.DefaultDeployableOption.FromPreviousRelease
+                        DefaultDeployableOption = Enum.TryParse(ddlDefaultDeployables.SelectedValue, out Applications.DefaultDeployableOption option) ? option : Applications.DefaultDeployableOption.PreviousRelease
                     };
 
                     // The whole template is rewritten as JSON under the same raft id. Fields not
@@ -168,7 +168,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates
                         new RenderJQueryDocReadyDelegator(
                             w => w.Write(
                                 $"$('#{ddlDefaultDeployables.ID}').change(function() {{" +
-                                    $"var showReleaseDeployables = $(this).val() == '{Applications.DefaultDeployableOption.Specify}';" +
+                                    $"var showReleaseDeployables = $(this).val() == '{Applications.DefaultDeployableOption.SpecificVersions}';" +
                                     $"$('.{ctlReleaseDeployables.Class}').toggle(showReleaseDeployables);" +
                                 $"}}).change();"
                             )
