@@ -1150,7 +1150,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
             {
                 using var db = new DB.Context();
                 // Active packages come first, then packages sorted by name.
-                var packages = (await db.Packages_GetPackagesAsync(packageId: null, applicationName: null, packageType: null, applicationId: null, buildId: build.Build_Id)).OrderByDescending(p => p.Active_Indicator).ThenBy(p => p.Package_Name).ToList();
+                var packages = (await db.Packages_GetPackagesAsync(Build_Id: build.Build_Id)).OrderByDescending(p => p.Active_Indicator).ThenBy(p => p.Package_Name).ToList();
 
                 var packageRows = new List<StyledTableRow>();
                 foreach (var package in packages)
@@ -1320,7 +1320,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                 using var db = new DB.Context();
                 // Containers are listed in the order the query returns them. Unlike packages, they
                 // are not re-sorted.
-                var containers = await db.Containers_GetContainersAsync(containerId: null, imageName: null, digest: null, applicationId: null, buildId: build.Build_Id);
+                var containers = await db.Containers_GetContainersAsync(Build_Id: build.Build_Id);
                 var sources = SDK.GetContainerSources().ToList();
                 var containerRows = new List<StyledTableRow>();
                 foreach (var container in containers)
