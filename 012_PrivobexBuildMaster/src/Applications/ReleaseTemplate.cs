@@ -38,9 +38,10 @@ public sealed class ReleaseTemplate
         }
     }
 
-    public static ReleaseTemplateLoadResults LoadFromRaft(RaftItemId releaseTemplateId)
+    public static ReleaseTemplateLoadResults LoadFromRaft(RaftItemId releaseTemplateId) => LoadFromRaftItem(RaftItems.GetItem(releaseTemplateId));
+
+    public static ReleaseTemplateLoadResults LoadFromRaftItem(RaftItemLoadResults item)
     {
-        var item = RaftItems.GetItem(releaseTemplateId);
         if (!item.Exists)
             return new ReleaseTemplateLoadResults(item.RaftItemId, $"\"{item.RaftItemId.ItemName}\" was not found.");
         if (item.Item.ItemType != RaftItemType.ReleaseTemplate)
