@@ -1,8 +1,13 @@
 -- Deployables of the older release model: the named parts of an application (its own, and those it
 -- imports from other applications), which legacy plans and their action editors refer to by name.
 
--- (The table itself is in 260_release_deployables.sql; the older calls also give each one a type.)
-ALTER TABLE "Deployables" ADD COLUMN "DeployableType_Code" char(1) NOT NULL DEFAULT 'O';
+CREATE TABLE "Deployables" (
+    "Deployable_Id" serial PRIMARY KEY,
+    "Application_Id" integer NOT NULL REFERENCES "Applications" ON DELETE CASCADE,
+    "Deployable_Name" varchar NOT NULL,
+    "DeployableType_Code" char(1) NOT NULL DEFAULT 'O',
+    UNIQUE ("Application_Id", "Deployable_Name")
+);
 
 CREATE TABLE "DeployableImports" (
     "Application_Id" integer NOT NULL REFERENCES "Applications" ON DELETE CASCADE,
