@@ -11,6 +11,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using PrincipalPicker = Privobex.BuildMaster.Web.Controls.PrincipalPicker;
+using PrincipalPickerFilter = Privobex.BuildMaster.Web.Controls.PrincipalPickerFilter;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 {
@@ -94,7 +96,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 
             var txtGroups = new PrincipalPicker
             {
-                PrincipalTypeFilter = PrincipalPickerFilter.UserGroup,
+                PrincipalTypeFilter = PrincipalPickerFilter.Group,
                 SelectedPrincipal = currentName
             };
 

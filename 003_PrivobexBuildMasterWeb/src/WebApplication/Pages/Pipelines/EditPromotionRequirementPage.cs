@@ -12,6 +12,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Editors;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using Privobex.BuildMaster.Pipelines;
+using PromotionRequirementEditor = Privobex.BuildMaster.Extensibility.PromotionRequirements.PromotionRequirementEditor;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 {
