@@ -19,6 +19,9 @@ using Privobex.Web.Editors;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using Tables = Privobex.BuildMaster.Data.Tables;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.UserDirectories
 {
     /// <summary>
