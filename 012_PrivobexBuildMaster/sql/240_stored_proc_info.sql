@@ -16,7 +16,7 @@ LANGUAGE sql STABLE AS $$
                'VariableValueRenderers_DeleteVariableValueRenderer', 'VariableValueRenderers_GetVariableValueRenderer',
                'LicenseKeys_ActivateLicenseKey', 'LicenseKeys_AddLicenseKey', 'LicenseKeys_DeleteLicenseKey',
                'UserConfiguration_GetValue', 'Providers_GetProvider', 'Providers_CreateOrUpdateProvider',
-               'Applications_CreateOrUpdateDeployable'),
+               'Applications_CreateOrUpdateDeployable', 'Webhooks_CreateOrUpdateWebhook'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
