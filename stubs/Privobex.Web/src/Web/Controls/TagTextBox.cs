@@ -23,6 +23,12 @@ namespace Privobex.Web.Controls
         public IList<string> AvailableTags { get; }
         public bool AllowTagCreation { get; set; }
 
+        public string Placeholder
+        {
+            get => this.DefaultText;
+            set => this.DefaultText = value;
+        }
+
         /// <summary>
         /// The tags chosen: the ones posted back (read again whenever the posted text changes), with what callers
         /// add to the list written into the box when it renders.

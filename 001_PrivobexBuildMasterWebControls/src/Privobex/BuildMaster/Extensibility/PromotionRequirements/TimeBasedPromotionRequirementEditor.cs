@@ -5,6 +5,7 @@ using Privobex.Serialization;
 using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.Editors;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 
 #nullable enable
 
