@@ -38,6 +38,15 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
         public override ISimpleControl GetCurrentUserControl() => CurrentUserControl.Instance;
         public override ISimpleControl GetNotificationBar() => new NotificationBar();
 
+        /// <summary>Closes the modal page (refreshing the page below when asked).</summary>
+        protected void CloseModalWindow(bool closingAction = false) => this.CloseModalOptions = new CloseModalOptions { TriggerRefresh = closingAction };
+
+        /// <summary>Closes the modal page and sends the page below to the URL.</summary>
+        protected void CloseModalWindow(string redirectParentUrl) => this.CloseModalOptions = new CloseModalOptions { RedirectParentUrl = redirectParentUrl };
+
+        /// <summary>Closes the modal page, handing <paramref name="args"/> to the page below it.</summary>
+        protected void CloseModalWindowWithArgs(object args) => this.CloseModalOptions = new CloseModalOptions { CloseModalArgs = args };
+
         /// <summary>
         /// Tags come from TagAttribute on the concrete page type plus "buildmaster"; Distinct keeps
         /// "buildmaster" once even if a page also declares it.

@@ -37,6 +37,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
         public override ISimpleControl GetCurrentUserControl() => CurrentUserControl.Instance;
         public override ISimpleControl GetNotificationBar() => new NotificationBar();
 
+        /// <summary>Closes the modal page, handing <paramref name="args"/> to the page below it.</summary>
+        protected void CloseModalWindowWithArgs(object args) => this.CloseModalOptions = new CloseModalOptions { CloseModalArgs = args };
+
         public UserContext User => UserContext.Current;
 
         protected override void IncludePageClientResources()

@@ -13,6 +13,11 @@ namespace Privobex.Web.Controls
         private readonly List<string> selectedTags = new List<string>();
         private string valueRead;
 
+        public TagTextBox()
+            : this(null)
+        {
+        }
+
         public TagTextBox(IEnumerable<string> availableTags, IEnumerable<string> selectedTags = null)
         {
             this.AvailableTags = availableTags?.ToList() ?? new List<string>();
@@ -20,7 +25,14 @@ namespace Privobex.Web.Controls
             this.Classes.Add("tag-text-box");
         }
 
-        public IList<string> AvailableTags { get; }
+        public IList<string> AvailableTags { get; private set; }
+
+        /// <summary>The known tags offered (the same list as <see cref="AvailableTags"/>).</summary>
+        public IEnumerable<string> Tags
+        {
+            get => this.AvailableTags;
+            set => this.AvailableTags = value?.ToList() ?? new List<string>();
+        }
         public bool AllowTagCreation { get; set; }
 
         /// <summary>
