@@ -153,7 +153,7 @@ namespace Privobex.BuildMaster
                 => provider?.GetCustomAttributes(typeof(TAttribute), true).OfType<TAttribute>().ToArray() ?? [];
         }
 
-        public static class Variables
+        public static partial class Variables
         {
             /// <summary>
             /// Reads a variable as a user enters it: the name's prefix ($, @ or %; none means $)

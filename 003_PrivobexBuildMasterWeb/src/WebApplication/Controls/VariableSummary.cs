@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Variables;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Variables;
@@ -19,6 +20,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
     /// </summary>
     internal sealed class VariableSummary : Div
     {
+        public VariableSummary(int? environmentId = null, int? serverRoleId = null, int? serverId = null, int? applicationGroupId = null, int? applicationId = null, int? deployableId = null)
+            : this(new SimpleBuildMasterContext(applicationGroupId: applicationGroupId, applicationId: applicationId, deployableId: deployableId, environmentId: environmentId, serverId: serverId, serverRoleId: serverRoleId))
+        {
+        }
+
         public VariableSummary(IBuildMasterContext context)
         {
             this.ID = "variable-summary";
@@ -35,7 +41,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 context.ApplicationId.HasValue || 
                 context.DeployableId.HasValue);
 
-            var variables = BuildMasterVariable.GetVariablesAccessibleFromScope(context);
+            var variables = BuildMasterVariable.GetVariablesAccessibleFromScope(new SimpleBuildMasterContext(context));
 
             this.Controls.Add(
                 new TitledContainer(
@@ -83,7 +89,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             {
                 // Variables with multiple scopes or at infrastructure scope are never editable
                 // here, even when the user may manage variables.
-                bool canActuallyEdit = canEdit && !variable.HasMultipleScopes && variable.Scope != BuildMasterVariableScope.Infrastructure;
+                bool canActuallyEdit = canEdit && !variable.HasMultipleScopes && (variable.Scope & (BuildMasterVariableScope.Environment | BuildMasterVariableScope.ServerRole | BuildMasterVariableScope.Server)) == 0;
                 // Sensitive values are never written into the page; a null or empty value shows as
                 // "(empty)".
                 string valueText = variable.Sensitive ? "(hidden)" : AH.CoalesceString(variable.UnprocessedValue, "(empty)");
@@ -93,11 +99,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 // renders.
                 this.Cells.Add(new StyledTableCell(
                     new Span(valueText) {Visible = !canActuallyEdit},
-                    new ModalHyperLink(CreateOrEditVariablePage.BuildUrl(variable.Id), valueText) { Visible = canActuallyEdit, UpdateOnClose = parent }
+                    new ModalHyperLink(CreateOrEditVariablePage.BuildUrl((int)variable.Id), valueText) { Visible = canActuallyEdit, UpdateOnClose = parent }
                 ));
 
                 this.Cells.Add(new StyledTableCell(new ActionButtonContainer(
-                    new SmallDeleteActionButton(ActionHandlerDirective.Create<int>(DeleteVariable, variable.Id), "Deleting a variable may affect plan executions. Are you sure you want to delete this variable?") { Visible = canActuallyEdit, UpdateOnClose = parent },
+                    new SmallDeleteActionButton(ActionHandlerDirective.Create<int>(DeleteVariable, (int)variable.Id), "Deleting a variable may affect plan executions. Are you sure you want to delete this variable?") { Visible = canActuallyEdit, UpdateOnClose = parent },
                     new Span { Class = "icon delete disabled", Attributes = { { "title", "This variable value cannot be edited or deleted because either your account does not have permission or it has multiple scopes. Visit the Variables page to delete it." } }, Visible = !canActuallyEdit }
                 )));
             }
