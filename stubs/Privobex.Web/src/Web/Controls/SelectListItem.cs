@@ -19,6 +19,12 @@ namespace Privobex.Web.Controls
             this.Group = group;
         }
 
+        /// <summary>An option shown under the environment group's label.</summary>
+        public SelectListItem(string text, string value, string environmentGroup)
+            : this(text, value, false, environmentGroup)
+        {
+        }
+
         public string Text { get; set; }
         public string Value { get; set; }
         public bool Selected { get; set; }
