@@ -37,6 +37,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
         public override ISimpleControl GetCurrentUserControl() => CurrentUserControl.Instance;
         public override ISimpleControl GetNotificationBar() => new NotificationBar();
 
+        /// <summary>Closes the modal page (refreshing the page below when asked).</summary>
+        protected new void CloseModalWindow(bool refreshParent) => base.CloseModalWindow(refreshParent);
+
         /// <summary>Closes the modal page, handing <paramref name="args"/> to the page below it.</summary>
         protected void CloseModalWindowWithArgs(object args) => this.CloseModalOptions = new CloseModalOptions { CloseModalArgs = args };
 
