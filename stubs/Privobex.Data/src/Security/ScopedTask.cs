@@ -12,6 +12,9 @@ public readonly struct ScopedTask
         this.EnvironmentId = environmentId;
     }
 
+    public ScopedTask(ProGetSecuredTask task, int? feedId = null) => throw new NotSupportedException($"{task} is a task of another product.");
+    public ScopedTask(OtterSecuredTask task, int? environmentId = null) => throw new NotSupportedException($"{task} is a task of another product.");
+
     public BuildMasterSecuredTask Task { get; }
     public int? ApplicationId { get; }
     public int? ApplicationGroupId { get; }

@@ -48,8 +48,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
             // Values are the enum names, so they must parse back through Enum.TryParse when the
             // button is clicked.
             var ddlOverwriteMode = new SelectList(
-                new SelectListItem("Default (do not overwrite)", OverwriteBehavior.None.ToString(), isSelected: true),
-                new SelectListItem("Rename Restored Appplication", OverwriteBehavior.RenameExisting.ToString()),
+                new SelectListItem("Default (do not overwrite)", OverwriteBehavior.DoNotOverwrite.ToString(), selected: true),
+                new SelectListItem("Rename Restored Appplication", OverwriteBehavior.RenameRestored.ToString()),
                 new SelectListItem("Merge Configuration", OverwriteBehavior.Merge.ToString())
             );
             var chkRestoreHistory = new SimpleCheckBox
@@ -89,7 +89,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                                 // With the default mode, stop before queuing anything when an
                                 // application with the package's name already exists. The other
                                 // modes leave the name clash to the import.
-                                if ((overwrite == OverwriteBehavior.None) && (ApplicationCache.GetApplication(txtPackageName.PackageName) != null))
+                                if ((overwrite == OverwriteBehavior.DoNotOverwrite) && (ApplicationCache.GetApplication(txtPackageName.PackageName) != null))
                                 {
                                     ctlAppAlreadyExistsError.Visible = true;
                                     return;

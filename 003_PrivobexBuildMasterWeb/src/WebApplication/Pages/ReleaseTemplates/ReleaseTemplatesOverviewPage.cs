@@ -23,6 +23,7 @@ using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer
 using InfoBox = Privobex.Web.Controls.InfoBox;
 using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates
 {
@@ -158,7 +159,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates
                 RaftItemType.ReleaseTemplate,
                 appId,
                 name,
-                Newtonsoft.Json.JsonConvert.SerializeObject(new ReleaseTemplate { Name = name, Pipeline = pipeline?.Name ?? "Release" }, Newtonsoft.Json.Formatting.Indented)
+                Newtonsoft.Json.JsonConvert.SerializeObject(new ReleaseTemplate { Name = name, Pipeline = pipeline.Name ?? "Release" }, Newtonsoft.Json.Formatting.Indented)
             );
         }
 

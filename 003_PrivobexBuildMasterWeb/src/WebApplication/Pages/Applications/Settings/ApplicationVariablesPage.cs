@@ -12,6 +12,9 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
+using StyledTable = Privobex.Web.Controls.StyledTable;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
 {
@@ -57,7 +60,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
 
             // The summary below is built with this application's renderers, so its values match
             // what the table above lists.
-            var renderer = Variables.VariableValueRenderers.CreateForApplication(this.ApplicationId);
+            var renderer = BuildMaster.Variables.VariableValueRenderers.CreateForApplication(this.ApplicationId);
 
             this.MainContent.Add(
                 new ApplicationNavigationBanner(this.ApplicationId, this.Title),

@@ -4,6 +4,10 @@ namespace Privobex.Web.Controls.SimpleHtml
     /// <summary>An &lt;option&gt; of a <see cref="Select"/>; with no value given, the text is the value.</summary>
     public class Option
     {
+        public Option()
+        {
+        }
+
         public Option(string text)
             : this(text, text)
         {
