@@ -14,6 +14,8 @@ public static class PrivobexExtensions
 
     public static int? ParseInt(this string s) => AH.ParseInt(s);
 
+    public static int? AsNullableInt(this string s) => AH.ParseInt(s);
+
     /// <summary>True when the value equals one of <paramref name="values"/>.</summary>
     public static bool In<T>(this T value, params T[] values) => values != null && values.Contains(value);
 

@@ -391,8 +391,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                                         "view deployments"
                                     ).ToSecuredLink(
                                         BuildMasterSecuredTask.ManageExecutions,
-                                        application: build.Application_Id,
-                                        release: null
+                                        applicationId: build.Application_Id
                                     )
                                 )
                             );

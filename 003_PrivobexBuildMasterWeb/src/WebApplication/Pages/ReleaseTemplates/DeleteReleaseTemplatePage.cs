@@ -10,6 +10,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.Security;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates
 {

@@ -42,6 +42,7 @@ namespace Privobex.Web.PageFree
         public static KeyValuePair<string, object> Arg(string name, object value) => new KeyValuePair<string, object>(name, value);
 
         protected static string BuildHttpArgsUrl<TPage>(params KeyValuePair<string, object>[] args) => HttpArgumentProvider.BuildUrl<TPage>(args);
+        protected static string BuildUrl<TPage>(params KeyValuePair<string, object>[] args) => HttpArgumentProvider.BuildUrl<TPage>(args);
 
         public virtual ISimpleControl GetNavigationBar() => null;
         public virtual ISimpleControl GetCurrentUserControl() => null;

@@ -90,7 +90,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
 
             // The option value is the deployable name, because scripts are filtered by
             // Deployable_Name rather than by id.
-            var ddlDeployables = new Select(new Option("any", ""), from d in app.Deployables_Extended.OrderBy(d => d.Deployable_Name) select new Option(d.Deployable_Name, d.Deployable_Name));
+            var ddlDeployables = new Select(new Option("any", ""), from d in DB.Applications_GetDeployables(app.Application_Id).OrderBy(d => d.Deployable_Name) select new Option(d.Deployable_Name, d.Deployable_Name));
 
             // The keys are the same as the query-string property names above; keep them in step if
             // either is renamed.

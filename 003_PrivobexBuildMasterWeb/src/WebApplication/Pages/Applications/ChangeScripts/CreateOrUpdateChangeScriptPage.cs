@@ -77,7 +77,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
             // With neither ScriptId nor ApplicationId given this is null and the lookup is
             // expected to find no application, so the page throws.
             var applicationData = DB.Applications_GetApplication(this.RealApplicationId);
-            var application = applicationData.Applications_Extended.FirstOrDefault();
+            var application = applicationData;
             if (application == null)
                 throw new ArgumentException("Invalid application.");
 
@@ -94,11 +94,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
             // null on save.
             var ddlDeployable = new SelectList
             {
-                ID = nameof(ddlDeployable),
+                ID = "ddlDeployable",
                 Items = { new SelectListItem("(none)", string.Empty) }
             };
             ddlDeployable.Items.AddRange(
-                 from d in applicationData.Deployables_Extended.OrderBy(d => d.Deployable_Name)
+                 from d in DB.Applications_GetDeployables(application.Application_Id).OrderBy(d => d.Deployable_Name)
                  select new SelectListItem(d.Deployable_Name, d.Deployable_Id.ToString())
             );
 
@@ -130,7 +130,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
 
             var txtScript = new SimpleCodeEditor
             {
-                ID = nameof(txtScript),
+                ID = "txtScript",
                 Width = 670,
                 Height = 300,
                 Mode = "sqlserver"
@@ -149,7 +149,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
 
             var btnSave = new PostBackButtonLink(
                 "Save Change Script",
-                (s, e) =>
+                () =>
                 {
                     // Stops the save when the name validator or the required-field check failed.
                     if (!this.IsValid)
