@@ -22,6 +22,8 @@ using Privobex.Web.Handlers;
 using Privobex.Security;
 using System.Threading.Tasks;
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
