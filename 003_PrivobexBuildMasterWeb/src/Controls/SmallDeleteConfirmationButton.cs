@@ -57,7 +57,7 @@ namespace Privobex.BuildMaster.Web.Controls
 
             // The redirect to the raw url after deleting reloads the page with a fresh GET, so a
             // refresh does not repost the delete.
-            var btnDelete = new PostBackButtonLink(this.ButtonText, delegate {
+            var btnDelete = new PostBackButtonLink(this.ButtonText, () => {
                 this.DeleteDelegate?.Invoke();
                 if (this.RefreshOnClose)
                 {

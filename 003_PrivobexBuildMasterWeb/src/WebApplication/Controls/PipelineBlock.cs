@@ -1,5 +1,7 @@
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Rafts;
+using Privobex.Extensibility.RaftRepositories;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines;
 using Privobex.Security;
@@ -18,7 +20,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             }
 
             this.Text = release.Pipeline_Name;
-            this.Href = PipelineDetailsPage.BuildUrl(release.Pipeline_Id.GetValueOrDefault());
+            this.Href = GetPipelineUrl(release.Application_Id, release.Pipeline_Name);
 
             this.Tasks = new[] { BuildMasterSecuredTask.Releases_PromoteStage, BuildMasterSecuredTask.PipelineManager_View };
             this.TaskMode = SecuredLink.TaskValidationMode.RequireAny;
@@ -34,7 +36,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             }
 
             this.Text = release.Pipeline_Name;
-            this.Href = PipelineDetailsPage.BuildUrl(release.Pipeline_Id.GetValueOrDefault());
+            this.Href = GetPipelineUrl(release.Application_Id, release.Pipeline_Name);
 
             this.Tasks = new[] { BuildMasterSecuredTask.Releases_PromoteStage, BuildMasterSecuredTask.PipelineManager_View };
             this.TaskMode = SecuredLink.TaskValidationMode.RequireAny;
@@ -49,11 +51,18 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             }
 
             this.Text = p.Name;
-            this.Href = PipelineDetailsPage.BuildUrl(data.Pipeline_Id);
+            this.Href = GetPipelineUrl(data.Application_Id, data.Pipeline_Name);
 
             this.Tasks = new[] { BuildMasterSecuredTask.Releases_PromoteStage, BuildMasterSecuredTask.PipelineManager_View };
             this.TaskMode = SecuredLink.TaskValidationMode.RequireAny;
             this.ApplicationId = data.Application_Id;
+        }
+
+        // The pipeline's own page (the release names its pipeline by app-relative id); none when the name doesn't parse.
+        private static string GetPipelineUrl(int? applicationId, string pipelineName)
+        {
+            var pipelineId = RaftItemId.TryParse(RaftItemType.Pipeline, applicationId, pipelineName);
+            return pipelineId == null ? null : PipelineOverviewPage.BuildUrl(pipelineId, null);
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 
             // Only active releases in the pipeline's application are counted, matched by the
             // pipeline's app-relative id. The same query drives the link in the warning below.
-            var usedInReleases = DB.Releases_GetReleases((int?)this.PipelineId.ApplicationId, ReleaseStatus.Active, this.PipelineId.ToAppRelativeId(this.PipelineId.ApplicationId), null, null).Count;
+            var usedInReleases = DB.Releases_GetReleases((int?)this.PipelineId.ApplicationId, ReleaseStatus.Active, this.PipelineId.ToAppRelativeId(this.PipelineId.ApplicationId), null).Count;
 
             this.MainContent.Add(
                 InfoBox.Warning(

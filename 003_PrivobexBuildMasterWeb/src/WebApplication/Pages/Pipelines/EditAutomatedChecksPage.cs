@@ -41,9 +41,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             var checks = gate.AutomatedChecks;
 
             var ddlTests = new SelectList(
-                new SelectListItem("Unit tests not required to enter this stage", UnitTestRequirements.Optional.ToString()),
-                new SelectListItem("All unit tests must strictly pass to enter this stage", UnitTestRequirements.AllMustStrictlyPass.ToString()),
-                new SelectListItem("No unit tests must fail (allows inconclusive)", UnitTestRequirements.NoneMustFail.ToString())
+                new SelectListItem("Unit tests not required to enter this stage", UnitTestRequirements.NotRequired.ToString()),
+                new SelectListItem("All unit tests must strictly pass to enter this stage", UnitTestRequirements.AllPassing.ToString()),
+                new SelectListItem("No unit tests must fail (allows inconclusive)", UnitTestRequirements.AllPassingOrInclusive.ToString())
             )
             {
                 // The selected value is the enum name, which is why Save can read it back with
@@ -97,7 +97,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                 // statuses typed in reloads as "2".
                 g.AutomatedChecks = new AutomatedChecks
                 {
-                    Issues = new Issues
+                    Issues = new Privobex.BuildMaster.Pipelines.Issues
                     {
                         Closed = ddlIssues.SelectedValue == "1",
                         Statuses = txtIssueStatuses.Text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)

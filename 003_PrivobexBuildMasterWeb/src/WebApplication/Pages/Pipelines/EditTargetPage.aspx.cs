@@ -63,7 +63,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                     // app-relative ids.
                     var appId = this.PipelineId.ApplicationId;
 
-                    using (var source = new RaftItemSource(useIncomingRepo: false))
+                    using (var source = new RaftItemSource())
                     {
                         var items = await source.GetAllItemsForContextAsync(appId, RaftItemType.Plan);
                         return items.Select(i => i.RaftItemId.ToAppRelativeId(appId)).ToList();
@@ -72,11 +72,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             };
 
             var ddlServerTargets = new SelectList(
-                new SelectListItem("No default server context", DefaultTargetServerContext.NoDefaultServerContext.ToString()),
-                new SelectListItem("All servers in target environment", DefaultTargetServerContext.AllServersInTargetEnvironment.ToString()),
-                new SelectListItem("Specific servers...", DefaultTargetServerContext.Servers.ToString()),
-                new SelectListItem("Specific server roles...", DefaultTargetServerContext.ServerRoles.ToString()),
-                new SelectListItem("Server Pool", DefaultTargetServerContext.ServerPool.ToString())
+                new SelectListItem("No default server context", DefaultTargetServerContext.None.ToString()),
+                new SelectListItem("All servers in target environment", DefaultTargetServerContext.AllInEnvironment.ToString()),
+                new SelectListItem("Specific servers...", DefaultTargetServerContext.Specific.ToString()),
+                new SelectListItem("Specific server roles...", DefaultTargetServerContext.RolesAndEnvironment.ToString()),
+                new SelectListItem("Server Pool", DefaultTargetServerContext.RoleAsPool.ToString())
              )
             {
                 ID = "ddlServerTargets",
@@ -132,8 +132,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                     {
                         PlanName = txtPlan.Value.StartsWith("Global::") ? txtPlan.Value.Substring("Global::".Length) : txtPlan.Value,
                         EnvironmentName = txtEnvironment.Value,
-                        ServerNames = defaultServerContext == DefaultTargetServerContext.Servers ? txtServers.SelectedTags.ToList() : null,
-                        ServerRoleNames = (defaultServerContext == DefaultTargetServerContext.ServerRoles || defaultServerContext == DefaultTargetServerContext.ServerPool) ? txtServerRoles.SelectedTags.ToList() : null,
+                        ServerNames = defaultServerContext == DefaultTargetServerContext.Specific ? txtServers.SelectedTags.ToList() : null,
+                        ServerRoleNames = (defaultServerContext == DefaultTargetServerContext.RolesAndEnvironment || defaultServerContext == DefaultTargetServerContext.RoleAsPool) ? txtServerRoles.SelectedTags.ToList() : null,
                         DefaultServerContext = defaultServerContext
                     };
 
@@ -177,12 +177,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                     w.Write($@"$('#{ddlServerTargets.ID}').change(function() {{
     var c = $('#servers-container');
     var r = $('#roles-container');
-    if($(this).val() == '{DefaultTargetServerContext.Servers}')
+    if($(this).val() == '{DefaultTargetServerContext.Specific}')
         c.show();
     else
         c.hide();
 
-    if($(this).val() == '{DefaultTargetServerContext.ServerRoles}' || $(this).val() == '{DefaultTargetServerContext.ServerPool}')
+    if($(this).val() == '{DefaultTargetServerContext.RolesAndEnvironment}' || $(this).val() == '{DefaultTargetServerContext.RoleAsPool}')
         r.show();
     else
         r.hide();

@@ -41,7 +41,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                 // The cache is invalidated before each read so the list reflects changes made
                 // outside this server process.
                 PipelineCache.InvalidateGlobals();
-                pipelines = PipelineCache.GetGlobalPipelines(includeLinks: true, includeErrors: true);
+                pipelines = PipelineCache.GetGlobalPipelines(true, true);
                 this.Title = "Global Pipelines";
             }
             else
@@ -50,7 +50,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                 // the page stays within the application context.
                 this.Title = $"{ApplicationId.Name} Pipelines";
                 PipelineCache.InvalidateApplication(this.ApplicationId);
-                pipelines = PipelineCache.GetApplicationPipelines(this.ApplicationId, links: true, errors: true);
+                pipelines = PipelineCache.GetApplicationPipelines(this.ApplicationId, true, true);
             }
 
             this.MainContent.Add(

@@ -33,7 +33,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
     /// the raft copy stays unchanged until the pipeline itself is saved.
     /// </summary>
     [AllowGlobalAccess]
-    internal abstract class PipelineEditorPage : BuildMasterSimplePage, ISecuredByApplication
+    internal abstract class PipelineEditorPage : BuildMasterSimplePage, ISecuredByApplication, IApplicationHandler
     {
         private Lazy<PipelineLoadResults> pipelineInfo;
         private Lazy<Pipeline> workingPipeline;

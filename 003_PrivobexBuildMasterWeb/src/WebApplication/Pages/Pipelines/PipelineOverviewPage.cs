@@ -28,6 +28,7 @@ using Privobex.ExecutionEngine.Parser;
 using Privobex.Web.ClientResources;
 using InfoBox = Privobex.Web.Controls.InfoBox;
 using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using PartialRenderDirective = Privobex.Web.Controls.PartialRenderDirective;
 using StyledTable = Privobex.Web.Controls.StyledTable;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
@@ -308,7 +309,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                     ),
                     new StyledTable(
                         new StyledTableRow("Issue Status", ac.Issues.Closed ? (InfoBlock)new InfoBlock("All issues must be closed") { BlockType = InfoBlockType.Success, Solid = false } : !ac.Issues.Statuses.Any() ? (InfoBlock)new InfoBlock("No issue status requirements") { BlockType = InfoBlockType.Information, Solid = false } : new InfoBlock("All issues must be in status: ", string.Join(", ", ac.Issues.Statuses)) { BlockType = InfoBlockType.Success, Solid = false }),
-                        new StyledTableRow("Test Status", ac.Tests == UnitTestRequirements.RequireAllSuccess ? (InfoBlock)new InfoBlock("All tests must pass") { BlockType = InfoBlockType.Success, Solid = false } : (ac.Tests == UnitTestRequirements.DoNotRequireFailure ? (InfoBlock)new InfoBlock("No unit tests must fail") { BlockType = InfoBlockType.Success, Solid = false } : new InfoBlock("No test requirements") { BlockType = InfoBlockType.Information, Solid = false })),
+                        new StyledTableRow("Test Status", ac.Tests == UnitTestRequirements.AllPassing ? (InfoBlock)new InfoBlock("All tests must pass") { BlockType = InfoBlockType.Success, Solid = false } : (ac.Tests == UnitTestRequirements.AllPassingOrInclusive ? (InfoBlock)new InfoBlock("No unit tests must fail") { BlockType = InfoBlockType.Success, Solid = false } : new InfoBlock("No test requirements") { BlockType = InfoBlockType.Information, Solid = false })),
                         new StyledTableRow("Variable Values", ParseVars(ac.Variables))
                     )
                 ),
@@ -444,7 +445,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                 new TitledContainer(
                     new TitledContainerHeading(
                         "Pre-deployment Steps",
-                        new ModalHyperLink(EditPrePostDeploymentStepPage.BuildUrl(this.PipelineId, stage.Name, isPreDeploymentStep: true), "add step")
+                        new ModalHyperLink(EditPrePostDeploymentStepPage.BuildUrl(this.PipelineId, stage.Name, true), "add step")
                         {
                             Visible = this.CanManage,
                             UpdateOnClose = this.UpdateStage(divPreDeploymentSteps)
@@ -526,7 +527,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                 new TitledContainer(
                     new TitledContainerHeading(
                         "Post-deployment Steps",
-                        new ModalHyperLink(EditPrePostDeploymentStepPage.BuildUrl(this.PipelineId, stage.Name, isPreDeploymentStep: false), "add step")
+                        new ModalHyperLink(EditPrePostDeploymentStepPage.BuildUrl(this.PipelineId, stage.Name, false), "add step")
                         {
                             Visible = this.CanManage,
                             UpdateOnClose = this.UpdateStage(divPostDeploymentSteps)
@@ -745,17 +746,17 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
         {
             switch (target.DefaultServerContext)
             {
-                case DefaultTargetServerContext.Roles:
+                case DefaultTargetServerContext.RoleAsPool:
                     // Only the first role name is shown. If there are no roles, the text reads
                     // "(any from )".
                     return new Span("(any from " + target.ServerRoleNames.FirstOrDefault() + ")");
-                case DefaultTargetServerContext.Servers:
+                case DefaultTargetServerContext.Specific:
                     // Up to two servers are listed by name, for example "web1, web2". Three or
                     // more are counted, for example "(3 servers)".
                     return target.ServerNames.Count > 2 ? new Span("(", target.ServerNames.Count, " servers)") : new Span(string.Join(", ", target.ServerNames));
-                case DefaultTargetServerContext.Environment:
+                case DefaultTargetServerContext.AllInEnvironment:
                     return new I("(all in ", target.EnvironmentName, ")");
-                case DefaultTargetServerContext.AllOfRoles:
+                case DefaultTargetServerContext.RolesAndEnvironment:
                     // Every role gets its own badge, unlike the Roles case, which names only the
                     // first role.
                     return new Span(target.ServerRoleNames.Select(name => new Span() { Class = "button solid orange default-hovered", InnerText = name })) { Class = "inline-button-container small role-container" };

@@ -265,7 +265,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                     {
                         // A null variable value is treated as "" so that parsing does not fail on
                         // a missing value.
-                        Variables.ExtractVariableData(variable.Key, variable.Value.Value ?? "");
+                        Util.Variables.ExtractVariableData(variable.Key, variable.Value.Value ?? "");
                     }
                     catch (Exception ex)
                     {
@@ -296,7 +296,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                         string error2 = null;
                         try
                         {
-                            Variables.ExtractVariableData(variable.Key, variable.Value.Value ?? "");
+                            Util.Variables.ExtractVariableData(variable.Key, variable.Value.Value ?? "");
                         }
                         catch (Exception ex)
                         {
@@ -323,7 +323,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             var allTargets = this.WorkingPipeline.Stages.SelectMany(s => s.Targets).ToList();
             {
                 //all target environments
-                var allEnvironments = DB.Environments_GetEnvironments(null).Select(e => e.Environment_Name).ToHashSet(StringComparer.OrdinalIgnoreCase);
+                var allEnvironments = DB.Environments_GetEnvironments().Select(e => e.Environment_Name).ToHashSet(StringComparer.OrdinalIgnoreCase);
                 // Only the first unknown environment is reported, not every one.
                 var error = allTargets.FirstOrDefault(t => !allEnvironments.Contains(t.EnvironmentName));
                 if (error != null)

@@ -11,6 +11,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 {
@@ -47,7 +49,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                 {
                     // The modal is closed before the delete is awaited, so the close is issued
                     // even if the delete later fails.
-                    this.CloseModalWindow(success: true);
+                    this.CloseModalWindow(true);
                     await RaftItems.DeleteItemAsync(this.PlanId);
                 }
             );

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using System.Web;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Extensibility.RaftRepositories;
 using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration;
@@ -52,7 +53,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Rafts
                 var (raftImpl, error) = TryGetRaft(raft);
 
                 var nameCell = new StyledTableCell(new ModalHyperLink(EditRaftPage.BuildUrl(raftId), raft.Raft_Name));
-                object description = raftImpl == null ? InfoBlock.Error("Error: ", new I(error.Message)) : (object)new LiteralHtml(raftImpl.GetDescription().ToHtml(), isEncoded: false);
+                object description = raftImpl == null ? InfoBlock.Error("Error: ", new I(error.Message)) : (object)new LiteralHtml(raftImpl.GetDescription().ToHtml(), false);
                 defaultRaftExists = defaultRaftExists || raftId.IsDefault;
 
                 allRafts.Rows.Add(

@@ -83,6 +83,20 @@ public abstract class RaftRepository2 : IDisposable
         return Task.CompletedTask;
     }
 
+    /// <summary>Writes every item (latest version) into a zip archive on the stream, one entry per item named "type/name".</summary>
+    public virtual async Task SaveToZipAsync(Stream output, CancellationToken cancellationToken = default)
+    {
+        using var zip = new System.IO.Compression.ZipArchive(output, System.IO.Compression.ZipArchiveMode.Create, true);
+        await foreach (var item in this.GetRaftItemsAsync(cancellationToken).ConfigureAwait(false))
+        {
+            var entry = zip.CreateEntry(item.ItemType + "/" + item.ItemName);
+            entry.LastWriteTime = item.LastWriteTime;
+            using var source = item.OpenRead();
+            using var target = entry.Open();
+            await source.CopyToAsync(target).ConfigureAwait(false);
+        }
+    }
+
     public virtual IReadOnlyDictionary<RuntimeVariableName, string> GetVariables() => new Dictionary<RuntimeVariableName, string>();
     public virtual Task<IReadOnlyDictionary<RuntimeVariableName, string>> GetVariablesAsync() => Task.FromResult(this.GetVariables());
     public virtual void SetVariable(RuntimeVariableName name, string value) => throw new NotSupportedException("This raft does not store variables.");

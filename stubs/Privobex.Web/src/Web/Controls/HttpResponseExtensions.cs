@@ -14,5 +14,14 @@ namespace Privobex.Web.Controls
             response.Redirect(url, false);
             HttpContext.Current?.ApplicationInstance?.CompleteRequest();
         }
+
+        /// <summary>Redirects (301) and ends the request without running the rest of the page.</summary>
+        public static void RedirectPermanentAndCompleteRequest(this HttpResponse response, string url)
+        {
+            if (response == null)
+                throw new ArgumentNullException(nameof(response));
+            response.RedirectPermanent(url, false);
+            HttpContext.Current?.ApplicationInstance?.CompleteRequest();
+        }
     }
 }

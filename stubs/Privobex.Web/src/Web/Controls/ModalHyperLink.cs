@@ -16,6 +16,11 @@ namespace Privobex.Web.Controls
         {
         }
 
+        public ModalHyperLink(params object[] content)
+            : base(content)
+        {
+        }
+
         public ModalHyperLink(string href, object content, params object[] moreContent)
             : base(href, content, moreContent)
         {
@@ -25,8 +30,8 @@ namespace Privobex.Web.Controls
         public int ModalHeight { get; set; }
         public bool Resizable { get; set; }
         public bool RefreshOnClose { get; set; }
-        /// <summary>The control to reload when the modal closes.</summary>
-        public Control UpdateOnClose { get; set; }
+        /// <summary>The controls to reload when the modal closes.</summary>
+        public PartialRenderDirective UpdateOnClose { get; set; }
 
         protected override IEnumerable<ClientResource> GetClientResources()
         {
@@ -37,7 +42,7 @@ namespace Privobex.Web.Controls
         {
             var options = ButtonLinks.OpenModalButtonLink.ModalOptions(this.ModalWidth, this.ModalHeight, this.Resizable, this.RefreshOnClose);
             if (this.UpdateOnClose != null)
-                options.Add("partialRender:{selector:" + HttpUtility.JavaScriptStringEncode("#" + this.UpdateOnClose.ClientID, true) + "}");
+                options.Add("partialRender:{selector:" + HttpUtility.JavaScriptStringEncode(this.UpdateOnClose.GetSelector(), true) + "}");
             this.Attributes["onclick"] = "$.inedojq_frameddialog(this.href,{" + string.Join(",", options) + "});return false;";
         }
 

@@ -15,6 +15,8 @@ namespace Privobex.Web.Controls
 
         /// <summary>The language highlighted (an ace mode such as "powershell").</summary>
         public string Mode { get; set; }
+        /// <summary>Whether the editor shows a gutter of line numbers.</summary>
+        public bool ShowLineNumbers { get; set; }
 
         protected override void OnPreRender(EventArgs e)
         {
@@ -29,6 +31,8 @@ namespace Privobex.Web.Controls
                 this.CssClass = ("code-editor " + this.CssClass).Trim();
             if (!string.IsNullOrEmpty(this.Mode))
                 writer.AddAttribute("data-mode", this.Mode);
+            if (this.ShowLineNumbers)
+                writer.AddAttribute("data-line-numbers", "true");
             base.AddAttributesToRender(writer);
         }
 

@@ -20,6 +20,20 @@ namespace Privobex.Web.Controls.ButtonLinks
                 this.Click += (s, e) => action();
         }
 
+        public PostBackButtonLink(string text, EventHandler click)
+        {
+            this.InnerText = text;
+            if (click != null)
+                this.Click += click;
+        }
+
+        public PostBackButtonLink(string text, Func<object, EventArgs, Task> clickAsync)
+        {
+            this.InnerText = text;
+            if (clickAsync != null)
+                this.ClickAsync = () => clickAsync(this, EventArgs.Empty);
+        }
+
         public event EventHandler Click;
         public Func<Task> ClickAsync { get; set; }
         public bool CausesValidation { get; set; } = true;
