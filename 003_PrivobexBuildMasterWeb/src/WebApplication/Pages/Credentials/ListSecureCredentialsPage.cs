@@ -26,7 +26,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials;
 [CanonicalUrl("/secure-credentials")]
 [PageTitle("Secure Credentials")]
 [AllowGlobalAccess]
-internal sealed class ListSecureCredentialsPage : BuildMasterSimplePage
+internal sealed class ListSecureCredentialsPage : BuildMasterSimplePage, IApplicationHandler
 {
     public static string BuildUrl(ApplicationId applicationId = default, bool? global = default) => BuildUrlBase<ListSecureCredentialsPage>(applicationId, Arg("Global", global));
 

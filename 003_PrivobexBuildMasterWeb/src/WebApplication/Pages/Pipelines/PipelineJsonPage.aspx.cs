@@ -121,7 +121,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                     {
                         // Parsing happens before the save. Invalid JSON leaves the working copy
                         // untouched and only shows the parser message.
-                        var pipeline = Pipeline.CreateFromJson(txtPipeline.Text);
+                        var pipeline = Pipeline.CreateFromJson(this.PipelineId, txtPipeline.Text);
 
                         SaveWorkingPipeline(this.PipelineId, pipeline);
 

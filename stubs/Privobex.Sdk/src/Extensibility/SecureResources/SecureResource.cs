@@ -20,6 +20,9 @@ public abstract class SecureResource
 
     public abstract RichDescription GetDescription();
 
+    /// <summary>The credential types this resource can use (a resource that names none takes any).</summary>
+    public virtual IReadOnlyCollection<Type> CompatibleCredentials => [typeof(SecureCredentials)];
+
     /// <summary>The credentials this resource names, resolved in the same scope.</summary>
     public SecureCredentials GetCredentials(ICredentialResolutionContext context) => SecureCredentials.TryCreate(this.CredentialName, context);
 

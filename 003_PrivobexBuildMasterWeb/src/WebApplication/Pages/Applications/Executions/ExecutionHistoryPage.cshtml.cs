@@ -181,7 +181,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                     // finished show "N/A".
                     if (execution.ExecutionEnded_Date != null)
                     {
-                        var time = execution.ExecutionStart_Date.Value;
+                        var time = execution.ExecutionStart_Date;
                         var span = (execution.ExecutionEnded_Date.Value - time);
                         // Minutes are the floored whole minutes and seconds are the remainder to
                         // two places, so 125.5 seconds shows as "2min, 5.50s". A span where the
