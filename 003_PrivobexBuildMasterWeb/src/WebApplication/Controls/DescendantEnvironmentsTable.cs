@@ -6,8 +6,8 @@ using Privobex.BuildMaster.Environments;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Security;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Environments;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
 using Privobex.Security;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -15,6 +15,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
     internal sealed class DescendantEnvironmentsTable : StyledTable

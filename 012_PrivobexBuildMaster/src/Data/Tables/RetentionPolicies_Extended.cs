@@ -17,7 +17,7 @@ public sealed partial class RetentionPolicies_Extended
     public YNIndicator PurgeIn_OnlyDeployedReleases_Indicator { get; set; }
     public YNIndicator PurgeIn_OnlyRejectedBuilds_Indicator { get; set; }
     public string PurgeIn_Pipeline_Name { get; set; }
-    public YNIndicator PurgeOrphanedArtifacts_Indicator { get; set; }
+    public YNIndicator? PurgeOrphanedArtifacts_Indicator { get; set; }
     public string PurgeType_Code { get; set; }
     public int? PurgeWindow_Duration_Minutes { get; set; }
     public int? PurgeWindow_Start_Minutes { get; set; }

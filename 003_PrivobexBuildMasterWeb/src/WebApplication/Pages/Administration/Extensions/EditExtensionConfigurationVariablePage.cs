@@ -73,7 +73,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
 
             var configuration = ExtensionConfigurationVariable.GetExtensionVariable(this.VariableName);
 
-            Variables variable = null;
+            global::Privobex.BuildMaster.Data.Tables.Variables variable = null;
             if (this.VariableId != null)
                 variable = DB.Variables_GetVariable(VariableId);
 
@@ -204,7 +204,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
                 }
 
                 // The parent is not refreshed after saving or deleting.
-                this.CloseModalWindow(refreshParent: false);
+                this.CloseModalWindow(false);
             });
 
             this.MainContent.Add(

@@ -168,7 +168,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
                                 variableValueRendererId: this.VariableValueRendererId
                             );
 
-                            this.CloseModalWindow(refreshParentPage: this.ApplicationId != null);
+                            this.CloseModalWindow(this.ApplicationId != null);
                         }
                     },
                     new CloseModalButtonLink()

@@ -21,6 +21,7 @@ using Newtonsoft.Json;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers;
 using Privobex.BuildMaster.Extensibility.Agents.Local;
 
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;

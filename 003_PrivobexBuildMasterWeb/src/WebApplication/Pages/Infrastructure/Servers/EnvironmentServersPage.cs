@@ -63,7 +63,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers
                     serverIds,
                     null,
                     null,
-                    null,
                     this.EnvironmentId
                 );
 

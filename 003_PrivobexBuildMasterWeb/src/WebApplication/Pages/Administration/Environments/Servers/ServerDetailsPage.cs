@@ -8,7 +8,6 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Web.Controls;
-using Privobex.BuildMaster.Web.Controls.Extensions.Configurations;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Documentation;
@@ -22,6 +21,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers
 {
@@ -192,7 +192,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
         /// Inactive servers show "Inactive" whatever their status code, since the code is not
         /// checked for them.
         /// </summary>
-        private static InfoBlock GetServerStatusBlock(Servers server)
+        private static InfoBlock GetServerStatusBlock(global::Privobex.BuildMaster.Data.Tables.Servers server)
         {
             if (!server.Active_Indicator)
                 return new InfoBlock("Inactive") { BlockType = InfoBlockType.Information, Solid = false };

@@ -3,6 +3,7 @@ using Privobex.BuildMaster.Extensibility;
 using Privobex.Extensibility.UserDirectories;
 using Privobex.Web;
 using Privobex.Web.Controls;
+using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
