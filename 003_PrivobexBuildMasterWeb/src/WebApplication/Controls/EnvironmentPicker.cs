@@ -37,7 +37,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 if (WebUserContext.CanPerformTask(BuildMasterSecuredTask.Environments_ManageInEnvironment, node.Environment.Environment_Id))
                 {
                     this.Items.Add(
-                        new SelectListItem(node.Environment.Environment_Name, node.Environment.Environment_Id.ToString(), environmentGroup: root.Environment?.Environment_Name)
+                        new SelectListItem(node.Environment.Environment_Name, node.Environment.Environment_Id.ToString(), group: root.Environment?.Environment_Name)
                     );
 
                     // Descendants are visited only when the user may manage the parent, so a

@@ -2,6 +2,7 @@ using System.Text;
 using Privobex.BuildMaster.Data;
 using Privobex.Security;
 using Privobex.Web.Controls;
+using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;

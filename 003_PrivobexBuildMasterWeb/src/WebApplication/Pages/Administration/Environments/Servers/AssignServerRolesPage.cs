@@ -25,7 +25,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
         public int ServerId { get; set; }
 
 
-        public static string BuildUrl(int serverId) => BuildUrl<AssignServerRolesPage>(Arg("ServerId", serverId));
+        public static string BuildUrl(int serverId) => HttpArgumentProvider.BuildUrl<AssignServerRolesPage>(Arg("ServerId", serverId));
 
         protected override async Task CreateChildControlsAsync()
         {

@@ -22,6 +22,8 @@ using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers
 {
@@ -39,7 +41,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
             var canManage = WebUserContext.CanPerformTask(BuildMasterSecuredTask.Server_Instances_Manage);
 
             DB.Outputs.Servers_GetServer data;
-            Servers server;
+            global::Privobex.BuildMaster.Data.Tables.Servers server;
             IList<LogMessages_Extended> errorLog;
             // All reads finish inside the context; everything after works on the loaded data only.
             using (var db = new DB.Context())
@@ -106,7 +108,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
             {
                 errorTable.Rows.Add(
                     new StyledTableRow(
-                        new ModalHyperLink { InnerText = i.Message_Text, Href = Privobex.BuildMaster.WebApplication.Pages.Administration.ErrorLogs.ViewErrorLogEntryPage.BuildUrl(i.LogMessage_Id) },
+                        new ModalHyperLink { InnerText = i.Message_Text, Href = Pages.Administration.ErrorLogs.ViewErrorLogEntryPage.BuildUrl(i.LogMessage_Id) },
                         new Span(WUtil.FormatUtcDateTime(i.Logged_Date))
                     )
                 );

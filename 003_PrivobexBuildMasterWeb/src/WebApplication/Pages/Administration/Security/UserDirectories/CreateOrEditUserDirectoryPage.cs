@@ -301,7 +301,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                 DB.UserDirectories_CreateOrUpdateDirectory(
                     AH.NullIf(txtName.Value?.Trim(), "") ?? txtName.DefaultText.Trim(),
                     Persistence.SerializeToPersistedObjectXml(userDirectory),
-                    this.UserDirectoryId
+                    UserDirectory_Id: this.UserDirectoryId
                 );
 
                 this.CloseModalWindow();
