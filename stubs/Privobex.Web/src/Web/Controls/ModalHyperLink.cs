@@ -16,6 +16,11 @@ namespace Privobex.Web.Controls
         {
         }
 
+        public ModalHyperLink(params object[] content)
+            : base(content)
+        {
+        }
+
         public ModalHyperLink(string href, object content, params object[] moreContent)
             : base(href, content, moreContent)
         {

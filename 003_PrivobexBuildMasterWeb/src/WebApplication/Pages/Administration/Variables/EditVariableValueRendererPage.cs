@@ -157,7 +157,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
                             if (this.ApplicationId != null && this.PrefixedVariableName != null && this.VariableValue != null && !BuildMasterVariable.GetVariablesAccessibleFromScope(new SimpleBuildMasterContext(applicationId: this.ApplicationId), this.PrefixedVariableName.TrimStart('$', '@', '%')).Any(v => v.Name.Equals(RuntimeVariableName.Parse(this.PrefixedVariableName))))
                             {
                                 var parsed = Util.Variables.ExtractVariableData(this.PrefixedVariableName, this.VariableValue);
-                                await new Privobex.BuildMaster.Data.DB.Context().Variables_CreateOrUpdateVariableAsync(parsed.Name.Name, parsed.VariableTypeCode, parsed.Value, applicationId: ApplicationId);
+                                await new Privobex.BuildMaster.Data.DB.Context().Variables_CreateOrUpdateVariableAsync(parsed.Name.Name, parsed.VariableTypeCode, parsed.Value, Application_Id: ApplicationId);
                             }
 
                             await new Privobex.BuildMaster.Data.DB.Context().VariableValueRenderers_CreateOrUpdateVariableValueRendererAsync(
