@@ -44,6 +44,8 @@ namespace Privobex.Web.PageFree
         protected static string BuildHttpArgsUrl<TPage>(params KeyValuePair<string, object>[] args) => HttpArgumentProvider.BuildUrl<TPage>(args);
         protected static string BuildUrl<TPage>(params KeyValuePair<string, object>[] args) => HttpArgumentProvider.BuildUrl<TPage>(args);
 
+        /// <summary>The layout a page is rendered in (popup windows), or null for the standard page with its bars.</summary>
+        protected virtual FauxMasterPage FauxMasterPage => null;
         public virtual ISimpleControl GetNavigationBar() => null;
         public virtual ISimpleControl GetCurrentUserControl() => null;
         public virtual ISimpleControl GetNotificationBar() => null;
@@ -222,6 +224,16 @@ namespace Privobex.Web.PageFree
                 {
                     using (var slim = new SlimHtmlTextWriter(writer, writer.Indent))
                         owner.PartialRender(slim, owner.Context.Request.Headers["inedojq-partialrender"]);
+                    return;
+                }
+                if (owner.FauxMasterPage != null)
+                {
+                    owner.FauxMasterPage.Render(writer, new
+                    {
+                        Title = HttpUtility.HtmlEncode(owner.Title ?? string.Empty),
+                        HeadContent = (Action<HtmlTextWriter>)(w => { owner.resources.Render(w); owner.HeadContent.RenderControl(w); }),
+                        MainContent = (Action<HtmlTextWriter>)(w => { foreach (Control control in this.Controls) if (control is HtmlForm) control.RenderControl(w); })
+                    });
                     return;
                 }
                 writer.WriteLine("<!DOCTYPE html>");
