@@ -19,6 +19,8 @@ public sealed class ExtensionComponent
     public Type ComponentBaseType { get; }
     public string ExtensionAssemblyName => this.ComponentType.Assembly.GetName().Name;
     public string ExtensionName => this.Extension?.Name;
+    /// <summary>"Namespace.Type,Assembly", the form persisted type names take.</summary>
+    public string ComponentTypeNameAndAssembly => this.ComponentType.FullName + "," + this.ExtensionAssemblyName;
     /// <summary>The [DisplayName], else the type name.</summary>
     public string Name => this.ComponentType.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName ?? this.ComponentType.Name;
     public string Description => this.ComponentType.GetCustomAttribute<DescriptionAttribute>()?.Description;

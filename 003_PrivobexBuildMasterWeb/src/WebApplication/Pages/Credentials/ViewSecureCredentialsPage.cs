@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Reflection;
 using System.Security;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Web.Controls;
@@ -18,6 +19,8 @@ using Privobex.Web.Controls.Html;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
 {

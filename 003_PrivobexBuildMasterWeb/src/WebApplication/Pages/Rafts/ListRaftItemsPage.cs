@@ -17,6 +17,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Data;
 using Privobex.Extensibility.RaftRepositories;
+using AdministrationPages = Privobex.BuildMaster.Web.WebApplication.Pages;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Rafts
 {

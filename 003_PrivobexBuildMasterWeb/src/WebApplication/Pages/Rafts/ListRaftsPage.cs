@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Rafts
                 var (raftImpl, error) = TryGetRaft(raft);
 
                 var nameCell = new StyledTableCell(new ModalHyperLink(EditRaftPage.BuildUrl(raftId), raft.Raft_Name));
-                object description = raftImpl == null ? InfoBlock.Error("Error: ", new I(error.Message)) : (object)new LiteralHtml(raftImpl.GetDescription().ToHtml(), isEncoded: false);
+                object description = raftImpl == null ? InfoBlock.Error("Error: ", new I(error.Message)) : (object)new LiteralHtml(raftImpl.GetDescription().ToHtml(), false);
                 defaultRaftExists = defaultRaftExists || raftId.IsDefault;
 
                 allRafts.Rows.Add(
