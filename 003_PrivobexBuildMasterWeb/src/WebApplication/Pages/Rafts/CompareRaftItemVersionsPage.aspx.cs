@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Privobex.BuildMaster.Files;
-using Privobex.BuildMaster.Util.Files;
+using static Privobex.BuildMaster.Util.Files;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;

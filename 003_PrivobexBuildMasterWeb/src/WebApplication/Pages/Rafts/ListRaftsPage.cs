@@ -8,6 +8,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Scripts;
 using Privobex.BuildMaster.Web.WebApplication.Pages.TextTemplates;
 using Privobex.Extensibility.RaftRepositories;
+using Privobex.BuildMaster.Extensibility.RaftRepositories;
 using Privobex.IO;
 using Privobex.Security;
 using Privobex.Web;

@@ -1,4 +1,5 @@
 // Replacement for the maker's SDK library: only the members this product calls.
+using System.IO.Compression;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Privobex.Documentation;
@@ -40,6 +41,19 @@ public abstract class RaftRepository2 : IDisposable
         await Task.CompletedTask.ConfigureAwait(false);
     }
     public abstract IEnumerable<RaftItem2> GetRaftItems(RaftItemType type);
+    /// <summary>Writes the latest version of every item into a zip archive, one entry per item named "ItemType/ItemName".</summary>
+    public virtual async Task SaveToZipAsync(Stream output, CancellationToken cancellationToken = default)
+    {
+        using var zip = new ZipArchive(output, ZipArchiveMode.Create, true);
+        await foreach (var item in this.GetRaftItemsAsync(cancellationToken).ConfigureAwait(false))
+        {
+            var entry = zip.CreateEntry(item.ItemType + "/" + item.ItemName);
+            entry.LastWriteTime = item.LastWriteTime;
+            using var source = item.OpenRead();
+            using var target = entry.Open();
+            await source.CopyToAsync(target).ConfigureAwait(false);
+        }
+    }
     public virtual async IAsyncEnumerable<RaftItem2> GetRaftItemsAsync(RaftItemType type, [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
         foreach (var item in this.GetRaftItems(type))
