@@ -19,7 +19,7 @@ public sealed class ExtensionComponent
     public Type ComponentBaseType { get; }
     public string ExtensionAssemblyName => this.ComponentType.Assembly.GetName().Name;
     public string ExtensionName => this.Extension?.Name;
-    /// <summary>"Namespace.Type,Assembly", the form persisted type names take.</summary>
+    /// <summary>"Full.Type.Name,AssemblyName" (the simple assembly name, so it resolves after an upgrade).</summary>
     public string ComponentTypeNameAndAssembly => this.ComponentType.FullName + "," + this.ExtensionAssemblyName;
     /// <summary>The [DisplayName], else the type name.</summary>
     public string Name => this.ComponentType.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName ?? this.ComponentType.Name;

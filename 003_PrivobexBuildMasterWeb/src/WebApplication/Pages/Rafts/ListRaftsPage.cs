@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using System.Web;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Extensibility.RaftRepositories;
 using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration;

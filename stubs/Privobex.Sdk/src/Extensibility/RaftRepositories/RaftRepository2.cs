@@ -1,5 +1,4 @@
 // Replacement for the maker's SDK library: only the members this product calls.
-using System.IO.Compression;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Privobex.Documentation;
@@ -41,19 +40,6 @@ public abstract class RaftRepository2 : IDisposable
         await Task.CompletedTask.ConfigureAwait(false);
     }
     public abstract IEnumerable<RaftItem2> GetRaftItems(RaftItemType type);
-    /// <summary>Writes the latest version of every item into a zip archive, one entry per item named "ItemType/ItemName".</summary>
-    public virtual async Task SaveToZipAsync(Stream output, CancellationToken cancellationToken = default)
-    {
-        using var zip = new ZipArchive(output, ZipArchiveMode.Create, true);
-        await foreach (var item in this.GetRaftItemsAsync(cancellationToken).ConfigureAwait(false))
-        {
-            var entry = zip.CreateEntry(item.ItemType + "/" + item.ItemName);
-            entry.LastWriteTime = item.LastWriteTime;
-            using var source = item.OpenRead();
-            using var target = entry.Open();
-            await source.CopyToAsync(target).ConfigureAwait(false);
-        }
-    }
     public virtual async IAsyncEnumerable<RaftItem2> GetRaftItemsAsync(RaftItemType type, [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
         foreach (var item in this.GetRaftItems(type))
@@ -95,6 +81,20 @@ public abstract class RaftRepository2 : IDisposable
     {
         this.DeleteRaftItem(type, name);
         return Task.CompletedTask;
+    }
+
+    /// <summary>Writes every item (latest version) into a zip archive on the stream, one entry per item named "type/name".</summary>
+    public virtual async Task SaveToZipAsync(Stream output, CancellationToken cancellationToken = default)
+    {
+        using var zip = new System.IO.Compression.ZipArchive(output, System.IO.Compression.ZipArchiveMode.Create, true);
+        await foreach (var item in this.GetRaftItemsAsync(cancellationToken).ConfigureAwait(false))
+        {
+            var entry = zip.CreateEntry(item.ItemType + "/" + item.ItemName);
+            entry.LastWriteTime = item.LastWriteTime;
+            using var source = item.OpenRead();
+            using var target = entry.Open();
+            await source.CopyToAsync(target).ConfigureAwait(false);
+        }
     }
 
     public virtual IReadOnlyDictionary<RuntimeVariableName, string> GetVariables() => new Dictionary<RuntimeVariableName, string>();
