@@ -144,6 +144,10 @@ public static class SDK
         public int? ApplicationId { get; } = applicationId;
         /// <summary>The name as plans write it: "AppName::Name" for an application's credentials.</summary>
         public string QualifiedName => QualifiedNames.Get(this.ApplicationId, this.Name);
+        /// <summary>The older resource credential type name the row carries (null for secure credentials).</summary>
+        public string LegacyResourceCredentialTypeName => this.LegacyTypeName;
+        /// <summary>The type of the credentials its configuration holds (null when it can't be read).</summary>
+        public Type InstanceType => string.IsNullOrEmpty(this.ConfigurationXml) ? null : Persistence.DeserializeFromPersistedObjectXml(this.ConfigurationXml, true)?.GetType();
     }
 
     public sealed class SecureResourceInfo(int id, string name, int? applicationId, string credentialName, string configurationXml, SecureResourceType resourceType)
