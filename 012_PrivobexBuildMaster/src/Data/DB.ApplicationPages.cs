@@ -9,6 +9,13 @@ namespace Privobex.BuildMaster.Data
         public static IList<Tables.Deployables> Applications_GetDeployable(int? Deployable_Id)
             => Context.Default.Applications_GetDeployables(null).Where(d => d.Deployable_Id == Deployable_Id).ToList();
 
+        public static int? Variables_CreateOrUpdateVariable(string Variable_Name, string ValueType_Code, Privobex.Data.VarBinaryInput Variable_Value, int? Environment_Id, int? ServerRole_Id, int? Server_Id, int? ApplicationGroup_Id, int? Application_Id, int? Deployable_Id, Privobex.Data.YNIndicator? Sensitive_Indicator, Privobex.Data.YNIndicator? EvaluateVariables_Indicator, int? Variable_Id)
+            => Context.Default.Variables_CreateOrUpdateVariable(Variable_Name, ValueType_Code, Variable_Value, Environment_Id, ServerRole_Id, Server_Id, ApplicationGroup_Id, Application_Id, Deployable_Id, Sensitive_Indicator, EvaluateVariables_Indicator, Variable_Id);
+
+        /// <summary>Every active application (the older search with no filter).</summary>
+        public static IList<Tables.Applications_Extended> Applications_SearchApplications()
+            => Context.Default.Applications_GetApplications(null).ToList();
+
         public sealed partial class Context
         {
             /// <summary>

@@ -24,6 +24,8 @@ namespace Privobex.Web.Controls
         public bool Selected { get; set; }
         /// <summary>The label of the &lt;optgroup&gt; the item appears in, or null.</summary>
         public string Group { get; set; }
+        /// <summary>The older name of <see cref="Group"/>.</summary>
+        public string OptionGroup { get => this.Group; set => this.Group = value; }
         public string ID { get; set; }
         public NameValueCollection Attributes { get; } = new NameValueCollection();
     }
