@@ -14,7 +14,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScripts;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
-using Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Configuration;
 using Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Variables;
 using Privobex.BuildMaster.Variables;
