@@ -74,7 +74,7 @@ namespace Privobex.Web.Handlers
 
         public static string GetProcessRequestDelegateUrl(ProcessRequestDelegate processRequest) => GetDelegateUrl(processRequest);
 
-        public static string GetProcessRequestDelegateUrl(Delegate processRequest) => GetDelegateUrl(processRequest);
+        public static string GetProcessRequestDelegateUrl(this Delegate processRequest) => GetDelegateUrl(processRequest);
 
         /// <summary>The URL of a method scripts call for data (arguments by name, result as JSON).</summary>
         public static string GetJavascriptDataUrl(Delegate method) => GetDelegateUrl(method);
