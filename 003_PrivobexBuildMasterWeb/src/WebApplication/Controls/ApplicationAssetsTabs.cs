@@ -1,7 +1,7 @@
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Configuration;
 using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;

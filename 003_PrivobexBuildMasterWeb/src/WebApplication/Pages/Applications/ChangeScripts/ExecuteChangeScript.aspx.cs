@@ -62,7 +62,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
             // Only connections in environments where the user may deploy are listed, so the
             // execute button can only target those.
             var envsWhereUserCanDeploy = DB.DatabaseConnections_GetConnections(script.Application_Id, null)
-                .Where(c => Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.DeployApplication, null, c.Application_Id, c.Environment_Id))
+                .Where(c => Privobex.BuildMaster.Web.Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.DeployApplication, null, c.Application_Id, c.Environment_Id))
                 .OrderBy(c => c.Application_Name);
 
             var ddlDatabase = new Privobex.Web.Controls.SelectList(
@@ -87,7 +87,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
 
             // Viewing the script text needs its own privilege; without it the text is hidden but
             // execution is still offered.
-            var canView = Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.ViewApplication, null, script.Application_Id);
+            var canView = Privobex.BuildMaster.Web.Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.ViewApplication, null, script.Application_Id);
 
             var dbRequiredBox = new InfoBox(InfoBoxType.Error, "Database connection is required.") { Visible = false };
 

@@ -10,6 +10,7 @@ using Privobex.Web.Controls;
 using static Privobex.Web.Controls.Ajax;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Configuration
 {
