@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Privobex.BuildMaster.Files;
-using Privobex.BuildMaster.Util.Files;
+using static Privobex.BuildMaster.Util.Files;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
@@ -95,9 +95,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Rafts
                 // and unchanged text gets no class; the order of segments is kept.
                 foreach (var d in Diff.FindDifferences(sourceItem.ReadAllText(), targetItem.ReadAllText()))
                 {
-                    if (d.DifferenceType == TextDifferenceType.DeleteOld)
+                    if (d.DifferenceType == TextDifferenceType.Delete)
                         diffs.Controls.Add(new Span(d.Text) { Class = "delete" });
-                    else if (d.DifferenceType == TextDifferenceType.InsertNew)
+                    else if (d.DifferenceType == TextDifferenceType.Insert)
                         diffs.Controls.Add(new Span(d.Text) { Class = "insert" });
                     else
                         diffs.Controls.Add(new Span(d.Text));

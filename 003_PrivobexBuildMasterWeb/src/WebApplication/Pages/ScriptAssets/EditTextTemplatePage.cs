@@ -34,7 +34,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
 
         public static string BuildUrl(RaftItemId scriptId)
         {
-            return BuildUrl<EditTextTemplatePage>(Arg("ScriptId", scriptId));
+            return Privobex.Web.HttpArgs.HttpArgumentProvider.BuildUrl<EditTextTemplatePage>(Arg("ScriptId", scriptId));
         }
 
         protected override async Task CreateChildControlsAsync()

@@ -60,6 +60,9 @@ namespace Privobex.Web.PageFree
         }
 
         /// <summary>Adds the scripts and styles the page needs.</summary>
+        /// <summary>The layout the page is written into (a popup window's, say); none writes the standard page.</summary>
+        protected virtual FauxMasterPage FauxMasterPage => null;
+
         protected virtual void IncludePageClientResources()
         {
         }
@@ -221,6 +224,16 @@ namespace Privobex.Web.PageFree
                 {
                     using (var slim = new SlimHtmlTextWriter(writer, writer.Indent))
                         owner.PartialRender(slim, owner.Context.Request.Headers["inedojq-partialrender"]);
+                    return;
+                }
+                if (owner.FauxMasterPage != null)
+                {
+                    owner.FauxMasterPage.Render(writer, new
+                    {
+                        Title = HttpUtility.HtmlEncode(owner.Title ?? string.Empty),
+                        HeadContent = (Action<HtmlTextWriter>)(w => { owner.resources.Render(w); owner.HeadContent.RenderControl(w); }),
+                        MainContent = (Action<HtmlTextWriter>)(w => { foreach (Control control in this.Controls) if (control is HtmlForm) control.RenderControl(w); })
+                    });
                     return;
                 }
                 writer.WriteLine("<!DOCTYPE html>");
