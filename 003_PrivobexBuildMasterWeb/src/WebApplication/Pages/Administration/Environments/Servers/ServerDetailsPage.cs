@@ -8,7 +8,6 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Web.Controls;
-using Privobex.BuildMaster.Web.Controls.Extensions.Configurations;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Documentation;
@@ -22,6 +21,9 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers
 {
@@ -39,7 +41,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
             var canManage = WebUserContext.CanPerformTask(BuildMasterSecuredTask.Server_Instances_Manage);
 
             DB.Outputs.Servers_GetServer data;
-            Servers server;
+            global::Privobex.BuildMaster.Data.Tables.Servers server;
             IList<LogMessages_Extended> errorLog;
             // All reads finish inside the context; everything after works on the loaded data only.
             using (var db = new DB.Context())
@@ -106,7 +108,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
             {
                 errorTable.Rows.Add(
                     new StyledTableRow(
-                        new ModalHyperLink { InnerText = i.Message_Text, Href = Privobex.BuildMaster.WebApplication.Pages.Administration.ErrorLogs.ViewErrorLogEntryPage.BuildUrl(i.LogMessage_Id) },
+                        new ModalHyperLink { InnerText = i.Message_Text, Href = Pages.Administration.ErrorLogs.ViewErrorLogEntryPage.BuildUrl(i.LogMessage_Id) },
                         new Span(WUtil.FormatUtcDateTime(i.Logged_Date))
                     )
                 );
@@ -192,7 +194,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
         /// Inactive servers show "Inactive" whatever their status code, since the code is not
         /// checked for them.
         /// </summary>
-        private static InfoBlock GetServerStatusBlock(Servers server)
+        private static InfoBlock GetServerStatusBlock(global::Privobex.BuildMaster.Data.Tables.Servers server)
         {
             if (!server.Active_Indicator)
                 return new InfoBlock("Inactive") { BlockType = InfoBlockType.Information, Solid = false };
