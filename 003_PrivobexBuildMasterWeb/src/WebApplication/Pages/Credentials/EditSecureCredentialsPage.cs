@@ -4,7 +4,9 @@ using System.ComponentModel;
 using System.Linq;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Controls;
+using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Data;
 using Privobex.Extensibility.Credentials;
@@ -183,12 +185,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
                     : (bool?)null;
 
                 DB.Credentials_CreateOrUpdateCredential(
-                    txtName: txtName.Value,
-                    envId: environmentId,
-                    appId: appId,
-                    txtCredentialProviderName: null,
-                    txtConfigurationXml: Persistence.SerializeToPersistedObjectXml(credential),
-                    AllowFunctionAccess: accessIndicator,
+                    Credential_Name: txtName.Value,
+                    Environment_Id: environmentId,
+                    Application_Id: appId,
+                    LegacyResourceCredentialType_Name: null,
+                    Configuration_Xml: Persistence.SerializeToPersistedObjectXml(credential),
+                    AllowFunctionAccess_Indicator: accessIndicator,
                     Credential_Id: this.CredentialId
                 );
 
