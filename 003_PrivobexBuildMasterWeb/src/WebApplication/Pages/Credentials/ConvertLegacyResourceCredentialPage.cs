@@ -5,6 +5,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.Extensibility.Credentials;
+using Privobex.Extensions.Credentials;
 using Privobex.Serialization;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -99,23 +100,24 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
                             if (!noCred)
                             {
                                 context.Credentials_CreateOrUpdateCredential(
-                                    name: txtCredentialName.Value,
-                                    environmentId: data.Environment_Id,
-                                    applicationId: data.Application_Id,
-                                    typeName: null,
-                                    configuration: Persistence.SerializeToPersistedObjectXml(newCredential),
-                                    allowFunctionAccess: data.AllowFunctionAccess_Indicator
+                                    Credential_Name: txtCredentialName.Value,
+                                    Environment_Id: data.Environment_Id,
+                                    Application_Id: data.Application_Id,
+                                    LegacyResourceCredentialType_Name: null,
+                                    Configuration_Xml: Persistence.SerializeToPersistedObjectXml(newCredential),
+                                    AllowFunctionAccess_Indicator: data.AllowFunctionAccess_Indicator
                                 );
                             }
 
                             if (!noResource)
                             {
                                 context.SecureResources_CreateOrUpdateSecureResource(
-                                    name: txtResourceName.Value,
-                                    description: null,
-                                    applicationId: data.Application_Id, 
-                                    configuration: Persistence.SerializeToPersistedObjectXml(newResource),
-                                    defaultCredential: !noCred ? (data.Application_Id == null ? "global::" + data.Credential_Name : data.Credential_Name) : null
+                                    SecureResource_Name: txtResourceName.Value,
+                                    SecureResource_Description: null,
+                                    Application_Id: data.Application_Id, 
+                                    ResourceType_Code: Domains.SecureResourceTypeCode.FromType(newResource.GetType()),
+                                    Configuration_Xml: Persistence.SerializeToPersistedObjectXml(newResource),
+                                    Credential_Name: !noCred ? (data.Application_Id == null ? "global::" + data.Credential_Name : data.Credential_Name) : null
                                 );
                             }
 

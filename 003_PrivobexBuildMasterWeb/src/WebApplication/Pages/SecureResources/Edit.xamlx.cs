@@ -144,6 +144,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.SecureResources
                         txtName.Value,
                         AH.NullIf(txtDescription.Text, ""),
                         applicationId,
+                        Domains.SecureResourceTypeCode.FromType(resourceType),
                         Persistence.SerializeToPersistedObjectXml(newResourceInstance),
                         AH.NullIf(ddlCredentials.SelectedValue, ""),
                         this.SecureResourceId);
