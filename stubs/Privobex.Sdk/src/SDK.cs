@@ -138,12 +138,16 @@ public static class SDK
     {
         public int Id { get; } = id;
         public string LegacyTypeName { get; } = legacyTypeName;
+        /// <summary>The same as <see cref="LegacyTypeName"/>: set only for a legacy resource credential.</summary>
+        public string LegacyResourceCredentialTypeName => this.LegacyTypeName;
         public string Name { get; } = name;
         public string ConfigurationXml { get; } = configurationXml;
         public int? EnvironmentId { get; } = environmentId;
         public int? ApplicationId { get; } = applicationId;
         /// <summary>The name as plans write it: "AppName::Name" for an application's credentials.</summary>
         public string QualifiedName => QualifiedNames.Get(this.ApplicationId, this.Name);
+        /// <summary>The type of the credentials its configuration holds (null when it can't be read).</summary>
+        public Type InstanceType => string.IsNullOrEmpty(this.ConfigurationXml) ? null : Persistence.DeserializeFromPersistedObjectXml(this.ConfigurationXml, true)?.GetType();
     }
 
     public sealed class SecureResourceInfo(int id, string name, int? applicationId, string credentialName, string configurationXml, SecureResourceType resourceType)
