@@ -83,19 +83,16 @@ $$;
 CREATE FUNCTION "BuildTestResults_GetAllGroups"() RETURNS TABLE ("Group_Name" varchar)
 LANGUAGE sql STABLE AS $$ SELECT DISTINCT T."Group_Name" FROM "BuildTestResults" T WHERE T."Group_Name" IS NOT NULL ORDER BY 1 $$;
 
--- Per build and group: how many tests passed (S), failed (F) and were inconclusive (other codes).
+-- Per execution and group of the application's builds: how many tests ran and how many passed (P).
 CREATE FUNCTION "BuildTestResults_GetTestGroupResultsForApplication"("Application_Id" integer, "Release_Number" varchar, "Build_Number" varchar,
     "Group_Name" varchar, "Row_Count" integer)
-RETURNS TABLE ("Application_Id" integer, "Release_Number" varchar, "Build_Number" varchar, "Build_Id" integer, "Execution_Id" integer, "Group_Name" varchar,
-    "Passed_Count" integer, "Failed_Count" integer, "Inconclusive_Count" integer)
+RETURNS TABLE ("Execution_Id" integer, "Group_Name" varchar, "Total_Tests" integer, "Passed_Tests" integer)
 LANGUAGE sql STABLE AS $$
-    SELECT T."Application_Id", T."Release_Number", T."Build_Number", T."Build_Id", T."Execution_Id", T."Group_Name",
-           count(*) FILTER (WHERE T."TestStatus_Code" = 'S')::integer, count(*) FILTER (WHERE T."TestStatus_Code" = 'F')::integer,
-           count(*) FILTER (WHERE T."TestStatus_Code" NOT IN ('S', 'F'))::integer
+    SELECT T."Execution_Id", T."Group_Name", count(*)::integer, count(*) FILTER (WHERE T."TestStatus_Code" = 'P')::integer
       FROM "BuildTestResults_Extended" T
      WHERE T."Application_Id" = $1 AND ($2 IS NULL OR T."Release_Number" = $2) AND ($3 IS NULL OR T."Build_Number" = $3) AND ($4 IS NULL OR T."Group_Name" = $4)
-     GROUP BY T."Application_Id", T."Release_Number", T."Build_Number", T."Build_Id", T."Execution_Id", T."Group_Name"
-     ORDER BY T."Execution_Id" DESC
+     GROUP BY T."Execution_Id", T."Group_Name"
+     ORDER BY T."Execution_Id" DESC, T."Group_Name"
      LIMIT $5
 $$;
 

@@ -4,7 +4,7 @@
 CREATE FUNCTION "BuildTestResults_GetTestGroupResultsForBuild"("Build_Id" integer)
 RETURNS TABLE ("Execution_Id" integer, "Group_Name" varchar, "Total_Tests" integer, "Passed_Tests" integer)
 LANGUAGE sql STABLE AS $$
-    SELECT T."Execution_Id", T."Group_Name", count(*)::integer, count(*) FILTER (WHERE T."TestStatus_Code" = 'S')::integer
+    SELECT T."Execution_Id", T."Group_Name", count(*)::integer, count(*) FILTER (WHERE T."TestStatus_Code" = 'P')::integer
       FROM "BuildTestResults" T JOIN "Executions" X ON X."Execution_Id" = T."Execution_Id"
      WHERE X."Build_Id" = $1
      GROUP BY T."Execution_Id", T."Group_Name"

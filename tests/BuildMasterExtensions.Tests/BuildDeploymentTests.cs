@@ -47,15 +47,15 @@ public sealed class BuildDeploymentTests : IClassFixture<ExtensionsFixture>
         });
         try
         {
-            var (status, log) = await RunPlanAsync(stageExecution, "BuildMaster::Deploy-Target (Index: 0, Plan: Deploy);", ("Color", "blue"));
+            var (status, log) = await RunPlanAsync(stageExecution, "set $Size = large;\nBuildMaster::Deploy-Target (Index: 0, Plan: Deploy);", ("Color", "blue"));
 
             Assert.Equal(ExecutionStatus.Normal, status);
             var target = DB.Executions_GetExecution(Assert.Single(completed));
             Assert.Equal("Deploy", target.Plan_Name);
             Assert.Equal(0, target.PipelineStageTarget_Index);
             Assert.Contains($"Execution #{target.Execution_Id} completed.", log);
-            var variable = Assert.Single(DB.Variables_GetDeploymentVariables(target.Execution_Id));
-            Assert.Equal(("Color", "blue"), (variable.Variable_Name, PrivobexLib.UTF8Encoding.GetString(variable.Variable_Value)));
+            // the plan's starting variables and the ones it set go with the target
+            Assert.Equal(["Color=blue", "Size=large"], DB.Variables_GetDeploymentVariables(target.Execution_Id).Select(v => v.Variable_Name + "=" + PrivobexLib.UTF8Encoding.GetString(v.Variable_Value)));
         }
         finally
         {

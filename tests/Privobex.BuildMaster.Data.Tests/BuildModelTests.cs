@@ -1,3 +1,5 @@
+using System.Data;
+using Microsoft.Data.SqlClient.Server;
 using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Pipelines;
@@ -22,6 +24,20 @@ public sealed class BuildModelTests
 
         var build = new BuildModel(buildId).Build;
         Assert.Equal(("Rejected", "broken"), (build.BuildStatus_Name, build.Rejection_Notes));
+    }
+
+    [Fact]
+    public void TestGroupResultsCountTheTestsThatPassedByTheirCode()
+    {
+        var appId = DB.Applications_CreateApplication("bm-" + Guid.NewGuid().ToString("N").Substring(0, 10));
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, null, null).Value;
+        var executionId = new DB.Context().Executions_CreateBuildExecution<DeploymentVariableEntry>(buildId, "Build", null, null, [], null, null).Value;
+        DB.BuildTestResults_RecordTestResults(executionId, new[] { new TestResult("unit", "a", Domains.TestStatusCodes.Passed), new TestResult("unit", "b", Domains.TestStatusCodes.Failed), new TestResult("unit", "c", Domains.TestStatusCodes.Inconclusive) });
+
+        var forApplication = Assert.Single(DB.BuildTestResults_GetTestGroupResultsForApplication(appId));
+        var forBuild = Assert.Single(new BuildModel(buildId).TestGroupResults);
+        Assert.Equal((executionId, "unit", 3, 1), (forApplication.Execution_Id, forApplication.Group_Name, forApplication.Total_Tests, forApplication.Passed_Tests));
+        Assert.Equal((3, 1), (forBuild.Total_Tests, forBuild.Passed_Tests));
     }
 
     [Fact]
@@ -67,5 +83,18 @@ public sealed class BuildModelTests
     {
         var appId = DB.Applications_CreateApplication("bm-" + Guid.NewGuid().ToString("N").Substring(0, 10));
         return DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, null, null).Value;
+    }
+
+    private sealed record TestResult(string Group_Name, string Test_Name, string TestStatus_Code) : IUnitTestResultEntry
+    {
+        public DateTime? TestStarted_Date => null;
+        public DateTime? TestEnded_Date => null;
+
+        public SqlDataRecord ToSqlDataRecord()
+        {
+            var record = new SqlDataRecord(new SqlMetaData("Group_Name", SqlDbType.VarChar, 100), new SqlMetaData("Test_Name", SqlDbType.VarChar, 100), new SqlMetaData("TestStatus_Code", SqlDbType.VarChar, 1));
+            record.SetValues(this.Group_Name, this.Test_Name, this.TestStatus_Code);
+            return record;
+        }
     }
 }

@@ -213,9 +213,9 @@ public sealed class ServiceTests
     [Fact]
     public async Task DeploymentQueuedThroughTheBuildModelRunsToSuccess()
     {
-        var (_, appId) = CreateDeployableApplication("Log-Information \"Deployed to $EnvironmentName\";");
+        var (_, appId) = CreateDeployableApplication("Log-Information \"Deployed $Size to $EnvironmentName\";");
         var model = await BuildModel.CreateBuildAsync(appId, "3.0", null, null, new Dictionary<string, string> { ["Color"] = "blue" }, null);
-        var executionId = await model.DeployBuildAsync(await model.PromoteBuildAsync(model.Pipeline.Stages[0].Name));
+        var executionId = await model.DeployBuildAsync(await model.PromoteBuildAsync(model.Pipeline.Stages[0].Name), new Dictionary<string, string> { ["Size"] = "large" });
 
         var host = new ServiceHost(TimeSpan.FromMilliseconds(200));
         await host.StartAsync();
@@ -229,7 +229,9 @@ public sealed class ServiceTests
             await host.StopAsync();
         }
 
-        Assert.True(DB.Executions_GetExecution(executionId).ExecutionStatus_Code == "S", string.Join("\n", LogTexts(executionId)));
+        var target = DB.Executions_GetExecutions(100, "C", null).Single(x => x.PipelineStageDeploymentExecution_Id == executionId);
+        Assert.True(DB.Executions_GetExecution(executionId).ExecutionStatus_Code == "S", string.Join("\n", LogTexts(executionId).Concat(LogTexts(target.Execution_Id))));
+        Assert.StartsWith("Deployed large to Integration-", Assert.Single(LogTexts(target.Execution_Id)));
         Assert.Equal("Deploy", DB.Builds_GetBuildById(model.BuildId).Pipeline_Name);
         Assert.Equal("Color", Assert.Single(DB.Variables_GetBuildVariables(model.BuildId)).Variable_Name);
     }

@@ -33,6 +33,10 @@ public sealed class BuildMasterVariable
         : this(variable, BuildMasterVariableScope.Build)
     {
     }
+    public BuildMasterVariable(DeploymentVariables variable)
+        : this(variable, BuildMasterVariableScope.Deployment)
+    {
+    }
     /// <summary>A variable given in code; a name without $, @ or % is a scalar.</summary>
     public BuildMasterVariable(string name, string value, BuildMasterVariableScope scope, bool isSensitive)
     {

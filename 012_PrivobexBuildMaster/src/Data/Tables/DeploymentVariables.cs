@@ -1,10 +1,15 @@
+using Privobex.Data;
+
 namespace Privobex.BuildMaster.Data.Tables;
 
 /// <summary>
 /// A row of DeploymentVariables, with the columns its readers use.
 /// </summary>
-public sealed partial class DeploymentVariables
+public sealed partial class DeploymentVariables : Privobex.BuildMaster.Data.IVariableData
 {
+    public YNIndicator EvaluateVariables_Indicator { get; set; }
+    public YNIndicator Sensitive_Indicator { get; set; }
+    public string ValueType_Code { get; set; }
     public string Variable_Name { get; set; }
     public byte[] Variable_Value { get; set; }
 }

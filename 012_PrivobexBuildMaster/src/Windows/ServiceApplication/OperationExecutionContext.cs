@@ -89,7 +89,7 @@ public sealed class OperationExecutionContext : IOperationExecutionContext, IBui
     public RuntimeValue? TryGetFunctionValue(string functionName, params RuntimeValue[] args)
         => this.context.TryEvaluateFunctionAsync(new RuntimeVariableName(functionName, RuntimeValueType.Scalar), args).AsTask().GetAwaiter().GetResult();
     public void SetVariableValue(RuntimeVariableName variableName, RuntimeValue value) => this.context.SetVariableValue(variableName, value);
-    public IEnumerable<IRuntimeVariable> GetRuntimeVariables() => this.host.Variables;
+    public IEnumerable<IRuntimeVariable> GetRuntimeVariables() => this.context.GetVariables();
 
     public bool TryGetSecureResource(SecureResourceType type, string name, out SecureResource resource)
     {

@@ -6,6 +6,7 @@ using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Extensibility.Operations;
 using Privobex.BuildMaster.Rafts;
+using Privobex.BuildMaster.Variables;
 using Privobex.Diagnostics;
 using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Executer;
@@ -33,6 +34,12 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
         this.RootLog = log;
         this.variables = new(() => new BuildMasterVariableEvaluationContext(this));
         this.applicationGroupId = new(() => execution.Application_Id == null ? null : DB.Applications_GetApplication(execution.Application_Id)?.ApplicationGroup_Id);
+        // The variables stored with the execution (Executions_SetVariables): its stage deployment's, then its own.
+        foreach (var id in new[] { execution.PipelineStageDeploymentExecution_Id, execution.Execution_Id })
+        {
+            if (id != null)
+                this.Variables.AddRange(DB.Variables_GetDeploymentVariables(id).Select(v => new BuildMasterVariable(v)).Select(v => new RuntimeVariable(v.Name, v.Value)));
+        }
     }
 
     public Executions_Extended Execution { get; }
@@ -41,7 +48,7 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
     /// <summary>The run of the execution's plan, once it started.</summary>
     public ScriptExecuter Executer { get; private set; }
     public ExecutionStatus Status => this.Executer?.Status ?? ExecutionStatus.Normal;
-    /// <summary>Variables the plan starts with (the execution's own).</summary>
+    /// <summary>Variables the plan starts with (the execution's own and its stage deployment's).</summary>
     public List<IRuntimeVariable> Variables { get; } = [];
     /// <summary>The server the execution names, used where the plan sets none.</summary>
     public string DefaultServerName { get; set; }

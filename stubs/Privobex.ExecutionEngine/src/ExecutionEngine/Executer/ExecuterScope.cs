@@ -54,6 +54,23 @@ namespace Privobex.ExecutionEngine.Executer
             return null;
         }
 
+        public IEnumerable<IRuntimeVariable> GetVariables()
+        {
+            var visible = new Dictionary<RuntimeVariableName, IRuntimeVariable>();
+            for (var scope = this; scope != null; scope = scope.Parent)
+            {
+                lock (scope.variables)
+                {
+                    foreach (var variable in scope.variables.Values)
+                    {
+                        if (!visible.ContainsKey(variable.Name))
+                            visible.Add(variable.Name, variable);
+                    }
+                }
+            }
+            return visible.Values;
+        }
+
         public void AddVariable(IRuntimeVariable variable)
         {
             lock (this.variables)

@@ -1,4 +1,5 @@
 // Replacement for the maker's Privobex.ExecutionEngine library: only the members this product calls.
+using System.Collections.Generic;
 using System.Threading;
 using Privobex.ExecutionEngine.Variables;
 
@@ -12,6 +13,8 @@ namespace Privobex.ExecutionEngine.Executer
     {
         /// <summary>Assigns the variable in the nearest block that has it, or creates it in this block.</summary>
         void SetVariableValue(RuntimeVariableName variableName, RuntimeValue value);
+        /// <summary>The variables visible here: this block's and those of the enclosing blocks (the innermost of a name).</summary>
+        IEnumerable<IRuntimeVariable> GetVariables();
         /// <summary>The innermost value of a block property (such as "server" or "directory"), or null.</summary>
         string GetContextValue(string contextType);
         void Log(LogLevel level, string message);
