@@ -17,6 +17,9 @@ public sealed class ApplicationConfiguration
     public ApplicationSources Sources { get; set; }
     [Persistent]
     public string CIBuildsNavText { get; set; }
+    /// <summary>Markdown shown at the top of the application's build pages.</summary>
+    [Persistent]
+    public string BuildPagesText { get; set; }
     [Persistent]
     public bool UseLilGit { get; set; }
     [Persistent]
