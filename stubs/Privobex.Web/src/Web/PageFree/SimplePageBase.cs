@@ -63,9 +63,6 @@ namespace Privobex.Web.PageFree
         }
 
         /// <summary>Adds the scripts and styles the page needs.</summary>
-        /// <summary>The layout the page is written into (a popup window's, say); none writes the standard page.</summary>
-        protected virtual FauxMasterPage FauxMasterPage => null;
-
         protected virtual void IncludePageClientResources()
         {
         }
