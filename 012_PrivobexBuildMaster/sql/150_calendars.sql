@@ -6,7 +6,9 @@ CREATE TABLE "Calendars" (
     "Calendar_Name" varchar NOT NULL,
     "CalendarType_Code" char(1),
     "Principal_Name" varchar,
-    "Calendar_Configuration" xml
+    "Calendar_Configuration" xml,
+    "ModifiedBy_User_Name" varchar,
+    "ModifiedOn_Date" timestamptz
 );
 
 CREATE TABLE "CalendarViews" (
@@ -38,9 +40,12 @@ LANGUAGE plpgsql AS $$
 #variable_conflict use_column
 BEGIN
     IF $4 IS NULL THEN
-        INSERT INTO "Calendars" ("Calendar_Name", "CalendarType_Code", "Principal_Name") VALUES ($1, $2, $3) RETURNING "Calendar_Id" INTO "Calendar_Id";
+        INSERT INTO "Calendars" ("Calendar_Name", "CalendarType_Code", "Principal_Name", "ModifiedBy_User_Name", "ModifiedOn_Date")
+        VALUES ($1, $2, $3, "Session_GetUserName"(), now()) RETURNING "Calendar_Id" INTO "Calendar_Id";
     ELSE
-        UPDATE "Calendars" C SET "Calendar_Name" = $1, "CalendarType_Code" = $2, "Principal_Name" = $3 WHERE C."Calendar_Id" = $4;
+        UPDATE "Calendars" C SET "Calendar_Name" = $1, "CalendarType_Code" = $2, "Principal_Name" = $3,
+               "ModifiedBy_User_Name" = "Session_GetUserName"(), "ModifiedOn_Date" = now()
+         WHERE C."Calendar_Id" = $4;
     END IF;
 END $$;
 

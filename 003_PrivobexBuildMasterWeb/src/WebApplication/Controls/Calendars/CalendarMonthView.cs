@@ -11,6 +11,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using System.Globalization;
 using Privobex.Web;
+using Calendar = Privobex.BuildMaster.Calendars.Calendar;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.Calendars
 {

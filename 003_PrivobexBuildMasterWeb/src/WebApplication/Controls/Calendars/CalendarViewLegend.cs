@@ -10,7 +10,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Calendars
     /// Legend listing one block per calendar view, with a manage link only for users who can manage
     /// the calendar.
     /// </summary>
-    internal sealed class CalendarViewLegend : Div
+    internal sealed class CalendarViewLegend : Privobex.Web.Controls.SimpleHtml.Div
     {
         public CalendarViewLegend(Calendar c, bool canManage)
         {
