@@ -13,6 +13,9 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
+using ApplicationPicker = Privobex.BuildMaster.Web.WebApplication.Controls.ApplicationPicker;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Calendars
 {
