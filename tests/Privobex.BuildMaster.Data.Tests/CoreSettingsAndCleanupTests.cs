@@ -68,16 +68,17 @@ public sealed class CoreSettingsAndCleanupTests
         var environmentId = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: "infra-" + suffix);
         DB.Servers_CreateOrUpdateServer("infra-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes, EnvironmentIds_Csv: environmentId.ToString());
 
-        // the export as the program makes it, of this test's server alone (other tests' servers share the database)
+        // the export as the program makes it, of this test's server and environment alone (other tests, running at
+        // the same time, share the database)
         var all = DB.Infrastructure_GetInfrastructure();
         var infrastructure = new DB.Outputs.Infrastructure_GetInfrastructure
         {
             Servers = all.Servers.Where(s => s.Server_Name == "infra-" + suffix).ToList(),
-            Environments_Extended = all.Environments_Extended,
-            ServerRoles_Extended = all.ServerRoles_Extended,
+            Environments_Extended = all.Environments_Extended.Where(e => e.Environment_Id == environmentId).ToList(),
+            ServerRoles_Extended = [],
             EnvironmentServers_Extended = all.EnvironmentServers_Extended,
             ServerRoleServers = all.ServerRoleServers,
-            Variables = all.Variables
+            Variables = all.Variables.Where(v => v.Environment_Id == environmentId).ToList()
         };
         var json = new StringWriter();
         new AllInfrastructureJsonModel(infrastructure).Write(json, true);
