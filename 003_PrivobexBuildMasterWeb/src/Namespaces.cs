@@ -68,3 +68,4 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.ConfigFormFields { }
 namespace Privobex.BuildMaster.Web.Controls.Layout { }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers { }
 namespace Privobex.Extensions.UserDirectories.UserDirectoryListEditor { }
+namespace Privobex.BuildMaster.Web.Controls.Plugins { }

@@ -163,8 +163,22 @@ namespace Privobex.Web.PageFree
             }
         }
 
+        /// <summary>The layout a page is rendered in (popup windows), or null for the standard page with its bars.</summary>
+        protected virtual FauxMasterPage FauxMasterPage => null;
+
         protected virtual void FullRender(HtmlTextWriter writer)
         {
+            if (this.FauxMasterPage != null)
+            {
+                // the layout's page around the resources, the head content and the form, without the bars
+                this.FauxMasterPage.Render(writer, new
+                {
+                    Title = HttpUtility.HtmlEncode(this.Title ?? string.Empty),
+                    HeadContent = (Action<HtmlTextWriter>)(w => { using (var slim = new SlimHtmlTextWriter(w)) ((ISimpleControl)this.ctlClientResourceManager).WriteHtml(slim); this.ctlHeadContent.RenderControl(w); }),
+                    MainContent = (Action<HtmlTextWriter>)this.ctlMainContent.RenderControl
+                });
+                return;
+            }
             base.Render(writer);
         }
 

@@ -33,7 +33,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
 
         protected override void CreateChildControls()
         {
-            var configFileInfo = DB.ConfigurationFiles_GetConfigurationFile(this.ConfigurationFileId, YN.Yes);
+            var configFileInfo = DB.ConfigurationFiles_GetConfigurationFile(this.ConfigurationFileId, Privobex.Data.YNIndicator.Yes);
             // Assumes the lookup returns the file; an unknown id throws here.
             var configFile = configFileInfo.ConfigurationFiles_Extended.First();
 
@@ -79,7 +79,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
         private static StyledTable GetVersions(int configurationFileId, string instanceName = null, int? count = null)
         {
             // refresh the config file info
-            var configFileInfo = DB.ConfigurationFiles_GetConfigurationFile(configurationFileId, YN.Yes);
+            var configFileInfo = DB.ConfigurationFiles_GetConfigurationFile(configurationFileId, Privobex.Data.YNIndicator.Yes);
             var configFile = configFileInfo.ConfigurationFiles_Extended.First();
 
             // permissions

@@ -39,7 +39,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
         {
             // One database call feeds all four lazies below, so the file, instances, versions and
             // modified instances are loaded at most once per request and only when first needed.
-            var getConfigInfo = new Lazy<ConfigurationFiles_GetConfigurationFile>(() => DB.ConfigurationFiles_GetConfigurationFile(this.ConfigurationFileId, YN.Yes));
+            var getConfigInfo = new Lazy<ConfigurationFiles_GetConfigurationFile>(() => DB.ConfigurationFiles_GetConfigurationFile(this.ConfigurationFileId, Privobex.Data.YNIndicator.Yes));
 
             // First() throws if the id matches no file; this also runs when the security check
             // reads ApplicationId.
@@ -88,7 +88,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
             var versions = this.getVersions.Value
                 .GroupJoin(this.getModifiedInstances.Value, v => v.Version_Number, i => i.Version_Number, (v, modifiedInstances) => new { v, modifiedInstances })
                 .OrderByDescending(a => a.v.Version_Number)
-                .Select(a => new { value = a.v.Version_Number.ToString(), text = a.v.Version_Number + ": " + a.v.Version_CreatedOn_Date.FormatUtcDateTime(DateTimeFormat.DefaultTooltip), instancesWithVersion = a.modifiedInstances.Select(i => i.Instance_Name) })
+                .Select(a => new { value = a.v.Version_Number.ToString(), text = a.v.Version_Number + ": " + a.v.Version_CreatedOn_Date.FormatUtcDateTime(DateTimeFormat.Default), instancesWithVersion = a.modifiedInstances.Select(i => i.Instance_Name) })
                 .ToList();
 
             var ddlInstance1 = new SelectList
@@ -244,7 +244,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
             var writer = context.Response.Output;
             foreach (var diff in differences)
             {
-                if (diff.DifferenceType == TextDifferenceType.Removed)
+                if (diff.DifferenceType == TextDifferenceType.Delete)
                 {
                     writer.Write("<span class=\"delete\">");
                     // Every fragment is HTML-encoded because file contents go straight into a
@@ -252,7 +252,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
                     writer.Write(HttpUtility.HtmlEncode(diff.Text));
                     writer.Write("</span>");
                 }
-                else if (diff.DifferenceType == TextDifferenceType.Added)
+                else if (diff.DifferenceType == TextDifferenceType.Insert)
                 {
                     writer.Write("<span class=\"insert\">");
                     writer.Write(HttpUtility.HtmlEncode(diff.Text));
@@ -291,7 +291,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
             {
                 // The async write is blocked on synchronously because the AJAX handler itself is
                 // synchronous.
-                deployer.WriteAsync(context, context, writer).GetAwaiter().GetResult();
+                deployer.WriteAsync(context, new BuildMasterVariableEvaluationContext(context), writer).GetAwaiter().GetResult();
                 writer.Flush();
                 return writer.ToString();
             }

@@ -103,8 +103,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
 
             var ddlTransformType = new SelectList();
             ddlTransformType.Items.AddRange(
-                from t in DataDomain<ConfigurationFileTransformTypeCodes>.GetValues()
-                select new SelectListItem(DataDomain<ConfigurationFileTransformTypeCodes>.GetName(t), t)
+                from t in ConfigurationFileTransformTypeCodes.GetValues()
+                select new SelectListItem(ConfigurationFileTransformTypeCodes.GetName(t), t)
             );
 
             var ddlTemplateInstance = new SelectList
@@ -118,8 +118,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
             );
 
             var ddlEditorType = new SelectList(
-                from t in DataDomain<ConfigurationFileInstanceEditorTypes>.GetValues()
-                select new SelectListItem(DataDomain<ConfigurationFileInstanceEditorTypes>.GetName(t), t)
+                from t in ConfigurationFileInstanceEditorTypes.GetValues()
+                select new SelectListItem(ConfigurationFileInstanceEditorTypes.GetName(t), t)
             );
 
             if (!string.IsNullOrEmpty(this.InstanceName))
@@ -170,14 +170,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
                             return;
                         }
 
-                        await DB.Context().ConfigurationFiles_CreateConfigurationFileInstanceAsync(
-                            ConfigurationFileId: this.ConfigurationFileId,
-                            InstanceName: txtInstanceName.Text,
-                            EnvironmentId: AH.ParseInt(ddlEnvironment.SelectedValue),
-                            TemplateIndicator: isTemplate,
-                            TemplateInstanceName: isTemplate || !hasTemplates ? null : AH.NullIf(ddlTemplateInstance.SelectedValue, string.Empty),
-                            TransformTypeCode: !isTemplate ? null : AH.NullIf(ddlTransformType.SelectedValue, string.Empty),
-                            EditorTypeCode: ddlEditorType.SelectedValue
+                        await DB.ConfigurationFiles_CreateConfigurationFileInstanceAsync(
+                            ConfigurationFile_Id: this.ConfigurationFileId,
+                            Instance_Name: txtInstanceName.Text,
+                            Environment_Id: AH.ParseInt(ddlEnvironment.SelectedValue),
+                            Template_Indicator: isTemplate,
+                            Template_Instance_Name: isTemplate || !hasTemplates ? null : AH.NullIf(ddlTemplateInstance.SelectedValue, string.Empty),
+                            TransformType_Code: !isTemplate ? null : AH.NullIf(ddlTransformType.SelectedValue, string.Empty),
+                            EditorType_Code: ddlEditorType.SelectedValue
                         );
 
                         // These values go back to the opening page so it can add the new row
@@ -198,14 +198,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
                     }
                     else
                     {
-                        await DB.Context().ConfigurationFiles_UpdateConfigurationFileInstanceAsync(
-                            ConfigurationFileId: this.ConfigurationFileId,
-                            InstanceName: this.InstanceName,
-                            EnvironmentId: AH.ParseInt(ddlEnvironment.SelectedValue),
-                            ActiveIndicator: true,
-                            TemplateInstanceName: isTemplate || !hasTemplates ? null : AH.NullIf(ddlTemplateInstance.SelectedValue, string.Empty),
-                            TransformTypeCode: isTemplate ? ddlTransformType.SelectedValue : null,
-                            EditorTypeCode: ddlEditorType.SelectedValue
+                        await DB.ConfigurationFiles_UpdateConfigurationFileInstanceAsync(
+                            ConfigurationFile_Id: this.ConfigurationFileId,
+                            Instance_Name: this.InstanceName,
+                            Environment_Id: AH.ParseInt(ddlEnvironment.SelectedValue),
+                            Active_Indicator: true,
+                            Template_Instance_Name: isTemplate || !hasTemplates ? null : AH.NullIf(ddlTemplateInstance.SelectedValue, string.Empty),
+                            TransformType_Code: isTemplate ? ddlTransformType.SelectedValue : null,
+                            EditorType_Code: ddlEditorType.SelectedValue
                         );
 
                         this.CloseModalWindowWithArgs(new

@@ -85,27 +85,27 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
             {
                 Items ={ new SelectListItem("No templating", string.Empty) }
             };
-            ddlTemplateType.Items.AddRange(DataDomain<ConfigurationFileTransformTypeCodes>.GetValues().Select(t => new SelectListItem(DataDomain<ConfigurationFileTransformTypeCodes>.GetName(t), t)));
+            ddlTemplateType.Items.AddRange(ConfigurationFileTransformTypeCodes.GetValues().Select(t => new SelectListItem(ConfigurationFileTransformTypeCodes.GetName(t), t)));
 
             // Resolved through the security property so that in edit mode the deployable list
             // comes from the file's application rather than the query string.
             int? compatAppId = ((ISecuredByApplication)this).ApplicationId;
-            var data = await new Context(false).Applications_GetApplicationAsync(compatAppId, null);
-            var application = data.Applications_Extended.First();
+            var application = await new Context(false).Applications_GetApplicationAsync(compatAppId, null);
+            var deployables = DB.Applications_GetDeployables(compatAppId);
             if (this.ConfigurationFileId != null)
             {
                 var configFile = this.getConfigFile.Value;
                 txtFilePath.Value = configFile.FilePath_Text;
                 txtName.Value = configFile.ConfigurationFile_Name;
                 txtDescription.Text = configFile.Description_Text;
-                ddlDeployable.Items.AddRange(data.Deployables_Extended.Select(d => new SelectListItem(d.Deployable_Name, d.Deployable_Id.ToString())));
+                ddlDeployable.Items.AddRange(deployables.Select(d => new SelectListItem(d.Deployable_Name, d.Deployable_Id.ToString())));
                 ddlDeployable.SelectedValue = configFile.Deployable_Id.ToString();
 
                 this.Title = "Edit " + (configFile.ConfigurationFile_Name ?? configFile.FilePath_Text);
             }
             else
             {
-                ddlDeployable.Items.AddRange(data.Deployables_Extended.Select(d => new SelectListItem(d.Deployable_Name, d.Deployable_Id.ToString())));
+                ddlDeployable.Items.AddRange(deployables.Select(d => new SelectListItem(d.Deployable_Name, d.Deployable_Id.ToString())));
 
                 // Only active environments are offered, and all of them start selected, so a new
                 // file gets one instance per active environment unless the user removes some.
@@ -130,7 +130,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
 
                     if (this.ConfigurationFileId != null)
                     {
-                        await db.ConfigurationFiles_UpdateConfigurationFileAsync(this.ConfigurationFileId, YN.Yes, txtName.Value.NullIf(string.Empty), txtFilePath.Value, txtDescription.Text.NullIf(string.Empty), ddlDeployable.SelectedValue.ParseInt());
+                        await db.ConfigurationFiles_UpdateConfigurationFileAsync(this.ConfigurationFileId, YNIndicator.Yes, txtName.Value.NullIf(string.Empty), txtFilePath.Value, txtDescription.Text.NullIf(string.Empty));
 
                         // Edit mode returns the new alias, path and description to the opener
                         // instead of a URL.
@@ -146,7 +146,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
 
                         // Creation uses the static DB helper rather than the db context, and Value
                         // assumes the call always returns an id.
-                        int configurationFileId = DB.ConfigurationFiles_CreateConfigurationFile(this.ApplicationId, ddlDeployable.SelectedValue.ParseInt(), txtFilePath.Value, txtName.Value.NullIf(string.Empty), txtDescription.Text.NullIf(string.Empty)).Value;
+                        int configurationFileId = DB.ConfigurationFiles_CreateConfigurationFile(this.ApplicationId, txtFilePath.Value, txtName.Value.NullIf(string.Empty), txtDescription.Text.NullIf(string.Empty)).Value;
                         // With templating chosen, a hidden "Template" instance is created first so
                         // the per-environment instances below can name it as their template.
                         if (!string.IsNullOrEmpty(ddlTemplateType.SelectedValue))
@@ -155,7 +155,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
                                 configurationFileId,
                                 "Template",
                                 null,
-                                YN.Yes,
+                                YNIndicator.Yes,
                                 null,
                                 ddlTemplateType.SelectedValue,
                                 ConfigurationFileInstanceEditorTypes.PlainText
@@ -170,7 +170,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
                                 configurationFileId,
                                 instance,
                                 environments.GetValueOrDefault(instance),
-                                YN.No,
+                                YNIndicator.No,
                                 !string.IsNullOrEmpty(ddlTemplateType.SelectedValue) ? "Template" : null,
                                 null,
                                 (ddlTemplateType.SelectedValue == ConfigurationFileTransformTypeCodes.KeyValuePair) ? ConfigurationFileInstanceEditorTypes.KeyValuePair : ConfigurationFileInstanceEditorTypes.PlainText

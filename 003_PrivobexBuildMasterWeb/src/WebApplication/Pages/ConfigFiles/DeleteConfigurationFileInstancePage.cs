@@ -3,6 +3,7 @@ using System.Linq;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB.Outputs;
 using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Security;
@@ -72,7 +73,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
             {
                 // Deleting only sets the active flag to No and writes back every other field
                 // unchanged, which is why the page says the instance can be restored.
-                DB.ConfigurationFiles_UpdateConfigurationFileInstance(instance.ConfigurationFile_Id, instance.Instance_Name, instance.Environment_Id, YN.No, instance.Template_Instance_Name, instance.TransformType_Code, instance.EditorType_Code);
+                DB.ConfigurationFiles_UpdateConfigurationFileInstance(instance.ConfigurationFile_Id, instance.Instance_Name, instance.Environment_Id, Privobex.Data.YNIndicator.No, instance.Template_Instance_Name, instance.TransformType_Code, instance.EditorType_Code);
                 this.CloseModalWindowWithArgs(true);
             };
 

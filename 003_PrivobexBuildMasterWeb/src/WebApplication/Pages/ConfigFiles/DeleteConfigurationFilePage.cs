@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB.Outputs;
 using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Security;
@@ -60,7 +61,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
             {
                 // Writes the loaded name, path, description and deployable back unchanged with the
                 // active flag set to No; passing anything else here would overwrite those fields.
-                DB.ConfigurationFiles_UpdateConfigurationFile(this.ConfigurationFileId, YN.No, configFile.ConfigurationFile_Name, configFile.FilePath_Text, configFile.Description_Text, configFile.Deployable_Id);
+                DB.ConfigurationFiles_UpdateConfigurationFile(this.ConfigurationFileId, Privobex.Data.YNIndicator.No, configFile.ConfigurationFile_Name, configFile.FilePath_Text, configFile.Description_Text);
                 this.CloseModalWindowWithArgs(true);
             };
 

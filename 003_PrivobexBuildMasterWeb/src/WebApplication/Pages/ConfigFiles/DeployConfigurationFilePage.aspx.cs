@@ -24,6 +24,7 @@ using Privobex.Web.PageFree;
 using Privobex.Security;
 using static Privobex.PrivobexLib;
 using Privobex.IO;
+using FileBrowserTextBox = Privobex.BuildMaster.Web.Controls.FileBrowserTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
 {
@@ -221,7 +222,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
             {
                 // Only messages at Error level or higher are shown in the preview. Warnings and
                 // lower are dropped.
-                if (e.Level >= Diagnostics.MessageLevel.Error)
+                if (e.Level >= Privobex.Diagnostics.MessageLevel.Error)
                     errors.Add(e.Message);
             };
 
@@ -245,7 +246,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
             // The path from the first deployment row returned is split so the client can fill in
             // the target directory and file name. Both are empty strings when no row or path
             // exists.
-            var defaultTargetInfo = await new DB.Context(false).ConfigurationFiles_GetConfigurationFileDeploymentsAsync(version.Application_Id, configFileId, null, null, serverId, 1);
+            var defaultTargetInfo = await new DB.Context(false).ConfigurationFiles_GetConfigurationFileDeploymentsAsync(version.Application_Id, configFileId, null, serverId, 1);
             var deployedTo = defaultTargetInfo.FirstOrDefault()?.DeployedTo_Path;
             var deployedToDir = string.IsNullOrEmpty(deployedTo) ? string.Empty : PathEx.GetDirectoryName(deployedTo);
             var deployedToFileName = string.IsNullOrEmpty(deployedTo) ? string.Empty : PathEx.GetFileName(deployedTo);

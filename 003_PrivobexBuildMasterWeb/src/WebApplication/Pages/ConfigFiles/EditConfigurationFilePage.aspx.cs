@@ -1,4 +1,5 @@
 using System;
+using Privobex.BuildMaster.Data;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

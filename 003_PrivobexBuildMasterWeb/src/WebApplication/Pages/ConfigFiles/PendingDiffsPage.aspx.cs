@@ -1,4 +1,5 @@
 using System;
+using Privobex.BuildMaster.Data;
 using System.Linq;
 using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Data.Tables;

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.DB;
+using static Privobex.BuildMaster.Data.DB.Outputs;
 using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Security;
@@ -54,11 +56,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
                 // and deployable written back unchanged from the row loaded for this request.
                 DB.ConfigurationFiles_UpdateConfigurationFile(
                     ConfigurationFileId,
-                    YN.Yes,
+                    Privobex.Data.YNIndicator.Yes,
                     configFile.ConfigurationFile_Name,
                     configFile.FilePath_Text,
-                    configFile.Description_Text,
-                    configFile.Deployable_Id
+                    configFile.Description_Text
                 );
                 // Closes the modal and passes true, so the opener can tell a restore happened
                 // apart from a cancel.

@@ -78,7 +78,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
                 // such a release is preselected only when maxVersion is also 0.
                 int lastApplied = DB.Releases_GetRelease(release.Application_Id, release.Release_Number).ReleaseConfigurationFiles
                     .Where(f => f.ConfigurationFile_Id == this.ConfigurationFileId)
-                    .Select(f => f.Version_Number)
+                    .Select(f => f.Version_Number ?? 0)
                     .FirstOrDefault();
 
                 // A release is checked by default only when it already carries the latest version,

@@ -16,10 +16,15 @@ namespace Privobex.Web.Controls
         {
         }
 
+        /// <summary>Opens the URL in a resizable window with scroll bars rather than a new tab.</summary>
+        public bool ScrollBars { get; set; }
+
         private void SetPopupAttributes()
         {
             this.Attributes["target"] = "_blank";
             this.Attributes["rel"] = "opener";
+            if (this.ScrollBars)
+                this.Attributes["onclick"] = "window.open(this.href, '_blank', 'scrollbars=yes,resizable=yes'); return false;";
         }
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
