@@ -173,7 +173,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 new StyledTableCell(new Span(variable.Name) { Visible = !showActive }, new ModalHyperLink(CreateOrEditVariablePage.BuildUrl(variable.Id), variable.Name.ToString()) { Visible = showActive, UpdateOnClose = parent }),
                 new StyledTableCell(value) { Class = "fixed-width" },
                 new StyledTableCell(new ActionButtonContainer(
-                    new SmallDeleteActionButton(ActionHandlerDirective.Create<int>(DeleteVariable, variable.Id), "Deleting a variable may affect plan executions. Are you sure you want to delete this variable?") { Visible = showActive, UpdateOnClose = parent },
+                    new SmallDeleteActionButton(ActionHandlerDirective.Create<int>(DeleteVariable, variable.Id.Value), "Deleting a variable may affect plan executions. Are you sure you want to delete this variable?") { Visible = showActive, UpdateOnClose = parent },
                     new Span { Class = "icon delete disabled", Attributes = { { "title", "This variable value cannot be edited or deleted because either your account does not have permission or it has multiple scopes. Visit the Variables page to delete it." } }, Visible = !showActive }
                 ))
             );
@@ -211,7 +211,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
 
             public string PrefixedVariableName { get; }
             public RuntimeVariableName VariableName { get; }
-            public string TemplateName => t.Name;
+            public string TemplateName => this.templatelr.Name;
+            public RaftItemId TemplateId => this.templatelr.ReleaseTemplateId;
 
             private static string EnsurePrefix(string v)
             {

@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Handlers
             // Perform a sanity check to make sure there's no invalid characters in the file path.
             var badChars = "[" + Regex.Escape(new string(Path.GetInvalidFileNameChars())) + "]";
 
-            var sqlScripts = await new Context(false).DatabaseChangeScripts_GetChangeScriptsAsync(applicationId: applicationId, scriptNameFilter: null, useChangeScriptlock: YNIndicator.False);
+            var sqlScripts = await new Context(false).DatabaseChangeScripts_GetChangeScriptsAsync(Application_Id: applicationId);
             using (var buffer = new SlimMemoryStream())
             {
                 // leaveOpen is true so the buffer survives disposing the archive; the archive must

@@ -51,7 +51,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers
             // kept.
             var deployableId = AH.ParseInt(context.Request.QueryString["deployableId"]);
 
-            var sqlScripts = (await new Context(false).DatabaseChangeScripts_GetChangeScriptsAsync(applicationId: applicationId, scriptNameFilter: null, useChangeScriptlock: YNIndicator.False))
+            var sqlScripts = (await new Context(false).DatabaseChangeScripts_GetChangeScriptsAsync(Application_Id: applicationId))
                 .Where(s => deployableId == null || s.Deployable_Id == deployableId)
                 .OrderBy(s => s.Numeric_Release_Number)
                 .ThenBy(s => s.Script_Name);

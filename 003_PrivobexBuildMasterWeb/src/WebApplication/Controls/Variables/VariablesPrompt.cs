@@ -287,9 +287,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables
                 string type;
 
                 AhListJsonData ahlist = null;
-                if (v.Type == TemplateVariableType.Enum || v.Type == TemplateVariableType.ReleaseNumber)
+                if (v.ListValues.Length > 0 || v.Type is Privobex.Extensibility.VariableTemplates.DynamicListVariableType)
                 {
-                    if (v.Type == TemplateVariableType.Enum && v.ListRestrict && !v.ListMultiple)
+                    if (!(v.Type is Privobex.Extensibility.VariableTemplates.DynamicListVariableType) && v.ListRestrict && !v.ListMultiple)
                     {
                         allowedValues = v.ListValues;
                         type = "select";
