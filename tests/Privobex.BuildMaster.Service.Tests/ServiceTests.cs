@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using Npgsql;
 using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Data;
@@ -10,11 +12,13 @@ using Privobex.BuildMaster.Extensibility.Agents.Local;
 using Privobex.BuildMaster.Extensibility.Agents.Ssh;
 using Privobex.BuildMaster.Messaging;
 using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Web.Tests;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
 using Privobex.Extensibility.RaftRepositories;
 using Privobex.Serialization;
 using Xunit;
+using ApiKey = Privobex.BuildMaster.ApiKeys.ApiKey;
 
 namespace Privobex.BuildMaster.Service.Tests;
 
@@ -234,6 +238,31 @@ public sealed class ServiceTests
         Assert.StartsWith("Deployed large to Integration-", Assert.Single(LogTexts(target.Execution_Id)));
         Assert.Equal("Deploy", DB.Builds_GetBuildById(model.BuildId).Pipeline_Name);
         Assert.Equal("Color", Assert.Single(DB.Variables_GetBuildVariables(model.BuildId)).Variable_Name);
+    }
+
+    [Fact]
+    public async Task DeploymentQueuedThroughTheJsonApiOverHttpRunsToSuccess()
+    {
+        var (suffix, appId) = CreateDeployableApplication("Log-Information \"Deployed to $EnvironmentName\";");
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
+        DB.ApiKeys_CreateOrUpdateApiKey("svc-" + suffix, null, Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowNativeApi = true }));
+
+        // The build's promotion and its stage deployment, as a user queues them with the JSON API.
+        string executionId;
+        using (var web = new PipelineTests.WebHost(typeof(JsonApiWebModule)))
+        {
+            var key = ("X-ApiKey", "svc-" + suffix);
+            var (status, promotionId) = await web.SendAsync(HttpMethod.Post, "api/json/Builds_PromoteBuild", key, new() { ["Build_Id"] = buildId.ToString(), ["PromoteTo_PipelineStage_Name"] = "Integration" });
+            Assert.True(status == HttpStatusCode.OK, promotionId);
+            (status, executionId) = await web.SendAsync(HttpMethod.Post, "api/json/Executions_CreatePipelineStageDeploymentExecution", key, new() { ["Promotion_Id"] = promotionId });
+            Assert.True(status == HttpStatusCode.OK, executionId);
+        }
+
+        var execution = await RunServiceUntilCompleteAsync(int.Parse(executionId));
+
+        var target = DB.Executions_GetExecutions(100, "C", null).Single(x => x.PipelineStageDeploymentExecution_Id == execution.Execution_Id);
+        Assert.True(execution.ExecutionStatus_Code == "S", string.Join("\n", LogTexts(execution.Execution_Id).Concat(LogTexts(target.Execution_Id))));
+        Assert.Equal("Deployed to Integration-" + suffix, Assert.Single(LogTexts(target.Execution_Id)));
     }
 
     /// <summary>

@@ -78,7 +78,7 @@ namespace Privobex.BuildMaster.Web.Tests
             }
 
             /// <summary>A web root whose web.config registers the given module.</summary>
-            internal WebHost(System.Type module)
+            public WebHost(System.Type module)
             {
                 this.root = Path.Combine(Path.GetTempPath(), "web-pipeline-test-" + System.Guid.NewGuid().ToString("N"));
                 var bin = Path.Combine(this.root, "bin");

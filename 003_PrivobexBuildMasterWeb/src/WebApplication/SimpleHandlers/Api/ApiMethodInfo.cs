@@ -65,6 +65,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api
         {
             return new ReadOnlyDictionary<string, MethodInfo>(typeof(DB).GetMethods(BindingFlags.Public | BindingFlags.Static)
                 .Where(m => m.GetCustomAttribute<ObsoleteAttribute>() == null)
+                // a table-valued argument's row type is generic here: closed over its constraint, as the API passes no rows
+                .Select(m => m.IsGenericMethodDefinition ? m.MakeGenericMethod(Array.ConvertAll(m.GetGenericArguments(), a => a.GetGenericParameterConstraints().FirstOrDefault() ?? typeof(object))) : m)
                 .GroupBy(m => m.Name)
                 .ToDictionary(m => m.Key, m => m.First(), StringComparer.OrdinalIgnoreCase));
         }
