@@ -69,3 +69,7 @@ namespace Privobex.BuildMaster.Web.Controls.Layout { }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers { }
 namespace Privobex.Extensions.UserDirectories.UserDirectoryListEditor { }
 namespace Privobex.BuildMaster.Web.Controls.Plugins { }
+namespace Privobex.Web.Security { }
+namespace Privobex.BuildMaster.Web.WebApplication.Plans { }
+namespace Privobex.BuildMaster.Extensibility.SecureResources { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Service { }

@@ -129,6 +129,9 @@ namespace Privobex.BuildMaster.Web.WebApplication
         public static void RunIssuePullExecuter(int? issueSourceId = null, int? applicationId = null, int? releaseId = null)
             => Messenger.SendMessage(new RunIssueSourceExecutionMessage(issueSourceId, applicationId, releaseId));
 
+        /// <summary>Has the service nodes' SCM trigger dispatcher run the repository monitor now.</summary>
+        public static void RunRepositoryMonitorExecuter(int repositoryMonitorId) => Messenger.SendMessage(new RunExecuterMessage(TaskRunnerNames.ScmTriggerDispatcher, repositoryMonitorId));
+
         /// <summary>The progress of a running execution, from the service node that runs it; null when no node runs it.</summary>
         public static ActiveExecutionStatus GetExecutionStatus(int executionId)
         {

@@ -35,6 +35,7 @@ public partial class PostgresDatabaseContext : DatabaseContext
         { "Infrastructure_GetInfrastructure", Infrastructure_GetInfrastructure },
         { "Releases_GetRelease", Releases_GetRelease },
         { "RemoteRepositories_GetRemoteRepository", RemoteRepositories_GetRemoteRepository },
+        { "RepositoryMonitors_GetRepositoryMonitor", RepositoryMonitors_GetRepositoryMonitor },
         { "ResourceMonitors_GetResourceMonitor", ResourceMonitors_GetResourceMonitor },
         { "ResourceMonitors_GetResourceMonitors", ResourceMonitors_GetResourceMonitors },
         { "Servers_GetServer", Servers_GetServer },

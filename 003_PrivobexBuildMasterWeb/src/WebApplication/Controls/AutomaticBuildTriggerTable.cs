@@ -7,6 +7,8 @@ using Privobex.BuildMaster.Extensibility.RepositoryMonitors;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AutomaticBuildTriggers;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.RepositoryMonitors;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Webhooks;
 using Privobex.BuildMaster.Webhooks;
 using Privobex.Data;
 using Privobex.Extensibility.RepositoryMonitors;
@@ -19,6 +21,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
     /// <summary>
@@ -165,7 +169,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 new StyledTableCell(
                     new ModalHyperLink(new LiteralHtml(repositoryMonitor.GetDescription().ToHtml()))
                     {
-                        Href = Privobex.BuildMaster.Web.WebApplication.Pages.Applications.RepositoryMonitorStatesPage.BuildUrl(monitorData.RepositoryMonitor_Id),
+                        Href = Privobex.BuildMaster.Web.WebApplication.Pages.RepositoryMonitors.RepositoryMonitorStatesPage.BuildUrl(monitorData.RepositoryMonitor_Id),
                         Attributes = { ["title"] = repositoryMonitor.GetDescription().ToString() }
                     }
                 )
@@ -207,7 +211,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         }
         private static StyledTableCell FormatMonitorState(RepositoryMonitors_Extended monitorData, IReadOnlyList<RepositoryMonitorStates> states, RepositoryMonitorPropertiesAttribute properties)
         {
-            var link = new ModalHyperLink(Privobex.BuildMaster.Web.WebApplication.Pages.Applications.RepositoryMonitorStatesPage.BuildUrl(monitorData.RepositoryMonitor_Id), "Monitoring");
+            var link = new ModalHyperLink(Privobex.BuildMaster.Web.WebApplication.Pages.RepositoryMonitors.RepositoryMonitorStatesPage.BuildUrl(monitorData.RepositoryMonitor_Id), "Monitoring");
 
             // Several states can share a branch name, so names are de-duplicated before counting.
             // For example, states for "main", "main" and "dev" give "2 branches".

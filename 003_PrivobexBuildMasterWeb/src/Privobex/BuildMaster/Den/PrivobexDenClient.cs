@@ -49,5 +49,30 @@ namespace Privobex.BuildMaster.Den
                 );
             }
         }
+
+        /// <summary>Downloads the extension's package in the listed version into the directory, as "name.upack".</summary>
+        public async Task DownloadFileAsync(PrivobexDenExtension extension, string targetDirectory)
+        {
+            if (extension == null)
+                throw new ArgumentNullException(nameof(extension));
+            if (string.IsNullOrEmpty(targetDirectory))
+                throw new ArgumentNullException(nameof(targetDirectory));
+
+            // a name with path separators or ".." would write outside the directory
+            var name = extension.Name + ".upack";
+            if (Path.GetFileName(name) != name || name.StartsWith(".", StringComparison.Ordinal))
+                throw new InvalidOperationException("Extension name is not a valid file name: " + extension.Name);
+
+            var request = WebRequest.CreateHttp($"{this.Url}/download/{Uri.EscapeDataString(extension.Name)}/{Uri.EscapeDataString(extension.Version.ToString())}");
+            request.UserAgent = "BuildMaster/" + typeof(PrivobexDenClient).Assembly.GetName().Version;
+            request.UseDefaultCredentials = true;
+            using (var response = await request.GetResponseAsync().ConfigureAwait(false))
+            using (var responseStream = response.GetResponseStream())
+            {
+                Directory.CreateDirectory(targetDirectory);
+                using (var fileStream = new FileStream(Path.Combine(targetDirectory, name), FileMode.Create, FileAccess.Write, FileShare.None, 4096, FileOptions.Asynchronous))
+                    await responseStream.CopyToAsync(fileStream).ConfigureAwait(false);
+            }
+        }
     }
 }

@@ -3,10 +3,12 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Controls;
+using Privobex.BuildMaster.Web.WebApplication.Pages.RepositoryMonitors;
 using Privobex.Extensibility.RepositoryMonitors;
 using Privobex.Serialization;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
 {

@@ -17,6 +17,7 @@ using System.Threading;
 using Privobex.BuildMaster.Diagnostics;
 using Privobex.BuildMaster.Extensibility.SecureResources;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using BuildMasterSecuredTask = Privobex.Security.BuildMasterSecuredTask;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.RepositoryMonitors
@@ -82,7 +83,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.RepositoryMonitors
             this.Title = monitor.RepositoryMonitor_Name + " Repository Monitor Branches";
 
             this.MainContent.Add(
-                new BranchSummary(monitorData.RepositoryMonitors_Extended.First(), monitorData.RepositoryMonitorStates)
+                new BranchSummary(monitorData.RepositoryMonitors_Extended.First(), monitorData.RepositoryMonitorStates, null)
                 {
                     ShowHeader = true
                 },

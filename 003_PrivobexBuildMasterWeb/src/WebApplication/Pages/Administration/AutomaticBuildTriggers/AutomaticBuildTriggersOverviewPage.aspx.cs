@@ -9,6 +9,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.RepositoryMonitors;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Webhooks;
 using Privobex.Security;
 
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Linq;
 using System.Threading.Tasks;
 using Privobex.BuildMaster.Data;
@@ -47,7 +48,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Automatic
             try
             {
                 var configuration = Persistence.DeserializeFromPersistedObjectXml(repositoryMonitor.RepositoryMonitor_Configuration);
-                var attributes = AhReflection.GetCustomAttribute<RepositoryMonitorPropertiesAttribute>(configuration.GetType());
+                var attributes = configuration.GetType().GetCustomAttribute<RepositoryMonitorPropertiesAttribute>();
                 // Only monitor types whose properties attribute asks for the schedule UI are
                 // presented as scheduled jobs.
                 if (attributes != null && attributes.UseScheduleUI)

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.ComponentModel;
 using System.Linq;
 using Privobex.BuildMaster.Web;
@@ -15,8 +16,13 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.RepositoryMonitors;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Webhooks;
 using Privobex.Extensibility;
 using Privobex.Security;
+using ScheduledJobMonitor = Privobex.BuildMaster.Extensibility.ResourceMonitors.ScheduledJobMonitor;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AutomaticBuildTriggers
 {
@@ -43,10 +49,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Automatic
             // monitor is always left out, since the overview page has its own button for it.
             // Webhooks are always included.
             var triggers = ExtensionsManager.GetComponentsByBaseClass<RepositoryMonitor>()
-                .Where(m => !this.ApplicationId.HasValue || AhReflection.GetCustomAttribute<RepositoryMonitorPropertiesAttribute>(m.ComponentType)?.SystemOnly != true)
+                .Where(m => !this.ApplicationId.HasValue || m.ComponentType.GetCustomAttribute<RepositoryMonitorPropertiesAttribute>()?.SystemOnly != true)
                 .Where(m => m.ComponentType != typeof(ScheduledJobMonitor))
                 .Concat(ExtensionsManager.GetComponentsByBaseClass<Webhook>())
-                .OrderBy(m => m.Name ?? m.ComponentTypeName)
+                .OrderBy(m => m.Name ?? m.ComponentType.Name)
                 .ToList();
 
             // With exactly one choice, the picker is skipped and the browser goes straight to that
@@ -65,7 +71,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Automatic
                 },
                 ItemPickList.Create(
                     triggers,
-                    i => (i.Name??i.ComponentTypeName) + GetTypeDisplay(i),
+                    i => (i.Name??i.ComponentType.Name) + GetTypeDisplay(i),
                     i => i.Description,
                     i => this.GetUrl(i)
                 ),
@@ -117,7 +123,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Automatic
         /// </summary>
         internal static string GetTypeDisplay(ExtensionComponent trigger)
         {
-            var attr = AhReflection.GetCustomAttribute<RepositoryMonitorPropertiesAttribute>(trigger.ComponentType);
+            var attr = trigger.ComponentType.GetCustomAttribute<RepositoryMonitorPropertiesAttribute>();
             if (attr?.UseScheduleUI == true)
                 return "";
 

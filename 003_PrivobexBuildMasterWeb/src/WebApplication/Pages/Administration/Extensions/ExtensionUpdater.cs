@@ -35,8 +35,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
 			{
 				var client = new PrivobexDenClient(OtterDenUrl);
 
-				LogSink.LogDebug(this, "Getting extension metadata from " + client.FeedUrl + "...");
-				IEnumerable<PrivobexDenExtension> allPackages = await client.GetExtensionsAsync();
+				LogSink.LogDebug(this, "Getting extension metadata from " + client.Url + "...");
+				IEnumerable<PrivobexDenExtension> allPackages = await client.GetExtensionsAsync(false);
 				var updateDetails = allPackages.Where(e => this.extensionNames.Contains(e.Name, StringComparer.OrdinalIgnoreCase));
 
 				string targetDirectory = ExtensionsPath;

@@ -6,6 +6,7 @@ using Privobex.Web;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using Ajax = Privobex.Web.Controls.Ajax;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions
 {
 	[SecuredTaskRequired(BuildMasterSecuredTask.ManageAdvancedSettings)]

@@ -7,6 +7,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
 using Privobex.Extensibility.RepositoryMonitors;
+using Privobex.BuildMaster.Extensibility.RepositoryMonitors;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls.Layout;
@@ -98,8 +99,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Repositor
             {
                 IsIdRequired = true,
                 DefaultText = "default",
-                AutoCompleteValues = (from p in DB.Plans_GetPlans(null, Domains.PlanTypes.Deployment)
-                                      let name = p.Plan_Name
+                AutoCompleteValues = (from p in Privobex.BuildMaster.Rafts.RaftItems.GetItems(default, Privobex.Extensibility.RaftRepositories.RaftItemType.Plan)
+                                      let name = p.Name
                                       orderby name
                                       select name
                                   ).ToList()

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
