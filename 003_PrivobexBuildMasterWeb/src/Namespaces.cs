@@ -68,3 +68,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.ConfigFormFields { }
 namespace Privobex.BuildMaster.Web.Controls.Layout { }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers { }
 namespace Privobex.Extensions.UserDirectories.UserDirectoryListEditor { }
+namespace Privobex.BuildMaster.Web.Controls.Adapters { }
+namespace Privobex.BuildMaster.Extensibility.CredentialResolvers { }
+namespace Privobex.Web.Render { }

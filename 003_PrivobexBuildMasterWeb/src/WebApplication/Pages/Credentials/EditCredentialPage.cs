@@ -34,6 +34,9 @@ using Privobex.Web.PageFree;
 using BM = Privobex.BuildMaster;
 using Collections = System.Collections.Generic;
 using DB = Privobex.BuildMaster.Data.DB;
+using Privobex.BuildMaster.Web.Controls.Extensions;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
 {
@@ -59,7 +62,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
                 // least one environment of the requested application, even without the right at
                 // the application-wide scope. The environment list then offers only the permitted
                 // environments.
-                foreach (var env in new DB.Context(false).Environments_GetEnvironments(defaultOnly: false))
+                foreach (var env in new DB.Context(false).Environments_GetEnvironments())
                 {
                     if (WebUserContext.CanPerformTask(BuildMasterSecuredTask.CredentialCreateEdit, applicationId: this.ApplicationId, environmentId: env.Environment_Id))
                         return;
@@ -129,7 +132,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
             if (WebUserContext.CanPerformTask(BuildMasterSecuredTask.CredentialCreateEdit, applicationId: credential?.Application_Id ?? this.ApplicationId))
                 ctlEnvironment.Items.Add(new SelectListItem("(any)", string.Empty));
             ctlEnvironment.Items.AddRange(
-                from e in new DB.Context(false).Environments_GetEnvironments(null)
+                from e in new DB.Context(false).Environments_GetEnvironments()
                 where permissions[credential?.Application_Id ?? this.ApplicationId ?? 0].Contains(e.Environment_Id)
                 select new SelectListItem(e.Environment_Name, e.Environment_Id.ToString(), credential?.Environment_Id == e.Environment_Id)
             );
@@ -141,7 +144,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
             ddlApplication.Items.AddRange(
                 from a in new DB.Context(false).Applications_GetApplications(null, false)
                 where permissions.ContainsKey(a.Application_Id)
-                select new SelectListItem(a.Application_Name, a.Application_Id.ToString(), groupName: a.ApplicationGroup_Name)
+                select new SelectListItem(a.Application_Name, a.Application_Id.ToString(), @group: a.ApplicationGroup_Name)
             );
             // "(system)" is offered only to users holding the right with no application scope. Its
             // empty value parses as no application.
@@ -174,16 +177,16 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
                     var applicationId = WebUserContext.CanPerformTask(BuildMasterSecuredTask.CredentialCreateEdit) ? AH.ParseInt(ddlApplication.SelectedValue) : (credential?.Application_Id ?? this.ApplicationId);
                     // The persisted type name is the type's script alias, which
                     // ResourceCredentials.Create later uses to rebuild the instance.
-                    var typeName = ReflectionExtensions.GetCustomAttribute<ScriptAliasAttribute>(type).Alias;
+                    var typeName = type.GetCustomAttribute<ScriptAliasAttribute>().Alias;
                     var persistedProperties = Persistence.SerializeToPersistedObjectXml(instance);
                     var credentialId = this.CredentialId;
                     
                     DB.Credentials_CreateOrUpdateCredential(
-                        Name: name,
+                        Credential_Name: name,
                         Environment_Id: environmentId,
                         Application_Id: applicationId,
                         LegacyResourceCredentialType_Name: typeName,
-                        TypeSpecific_Properties: persistedProperties,
+                        Configuration_Xml: persistedProperties,
                         AllowFunctionAccess_Indicator: WebUserContext.CanPerformTask(BuildMasterSecuredTask.CredentialRead, applicationId: credential?.Application_Id ?? this.ApplicationId, environmentId: credential?.Environment_Id) ? (YNIndicator?)chkAllowFunctionAccess.Checked : null,
                         Credential_Id: credentialId
                     );
@@ -324,7 +327,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
         /// </summary>
         internal static Dictionary<int, int[]> GetApplicationEnvironmentPermissions()
         {
-            var envIds = new DB.Context(false).Environments_GetEnvironments(false).Select(e => e.Environment_Id).ToArray();
+            var envIds = new DB.Context(false).Environments_GetEnvironments().Select(e => e.Environment_Id).ToArray();
             var appEnvPairs = (
                 from a in new DB.Context(false).Applications_GetApplications(null, false).SelectMany(app => envIds, (app, e) => new { a = app, e })
                 where WebUserContext.CanPerformTask(BuildMasterSecuredTask.CredentialCreateEdit, applicationId: a.a.Application_Id, environmentId: a.e)

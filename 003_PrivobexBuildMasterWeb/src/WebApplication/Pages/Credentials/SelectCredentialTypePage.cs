@@ -16,6 +16,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.Web.Render;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
 {
@@ -59,7 +60,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
                               {
                                   // EnvironmentId is not passed on to the editor; only the
                                   // application and return URL travel with the link.
-                                  Url = EditCredentialPage.BuildUrl(componentType: c.ComponentType, applicationId: this.ApplicationId, returnUrl: this.ReturnUrl),
+                                  Url = EditCredentialPage.BuildUrl(type: c.ComponentType, applicationId: this.ApplicationId, returnUrl: this.ReturnUrl),
                                   Title = c.Name,
                                   c.Description,
                                   Alias = c.ComponentType.GetCustomAttribute<ScriptAliasAttribute>().Alias
