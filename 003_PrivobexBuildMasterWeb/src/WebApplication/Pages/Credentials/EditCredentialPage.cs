@@ -327,7 +327,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
         /// </summary>
         internal static Dictionary<int, int[]> GetApplicationEnvironmentPermissions()
         {
-            var envIds = new DB.Context(false).Environments_GetEnvironments().Select(e => e.Environment_Id).ToArray();
+            var envIds = new DB.Context(false).Environments_GetEnvironments().Where(e => e.Active_Indicator == YNIndicator.Yes).Select(e => e.Environment_Id).ToArray();
             var appEnvPairs = (
                 from a in new DB.Context(false).Applications_GetApplications(null, false).SelectMany(app => envIds, (app, e) => new { a = app, e })
                 where WebUserContext.CanPerformTask(BuildMasterSecuredTask.CredentialCreateEdit, applicationId: a.a.Application_Id, environmentId: a.e)
