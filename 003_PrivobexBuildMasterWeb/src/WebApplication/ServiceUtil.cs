@@ -125,6 +125,9 @@ namespace Privobex.BuildMaster.Web.WebApplication
         /// <summary>Runs the named runner on every service node now (the execution dispatcher when none is named).</summary>
         public static void RunExecuter(string name = TaskRunnerNames.ExecutionDispatcher) => Messenger.SendMessage(new RunExecuterMessage(name));
 
+        /// <summary>Has a service node check the automatic approvals of the build's stages now (of every build when none is named).</summary>
+        public static void RunPromotionRequirementVerifierExecuter(int? buildId = null) => Messenger.SendMessage(new RunPromotionRequirementVerifierExecuterMessage(buildId));
+
         /// <summary>Has a service node refresh issues from the issue sources (all, or the one, application or release named).</summary>
         public static void RunIssuePullExecuter(int? issueSourceId = null, int? applicationId = null, int? releaseId = null)
             => Messenger.SendMessage(new RunIssueSourceExecutionMessage(issueSourceId, applicationId, releaseId));

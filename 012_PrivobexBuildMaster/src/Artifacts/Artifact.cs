@@ -10,7 +10,7 @@ namespace Privobex.BuildMaster.Artifacts;
 /// </summary>
 public sealed class Artifact
 {
-    private Artifact(BuildArtifacts_Extended row)
+    public Artifact(BuildArtifacts_Extended row)
     {
         this.BuildId = row.Build_Id;
         this.Name = row.Artifact_Name;

@@ -473,10 +473,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                                 new SecuredLink
                                 {
                                     NavigateUrl = TestResultsPage.BuildUrl(
-                                        executionID: result.Execution_Id,
-                                        groupName: result.Group_Name,
-                                        pipelineStageId: null,
-                                        environmentId: null
+                                        executionId: result.Execution_Id,
+                                        groupName: result.Group_Name
                                     ),
                                     Text = result.Group_Name
                                 }
@@ -599,7 +597,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                 // page.
                 try
                 {
-                    fileSize = Files.GetShortFileSize(fullPath);
+                    fileSize = Util.Files.GetShortFileSize(fullPath);
                 }
                 catch
                 {
@@ -1071,7 +1069,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                 var renderer = VariableValueRenderers.CreateForApplication(this.application);
                 foreach (var v in vars)
                 {
-                    var (value, helpText) = await renderer.EvaluateAsync(this.context, v);
+                    var result = await renderer.EvaluateAsync(this.context, v);
+                    var (value, helpText) = (result.Control, result.HelpText);
                     // $ marks a scalar, @ a vector, and anything else % as the variable sigil.
                     var symbol = v.ValueType_Code == VariableValueType.Scalar ? '$' : v.ValueType_Code == VariableValueType.Vector ? '@' : '%';
                     table.Rows.Add(

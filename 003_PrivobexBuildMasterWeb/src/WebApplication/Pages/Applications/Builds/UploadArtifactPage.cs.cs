@@ -4,6 +4,7 @@ using Privobex.Agents;
 using Privobex.BuildMaster.Artifacts;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
@@ -106,7 +107,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                 try
                 {
                     // The name is trimmed before use.
-                    Artifact.CreateArtifact(this.BuildId, AH.ParseInt(ddlDeployable.SelectedValue), null, txtName.Text.Trim(), ctlArtifact.UploadedFile, deleteFile: true);
+                    var artifactContext = new SimpleBuildMasterContext(applicationId: build.Application_Id, deployableId: AH.ParseInt(ddlDeployable.SelectedValue), buildId: this.BuildId);
+                    using (var artifactStream = Artifact.CreateArtifactAsync(artifactContext, txtName.Text.Trim(), ctlArtifact.UploadedFile.Length, false).GetAwaiter().GetResult())
+                        ctlArtifact.UploadedFile.CopyTo(artifactStream);
                 }
                 catch (Exception ex)
                 {

@@ -92,12 +92,11 @@ namespace Privobex.BuildMaster.WebApplication.Pages.Builds
                         // deployable; the three text values are passed exactly as entered.
                         var context = new Context(false);
                         await context.Containers_CreateContainerAsync(
-                            repositoryName: txtRepositoryName.Value,
-                            container_Source: ctlSource.SelectedValue,
-                            tag_Name: txtTagName.Value,
-                            build_Id: this.BuildId,
-                            deployable_Id: null,
-                            imageDigest: txtImageDigest.Value
+                            Repository_Name: txtRepositoryName.Value,
+                            SecureResource_Name: ctlSource.SelectedValue,
+                            Tag_Name: txtTagName.Value,
+                            Build_Id: this.BuildId,
+                            Image_Digest: txtImageDigest.Value
                         );
 
                         // The modal closes only after the record is written; any failure stays in

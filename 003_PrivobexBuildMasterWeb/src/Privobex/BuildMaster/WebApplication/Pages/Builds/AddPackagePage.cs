@@ -17,6 +17,7 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.UPack;
+using Privobex.UPack.Net;
 using Privobex.BuildMaster.Packages;
 using Privobex.Extensibility.Credentials;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
@@ -91,27 +92,25 @@ namespace Privobex.BuildMaster.WebApplication.Pages.Builds
                         // For ProGet sources the server's package info replaces the picked name
                         // and version, so the stored values match the feed's own FullName, Version
                         // and SHA1.
-                        if (selectedSource.PackageType == Extensibility.Operations.AttachedPackageType.ProGet)
+                        if (selectedSource.PackageType == Privobex.Extensibility.Operations.AttachedPackageType.ProGet)
                         {
                             var client = new ProGetClient(selectedSource, new CredentialResolutionContext(build.Build.Application_Id, null));
                             var info = await client.GetRompPackInfoAsync(ctlName.PackageName, ctlVersion.PackageVersion, Context.Response.SafeGetClientDisconnectedToken());
 
                             packageName = info.Package.FullName.ToString();
                             packageVersion = info.Package.Version.ToString();
-                            HexString sha1 = info.Package.SHA1;
-                            sha1Bytes = sha1.ToByteArray();
+                            HexString? sha1 = info.Package.SHA1;
+                            sha1Bytes = sha1?.ToByteArray();
                         }
 
                         var context = new Context(false);
                         await context.Packages_CreatePackageAsync(
-                            packageName: packageName,
-                            packageSource: selectedSource.ResourceInfo.QualifiedName,
-                            versionText: packageVersion,
-                            build_Id: this.BuildId,
-                            deployable_Id: null,
-                            hash: sha1Bytes,
-                            packageType: Data.Domains.PackageTypes.FromAttachedPackageType(selectedSource.PackageType),
-                            buildMaster_Id: null
+                            Package_Name: packageName,
+                            PackageSource_Name: selectedSource.ResourceInfo.QualifiedName,
+                            Version_Text: packageVersion,
+                            Build_Id: this.BuildId,
+                            InitialMetadata_SHA1_Bytes: sha1Bytes,
+                            PackageType_Code: Data.Domains.PackageTypes.FromAttachedPackageType(selectedSource.PackageType)
                         );
 
                         this.CloseModalWindow();

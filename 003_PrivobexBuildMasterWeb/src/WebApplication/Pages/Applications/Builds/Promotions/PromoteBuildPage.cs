@@ -13,7 +13,8 @@ using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls.Variables;
 using Privobex.BuildMaster.Web.Security;
-using Privobex.BuildMaster.WebApplication.Pages.Executions;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.Documentation;
 using Privobex.Security;
 using Privobex.Serialization;
@@ -63,10 +64,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
         protected override void CreateChildControls()
         {
             var context = this.getContext.Value;
+            var model = new DataModels.BuildModel(context.Build);
 
-            var ctlExecutionTimePicker = new ExecutionTimePicker(enabled: true);
+            var ctlExecutionTimePicker = new ExecutionTimePicker(showDoNotExecute: true);
             // Only stage targets without a build importer template are kept here.
-            var targetEnvironments = context.Stage.Targets.Where(t => t.BuildImporterTemplate == null).ToList();
+            var targetEnvironments = context.Stage.Targets.ToList();
 
             var txtPromotionNotes = new ValidatingTextBox
             {
@@ -77,7 +79,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
 
             // The check uses the forced flag, so a forced request is judged under the force rules
             // and the reason text explains any refusal.
-            bool canPromote = API.Builds.CanPromoteBuild(this.ApplicationId, this.ReleaseNumber, this.BuildNumber, this.PipelineStage, this.Force ?? false, out string reason);
+            string reason = null;
+            bool canPromote = this.Force == true || model.CanPromote(this.PipelineStage, out reason);
             bool canForce = WebUserContext.CanPerformTask(BuildMasterSecuredTask.ForceBuild, applicationId: this.ApplicationId);
             // Asking for a forced deployment without the force privilege fails the whole request
             // instead of just hiding the button, so a hand-edited query string cannot reach the
@@ -93,11 +96,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
 
             // A release created from a named template takes its variables from that template;
             // otherwise the older per-stage variable template is used.
-            ReleaseTemplate dynamicTemplate = ReleaseTemplate.TryCreateFromName(this.ApplicationId, context.Release.ReleaseTemplate_Name, null);
-
-            var vars = dynamicTemplate != null
-                ? new VariableTemplate(dynamicTemplate.DeploymentVariables, new ValueEnumerationContext(this.ApplicationId, context.Release.Release_Id, context.Build.Build_Id, this.PipelineStage))
-                : LegacyVariableTemplate.CreateForPromotion(this.ApplicationId, this.PipelineStage);
+            var vars = VariablesPrompt.ForPromotion(model, this.PipelineStage);
 
             btnBuild.Click += (s, e) =>
             {
@@ -107,18 +106,15 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
                 // If the build already has a promotion to this stage, for example from a double
                 // submit or another user, the dialog just closes, so no second promotion is
                 // created.
-                if (DB.Builds_GetPromotions(this.ApplicationId, this.ReleaseNumber, this.BuildNumber).Where(p => string.Equals(p.PipelineStage_Name, this.PipelineStage, StringComparison.OrdinalIgnoreCase)).FirstOrDefault() != null)
+                if (DB.Builds_GetPromotions(context.Build.Build_Id).Where(p => string.Equals(p.PipelineStage_Name, this.PipelineStage, StringComparison.OrdinalIgnoreCase)).FirstOrDefault() != null)
                 {
                     this.CloseModalWindow();
                     return;
                 }
 
-                int promotionId = API.Builds.PromoteBuild(
-                    applicationId: this.ApplicationId,
-                    releaseNumber: this.ReleaseNumber,
-                    buildNumber: this.BuildNumber,
-                    pipelineStageName: this.PipelineStage,
-                    notes: txtPromotionNotes.Text.Trim(),
+                int promotionId = model.PromoteBuild(
+                    stageName: this.PipelineStage,
+                    comments: txtPromotionNotes.Text.Trim(),
                     force: this.Force ?? false
                 );
 
@@ -128,12 +124,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
                 // created, and the list is left empty so the redirect below still works.
                 if (ctlExecutionTimePicker.SelectedExecutionStartTime != null)
                 {
-                    executionIds = API.Builds.CreateExecutionsForStagePromotion(
+                    executionIds = new[] { model.DeployBuild(
                         promotionId: promotionId,
-                        stage: context.Stage,
-                        executionStartDate: ctlExecutionTimePicker.SelectedExecutionStartTime,
-                        buildVariables: vars.Variables
-                    );
+                        variables: vars.Variables,
+                        startDate: ctlExecutionTimePicker.SelectedExecutionStartTime
+                    ) };
                 }
                 else
                 {
@@ -152,18 +147,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
                 }
                 else
                 {
-                    this.CloseModalWindow(BuildOverviewPage.BuildUrl(this.ApplicationId, this.ReleaseNumber, this.BuildNumber));
+                    this.CloseModalWindow(BuildOverviewPage.BuildUrl(context.Build));
                 }
             };
 
-            var ctlApprovals = new ApprovalsReceived
-            {
-                ApplicationId = this.ApplicationId,
-                ReleaseNumber = this.ReleaseNumber,
-                BuildNumber = this.BuildNumber,
-                PipelineId = context.Build.Pipeline_Id.Value,
-                PipelineStageName = this.PipelineStage
-            };
+            var ctlApprovals = new ManualApprovalChecklist(model, context.Stage);
 
             this.Title = "Deploy " + context.Build.Application_Name + " " + this.ReleaseNumber + " Build " + this.BuildNumber + " to " + this.PipelineStage;
 
@@ -236,10 +224,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
                 // throws if it does not.
                 var release = db.Releases_GetRelease(build.Application_Id, build.Release_Number).Releases_Extended.First();
 
-                var pipelineXml = db.Pipelines_GetPipeline(build.Pipeline_Id)?.Pipeline_Configuration;
-                if (pipelineXml == null)
+                var pipeline = new DataModels.BuildModel(build).Pipeline;
+                if (pipeline == null)
                     throw new InvalidOperationException("Release has no pipeline.");
-                var pipeline = (Pipeline)Persistence.DeserializeFromPersistedObjectXml(pipelineXml);
                 var stage = pipeline.Stages.TryGetStage(this.PipelineStage);
                 if (stage == null)
                     throw new InvalidOperationException("Invalid pipeline stage.");

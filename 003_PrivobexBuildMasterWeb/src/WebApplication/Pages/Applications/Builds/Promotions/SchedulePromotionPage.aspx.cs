@@ -9,6 +9,7 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using DatePicker = Privobex.BuildMaster.Web.Controls.DatePicker;
 using Layout = Privobex.Web.Controls.Layout;
 using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 
@@ -45,8 +46,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
 
         protected override void CreateChildControls()
         {
-            // The build is looked up before any controls are built, and the result is not used.
-            DB.Builds_GetBuild(ApplicationId, this.ReleaseNumber, this.BuildNumber);
+            // The build is looked up before any controls are built; the promotion is scheduled for it.
+            var build = DB.Builds_GetBuild(ApplicationId, this.ReleaseNumber, this.BuildNumber);
 
             // The pickers start at the server's current local time, matching the local reading in
             // the click handler.
@@ -97,7 +98,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
 
                 // Both branches produce a value, so .Value always has one. For the "immediately"
                 // case the time is already UTC, and ToUniversalTime leaves it unchanged.
-                DB.Promotions_SchedulePromotion(ApplicationId, ReleaseNumber, BuildNumber, PipelineStage, promotionDateTime.Value.ToUniversalTime());
+                DB.Promotions_SchedulePromotion(build.Build_Id, PipelineStage, promotionDateTime.Value.ToUniversalTime());
                 this.CloseModalWindow(false);
             };
 

@@ -1,0 +1,10 @@
+namespace Privobex.BuildMaster.Data.Tables;
+
+/// <summary>
+/// The promoted build and its application (read by the promotion details page).
+/// </summary>
+public sealed partial class BuildPromotions_Extended
+{
+    public int? Application_Id { get; set; }
+    public int Build_Id { get; set; }
+}
