@@ -71,3 +71,4 @@ namespace Privobex.Extensions.UserDirectories.UserDirectoryListEditor { }
 namespace Privobex.BuildMaster.Web.Controls.Adapters { }
 namespace Privobex.BuildMaster.Extensibility.CredentialResolvers { }
 namespace Privobex.Web.Render { }
+namespace Privobex.BuildMaster.Web.Controls.Plugins { }
