@@ -15,5 +15,6 @@ public enum DateTimeFormat
     Friendly,
     AbsoluteDateTime,
     Default,
-    R
+    R,
+    DateTime
 }

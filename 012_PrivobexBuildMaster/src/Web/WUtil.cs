@@ -25,6 +25,7 @@ namespace Privobex.BuildMaster.Web
                 case DateTimeFormat.Short:
                 case DateTimeFormat.DateAndTime:
                 case DateTimeFormat.AbsoluteDateTime:
+                case DateTimeFormat.DateTime:
                     return local.ToString("g", culture);
                 case DateTimeFormat.FullDateAndFullTime:
                 case DateTimeFormat.Long:

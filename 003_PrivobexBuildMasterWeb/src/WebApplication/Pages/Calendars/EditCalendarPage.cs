@@ -10,6 +10,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using PrincipalPicker = Privobex.BuildMaster.Web.Controls.PrincipalPicker; // mended: 001's picker
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Calendars
 {
@@ -81,12 +82,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Calendars
             var txtUser = new PrincipalPicker()
             {
                 SelectedPrincipal = existing?.Data.Principal_Name ?? WebUserContext.UserInfo.Name,
-                PrincipalTypeFilter = Privobex.Web.PrincipalPickerFilter.Users
+                PrincipalTypeFilter = Privobex.BuildMaster.Web.Controls.PrincipalPickerFilter.User // mended: 001's filter
             };
             var txtGroup = new PrincipalPicker()
             {
                 SelectedPrincipal = existing?.Data.Principal_Name,
-                PrincipalTypeFilter = Privobex.Web.PrincipalPickerFilter.Teams
+                PrincipalTypeFilter = Privobex.BuildMaster.Web.Controls.PrincipalPickerFilter.Group
             };
 
             var btnSave = new PostBackButtonLink(

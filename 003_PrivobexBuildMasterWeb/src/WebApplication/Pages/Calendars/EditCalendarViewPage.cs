@@ -156,10 +156,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Calendars
         {
             private System.Collections.Generic.Dictionary<BuildMaster.Calendars.Filters.ViewItemType, SimpleCheckBox> items = new System.Collections.Generic.Dictionary<BuildMaster.Calendars.Filters.ViewItemType, SimpleCheckBox>
             {
-                { BuildMaster.Calendars.Filters.ViewItemType.DeploymentsFinished, new SimpleCheckBox { Text = "Past deployments" } },
-                { BuildMaster.Calendars.Filters.ViewItemType.DeploymentsScheduled, new SimpleCheckBox { Text = "Scheduled deployments" } },
-                { BuildMaster.Calendars.Filters.ViewItemType.DeploymentWindowsOpened, new SimpleCheckBox { Text = "Gate deployment windows" } },
-                { BuildMaster.Calendars.Filters.ViewItemType.ReleasesRollingOut, new SimpleCheckBox { Text = "Release target dates" } }
+                { BuildMaster.Calendars.Filters.ViewItemType.Deployments, new SimpleCheckBox { Text = "Past deployments" } }, // mended: the view item types as the calendar's filters name them
+                { BuildMaster.Calendars.Filters.ViewItemType.ScheduledDeployments, new SimpleCheckBox { Text = "Scheduled deployments" } },
+                { BuildMaster.Calendars.Filters.ViewItemType.DeploymentWindows, new SimpleCheckBox { Text = "Gate deployment windows" } },
+                { BuildMaster.Calendars.Filters.ViewItemType.ReleaseTargetDates, new SimpleCheckBox { Text = "Release target dates" } }
             };
 
             public ViewItemsPicker(BuildMaster.Calendars.Filters.ViewItemType? selected)

@@ -6,8 +6,19 @@ namespace Privobex.Extensibility.UserDirectories;
 /// principals every directory shares: the anonymous user, the API key user, and the groups
 /// everyone and every signed-in user belong to.
 /// </summary>
-public abstract class UserDirectory
+public abstract class UserDirectory : Privobex.Diagnostics.ILogSink
 {
+    /// <summary>Raised for each message the directory logs (through <see cref="Privobex.Diagnostics.LogSink"/>).</summary>
+    public event EventHandler<Privobex.Diagnostics.LogMessageEventArgs> MessageLogged;
+
+    public void Log(Privobex.Diagnostics.IMessage message)
+    {
+        if (message == null)
+            return;
+
+        this.MessageLogged?.Invoke(this, message as Privobex.Diagnostics.LogMessageEventArgs ?? new Privobex.Diagnostics.LogMessageEventArgs(message.Level, message.Message, message.Category, message.Details, message.ContextData));
+    }
+
     /// <summary>What the directory is, for lists of directories: its display name, or its type name.</summary>
     public virtual Privobex.Documentation.RichDescription GetDescription()
         => new((this.GetType().GetCustomAttributes(typeof(System.ComponentModel.DisplayNameAttribute), true).FirstOrDefault() as System.ComponentModel.DisplayNameAttribute)?.DisplayName ?? this.GetType().Name);

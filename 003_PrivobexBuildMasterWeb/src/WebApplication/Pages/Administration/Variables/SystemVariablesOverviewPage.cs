@@ -64,7 +64,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
                 new Option("Server Role", BuildMasterVariableScope.ServerRole.ToString()),
                 new Option("Server", BuildMasterVariableScope.Server.ToString()),
                 new Option("Application/Group", "App"),
-                new Option("Deployable", BuildMasterVariableScope.Deployable.ToString()){ Visible = BuildMasterConfig.Legacy.Deployables || string.Equals(this.Scope, BuildMasterVariableScope.Deployable.ToString(), StringComparison.OrdinalIgnoreCase) },
+                new Option("Deployable", "Deployable"){ Visible = BuildMasterConfig.Legacy.Deployables || string.Equals(this.Scope, "Deployable", StringComparison.OrdinalIgnoreCase) }, // mended: the current scopes have no deployable
                 new Option("Any", "any")
             );
             var ddlCount = new Select(
@@ -121,7 +121,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
                         return v.ServerRole_Id.HasValue;
                     else if (this.Scope == BuildMasterVariableScope.Environment.ToString())
                         return v.Environment_Id.HasValue;
-                    else if (this.Scope == BuildMasterVariableScope.Deployable.ToString())
+                    else if (this.Scope == "Deployable")
                         return v.Deployable_Id.HasValue;
                     else if (this.Scope == BuildMasterVariableScope.Server.ToString())
                         return v.Server_Id.HasValue;
@@ -146,7 +146,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
                         {
                             Href =
                                     ExtensionConfigurationVariable.IsDefined(v.Variable_Name)
-                                    ? EditExtensionConfigurationVariablePage.BuildUrl(v.Variable_Name, v.Variable_Id, inherit: true)
+                                    ? EditExtensionConfigurationVariablePage.BuildUrl(v.Variable_Name, v.Variable_Id, expandScopes: true) // mended: the page shows the variable's scopes
                                     : CreateOrEditVariablePage.BuildUrl(v.Variable_Id),
                             InnerText = PrefixedVariableName(v),
                             UpdateOnClose = tblVariables
@@ -273,7 +273,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
             {
                 global = false;
                 var d = DB.Applications_GetDeployable(v.Deployable_Id).First();
-                yield return new A(DeployablesOverviewPage.BuildUrl(d.Application_Id), "Dep: " + d.Application_Name + "::" + d.Deployable_Name);
+                yield return new A(DeployablesOverviewPage.BuildUrl(d.Application_Id), "Dep: " + ApplicationCache.GetApplication(d.Application_Id).Application_Name + "::" + d.Deployable_Name); // mended: a deployable row names its application by id
             }
 
             // "Global" is shown only when no scope id is set, matching the System filter above.

@@ -20,6 +20,8 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ExtensionEditor = Privobex.BuildMaster.Web.Controls.Extensions.ExtensionEditor; // mended: 001's editors, not the library's
+using UserDirectoryEditor = Privobex.BuildMaster.Web.Controls.Extensions.UserDirectoryEditor;
 using InfoBox = Privobex.Web.Controls.InfoBox;
 using Tables = Privobex.BuildMaster.Data.Tables;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.UserDirectories
@@ -136,7 +138,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                 // Messages the directory logs during the test are gathered here and shown under
                 // the results.
                 var output = new StringBuilder();
-                void OutputWrite(object sender, Diagnostics.LogMessageEventArgs e)
+                void OutputWrite(object sender, Privobex.Diagnostics.LogMessageEventArgs e) // mended: the library's log messages
                 {
                     output.AppendLine($"[{e.Level}] {e.Message}");
                 }
@@ -153,7 +155,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                     // captures only what the search itself logs.
                     userDirectory.MessageLogged += OutputWrite;
 
-                    var results = userDirectory.FindPrincipals(txtTestSearch.Value).ToList();
+                    var results = userDirectory.FindPrincipalsAsync(txtTestSearch.Value).ToListAsync().GetAwaiter().GetResult(); // mended: the directory searches asynchronously
                     if (results.Count == 0)
                     {
                         divSearchResults.Controls.Add(
@@ -211,7 +213,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
             var btnTestUser = new PostBackButtonLink("Test", () =>
             {
                 var output = new StringBuilder();
-                void OutputWrite(object sender, Diagnostics.LogMessageEventArgs e)
+                void OutputWrite(object sender, Privobex.Diagnostics.LogMessageEventArgs e) // mended: the library's log messages
                 {
                     output.AppendLine($"[{e.Level}] {e.Message}");
                 }

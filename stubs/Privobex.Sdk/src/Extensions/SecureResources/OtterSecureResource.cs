@@ -1,0 +1,20 @@
+// Replacement for the maker's SDK library: only the members this product calls.
+using System.ComponentModel;
+using Privobex.Documentation;
+using Privobex.Extensibility;
+using Privobex.Extensibility.SecureResources;
+using Privobex.Serialization;
+
+namespace Privobex.Extensions.SecureResources;
+
+/// <summary>Another Otter instance (its URL; its API key as the credentials), a source infrastructure is synchronized from.</summary>
+[DisplayName("Otter")]
+[ScriptAlias("Otter")]
+public sealed class OtterSecureResource : SecureResource
+{
+    [Persistent]
+    [DisplayName("Otter URL")]
+    public string ServerUrl { get; set; }
+
+    public override RichDescription GetDescription() => new RichDescription(this.ServerUrl ?? "(no URL)");
+}
