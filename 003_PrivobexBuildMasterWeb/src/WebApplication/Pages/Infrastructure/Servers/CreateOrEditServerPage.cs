@@ -192,7 +192,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers
                 {
                     if (tcpAgent != null){
                         this.ddlAgentType.SelectedValue = "windows";
-                        this.legacyConfiguration = tcpAgent.LegacyConfiguration;
+                        // this.legacyConfiguration = tcpAgent.LegacyConfiguration; // mended: the current agent keeps no legacy configuration
                     }
                     else if (ssh != null)
                         this.ddlAgentType.SelectedValue = "ssh";
@@ -212,7 +212,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers
                 this.ddlEncryptionType = new SelectList(
                     new SelectListItem("None", "enc-none"),
                     new SelectListItem("AES", "enc-aes", tcpAgent?.EncryptionKey != null),
-                    new SelectListItem("SSL", "enc-ssl", tcpAgent?.EncryptionType == "enc-ssl")
+                    new SelectListItem("SSL", "enc-ssl", tcpAgent?.SslRequired == true) // mended: the current agent says SSL by SslRequired (a key by EncryptionKey)
                 );
                 this.chkRequireSsl = new SimpleCheckBox { Text = "Only connect using SSL", Checked = tcpAgent?.SslRequired ?? false };
                 this.txtEncryptionKey = new SimpleInput {
@@ -377,8 +377,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers
                             Port = AH.ParseInt(this.txtPort.Value) ?? PrivobexDefaultPort,
                             EncryptionKey = ddlEncryptionType.SelectedValue == "enc-aes" ? AgentEndpoint.ParseEncryptionKey(txtEncryptionKey.Value) : null,
                             SslRequired = ddlEncryptionType.SelectedValue == "enc-ssl" ? chkRequireSsl.Checked : false,
-                            EncryptionType = ddlEncryptionType.SelectedValue,
-                            LegacyConfiguration = this.legacyConfiguration,
+                            // EncryptionType = ddlEncryptionType.SelectedValue, LegacyConfiguration = this.legacyConfiguration, // mended: the current agent keeps the choice as EncryptionKey and SslRequired (above), and no legacy configuration
                             InstanceId = AH.NullIf(this.txtInstanceId.Value?.Trim(), string.Empty)
                         };
                     }
