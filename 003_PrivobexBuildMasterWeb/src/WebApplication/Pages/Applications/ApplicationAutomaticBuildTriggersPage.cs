@@ -46,7 +46,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                         new Tab("Builds", ListBuildsPage.BuildUrl(this.ApplicationId), false),
                         new Tab("Triggers", BuildUrl(this.ApplicationId), true),
                         new Tab("Deployments", ExecutionHistoryPage.BuildUrl(this.ApplicationId), false),
-                        new Tab("Unit Tests", BuildTestResultsPage.BuildUrl(this.ApplicationId), false)
+                        new Tab("Unit Tests", Builds.BuildTestResultsPage.BuildUrl(this.ApplicationId), false)
                     ),
                     new AutomaticBuildTriggerTable(RefreshRepositoryMonitor) { ApplicationId = this.ApplicationId, HideScope = true },
                     new ActionButtonContainer(
