@@ -11,6 +11,9 @@ using System.Web;
 using Privobex.Web;
 using Xunit;
 
+// The service tests queue a deployment over HTTP through the same web host.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Privobex.BuildMaster.Service.Tests")]
+
 namespace Privobex.BuildMaster.Web.Tests
 {
     /// <summary>
@@ -78,7 +81,7 @@ namespace Privobex.BuildMaster.Web.Tests
             }
 
             /// <summary>A web root whose web.config registers the given module.</summary>
-            public WebHost(System.Type module)
+            internal WebHost(System.Type module)
             {
                 this.root = Path.Combine(Path.GetTempPath(), "web-pipeline-test-" + System.Guid.NewGuid().ToString("N"));
                 var bin = Path.Combine(this.root, "bin");
