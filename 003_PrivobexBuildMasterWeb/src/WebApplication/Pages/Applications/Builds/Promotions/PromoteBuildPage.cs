@@ -94,8 +94,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
                 Visible = canPromote && (this.Force != true || canForce)
             };
 
-            // A release created from a named template takes its variables from that template;
-            // otherwise the older per-stage variable template is used.
+            // The deployment variables come from the release's template (else the application's
+            // default template).
             var vars = VariablesPrompt.ForPromotion(model, this.PipelineStage);
 
             btnBuild.Click += (s, e) =>
