@@ -1,7 +1,7 @@
 namespace Privobex.BuildMaster.Data.Tables;
 
 /// <summary>
-/// The promoted build and its application (read by the promotion details page).
+/// The promoted build and its application (read by the promotion details and execution pages).
 /// </summary>
 public sealed partial class BuildPromotions_Extended
 {
