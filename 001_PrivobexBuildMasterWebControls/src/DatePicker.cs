@@ -23,6 +23,15 @@ namespace Privobex.BuildMaster.Web.Controls
         /// </summary>
         public bool Required { get; set; }
 
+        /// <summary>
+        /// The hint shown in the box while it is empty.
+        /// </summary>
+        public string DefaultText
+        {
+            get { return this.Attributes["placeholder"]; }
+            set { this.Attributes["placeholder"] = value; }
+        }
+
         public DateTime? Value
         {
             get

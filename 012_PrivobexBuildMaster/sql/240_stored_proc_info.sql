@@ -17,7 +17,8 @@ LANGUAGE sql STABLE AS $$
                'LicenseKeys_ActivateLicenseKey', 'LicenseKeys_AddLicenseKey', 'LicenseKeys_DeleteLicenseKey',
                'UserConfiguration_GetValue', 'Providers_GetProvider', 'Providers_CreateOrUpdateProvider',
                'Applications_CreateOrUpdateDeployable', 'BuildOutputs_GetOutputsForBuild',
-               'BuildTestResults_GetTestGroupResultsForBuild', 'Webhooks_CreateOrUpdateWebhook'),
+               'BuildTestResults_GetTestGroupResultsForBuild', 'Webhooks_CreateOrUpdateWebhook',
+               'Releases_DeleteReleaseDeployables', 'Releases_AddReleaseDeployable'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')

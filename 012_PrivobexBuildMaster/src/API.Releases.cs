@@ -230,6 +230,35 @@ public static partial class API
         }
 
         /// <summary>
+        /// Changes an existing release's pipeline and name, and sets its "Target" date when one is
+        /// given; an empty name leaves the release number as its name.
+        /// </summary>
+        public static void UpdateRelease(int applicationId, string releaseNumber, string? pipelineName, string? releaseName, DateTime? targetDate)
+        {
+            using var db = new Context();
+            db.BeginTransaction();
+            var release = db.Releases_GetReleaseSlim(applicationId, releaseNumber) ?? throw new ArgumentException($"There is no \"{releaseNumber}\" release.");
+            db.Releases_CreateOrUpdateRelease(applicationId, releaseNumber, pipelineName, releaseName?.Trim().NullIfEmpty());
+            if (targetDate != null)
+                db.Releases_CreateOrUpdateReleaseTargetDate(release.Release_Id, "Target", targetDate, targetDate);
+            db.CommitTransaction();
+        }
+
+        /// <summary>
+        /// Replaces the deployables of an existing release with the given ones.
+        /// </summary>
+        public static void UpdateReleaseDeployables(int applicationId, string releaseNumber, IEnumerable<ReleaseDeployable> deployables)
+        {
+            using var db = new Context();
+            db.BeginTransaction();
+            var release = db.Releases_GetReleaseSlim(applicationId, releaseNumber) ?? throw new ArgumentException($"There is no \"{releaseNumber}\" release.");
+            db.Releases_DeleteReleaseDeployables(release.Release_Id);
+            foreach (var d in deployables ?? [])
+                db.Releases_AddReleaseDeployable(release.Release_Id, d.DeployableId, d.ReferencedApplicationId, d.ReferencedReleaseNumber);
+            db.CommitTransaction();
+        }
+
+        /// <summary>
         /// Compares dot-separated segments numerically where both start with digits, e.g. "1.10"
         /// sorts after "1.9"; "1.2" sorts before "1.2.0" because the shorter wins when the shared
         /// segments are equal.

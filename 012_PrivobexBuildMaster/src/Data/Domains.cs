@@ -1665,4 +1665,15 @@ public static class Domains
         public const string Group = "G";
         public const string Pool = "P";
     }
+
+    /// <summary>
+    /// How a release takes a deployable (ReleaseDeployables.InclusionType_Code): its own, or by
+    /// reference to a release of the deployable's application.
+    /// </summary>
+    [DbDataDomain]
+    public static class DeployableInclusionTypes
+    {
+        public const string Included = "I";
+        public const string Referenced = "R";
+    }
 }

@@ -15,5 +15,7 @@ public enum DateTimeFormat
     Friendly,
     AbsoluteDateTime,
     Default,
-    R
+    R,
+    LongDateTime,
+    ShortDateTime
 }

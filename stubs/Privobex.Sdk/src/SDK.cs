@@ -124,6 +124,8 @@ public static class SDK
 
         public SecureResourceInfo ResourceInfo { get; }
         public DockerRepository Repository { get; }
+        /// <summary>The prefix of the source's image names: "registry/repository" (empty when not configured).</summary>
+        public string RegistryPrefix => this.Repository?.GetRepository(null) ?? string.Empty;
     }
 
     public sealed class RaftItemInfo(string id, string name, RaftItemType type, string content)

@@ -12,20 +12,22 @@ using System.Web.UI;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines;
 using Privobex.Security;
 using Privobex.BuildMaster.Web.Security;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
     internal sealed class PipelinesList : Div
     {
-        private Lazy<IList<Privobex.BuildMaster.Data.Tables.Pipelines>> getPipelines;
+        private Lazy<IReadOnlyList<PipelineLoadResults>> getPipelines;
 
         public PipelinesList()
         {
             this.IsIdRequired = true;
-            this.getPipelines = new Lazy<IList<Privobex.BuildMaster.Data.Tables.Pipelines>>(() => DB.Pipelines_GetPipelines(this.ApplicationId).Where(p => p.Application_Id == this.ApplicationId).ToList());
+            // The application's own pipelines (raft items), the invalid and inactive ones too.
+            this.getPipelines = new Lazy<IReadOnlyList<PipelineLoadResults>>(() => PipelineCache.GetApplicationPipelines(this.ApplicationId.Value, includeInvalid: true, includeInactive: true));
         }
 
-        public IList<Privobex.BuildMaster.Data.Tables.Pipelines> Pipelines
+        public IReadOnlyList<PipelineLoadResults> Pipelines
         {
             get { return this.getPipelines.Value; }
         }
@@ -51,20 +53,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
 
         private sealed class PipelineInfo
         {
-            public PipelineInfo(Privobex.BuildMaster.Data.Tables.Pipelines p)
+            public PipelineInfo(PipelineLoadResults p)
             {
-                if (p == null)
-                    throw new ArgumentNullException("p");
-
-                this.Data = p;
-                try
-                {
-                    this.Obj = (Pipeline)Persistence.DeserializeFromPersistedObjectXml(p.Pipeline_Configuration);
-                }
-                catch (Exception ex)
-                {
-                    this.Error = ex;
-                }
+                this.Data = new Privobex.BuildMaster.Data.Tables.Pipelines { Application_Id = p.PipelineId?.ApplicationId.Id, Pipeline_Name = p.PipelineId?.ItemName ?? p.Name };
+                this.Obj = p.Pipeline;
+                if (p.Error != null)
+                    this.Error = new Exception(p.Error);
             }
 
             public Privobex.BuildMaster.Data.Tables.Pipelines Data { get; private set; }

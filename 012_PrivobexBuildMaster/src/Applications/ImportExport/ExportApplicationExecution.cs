@@ -31,6 +31,25 @@ public sealed class ExportApplicationExecution : GeneralExecution
     public int PackageSourceId { get; set; }
     [Persistent]
     public bool IncludeHistory { get; set; }
+    /// <summary>Tags the package "template" rather than "sample" (the export page adds the tag).</summary>
+    [Persistent]
+    public bool ExportAsTemplate { get; set; }
+    /// <summary>The package's title; the application's name when null.</summary>
+    [Persistent]
+    public string PackageTitle { get; set; }
+    [Persistent]
+    public string[] PackageTags { get; set; }
+    /// <summary>The package's description; the application's when null.</summary>
+    [Persistent]
+    public string TemplateDescription { get; set; }
+    /// <summary>An icon image written into the package as icon.{IconExtension}.</summary>
+    [Persistent]
+    public byte[] Icon { get; set; }
+    [Persistent]
+    public string IconExtension { get; set; }
+    /// <summary>The product version whose application templates the package is compatible with.</summary>
+    [Persistent]
+    public Version TemplateVersion { get; set; }
 
     public override async Task ExecuteAsync(IGeneralExecutionContext context)
     {
@@ -69,14 +88,23 @@ public sealed class ExportApplicationExecution : GeneralExecution
         var buffer = new MemoryStream();
         using (var zip = new ZipArchive(buffer, ZipArchiveMode.Create, true))
         {
+            var iconName = this.Icon is { Length: > 0 } ? "icon." + (this.IconExtension ?? "png") : null;
             WriteJson(zip, "upack.json", new MinimalUpackData
             {
                 Name = this.PackageName ?? application.Application_Name,
-                Title = application.Application_Name,
+                Title = this.PackageTitle ?? application.Application_Name,
                 Version = this.PackageVersion,
-                Description = application.Application_Description,
-                ExportDate = DateTimeOffset.Now
+                Description = this.TemplateDescription ?? application.Application_Description,
+                ExportDate = DateTimeOffset.Now,
+                BuildMasterVersion = this.TemplateVersion?.ToString(),
+                Tags = this.PackageTags is { Length: > 0 } ? this.PackageTags : null,
+                Icon = iconName == null ? null : "package://" + iconName
             });
+            if (iconName != null)
+            {
+                using var iconStream = zip.CreateEntry("package/" + iconName).Open();
+                iconStream.Write(this.Icon, 0, this.Icon.Length);
+            }
             WriteJson(zip, "package/app.json", new ExportedApplication
             {
                 Description = application.Application_Description,

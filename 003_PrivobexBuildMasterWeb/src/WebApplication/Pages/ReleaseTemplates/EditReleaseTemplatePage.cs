@@ -115,7 +115,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates
                                 new Applications.ReleaseDeployableTemplate
                                 {
                                     Name = d.isImported ? 
-                                        d.depData.Application_Name + "::" + d.depData.Deployable_Name : 
+                                        ApplicationCache.GetApplication(d.depData.Application_Id)?.Application_Name + "::" + d.depData.Deployable_Name : 
                                         d.depData.Deployable_Name,
                                     ReferencedReleaseNumber = d.d.ReferencedReleaseNumber
                                 }

@@ -38,12 +38,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
                 var deployables = context.Applications_GetDeployables(applicationId).ToList();
                 var importedDeployables = context.Applications_GetImportedDeployables(applicationId).ToList();
 
-                if (template?.DefaultDeployableOption == DefaultDeployableOption.InclusionDefaults)
+                if (template?.DefaultDeployableOption == DefaultDeployableOption.SpecificVersions)
                 {
                     var releaseDeployables = template.Deployables.Select(d => ReleaseDeployableData.Create(d, deployables, importedDeployables)).Where(d => d != null).ToList();
                     this.InitializeCommon(applicationId, releaseDeployables, deployables, importedDeployables);
                 }
-                else if (template?.DefaultDeployableOption == DefaultDeployableOption.FromTemplateRelease)
+                else if (template?.DefaultDeployableOption == DefaultDeployableOption.PreviousReleaseSameTemplate)
                 {
                     // Takes the first release whose template name matches, ignoring case, in the
                     // order the query returns them. If none matches, release is null and a null
@@ -63,7 +63,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
             }
         }
 
-        private void InitializeCommon(int applicationId, IEnumerable<ReleaseDeployableData> releaseDeployables, IList<Deployables_Extended> deployables, IList<DeployablesImported_Extended> importedDeployables)
+        private void InitializeCommon(int applicationId, IEnumerable<ReleaseDeployableData> releaseDeployables, IList<Deployables> deployables, IList<DeployablesImported_Extended> importedDeployables)
         {
             this.Class = "release-deployables-container";
 
@@ -158,12 +158,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
                 this.applicationName = deployable.ImportedFrom_Application_Name;
                 this.InitializeCommon(this.id, releaseDeployables, dependencies);
             }
-            public DeployableData(Deployables_Extended deployable, IEnumerable<ReleaseDeployableData> releaseDeployables, IEnumerable<DeployableDependencies> dependencies)
+            public DeployableData(Deployables deployable, IEnumerable<ReleaseDeployableData> releaseDeployables, IEnumerable<DeployableDependencies> dependencies)
             {
                 this.id = deployable.Deployable_Id;
                 this.name = deployable.Deployable_Name;
                 this.applicationId = deployable.Application_Id;
-                this.applicationName = deployable.Application_Name;
+                this.applicationName = ApplicationCache.GetApplication(deployable.Application_Id)?.Application_Name;
                 this.InitializeCommon(this.id, releaseDeployables, dependencies);
             }
             private void InitializeCommon(int deployableId, IEnumerable<ReleaseDeployableData> releaseDeployables, IEnumerable<DeployableDependencies> dependencies)
@@ -221,7 +221,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
                 };
             }
 
-            public static ReleaseDeployableData Create(ReleaseDeployableTemplate t, IList<Deployables_Extended> deployables, IList<DeployablesImported_Extended> imported)
+            public static ReleaseDeployableData Create(ReleaseDeployableTemplate t, IList<Deployables> deployables, IList<DeployablesImported_Extended> imported)
             {
                 // A template name of the form "App::Deployable" names a deployable imported from
                 // another application. The split is capped at two parts, so "A::B::C" gives "A"

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
+using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.DB;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Security;
@@ -133,7 +134,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Webhooks
             string applicationName = string.Empty;
             if ( this.ApplicationId.HasValue )
             {
-                var application = (await new Context( false ).Applications_GetApplicationAsync( this.ApplicationId.Value )).Applications_Extended.FirstOrDefault();
+                var application = await new Context( false ).Applications_GetApplicationAsync( this.ApplicationId.Value );
                 applicationName = application?.Application_Name;
             }
 

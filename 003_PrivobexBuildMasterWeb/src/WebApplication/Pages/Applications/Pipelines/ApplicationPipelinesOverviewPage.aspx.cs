@@ -39,7 +39,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Pipelines
                     },
                     new ActionButtonContainer(
                         new OpenModalButtonLink(
-                            Pages.Pipelines.EditPipelineDetailsPage.BuildUrl(this.ApplicationId),
+                            Pages.Pipelines.CreatePipelinePage.BuildUrl(this.ApplicationId, this.ApplicationId),
                             "Create Pipeline"
                         )
                         { Visible = WebUserContext.CanPerformTask(BuildMasterSecuredTask.ManagePipelines, applicationId: this.ApplicationId) }

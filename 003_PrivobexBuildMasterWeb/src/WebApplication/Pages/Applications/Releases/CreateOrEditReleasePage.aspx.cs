@@ -4,6 +4,8 @@ using Privobex.BuildMaster.Applications;
 using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
@@ -14,6 +16,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Releases;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Pipelines;
 using Privobex.Documentation;
 using Privobex.Extensibility.ListVariableSources;
+using Privobex.Extensibility.RaftRepositories;
 using Privobex.Security;
 using Privobex.Serialization;
 using Privobex.Web.Controls;
@@ -73,14 +76,15 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
             Releases_Slim release;
             Applications_Extended application;
             System.Collections.Generic.IList<Releases_Slim> releases;
-            System.Collections.Generic.List<ReleaseTemplates> templates;
+            System.Collections.Generic.List<(int ReleaseTemplate_Id, string ReleaseTemplate_Name, RaftItemLoadResults Item)> templates;
             ReleaseTemplate template;
 
             using (var db = new DB.Context())
             {
                 application = DB.Applications_GetApplication(this.ApplicationId);
                 releases = DB.Releases_GetReleasesSlim(this.ApplicationId, null, null);
-                templates = db.ReleaseTemplates_GetTemplates(this.ApplicationId).ToList();
+                // The application's release templates (raft items), numbered from 1 in name order.
+                templates = RaftItems.GetItems(this.ApplicationId, RaftItemType.ReleaseTemplate).Where(t => t.Exists).OrderBy(t => t.Name, StringComparer.OrdinalIgnoreCase).Select((t, i) => (i + 1, t.Name, t)).ToList();
 
                 // get release info from the release table
                 release = this.GetReleaseInfo(db);
@@ -102,7 +106,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                         // If no template matches the stored name, the id becomes 0, the "(none)"
                         // value. Setting it keeps the template lookup below from matching
                         // anything, so no template is used.
-                        this.ReleaseTemplateId = match?.ReleaseTemplate_Id ?? 0;
+                        this.ReleaseTemplateId = match.ReleaseTemplate_Id;
                     }
                 }
 
@@ -110,8 +114,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                 var templateConfig = templates.FirstOrDefault(t => t.ReleaseTemplate_Id == this.ReleaseTemplateId);
                 // The template's behaviour comes from its persisted XML configuration. The
                 // templates row only supplies the name and id.
-                template = templateConfig != null
-                    ? (ReleaseTemplate)Persistence.DeserializeFromPersistedObjectXml(templateConfig.ReleaseTemplate_Configuration)
+                template = templateConfig.Item != null
+                    ? ReleaseTemplate.LoadFromRaftItem(templateConfig.Item).ReleaseTemplate
                     : null;
             }
 
@@ -129,13 +133,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
             // notice is hidden.
             var activeRelease = activeReleases.Count == 1 ? activeReleases[0] : null;
 
-            var adminDB = new DB.Context(false);
             // Both global pipelines (null Application_Id) and this application's own pipelines
             // count. With none active, the continue button is hidden and an error box is shown
             // instead.
-            var hasPipelines = adminDB.Pipelines_GetPipelines(null)
-                .Where(p => (bool)p.Active_Indicator)
-                .Where(p => p.Application_Id == null || p.Application_Id == this.ApplicationId).Any();
+            var hasPipelines = PipelineCache.GetPipelinesAccessibleToApplication(this.ApplicationId).Any();
 
             var txtReleaseNumber = new ValidatingTextBox
             {
@@ -148,7 +149,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                 DefaultText = "Use release number"
             };
 
-            var txtPipeline = new PipelinePicker(this.ApplicationId, template?.Pipeline);
+            var txtPipeline = new PipelinePicker(this.ApplicationId, RaftItemId.TryParse(RaftItemType.Pipeline, this.ApplicationId, template?.Pipeline));
 
             var txtTargetDate = new DatePicker();
 
@@ -177,7 +178,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
             btnRejectActiveBuilds.Click += (s, e) =>
             {
                 foreach (var b in DB.Builds_GetBuilds(this.ApplicationId, this.ReleaseNumber, BuildStatus.Active, null))
-                    DB.Builds_RejectBuild(b.Application_Id, b.Release_Number, b.Build_Number, null);
+                    DB.Builds_RejectBuild(b.Build_Id);
 
                 // Refresh the page; If the pipeline validator produced an error message on this page,
                 // it will hide unless we refresh.
@@ -208,19 +209,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                 this.RedirectAndCompleteRequest(BuildUrl(this.ApplicationId, int.Parse(ddlTemplates.SelectedValue), this.ReleaseNumber));
             };
 
-            VariableTemplate ctlVariables;
-            if (template != null)
-            {
-                ctlVariables = new VariableTemplate(
-                    template.ReleaseVariables,
-                    new ValueEnumerationContext(this.ApplicationId)
-                );
-            }
-            else
-            {
-                // Without a template, the variables come from the legacy per-release definitions.
-                ctlVariables = LegacyVariableTemplate.CreateForRelease(this.ApplicationId, null);
-            }
+            // Without a template there are no release variables to prompt for.
+            var ctlVariables = new VariablesPrompt(
+                template?.ReleaseVariables ?? new System.Collections.Generic.List<TemplateVariable>(),
+                new ValueEnumerationContext(this.ApplicationId)
+            );
 
             var ctlWarning = new InfoBox(InfoBoxType.Warning, new P("There are active builds for this release, and changing the release's pipeline will change the pipeline that those active builds are using. You may want to reject all active builds first."), new ActionButtonContainer(btnRejectActiveBuilds))
             {
@@ -235,7 +228,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                     // release this query returns first, if one exists.
                     var pipelines = DB.Releases_GetReleasesSlim(this.ApplicationId, null, 1).FirstOrDefault();
                     if (pipelines != null)
-                        txtPipeline.SelectedValue = pipelines.Pipeline_Id.ToString();
+                        txtPipeline.SelectedValue = pipelines.Pipeline_Name;
                 }
             }
             else
@@ -245,7 +238,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                 // A name identical to the number is shown blank, so the field's "Use release
                 // number" hint applies. Saving it blank keeps the number as the name.
                 txtReleaseName.Text = release.Release_Name.Equals(release.Release_Number) ? string.Empty : release.Release_Name;
-                txtPipeline.SelectedValue = release.Pipeline_Id.ToString();
+                txtPipeline.SelectedValue = release.Pipeline_Name;
                 txtTargetDate.Value = release.Target_Date;
 
                 var currentActiveBuilds = DB.Builds_GetBuilds(this.ApplicationId, this.ReleaseNumber, BuildStatus.Active, 1).Any();
@@ -265,14 +258,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                     // when editing.
                     var number = Privobex.BuildMaster.API.Releases.CreateRelease(
                         this.ApplicationId,
-                        Int32.Parse(txtPipeline.SelectedValue),
+                        txtPipeline.SelectedValue,
                         txtReleaseNumber.Text.Trim(),
                         txtReleaseName.Text.Trim(),
-                        txtTargetDate.Value,
-                        ctlReleaseDeployables.GetReleaseDeployables(),
-                        ctlVariables.Variables,
-                        template
+                        ctlVariables.Variables
                         );
+                    Privobex.BuildMaster.API.Releases.UpdateReleaseDeployables(this.ApplicationId, number, ctlReleaseDeployables.GetReleaseDeployables());
 
                     // ReturnUrl is followed only when it is local. Otherwise the modal closes and
                     // its parent navigates to the new release's overview.
@@ -290,10 +281,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                     Privobex.BuildMaster.API.Releases.UpdateRelease(
                         this.ApplicationId,
                         this.ReleaseNumber,
-                        Privobex.AH.ParseInt(txtPipeline.SelectedValue),
+                        txtPipeline.SelectedValue,
                         txtReleaseName.Text.Trim(),
-                        txtTargetDate.Value,
-                        template);
+                        txtTargetDate.Value);
                     // The checkbox is only visible to users allowed to administer releases, and
                     // only for Deployed releases. Unchecked, the status is left unchanged.
                     if (chkRestoreActive.Checked)

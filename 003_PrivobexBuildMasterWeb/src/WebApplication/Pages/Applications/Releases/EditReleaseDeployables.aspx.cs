@@ -3,6 +3,7 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Releases;
 using Privobex.BuildMaster.Web.WebApplication.Pages.WorkflowDetails;
 using Privobex.Documentation;
 using Privobex.Security;
@@ -83,7 +84,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
 
             this.MainContent.Add(
                 new InfoBox(InfoBoxType.Notify, new P("Note that by changing the deployables that are included with this release, a new build may need to be created if there are artifacts missing for the newly-added deployable.")),
-                new SlimFormField(label: "Release deployables:", control: ctlReleaseDeployables),
+                new SlimFormField("Release deployables:", ctlReleaseDeployables),
                 new ActionButtonContainer(saveButton, new CloseModalButtonLink())
             );
 

@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
             var appInfo = ApplicationCache.GetApplication(this.ApplicationId);
             // Asks for at most one release only to learn whether the application has any builds
             // yet.
-            var hasBuilds = DB.Releases_GetReleases(appInfo.Application_Id, null, null, null, 1).Any();
+            var hasBuilds = DB.Releases_GetReleases(appInfo.Application_Id, null, null, 1).Any();
 
             // If no configuration can be built for the application, defaults are used, so a
             // template name that cannot be resolved falls through to the info box below.
@@ -134,7 +134,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                         new P("You must install the \"" + string.Join("\" extension and the \"", template.RequiredExtensions) + "\" extension to use this template; this is usually done from Administration > Extensions."),
                         new P(template.Description, "To select a different settings template, go to ", new SecuredLink { Href = AdvancedApplicationSettingsPage.BuildUrl(applicationId: this.applicationId), InnerText = "Advanced Settings", ApplicationId = this.applicationId, Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin } }, "."),
                         new ActionButtonContainer(new OpenModalButtonLink(
-                            Pages.Administration.Extensions.InstallExtensionsPage.BuildUrl(string.Join(",", template.RequiredExtensions)),
+                            Privobex.Common.WebApplication.Pages.Administration.Extensions.InstallExtensionsPage.BuildUrl(string.Join(",", template.RequiredExtensions)),
                             "Install " + string.Join(",", template.RequiredExtensions) + " Extension") { RefreshOnClose = true })
                         { Visible = WebUserContext.CanPerformTask(BuildMasterSecuredTask.ConfigureServerAdmin) }
                     ));
@@ -569,7 +569,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
 
                 // Only webhooks and repository monitors belonging to this application are
                 // considered. With "*", any trigger of either kind satisfies the setting.
-                var webhookResult = DB.Webhooks_GetWebhooks(YN.Yes).FirstOrDefault(wh => wh.Application_Id.Equals(this.applicationId) && (triggerName == "*" || wh.Webhook_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
+                var webhookResult = DB.Webhooks_GetWebhooks(true).FirstOrDefault(wh => wh.Application_Id.Equals(this.applicationId) && (triggerName == "*" || wh.Webhook_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
                 var repositoryMonitorResult = DB.RepositoryMonitors_GetRepositoryMonitors(YN.Yes).FirstOrDefault(rm => rm.Application_Id.Equals(this.applicationId) && (triggerName == "*" || rm.RepositoryMonitor_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
                 if (webhookResult == null && repositoryMonitorResult == null)
                 {
@@ -584,11 +584,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                     // When both kinds exist, the link goes to the repository monitor.
                     if (repositoryMonitorResult != null)
                     {
-                        nameControl = new SecuredModalHyperLink { InnerText = settingName, Href = Pages.Administration.AutomaticBuildTriggers.EditRepositoryMonitorPage.BuildUrl(repositoryMonitorResult.RepositoryMonitor_Id), Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, ApplicationId = this.applicationId };
+                        nameControl = new SecuredModalHyperLink { InnerText = settingName, Href = Pages.Administration.RepositoryMonitors.EditRepositoryMonitorPage.BuildUrl(repositoryMonitorResult.RepositoryMonitor_Id), Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, ApplicationId = this.applicationId };
                     }
                     else
                     {
-                        nameControl = new SecuredModalHyperLink { InnerText = settingName, Href = Pages.Administration.AutomaticBuildTriggers.EditWebhookPage.BuildUrl(webhookResult.Webhook_Id), Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, ApplicationId = this.applicationId };
+                        nameControl = new SecuredModalHyperLink { InnerText = settingName, Href = Pages.Administration.Webhooks.EditWebhookPage.BuildUrl(webhookResult.Webhook_Id), Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, ApplicationId = this.applicationId };
                     }
 
                     configurationSummaryControl = "The \"" + triggerName + "\" plan will be used" + settingPurpose + ".";
