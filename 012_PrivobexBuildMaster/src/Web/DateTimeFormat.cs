@@ -15,7 +15,5 @@ public enum DateTimeFormat
     Friendly,
     AbsoluteDateTime,
     Default,
-    R,
-    LongDateTime,
-    ShortDateTime
+    R
 }

@@ -23,13 +23,11 @@ namespace Privobex.BuildMaster.Web
             switch (format)
             {
                 case DateTimeFormat.Short:
-                case DateTimeFormat.ShortDateTime:
                 case DateTimeFormat.DateAndTime:
                 case DateTimeFormat.AbsoluteDateTime:
                     return local.ToString("g", culture);
                 case DateTimeFormat.FullDateAndFullTime:
                 case DateTimeFormat.Long:
-                case DateTimeFormat.LongDateTime:
                     return local.ToString("F", culture);
                 case DateTimeFormat.DateOnly:
                     return local.ToString("d", culture);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Hosting;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions;
 using Privobex.Diagnostics;
 
 namespace Privobex.Common.WebApplication.Pages.Administration.Extensions
