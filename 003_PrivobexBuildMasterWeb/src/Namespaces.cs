@@ -72,3 +72,7 @@ namespace Privobex.BuildMaster.Web.Controls.Adapters { }
 namespace Privobex.BuildMaster.Extensibility.CredentialResolvers { }
 namespace Privobex.Web.Render { }
 namespace Privobex.BuildMaster.Web.Controls.Plugins { }
+namespace Privobex.Web.Security { }
+namespace Privobex.BuildMaster.Web.WebApplication.Plans { }
+namespace Privobex.BuildMaster.Extensibility.SecureResources { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Service { }

@@ -18,7 +18,8 @@ LANGUAGE sql STABLE AS $$
                'UserConfiguration_GetValue', 'Providers_GetProvider', 'Providers_CreateOrUpdateProvider',
                'Applications_CreateOrUpdateDeployable', 'BuildOutputs_GetOutputsForBuild',
                'BuildTestResults_GetTestGroupResultsForBuild', 'Webhooks_CreateOrUpdateWebhook',
-               'Releases_DeleteReleaseDeployables', 'Releases_AddReleaseDeployable'),
+               'Releases_DeleteReleaseDeployables', 'Releases_AddReleaseDeployable',
+               'RepositoryMonitors_CreateOrUpdateRepositoryMonitor', 'RepositoryMonitors_DeleteRepositoryMonitor', 'Webhooks_DeleteWebhook'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
