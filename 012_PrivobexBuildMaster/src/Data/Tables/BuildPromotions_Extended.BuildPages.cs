@@ -5,6 +5,6 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class BuildPromotions_Extended
 {
-    public int? Application_Id { get; set; }
+    public int Application_Id { get; set; }
     public int Build_Id { get; set; }
 }
