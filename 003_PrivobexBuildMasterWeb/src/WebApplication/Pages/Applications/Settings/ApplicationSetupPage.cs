@@ -306,7 +306,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                     // "configure first" message.
                     try
                     {
-                        credentialNameControl = new SecuredModalHyperLink { Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, Href = Pages.Credentials.EditCredentialPage.BuildUrl(result.Credential_Id, applicationId: result.Application_Id, editRaftIfExists: true), InnerText = settingName };
+                        credentialNameControl = new SecuredModalHyperLink { Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, Href = Pages.Credentials.EditCredentialPage.BuildUrl(result.Credential_Id, applicationId: result.Application_Id), InnerText = settingName };
 
                         var cred = ResourceCredentials.TryCreate(result.LegacyResourceCredentialType_Name, result.Credential_Name, result.Environment_Id, result.Application_Id, true);
                         // If no description is available, the placeholder «unknown» is shown
