@@ -170,7 +170,7 @@ $$;
 CREATE PROCEDURE "Releases_CreateOrUpdateRelease"("Application_Id" integer, "Release_Number" varchar, "Pipeline_Name" varchar, "Release_Name" varchar)
 LANGUAGE sql AS $$
     INSERT INTO "Releases" ("Application_Id", "Release_Number", "Pipeline_Name", "Release_Name", "Release_Sequence", "CreatedBy_User_Name", "ModifiedBy_User_Name")
-    VALUES ($1, $2, $3, $4,
+    VALUES ($1, $2, $3, COALESCE($4, $2),
             (SELECT COALESCE(max(R."Release_Sequence"), 0) + 1 FROM "Releases" R WHERE R."Application_Id" = $1),
             "Session_GetUserName"(), "Session_GetUserName"())
     ON CONFLICT ("Application_Id", "Release_Number") DO UPDATE

@@ -70,6 +70,41 @@ public sealed class ReleaseAndPipelineTests
     }
 
     [Fact]
+    public void ReleaseEditChangesNamePipelineAndTargetDate()
+    {
+        var appId = NewApplication("edit", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] });
+        RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Hotfix", new Pipeline { Name = "Hotfix", Stages = [new PipelineStage { Name = "Production" }] }.ToJson());
+        API.Releases.CreateRelease(appId, "Release", "3.0", "Three");
+
+        API.Releases.UpdateRelease(appId, "3.0", "Hotfix", " ", new DateTime(2026, 5, 1));
+
+        var release = DB.Releases_GetReleaseSlim(appId, "3.0");
+        Assert.Equal("Hotfix", release.Pipeline_Name);
+        Assert.Equal("3.0", release.Release_Name);
+        Assert.Equal(new DateTime(2026, 5, 1), Assert.Single(DB.Releases_GetReleaseTargetDates(release.Release_Id), d => d.Target_Name == "Target").Start_Date!.Value.Date);
+        Assert.Throws<ArgumentException>(() => API.Releases.UpdateRelease(appId, "9.9", "Release", null, null));
+    }
+
+    [Fact]
+    public void ReleaseDeployablesAreReplacedByThosePicked()
+    {
+        var appId = NewApplication("dep", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] });
+        var libAppId = NewApplication("lib", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] });
+        var web = StoredProcs.Applications_CreateOrUpdateDeployable(null, appId, "Web", Domains.DeployableTypes.Other).Execute().Value;
+        var lib = StoredProcs.Applications_CreateOrUpdateDeployable(null, libAppId, "Lib", Domains.DeployableTypes.Other).Execute().Value;
+        API.Releases.CreateRelease(libAppId, "Release", "2.0");
+        var number = API.Releases.CreateRelease(appId, "Release", "1.0");
+        API.Releases.UpdateReleaseDeployables(appId, number, [new ReleaseDeployable(web)]);
+
+        API.Releases.UpdateReleaseDeployables(appId, number, [new ReleaseDeployable(lib, libAppId, "2.0")]);
+
+        var picked = Assert.Single(DB.Releases_GetReleaseDeployables(appId, DB.Releases_GetReleaseSlim(appId, number).Release_Id));
+        Assert.Equal("Lib", picked.Deployable_Name);
+        Assert.Equal(Domains.DeployableInclusionTypes.Referenced, picked.InclusionType_Code);
+        Assert.Equal("2.0", picked.Referenced_Release_Number);
+    }
+
+    [Fact]
     public void PipelineNotInTheRaftIsReportedNotThrown()
     {
         var appId = NewApplication("missing", new Pipeline { Name = "Release" });
