@@ -84,7 +84,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Webhooks
             {
                 IsIdRequired = true,
                 DefaultText = "default",
-                AutoCompleteValues = DB.Plans_GetPlans( null, Data.Domains.PlanTypes.Deployment ).Select( p => p.Plan_Name ).OrderBy( p => p ).ToList(),
+                AutoCompleteValues = Privobex.BuildMaster.Rafts.RaftItems.GetItems( default, Privobex.Extensibility.RaftRepositories.RaftItemType.Plan ).Select( p => p.Name ).OrderBy( p => p ).ToList(),
 
                 ServerValidate = s =>
                 {
