@@ -570,7 +570,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                 // Only webhooks and repository monitors belonging to this application are
                 // considered. With "*", any trigger of either kind satisfies the setting.
                 var webhookResult = DB.Webhooks_GetWebhooks(true).FirstOrDefault(wh => wh.Application_Id.Equals(this.applicationId) && (triggerName == "*" || wh.Webhook_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
-                var repositoryMonitorResult = DB.RepositoryMonitors_GetRepositoryMonitors(YN.Yes).FirstOrDefault(rm => rm.Application_Id.Equals(this.applicationId) && (triggerName == "*" || rm.RepositoryMonitor_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
+                var repositoryMonitorResult = DB.RepositoryMonitors_GetRepositoryMonitors(true).FirstOrDefault(rm => rm.Application_Id.Equals(this.applicationId) && (triggerName == "*" || rm.RepositoryMonitor_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
                 if (webhookResult == null && repositoryMonitorResult == null)
                 {
                     var n = triggerName == "*" ? "" :  "named \"" + triggerName + "\"";
