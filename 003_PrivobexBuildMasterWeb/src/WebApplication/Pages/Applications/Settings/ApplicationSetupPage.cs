@@ -306,7 +306,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                     // "configure first" message.
                     try
                     {
-                        credentialNameControl = new SecuredModalHyperLink { Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, Href = Pages.Credentials.EditCredentialPage.BuildUrl(result.Credential_Id, applicationId: result.Application_Id, editRaftIfExists: true), InnerText = settingName };
+                        credentialNameControl = new SecuredModalHyperLink { Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, Href = Pages.Credentials.EditCredentialPage.BuildUrl(result.Credential_Id, applicationId: result.Application_Id), InnerText = settingName };
 
                         var cred = ResourceCredentials.TryCreate(result.LegacyResourceCredentialType_Name, result.Credential_Name, result.Environment_Id, result.Application_Id, true);
                         // If no description is available, the placeholder «unknown» is shown
@@ -570,7 +570,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                 // Only webhooks and repository monitors belonging to this application are
                 // considered. With "*", any trigger of either kind satisfies the setting.
                 var webhookResult = DB.Webhooks_GetWebhooks(true).FirstOrDefault(wh => wh.Application_Id.Equals(this.applicationId) && (triggerName == "*" || wh.Webhook_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
-                var repositoryMonitorResult = DB.RepositoryMonitors_GetRepositoryMonitors(YN.Yes).FirstOrDefault(rm => rm.Application_Id.Equals(this.applicationId) && (triggerName == "*" || rm.RepositoryMonitor_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
+                var repositoryMonitorResult = DB.RepositoryMonitors_GetRepositoryMonitors(true).FirstOrDefault(rm => rm.Application_Id.Equals(this.applicationId) && (triggerName == "*" || rm.RepositoryMonitor_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
                 if (webhookResult == null && repositoryMonitorResult == null)
                 {
                     var n = triggerName == "*" ? "" :  "named \"" + triggerName + "\"";
