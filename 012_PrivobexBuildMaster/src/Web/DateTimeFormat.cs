@@ -16,5 +16,7 @@ public enum DateTimeFormat
     AbsoluteDateTime,
     Default,
     R,
-    DateTime
+    DateTime,
+    LongDateTime,
+    ShortDateTime
 }

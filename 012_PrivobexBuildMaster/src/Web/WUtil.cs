@@ -26,9 +26,11 @@ namespace Privobex.BuildMaster.Web
                 case DateTimeFormat.DateAndTime:
                 case DateTimeFormat.AbsoluteDateTime:
                 case DateTimeFormat.DateTime:
+                case DateTimeFormat.ShortDateTime:
                     return local.ToString("g", culture);
                 case DateTimeFormat.FullDateAndFullTime:
                 case DateTimeFormat.Long:
+                case DateTimeFormat.LongDateTime:
                     return local.ToString("F", culture);
                 case DateTimeFormat.DateOnly:
                     return local.ToString("d", culture);

@@ -23,6 +23,7 @@ using Privobex.Security;
 using ScheduledJobMonitor = Privobex.BuildMaster.Extensibility.ResourceMonitors.ScheduledJobMonitor;
 using InfoBox = Privobex.Web.Controls.InfoBox;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InstallExtensionsPage = Privobex.Common.WebApplication.Pages.Administration.Extensions.InstallExtensionsPage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AutomaticBuildTriggers
 {

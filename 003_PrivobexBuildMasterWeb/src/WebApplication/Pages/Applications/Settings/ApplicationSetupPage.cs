@@ -134,7 +134,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                         new P("You must install the \"" + string.Join("\" extension and the \"", template.RequiredExtensions) + "\" extension to use this template; this is usually done from Administration > Extensions."),
                         new P(template.Description, "To select a different settings template, go to ", new SecuredLink { Href = AdvancedApplicationSettingsPage.BuildUrl(applicationId: this.applicationId), InnerText = "Advanced Settings", ApplicationId = this.applicationId, Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin } }, "."),
                         new ActionButtonContainer(new OpenModalButtonLink(
-                            Pages.Administration.Extensions.InstallExtensionsPage.BuildUrl(string.Join(",", template.RequiredExtensions)),
+                            Privobex.Common.WebApplication.Pages.Administration.Extensions.InstallExtensionsPage.BuildUrl(string.Join(",", template.RequiredExtensions)),
                             "Install " + string.Join(",", template.RequiredExtensions) + " Extension") { RefreshOnClose = true })
                         { Visible = WebUserContext.CanPerformTask(BuildMasterSecuredTask.ConfigureServerAdmin) }
                     ));

@@ -9,6 +9,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ExtensionUpdater = Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions.ExtensionUpdater;
+using InstallExtensionsStatusPage = Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions.InstallExtensionsStatusPage;
 
 namespace Privobex.Common.WebApplication.Pages.Administration.Extensions
 {
