@@ -398,3 +398,8 @@ INSERT INTO "UserGroups" ("User_Name", "Group_Name") VALUES ('Admin', 'Administr
 -- PrincipalType_Code G: a group (U: a user); PrivilegeType_Code G: granted (D: denied).
 INSERT INTO "Privileges" ("Principal_Name", "PrincipalType_Code", "Role_Id", "PrivilegeType_Code")
 SELECT 'Administrators', 'G', R."Role_Id", 'G' FROM "Roles" R WHERE R."Role_Name" = 'Administer';
+
+-- The built-in user directory (UserDirectory_Id 1, the UserDirectoryId setting's default), enabled: the log-in
+-- page checks users against the active directories.
+INSERT INTO "UserDirectories" ("UserDirectory_Name", "UserDirectory_Configuration", "Enabled_Indicator")
+VALUES ('Built-in', '<Privobex.BuildMaster.Extensibility.UserDirectories.BuiltInDirectory Assembly="Privobex.BuildMaster"><Properties /></Privobex.BuildMaster.Extensibility.UserDirectories.BuiltInDirectory>', TRUE);

@@ -37,7 +37,7 @@ namespace Privobex.Web
 
         private static void AddStep(Action<BeginEventHandler, EndEventHandler> add, Func<HttpApplication, Task> step)
         {
-            add((sender, e, cb, state) => TaskAsyncResult.Begin(step((HttpApplication)sender), cb, state), TaskAsyncResult.End);
+            add((sender, e, cb, state) => TaskAsyncResult.Begin(() => step((HttpApplication)sender), cb, state), TaskAsyncResult.End);
         }
 
         private async Task OnBeginRequestAsync(HttpApplication app)

@@ -22,10 +22,10 @@ namespace Privobex.Web.Handlers
             return this.ProcessRequestAsync(context);
         }
 
-        void IHttpHandler.ProcessRequest(HttpContext context) => this.Run(context).GetAwaiter().GetResult();
+        void IHttpHandler.ProcessRequest(HttpContext context) => RequestContextFlow.Run(() => this.Run(context)).GetAwaiter().GetResult();
 
         IAsyncResult IHttpAsyncHandler.BeginProcessRequest(HttpContext context, AsyncCallback cb, object extraData)
-            => TaskAsyncResult.Begin(this.Run(context), cb, extraData);
+            => TaskAsyncResult.Begin(() => this.Run(context), cb, extraData);
 
         void IHttpAsyncHandler.EndProcessRequest(IAsyncResult result) => TaskAsyncResult.End(result);
     }

@@ -25,6 +25,10 @@ namespace Privobex.Web.Handlers
         public bool CompletedSynchronously { get; }
         public bool IsCompleted => this.task.IsCompleted;
 
+        /// <summary>Starts a request's task under <see cref="RequestContextFlow"/>, then as below.</summary>
+        public static IAsyncResult Begin(Func<Task> start, AsyncCallback callback, object state)
+            => Begin(RequestContextFlow.Run(start), callback, state);
+
         public static IAsyncResult Begin(Task task, AsyncCallback callback, object state)
         {
             if (task == null)

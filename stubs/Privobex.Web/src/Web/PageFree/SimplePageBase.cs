@@ -138,10 +138,10 @@ namespace Privobex.Web.PageFree
             ((IHttpHandler)new HostPage(this)).ProcessRequest(context);
         }
 
-        void IHttpHandler.ProcessRequest(HttpContext context) => this.ProcessRequestAsync(context).GetAwaiter().GetResult();
+        void IHttpHandler.ProcessRequest(HttpContext context) => Handlers.RequestContextFlow.Run(() => this.ProcessRequestAsync(context)).GetAwaiter().GetResult();
 
         IAsyncResult IHttpAsyncHandler.BeginProcessRequest(HttpContext context, AsyncCallback cb, object extraData)
-            => Handlers.TaskAsyncResult.Begin(this.ProcessRequestAsync(context), cb, extraData);
+            => Handlers.TaskAsyncResult.Begin(() => this.ProcessRequestAsync(context), cb, extraData);
 
         void IHttpAsyncHandler.EndProcessRequest(IAsyncResult result) => Handlers.TaskAsyncResult.End(result);
 
