@@ -11,6 +11,9 @@ using System.Web;
 using Privobex.Web;
 using Xunit;
 
+// The service tests queue a deployment over HTTP through the same web host.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Privobex.BuildMaster.Service.Tests")]
+
 namespace Privobex.BuildMaster.Web.Tests
 {
     /// <summary>

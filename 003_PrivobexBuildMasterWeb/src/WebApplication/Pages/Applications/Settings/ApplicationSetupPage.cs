@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
             var appInfo = ApplicationCache.GetApplication(this.ApplicationId);
             // Asks for at most one release only to learn whether the application has any builds
             // yet.
-            var hasBuilds = DB.Releases_GetReleases(appInfo.Application_Id, null, null, null, 1).Any();
+            var hasBuilds = DB.Releases_GetReleases(appInfo.Application_Id, null, null, 1).Any();
 
             // If no configuration can be built for the application, defaults are used, so a
             // template name that cannot be resolved falls through to the info box below.
@@ -306,7 +306,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                     // "configure first" message.
                     try
                     {
-                        credentialNameControl = new SecuredModalHyperLink { Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, Href = Pages.Credentials.EditCredentialPage.BuildUrl(result.Credential_Id, applicationId: result.Application_Id, editRaftIfExists: true), InnerText = settingName };
+                        credentialNameControl = new SecuredModalHyperLink { Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, Href = Pages.Credentials.EditCredentialPage.BuildUrl(result.Credential_Id, applicationId: result.Application_Id), InnerText = settingName };
 
                         var cred = ResourceCredentials.TryCreate(result.LegacyResourceCredentialType_Name, result.Credential_Name, result.Environment_Id, result.Application_Id, true);
                         // If no description is available, the placeholder «unknown» is shown
@@ -569,8 +569,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
 
                 // Only webhooks and repository monitors belonging to this application are
                 // considered. With "*", any trigger of either kind satisfies the setting.
-                var webhookResult = DB.Webhooks_GetWebhooks(YN.Yes).FirstOrDefault(wh => wh.Application_Id.Equals(this.applicationId) && (triggerName == "*" || wh.Webhook_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
-                var repositoryMonitorResult = DB.RepositoryMonitors_GetRepositoryMonitors(YN.Yes).FirstOrDefault(rm => rm.Application_Id.Equals(this.applicationId) && (triggerName == "*" || rm.RepositoryMonitor_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
+                var webhookResult = DB.Webhooks_GetWebhooks(true).FirstOrDefault(wh => wh.Application_Id.Equals(this.applicationId) && (triggerName == "*" || wh.Webhook_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
+                var repositoryMonitorResult = DB.RepositoryMonitors_GetRepositoryMonitors(true).FirstOrDefault(rm => rm.Application_Id.Equals(this.applicationId) && (triggerName == "*" || rm.RepositoryMonitor_Name.Equals(triggerName, StringComparison.OrdinalIgnoreCase)));
                 if (webhookResult == null && repositoryMonitorResult == null)
                 {
                     var n = triggerName == "*" ? "" :  "named \"" + triggerName + "\"";
@@ -584,11 +584,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                     // When both kinds exist, the link goes to the repository monitor.
                     if (repositoryMonitorResult != null)
                     {
-                        nameControl = new SecuredModalHyperLink { InnerText = settingName, Href = Pages.Administration.AutomaticBuildTriggers.EditRepositoryMonitorPage.BuildUrl(repositoryMonitorResult.RepositoryMonitor_Id), Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, ApplicationId = this.applicationId };
+                        nameControl = new SecuredModalHyperLink { InnerText = settingName, Href = Pages.Administration.RepositoryMonitors.EditRepositoryMonitorPage.BuildUrl(repositoryMonitorResult.RepositoryMonitor_Id), Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, ApplicationId = this.applicationId };
                     }
                     else
                     {
-                        nameControl = new SecuredModalHyperLink { InnerText = settingName, Href = Pages.Administration.AutomaticBuildTriggers.EditWebhookPage.BuildUrl(webhookResult.Webhook_Id), Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, ApplicationId = this.applicationId };
+                        nameControl = new SecuredModalHyperLink { InnerText = settingName, Href = Pages.Administration.Webhooks.EditWebhookPage.BuildUrl(webhookResult.Webhook_Id), Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, ApplicationId = this.applicationId };
                     }
 
                     configurationSummaryControl = "The \"" + triggerName + "\" plan will be used" + settingPurpose + ".";
