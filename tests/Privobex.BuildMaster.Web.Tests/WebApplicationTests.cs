@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Extensibility.UserDirectories;
+using Privobex.BuildMaster.Web.Security;
+using Privobex.Web.Handlers;
+using Privobex.Web.PageFree;
+using Privobex.Serialization;
+using Xunit;
+using ApiKey = Privobex.BuildMaster.ApiKeys.ApiKey;
+
+namespace Privobex.BuildMaster.Web.Tests
+{
+    /// <summary>
+    /// The web application as it is started: a copy of 003's web root (web.config registering
+    /// BuildMasterHttpModule, bin/) served by the integrated web server on 127.0.0.1, against the
+    /// database BUILDMASTER_POSTGRES_CONNECTION_STRING names (tests/run sets it; the schema has no
+    /// licence key).
+    /// </summary>
+    public sealed class WebApplicationTests : IClassFixture<WebApplicationTests.WebAppHost>
+    {
+        private readonly WebAppHost host;
+
+        public WebApplicationTests(WebAppHost host) => this.host = host;
+
+        [Fact]
+        public async Task LogIn_AsAdmin_SetsTheAuthenticationCookie()
+        {
+            var (client, cookies) = this.host.CreateClient();
+            var response = await LogInAsync(client, "Admin", "Admin");
+
+            Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+            Assert.Contains(cookies.GetCookies(this.host.BaseUri).Cast<Cookie>(), c => c.Name == ".BUILDMASTERAUTH");
+        }
+
+        [Fact]
+        public async Task LogIn_WithAWrongPassword_IsRefused()
+        {
+            var (client, cookies) = this.host.CreateClient();
+            var response = await LogInAsync(client, "Admin", "not-the-password");
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains("Your login attempt was not successful", await response.Content.ReadAsStringAsync());
+            Assert.DoesNotContain(cookies.GetCookies(this.host.BaseUri).Cast<Cookie>(), c => c.Name == ".BUILDMASTERAUTH");
+        }
+
+        [Fact]
+        public async Task PageBehindTheLicenceCheck_WithNoLicenceKey_LeadsToTheLicensingPage()
+        {
+            var (client, _) = this.host.CreateClient();
+            await LogInAsync(client, "Admin", "Admin");
+
+            var response = await client.GetAsync("/all-applications");
+
+            Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+            Assert.Equal("/administration/licensing", response.Headers.Location.OriginalString.Split('?')[0]);
+        }
+
+        [Fact]
+        public async Task Api_WithAKey_AnswersWithoutALogIn()
+        {
+            var key = "web-app-" + Guid.NewGuid().ToString("N");
+            DB.ApiKeys_CreateOrUpdateApiKey(key, null, Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowNativeApi = true }));
+            DB.Applications_CreateApplication(key);
+            var (client, _) = this.host.CreateClient();
+
+            var request = new HttpRequestMessage(HttpMethod.Get, "/api/json/Applications_GetApplications");
+            request.Headers.Add("X-ApiKey", key);
+            var response = await client.SendAsync(request);
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains("\"" + key + "\"", await response.Content.ReadAsStringAsync());
+        }
+
+        /// <summary>Behind the licence check (which the module applies before the handler runs), the page itself as the program routes it.</summary>
+        [Fact]
+        public void PageBehindTheLicenceCheck_RenderedThroughItsHandler_ListsTheApplications()
+        {
+            var name = "web-app-page-" + Guid.NewGuid().ToString("N");
+            DB.Applications_CreateApplication(name);
+            ApplicationCache.Invalidate(); // as the application pages do after a change
+            BuildMasterSdkConfig.Initialize(); // as the module's first request does: the user context the page checks
+            var pages = new PageFreeHandler(System.Reflection.Assembly.Load("Privobex.BuildMaster.Web"));
+
+            var html = PageHost.Run(null, "GET", "/all-applications", null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            }, out int status);
+
+            Assert.Equal(200, status);
+            Assert.Contains(">" + name + "</a>", html);
+        }
+
+        /// <summary>Posts the log-in form back the way its button does (WebForms postback of the page's own fields).</summary>
+        private static async Task<HttpResponseMessage> LogInAsync(HttpClient client, string userName, string password)
+        {
+            var page = await client.GetStringAsync("/log-in");
+            var fields = new List<KeyValuePair<string, string>>();
+            foreach (Match m in Regex.Matches(page, "<input[^>]*type=\"hidden\"[^>]*>"))
+                fields.Add(new KeyValuePair<string, string>(Attribute(m.Value, "name"), WebUtility.HtmlDecode(Attribute(m.Value, "value") ?? string.Empty)));
+            fields.RemoveAll(f => f.Key == "__EVENTTARGET" || f.Key == "__EVENTARGUMENT");
+            fields.Add(new KeyValuePair<string, string>(InputName(page, "login-user"), userName));
+            fields.Add(new KeyValuePair<string, string>(InputName(page, "login-password"), password));
+            var target = Regex.Match(page, "__doPostBack\\(&#39;([^&]+)&#39;|__doPostBack\\('([^']+)'");
+            fields.Add(new KeyValuePair<string, string>("__EVENTTARGET", target.Groups[1].Success ? target.Groups[1].Value : target.Groups[2].Value));
+            fields.Add(new KeyValuePair<string, string>("__EVENTARGUMENT", string.Empty));
+
+            return await client.PostAsync("/log-in", new FormUrlEncodedContent(fields));
+        }
+
+        private static string InputName(string page, string id)
+        {
+            var input = Regex.Match(page, "<input[^>]*id=\"" + Regex.Escape(id) + "\"[^>]*>");
+            Assert.True(input.Success, "The log-in page has no " + id + " field.");
+            return Attribute(input.Value, "name");
+        }
+
+        private static string Attribute(string tag, string name)
+        {
+            var m = Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"");
+            return m.Success ? m.Groups[1].Value : null;
+        }
+
+        public sealed class WebAppHost : IDisposable
+        {
+            private readonly Process process;
+            private readonly string root;
+
+            public WebAppHost()
+            {
+                var repo = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(repo, "BuildMaster.slnx")))
+                    repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
+                var source = Path.Combine(repo, "003_PrivobexBuildMasterWeb", "web");
+
+                this.root = Path.Combine(Path.GetTempPath(), "web-app-test-" + Guid.NewGuid().ToString("N"));
+                foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+                {
+                    var target = Path.Combine(this.root, file.Substring(source.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target);
+                }
+
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                this.BaseUri = new Uri("http://127.0.0.1:" + port + "/");
+
+                var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Privobex.BuildMaster.IntegratedWebServer.exe");
+                this.process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --prefixes={this.BaseUri} \"--webAppPath={this.root}\"")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true
+                });
+                this.process.BeginOutputReadLine();
+                this.process.BeginErrorReadLine();
+
+                // The first request initializes the application (extensions, plan validator, API keys).
+                using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
+                for (int attempt = 0; ; attempt++)
+                {
+                    try
+                    {
+                        client.GetAsync(new Uri(this.BaseUri, "/log-in")).GetAwaiter().GetResult().Dispose();
+                        break;
+                    }
+                    catch (HttpRequestException) when (attempt < 150 && !this.process.HasExited)
+                    {
+                        System.Threading.Thread.Sleep(200); // the server is still starting
+                    }
+                }
+            }
+
+            public Uri BaseUri { get; }
+
+            public (HttpClient Client, CookieContainer Cookies) CreateClient()
+            {
+                var cookies = new CookieContainer();
+                var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false })
+                {
+                    BaseAddress = this.BaseUri,
+                    Timeout = TimeSpan.FromSeconds(120)
+                };
+                return (client, cookies);
+            }
+
+            public void Dispose()
+            {
+                if (!this.process.HasExited)
+                    this.process.Kill();
+                this.process.WaitForExit(5000);
+                try
+                {
+                    Directory.Delete(this.root, true);
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+    }
+}
