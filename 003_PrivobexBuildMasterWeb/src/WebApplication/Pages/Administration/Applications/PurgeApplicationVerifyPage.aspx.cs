@@ -37,7 +37,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
         {
             // The join keeps only ids that match an existing application, deleted ones included; a
             // missing id list shows an empty list. Duplicate ids list an application twice.
-            var apps = DB.Applications_GetApplications(null, showDeleted: true)
+            var apps = DB.Applications_GetApplications(null, Privobex.Data.YNIndicator.Yes)
                 .Join(this.ApplicationIds ?? new int[0], a => a.Application_Id, i => i, (a, i) => new { a, i })
                 .OrderBy(a => a.a.ApplicationGroup_Name ?? string.Empty)
                 .ThenBy(a => a.a.Application_Name)

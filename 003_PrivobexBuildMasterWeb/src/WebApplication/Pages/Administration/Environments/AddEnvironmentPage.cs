@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
 using Privobex.Data;
 using Privobex.Security;
 using Privobex.Web;
@@ -57,7 +57,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
                 if (data == null)
                 {
                     // A null id makes this call create a new environment and return its id.
-                    int environmentId = DB.Environments_CreateOrUpdateEnvironment(txtEnvironmentName.Value, null, ddlParentEnvironment.SelectedEnvironmentId, null, null, null).Value;
+                    int environmentId = DB.Environments_CreateOrUpdateEnvironment(txtEnvironmentName.Value, null, ddlParentEnvironment.SelectedEnvironmentId, null, null).Value;
                     // Cached user context can hold the old environment list, so it is dropped
                     // before redirecting.
                     WebUserContext.InvalidateCache();
@@ -70,7 +70,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
                     DB.Environments_UndeleteEnvironment(data.Environment_Id);
                     if (data.Parent_Environment_Id != ddlParentEnvironment.SelectedEnvironmentId)
                     {
-                        DB.Environments_CreateOrUpdateEnvironment(null, null, ddlParentEnvironment.SelectedEnvironmentId, null, null, data.Environment_Id);
+                        DB.Environments_CreateOrUpdateEnvironment(null, null, ddlParentEnvironment.SelectedEnvironmentId, null, data.Environment_Id);
                     }
 
                     WebUserContext.InvalidateCache();

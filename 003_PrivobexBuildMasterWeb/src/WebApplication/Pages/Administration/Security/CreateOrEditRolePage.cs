@@ -20,6 +20,9 @@ using Privobex.Web.ClientResources;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using System.Web.UI;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 {
 		/// <summary>
@@ -58,7 +61,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 
 			if (this.RoleId != null)
 			{
-				var data = DB.Security_GetRole(RoleId);
+				var data = StoredProcs.Security_GetRole(RoleId).Execute();
 				// Single throws if the id matches no role or more than one, so a stale or bad
 				// RoleId fails here rather than showing an empty form.
 				var role = data.Roles.Single();

@@ -36,7 +36,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 			deleteButton.Click += (s, e) =>
 			{
 				// Take(2) counts at most two roles, enough to tell whether only one is left.
-				var workingroles = DB.Security_GetRoles(null).Roles;
+				var workingroles = DB.Security_GetRoles(null);
 				// Refuses when exactly one role exists, so the last role can never be deleted
 				// here.
 				if(workingroles.Take(2).Count() == 1)
@@ -50,7 +50,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 
 			// First throws if no role has this id, so a stale link fails before the confirmation
 			// is shown.
-			string roleName = DB.Security_GetRole(RoleId).Roles.First().Role_Name;
+			string roleName = StoredProcs.Security_GetRole(RoleId).Execute().Roles.First().Role_Name;
 			this.MainContent.Add(
 				new InfoBox(
 					InfoBoxType.Warning,

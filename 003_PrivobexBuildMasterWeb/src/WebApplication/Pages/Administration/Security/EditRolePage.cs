@@ -15,6 +15,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 {
@@ -69,7 +71,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 
             if (RoleId != null)
             {
-                var roleInfo = DB.Security_GetRole(RoleId);
+                var roleInfo = StoredProcs.Security_GetRole(RoleId).Execute();
                 // Single() throws unless the lookup returns exactly one role, so an unknown RoleId
                 // in the query string fails here.
                 var role = roleInfo.Roles.Single();

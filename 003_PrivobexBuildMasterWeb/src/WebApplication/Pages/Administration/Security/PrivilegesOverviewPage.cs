@@ -8,11 +8,13 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
+using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 {
@@ -38,7 +40,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 
             this.MainContent.Add(
                 new SHIM__Breadcrumb { 
-                    { "Admin", AdminOverviewPage.BuildUrl() },
+                    { "Admin", AdministrationOverviewPage.BuildUrl() },
                     { "Manage Privileges", string.Empty }
                 }.ToBanner(false),
                 new ContentContainer(
@@ -89,7 +91,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
         private static object GetData(int directoryId)
         {
             var privs = DB.Security_GetPrivileges(directoryId, null);
-            var roles = DB.Security_GetRoles(YN.Yes);
+            var roles = StoredProcs.Security_GetRole(null).Execute();
 
             return
                 from r in

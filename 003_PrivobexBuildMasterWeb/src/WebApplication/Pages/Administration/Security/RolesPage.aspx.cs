@@ -11,6 +11,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 {
@@ -38,7 +40,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
                 .AddHeaderCell("")
                 .WidthLastCell(75);
 
-            DB.Outputs.Security_GetRoles rolesData = DB.Security_GetRoles();
+            var rolesData = StoredProcs.Security_GetRole(null).Execute();
 
             using (var roleEn = rolesData.Roles.GetEnumerator())
             {
@@ -99,7 +101,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
             this.MainContent.Add(
                 new SHIM__Breadcrumb
                 {
-                    { "Admin", AdminOverviewPage.BuildUrl() },
+                    { "Admin", AdministrationOverviewPage.BuildUrl() },
                     { "Manage Roles", String.Empty }
                 }.ToBanner(false),
                 new ContentContainer(

@@ -5,7 +5,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
-using Privobex.Extensions.UserDirectories.HybridUserDirectory;
+using Privobex.Extensions.UserDirectories;
 using Privobex.BuildMaster.Extensibility.UserDirectories;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.BuiltIn

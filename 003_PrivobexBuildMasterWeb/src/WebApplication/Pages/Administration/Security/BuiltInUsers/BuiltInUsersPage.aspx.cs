@@ -10,6 +10,8 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.BuiltInUsers
 {
@@ -42,7 +44,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
             this.MainContent.Add(
                 new SHIM__Breadcrumb
                 {
-					{ "Admin", AdminOverviewPage.BuildUrl() },
+					{ "Admin", AdministrationOverviewPage.BuildUrl() },
 					{ "Manage Built-In Users & Groups", String.Empty }
                 }.ToBanner(false),
                 new ContentContainer(
@@ -50,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                 )
             );
 
-            var privobexUserData = DB.Users_GetUsers();
+            var privobexUserData = DB.Users_GetUser(null);
             var users = privobexUserData.Users;
             var userGroups = privobexUserData.UserGroups;
 
@@ -90,7 +92,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                         new ActionButtonContainer(
                              new SmallEditButton
                              {
-                                 Href = EditUserPage.BuildUrl(userWithGroup.User_Name),
+                                 Href = BuiltIn.CreateOrEditUserPage.BuildUrl(userWithGroup.User_Name),
                                  UpdateOnClose = divContent
                              },
                              new SmallDeleteButton()
@@ -113,7 +115,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                             new OpenModalButtonLink
                             {
                                 InnerText = "Create User",
-                                Href = CreateUserPage.BuildUrl(),
+                                Href = BuiltIn.CreateOrEditUserPage.BuildUrl(),
                                 UpdateOnClose = divContent
                             }
                         )
@@ -157,7 +159,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                         group.Users.Count > 0 ? string.Join(", ", group.Users) : "none",
                         new ActionButtonContainer(
                              new SmallEditButton { 
-                                 Href = EditGroupPage.BuildUrl(group.Group_Name),
+                                 Href = BuiltIn.CreateOrEditGroupPage.BuildUrl(group.Group_Name),
                                  UpdateOnClose = divContent
                              },
                              new SmallDeleteButton

@@ -35,7 +35,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
         /// </summary>
         protected void CreateChildControls(string groupName)
         {
-            var userData = DB.Users_GetUsers();
+            var userData = DB.Users_GetUser(null);
 
             var txtGroupName = new ValidatingTextBox
             {

@@ -9,6 +9,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using IUserDirectoryPrincipal = Privobex.Extensibility.UserDirectories.IUserDirectoryPrincipal;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.BuiltInUsers
 {
