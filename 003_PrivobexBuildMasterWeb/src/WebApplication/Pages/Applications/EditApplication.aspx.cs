@@ -72,7 +72,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                 Data.DB.Applications_EditApplication(this.ApplicationId, txtApplicationName.Text, txtApplicationDescription.Text, ddlApplicationGroup.GetOrCreateApplicationGroup(), null, null, null, null);
                 // Cached user privileges are dropped after the edit so the change is picked up on
                 // later requests.
-                Security.WebUserContext.InvalidateCache();
+                Privobex.BuildMaster.Web.Security.WebUserContext.InvalidateCache();
             };
 
             this.MainContent.Add(

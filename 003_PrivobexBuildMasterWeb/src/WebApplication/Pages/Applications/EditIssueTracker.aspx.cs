@@ -8,7 +8,6 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.Providers.IssueTracking;
 using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
-using Privobex.BuildMaster.Web.WebApplication.UI;
 using Privobex.Documentation;
 using Privobex.Security;
 using Privobex.Serialization;

@@ -1,6 +1,5 @@
 using Privobex.Documentation;
 using Privobex.Web.HttpArgs;
-using Privobex.BuildMaster.Extensions;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.Layout;

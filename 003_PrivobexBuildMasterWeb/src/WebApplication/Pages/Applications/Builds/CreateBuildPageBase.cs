@@ -17,6 +17,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 {

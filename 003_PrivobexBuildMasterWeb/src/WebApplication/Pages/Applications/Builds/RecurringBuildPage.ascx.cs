@@ -15,6 +15,8 @@ using Privobex.Security;
 using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.PageFree;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using TimePicker = Privobex.Web.Controls.TimePicker;
 
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds

@@ -16,6 +16,8 @@ using Privobex.Security;
 using Privobex.Documentation;
 using System.Web.Services;
 using Privobex.Web.PageFree;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 {

@@ -8,7 +8,6 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
-using Privobex.Web.Pages;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.Security;
 
@@ -27,11 +26,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables
         /// Lazy so the security check and CreateChildControls share one lookup, and it runs only
         /// after DeployableId is bound.
         /// </summary>
-        private Lazy<Deployables_Extended> getDeployable;
+        private Lazy<Data.Tables.Deployables> getDeployable;
 
         public DeleteDeployablePage()
         {
-            this.getDeployable = new Lazy<Deployables_Extended>(() => DB.Applications_GetDeployable(this.DeployableId).First());
+            this.getDeployable = new Lazy<Data.Tables.Deployables>(() => DB.Applications_GetDeployable(this.DeployableId).First());
         }
 
         [QueryStringArgument]

@@ -9,7 +9,6 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
-using Privobex.Web.Pages;
 using Privobex.Web.PageFree;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables

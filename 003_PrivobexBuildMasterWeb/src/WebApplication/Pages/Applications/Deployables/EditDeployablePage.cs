@@ -29,14 +29,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables
         private CheckBoxList chkDependencies;
         private PostBackButtonLink btnSave;
         private CheckBox chkAddToReleases;
-        private Lazy<Deployables_Extended> getDeployable;
+        private Lazy<Data.Tables.Deployables> getDeployable;
 
         public EditDeployablePage()
         {
             // Lazy so the deployable is loaded at most once per request and shared by the security
             // check, OnInit, CreateChildControls and the save handler. First() throws if the id
             // matches no deployable.
-            this.getDeployable = new Lazy<Deployables_Extended>(() => this.DeployableId.HasValue ? DB.Applications_GetDeployable(this.DeployableId).First() : null);
+            this.getDeployable = new Lazy<Data.Tables.Deployables>(() => this.DeployableId.HasValue ? DB.Applications_GetDeployable(this.DeployableId).First() : null);
         }
 
         [QueryStringArgument(IsOptional = true)]

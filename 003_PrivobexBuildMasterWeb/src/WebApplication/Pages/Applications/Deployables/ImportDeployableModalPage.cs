@@ -17,7 +17,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables
     [Tag("imported-deployables")]
     [ApplicationCanonicalUrl("/deployables/import")]
     [Tag("deployables")]
-    [SecuredTaskRequired(Security.SecuredTask.ManageDeployables)]
+    [SecuredTaskRequired(Privobex.BuildMaster.Web.Security.SecuredTask.ManageDeployables)]
     [ModalPage]
     [PageTitle("Import Deployable")]
 

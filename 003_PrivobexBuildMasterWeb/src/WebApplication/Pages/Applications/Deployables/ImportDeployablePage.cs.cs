@@ -32,7 +32,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables
             // Deployables of the current application are excluded; options are grouped and sorted
             // by application name, then deployable name.
             var ddlDeployables = new SelectList(
-                from d in DB.Applications_GetDeployables()
+                from d in DB.Applications_GetDeployables(null)
                 where d.Application_Id != this.ApplicationId
                 orderby d.Application_Name, d.Deployable_Name
                 select new SelectListItem($"{d.Deployable_Name} (from {d.Application_Name})", d.Deployable_Id.ToString(), @group: d.Application_Name)

@@ -14,6 +14,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using PrincipalPicker = Privobex.BuildMaster.Web.Controls.PrincipalPicker;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
 {
@@ -52,10 +53,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
             var allTasks = DB.Security_GetTasks()
                 .Where(t => t.Application_Scopeable_Indicator == true)
                 .OrderBy(t => t.Task_Name);
-            var allRoles = DB.Security_GetRoles(null).Roles
+            var allRoles = DB.Security_GetRoles(null)
                 .Where(r => r.Application_Scopeable_Indicator == true)
                 .OrderBy(r => r.Role_Name);
-            var allEnvironments = DB.Environments_GetEnvironments(null);
+            var allEnvironments = DB.Environments_GetEnvironments();
             var ctlSummary = new KnockoutContainer(this)
             {
                 ID = "ctlSummary",
