@@ -6,14 +6,9 @@ using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.Operations.BuildMaster;
 using Privobex.BuildMaster.Web.Controls.Charting;
-using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Controls.Plans;
-using Privobex.Extensions.Credentials;
-using Privobex.Serialization;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
-using Privobex.Web.Controls.ButtonLinks;
-using Privobex.Web.PageFree;
 using Xunit;
 using BmValidatingTextBox = Privobex.BuildMaster.Web.Controls.ValidatingTextBox;
 
@@ -108,44 +103,6 @@ namespace Privobex.BuildMaster.Web.Tests
             [FilePathEditor(IncludeFiles = true)]
             [System.ComponentModel.Description("Files &amp; folders")]
             public string Source { get; set; }
-        }
-
-        /// <summary>As the credentials screen opens a stored credential: the editor bound to the instance read from the database, with Save writing it back.</summary>
-        private sealed class EditCredentialPage : SimplePageBase
-        {
-            private readonly int credentialId;
-
-            public EditCredentialPage(int credentialId) => this.credentialId = credentialId;
-
-            protected override System.Threading.Tasks.Task InitializeAsync()
-            {
-                var existing = DB.Credentials_GetCredential(this.credentialId);
-                var instance = (UsernamePasswordCredentials)Persistence.DeserializeFromPersistedObjectXml(existing.Configuration_Xml);
-                var editor = CredentialsEditor.GetEditor(instance.GetType());
-                editor.BindToInstance(instance);
-                var save = new PostBackButtonLink("Save", () =>
-                {
-                    editor.WriteToInstance(instance);
-                    DB.Credentials_CreateOrUpdateCredential(existing.Credential_Name, null, null, null, Persistence.SerializeToPersistedObjectXml(instance), null, this.credentialId);
-                }) { ID = "save" };
-                this.MainContent.Add(editor.EditorControl, save);
-                return System.Threading.Tasks.Task.CompletedTask;
-            }
-        }
-
-        [Fact]
-        public void CredentialsEditor_ShowsTheStoredCredentialButNotItsSecret()
-        {
-            var name = "cred-" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
-            var stored = new UsernamePasswordCredentials { UserName = "alice", Password = AH.CreateSecureString("s3cret") };
-            var id = DB.Credentials_CreateOrUpdateCredential(name, null, null, null, Persistence.SerializeToPersistedObjectXml(stored), null).Value;
-
-            var html = System.Text.RegularExpressions.Regex.Replace(PageHost.Get(new EditCredentialPage(id)), @">\s+<", "><");
-
-            Assert.Contains("<label class=\"label\">User name:</label><div class=\"field\"><input type=\"text\" value=\"alice\" />", html);
-            // A stored secret is never written back to the browser; the field says it is kept.
-            Assert.Matches("<label class=\"label\">Password:</label><div class=\"field\"><input type=\"password\"[^>]* placeholder=\"unchanged\"", html);
-            Assert.DoesNotContain("s3cret", html);
         }
 
         /// <summary>A settings form: a validating text box for a whole number and a Save button that keeps the value only when the page is valid.</summary>

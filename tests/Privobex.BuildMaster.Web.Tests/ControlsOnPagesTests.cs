@@ -1,0 +1,52 @@
+using System;
+using System.Web;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Extensibility.UserDirectories;
+using Privobex.BuildMaster.Web.Security;
+using Privobex.Extensions.Credentials;
+using Privobex.Serialization;
+using Privobex.Web.Handlers;
+using Privobex.Web.PageFree;
+using Xunit;
+
+namespace Privobex.BuildMaster.Web.Tests
+{
+    /// <summary>
+    /// 001's controls as the web application's own pages render them: each page behind the licence check
+    /// run through its handler as the program routes it (as <see cref="WebApplicationTests"/> does), on data
+    /// stored in the schema first.
+    /// </summary>
+    public class ControlsOnPagesTests
+    {
+        private static readonly PageFreeHandler Pages = new PageFreeHandler(System.Reflection.Assembly.Load("Privobex.BuildMaster.Web"));
+
+        private static string Get(string url)
+        {
+            BuildMasterSdkConfig.Initialize(); // as the module's first request does
+            var html = PageHost.Run(null, "GET", url, null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            }, out int status);
+            Assert.True(status == 200, status + ": " + html);
+            return System.Text.RegularExpressions.Regex.Replace(html, @">\s+<", "><");
+        }
+
+        /// <summary>The secure credentials screen opens a stored credential in 001's credentials editor.</summary>
+        [Fact]
+        public void EditSecureCredentialsPage_ShowsTheStoredCredentialButNotItsSecret()
+        {
+            var name = "cred-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var stored = new UsernamePasswordCredentials { UserName = "alice", Password = AH.CreateSecureString("s3cret") };
+            var id = DB.Credentials_CreateOrUpdateCredential(name, null, null, null, Persistence.SerializeToPersistedObjectXml(stored), null).Value;
+
+            var html = Get("/secure-credentials/edit?CredentialId=" + id);
+
+            Assert.Contains("Edit " + name + " Secure Credential", html);
+            Assert.Contains("<label class=\"label\">User name:</label><div class=\"field\"><input type=\"text\" value=\"alice\" />", html);
+            // A stored secret is never written back to the browser; the field says it is kept.
+            Assert.Matches("<label class=\"label\">Password:</label><div class=\"field\"><input type=\"password\"[^>]* placeholder=\"unchanged\"", html);
+            Assert.DoesNotContain("s3cret", html);
+        }
+    }
+}
