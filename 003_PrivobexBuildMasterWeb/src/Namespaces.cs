@@ -76,3 +76,7 @@ namespace Privobex.Web.Security { }
 namespace Privobex.BuildMaster.Web.WebApplication.Plans { }
 namespace Privobex.BuildMaster.Extensibility.SecureResources { }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Service { }
+namespace Privobex.Web.PageState { }
+namespace Privobex.BuildMaster.Web.Controls.Administration { }
+namespace Privobex.BuildMaster.Web.Controls.Extensions.Configurations { }
+namespace Privobex.BuildMaster.Web.Editors { }

@@ -32,7 +32,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AdminEdit
             this.MainContent.Add(
                 new BreadcrumbBanner()
                 {
-                    { "Admin", AdminOverviewPage.BuildUrl()},
+                    { "Admin", AdministrationOverviewPage.BuildUrl()},
                     "Administrative Edits"
                 },
                 new ContentContainer(

@@ -11,7 +11,6 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster;
 using Privobex.Web.Controls.SimpleHtml;
-using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AdminEdit
 {

@@ -21,9 +21,6 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
-using InfoBox = Privobex.Web.Controls.InfoBox;
-using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applications
 {

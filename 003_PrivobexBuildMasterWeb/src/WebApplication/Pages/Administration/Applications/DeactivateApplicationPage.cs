@@ -13,6 +13,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.PageFree;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using InfoBox = Privobex.Web.Controls.InfoBox;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applications
 {
@@ -30,7 +31,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
         {
             var ctlApplications = new MultiApplicationPicker
             {
-                ID = nameof(ctlApplications),
+                ID = "ctlApplications",
                 PlaceHolder = "Select applications to deactivate..."
             };
 

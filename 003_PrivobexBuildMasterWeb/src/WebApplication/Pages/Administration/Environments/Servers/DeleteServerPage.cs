@@ -51,7 +51,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
             {
                 DB.Servers_DeleteServer(this.ServerId);
                 // saveComplete tells the opener the data changed so it can refresh its list.
-                this.CloseModalWindow(saveComplete: true);
+                this.CloseModalWindow(closingAction: true);
             };
 
             this.MainContent.Add(

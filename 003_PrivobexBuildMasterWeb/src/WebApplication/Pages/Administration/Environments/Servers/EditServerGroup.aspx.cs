@@ -19,9 +19,6 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ServerRoles;
-using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
-using InfoBox = Privobex.Web.Controls.InfoBox;
-using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers
 {
