@@ -23,8 +23,14 @@ SELECT I."Application_Id", A."Application_Name", D."Deployable_Id", D."Deployabl
        JOIN "Deployables" D ON D."Deployable_Id" = I."Deployable_Id"
        JOIN "Applications" F ON F."Application_Id" = D."Application_Id";
 
-CREATE FUNCTION "Applications_GetDeployables"("Application_Id" integer) RETURNS SETOF "Deployables"
-LANGUAGE sql STABLE AS $$ SELECT * FROM "Deployables" D WHERE $1 IS NULL OR D."Application_Id" = $1 ORDER BY D."Deployable_Name" $$;
+-- A deployable with the name of its application (the deployable pages list every application's).
+CREATE VIEW "Deployables_Extended" AS
+SELECT D.*, A."Application_Name"
+  FROM "Deployables" D
+       JOIN "Applications" A ON A."Application_Id" = D."Application_Id";
+
+CREATE FUNCTION "Applications_GetDeployables"("Application_Id" integer) RETURNS SETOF "Deployables_Extended"
+LANGUAGE sql STABLE AS $$ SELECT * FROM "Deployables_Extended" D WHERE $1 IS NULL OR D."Application_Id" = $1 ORDER BY D."Deployable_Name" $$;
 
 CREATE FUNCTION "Applications_GetImportedDeployables"("Application_Id" integer) RETURNS SETOF "DeployablesImported_Extended"
 LANGUAGE sql STABLE AS $$ SELECT * FROM "DeployablesImported_Extended" D WHERE D."Application_Id" = $1 ORDER BY D."Deployable_Name" $$;
