@@ -74,6 +74,8 @@ namespace Privobex.Web.PageFree
         public virtual ISimpleControl GetNavigationBar() => null;
         public virtual ISimpleControl GetCurrentUserControl() => null;
         public virtual ISimpleControl GetNotificationBar() => null;
+        /// <summary>The script generation an older page was written against; null serves the newest.</summary>
+        public virtual ResourceVersion TargetClientResourceVersion => null;
 
         private sealed class PageBars : Control
         {

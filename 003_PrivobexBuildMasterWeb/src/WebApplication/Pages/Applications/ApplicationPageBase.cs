@@ -19,7 +19,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
         {
         }
 
-        public int ApplicationId
+        public virtual int ApplicationId
         {
             get
             {

@@ -17,6 +17,8 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracking
 {
@@ -83,7 +85,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracki
 
                 // First() throws when the application has no extended row, so the sync is never
                 // called without one.
-                var ar = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First();
+                var ar = DB.Applications_GetApplication(this.ApplicationId);
                 // The "all releases" entry posts an empty value; turning it into null asks the
                 // synchronizer for every release instead of one named "".
                 syncer.SyncIssuesInApplication(ar, AH.NullIf(ddlRelease.SelectedValue, string.Empty));

@@ -32,7 +32,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
         {
             // Passing Yes as the second argument and null as the third; the result feeds both the
             // global and application groups below.
-            var workflows = StoredProcs.Workflows_GetWorkflows(this.ApplicationId, YNIndicator.Yes, null).Execute();
+            var workflows = StoredProcs.Workflows_GetWorkflows(this.ApplicationId, (string)YNIndicator.Yes, null).Execute();
 
             var ddlWorkflow = new ComboSelect
             {
@@ -44,7 +44,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
             // Each label is prefixed with a group name and ":" so the ComboSelect, splitting on
             // OptionGroupSeparator, shows global and application workflows under separate
             // headings, e.g. "Global Workflows:Release" goes under "Global Workflows".
-            ddlWorkflow.Items.AddRange(workflows.Select(w => new ListItem((w.Global_Indicator == YNIndicator.Yes ? "Global Workflows" : "Application Workflows") + ":" + w.Workflow_Name, w.Workflow_Id.ToString())));
+            ddlWorkflow.Items.AddRange(workflows.Select(w => new ListItem((YNIndicator.Yes == w.Global_Indicator ? "Global Workflows" : "Application Workflows") + ":" + w.Workflow_Name, w.Workflow_Id.ToString())).ToArray());
 
             var txtNewName = new ValidatingTextBox { Required = true };
             var chkShareDeploymentPlans = new CheckBox

@@ -33,7 +33,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
             // the tag list and again in the click handler.
             var inactiveWorkflows = StoredProcs.Workflows_GetWorkflows(this.ApplicationId, null, YN.Yes)
                 .Execute()
-                .Where(w => !w.Active_Indicator);
+                .Where(w => !(YNIndicator)w.Active_Indicator);
 
             if (inactiveWorkflows.Any())
             {
@@ -66,7 +66,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
                             w.AutoCancelReleases_Indicator,
                             w.Color_Code,
                             w.Build_AutoPromote_Indicator,
-                            w.AllowLocalChanges_Indicator
+                            w.AllowLocalChanges_Indicator ? YN.Yes : YN.No
                         ).Execute();
                     }
 
