@@ -23,6 +23,7 @@ public sealed class ExtensionComponent
     public string ComponentTypeNameAndAssembly => this.ComponentType.FullName + "," + this.ExtensionAssemblyName;
     /// <summary>The [DisplayName], else the type name.</summary>
     public string Name => this.ComponentType.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName ?? this.ComponentType.Name;
+    public string ComponentTypeName => this.ComponentType.Name;
     public string Description => this.ComponentType.GetCustomAttribute<DescriptionAttribute>()?.Description;
 
     public override string ToString() => this.Name;

@@ -15,6 +15,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.ButtonLinks;
 
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
 {
     [LicenseNotRequired]
@@ -50,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
             // Each condition here matches one box on the page: broken extensions, servers not
             // Ready, and the three completable steps. Adding a step needs a matching clause here,
             // or the checklist can hide itself while that step is still open.
-            return ExtensionsManager.GetExtensions().Any(e => e.LoadResult.LoadExceptions != null && e.LoadResult.LoadExceptions.Length > 0) ||
+            return ExtensionsManager.GetExtensions().Any(e => e.LoadResult.LoadExceptions != null && e.LoadResult.LoadExceptions.Count > 0) ||
                    AreServersUninclused() ||
                    !BuildMaster4Config.GaveFeeback ||
                    !BuildMaster4Config.TestedPlans ||

@@ -14,6 +14,7 @@ using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentials;
 using Privobex.Web.Controls.SimpleHtml;
 
+using Privobex.BuildMaster.Web.WebApplication.Pages.Credentials;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ContainerSources
 {
     [CanonicalUrl("/administration/container-sources/edit")]

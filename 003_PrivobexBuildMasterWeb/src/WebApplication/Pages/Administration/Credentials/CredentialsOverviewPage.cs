@@ -19,6 +19,11 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using StyledTable = Privobex.Web.Controls.StyledTable;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Credentials;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentials
 {
     [CanonicalUrl("/administration/credentials")]

@@ -13,6 +13,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Credentials;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentials
 {
     [ModalPage]

@@ -19,6 +19,9 @@ using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using System.Reflection;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions
 {
     /// <summary>

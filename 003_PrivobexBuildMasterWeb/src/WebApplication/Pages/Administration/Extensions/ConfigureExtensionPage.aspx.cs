@@ -19,6 +19,9 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions
 {
     /// <summary>
@@ -26,7 +29,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
     /// </summary>
     [Tag("extensibility")]
     [CanonicalUrl("/administration/extensions/configure")]
-    [SecuredTaskRequired(Security.SecuredTask.ConfigureSystem)]
+    [SecuredTaskRequired(Privobex.BuildMaster.Web.Security.SecuredTask.ConfigureSystem)]
     internal sealed class ConfigureExtensionPage : BuildMasterPage
     {
         private Lazy<PrivobexExtension> getExtension;

@@ -11,6 +11,8 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using System;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions
 {
     /// <summary>

@@ -11,6 +11,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.LegacyFeatures
 {
     /// <summary>

@@ -15,6 +15,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using Privobex.BuildMaster.Web.WebApplication.Pages.Credentials;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.PackageSources
 {
     [CanonicalUrl("/administration/package-sources/edit")]

@@ -14,6 +14,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Plans
 {
     [ModalPage(Height = 250), PageTitle("Create Deployment Plan"), CanonicalUrl("/administration/plans/create-plan")]

@@ -17,6 +17,8 @@ using Privobex.Web.PageFree;
 using D = Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Plans
 {
     /// <summary>

@@ -21,6 +21,9 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Providers
 {
     /// <summary>

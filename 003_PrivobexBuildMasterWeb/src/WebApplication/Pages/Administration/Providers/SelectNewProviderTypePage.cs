@@ -21,6 +21,8 @@ using Privobex.Web.PageFree;
 
 #pragma warning disable CS0612 // Type or member is obsolete
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Providers
 {
     /// <summary>

@@ -14,6 +14,9 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using Privobex.Common.WebApplication.Pages.Administration.Extensions;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.RepositoryMonitors
 {
     /// <summary>

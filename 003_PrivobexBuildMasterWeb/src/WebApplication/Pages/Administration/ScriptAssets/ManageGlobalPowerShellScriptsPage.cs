@@ -14,6 +14,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ScriptAssets
 {
     /// <summary>

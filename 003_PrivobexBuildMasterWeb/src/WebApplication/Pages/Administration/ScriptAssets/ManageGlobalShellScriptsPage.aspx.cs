@@ -11,6 +11,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.PageFree;
 using Privobex.Web.HttpArgs;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ScriptAssets
 {
     [CanonicalUrl("/administration/scripts/shell")]

@@ -18,6 +18,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
 {
     [ModalPage]

@@ -21,6 +21,9 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using StyledTable = Privobex.Web.Controls.StyledTable;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
 {
     /// <summary>

@@ -19,6 +19,9 @@ using Privobex.Web.PageFree;
 using System.Web.UI.WebControls;
 using D = Privobex.BuildMaster.Data.Domains;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
 {
     /// <summary>

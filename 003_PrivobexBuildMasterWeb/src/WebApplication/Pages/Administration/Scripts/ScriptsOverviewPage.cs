@@ -14,6 +14,8 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Documentation;
 
+using StyledTable = Privobex.Web.Controls.StyledTable;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
 {
     /// <summary>

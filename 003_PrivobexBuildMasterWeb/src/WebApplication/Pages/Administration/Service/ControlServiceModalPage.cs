@@ -19,6 +19,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using PageHeading = Privobex.BuildMaster.Web.Controls.PageHeading;
 
+using InfoBox = Privobex.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Service
 {
     [ModalPage]

@@ -12,6 +12,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.Documentation;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
 {
     /// <summary>

@@ -13,6 +13,8 @@ using Privobex.BuildMaster.Web.ScriptTemplates;
 using Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets;
 using Privobex.Documentation;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
 {
     /// <summary>

@@ -13,6 +13,9 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
 {
     /// <summary>

@@ -12,6 +12,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
 
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Workflows
 {
     /// <summary>

@@ -10,6 +10,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.PageFree;
 using Tables = Privobex.BuildMaster.Data.Tables;
 
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Workflows
 {
     [ModalPage]

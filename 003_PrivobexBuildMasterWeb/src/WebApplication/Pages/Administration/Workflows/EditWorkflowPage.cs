@@ -61,7 +61,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Workflows
             this.MainContent.Add(
                 new Breadcrumb
                 {
-                    { "Admin", AdminOverviewPage.BuildUrl() },
+                    { "Admin", AdministrationOverviewPage.BuildUrl() },
                     { "Workflows", WorkflowOverviewPage.BuildUrl() },
                     { this.Title, String.Empty }
                 },

@@ -124,7 +124,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Workflows
             this.MainContent.Add(
                 new Breadcrumb
                 {
-                    { "Admin", AdminOverviewPage.BuildUrl() },
+                    { "Admin", AdministrationOverviewPage.BuildUrl() },
                     { "Global Workflows", String.Empty }
                 },
                 new WhiteBox(
