@@ -12,7 +12,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             var user = WebUserContext.UserInfo;
 
             this.Items.AddRange(
-                Privobex.BuildMaster.Data.DB.Applications_GetApplications()
+                Privobex.BuildMaster.Data.DB.Applications_GetApplications(null)
                 .Where( a => WebUserContext.CanPerformTask( SecuredTask.Applications_ManageConfiguration, applicationId: a.Application_Id) )
                 .OrderBy( a => a.ApplicationGroup_Name )
                 .ThenBy( a => a.Application_Name )

@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             this.Controls.Add(
                 ctlDelayedHoverMenu,
                 new RenderJQueryDocReadyDelegator(
-                    delegate(HtmlTextWriter w)
+                    delegate(TextWriter w)
                     {
                         // The pointer must rest for 200 ms before the menu opens, and Delay sets
                         // the length of the show animation. Leaving either element cancels a

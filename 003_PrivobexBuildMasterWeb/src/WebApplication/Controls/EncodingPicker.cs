@@ -25,11 +25,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             });
 
             // Skips the four encodings already listed as Standard so none appears twice.
-            Items.AddRange(
+            Items.AddRange((
                 from e in Encoding.GetEncodings()
                 where e.Name != Encoding.UTF8.WebName && e.Name != Encoding.Unicode.WebName && e.Name != Encoding.ASCII.WebName && e.Name != "ansi"
                 select new System.Web.UI.WebControls.ListItem("Extended: " + e.DisplayName, e.Name)
-            );
+            ).ToArray());
         }
 
         /// <summary>

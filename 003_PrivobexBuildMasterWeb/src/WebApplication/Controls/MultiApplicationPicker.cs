@@ -28,10 +28,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             this.applications = DB.Applications_GetApplications(null, (YNIndicator)this.IncludeInactive);
             // Items are filled so the ListBox can match posted values back to applications. The
             // markup itself comes from RenderContents, not from these items.
-            this.Items.AddRange(from a in this.applications
+            this.Items.AddRange((from a in this.applications
                                 orderby a.ApplicationGroup_Id.HasValue, a.ApplicationGroup_Name, a.Application_Name
                                 select new ListItem(a.Application_Name, a.Application_Id.ToString())
-                );
+                ).ToArray());
         }
         protected override void RenderContents(HtmlTextWriter writer)
         {

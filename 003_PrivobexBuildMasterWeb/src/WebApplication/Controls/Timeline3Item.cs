@@ -4,6 +4,7 @@ using System.Linq;
 using System.Web.UI;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
+using Privobex.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {

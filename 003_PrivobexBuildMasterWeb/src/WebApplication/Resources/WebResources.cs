@@ -45,6 +45,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Resources
             PrivobexLibWebCR.select2,
             ControlResources.inedobm_url
         );
+        public static ClientResource inedobm_tabbeddeploymentplans => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/inedobm_tabbeddeploymentplans.js", PrivobexLibCR.jquery);
         public static ClientResource diff_match_patch_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/diff_match_patch.js");
         public static ClientResource dp_util_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/dp.js",PrivobexLibWebCR.knockout);
         public static ClientResource stupidtable => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/stupidtable.js", PrivobexLibCR.jquery);

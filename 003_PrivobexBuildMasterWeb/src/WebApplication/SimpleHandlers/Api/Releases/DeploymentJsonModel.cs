@@ -27,7 +27,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Releases
             this.Started = e.ExecutionStart_Date.ToString("o");
             this.Ended = e.ExecutionEnded_Date.HasValue ? e.ExecutionEnded_Date.Value.ToString("o") : null;
             this.CreatedBy = e.CreatedBy_User_Name;
-            this.CreatedOn = e.CreatedOn_Date.ToString("o");
+            this.CreatedOn = e.CreatedOn_Date?.ToString("o");
             this.CanceledBy = e.CanceledBy_User_Name;
             this.CanceledOn = e.CanceledOn_Date.HasValue ? e.CanceledOn_Date.Value.ToString("o") : null;
             this.PipelineName = e.Pipeline_Name;
@@ -50,7 +50,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Releases
             this.Started = e.ExecutionStart_Date.ToString("o");
             this.Ended = e.ExecutionEnded_Date.HasValue ? e.ExecutionEnded_Date.Value.ToString("o") : null;
             this.CreatedBy = e.CreatedBy_User_Name;
-            this.CreatedOn = e.CreatedOn_Date.ToString("o");
+            this.CreatedOn = e.CreatedOn_Date?.ToString("o");
             this.CanceledBy = e.CanceledBy_User_Name;
             this.CanceledOn = e.CanceledOn_Date.HasValue ? e.CanceledOn_Date.Value.ToString("o") : null;
             this.PipelineName = e.Pipeline_Name;

@@ -102,7 +102,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Variables
                 ApplicationGroup_Id: this.ApplicationGroupId,
                 Application_Id: this.ApplicationId,
                 Sensitive_Indicator: (YNIndicator)sensitive,
-                Tokenized_Indicator: (YNIndicator)false
+                EvaluateVariables_Indicator: (YNIndicator)false
             );
         }
     }

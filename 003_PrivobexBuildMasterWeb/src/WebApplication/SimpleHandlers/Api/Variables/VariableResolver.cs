@@ -173,7 +173,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Variables
         {
             // Only servers marked active are loaded. The name of an inactive server therefore
             // resolves to null and is rejected as invalid.
-            return this.db.Servers_GetServers( isActive: YNIndicator.Yes )
+            return this.db.Servers_GetServers( IncludeInactive_Indicator: YNIndicator.No )
                 .ToSortedList( s => s.Server_Id, s => s.Server_Name );
         }
 
@@ -193,7 +193,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Variables
         {
             // Applications come from the application cache rather than from db, and disabled ones
             // are included, so a disabled application's name still resolves.
-            return Privobex.BuildMaster.ApplicationCache.GetApplications( includeDisabled: true )
+            return Privobex.BuildMaster.ApplicationCache.GetApplications( includeInactive: true )
                 .ToSortedList( a => a.Application_Id, a => a.Application_Name );
         }
 
