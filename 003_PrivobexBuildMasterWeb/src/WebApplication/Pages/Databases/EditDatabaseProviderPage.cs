@@ -49,7 +49,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Databases
             );
         }
 
-        [IdQueryStringArgument(isOptional: true)]
+        [IdQueryStringArgument(IsOptional = true)]
         public ApplicationId ApplicationId { get; set; }
         [QueryStringArgument(isOptional: true)]
         public int? ProviderId { get; set; }
@@ -127,7 +127,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Databases
                 ddlServer.Items.Add(new Option(server.Server_Name, server.Server_Id.ToString()));
 
             var ddlEnvironment = new Select() { SelectedValue = this.connection.Value?.Environment_Id.ToString() };
-            foreach (var environment in DB.Environments_GetEnvironments(null))
+            foreach (var environment in DB.Environments_GetEnvironments())
                 ddlEnvironment.Items.Add(new Option(environment.Environment_Name, environment.Environment_Id.ToString()));
 
             var chkEnvironmentRestriction = new SimpleCheckBox

@@ -16,7 +16,6 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using Privobex.Web.Security.UserPermissions;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Scripts
 {

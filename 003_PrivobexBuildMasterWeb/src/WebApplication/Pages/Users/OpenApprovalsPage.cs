@@ -21,7 +21,7 @@ using Privobex.Web.PageFree;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users
 {
     [PageTitle("My Approvals")]
-    [PageFree.CanonicalUrl("/users/open-approvals")]
+    [CanonicalUrl("/users/open-approvals")]
     internal sealed class OpenApprovalsPage : BuildMasterSimplePage
     {
         private sealed class OpenApproval

@@ -6,7 +6,6 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Web.Controls.Plans;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.PageFree;
-using Privobex.Web.Controls.HTML;
 using Privobex.Web.HttpArgs;
 using System.Web.UI.WebControls;
 using Privobex.Serialization;

@@ -29,7 +29,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
             if (!WebUserContext.CanPerformTask(
                 SecuredTask.WorkflowsManage,
                 null,
-                (workflow?.Global_Indicator== Privobex.Data.YNIndicator.Yes) ? null : workflow?.Single_Application_Id
+                (workflow?.Global_Indicator == "Y") ? null : workflow?.Single_Application_Id
                 , null
                 , null))
                 throw new SecurityException();
