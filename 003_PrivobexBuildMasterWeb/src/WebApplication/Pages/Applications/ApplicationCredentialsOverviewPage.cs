@@ -15,6 +15,9 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
 {

@@ -18,6 +18,9 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Handlers;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
 {
@@ -100,7 +103,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                 new ApplicationNavigationBanner(this.ApplicationId, "Repository Monitors"),
                 new ContentContainer(
                     new UnderlinedTabs(
-                        new Tab("Builds", BuildHistoryPage.BuildUrl(this.ApplicationId), false),
+                        new Tab("Builds", Pages.Builds.ListBuildsPage.BuildUrl(this.ApplicationId), false),
                         new Tab("Hooks", ApplicationWebhooksPage.BuildUrl(this.ApplicationId), false),
                         new Tab("Monitors", ApplicationRepositoryMonitorsPage.BuildUrl(this.ApplicationId), true),
                         new Tab("Deployments", ExecutionHistoryPage.BuildUrl(this.ApplicationId), false),

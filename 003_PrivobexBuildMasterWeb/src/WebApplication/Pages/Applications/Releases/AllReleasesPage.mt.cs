@@ -24,6 +24,8 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Elem = Privobex.Web.Controls.SimpleHtml;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
 {

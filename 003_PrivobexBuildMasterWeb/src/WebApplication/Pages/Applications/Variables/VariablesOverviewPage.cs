@@ -21,6 +21,10 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ReleaseTemplates;
 using Privobex.ComponentModel;
 using Privobex.Web.Controls.ButtonLinks;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Variables
 {
