@@ -18,6 +18,9 @@ namespace Privobex.BuildMaster.Web.Controls
         {
         }
 
+        /// <summary>The box's content, which the older pages fill through a collection initializer.</summary>
+        public System.Web.UI.ControlCollection Content => this.Controls;
+
         /// <summary>The kinds of box the older callers name, as the library's <see cref="InfoBoxType"/>.</summary>
         public static new class InfoBoxTypes
         {

@@ -23,7 +23,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracki
     [Tag("issue-tracking")]
     [SecuredTaskRequired(SecuredTask.IssueTracking_ManageIssues)]
     [ApplicationCanonicalUrl("/issues/edit-external")]
-    [ApplicationNavigationCategory(CoreLayout.PrimaryApplicationNavigationCategory.Settings)]
+    [ApplicationNavigationCategory(Controls.CoreLayout.PrimaryApplicationNavigationCategory.Settings)]
     [PageTitle("Edit External Issue")]
     [ModalPage(Width = 650, Height = 400)]
     internal sealed class EditExternalIssuePage : ApplicationSimplePageBase

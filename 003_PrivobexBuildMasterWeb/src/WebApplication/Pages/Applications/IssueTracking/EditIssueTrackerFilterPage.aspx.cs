@@ -14,7 +14,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracki
     [PageTitle("Edit Issue Tracker Application Filter")]
     [ModalPage(MinimumWidth=640, MinimumHeight=300)]
     [ApplicationCanonicalUrl("/issue-tracking/edit-filter")]
-    [SecuredTaskRequired(Security.SecuredTask.ApplicationManage)]
+    [SecuredTaskRequired(Web.Security.SecuredTask.ApplicationManage)]
     internal sealed class EditIssueTrackerFilterPage : ApplicationPageBase
     {
         public static string BuildUrl(int applicationId)

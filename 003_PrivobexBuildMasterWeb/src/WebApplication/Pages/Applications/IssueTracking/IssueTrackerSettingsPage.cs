@@ -27,7 +27,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracki
     [Tag("issue-tracking")]
     [SecuredTaskRequired(SecuredTask.IssueTracking_ViewIssues)]
     [ApplicationCanonicalUrl("/issues/settings")]
-    [ApplicationNavigationCategory(CoreLayout.PrimaryApplicationNavigationCategory.Settings)]
+    [ApplicationNavigationCategory(Controls.CoreLayout.PrimaryApplicationNavigationCategory.Settings)]
     [ModalPage(Width = 700, Height = 400)]
     internal sealed class IssueTrackerSettingsPage : ApplicationSimplePageBase
     {

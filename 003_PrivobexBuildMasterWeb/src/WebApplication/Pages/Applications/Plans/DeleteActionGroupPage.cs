@@ -12,6 +12,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.Modifiers;
 using Privobex.Web.PageFree;
 using Tables = Privobex.BuildMaster.Data.Tables;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 {
