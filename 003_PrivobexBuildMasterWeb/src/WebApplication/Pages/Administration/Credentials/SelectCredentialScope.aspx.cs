@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentia
             // that app. Only apps present as keys are listed.
             var permissions = EditCredentialPage.GetApplicationEnvironmentPermissions();
 
-            var apps = new DB.Context(isReadOnly: false);
+            var apps = new DB.Context(false);
 
             var ddlApplications = new QueryStringArgumentSelectList(
                 apps.Applications_GetApplications(null, YNIndicator.No)
@@ -69,7 +69,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentia
             var ddlEnvironments = new SelectList(new SelectListItem("(any)", string.Empty));
             // The indexer throws if permissions has no entry for the current id, including 0 when
             // no application is selected.
-            ddlEnvironments.Items.AddRange(new DB.Context(false).Environments_GetEnvironments(null).Where(e => permissions[this.ApplicationId ?? 0].Contains(e.Environment_Id)).Select(e => new SelectListItem(e.Environment_Name, e.Environment_Id.ToString(), false)));
+            ddlEnvironments.Items.AddRange(new DB.Context(false).Environments_GetEnvironments().Where(e => permissions[this.ApplicationId ?? 0].Contains(e.Environment_Id)).Select(e => new SelectListItem(e.Environment_Name, e.Environment_Id.ToString(), false)));
 
             // Both selections go to the credential type step as ids, with an empty selection
             // parsed to no id.
