@@ -25,7 +25,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users
         {
             // ToDictionary throws if two applications share a name. The dictionary lets the Save
             // handler map tag names back to ids.
-            var apps = DB.Applications_SearchApplications(null)
+            var apps = DB.Applications_SearchApplications()
                 .ToDictionary(a => a.Application_Name, a => a.Application_Id);
 
             var selectedAppIds = UserConfig.FavoriteApplicationIds.ToHashSet();
