@@ -25,7 +25,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Users
 
                 // Builds a new instance on every access, scoped to the signed-in user's display
                 // name, so settings of different users never share a cached object.
-                return new UserConfig(WebUserContext.Current.UserInfo.DisplayName);
+                return new UserConfig(WebUserContext.UserInfo.DisplayName);
             }
         }
 

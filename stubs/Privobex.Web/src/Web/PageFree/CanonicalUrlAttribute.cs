@@ -12,6 +12,9 @@ namespace Privobex.Web.PageFree
 
         public string Url { get; }
 
+        /// <summary>The older callers' name for <see cref="Url"/>.</summary>
+        public string CanonicalUrl => this.Url;
+
         /// <summary>Whether the page answers the (application-relative) path.</summary>
         public virtual bool IsMatch(string path) => string.Equals(path?.TrimEnd('/'), this.Url.TrimEnd('/'), StringComparison.OrdinalIgnoreCase);
     }

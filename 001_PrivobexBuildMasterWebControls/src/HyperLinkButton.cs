@@ -1,0 +1,49 @@
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace Privobex.BuildMaster.Web.Controls
+{
+    /// <summary>
+    /// The link of the older pages, drawn as a link, a button or a link that opens its page in a modal window.
+    /// </summary>
+    public class HyperLinkButton : HyperLink
+    {
+        public enum HyperLinkTypes
+        {
+            Standard,
+            Styled,
+            Button,
+            Secondary,
+            ActionLink,
+            FakeLink,
+            StandAlone,
+            Popup,
+            ModalWindow
+        }
+
+        public HyperLinkTypes HyperLinkType { get; set; }
+
+        protected override void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            switch (this.HyperLinkType)
+            {
+                case HyperLinkTypes.Button:
+                case HyperLinkTypes.Styled:
+                    this.CssClass = (this.CssClass + " button solid").Trim();
+                    break;
+                case HyperLinkTypes.Secondary:
+                    this.CssClass = (this.CssClass + " button solid grey").Trim();
+                    break;
+                case HyperLinkTypes.ActionLink:
+                case HyperLinkTypes.FakeLink:
+                    this.CssClass = (this.CssClass + " fake-link").Trim();
+                    break;
+                case HyperLinkTypes.Popup:
+                case HyperLinkTypes.ModalWindow:
+                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "window.open(this.href, '_blank', 'width=645,height=480,resizable=yes'); return false;");
+                    break;
+            }
+            base.AddAttributesToRender(writer);
+        }
+    }
+}
