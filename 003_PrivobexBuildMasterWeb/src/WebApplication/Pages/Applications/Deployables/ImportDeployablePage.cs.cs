@@ -10,6 +10,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables
 {
@@ -32,7 +33,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables
             // Deployables of the current application are excluded; options are grouped and sorted
             // by application name, then deployable name.
             var ddlDeployables = new SelectList(
-                from d in DB.Applications_GetDeployables()
+                from d in DB.Applications_GetDeployables(null)
                 where d.Application_Id != this.ApplicationId
                 orderby d.Application_Name, d.Deployable_Name
                 select new SelectListItem($"{d.Deployable_Name} (from {d.Application_Name})", d.Deployable_Id.ToString(), @group: d.Application_Name)
