@@ -1,5 +1,4 @@
 using System;
-using Privobex.BuildMaster.Web.Controls.PageLayout;
 using Privobex.Web.ClientResources;
 using Privobex.Web.UI;
 using Privobex.Web.DP;

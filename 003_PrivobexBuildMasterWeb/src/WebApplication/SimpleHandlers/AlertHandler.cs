@@ -14,6 +14,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Users;
 using Privobex.Extensibility;
+using Privobex.Extensibility.UserDirectories;
 using static Privobex.PrivobexLib.Util;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing;
 using Privobex.Licensing;
@@ -44,7 +45,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers
         {
             context.Response.ContentType = "application/json";
             // Without a user context nothing is written, leaving an empty JSON response body.
-            if (!Security.WebUserContext.IsAvailable)
+            if (!Privobex.BuildMaster.Web.Security.WebUserContext.IsAvailable)
                 return;
             JavaScript.WriteJson(context.Response.Output, GetAlert(context));
         }
@@ -209,7 +210,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers
                 where p != null
                 select p;
 
-            if (manuActionMessages.Any(p => p.IsCurrentUser))
+            if (manuActionMessages.Any(p => p.IsCurrentUser()))
             {
                 return new
                 {

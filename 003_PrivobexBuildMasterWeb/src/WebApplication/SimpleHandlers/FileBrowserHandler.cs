@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using Privobex.BuildMaster.Data;
+using Tables = Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Security;

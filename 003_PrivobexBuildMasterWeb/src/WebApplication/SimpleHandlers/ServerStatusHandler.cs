@@ -47,7 +47,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers
             JavaScript.WriteJson(context.Response.Output, statuses.ToArray());
         }
 
-        private IEnumerable<Servers> GetServers(int? serverId)
+        private IEnumerable<Privobex.BuildMaster.Data.Tables.Servers> GetServers(int? serverId)
         {
             if (serverId.HasValue)
             {

@@ -1,5 +1,6 @@
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
+using Privobex.Serialization;
 
 namespace Privobex.BuildMaster.Extensibility.Gadgets
 {

@@ -9,6 +9,7 @@ using Privobex.Web.Handlers.Api;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.ApiKeys;
+using ApiKey = Privobex.BuildMaster.ApiKeys.ApiKey;
 using Newtonsoft.Json;
 using Privobex.Security;
 using Privobex.Data;
@@ -265,7 +266,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Infrastruct
                        null,
                        parentEnv?.Id,
                        null,
-                       (YNIndicator)data.Active,
                        null
                    ).ConfigureAwait(false)).Value;
 
@@ -315,7 +315,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Infrastruct
                         null,
                         parentId,
                         null,
-                        (YNIndicator)data.Active,
                         existing.Id
                     ).ConfigureAwait(false);
 
@@ -330,7 +329,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Infrastruct
                     // Deleting a name that does not exist is a no-op, and the handler still
                     // answers 200.
                     if (existing != null)
-                        await this.db.Environments_DeleteEnvironmentAsync(existing.Id, null).ConfigureAwait(false);
+                        await this.db.Environments_DeleteEnvironmentAsync(existing.Id).ConfigureAwait(false);
                 }
 
                 /// <summary>
@@ -350,7 +349,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Infrastruct
                                 variable.Value.TypeCode,
                                 Privobex.PrivobexLib.UTF8Encoding.GetBytes(variable.Value.Value),
                                 data.Id,
-                                null,
                                 null,
                                 null,
                                 null,
@@ -438,7 +436,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Infrastruct
                                 Privobex.PrivobexLib.UTF8Encoding.GetBytes(variable.Value.Value),
                                 null,
                                 data.Id,
-                                null,
                                 null,
                                 null,
                                 null,
@@ -531,7 +528,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Infrastruct
                                 null,
                                 null,
                                 data.Id,
-                                null,
                                 null,
                                 null,
                                 (YNIndicator)variable.Value.Sensitive,

@@ -38,7 +38,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Releases
             this.PipelineId = p.Pipeline_Id;
             this.PipelineName = p.Pipeline_Name;
             this.FurthestStage = p.Furthest_PipelineStage_Name;
-            this.ReleaseId = p.Release_Id;
+            this.ReleaseId = (int)p.Release_Id;
             this.ReleaseNumber = p.Release_Number;
             this.ReleaseName = p.Release_Name;
         }
@@ -121,6 +121,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Releases
         /// Maps the stored status code to its domain name in lower case, so it must match a
         /// BuildStatus value known to DataDomain.
         /// </summary>
-        internal static string GetPackageStatus(Builds_Extended p) => DataDomain<BuildStatus>.GetName(p.BuildStatus_Name).ToLowerInvariant();
+        internal static string GetPackageStatus(Builds_Extended p) => BuildStatus.GetName(p.BuildStatus_Name).ToLowerInvariant();
     }
 }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using System.Web;
 using Privobex.BuildMaster.Data.Tables;
-using Privobex.BuildMaster.Web.ResourceDescriptors;
 using Privobex.Data;
 using Newtonsoft.Json;
 

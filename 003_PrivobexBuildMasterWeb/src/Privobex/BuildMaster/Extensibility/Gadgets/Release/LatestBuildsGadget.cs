@@ -1,6 +1,7 @@
 using System;
 using System.Web.UI;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
+using Privobex.Serialization;
 
 namespace Privobex.BuildMaster.Extensibility.Gadgets.Release
 {

@@ -4,6 +4,7 @@ using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.Web.Controls;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Extensibility.Gadgets.Release
 {
