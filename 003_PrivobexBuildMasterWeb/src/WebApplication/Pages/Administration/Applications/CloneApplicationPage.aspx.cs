@@ -4,7 +4,7 @@ using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.ManualExecutions;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
+using Privobex.BuildMaster.WebApplication.Pages.Executions;
 using Privobex.Security;
 using Privobex.Serialization;
 using Privobex.Web;
@@ -47,7 +47,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
             // rejected too; the match ignores case, so "MyApp" clashes with "myapp".
             txtApplicationName.ServerValidate += (s, e) =>
             {
-                e.IsValid = !DB.Applications_GetApplications(null, Privobex.Data.YNIndicator.Yes)
+                e.IsValid = !DB.Applications_GetApplications(null, showDeleted: true)
                     .Where(app => app.Application_Name.Equals(e.Value, StringComparison.OrdinalIgnoreCase))
                     .Any();
             };
