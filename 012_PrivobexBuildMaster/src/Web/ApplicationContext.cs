@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Linq;
 using System.Web;
 using Privobex.BuildMaster.Data;
@@ -71,6 +72,32 @@ namespace Privobex.BuildMaster.Web
         {
             return context.Items[CacheKey] as ApplicationContext;
         }
+
+        /// <summary>
+        /// The older pages' current application: the one set for the request, else the request's
+        /// applicationId argument (0 when there is neither).
+        /// </summary>
+        public static int ApplicationId
+        {
+            get
+            {
+                var context = HttpContext.Current;
+                if (context == null)
+                    return 0;
+                return TryLoadFromRequestItems(context)?.applicationId ?? AH.ParseInt(context.Request.QueryString["applicationId"]) ?? 0;
+            }
+        }
+        /// <summary>
+        /// The older pages' row of the current application (null when there is none).
+        /// </summary>
+        public static DataRow ApplicationRow
+        {
+            get { return StoredProcs.Applications_GetApplication(ApplicationId, null).ExecuteDataRow(); }
+        }
+        /// <summary>
+        /// The older pages' name of the current application.
+        /// </summary>
+        public static string ApplicationName => ApplicationRow?["Application_Name"] as string;
 
         /// <summary>
         /// Gets the database context for the cached application.
