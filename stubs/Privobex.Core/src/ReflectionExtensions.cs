@@ -4,6 +4,14 @@ namespace Privobex;
 /// <summary>Questions asked of a type about the interfaces and generic bases it has.</summary>
 public static class ReflectionExtensions
 {
+    /// <summary>The type's attribute of type <typeparamref name="TAttribute"/> (inherited ones included), or null when it has none.</summary>
+    public static TAttribute GetCustomAttribute<TAttribute>(Type type) where TAttribute : Attribute
+    {
+        if (type == null)
+            throw new ArgumentNullException(nameof(type));
+        return (TAttribute)Attribute.GetCustomAttribute(type, typeof(TAttribute), true);
+    }
+
     /// <summary>True when the type is, or implements, the interface; an open generic interface matches any of its constructions.</summary>
     public static bool ImplementsInterface(this Type type, Type interfaceType)
     {

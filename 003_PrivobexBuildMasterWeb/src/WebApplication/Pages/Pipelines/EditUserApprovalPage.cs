@@ -13,6 +13,8 @@ using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Rafts;
 using Privobex.Security;
 using RaftItemId = Privobex.BuildMaster.Rafts.RaftItemId;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 {
@@ -65,7 +67,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 
             var txtPrincipal = new PrincipalPicker
             {
-                PrincipalTypeFilter = PrincipalPickerFilter.UsersOnly,
+                PrincipalTypeFilter = PrincipalPickerFilter.User,
                 SelectedPrincipal = existingName
             };
 

@@ -59,10 +59,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Scripts
                 new PickList(
                     new PickListItem(
                         url: CreateScriptPage.BuildUrl(
-                            type: RaftItemType.DeploymentPlan,
+                            itemType: RaftItemType.DeploymentPlan,
                             applicationId: this.ApplicationId
                         ),
-                        text: "OtterScript Plan",
+                        title: "OtterScript Plan",
                         description: "Build and deployment plans written in OtterScript describe the steps, operations, or tasks used to build or deploy your applications."
                     )
                     {
@@ -70,10 +70,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Scripts
                     },
                     new PickListItem(
                         url: CreateScriptPage.BuildUrl(
-                            type: RaftItemType.Module,
+                            itemType: RaftItemType.Module,
                             applicationId: this.ApplicationId
                         ),
-                        text: "OtterScript Module",
+                        title: "OtterScript Module",
                         description: "Modules are reusable, parameterized OtterScript functions that can be called from any other OtterScript plan or module."
                     )
                     {
@@ -81,11 +81,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Scripts
                     },
                     new PickListItem(
                         url: CreateScriptPage.BuildUrl(
-                            type: RaftItemType.Script,
+                            itemType: RaftItemType.Script,
                             applicationId: this.ApplicationId,
-                            fileName: ".ps1"
+                            scriptType: ".ps1"
                         ),
-                        text: "PowerShell Script Asset",
+                        title: "PowerShell Script Asset",
                         description: "PowerShell script assets are PowerShell scripts (similar to PowerShell Modules) that can be executed via the PsCall operation in an OtterScript plan or module."
                     )
                     {
@@ -93,11 +93,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Scripts
                     },
                     new PickListItem(
                         url: CreateScriptPage.BuildUrl(
-                            type: RaftItemType.Script,
+                            itemType: RaftItemType.Script,
                             applicationId: this.ApplicationId,
-                            fileName: ".sh"
+                            scriptType: ".sh"
                         ),
-                        text: "Shell Script Asset",
+                        title: "Shell Script Asset",
                         description: "Shell script assets are Bash/sh scripts that can be executed via the ShCall operation in an OtterScript plan or module."
                     )
                     {
