@@ -8,7 +8,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
     [Privobex.Web.PageFree.ModalPageAttribute()]
     [Privobex.Web.PageFree.PageTitleAttribute("Create Shell Script")]
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_Manage)]
-    internal sealed class CreateShellScriptPage : Privobex.BuildMaster.Web.WebApplication.Pages.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
+    internal sealed class CreateShellScriptPage : Privobex.BuildMaster.Web.Controls.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
     {
         public CreateShellScriptPage()
         {
@@ -99,7 +99,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
     [Privobex.Web.PageFree.CanonicalUrlAttribute("/scripts/delete-text-template")]
     [Privobex.Web.PageFree.ModalPageAttribute()]
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_Manage)]
-    internal sealed class DeleteTextTemplatePage : Privobex.BuildMaster.Web.WebApplication.Pages.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
+    internal sealed class DeleteTextTemplatePage : Privobex.BuildMaster.Web.Controls.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
     {
         private readonly Lazy<Privobex.BuildMaster.Data.Tables.TextTemplates> script;
 
@@ -159,7 +159,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
     [Privobex.Web.PageFree.CanonicalUrlAttribute("/scripts/delete")]
     [Privobex.Web.PageFree.ModalPageAttribute()]
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_Manage)]
-    internal sealed class DeleteScriptPage : Privobex.BuildMaster.Web.WebApplication.Pages.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
+    internal sealed class DeleteScriptPage : Privobex.BuildMaster.Web.Controls.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
     {
         private readonly Lazy<Privobex.BuildMaster.Data.Tables.ScriptAssets> script;
 
@@ -219,7 +219,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
     [Privobex.Web.PageFree.CanonicalUrlAttribute("/scripts/edit-powershell")]
     [Privobex.Web.PageFree.ModalPageAttribute()]
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_View)]
-    internal sealed class EditPowerShellScriptPage : Privobex.BuildMaster.Web.WebApplication.Pages.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
+    internal sealed class EditPowerShellScriptPage : Privobex.BuildMaster.Web.Controls.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
     {
         private readonly Lazy<Privobex.BuildMaster.Data.Tables.ScriptAssets> script;
 
@@ -299,7 +299,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
     [Privobex.Web.PageFree.CanonicalUrlAttribute("/scripts/edit-shell")]
     [Privobex.Web.PageFree.ModalPageAttribute()]
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_View)]
-    internal sealed class EditShellScriptPage : Privobex.BuildMaster.Web.WebApplication.Pages.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
+    internal sealed class EditShellScriptPage : Privobex.BuildMaster.Web.Controls.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
     {
         private readonly Lazy<Privobex.BuildMaster.Data.Tables.ScriptAssets> script;
 

@@ -2,6 +2,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Web.Controls;
+using Privobex.BuildMaster.Web.WebApplication.Extensions;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;

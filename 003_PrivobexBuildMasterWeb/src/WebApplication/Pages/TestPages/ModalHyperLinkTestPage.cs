@@ -5,6 +5,7 @@ using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
+using Privobex.BuildMaster.Web.WebApplication.Extensions;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;

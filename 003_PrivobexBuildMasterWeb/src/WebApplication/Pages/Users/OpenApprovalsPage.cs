@@ -21,7 +21,7 @@ using Privobex.Web.PageFree;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users
 {
     [PageTitle("My Approvals")]
-    [CanonicalUrl("/users/open-approvals")]
+    [PageFree.CanonicalUrl("/users/open-approvals")]
     internal sealed class OpenApprovalsPage : BuildMasterSimplePage
     {
         private sealed class OpenApproval

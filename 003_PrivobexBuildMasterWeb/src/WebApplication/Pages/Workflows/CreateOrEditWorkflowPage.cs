@@ -8,10 +8,8 @@ using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Data;
 using Privobex.Web;
 using Privobex.Web.Controls;
-using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
 {
