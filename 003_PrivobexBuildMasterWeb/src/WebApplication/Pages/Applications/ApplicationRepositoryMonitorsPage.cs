@@ -75,7 +75,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                                 new SecuredModalHyperLink()
                                 {
                                     InnerText = "delete",
-                                    Href = DeleteRepositoryMonitorPage.BuildUrl( monitor.RepositoryMonitor_Id ),
+                                    Href = Administration.AutomaticBuildTriggers.DeleteRepositoryMonitorPage.BuildUrl( monitor.RepositoryMonitor_Id ),
                                     Tasks = new[] { BuildMasterSecuredTask.ApplicationsManage },
                                     ApplicationId = monitor.Application_Id
                                 }
