@@ -24,6 +24,7 @@ using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer
 using InfoBox = Privobex.Web.Controls.InfoBox;
 using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Credentials;
+using Privobex.BuildMaster.Web.WebApplication.Controls;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentials
 {
     [CanonicalUrl("/administration/credentials")]
@@ -144,7 +145,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentia
         protected override void CreateChildControls()
         {
             var isAdmin = WebUserContext.CanPerformTask(BuildMasterSecuredTask.ManageResourceCredentials);
-            var environmentIds = new DB.Context(false).Environments_GetEnvironments(false).Select(e => e.Environment_Id).ToArray();
+            var environmentIds = new DB.Context(false).Environments_GetEnvironments().Select(e => e.Environment_Id).ToArray();
             // Every application is paired with every environment id, so the user counts as
             // authorized if they may manage credentials for any application in any environment;
             // Any stops at the first match.
