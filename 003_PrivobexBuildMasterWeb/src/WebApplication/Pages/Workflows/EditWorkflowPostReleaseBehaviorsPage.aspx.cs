@@ -11,6 +11,8 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
 {
@@ -49,17 +51,17 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
 
             var autoPromote = new CheckBox
             {
-                Checked = workflow.AutoIncrementRelease_Indicator == YNIndicator.Yes,
+                Checked = workflow.AutoIncrementRelease_Indicator == "Y",
                 Text = "Create a new release with the minor or revision release number component incremented by 1"
             };
             var autoDeploy = new CheckBox
             {
-                Checked = workflow.AutoDeployRelease_Indicator == YNIndicator.Yes,
+                Checked = workflow.AutoDeployRelease_Indicator == "Y",
                 Text = "Mark release as \"deployed\", preventing the creation of new builds for the release"
             };
             var autoCancel = new CheckBox
             {
-                Checked = workflow.AutoCancelReleases_Indicator == YNIndicator.Yes,
+                Checked = workflow.AutoCancelReleases_Indicator == "Y",
                 Text = "Cancel all active releases with a lower sequence sequence number"
             };
 
