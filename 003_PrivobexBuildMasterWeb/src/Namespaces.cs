@@ -80,3 +80,4 @@ namespace Privobex.Web.PageState { }
 namespace Privobex.BuildMaster.Web.Controls.Administration { }
 namespace Privobex.BuildMaster.Web.Controls.Extensions.Configurations { }
 namespace Privobex.BuildMaster.Web.Editors { }
+namespace Privobex.BuildMaster.Web.Handlers.Api { }

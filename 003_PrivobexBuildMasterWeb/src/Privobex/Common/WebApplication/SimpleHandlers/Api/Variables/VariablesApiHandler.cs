@@ -13,6 +13,7 @@ using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.DB;
 using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web.Handlers.Api;
+using Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Variables;
 using Privobex.Data;
 using Privobex.ExecutionEngine;
 using Privobex.Web.PageFree;
@@ -61,7 +62,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
             {
                 // Passing null for every scope id selects only variables that have no scope at
                 // all.
-                var variables = new DB.Context(false).Variables_GetVariablesForScope(null, null, null, null, null, null);
+                var variables = new DB.Context(false).Variables_GetVariablesForScope(null, null, null, null, null);
                 if (string.IsNullOrEmpty(variableName))
                 {
                     WriteVariables(variables, output);
@@ -116,29 +117,27 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                             // reads the stored set, and names just written are kept only because
                             // they are in vars.
                             await db.Variables_CreateOrUpdateVariableAsync(
-                                variable_Name: variable.Name,
-                                valueType_Code: variable.ValueTypeCode,
-                                variable_Value: PrivobexLib.UTF8Encoding.GetBytes(variable.Value ?? string.Empty),
-                                environment_Id: null,
-                                serverRole_Id: null,
-                                server_Id: null,
-                                applicationGroup_Id: null,
-                                application_Id: null,
-                                executionMask_Id: null,
-                                sensitive_Indicator: variable.Sensitive,
-                                override_Indicator: false,
-                                variableUid: null
+                                Variable_Name: variable.Name,
+                                ValueType_Code: variable.ValueTypeCode,
+                                Variable_Value: PrivobexLib.UTF8Encoding.GetBytes(variable.Value ?? string.Empty),
+                                Environment_Id: null,
+                                ServerRole_Id: null,
+                                Server_Id: null,
+                                ApplicationGroup_Id: null,
+                                Application_Id: null,
+                                Sensitive_Indicator: variable.Sensitive,
+                                EvaluateVariables_Indicator: false,
+                                Variable_Id: null
                             );
                         }
 
                         // now delete all variables that don't exist in the dictionary
                         var missingFromDictionary = (await db.Variables_GetVariablesForScopeAsync(
-                            environmentId: null,
-                            roleId: null,
-                            serverId: null,
-                            applicationGroupId: null,
-                            applicationId: null,
-                            executionmaskId: null))
+                            Environment_Id: null,
+                            ServerRole_Id: null,
+                            Server_Id: null,
+                            ApplicationGroup_Id: null,
+                            Application_Id: null))
                             .Where(v => !vars.ContainsKey(v.Variable_Name))
                             .ToList();
 
@@ -192,12 +191,11 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                     db.BeginTransaction();
 
                     var variable = (await db.Variables_GetVariablesForScopeAsync(
-                        environmentId: null,
-                        roleId: null,
-                        serverId: null,
-                        applicationGroupId: null,
-                        applicationId: null,
-                        executionmaskId: null))
+                        Environment_Id: null,
+                        ServerRole_Id: null,
+                        Server_Id: null,
+                        ApplicationGroup_Id: null,
+                        Application_Id: null))
                         .Where(v => string.Equals(v.Variable_Name, variableName, StringComparison.OrdinalIgnoreCase))
                         .FirstOrDefault();
 
@@ -396,12 +394,11 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                     // the row whose resolved name and scope equal the request exactly.
                     var checkVar = (await
                         db.Variables_GetVariablesForScopeAsync(
-                            environmentId: resolved.EnvironmentId,
-                            roleId: resolved.RoleId,
-                            serverId: resolved.ServerId,
-                            applicationGroupId: resolved.ApplicationGroupId,
-                            applicationId: resolved.ApplicationId,
-                            executionmaskId: null))
+                            Environment_Id: resolved.EnvironmentId,
+                            ServerRole_Id: resolved.RoleId,
+                            Server_Id: resolved.ServerId,
+                            ApplicationGroup_Id: resolved.ApplicationGroupId,
+                            Application_Id: resolved.ApplicationId))
                         .Where(v => new ResolvedVariable(v).Equals(resolved))
                         .FirstOrDefault();
 
@@ -460,7 +457,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                 }
                 else if (string.Equals(entityType, "environment", StringComparison.OrdinalIgnoreCase))
                 {
-                    variableEnvironmentId = db.Environments_GetEnvironments(null).FirstOrDefault(e => string.Equals(e.Environment_Name, entityName, StringComparison.OrdinalIgnoreCase))?.Environment_Id;
+                    variableEnvironmentId = db.Environments_GetEnvironments().FirstOrDefault(e => string.Equals(e.Environment_Name, entityName, StringComparison.OrdinalIgnoreCase))?.Environment_Id;
                     if (variableEnvironmentId == null)
                         throw new HandlerException(404, "The specified environment was not found.");
                 }
@@ -489,7 +486,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                 {
                     if (httpMethod == "GET")
                     {
-                        WriteVariables(db.Variables_GetVariablesForScope(variableEnvironmentId, variableRoleId, variableServerId, variableApplicationGroupId, variableApplicationId, null), output);
+                        WriteVariables(db.Variables_GetVariablesForScope(variableEnvironmentId, variableRoleId, variableServerId, variableApplicationGroupId, variableApplicationId), output);
                     }
                     else if (httpMethod == "POST" || httpMethod == "PUT")
                     {
@@ -517,23 +514,22 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                             // All upserts must finish before the deletion query below, for the
                             // same reason as on the global path.
                             await db.Variables_CreateOrUpdateVariableAsync(
-                                variable_Name: variable.Name,
-                                valueType_Code: variable.ValueTypeCode,
-                                variable_Value: PrivobexLib.UTF8Encoding.GetBytes(variable.Value ?? string.Empty),
-                                environment_Id: variableEnvironmentId,
-                                serverRole_Id: variableRoleId,
-                                server_Id: variableServerId,
-                                applicationGroup_Id: variableApplicationGroupId,
-                                application_Id: variableApplicationId,
-                                executionMask_Id: null,
-                                sensitive_Indicator: variable.Sensitive,
-                                override_Indicator: false,
-                                variableUid: null
+                                Variable_Name: variable.Name,
+                                ValueType_Code: variable.ValueTypeCode,
+                                Variable_Value: PrivobexLib.UTF8Encoding.GetBytes(variable.Value ?? string.Empty),
+                                Environment_Id: variableEnvironmentId,
+                                ServerRole_Id: variableRoleId,
+                                Server_Id: variableServerId,
+                                ApplicationGroup_Id: variableApplicationGroupId,
+                                Application_Id: variableApplicationId,
+                                Sensitive_Indicator: variable.Sensitive,
+                                EvaluateVariables_Indicator: false,
+                                Variable_Id: null
                             );
                         }
 
                         // now delete all variables that don't exist in the dictionary
-                        var missingFromDictionary = (await db.Variables_GetVariablesForScopeAsync(variableEnvironmentId, variableRoleId, variableServerId, variableApplicationGroupId, variableApplicationId, null))
+                        var missingFromDictionary = (await db.Variables_GetVariablesForScopeAsync(variableEnvironmentId, variableRoleId, variableServerId, variableApplicationGroupId, variableApplicationId))
                             .Where(v => !vars.ContainsKey(v.Variable_Name))
                             .ToList();
 
@@ -550,7 +546,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                 else
                 {
                     // variable name given; set or get just this variable
-                    var variable = db.Variables_GetVariablesForScope(variableEnvironmentId, variableRoleId, variableServerId, variableApplicationGroupId, variableApplicationId, null).FirstOrDefault(v => string.Equals(v.Variable_Name, variableName, StringComparison.OrdinalIgnoreCase));
+                    var variable = db.Variables_GetVariablesForScope(variableEnvironmentId, variableRoleId, variableServerId, variableApplicationGroupId, variableApplicationId).FirstOrDefault(v => string.Equals(v.Variable_Name, variableName, StringComparison.OrdinalIgnoreCase));
                     if (httpMethod == "GET")
                     {
                         if (variable == null)
@@ -580,7 +576,6 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                             variableServerId,
                             variableApplicationGroupId,
                             variableApplicationId,
-                            null,
                             false,
                             false,
                             null
@@ -769,7 +764,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                         foreach (var variable in vars.Values)
                         {
                             // Package variables are upserted by build id and name.
-                            await db.Variables_CreateOrUpdatePackageVariableAsync(
+                            await db.Variables_CreateOrUpdateBuildVariableAsync(
                                 build.Build_Id,
                                 variable.Name,
                                 variable.ValueTypeCode,
@@ -780,14 +775,14 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                         }
 
                         // now delete all variables that don't exist in the dictionary
-                        var missingFromDictionary = (await db.Variables_GetPackageVariablesAsync(build.Build_Id))
+                        var missingFromDictionary = (await db.Variables_GetBuildVariablesAsync(build.Build_Id))
                             .Where(v => !vars.ContainsKey(v.Variable_Name))
                             .ToList();
 
                         foreach (var variable in missingFromDictionary)
                         {
                             // Package variables are deleted by build id and name.
-                            await db.Variables_DeletePackageVariableAsync(variable.Build_Id, variable.Variable_Name);
+                            await db.Variables_DeleteBuildVariableAsync(variable.Build_Id, variable.Variable_Name);
                         }
                     }
                     else
@@ -815,7 +810,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                             value = reader.ReadToEnd();
                         }
 
-                        await db.Variables_CreateOrUpdatePackageVariableAsync(
+                        await db.Variables_CreateOrUpdateBuildVariableAsync(
                             build.Build_Id,
                             variableName,
                             value.StartsWith("@(") ? VariableValueType.Vector : (value.StartsWith("%(") ? VariableValueType.Map : VariableValueType.Scalar),
@@ -827,7 +822,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                     else if (httpMethod == "DELETE")
                     {
                         if (variable != null)
-                            await db.Variables_DeletePackageVariableAsync(build.Build_Id, variable.Variable_Name);
+                            await db.Variables_DeleteBuildVariableAsync(build.Build_Id, variable.Variable_Name);
                     }
                     else
                     {
