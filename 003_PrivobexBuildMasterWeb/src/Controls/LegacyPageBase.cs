@@ -10,7 +10,6 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 using Privobex.BuildMaster.Web.WebApplication.Pages;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
-using Privobex.BuildMaster.Web.WebApplication.Wizards.CreateApplication;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.Controls;
 using Privobex.Web;

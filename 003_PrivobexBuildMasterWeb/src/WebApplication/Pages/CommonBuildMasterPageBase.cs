@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Web.UI;
+using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
 using Privobex.Web.ClientResources;
 using Privobex.Web.HttpArgs;
@@ -23,6 +24,40 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
                     this.Header.Controls.AddAt(0, new ResourceTags(this.clientResources));
             };
             this.Load += (s, e) => this.InitializeLiveHelpSidebar();
+            this.PreInit += (s, e) => this.InitializeHttpArguments();
+            this.Init += (s, e) =>
+            {
+                // the head content and main content the page adds go into its head and its form
+                ((Control)this.Header ?? this).Controls.Add(this.ctlAdditionalHeadContent);
+                ((Control)this.Form ?? this).Controls.Add(this.ctlMainContent);
+            };
+        }
+
+        private readonly PlaceHolder ctlAdditionalHeadContent = new PlaceHolder();
+        private readonly PlaceHolder ctlMainContent = new PlaceHolder();
+
+        /// <summary>Controls written at the end of the page's head.</summary>
+        public ControlCollection AdditionalHeadContent => this.ctlAdditionalHeadContent.Controls;
+
+        /// <summary>Controls written in the page's form.</summary>
+        public ControlCollection MainContent => this.ctlMainContent.Controls;
+
+        /// <summary>The script generation (jQuery version) the page's own scripts were written for.</summary>
+        protected virtual ResourceVersion TargetClientScriptVersion => null;
+
+        /// <summary>Binds the page's request arguments; runs at PreInit, before the page's own handlers.</summary>
+        protected internal virtual void InitializeHttpArguments() => HttpArgumentProvider.InitializeArguments(this, this.Context);
+
+        /// <summary>Draws the part of the page a partial render request (the inedojq-partialrender header) names; by default the whole page.</summary>
+        protected virtual void PartialRender(HtmlTextWriter writer, string data) => base.Render(writer);
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            var data = this.Context?.Request.Headers["inedojq-partialrender"];
+            if (string.IsNullOrEmpty(data))
+                base.Render(writer);
+            else
+                this.PartialRender(writer, data);
         }
 
         /// <summary>Which layout the page is drawn in (standard, modal or within an application).</summary>

@@ -20,6 +20,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Resources
         {
             public static ClientResource layout_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Layout.css");
             public static ClientResource common_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Common.css");
+            public static ClientResource modal_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Modal.css");
+            public static ClientResource primary_master_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/primary_master.js", PrivobexLibCR.jquery);
             public static ClientResource icons_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Icons.css");
         }
 
