@@ -25,6 +25,8 @@ public sealed class ExtensionComponent
     public string Name => this.ComponentType.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName ?? this.ComponentType.Name;
     public string ComponentTypeName => this.ComponentType.Name;
     public string Description => this.ComponentType.GetCustomAttribute<DescriptionAttribute>()?.Description;
+    /// <summary>The tags of the type's [Tag] attributes, each once.</summary>
+    public string[] Tags => this.ComponentType.GetCustomAttributes<Privobex.Documentation.TagAttribute>().SelectMany(t => t.Tags).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
 
     public override string ToString() => this.Name;
 }

@@ -12,7 +12,7 @@ using Privobex.Web.DP;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using Privobex.Web.Plans;
+using Privobex.BuildMaster.Web.Controls.Plans;
 using Newtonsoft.Json;
 
 namespace Privobex.BuildMaster.WebApplication.Pages.Plans.Editor
