@@ -67,6 +67,38 @@ namespace Privobex.BuildMaster
                 return new Privobex.BuildMaster.Files.GetDirectoryEntryResult(entry, errors.ToArray());
             }
 
+            /// <summary>
+            /// The folders and files of the zip file at the path, as a tree whose root has an empty
+            /// path; an entry's path is its name in the zip without the trailing slash.
+            /// </summary>
+            public static Privobex.BuildMaster.Files.DirectoryEntryInfo GetZipEntryInfo(string zipFileName)
+            {
+                var folders = new SortedSet<string>(StringComparer.OrdinalIgnoreCase) { string.Empty };
+                var files = new List<(string Folder, Privobex.BuildMaster.Files.FileEntryInfo File)>();
+                using (var zip = System.IO.Compression.ZipFile.OpenRead(zipFileName))
+                {
+                    foreach (var entry in zip.Entries)
+                    {
+                        var path = entry.FullName.Replace('\\', '/').TrimEnd('/');
+                        var folder = entry.FullName.EndsWith("/") || entry.FullName.EndsWith("\\") ? path : ParentOf(path);
+                        for (var f = folder; f.Length > 0; f = ParentOf(f))
+                            folders.Add(f);
+                        if (folder != path)
+                            files.Add((folder, new Privobex.BuildMaster.Files.FileEntryInfo(entry.Name, path)));
+                    }
+                }
+
+                Privobex.BuildMaster.Files.DirectoryEntryInfo Build(string folder) => new(
+                    folder.Length == 0 ? string.Empty : folder.Substring(folder.LastIndexOf('/') + 1),
+                    folder,
+                    folders.Where(f => f.Length > 0 && string.Equals(ParentOf(f), folder, StringComparison.OrdinalIgnoreCase)).Select(Build),
+                    files.Where(f => string.Equals(f.Folder, folder, StringComparison.OrdinalIgnoreCase)).Select(f => f.File));
+
+                return Build(string.Empty);
+            }
+
+            private static string ParentOf(string path) => path.LastIndexOf('/') is var i and >= 0 ? path.Substring(0, i) : string.Empty;
+
             private static Privobex.BuildMaster.Files.DirectoryEntryInfo ReadDirectory(DirectoryInfo directory, string path, bool recurse, List<Exception> errors)
             {
                 Privobex.BuildMaster.Files.FileEntryInfo[] files = null;

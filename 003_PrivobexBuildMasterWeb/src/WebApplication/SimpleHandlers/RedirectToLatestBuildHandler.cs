@@ -35,7 +35,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers
 
             // Ties on promotion date resolve to whichever tied build the ordering yields first.
             var latest = builds.OrderByDescending(b => b.Current_Promoted_Date).First();
-            context.Response.Redirect(BuildOverviewPage.BuildUrl(latest.Application_Id, latest.Release_Number, latest.Build_Number));
+            context.Response.Redirect(BuildOverviewPage.BuildUrl(latest.Application_Id, latest.Build_Id));
         }
     }
 }

@@ -30,5 +30,6 @@ namespace Privobex.Web
         }
 
         public static implicit operator HttpContext(AhHttpContext context) => context?.HttpContext;
+        public static implicit operator AhHttpContext(HttpContext context) => context == null ? null : new AhHttpContext(context);
     }
 }
