@@ -7,7 +7,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
     /// Build pages add the build number from the query string to the release context of
     /// ReleasePageBase.
     /// </summary>
-    [ApplicationNavigationCategory(Controls.CoreLayout.PrimaryApplicationNavigationCategory.Builds)]
+    [ApplicationNavigationCategory(WebApplication.Controls.CoreLayout.PrimaryApplicationNavigationCategory.Builds)]
     public abstract class BuildPageBase : ReleasePageBase
     {
         /// <summary>

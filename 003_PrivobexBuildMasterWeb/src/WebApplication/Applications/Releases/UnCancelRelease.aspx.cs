@@ -11,6 +11,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using HtmlTextWriter = System.Web.UI.HtmlTextWriter;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
 {
