@@ -11,6 +11,8 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using HtmlTextWriter = System.Web.UI.HtmlTextWriter;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.BuildMaster.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
 {
@@ -48,7 +50,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
 
             // The warning shows only when the release has change scripts returned for the YN.No
             // filter, so cancelling with no such scripts shows nothing.
-            this.ctlChangeScriptWarning.Visible = StoredProcs.DatabaseChangeScripts_GetChangeScripts(this.ApplicationId, this.ReleaseNumber, YN.No)
+            this.ctlChangeScriptWarning.Visible = StoredProcs.DatabaseChangeScripts_GetChangeScripts(this.ApplicationId, this.ReleaseNumber, global::Privobex.Data.YNIndicator.No)
                 .ExecuteDataTable().Rows.Count > 0;
         }
 
