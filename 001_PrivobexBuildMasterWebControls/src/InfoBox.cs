@@ -28,6 +28,8 @@ namespace Privobex.BuildMaster.Web.Controls
             public const InfoBoxType Warning = InfoBoxType.Warning;
             public const InfoBoxType Error = InfoBoxType.Error;
             public const InfoBoxType Success = InfoBoxType.Success;
+            public const InfoBoxType Question = InfoBoxType.Question;
+            public const InfoBoxType Help = InfoBoxType.Help;
         }
     }
 }

@@ -68,7 +68,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                 new StyledTableHeaderRow("Name", "Description", "Type", "Function Usage", "Environment", ""),
                 filtered.Select(c =>
                     new StyledTableRow(
-                        new ModalHyperLink(Administration.Credentials.EditCredentialPage.BuildUrl(c.Credential_Id, null, this.ApplicationId), c.Credential_Name),
+                        new ModalHyperLink(Credentials.EditCredentialPage.BuildUrl(c.Credential_Id, null, this.ApplicationId), c.Credential_Name),
                         GetDescription(c),
                         c.CredentialType_Name,
                         (bool)c.AllowFunctionAccess_Indicator ? new InfoBlock("Allowed") { BlockType = InfoBlockType.Information, Solid = false } : new InfoBlock("Prevented") { BlockType = InfoBlockType.Exception, Solid = false },
@@ -147,7 +147,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                     info,
                     table,
                     new ActionButtonContainer(
-                        new OpenModalButtonLink(SelectCredentialTypePage.BuildUrl(this.ApplicationId), "Create Credential")
+                        new OpenModalButtonLink(Credentials.SelectCredentialTypePage.BuildUrl(this.ApplicationId), "Create Credential")
                     )
                 )
            );

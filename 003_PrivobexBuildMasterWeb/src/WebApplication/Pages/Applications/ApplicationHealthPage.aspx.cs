@@ -8,7 +8,7 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
-using InfoBox = Privobex.Web.Controls.InfoBox;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
 {
@@ -25,7 +25,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
         {
             // First() throws if the procedure returns no row for this id, so an unknown
             // application fails here rather than rendering an empty page.
-            var application = StoredProcs.Applications_GetApplication(this.ApplicationId).Execute().Applications_Extended.First();
+            var application = StoredProcs.Applications_GetApplication(this.ApplicationId).Execute().First();
 
             // The page heading below reuses this title.
             this.Title = application.Application_Name + " Application Health";

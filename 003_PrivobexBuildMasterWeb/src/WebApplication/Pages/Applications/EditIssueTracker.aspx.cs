@@ -30,7 +30,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
 
         protected override void CreateChildControls()
         {
-            var application = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First();
+            var application = DB.Applications_GetApplication(this.ApplicationId);
 
             this.Title = application.Application_Name + " Issue Tracking Integration";
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Privobex.BuildMaster.Applications.ImportExport;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.WebApplication.Pages.Executions;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Controls.Packages;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.PackageSources;
 using Privobex.Extensibility.Credentials;

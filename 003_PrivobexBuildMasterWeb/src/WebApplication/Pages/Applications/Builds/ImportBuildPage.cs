@@ -51,7 +51,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
         }
         protected override void CreateChildControls()
         {
-            var application = Data.DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First();
+            var application = Data.DB.Applications_GetApplication(this.ApplicationId);
             this.Title = "Import " + application.Application_Name + " Build";
 
             var releases = Data.DB.Releases_GetReleases(this.ApplicationId, Data.Domains.ReleaseStatus.Active);

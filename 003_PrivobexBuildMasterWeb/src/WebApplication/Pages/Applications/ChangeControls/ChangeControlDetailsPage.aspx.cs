@@ -19,6 +19,9 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.Web.Handlers;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeControls
 {
@@ -52,7 +55,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeContr
                 throw new SecurityException("Cannot view change control in the context of this application.");
             // First() throws if the application row is missing; no friendlier message is given for
             // that case.
-            var app = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First();
+            var app = DB.Applications_GetApplication(this.ApplicationId);
 
             this.Title = app.Application_Name + " Change Control - " + cc.ChangeControl_Name;
 

@@ -10,6 +10,7 @@ using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.Diagnostics;
 using Privobex.Web.Controls;
 using Privobex.Web.HttpArgs;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScripts
 {

@@ -14,6 +14,9 @@ using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Extensibility;
+using Privobex.Extensibility.DatabaseConnections;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Databases
 {
@@ -37,7 +40,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Databases
         private string GetNavigateUrl(ExtensionComponent component)
         {
             // Links by component type, so the editor opens in create mode with no connection id.
-            return EditDatabaseProviderPage.BuildUrl(base.ApplicationId, component.ComponentType);
+            return Pages.Databases.EditDatabaseProviderPage.BuildUrl(base.ApplicationId);
         }
         protected override void CreateChildControls()
         {

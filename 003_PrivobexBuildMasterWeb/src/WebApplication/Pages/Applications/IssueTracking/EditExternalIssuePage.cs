@@ -18,6 +18,8 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.SimpleLists;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracking
 {
     [Tag("issue-tracking")]

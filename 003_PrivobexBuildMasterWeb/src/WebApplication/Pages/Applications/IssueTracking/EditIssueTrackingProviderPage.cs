@@ -14,6 +14,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.SimpleLists;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracking
 {
     [SecuredTaskRequired(SecuredTask.IssueTracking_ManageIssues)]

@@ -22,6 +22,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Handlers;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracking
 {
     [Tag("issue-tracking")]
@@ -39,7 +40,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracki
         {
             // First() throws if the application does not exist, so a bad application id fails the
             // page.
-            var app = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First();
+            var app = DB.Applications_GetApplication(this.ApplicationId);
             this.Title = app.Application_Name + " Issue Tracking Settings";
 
             // Only used to tell whether any issue tracking provider exists at all.
@@ -137,7 +138,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracki
             int applicationId = int.Parse(context.Request.QueryString["applicationId"]);
             WebUserContext.ValidatePrivileges(SecuredTask.IssueTracking_ManageIssues, null, applicationId, null, null);
 
-            var app = DB.Applications_GetApplication(applicationId).Applications_Extended.FirstOrDefault();
+            var app = DB.Applications_GetApplication(applicationId);
             if (app == null)
                 throw new InvalidOperationException("Application not found.");
 

@@ -43,7 +43,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 
         protected override void CreateChildControls()
         {
-            string name = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First().Application_Name;
+            string name = DB.Applications_GetApplication(this.ApplicationId).Application_Name;
             this.Title = name + " Plans";
 
             // Only deployment plans owned by this application are listed; the query is deferred

@@ -14,6 +14,8 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 {
@@ -30,7 +32,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         {
             // First() throws when the application has no extended row, so a bad ApplicationId
             // fails here rather than rendering an empty page.
-            string name = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First().Application_Name;
+            string name = DB.Applications_GetApplication(this.ApplicationId).Application_Name;
             this.Title = name + " Modules";
 
             // Rows without an application id are filtered out, so only plans owned by this

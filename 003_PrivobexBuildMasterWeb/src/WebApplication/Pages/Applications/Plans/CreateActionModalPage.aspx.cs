@@ -20,7 +20,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
 using Privobex.Web.HttpArgs;
-using Privobex.Web.Controls.RenderDelegator;
+using static Privobex.Web.Controls.RenderDelegator;
 using System.Text.RegularExpressions;
 using Privobex.BuildMaster.Web.HttpHandlers;
 using Privobex.BuildMaster.Web.Security;

@@ -14,6 +14,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.Web;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 {

@@ -8,7 +8,7 @@ using Privobex.BuildMaster.Web.WebApplication.SimpleHandlers;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
-using Privobex.Web.Controls.RenderDelegator;
+using static Privobex.Web.Controls.RenderDelegator;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;

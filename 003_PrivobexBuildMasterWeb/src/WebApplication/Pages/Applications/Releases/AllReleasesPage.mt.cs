@@ -54,8 +54,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
             var statusDropDown = new SlimFilterDropDown(filter);
             statusDropDown.Items.Add(new ListItem("any status", ""));
             statusDropDown.Items.AddRange(
-                from status in ReleaseStatus.ToArray()
-                select new ListItem(status)
+                (from status in ReleaseStatus.ToArray()
+                select new ListItem(status)).ToArray()
             );
 
             var workflowDropDown = new SlimFilterDropDown(filter);
@@ -70,9 +70,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
             var deployableDropDown = new SlimFilterDropDown(filter);
             deployableDropDown.Items.Add(new ListItem("any deployable", ""));
             deployableDropDown.Items.AddRange(
-                from d in DB.Applications_GetDeployables(this.ApplicationId)
+                (from d in DB.Applications_GetDeployables(this.ApplicationId)
                 orderby d.Deployable_Name
-                select new ListItem(d.Deployable_Name, d.Deployable_Id.ToString())
+                select new ListItem(d.Deployable_Name, d.Deployable_Id.ToString())).ToArray()
             );
 
             bool me1 = WebUserContext.CanPerformTask(SecuredTask.ManageReleases_Level1, applicationId: this.ApplicationId);

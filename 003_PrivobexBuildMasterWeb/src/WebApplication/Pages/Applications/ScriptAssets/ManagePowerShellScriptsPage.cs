@@ -14,6 +14,9 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ScriptAssets
 {
@@ -50,7 +53,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ScriptAsset
 
             // First() throws when the application is not found, so a valid application id is
             // assumed.
-            var app = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First();
+            var app = DB.Applications_GetApplication(this.ApplicationId);
             this.Title = app.Application_Name + " PowerShell Scripts";
 
             // Only application-owned assets whose name ends in ".ps1", ignoring case, are kept and

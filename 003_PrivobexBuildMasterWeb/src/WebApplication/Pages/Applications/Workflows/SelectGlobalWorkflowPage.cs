@@ -53,7 +53,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
             ddlWorkflow.Items.Add(new ListItem());
             // The ":" separator is set on the combo but these labels carry no group prefix, so
             // names containing ":" would be split into groups.
-            ddlWorkflow.Items.AddRange(globalWorkflows.Select(w => new ListItem(w.Workflow_Name, w.Workflow_Id.ToString())));
+            ddlWorkflow.Items.AddRange(globalWorkflows.Select(w => new ListItem(w.Workflow_Name, w.Workflow_Id.ToString())).ToArray());
 
             var btnSelect = new PostBackButtonLink { InnerText = "Save" };
             btnSelect.Click += (s, e) =>

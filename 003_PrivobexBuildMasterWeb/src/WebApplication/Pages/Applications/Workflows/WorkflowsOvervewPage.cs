@@ -51,7 +51,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
         protected override void CreateChildControls()
         {
             // A missing application gives an exception rather than an empty page.
-            var application = StoredProcs.Applications_GetApplication(this.ApplicationId).Execute().Applications_Extended.FirstOrDefault();
+            var application = StoredProcs.Applications_GetApplication(this.ApplicationId).Execute().FirstOrDefault();
             if (application == null)
                 throw new ArgumentException("Invalid application ID.");
 

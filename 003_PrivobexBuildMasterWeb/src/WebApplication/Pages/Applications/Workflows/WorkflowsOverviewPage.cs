@@ -41,7 +41,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
         protected override void CreateChildControls()
         {
             // A missing application throws instead of rendering an empty page.
-            var application = StoredProcs.Applications_GetApplication(this.ApplicationId).Execute().Applications_Extended.FirstOrDefault();
+            var application = StoredProcs.Applications_GetApplication(this.ApplicationId).Execute().FirstOrDefault();
             if (application == null)
                 throw new ArgumentException("Invalid application ID.");
 
