@@ -9,7 +9,7 @@ using Privobex.Web;
 
 namespace Privobex.BuildMaster.Web.Security;
 
-public static class WebUserContext
+public static partial class WebUserContext
 {
     public static bool IsAnonymous => object.Equals(UserContext.Current?.UserInfo, UserDirectory.AnonymousUser);
     public static bool IsAvailable => UserContext.Current?.IsAvailable ?? false;

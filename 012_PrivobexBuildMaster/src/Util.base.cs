@@ -1,0 +1,42 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Privobex.Extensibility.Agents;
+
+namespace Privobex.BuildMaster
+{
+    // The older pages' helpers.
+    public static partial class Util
+    {
+        /// <summary>The value, or <paramref name="otherwise"/> when it is null or DBNull.</summary>
+        public static T Coalesce<T>(object value, T otherwise) => value == null || value is DBNull ? otherwise : (T)value;
+
+        /// <summary>The first value that is neither null nor DBNull, or null.</summary>
+        public static object Coalesce(params object[] values) => values?.FirstOrDefault(v => v != null && !(v is DBNull));
+
+        /// <summary>
+        /// The result paired with the first match equal to the value (arguments: match, result, match, result, ...);
+        /// a last unpaired argument is the result when none matches, else the type's default.
+        /// </summary>
+        public static TResult Decode<TResult>(object value, params object[] matchesAndResults) => Decode<TResult, object>(value, matchesAndResults);
+
+        public static TResult Decode<TResult>(object value, object match, TResult result, TResult otherwise) => object.Equals(value, match) ? result : otherwise;
+
+        public static TResult Decode<TResult, TValue>(TValue value, params object[] matchesAndResults)
+        {
+            var args = matchesAndResults ?? new object[0];
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (object.Equals(value, args[i]))
+                    return (TResult)args[i + 1];
+            }
+
+            return args.Length % 2 == 1 ? (TResult)args[args.Length - 1] : default;
+        }
+
+        public static class Agents
+        {
+            /// <summary>The agent of the server with the id, as its configuration describes it.</summary>
+            public static Agent CreateAgentFromId(int serverId) => Task.Run(() => Factory.CreateAgentAsync(serverId)).GetAwaiter().GetResult();
+        }
+    }
+}
