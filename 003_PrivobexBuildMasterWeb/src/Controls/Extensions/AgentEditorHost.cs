@@ -27,8 +27,8 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
         /// Loaded only when editing an existing server; null means a new server is being created,
         /// which drives every default below.
         /// </summary>
-        private Servers server;
-        private ValidatingTextBox txtServerName;
+        private Data.Tables.Servers server;
+        private Privobex.Web.Controls.ValidatingTextBox txtServerName;
         private CheckBox chkActive;
         private CheckBox chkLogServerErrors;
         private CheckBox chkRestrictServerEnvironments;
@@ -55,7 +55,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
 
         protected override void CreateChildControls()
         {
-            this.txtServerName = new ValidatingTextBox
+            this.txtServerName = new Privobex.Web.Controls.ValidatingTextBox
             {
                 Required = true,
                 MaxLength = 50,
@@ -107,7 +107,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
             // Offers every environment name as a tag; existing servers preselect their associated
             // environments, new ones start empty.
             this.txtEnvironments = new TagTextBox(
-                from e in DB.Environments_GetEnvironments(null) 
+                from e in DB.Environments_GetEnvironments() 
                 select e.Environment_Name,
                 this.server == null ? Enumerable.Empty<string>() : from e in this.environments select e.Environment_Name);
                 
@@ -145,10 +145,8 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                 this.txtServerName.Text,
                 Serialization.Persistence.SerializeToPersistedObjectXml(server),
                 this.chkActive.Checked,
-                ServerTypeCodes.Server,
                 this.chkRestrictServerEnvironments.Checked,
-                string.Join(",", (from e in DB.Environments_GetEnvironments(null) where txtEnvironments.SelectedTags.Contains(e.Environment_Name,StringComparer.OrdinalIgnoreCase) select e.Environment_Id.ToString())),
-                null,
+                string.Join(",", (from e in DB.Environments_GetEnvironments() where txtEnvironments.SelectedTags.Contains(e.Environment_Name,StringComparer.OrdinalIgnoreCase) select e.Environment_Id.ToString())),
                 null,
                 this.chkLogServerErrors.Checked,
                 this.ServerId

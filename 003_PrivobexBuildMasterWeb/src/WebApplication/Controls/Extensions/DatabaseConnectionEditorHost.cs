@@ -8,6 +8,7 @@ using Privobex.BuildMaster.Extensibility.DatabaseConnections;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Controls.Extensions.Internal;
 using Privobex.Data;
+using Privobex.Extensibility.DatabaseConnections;
 using Privobex.Serialization;
 using Privobex.Web;
 using Privobex.Web.Controls;

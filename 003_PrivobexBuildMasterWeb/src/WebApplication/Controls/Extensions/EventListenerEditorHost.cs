@@ -22,6 +22,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Extensibility.UserDirectories;
 using System.ComponentModel;
+using Tables = Privobex.BuildMaster.Data.Tables;
 #pragma warning disable 1591
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.Extensions

@@ -1,3 +1,5 @@
+using Privobex.Serialization;
+
 namespace Privobex.BuildMaster.Extensibility.Configurers.Extension;
 
 /// <summary>
@@ -6,4 +8,10 @@ namespace Privobex.BuildMaster.Extensibility.Configurers.Extension;
 /// </summary>
 public abstract class ExtensionConfigurerBase : IExtensible
 {
+    /// <summary>
+    /// The names of the persistent properties this profile sets (those holding a value); the others
+    /// keep the component's own defaults.
+    /// </summary>
+    public IEnumerable<string> GetOverriddenProperties()
+        => Persistence.GetPersistentProperties(this.GetType(), false).Where(p => p.GetValue(this, null) != null).Select(p => p.Name);
 }
