@@ -10,11 +10,13 @@ public sealed class Workflows_GetGlobalWorkflows(string IncludeInactive_Indicato
 {
     public new Workflows_GetGlobalWorkflows_Output Execute() => this.ReadSets(r => new Workflows_GetGlobalWorkflows_Output
     {
-        Workflows_Extended = DatabaseContext.ReadAndAdvance<Tables.Workflows_Extended>(r)
+        Workflows_Extended = DatabaseContext.ReadAndAdvance<Tables.Workflows_Extended>(r),
+        WorkflowSteps_Extended = DatabaseContext.ReadAndAdvance<Tables.WorkflowSteps_Extended>(r)
     });
 
     public sealed class Workflows_GetGlobalWorkflows_Output
     {
         public IList<Tables.Workflows_Extended> Workflows_Extended { get; init; }
+        public IList<Tables.WorkflowSteps_Extended> WorkflowSteps_Extended { get; init; }
     }
 }

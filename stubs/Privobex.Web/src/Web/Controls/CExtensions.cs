@@ -54,6 +54,13 @@ namespace Privobex.Web.Controls
         /// <summary>Adds controls to a control collection, in order.</summary>
         public static void AddRange(this ControlCollection controls, IEnumerable<Control> items) => controls.Add(items);
 
+        /// <summary>Adds mixed content to the control (as <see cref="Add(ControlCollection, object[])"/> does) and returns the control, for use inside an initializer list.</summary>
+        public static T AddNodes<T>(this T control, params object[] content) where T : Control
+        {
+            control.Controls.Add(content);
+            return control;
+        }
+
         /// <summary>Adds mixed content in order: controls as they are, simple controls hosted, sequences flattened, anything else as encoded text.</summary>
         public static void Add(this ControlCollection controls, params object[] items)
         {

@@ -47,7 +47,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Workflows
                         w.Single_Application_Name + ":" + w.Workflow_Name,
                         w.Workflow_Id.ToString()
                     )
-                )
+                ).ToArray()
             );
 
             var lbConvert = new PostBackButtonLink { InnerText = "Convert Workflow" };

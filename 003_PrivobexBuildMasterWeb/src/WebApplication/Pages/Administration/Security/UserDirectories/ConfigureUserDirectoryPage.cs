@@ -8,6 +8,7 @@ using Privobex;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.Extensibility.UserDirectories;
 using Privobex.Serialization;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -16,6 +17,9 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.UserDirectories
 {
@@ -47,7 +51,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
 
             // Changes made on this page only touch this deserialized copy until Save writes it
             // back.
-            var userDirectory = (Extensibility.UserDirectories.UserDirectoryBase)Persistence.DeserializeFromPersistedObjectXml(directory.UserDirectory_Configuration);
+            var userDirectory = (Privobex.Extensibility.UserDirectories.UserDirectory)Persistence.DeserializeFromPersistedObjectXml(directory.UserDirectory_Configuration); // mended: the current directory base
 
             // Only [Persistent] properties become fields. Sorting by name keeps the text boxes in
             // the same order on every request, so posted values map back to the same properties.
@@ -86,7 +90,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                     foreach (var prop in properties)
                         prop.Info.SetValue(userDirectory, Convert.ChangeType(prop.TextBox.Text, prop.Info.PropertyType), null);
 
-                    var results = userDirectory.FindPrincipals(txtSearch.Text).ToList();
+                    var results = userDirectory.FindPrincipalsAsync(txtSearch.Text).ToListAsync().GetAwaiter().GetResult(); // mended: the directory searches asynchronously
                     if (results.Count == 0)
                         ctlTestSearchResults.Text = "No users or groups found.";
                     else
@@ -160,7 +164,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                     prop.Info.SetValue(userDirectory, Convert.ChangeType(prop.TextBox.Text, prop.Info.PropertyType), null);
 
                 // Passing DirectoryId updates the existing directory instead of adding a new one.
-                DB.UserDirectories_CreateOrUpdateDirectory(userDirectory.GetDescription(), Persistence.SerializeToPersistedObjectXml(userDirectory), this.DirectoryId);
+                DB.UserDirectories_CreateOrUpdateDirectory(userDirectory.GetDescription().ToString(), Persistence.SerializeToPersistedObjectXml(userDirectory), UserDirectory_Id: this.DirectoryId); // mended: the name as text, the id by name
                 this.CloseModalWindow();
             };
 
