@@ -26,6 +26,7 @@ namespace Privobex.BuildMaster.Web.Controls
         {
             public const InfoBoxType Information = InfoBoxType.Information;
             public const InfoBoxType Warning = InfoBoxType.Warning;
+            public const InfoBoxType Warn = InfoBoxType.Warning;
             public const InfoBoxType Error = InfoBoxType.Error;
             public const InfoBoxType Success = InfoBoxType.Success;
         }

@@ -8,6 +8,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
     using Privobex.BuildMaster.Web.Controls;
     using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans;
     using Privobex.Web.Controls;
+    using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
     /// <summary>
     /// Creates a new copy or link to an existing action group.

@@ -10,6 +10,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
     using Privobex.Web.Controls.ButtonLinks;
     using Privobex.BuildMaster.Web.Security;
     using Privobex.Web.ClientResources;
+    using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
     /// <summary>
     /// Confirms deleting an action.

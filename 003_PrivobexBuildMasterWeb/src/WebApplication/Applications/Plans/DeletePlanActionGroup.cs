@@ -12,6 +12,7 @@ using Privobex.Serialization;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
 {
@@ -65,7 +66,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                     BoxType = InfoBox.InfoBoxTypes.Warning,
                     Controls =
 					{
-						new Privobex.Web.Controls.HtmlEncodedLiteral(string.Format(
+						new HtmlEncodedLiteral(string.Format(
 							"Deleting an action group is permanent and therefore cannot be undone. Are you " +
 								"sure you want to delete the {0}action group{1}?", FormatActionGroupNameEncoded(dr),
 							FormatActionCount((int)dr["Action_Count"]))

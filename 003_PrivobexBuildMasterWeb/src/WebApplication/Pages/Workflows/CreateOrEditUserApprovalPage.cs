@@ -10,6 +10,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
 {
@@ -49,7 +50,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
 
             var txtPrincipal = new PrincipalPicker
             {
-                PrincipalTypeFilter = PrincipalPickerFilter.Users,
+                PrincipalTypeFilter = PrincipalPickerFilter.User,
                 SelectedPrincipal = initialPrincipal
             };
 

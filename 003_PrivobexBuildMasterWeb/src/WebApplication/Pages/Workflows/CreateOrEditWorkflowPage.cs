@@ -10,6 +10,8 @@ using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using Privobex.Web.Controls.ButtonLinks;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
 {
