@@ -1676,4 +1676,10 @@ public static class Domains
         public const string Included = "I";
         public const string Referenced = "R";
     }
+
+    /// <summary>How often a change control is performed.</summary>
+    public static class ChangeControlPerformanceTypes
+    {
+        public const string OncePerEnvironment = "E";
+    }
 }

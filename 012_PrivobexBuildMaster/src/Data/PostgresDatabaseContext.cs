@@ -25,6 +25,7 @@ public partial class PostgresDatabaseContext : DatabaseContext
     {
         { "BuildSchedules_GetBuildSchedule", BuildSchedules_GetBuildSchedule },
         { "Builds_GetBuildOverview", Builds_GetBuildOverview },
+        { "ChangeControls_GetChangeControl", ChangeControls_GetChangeControl },
         { "ConfigurationFiles_GetConfigurationFile", ConfigurationFiles_GetConfigurationFile },
         { "ConfigurationFiles_GetConfigurationFiles", ConfigurationFiles_GetConfigurationFiles },
         { "Environments_GetEnvironment", Environments_GetEnvironment },

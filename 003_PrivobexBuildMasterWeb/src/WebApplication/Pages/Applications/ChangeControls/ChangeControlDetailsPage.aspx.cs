@@ -98,7 +98,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeContr
                         ),
                         new StyledTable(
                             new StyledTableRow("Group", cc.Group_Name),
-                            new StyledTableRow("Release", new SecuredLink() { Text = cc.Release_Name, Tasks = new[] { BuildMasterSecuredTask.ReadChangeControls }, NavigateUrl = Applications.Releases.ReleaseOverviewPage.BuildUrl(cc.Application_Id, cc.Release_Number) }),
+                            new StyledTableRow("Release", new SecuredLink() { Text = cc.Release_Name, Tasks = new[] { BuildMasterSecuredTask.ReadChangeControls }, NavigateUrl = Pages.Releases.ReleaseOverviewPage.BuildUrl(cc.Application_Id, cc.Release_Id.GetValueOrDefault()) }),
                             new StyledTableRow("Created", WUtil.FormatFriendlyUserActionTime(cc.CreatedBy_User_Name, cc.CreatedOn_Date)),
                             new StyledTableRow("Modified", WUtil.FormatFriendlyUserActionTime(cc.ModifiedBy_User_Name, cc.ModifiedOn_Date)),
                             new StyledTableRow("Responsible " + (cc.PrincipalType_Code == "U" ? "User" : "Group"), cc.Principal_Name),

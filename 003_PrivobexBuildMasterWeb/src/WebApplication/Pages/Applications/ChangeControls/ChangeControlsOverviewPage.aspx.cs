@@ -13,6 +13,7 @@ using Privobex.Web.PageFree;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeControls
 {
