@@ -22,7 +22,7 @@ namespace Privobex.BuildMaster.Data;
 /// to codes. The same code letter often means different things in different domains ("S" is Normal,
 /// Scalar, Standard, Simple or Service), so always validate a code against its own domain.
 /// </summary>
-public static class Domains
+public static partial class Domains
 {
     /// <summary>
     /// Stores booleans as "Y" or "N".

@@ -29,6 +29,8 @@ public static partial class LicensingInformation
         /// <summary>The installed keys (one at most).</summary>
         public IEnumerable<BuildMasterLicenseKey> Keys => this.CanonicalKey == null ? Enumerable.Empty<BuildMasterLicenseKey>() : new[] { this.CanonicalKey };
 
+        /// <summary>The features of the Plus edition as a whole.</summary>
+        public bool? PlusFeatures => this.Full;
         public int? MaxServers => this.Full ? int.MaxValue : null;
         public bool? ChangeControls => this.Full;
         public bool? ChangeScriptDeployer => this.Full;

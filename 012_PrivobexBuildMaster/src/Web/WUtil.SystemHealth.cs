@@ -40,6 +40,9 @@ namespace Privobex.BuildMaster.Web
             /// <summary>Days left to activate the key: there is no activation grace period, so 0 when it is not activated.</summary>
             public static int DaysRemainingUntilActivationRequired => ActivationError ? 0 : int.MaxValue;
 
+            /// <summary>No service node has registered with the cluster, so nothing runs queued executions.</summary>
+            public static bool ServiceError => !Privobex.BuildMaster.Data.DB.ClusterNodes_GetNodes("S").Any();
+
             /// <summary>The extensions could not all be loaded.</summary>
             public static bool ExtensionsLoadError => Privobex.BuildMaster.Extensibility.ExtensionsManager.GetExtensions().Any(e => e.LoadResult?.Loaded == false);
         }

@@ -7,15 +7,15 @@ using Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.Controls
 {
-    public class SecuredLink : A
+    public partial class SecuredLink : A
     {
-        public enum TaskValidationMode { RequireAll, RequireAny }
+        public enum TaskValidationMode { RequireAll, RequireAny, All = RequireAll }
 
         public SecuredLink()
         {
         }
 
-        public BuildMasterSecuredTask[] Tasks { get; set; }
+        public TaskList Tasks { get; set; }
         public int EnvironmentId { get; set; }
         public int? ApplicationId { get; set; }
         public bool HideIfUnauthorized { get; set; }
@@ -51,14 +51,16 @@ namespace Privobex.BuildMaster.Web.Controls
             await base.InitializeAsync();
 
             // With no tasks configured the link is always shown and enabled.
-            if (Tasks == null || Tasks.Length == 0)
+            this.AddImage();
+
+            if (Tasks == null || Tasks.Items.Length == 0)
                 return;
 
             // Already hidden links skip the permission check.
             if (!this.Visible)
                 return;
 
-            var can = WebUserContext.CanPerformTasks(this.Tasks.Select(t => new ScopedTask(t, applicationId: this.ApplicationId, environmentId: this.EnvironmentId)));
+            var can = WebUserContext.CanPerformTasks(this.Tasks.Items.Select(t => new ScopedTask(t, applicationId: this.ApplicationId, environmentId: this.EnvironmentId)));
             // RequireAll needs every task permitted, RequireAny needs one; an empty result set is
             // never reached because empty Tasks returns earlier.
             var allow = (this.TaskMode == TaskValidationMode.RequireAll) ? can.All(b => b) : can.Any(b => b);
