@@ -7,10 +7,18 @@ using System.Web.UI.WebControls;
 using Privobex.BuildMaster;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Extensibility.DatabaseProviders;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
+using Privobex.BuildMaster.Extensibility.FilePermissions;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Extensibility.RepositoryMappings;
+using Privobex.BuildMaster.Extensibility.IssueSources;
+using Privobex.BuildMaster.Extensibility.ReleaseSources;
+using Privobex.BuildMaster.Extensibility.BuildProcessStartConditions;
+using Privobex.BuildMaster.Extensibility.Tokens;
+using Privobex.BuildMaster.Extensibility.Analytics;
 using Privobex.Web.Controls;
 #pragma warning disable 1591
 

@@ -11,7 +11,16 @@ using Privobex.BuildMaster.Web.Controls.Extensions.Internal;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
+using Privobex.BuildMaster.Extensibility.FilePermissions;
+using Privobex.BuildMaster.Extensibility.RepositoryMappings;
+using Privobex.BuildMaster.Extensibility.IssueSources;
+using Privobex.BuildMaster.Extensibility.ReleaseSources;
+using Privobex.BuildMaster.Extensibility.BuildProcessStartConditions;
+using Privobex.BuildMaster.Extensibility.Tokens;
+using Privobex.BuildMaster.Extensibility.Notifiers.Triggers;
+using Privobex.BuildMaster.Extensibility.DatabaseProviders;
 using Privobex.BuildMaster.Web;
+using Privobex.BuildMaster.Extensibility.Analytics;
 using static Privobex.BuildMaster.Util;
 using Privobex.Data;
 #pragma warning disable 1591

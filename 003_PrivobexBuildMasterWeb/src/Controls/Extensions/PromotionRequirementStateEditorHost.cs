@@ -10,6 +10,7 @@ using Privobex.BuildMaster.Extensibility.PromotionRequirements;
 using Privobex.BuildMaster.Security;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions.Internal;
+using Privobex.BuildMaster.Web.Controls.Promotions;
 using Privobex.BuildMaster.Web.Rendering;
 using Privobex.Data;
 using Privobex.Diagnostics;

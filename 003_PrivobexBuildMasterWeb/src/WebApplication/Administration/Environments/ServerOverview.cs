@@ -257,7 +257,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
             return ph;
         }
 
-        private static Control GetServerLink(Servers server)
+        private static Control GetServerLink(Privobex.BuildMaster.Data.Tables.Servers server)
         {
             var svr = new ImageTextHyperLink
             {
