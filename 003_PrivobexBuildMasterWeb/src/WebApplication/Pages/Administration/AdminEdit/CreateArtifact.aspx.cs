@@ -48,7 +48,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AdminEdit
             ddlDeployable.Items.AddRange(
                 DB.Applications_GetDeployables(this.ApplicationId).OrderBy(d => d.Deployable_Name).Select(d =>
                     new ListItem(d.Deployable_Name, d.Deployable_Id.ToString())
-                )
+                ).ToArray()
             );
 
             var ctlArtifact = new FileUpload();

@@ -11,6 +11,8 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster;
 using Privobex.Web.Controls.SimpleHtml;
+using ButtonLinks = Privobex.Web.Controls.ButtonLinks;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AdminEdit
 {
@@ -61,19 +63,15 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AdminEdit
             };
             if (this.ApplicationId != null)
             {
-                var scripts = StoredProcs.DatabaseChangeScripts_GetChangeScripts(
-                    _ApplicationId: this.ApplicationId,
-                    _DeploymentPlanName: null,
-                    _FilterCategory: null,
-                    _Script_Id: null)
-                .Execute();
+                var scripts = DB.DatabaseChangeScripts_GetChangeScripts(
+                    Application_Id: this.ApplicationId);
 
                 // The item whose id equals ScriptId is marked selected, so the list reflects the
                 // script named in the query string.
                 ddlScripts.Items.AddRange(scripts.Select(s => new ListItem(s.Script_Name, s.Script_Id.ToString())
                 {
                     Selected = s.Script_Id == this.ScriptId
-                }));
+                }).ToArray());
 
                 // anyScripts stays false when no application is chosen, which hides the script
                 // list, the editor and the save button.
@@ -101,19 +99,18 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AdminEdit
             {
                 // This runs after postback data is loaded, so txtScript.Text holds the edited SQL
                 // rather than the stored text assigned below.
-                StoredProcs.AdminEdit_EditChangeScript(
-                    _Script_Id: this.ScriptId,
-                    _Script_Text: txtScript.Text
-                ).Execute();
+                DB.AdminEdit_EditChangeScript(
+                    Script_Id: this.ScriptId,
+                    Script_Text: txtScript.Text
+                );
                 this.CloseModalWindow();
             };
 
             if (this.ScriptId != null)
             {
-                var script = StoredProcs.DatabaseChangeScripts_GetChangeScript(
-                    _ApplicationId: this.ApplicationId,
-                    _Script_Id: this.ScriptId
-                ).Execute();
+                var script = DB.DatabaseChangeScripts_GetChangeScript(
+                    Script_Id: this.ScriptId
+                );
 
                 // The stored text is assigned on every request; on a postback the posted value
                 // then replaces it before the save handler reads it.

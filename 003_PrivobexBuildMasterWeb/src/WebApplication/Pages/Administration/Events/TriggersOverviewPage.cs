@@ -13,7 +13,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
 
-using StyledTable = Privobex.Web.Controls.StyledTable;
+using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Events
 {
     [Tag("events")]
@@ -35,7 +35,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Events
             {
                 table.AddRow()
                     .AddCell(
-                        new StatusImg { Status = trigger.Active_Indicator == "Y" ? StatusType.Active : StatusType.Inactive }
+                        new StatusImg { Status = trigger.Active_Indicator == "Y" ? StatusType.Success : StatusType.NotApplicable }
                     )
                     .WidthLastCell(20)
                     .AddCell(
@@ -44,7 +44,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Events
                     )
                     .AddCell(
                         new ActionButtonContainer(
-                            new SmallEditButton() { NavigateUrl = EditNotifierPage.BuildUrl(trigger.Notifier_Id, true) },
+                            new SmallEditButton() { Href = EditNotifierPage.BuildUrl(trigger.Notifier_Id, true) },
                             new SmallDeleteConfirmationButton()
                             {
                                 ModalTitle = string.Format("Delete \"{0}\" Trigger", trigger.Notifier_Name),
