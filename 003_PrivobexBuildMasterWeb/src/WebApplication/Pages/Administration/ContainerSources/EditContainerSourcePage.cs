@@ -5,6 +5,7 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.Extensibility;
 using Privobex.Extensibility.Credentials;
+using Privobex.Extensions.Credentials;
 using Privobex.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
