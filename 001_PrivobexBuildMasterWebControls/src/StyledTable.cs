@@ -79,6 +79,33 @@ namespace Privobex.BuildMaster.Web.Controls
             return (T)this;
         }
         /// <summary>
+        /// Adds a header row with one text cell for each heading and returns this instance of StyledTable.
+        /// </summary>
+        public T AddHeadings(params string[] headings)
+        {
+            this.AddHeaderRow();
+            foreach (var heading in headings)
+                this.AddHeaderCell(heading);
+            return (T)this;
+        }
+        /// <summary>
+        /// When the table has no rows but header rows, adds a row with one cell across every column of
+        /// the first row holding the message; returns this instance of StyledTable.
+        /// </summary>
+        public T AddEmptyMessage(string emptyTableMessage)
+        {
+            foreach (TableRow row in this.Rows)
+            {
+                if (!(row is TableHeaderRow))
+                    return (T)this;
+            }
+
+            this.AddRow().AddCell(emptyTableMessage);
+            if (this.Rows.Count > 1)
+                this.ColSpanLastCell(this.Rows[0].Cells.Count);
+            return (T)this;
+        }
+        /// <summary>
         /// Creates a new footer table row, adds it to the table, and returns this instance of StyledTable.
         /// </summary>
         /// <returns></returns>

@@ -7,6 +7,7 @@ using Privobex.Data;
 using Privobex.Documentation;
 using Privobex.Security;
 using Privobex.Web;
+using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
