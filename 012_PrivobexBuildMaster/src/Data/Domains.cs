@@ -1073,6 +1073,15 @@ public static class Domains
         }
     }
     /// <summary>
+    /// The kind of feed a package source of the older form reads (the package source pages).
+    /// </summary>
+    public static class PackageSourceTypes
+    {
+        public const string Universal = "U";
+        public const string NuGet = "N";
+    }
+
+    /// <summary>
     /// Package type codes, kept consistent with AttachedPackageType by the conversion methods
     /// below.
     /// </summary>
