@@ -55,12 +55,14 @@ namespace Privobex.BuildMaster.Data
                     var tableDeploymentPlans = DatabaseContext.ReadAndAdvance<Tables.DeploymentPlans>(rdr);
                     var tableDeploymentPlanActionGroups_Extended = DatabaseContext.ReadAndAdvance<Tables.DeploymentPlanActionGroups_Extended>(rdr);
                     var tableActionGroupActions_Extended = DatabaseContext.ReadAndAdvance<Tables.ActionGroupActions_Extended>(rdr);
+                    var tableApplicationDeploymentPlans = DatabaseContext.ReadAndAdvance<Tables.ApplicationDeploymentPlans>(rdr);
                     rdr.CopyOutputValues(args);
                     return new Outputs.Plans_GetDeploymentPlan
                     {
                         DeploymentPlans = tableDeploymentPlans,
                         DeploymentPlanActionGroups_Extended = tableDeploymentPlanActionGroups_Extended,
-                        ActionGroupActions_Extended = tableActionGroupActions_Extended
+                        ActionGroupActions_Extended = tableActionGroupActions_Extended,
+                        ApplicationDeploymentPlans = tableApplicationDeploymentPlans
                     };
                 }
             }

@@ -14,13 +14,15 @@ namespace Privobex.BuildMaster.Data
             }
 
             /// <summary>
-            /// The plan, its action groups in order, then the actions of those groups.
+            /// The plan, its action groups in order, the actions of those groups, then the applications,
+            /// environments and workflow steps that use the plan.
             /// </summary>
             public sealed class Plans_GetDeploymentPlan
             {
                 public required IList<Tables.DeploymentPlans> DeploymentPlans { get; init; }
                 public required IList<Tables.DeploymentPlanActionGroups_Extended> DeploymentPlanActionGroups_Extended { get; init; }
                 public required IList<Tables.ActionGroupActions_Extended> ActionGroupActions_Extended { get; init; }
+                public required IList<Tables.ApplicationDeploymentPlans> ApplicationDeploymentPlans { get; init; }
             }
         }
     }

@@ -27,4 +27,22 @@ public static class EnumerableExtensions
             list.Add(keySelector(item), valueSelector(item));
         return list;
     }
+    /// <summary>The items with distinct keys, in order; of items with the same key the first is kept.</summary>
+    public static IEnumerable<T> Distinct<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector, IEqualityComparer<TKey> comparer = null)
+    {
+        if (source == null)
+            throw new ArgumentNullException(nameof(source));
+        if (keySelector == null)
+            throw new ArgumentNullException(nameof(keySelector));
+        return DistinctIterator(source, keySelector, comparer);
+    }
+    private static IEnumerable<T> DistinctIterator<T, TKey>(IEnumerable<T> source, Func<T, TKey> keySelector, IEqualityComparer<TKey> comparer)
+    {
+        var seen = new HashSet<TKey>(comparer ?? EqualityComparer<TKey>.Default);
+        foreach (var item in source)
+        {
+            if (seen.Add(keySelector(item)))
+                yield return item;
+        }
+    }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web.UI;
 using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.Domains;
-using Privobex.BuildMaster.ExecutionEngine;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication;
@@ -18,6 +17,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 {
@@ -31,7 +31,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
         {
             // Rejects an unknown plan type here, so a bad value fails when the link is built
             // rather than when the dialog opens.
-            DataDomain<PlanTypes>.Validate(planType);
+            PlanTypes.Validate(planType);
             return HttpArgumentProvider.BuildUrl<CreatePlanPage>(
                 Arg("PlanType", planType),
                 Arg("ApplicationId", applicationId)

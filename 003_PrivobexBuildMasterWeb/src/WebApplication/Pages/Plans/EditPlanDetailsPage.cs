@@ -14,12 +14,14 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 {
     [ModalPage]
     [CanonicalUrl("/plans/edit-details")]
-    [SecuredTaskRequired(HedgehogSecuredTask.Plans_EditDetails)]
+    [SecuredTaskRequired(BuildMasterSecuredTask.Plans_ManageDefinition)]
     internal sealed class EditPlanDetailsPage : BuildMasterSimplePage, IScopedByApplication, IScopedByEnvironment
     {
         /// <summary>

@@ -30,7 +30,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
         {
             // An unknown PlanId is an error rather than an empty form, because there would be no
             // bytes to write back on save.
-            Plans plan = DB.Plans_GetPlan(this.PlanId);
+            var plan = DB.Plans_GetPlan(this.PlanId);
             if (plan == null)
                 throw new InvalidOperationException("Plan (ID=" + this.PlanId + ") not found.");
 
@@ -44,7 +44,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                     // Only the name changes; the existing plan bytes are passed back unchanged so
                     // the plan content is kept as it was.
                     DB.Plans_UpdatePlan(plan.Plan_Id, txtName.Value, plan.Plan_Bytes);
-                    this.CloseModalWindow(shouldReloadParent: true);
+                    this.CloseModalWindow(refreshParent: true);
                 });
 
             this.MainContent.Add(
