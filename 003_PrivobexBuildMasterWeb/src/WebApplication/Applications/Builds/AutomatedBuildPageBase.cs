@@ -13,6 +13,8 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Web.ClientResources;
 using static Privobex.BuildMaster.Util;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.BuildMaster.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 {

@@ -22,7 +22,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
     /// Dashboard page for a single build, chosen by release and build number from the query string.
     /// </summary>
     [Tag("builds")]
-    [Pages.ApplicationNavigationCategory(Controls.CoreLayout.PrimaryApplicationNavigationCategory.Builds)]
+    [Pages.ApplicationNavigationCategory(WebApplication.Controls.CoreLayout.PrimaryApplicationNavigationCategory.Builds)]
     internal sealed class Build : BuildPageBase
     {
         protected override SecuredTask[] TasksPerformed { get { return new SecuredTask[] { SecuredTask.BuildView }; } }

@@ -42,7 +42,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             get { return parseQueryStringId("environmentId", false); }
         }
 
-        protected Privobex.Web.Controls.DatePicker txtExecuteOn_Date;
+        protected Privobex.BuildMaster.Web.Controls.DatePicker txtExecuteOn_Date;
         protected System.Web.UI.HtmlControls.HtmlGenericControl ctlH2;
         protected System.Web.UI.HtmlControls.HtmlGenericControl ctlSubH2;
         protected PlaceHolder phExecution;
@@ -67,7 +67,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
         private void InitiateExecution_Init(object sender, EventArgs e)
         {
             //create controls
-            this.txtExecuteOn_Date = new Privobex.Web.Controls.DatePicker { MaxLength = 10, ID = "txtExecuteOn_Date" };
+            this.txtExecuteOn_Date = new Privobex.BuildMaster.Web.Controls.DatePicker { MaxLength = 10, ID = "txtExecuteOn_Date" };
             // ExecutionId 0 means no execution exists yet, so the variables are for a new
             // execution of this build.
             this.ctlExecutionVariables = new VariableOverview 

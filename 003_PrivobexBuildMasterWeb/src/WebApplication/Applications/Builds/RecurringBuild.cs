@@ -13,6 +13,7 @@ using Privobex.Web.Controls;
 using Privobex.BuildMaster.Extensibility.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.IO;
+using TimePicker = Privobex.Web.Controls.TimePicker;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 {
@@ -287,7 +288,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             get { return "A recurring build will execute at a specified regular interval daily, weekly, or monthly."; }
         }
 
-        protected override Controls.FormFieldGroup[] ScheduleFields
+        protected override Web.Controls.FormFieldGroup[] ScheduleFields
         {
             get { return this.formFieldGroups.ToArray(); }
         }

@@ -57,9 +57,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             submitButton.Click += (s, e) =>
             {
                 StoredProcs.Builds_RejectBuild(
-                    this.ApplicationId,
-                    this.ReleaseNumber,
-                    this.BuildNumber,
+                    DB.Builds_GetBuild(this.ApplicationId, this.ReleaseNumber, this.BuildNumber)?.Build_Id,
                     txtRejectionComments.Text
                 ).ExecuteNonQuery();
 

@@ -15,6 +15,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.SimpleViews;
 using System.Web.UI.WebControls;
+using ValidatingTextBox = Privobex.BuildMaster.Web.Controls.ValidatingTextBox;
+using PasswordTextBox = Privobex.BuildMaster.Web.Controls.PasswordTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 {

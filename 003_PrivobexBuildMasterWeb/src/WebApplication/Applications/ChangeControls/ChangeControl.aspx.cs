@@ -15,11 +15,12 @@ using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.Web.Controls;
 using Privobex.Web.Handlers;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
 {
     [Tag("change-controls")]
-    [ApplicationNavigationCategory(CoreLayout.PrimaryApplicationNavigationCategory.ConfigurationAndDatabases)]
+    [ApplicationNavigationCategory(WebApplication.Controls.CoreLayout.PrimaryApplicationNavigationCategory.ConfigurationAndDatabases)]
     public class ChangeControl : HereticalPageBase
     {
         /// <summary>

@@ -14,6 +14,8 @@ using Privobex.BuildMaster.Extensibility.Providers.UserDirectory;
 using Privobex.BuildMaster.Licensing;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.Web.Controls;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.BuildMaster.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
 {

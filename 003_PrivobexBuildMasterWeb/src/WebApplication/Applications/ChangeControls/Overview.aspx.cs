@@ -9,6 +9,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.Web.Controls;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
 {
@@ -17,7 +18,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
     /// table, filter and add link.
     /// </summary>
     [Tag("change-controls")]
-    [ApplicationNavigationCategory(Controls.CoreLayout.PrimaryApplicationNavigationCategory.ConfigurationAndDatabases)]
+    [ApplicationNavigationCategory(WebApplication.Controls.CoreLayout.PrimaryApplicationNavigationCategory.ConfigurationAndDatabases)]
     public class Overview : HereticalPageBase
     {
         protected Controls.Breadcrumb ctlBreadcrumb;

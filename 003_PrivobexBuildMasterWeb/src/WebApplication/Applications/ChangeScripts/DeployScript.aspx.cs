@@ -12,6 +12,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScripts;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Web.Controls;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeScripts
 {

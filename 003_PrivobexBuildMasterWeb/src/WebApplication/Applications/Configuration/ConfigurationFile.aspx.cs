@@ -15,6 +15,7 @@ using Privobex.Web.PageStates;
 using HE = System.Web.UI.HtmlControls;
 using UI = System.Web.UI;
 using WC = System.Web.UI.WebControls;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 {
@@ -344,6 +345,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             ctx.Response.Redirect(GetLocalReturnUrl(ctx));
         }
 
-        protected override Security.SecuredTask[] TasksPerformed { get { return new SecuredTask[] { SecuredTasks.ViewConfigurationFile }; } }
+        protected override Web.Security.SecuredTask[] TasksPerformed { get { return new SecuredTask[] { SecuredTasks.ViewConfigurationFile }; } }
     }
 }

@@ -16,6 +16,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Handling;
 using Privobex.BuildMaster.Web.Controls.Plugins;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 {

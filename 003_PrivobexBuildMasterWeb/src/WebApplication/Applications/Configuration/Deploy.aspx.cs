@@ -11,6 +11,8 @@ using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.Controls;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.BuildMaster.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 {

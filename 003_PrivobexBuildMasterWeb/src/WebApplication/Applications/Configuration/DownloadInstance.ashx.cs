@@ -15,12 +15,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             int version = int.Parse(context.Request.QueryString["version"]);
             string release = context.Request.QueryString["release"];
 
-            var inst = Privobex.BuildMaster.Data.StoredProcs.ConfigurationFiles_GetConfigurationFileVersion(configurationFileId, instanceName, version, release).ExecuteDataRow();
+            var inst = Privobex.BuildMaster.Data.StoredProcs.ConfigurationFiles_GetConfigurationFileVersion(configurationFileId, instanceName, version).ExecuteDataRow();
             if (inst == null)
                 throw new InvalidOperationException("Configuration file was not found.");
             // The permission check uses the application and environment stored on the file, so it
             // runs only after the lookup.
-            if (!Security.WebUserContext.CanPerformTask(Security.SecuredTask.ManageConfigurationFiles, applicationId: (int)inst["Application_Id"], environmentId: (int)inst["Environment_Id"]))
+            if (!Web.Security.WebUserContext.CanPerformTask(Web.Security.SecuredTask.ManageConfigurationFiles, applicationId: (int)inst["Application_Id"], environmentId: (int)inst["Environment_Id"]))
                 throw new SecurityException();
 
             var invalids = System.IO.Path.GetInvalidFileNameChars();

@@ -144,7 +144,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 
         private void EditConfigurationFileInstance_Init(object sender, EventArgs e)
         {
-            var data = StoredProcs.ConfigurationFiles_GetConfigurationFile(ConfigurationFileId, YN.Yes)
+            var data = StoredProcs.ConfigurationFiles_GetConfigurationFile(ConfigurationFileId, global::Privobex.Data.YNIndicator.Yes)
                 .ExecuteDataSet("ConfigurationFiles_Extended", "ConfigurationFileInstances_Extended");
             this.configFile = data.Tables["ConfigurationFiles_Extended"].Rows[0];
             this.allInstances = data.Tables["ConfigurationFileInstances_Extended"];
@@ -258,17 +258,18 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
                     ConfigurationFileId,
                     this.txtInstanceName.Text,
                     int.Parse(this.ddlEnvironments.SelectedValue),
-                    IsTemplate ? YN.Yes : YN.No,
-                    this.chkUseTemplate.Checked ? this.ddlTemplates.SelectedValue : null
+                    (global::Privobex.Data.YNIndicator)IsTemplate,
+                    this.chkUseTemplate.Checked ? this.ddlTemplates.SelectedValue : null,
+                    null, null
                 ).ExecuteNonQuery();
             else
                 StoredProcs.ConfigurationFiles_UpdateConfigurationFileInstance(
                     ConfigurationFileId,
                     this.InstanceName,
                     int.Parse(this.ddlEnvironments.SelectedValue),
-                    instance["Active_Indicator"].ToString(),
-                    null,
-                    chkUseTemplate.Checked? ddlTemplates.SelectedValue : null
+                    (global::Privobex.Data.YNIndicator)instance["Active_Indicator"].ToString(),
+                    chkUseTemplate.Checked? ddlTemplates.SelectedValue : null,
+                    instance["TransformType_Code"] as string, null
                 ).ExecuteNonQuery();
 
             this.Response.Redirect(this.ReturnUrl);

@@ -12,6 +12,7 @@ using Privobex.Web.Handlers;
 using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web.Security;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 {

@@ -14,6 +14,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 
 using Privobex.BuildMaster.Licensing;
 using Privobex.BuildMaster.Web;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 {

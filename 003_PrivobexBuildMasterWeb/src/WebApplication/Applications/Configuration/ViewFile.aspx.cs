@@ -41,7 +41,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
         {
             get
             {
-                return parseQueryStringId("versionNumber", required: false);
+                return parseQueryStringId("versionNumber", false);
             }
         }
         /// <summary>
@@ -68,8 +68,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             this.configurationFileVersion = StoredProcs.ConfigurationFiles_GetConfigurationFileVersion(
                 this.ConfigurationFileId,
                 this.InstanceName,
-                this.VersionNumber.NullIf(0),
-                null
+                this.VersionNumber.NullIf(0)
             ).ExecuteDataRow();
 
         }

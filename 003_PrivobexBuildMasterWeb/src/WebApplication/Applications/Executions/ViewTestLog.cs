@@ -5,6 +5,7 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Documentation;
+using Privobex.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
 {

@@ -14,7 +14,7 @@ using System.Web.UI.HtmlControls;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
 {
-    [ApplicationNavigationCategory(Controls.CoreLayout.PrimaryApplicationNavigationCategory.Builds)]
+    [ApplicationNavigationCategory(WebApplication.Controls.CoreLayout.PrimaryApplicationNavigationCategory.Builds)]
     public sealed class Overview : ReleasePageBase
     {
         protected override ResourceVersion TargetClientScriptVersion { get { return PrivobexLibCR.Versions.jq161; } }

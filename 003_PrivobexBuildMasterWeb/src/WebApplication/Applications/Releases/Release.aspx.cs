@@ -34,7 +34,7 @@ using Privobex.BuildMaster;
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
 {
     [Tag("releases")]
-    [Pages.ApplicationNavigationCategory(Controls.CoreLayout.PrimaryApplicationNavigationCategory.Builds)]
+    [Pages.ApplicationNavigationCategory(WebApplication.Controls.CoreLayout.PrimaryApplicationNavigationCategory.Builds)]
     public class Release : HereticalPageBase
     {
         private DataRow release;

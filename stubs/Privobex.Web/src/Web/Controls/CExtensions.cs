@@ -80,6 +80,9 @@ namespace Privobex.Web.Controls
             }
         }
 
+        /// <summary>Adds mixed content to a control's children, in order, as the collection form does.</summary>
+        public static void Add(this Control control, params object[] items) => control.Controls.Add(items);
+
         /// <summary>Adds options to a select's children.</summary>
         public static void AddRange(this ControlCollection controls, IEnumerable<SimpleHtml.Option> options) => controls.Add((options ?? Enumerable.Empty<SimpleHtml.Option>()).ToArray());
     }

@@ -23,6 +23,8 @@ using System.Collections.Generic;
 using Privobex.Data;
 using Privobex.Linq;
 using System.Xml;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using SimpleTabStrip = Privobex.BuildMaster.Web.Controls.SimpleTabStrip;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.ApplicationManagement.ConfigurationFiles
 {
