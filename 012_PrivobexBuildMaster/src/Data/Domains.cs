@@ -1073,6 +1073,15 @@ public static class Domains
         }
     }
     /// <summary>
+    /// The older package source type codes: the same letters as <see cref="PackageTypes"/>.
+    /// </summary>
+    [DbDataDomain]
+    public static class PackageSourceTypes
+    {
+        public const string Universal = PackageTypes.Universal;
+        public const string NuGet = PackageTypes.NuGet;
+    }
+    /// <summary>
     /// Package type codes, kept consistent with AttachedPackageType by the conversion methods
     /// below.
     /// </summary>

@@ -9,11 +9,15 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
@@ -57,7 +61,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                     // stage, latest deployment, actions.
                     table.Rows.Add(
                         new StyledTableRow(
-                            new StyledTableCell(new A(ApplicationOverviewPage.BuildUrl(b.Application_Id.Value), b.Application_Name))
+                            new StyledTableCell(new A(ApplicationOverviewPage.BuildUrl(b.Application_Id), b.Application_Name))
                             {
                                 // The application column is hidden per row as well as in the
                                 // header, so both stay aligned.
@@ -105,7 +109,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                                 new SecuredLink
                                 {
                                     Text = "view deployments",
-                                    NavigateUrl = ExecutionHistoryPage.BuildUrl(b.Application_Id.Value, b.Release_Number, b.Build_Number),
+                                    NavigateUrl = ExecutionHistoryPage.BuildUrl(b.Application_Id, b.Release_Number, b.Build_Number),
                                     Tasks = new[] { BuildMasterSecuredTask.DeploymentsView },
                                     ApplicationId = b.Application_Id
                                 }
@@ -132,9 +136,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                                     && WebUserContext.CanPerformTask(
                                         BuildMasterSecuredTask.BuildsCreate, 
                                         environmentId: null, 
-                                        applicationId: this.ApplicationId, 
-                                        promotionLevelId: null, 
-                                        releaseId: null
+                                        applicationId: this.ApplicationId
                                     )
                             }
                         )

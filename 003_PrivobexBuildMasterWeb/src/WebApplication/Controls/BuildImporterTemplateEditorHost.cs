@@ -14,6 +14,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {

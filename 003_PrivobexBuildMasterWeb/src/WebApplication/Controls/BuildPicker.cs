@@ -8,6 +8,7 @@ using Privobex.Web;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using Privobex.Web.Handlers;
+using static Privobex.PrivobexLib.Util;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
@@ -102,7 +103,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             // builds are returned.
             WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.ReleaseView, applicationId: applicationId);
 
-            var builds = DB.Builds_GetBuilds(applicationId, releaseNumber: releaseNumber);
+            var builds = DB.Builds_GetBuilds(applicationId, releaseNumber);
 
             // A "None" entry with an empty id always comes first, so the selection can be cleared;
             // each build uses its number as both id and label.

@@ -4,11 +4,13 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracking;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Issues;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Diagnostics;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
@@ -54,7 +56,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                     Visible = !string.IsNullOrEmpty(issue.Description_Text)
                 },
                 new Div(
-                    new B( AH.CoalesceString( issue.IssueTracker_IssueId_Text, issue.Issue_Id ) )
+                    new B( AH.CoalesceString( issue.IssueTracker_IssueId_Text, issue.Issue_Id.ToString() ) )
                     {
                         Class = "id"
                     },
@@ -92,11 +94,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
 
             if ( issue.Closed_Indicator )
             {
-                DB.Issues_ReopenIssue( applicationId, issueId, buildNumber );
+                DB.Issues_ReopenIssue( applicationId, issueId );
             }
             else
             {
-                DB.Issues_CloseIssue( applicationId, issueId, buildNumber );
+                DB.Issues_CloseIssue( applicationId, issueId );
             }
         }
     }

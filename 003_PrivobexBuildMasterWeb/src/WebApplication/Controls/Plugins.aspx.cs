@@ -8,7 +8,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         public GoBackToAdminLink()
         {
             this.InnerText = "« Back to Admin";
-            this.Href = Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AdminOverviewPage.BuildUrl();
+            this.Href = Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AdministrationOverviewPage.BuildUrl();
 
         }
     }

@@ -55,7 +55,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
 
             if (canLink)
             {
-                writer.AddAttribute(HtmlTextWriterAttribute.Href, ReleaseOverviewPage.BuildUrl(applicationId.Value.Value, releaseNumber.Value));
+                writer.AddAttribute(HtmlTextWriterAttribute.Href, Pages.Releases.ReleaseOverviewPage.BuildUrl(applicationId.Value.Value, DB.Context.Default.Releases_GetReleaseSlim(applicationId.Value.Value, releaseNumber.Value).Release_Id));
                 writer.RenderBeginTag(HtmlTextWriterTag.A);
             }
             // Falls back to the release number when no name is found, so an empty name never

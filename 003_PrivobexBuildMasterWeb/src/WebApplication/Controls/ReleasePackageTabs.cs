@@ -32,7 +32,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
 
             var tabs = new List<Tab>(30);
 
-            tabs.Add(new Tab("Release Overview", ReleaseOverviewPage.BuildUrl(applicationId, releaseNumber), buildNumber == null));
+            tabs.Add(new Tab("Release Overview", Pages.Releases.ReleaseOverviewPage.BuildUrl(applicationId, DB.Context.Default.Releases_GetReleaseSlim(applicationId, releaseNumber).Release_Id), buildNumber == null));
             
             foreach (var build in builds)
                 tabs.Add(new Tab("#" + build.Build_Number, BuildOverviewPage.BuildUrl(applicationId, build.Build_Id), build.Build_Number == buildNumber));

@@ -17,7 +17,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         {
         }
 
-        public Func<Servers, bool> Filter { get; set; }
+        public Func<Data.Tables.Servers, bool> Filter { get; set; }
         public ListItem DefaultNullItem { get; set; }
 
         public int? SelectedServerId
@@ -47,7 +47,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 this.Items.Add(this.DefaultNullItem);
 
             // The "Y" argument is passed through to the stored procedure unchanged.
-            var servers = StoredProcs.Environments_GetServers("Y").Execute();
+            IEnumerable<Data.Tables.Servers> servers = StoredProcs.Environments_GetServers("Y").Execute();
             if (Filter != null)
                 servers = servers.Where(Filter);
 

@@ -9,6 +9,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Gadgets
 {

@@ -1,6 +1,7 @@
 using System.Web.UI;
 using Privobex.BuildMaster.Extensibility.Gadgets;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
+using Privobex.Serialization;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Gadgets
 {

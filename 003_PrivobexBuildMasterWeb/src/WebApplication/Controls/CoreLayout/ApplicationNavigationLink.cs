@@ -3,6 +3,7 @@ using System.Linq;
 using System.Web.UI;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.Security;
 using Privobex.Web;
 using Privobex.Web.Controls.SimpleHtml;
 

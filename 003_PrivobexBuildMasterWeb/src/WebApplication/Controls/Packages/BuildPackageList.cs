@@ -18,6 +18,9 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.Packages
 {
@@ -40,7 +43,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Packages
         {
             using (var db = new DB.Context())
             {
-                var packages = (await db.Packages_GetPackagesAsync(buildId: build.Build_Id))
+                var packages = (await db.Packages_GetPackagesAsync(build.Build_Id))
                     .OrderByDescending(p => p.Active_Indicator)
                     .ThenBy(p => p.Package_Name)
                     .ToList();
@@ -67,7 +70,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Packages
             var heading = new TitledContainerHeading(
                 "Packages",
                 new ModalHyperLink(
-                    AddPackagePage.BuildUrl(this.build.Application_Id, this.build.Build_Id),
+                    AddPackagePage.BuildUrl(this.build.Build_Id),
                     "add package"
                 )
                 {

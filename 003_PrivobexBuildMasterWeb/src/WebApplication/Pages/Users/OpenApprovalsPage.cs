@@ -17,11 +17,15 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
+using HttpArgs = Privobex.Web.HttpArgs;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users
 {
     [PageTitle("My Approvals")]
-    [PageFree.CanonicalUrl("/users/open-approvals")]
+    [CanonicalUrl("/users/open-approvals")]
     internal sealed class OpenApprovalsPage : BuildMasterSimplePage
     {
         private sealed class OpenApproval
@@ -67,13 +71,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users
                             new SecuredLink()
                             {
                                 Text = approval.Build.Application_Name, 
-                                NavigateUrl = ApplicationOverviewPage.BuildUrl(approval.Build.Application_Id.GetValueOrDefault()), 
+                                NavigateUrl = ApplicationOverviewPage.BuildUrl(approval.Build.Application_Id), 
                                 ApplicationId = approval.Build.Application_Id, 
                                 Tasks = new [] { BuildMasterSecuredTask.Builds_View }, 
                                 HideIfUnauthorized = false, 
-                                Visible = approval.Build.Application_Id.HasValue
+                                Visible = ((int?)approval.Build.Application_Id).HasValue
                             },
-                            new LiteralHtml("-") { Visible = !approval.Build.Application_Id.HasValue }
+                            new LiteralHtml("-") { Visible = !((int?)approval.Build.Application_Id).HasValue }
                         ),
                         new PipelineHyperlink(approval.PipelineData),
                         approval.NextStage.Name,
@@ -81,7 +85,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users
                             new SecuredLink()
                             {
                                 Text = approval.Build.Release_Name,
-                                NavigateUrl = ReleaseOverviewPage.BuildUrl(approval.Build.Application_Id.GetValueOrDefault(), approval.Build.Release_Id.GetValueOrDefault()),
+                                NavigateUrl = ReleaseOverviewPage.BuildUrl(approval.Build.Application_Id, approval.Build.Release_Id.GetValueOrDefault()),
                                 ApplicationId = approval.Build.Application_Id,
                                 Tasks = new[] { BuildMasterSecuredTask.Builds_View },
                                 HideIfUnauthorized = false,

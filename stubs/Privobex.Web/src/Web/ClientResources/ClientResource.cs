@@ -40,7 +40,7 @@ namespace Privobex.Web.ClientResources
 
         public virtual IEnumerable<IClientResource> GetDependencies(IClientResourceManager manager) => this.Dependencies;
 
-        /// <summary>Writes the tag that loads the resource: &lt;script&gt; for .js, &lt;link&gt; for .css, nothing otherwise.</summary>
+        /// <summary>Writes the tag that loads the resource: &lt;script&gt; for .js, &lt;link&gt; for .css, otherwise what <see cref="WriteHtml"/> writes.</summary>
         public virtual void Render(HtmlTextWriter writer, IClientResourceManager manager)
         {
             var path = this.ResourcePath ?? string.Empty;
@@ -48,6 +48,13 @@ namespace Privobex.Web.ClientResources
                 JavascriptResource.WriteScriptTag(writer, manager.ResolveResourcePath(path), this.CharSet);
             else if (path.EndsWith(".css", StringComparison.OrdinalIgnoreCase))
                 StylesheetResource.WriteLinkTag(writer, manager.ResolveResourcePath(path));
+            else
+                this.WriteHtml(new SlimHtmlTextWriter(writer), manager as ClientResourceManager);
+        }
+
+        /// <summary>The older way a resource writes itself (an inline script); nothing by default.</summary>
+        protected virtual void WriteHtml(SlimHtmlTextWriter writer, ClientResourceManager resourceManager)
+        {
         }
 
         /// <summary>Opens the resource's content, or returns null when it is found nowhere.</summary>

@@ -11,6 +11,12 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets
         ApplicationGroup = 2,
         Application = 4,
         Release = 8,
-        Build = 16
+        Build = 16,
+
+        // The older names: a gadget that needs the application (on its application's, release's
+        // and build's dashboards), one drawn over every application, and the build dashboards.
+        ApplicationSpecific = Application | Release | Build,
+        FullSize = Master | ApplicationGroup,
+        Builds = Build
     }
 }

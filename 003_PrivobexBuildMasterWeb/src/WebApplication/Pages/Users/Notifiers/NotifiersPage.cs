@@ -10,6 +10,7 @@ using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.PageFree;
 using Tables = Privobex.BuildMaster.Data.Tables;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users.Notifiers
 {
