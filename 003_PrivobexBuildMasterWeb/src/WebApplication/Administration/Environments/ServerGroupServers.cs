@@ -10,7 +10,6 @@ using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Diagnostics;
-using Privobex.BuildMaster.Web.Controls.Pipelines.Designer;
 using Privobex.Web.Controls;
 using Privobex.Web.ClientResources;
 using Privobex.Serialization;
