@@ -204,7 +204,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
                 this.getStream = getStream;
             }
 
-            public void WriteHtml(HtmlTextWriter writer)
+            public void WriteHtml(SlimHtmlTextWriter writer)
             {
                 // Disposing the reader also closes the stream returned by the factory.
                 using (var reader = new StreamReader(this.getStream(), writer.Encoding))

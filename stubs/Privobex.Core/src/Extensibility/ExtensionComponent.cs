@@ -19,6 +19,8 @@ public sealed class ExtensionComponent
     public Type ComponentBaseType { get; }
     public string ExtensionAssemblyName => this.ComponentType.Assembly.GetName().Name;
     public string ExtensionName => this.Extension?.Name;
+    /// <summary>Whether the extension that holds the component is loaded.</summary>
+    public bool IsInstalled => this.Extension?.Assembly != null;
     /// <summary>"Full.Type.Name,AssemblyName" (the simple assembly name, so it resolves after an upgrade).</summary>
     public string ComponentTypeNameAndAssembly => this.ComponentType.FullName + "," + this.ExtensionAssemblyName;
     /// <summary>The [DisplayName], else the type name.</summary>

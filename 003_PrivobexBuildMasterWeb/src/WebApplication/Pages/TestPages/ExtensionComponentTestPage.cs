@@ -32,7 +32,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.TestPages
                 }
             );
             // Marks components that are not installed in red so they stand out in the list.
-            this.AdditionalHeadContent.Add(new StyleBlock(".uninclused { background-color: red; } "));
+            this.HeadContent.Add(new StyleBlock(".uninclused { background-color: red; } "));
 
             // Lists every known component, installed or not, with its base type for checking
             // registration.

@@ -12,6 +12,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web;
 using Privobex.Web.PageFree;
 using Privobex.Web.ClientResources;
+using ModalHyperLink = Privobex.BuildMaster.Web.Controls.ModalHyperLink;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.TestPages
 {
@@ -29,7 +30,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.TestPages
 
         protected override void CreateChildControls()
         {
-            this.AdditionalHeadContent.Add(new StyleBlock(".main-content a { display: block; margin: 10px; }"));
+            this.HeadContent.Add(new StyleBlock(".main-content a { display: block; margin: 10px; }"));
 
             // The fixed ID lets the client find and replace this paragraph when a modal closes
             // with UpdateOnClose.

@@ -7,6 +7,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.Serialization;
 using Privobex.Web.PageFree;
+using Tables = Privobex.BuildMaster.Data.Tables;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Issues.Legacy
 {

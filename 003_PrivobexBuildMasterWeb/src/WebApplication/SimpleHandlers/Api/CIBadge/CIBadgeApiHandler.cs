@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
 using Privobex.BuildMaster.ApiKeys;
-using Privobex.BuildMaster.ExtensionImpl;
+// mended: using Privobex.BuildMaster.ExtensionImpl; (no such namespace)
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
