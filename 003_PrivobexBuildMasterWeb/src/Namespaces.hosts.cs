@@ -2,7 +2,6 @@
 // build: the declarations let those using directives resolve.
 namespace Privobex.BuildMaster.Web.Code { }
 namespace Privobex.BuildMaster.Web.Routing { }
-namespace Privobex.BuildMaster.Web.Controls.Pipelines.Designer { }
 namespace Privobex.BuildMaster.Web.Controls.HtmlControls { }
 namespace Privobex.BuildMaster.Extensibility.DataStores { }
 namespace Privobex.BuildMaster.ListPickers { }

@@ -8,6 +8,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
 {
     /// <summary>

@@ -8,6 +8,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.ClientResources;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
 {    

@@ -12,6 +12,9 @@ using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 {
     /// <summary>
@@ -62,14 +65,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 
                 // Deleted environments are included here, so a name matching a deleted environment
                 // restores it instead of making a duplicate.
-                var existing = StoredProcs.Environments_GetEnvironmentsAndServers(YN.Yes, YN.Yes).Execute().Environments.Where(
+                var existing = DB.Environments_GetEnvironmentsAndServers((YNIndicator)YN.Yes, (YNIndicator)YN.Yes).Environments_Extended.Where(
                     env => string.Equals(env.Environment_Name, nameBox.Text, StringComparison.OrdinalIgnoreCase)
                 ).FirstOrDefault();
                 // No match in any state means a new record is created.
                 if (existing == null)
                 {
-                    var envProc = StoredProcs.Environments_CreateOrUpdateEnvironment(null, nameBox.Text);
-                    envProc.ExecuteNonQuery();
+                    var envProc = StoredProcs.Environments_CreateOrUpdateEnvironment(nameBox.Text);
+                    var envId = envProc.Execute();
 
                     // The cache is cleared only after a create; the restore branch does not clear
                     // it.
@@ -77,7 +80,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 
                     // The new id is read from the proc's output after it runs; Value throws if
                     // none came back.
-                    Response.Redirect(EnvironmentServersPage.BuildUrl(envProc.Environment_Id.Value));
+                    Response.Redirect(EnvironmentServersPage.BuildUrl(envId.Value));
                 }
                 else
                 {

@@ -13,6 +13,8 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Environments;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 {

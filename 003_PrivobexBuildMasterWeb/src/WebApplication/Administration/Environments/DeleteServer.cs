@@ -8,6 +8,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 {
@@ -36,7 +38,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
             // added.
             base.CreateChildControls();
 
-            var server = StoredProcs.Environments_GetServer(this.ServerId, 0).ExecuteDataRow();
+            var server = StoredProcs.Environments_GetServer(this.ServerId).ExecuteDataRow();
             // Fails when the ID matches no server, before any delete button is shown.
             if (server == null)
                 throw new InvalidOperationException("Server not found.");
@@ -59,7 +61,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 
             MainContent.Add(
                 new InfoBox(
-                    InfoBox.InfoBoxTypes.WarningMessage,
+                    InfoBox.InfoBoxTypes.Warning,
                     new Privobex.Web.Controls.SimpleHtml.P("Deleting a server is a permanent action and may result in build failures. Are you sure you want to permanently delete this server?")
                 ),
                 new ActionButtonContainer(

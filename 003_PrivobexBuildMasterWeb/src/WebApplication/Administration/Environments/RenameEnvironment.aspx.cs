@@ -11,6 +11,8 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
+using Privobex.Data;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 {
@@ -52,10 +54,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
             {
                 // The list includes the environment being renamed, so submitting its unchanged
                 // name, or a change of case only, fails validation.
-                e.IsValid = StoredProcs
-                .Environments_GetEnvironmentsAndServers(YN.Yes, YN.Yes)
-                .Execute()
-                .Environments
+                e.IsValid = DB
+                .Environments_GetEnvironmentsAndServers((YNIndicator)YN.Yes, (YNIndicator)YN.Yes)
+                .Environments_Extended
                 .Where(env => string.Equals(env.Environment_Name, txtEnvironmentName.Text, StringComparison.OrdinalIgnoreCase))
                 .Count() == 0;
             };
@@ -75,7 +76,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
                 // Passing the existing id makes the create-or-update procedure rename rather than
                 // add a new environment.
                 StoredProcs
-                .Environments_CreateOrUpdateEnvironment(this.EnvironmentId, txtEnvironmentName.Text)
+                .Environments_CreateOrUpdateEnvironment(txtEnvironmentName.Text, Environment_Id: this.EnvironmentId)
                 .ExecuteNonQuery();
 
                 this.CloseWindow(true);

@@ -13,6 +13,7 @@ using Privobex.Web.Controls;
 using System.Reflection;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 {
@@ -42,7 +43,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
                 throw new InvalidOperationException(string.Format("Agent {0} is not an IHostedAgent.", this.ServerId));
 
             // First() throws when no server row matches the id.
-            var server = StoredProcs.Environments_GetServer(ServerId, 0).Execute().Servers.First();
+            var server = StoredProcs.Environments_GetServer(ServerId).Execute().Servers.First();
 
             this.Title = "Assembly Versions for " + server.Server_Name;
 

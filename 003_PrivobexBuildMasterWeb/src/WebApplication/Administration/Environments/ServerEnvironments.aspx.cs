@@ -38,7 +38,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
         protected override void CreateChildControls()
         {
             // Returns two tables: the server row and the environments it already belongs to.
-            var data = StoredProcs.Environments_GetServer(this.parseQueryStringId("serverId", true), 0).ExecuteDataSet("Servers", "Environments");
+            var data = StoredProcs.Environments_GetServer(this.parseQueryStringId("serverId", true)).ExecuteDataSet("Servers", "Environments");
             if (data.Tables["Servers"].Rows.Count == 0)
                 throw new InvalidOperationException("Server not found");
 

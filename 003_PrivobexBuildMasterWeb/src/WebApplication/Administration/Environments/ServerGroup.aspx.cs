@@ -49,7 +49,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 
             // The procedure returns two result sets, named Servers and Environments here in that
             // order; the second value, 0, is passed through as given.
-            var ds = StoredProcs.Environments_GetServer(ServerId, 0).ExecuteDataSet("Servers", "Environments");
+            var ds = StoredProcs.Environments_GetServer(ServerId).ExecuteDataSet("Servers", "Environments");
             // An unknown id throws instead of rendering an empty page.
             if (ds.Tables["Servers"].Rows.Count == 0)
                 throw new InvalidOperationException("Server not found.");

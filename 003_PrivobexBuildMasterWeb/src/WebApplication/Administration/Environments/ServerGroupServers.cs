@@ -51,7 +51,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
             base.CreateChildControls();
 
             // The group row is read only for its name in the title.
-            DataRow serverGroup = StoredProcs.Environments_GetServer(this.GroupId, 0).ExecuteDataRow();
+            DataRow serverGroup = StoredProcs.Environments_GetServer(this.GroupId).ExecuteDataRow();
             List<int> serversInGroup = this.GetServersInGroup();
 
             // setup form
@@ -116,7 +116,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
         private DataTable GetAvailableServers()
         {
             int groupID = this.GroupId;
-            DataRow serverGroup = StoredProcs.Environments_GetServer(groupID, 0).ExecuteDataRow();
+            DataRow serverGroup = StoredProcs.Environments_GetServer(groupID).ExecuteDataRow();
 
             // get all servers
             DataTable serverList = StoredProcs.Environments_GetServers(YN.Yes).ExecuteDataTable();

@@ -17,6 +17,7 @@ using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Licensing;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.ClientResources;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 {

@@ -15,6 +15,7 @@ using Privobex.Web.Controls;
 using Privobex.Web.ClientResources;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Service;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Extensions
 {

@@ -13,6 +13,8 @@ using Privobex.Licensing;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Licensing
 {    
@@ -82,14 +84,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Licensing
                 // closes, so no duplicate is inserted and no reactivation happens.
                 if (LicensingInformation.Instance.Keys.Any(k => string.Equals(txtLicenseKey.Text, k.ToString(), StringComparison.OrdinalIgnoreCase)))
                 {
-                    CloseWindow();
+                    CloseWindow(false);
                     return;
                 }
 
                 StoredProcs.LicenseKeys_AddLicenseKey(txtLicenseKey.Text).Execute();
                 // The keys are reloaded before redirecting, so Activate finds the new key in
                 // LicensingInformation.Instance.Keys.
-                LicensingInformation.ReadAndValidate();
+                LicensingInformation.InvalidateCache();
                 // The cached license-valid result is dropped so the new key is taken into account
                 // on the next check.
                 this.Context.Cache.Remove("inedobm_licensevalid");

@@ -10,6 +10,8 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Licensing
 {
@@ -55,11 +57,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Licensing
             deleteButton.Click += delegate
             {
                 StoredProcs.LicenseKeys_DeleteLicenseKey(this.Key).ExecuteNonQuery();
-                LicensingInformation.ReadAndValidate();
+                LicensingInformation.InvalidateCache();
                 Context.Cache.Remove("inedobm_licensevalid");
                 // Closes the pop-up and sends the opener to the licensing overview, since the
                 // details page for this key would no longer find it.
-                this.CloseWindow(WUtil.RoutedUrl<Overview>());
+                this.CloseWindow(LicensingOverviewPage.BuildUrl());
             };
 
             this.MainContent.Add(

@@ -7,6 +7,7 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Licensing;
 using Privobex.Licensing;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -14,6 +15,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Licensing
 {
@@ -106,8 +108,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Licensing
             this.MainContent.Add(
                 new Breadcrumb
                 {
-                    {"Admin", AdminOverviewPage.BuildUrl()},
-                    {"Licensing & Activation", WUtil.RoutedUrl<Overview>()},
+                    {"Admin", AdministrationOverviewPage.BuildUrl()},
+                    {"Licensing & Activation", LicensingOverviewPage.BuildUrl()},
                     {"License Key Details", null}
                 },
                 new PageHeading { Title = this.Title },
