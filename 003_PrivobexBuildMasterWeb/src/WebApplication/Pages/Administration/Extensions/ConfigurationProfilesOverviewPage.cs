@@ -21,7 +21,8 @@ using System.Reflection;
 
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using InfoBox = Privobex.Web.Controls.InfoBox;
-using StyledTable = Privobex.Web.Controls.StyledTable;
+using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable;
+using Breadcrumb = Privobex.BuildMaster.Web.WebApplication.Controls.Breadcrumb;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions
 {
     /// <summary>
@@ -72,7 +73,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
         {
             // Only the first configurer component is used. Profiles are stored under its type name
             // and assembly.
-            var configurer = extension.AllComponents.Where(c => c.ComponentBaseType == typeof(ConfigurerBase)).FirstOrDefault();
+            var configurer = extension.AllComponents.Where(c => c.ComponentBaseType == typeof(ExtensionConfigurerBase)).FirstOrDefault();
             if (configurer == null)
                 return string.Empty;
             
@@ -84,7 +85,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
             if (!configurations.Any() && ((plans.ApplicationDeploymentPlans.Count + plans.DeploymentPlans.Count) == 0))
                 return string.Empty;
 
-            var table = new StyledTable(new StyledTableHeaderRow("Name", "Properties", ""));
+            var table = new StyledTable().AddHeaderRow().AddHeaderCell("Name").AddHeaderCell("Properties").AddHeaderCell("");
 
             if (configurations.Any())
             {

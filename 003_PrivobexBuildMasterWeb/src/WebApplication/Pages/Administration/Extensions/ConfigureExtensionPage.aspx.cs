@@ -22,6 +22,7 @@ using Privobex.Web.PageFree;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using InfoBox = Privobex.Web.Controls.InfoBox;
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using InstallExtensionsPage = Privobex.Common.WebApplication.Pages.Administration.Extensions.InstallExtensionsPage;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions
 {
     /// <summary>
@@ -93,7 +94,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
         {
             this.Title = this.ExtensionName + " Extension Configuration";
 
-            var neededProfilesTable = new StyledTable();
+            var neededProfilesTable = new Privobex.BuildMaster.Web.Controls.StyledTable();
             // The second header spans two columns so that it also covers the action buttons.
             // Message rows below span all three columns.
             neededProfilesTable
@@ -225,7 +226,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
             this.MainContent.Add(
                 new BreadcrumbBanner
                 {
-                    {"Admin",AdminOverviewPage.BuildUrl()},
+                    {"Admin",AdministrationOverviewPage.BuildUrl()},
                     {"Extensions Overview",ExtensionsOverviewPage.BuildUrl()},
                     this.Title
                 },

@@ -19,6 +19,9 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ServerRoles;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.BuildMaster.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers
 {
@@ -56,7 +59,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
 
             // Loaded once and reused both for the tag suggestions and for mapping the chosen names
             // back to ids on save.
-            var environments = DB.Environments_GetEnvironments(null);
+            var environments = DB.Environments_GetEnvironments();
 
             if (server != null)
                 this.Title = "Edit " + server.Server_Name + " Server Group";

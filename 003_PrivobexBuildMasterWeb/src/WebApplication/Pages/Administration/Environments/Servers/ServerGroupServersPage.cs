@@ -39,7 +39,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
         {
             // Groups are found in this full server list, and the list is searched in memory,
             // because one stored procedure returns both plain servers and groups.
-            var servers = StoredProcs.Environments_GetServers(YNIndicator.Yes).Execute();
+            var servers = StoredProcs.Environments_GetServers(YN.Yes).Execute();
             var group = servers.FirstOrDefault(s => s.Server_Id == GroupId);
             // Only rows whose Server_Id equals GroupId and whose ServerGroup_Indicator casts to
             // true get past here, so any other ID stops the page before anything is read or shown.
