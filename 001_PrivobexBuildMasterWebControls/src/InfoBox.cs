@@ -29,6 +29,8 @@ namespace Privobex.BuildMaster.Web.Controls
             public const InfoBoxType Warn = InfoBoxType.Warning;
             public const InfoBoxType Error = InfoBoxType.Error;
             public const InfoBoxType Success = InfoBoxType.Success;
+            public const InfoBoxType Question = InfoBoxType.Question;
+            public const InfoBoxType Help = InfoBoxType.Help;
         }
     }
 }
