@@ -22,7 +22,7 @@ namespace Privobex.BuildMaster.Data;
 /// to codes. The same code letter often means different things in different domains ("S" is Normal,
 /// Scalar, Standard, Simple or Service), so always validate a code against its own domain.
 /// </summary>
-public static class Domains
+public static partial class Domains
 {
     /// <summary>
     /// Stores booleans as "Y" or "N".
@@ -1073,14 +1073,14 @@ public static class Domains
         }
     }
     /// <summary>
-    /// The kind of feed a package source of the older form reads (the package source pages).
+    /// The older package source type codes: the same letters as <see cref="PackageTypes"/>.
     /// </summary>
+    [DbDataDomain]
     public static class PackageSourceTypes
     {
-        public const string Universal = "U";
-        public const string NuGet = "N";
+        public const string Universal = PackageTypes.Universal;
+        public const string NuGet = PackageTypes.NuGet;
     }
-
     /// <summary>
     /// Package type codes, kept consistent with AttachedPackageType by the conversion methods
     /// below.
