@@ -71,10 +71,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
                 ID = "ddlEnvironment"
             };
 
-            ddlEnvironment.Items.AddRange(
+            ddlEnvironment.Items.AddRange((
                 from e in remainingEnvironments
                 select new ListItem(e.Environment_Name, e.Environment_Id.ToString())
-            );
+            ).ToArray());
 
             var ddlDeploymentPlan = new WorkflowStepDeploymentPlanPicker()
             {
@@ -116,7 +116,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
                     StoredProcs
                         .Workflows_CreateOrUpdateWorkflowStep(
                             this.WorkflowId,
-                            int.Parse(ddlEnvironment.SelectedItem.Value),
+                            int.Parse(ddlEnvironment.SelectedValue),
                             planId,
                             YN.No,
                             null
