@@ -72,7 +72,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
         {
             this.Init += (s, e) =>
                 {
-                    this.Title = string.Format("{0} {1} {2} Automated Build", this.IsEditing ? "Edit" : "Create New ", this.ScheduleType, this.ApplicationContext.ApplicationName);
+                    this.Title = string.Format("{0} {1} {2} Automated Build", this.IsEditing ? "Edit" : "Create New ", this.ScheduleType, ApplicationContext.ApplicationName);
                     // Building the controls this early lets postback values and the Save click
                     // event reach them.
                     this.EnsureChildControls(); //trigger DCE

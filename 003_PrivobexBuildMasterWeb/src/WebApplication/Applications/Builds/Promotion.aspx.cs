@@ -274,7 +274,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                 if (object.Equals(this.EnvironmentId, this.build["Next_Environment_Id"]))
                 {
                     var myApprovals = StoredProcs
-                        .Builds_GetPromotionRequiredApprovalsByUser((int?)this.ApplicationContext.ApplicationId, this.ReleaseNumber, this.BuildNumber, this.EnvironmentId, WebUserContext.Current.UserInfo.UserName, string.Join("\n", WebUserContext.Current.UserInfo.Groups))
+                        .Builds_GetPromotionRequiredApprovalsByUser((int?)ApplicationContext.ApplicationId, this.ReleaseNumber, this.BuildNumber, this.EnvironmentId, WebUserContext.Current.UserInfo.UserName, string.Join("\n", WebUserContext.Current.UserInfo.Groups))
                         .ExecuteDataTable();
 
                     if (myApprovals.Select(string.Format("{0} IS NULL", "Approval_Id")).Length > 0)
@@ -400,7 +400,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             if (!this.IsValid)
                 return;
 
-            StoredProcs.Builds_CompletePromotion((int?)this.ApplicationContext.ApplicationId, this.ReleaseNumber, this.BuildNumber, this.EnvironmentId, this.txtOverrideReason.Text).ExecuteNonQuery();
+            StoredProcs.Builds_CompletePromotion((int?)ApplicationContext.ApplicationId, this.ReleaseNumber, this.BuildNumber, this.EnvironmentId, this.txtOverrideReason.Text).ExecuteNonQuery();
 
             this.Response.Redirect(this.Request.Url.PathAndQuery);
         }

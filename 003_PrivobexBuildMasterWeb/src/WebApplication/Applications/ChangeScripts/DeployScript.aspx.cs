@@ -49,12 +49,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeScripts
         {
             this.scriptRow = StoredProcs.DatabaseChangeScripts_GetChangeScript( this.ApplicationId, this.ScriptId ).ExecuteDataRow();
 
-            this.ctlBreadcrumb.Add( this.ApplicationContext.ApplicationName, ApplicationOverviewPage.BuildUrl( ApplicationId ));
+            this.ctlBreadcrumb.Add( ApplicationContext.ApplicationName, ApplicationOverviewPage.BuildUrl( ApplicationId ));
             this.ctlBreadcrumb.Add( "Change Scripts", ChangeScriptsOverviewPage.BuildUrl( ApplicationId ) );
             this.ctlBreadcrumb.Add( this.scriptRow["Script_Name"].ToString(),  ScriptPage.BuildUrl( ApplicationId, ScriptId ));
             this.ctlBreadcrumb.Add( "Execute", string.Empty );
 
-            this.Title = string.Format( "Execute {0} Database Change Script - {1}", this.ApplicationContext.ApplicationName, this.scriptRow["Script_Name"] );
+            this.Title = string.Format( "Execute {0} Database Change Script - {1}", ApplicationContext.ApplicationName, this.scriptRow["Script_Name"] );
 
             this.tblScriptDetails.AddRow()
                 .AddCell( "Release" )

@@ -19,14 +19,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeScripts
         {
             this.Init += this.History_Init;
             this.Load += this.History_Load;
-            this.Title = this.ApplicationContext.ApplicationName + " Database Change Script Execution History";
+            this.Title = ApplicationContext.ApplicationName + " Database Change Script Execution History";
         }
 
         protected bool canViewRelease;
 
         private void History_Init( object sender, EventArgs e )
         {
-            foreach ( DataRow row in StoredProcs.Environments_GetEnvironments( this.ApplicationContext.ApplicationId ).ExecuteDataTable().Rows )
+            foreach ( DataRow row in StoredProcs.Environments_GetEnvironments( ApplicationContext.ApplicationId ).ExecuteDataTable().Rows )
                 ((ListSnippet)this.ctlFilter["Environment"]).Items.Add( new ListSnippetItem( (string)row["Environment_Name"], row["Environment_Id"].ToString() ) );
 
             foreach ( DataRow row in StoredProcs.Releases_GetReleases( ApplicationContext.ApplicationId, null, null ).ExecuteDataTable().Rows )

@@ -58,7 +58,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeScripts
         {
             this.scriptExecRow = StoredProcs.DatabaseChangeScripts_GetDatabaseChangeScriptExecution( this.ScriptExecutionId ).ExecuteDataRow();
 
-            this.Title = string.Format( "{0} - Database Change Script Execution Details - {1}", this.ApplicationContext.ApplicationName, this.scriptExecRow["Script_Name"] );
+            this.Title = string.Format( "{0} - Database Change Script Execution Details - {1}", ApplicationContext.ApplicationName, this.scriptExecRow["Script_Name"] );
 
             tblScriptDetails.AddRow()
                 .AddCell( "Executed By" )

@@ -54,7 +54,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             this.lnkDelete.NavigateUrl = WUtil.CreateDelegateWithArgs(InactivateConfigurationFile, "configurationFileId", this.ConfigurationFileId.ToString());
 
             // Link release page
-            this.Title = string.Format("{0} Configuration File Overview - {1}", this.ApplicationContext.ApplicationName, configFile["FilePath_Text"]);
+            this.Title = string.Format("{0} Configuration File Overview - {1}", ApplicationContext.ApplicationName, configFile["FilePath_Text"]);
             // Only whether any release exists is used: editing is disabled and a create-release
             // hint shown when there is none.
             var releaseDataTable = BuildMaster.Data.StoredProcs.Releases_GetReleases(this.ApplicationId, null, 1).ExecuteDataTable();

@@ -197,7 +197,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             var result =
                 StoredProcs.ConfigurationFiles_CreateConfigurationFile(
                     null,
-                    ((this.ApplicationContext.DeployablesTable.Rows.Count == 1) ? (int)this.ApplicationContext.DeployablesTable.Rows[0]["Deployable_Id"] : int.Parse(this.ddlDeployable.SelectedValue)),
+                    ((ApplicationContext.DeployablesTable.Rows.Count == 1) ? (int)ApplicationContext.DeployablesTable.Rows[0]["Deployable_Id"] : int.Parse(this.ddlDeployable.SelectedValue)),
                     this.txtFileName.Text
                 );
             result.ExecuteNonQuery();

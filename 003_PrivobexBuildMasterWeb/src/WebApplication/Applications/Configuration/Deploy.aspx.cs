@@ -31,7 +31,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
         protected FormFieldGroup ctlServerFormFieldGroup;
         protected DropDownList ddlServers;
         protected FormFieldGroup ctlDeployToLocationFieldGroup;
-        protected SourceControlFileFolderPicker ctlFileLocation;
+        protected ScmBrowserTextBox ctlFileLocation;
         protected HtmlGenericControl divLastDeployed;
         protected ValidatingTextBox txtFileName;
         protected FormFieldGroup ctlInstanceNameFieldGroup;
@@ -93,7 +93,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
         }
         private void Deploy_Init(object sender, EventArgs e)
         {
-            DataRowCollection releaseRows = StoredProcs.Releases_GetReleases(this.ApplicationContext.ApplicationId, (string)null, (int?)null).ExecuteDataTable().Rows;
+            DataRowCollection releaseRows = StoredProcs.Releases_GetReleases(ApplicationContext.ApplicationId, (string)null, (int?)null).ExecuteDataTable().Rows;
             // With one release or none, a choice adds nothing, so the release field is hidden; the
             // list is still filled so SelectedValue carries that single release.
             if (releaseRows.Count <= 1)
@@ -145,7 +145,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
                 }
             }
 
-            this.Title = string.Format("{0} - Deploy Configuration File - {1}", this.ApplicationContext.ApplicationName, this.configurationFile["FilePath_Text"]);
+            this.Title = string.Format("{0} - Deploy Configuration File - {1}", ApplicationContext.ApplicationName, this.configurationFile["FilePath_Text"]);
         }
         protected void ddlServer_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -203,7 +203,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
                 return;
             }
 
-            DataRowCollection rows = StoredProcs.ConfigurationFiles_GetConfigurationFileVersionsByRelease(this.ConfigurationFileId, this.ApplicationContext.ApplicationId, this.ddlReleaseNumber.SelectedValue, this.ddlInstance.SelectedValue).ExecuteDataTable().Rows;
+            DataRowCollection rows = StoredProcs.ConfigurationFiles_GetConfigurationFileVersionsByRelease(this.ConfigurationFileId, ApplicationContext.ApplicationId, this.ddlReleaseNumber.SelectedValue, this.ddlInstance.SelectedValue).ExecuteDataTable().Rows;
             foreach (DataRow row in rows)
             {
                 this.ddlVersion.Items.Add(new ListItem(String.Format("#{0} - rel. {1} ({2})", row["Version_Number"], row["Release_Number"], WUtil.FormatUtcDateTime((DateTime)row["CreatedOn_Date"])), row["Version_Number"].ToString()));

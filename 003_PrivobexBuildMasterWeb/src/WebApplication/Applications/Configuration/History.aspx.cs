@@ -50,7 +50,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
         public History()
         {
             this.Load += new EventHandler(this.ConfigurationFileHistory_Load);
-            this.Title = this.ApplicationContext.ApplicationName + " Configuration Files - Change History";
+            this.Title = ApplicationContext.ApplicationName + " Configuration Files - Change History";
         }
         private void ConfigurationFileHistory_Load(object sender, EventArgs e)
         {

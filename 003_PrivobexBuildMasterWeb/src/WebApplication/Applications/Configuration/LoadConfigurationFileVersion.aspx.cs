@@ -31,10 +31,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
         protected FileUpload ctlUploadFile;
         protected FormFieldGroup ctlFromServerGroup;
         protected DropDownList ddlServer;
-        protected SourceControlFileFolderPicker ctlServerPath;
+        protected FileBrowserTextBox ctlServerPath;
         protected FormFieldGroup ctlFromScm;
         protected DropDownList ddlSourceControlProviders;
-        protected SourceControlFileFolderPicker ctlScmPath;
+        protected ScmBrowserTextBox ctlScmPath;
         protected FormFieldGroup ctlInstancesGroup;
         protected CheckBoxList chklInstances;
         protected StyledCustomValidator vcstHasSelection_chklInstances;

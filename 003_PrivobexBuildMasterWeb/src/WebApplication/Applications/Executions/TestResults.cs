@@ -50,7 +50,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
         {
             this.buildExecutionRow = (StoredProcs.Builds_GetExecution(this.ExecutionId).ExecuteDataRow());
 
-            this.Title = String.Format("{0} {1} Build {2} Test Results", this.ApplicationContext.ApplicationRow["Application_Name"], this.ReleaseNumber, this.BuildNumber);
+            this.Title = String.Format("{0} {1} Build {2} Test Results", ApplicationContext.ApplicationRow["Application_Name"], this.ReleaseNumber, this.BuildNumber);
 
             // A missing or non-numeric originalPlanId or originalActionSequence stays null instead
             // of failing the page.

@@ -19,8 +19,30 @@ namespace Privobex.Web.Controls
         /// <summary>Opens the URL in a resizable window with scroll bars rather than a new tab.</summary>
         public bool ScrollBars { get; set; }
 
+        /// <summary>The URL the link opens (its href), as the older pages name it.</summary>
+        public string NavigateUrl
+        {
+            get => this.Href;
+            set => this.Href = value;
+        }
+
+        /// <summary>The link's text, HTML-encoded when written.</summary>
+        public string Text
+        {
+            get => this.InnerText;
+            set => this.InnerText = value;
+        }
+
+        /// <summary>A link that is not enabled is written without its URL, so it shows but cannot be followed.</summary>
+        public bool Enabled { get; set; } = true;
+
         private void SetPopupAttributes()
         {
+            if (!this.Enabled)
+            {
+                this.Attributes.Remove("href");
+                return;
+            }
             this.Attributes["target"] = "_blank";
             this.Attributes["rel"] = "opener";
             if (this.ScrollBars)
