@@ -12,6 +12,32 @@ namespace Privobex.BuildMaster.Web.Controls
         public StatusType Status { get; set; } = StatusType.NotApplicable;
         public int Size { get; set; } = 14;
 
+        /// <summary>The status an execution's status name (Succeeded, Warned, Failed, Executing, Pending) shows.</summary>
+        public static StatusType GetExecutionStatus(string executionStatusName)
+        {
+            switch (executionStatusName)
+            {
+                case "Succeeded":
+                case "Normal":
+                    return StatusType.Success;
+                case "Warned":
+                case "Warning":
+                    return StatusType.Warning;
+                case "Failed":
+                case "Error":
+                    return StatusType.Failed;
+                case "Executing":
+                    return StatusType.Loading;
+                case "Pending":
+                    return StatusType.Pending;
+                default:
+                    return StatusType.NotApplicable;
+            }
+        }
+
+        /// <summary>The icon of an execution's status name.</summary>
+        public static StatusImg FromExecutionStatus(string executionStatusName) => new StatusImg { Status = GetExecutionStatus(executionStatusName) };
+
         protected override void Initialize()
         {
             this.Src = GetImageUrl(this.Status);

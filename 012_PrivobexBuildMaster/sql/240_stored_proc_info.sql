@@ -19,7 +19,8 @@ LANGUAGE sql STABLE AS $$
                'Applications_CreateOrUpdateDeployable', 'BuildOutputs_GetOutputsForBuild',
                'BuildTestResults_GetTestGroupResultsForBuild', 'Webhooks_CreateOrUpdateWebhook',
                'Releases_DeleteReleaseDeployables', 'Releases_AddReleaseDeployable',
-               'RepositoryMonitors_CreateOrUpdateRepositoryMonitor', 'RepositoryMonitors_DeleteRepositoryMonitor', 'Webhooks_DeleteWebhook'),
+               'RepositoryMonitors_CreateOrUpdateRepositoryMonitor', 'RepositoryMonitors_DeleteRepositoryMonitor', 'Webhooks_DeleteWebhook',
+               'Dashboards_GetApplications'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')

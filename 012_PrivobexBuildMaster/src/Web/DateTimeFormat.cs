@@ -18,5 +18,7 @@ public enum DateTimeFormat
     R,
     DateTime,
     LongDateTime,
-    ShortDateTime
+    ShortDateTime,
+    Date,
+    CondensedFullDateTime
 }

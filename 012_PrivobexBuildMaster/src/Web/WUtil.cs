@@ -27,12 +27,14 @@ namespace Privobex.BuildMaster.Web
                 case DateTimeFormat.AbsoluteDateTime:
                 case DateTimeFormat.DateTime:
                 case DateTimeFormat.ShortDateTime:
+                case DateTimeFormat.CondensedFullDateTime:
                     return local.ToString("g", culture);
                 case DateTimeFormat.FullDateAndFullTime:
                 case DateTimeFormat.Long:
                 case DateTimeFormat.LongDateTime:
                     return local.ToString("F", culture);
                 case DateTimeFormat.DateOnly:
+                case DateTimeFormat.Date:
                     return local.ToString("d", culture);
                 case DateTimeFormat.DateTime24Short:
                     return local.ToString("yyyy-MM-dd HH:mm", culture);

@@ -6,17 +6,12 @@ using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Controls.Layout;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracking;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Issues;
 using Privobex.BuildMaster.Users;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
-using SimpleTab = Privobex.BuildMaster.Web.WebApplication.Controls.Layout.SimpleTab;
-using StyledTable = Privobex.Web.Controls.StyledTable;
-using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
-using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {

@@ -17,7 +17,6 @@ using Privobex.BuildMaster.Extensibility.Variables;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Handlers;
 using Privobex.Data;
-using Privobex.Extensibility.ListVariableSources;
 using Privobex.Diagnostics;
 using Privobex.ExecutionEngine.Collections;
 using Privobex.ExecutionEngine.Variables;

@@ -11,6 +11,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
+using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Gadgets
 {
@@ -20,7 +21,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Gadgets
         public override Control CreateFullSizeGadgetControl(GadgetContext context)
         {
             var environments = StoredProcs
-                .Environments_GetEnvironments(null)
+                .Environments_GetEnvironments()
                 .Execute();
 
             var data = StoredProcs
@@ -104,7 +105,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Gadgets
                 // Appending keeps the table's existing CSS classes; the de-activated class is what
                 // the reveal script targets.
                 inactiveControl.CssClass += " de-activated";
-                inactiveControl.Rows.Add(new StyledTableHeaderRow("Deactivated Applications"));
+                inactiveControl.AddHeaderRow().AddHeaderCell("Deactivated Applications");
                 bool first = true;
                 foreach (var a in inactive)
                 {
@@ -123,7 +124,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Gadgets
                     inactiveDiv.Controls.Add(link);
                 }
 
-                inactiveControl.Rows.Add(new StyledTableRow(inactiveDiv));
+                inactiveControl.AddRow().AddCell(inactiveDiv);
 
                 div.Controls.Add(inactiveControl);
             }
@@ -163,7 +164,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.Gadgets
                 // exists; the execution link's URL is still built from Execution_Id.Value, which
                 // requires Execution_Id to have a value.
                 execStatus.Visible = this.status.ExecutionStart_Date != null;
-                execStatus.Size = Unit.Empty;
                 this.Controls.Add(
                     execStatus,
                     new ReleaseNumber(this.status),
@@ -171,7 +171,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Gadgets
                     new Web.Controls.SecuredLink
                     {
                         Text = "Bld " + this.status.Build_Number,
-                        NavigateUrl = Pages.Applications.Builds.BuildOverviewPage.BuildUrl(this.status.Application_Id, this.status.Release_Number, this.status.Build_Number),
+                        NavigateUrl = Pages.Applications.Builds.BuildOverviewPage.BuildUrl(this.status.Application_Id, this.status.Build_Id.GetValueOrDefault()),
                         Tasks = new[] { SecuredTask.BuildView },
                         ApplicationId = this.status.Application_Id
                     },
@@ -180,7 +180,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Gadgets
                     {
                         Text = FormatTime(this.status.ExecutionStart_Date),
                         ToolTip = string.Format("Last executed on: {0}", WUtil.FormatUtcDateTime(this.status.ExecutionStart_Date)),
-                        NavigateUrl = Pages.Applications.Executions.ExecutionDetailsPage.BuildUrl(this.status.Execution_Id.Value),
+                        NavigateUrl = Pages.Executions.ExecutionDetailsPage.BuildUrl(this.status.Execution_Id.Value),
                         Tasks = new[] { SecuredTask.ExecutionView },
                         ApplicationId = this.status.Application_Id,
                         EnvironmentId = this.status.Environment_Id ?? 0,

@@ -47,14 +47,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Gadgets
                     // drilldown permission; otherwise they stay plain text.
                     if (WebUserContext.CanPerformTask(SecuredTask.BuildDrilldown, null, context.ApplicationId, null, null))
                     {
-                        buildLink = new A(buildLink) { Href = BuildOverviewPage.BuildUrl(build.Application_Id, build.Release_Number, build.Build_Number) };
+                        buildLink = new A(buildLink) { Href = BuildOverviewPage.BuildUrl(build.Application_Id, build.Build_Id.GetValueOrDefault()) };
                     }
 
                     var releaseLink = (object)build.Release_Name;
 
                     if (WebUserContext.CanPerformTask(SecuredTask.ReleaseDrilldown, null, context.ApplicationId, null, null))
                     {
-                        releaseLink = new A(releaseLink) { Href = ReleaseOverviewPage.BuildUrl(build.Application_Id, build.Release_Number) };
+                        releaseLink = new A(releaseLink) { Href = Pages.Releases.ReleaseOverviewPage.BuildUrl(build.Application_Id, build.Release_Id.GetValueOrDefault()) };
                     }
                     environment.AddItems(
                         new Li(releaseLink),

@@ -20,6 +20,8 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.Controls.Admin;
 using Privobex.Web.PageFree;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Users
 {
@@ -90,7 +92,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Users
                     .AddRow()
                     .AddCell("Release")
                     .AddCell(
-                        new SecuredLink() { Text = (string)row["Release_Number"] + Util.ConcatNE(" (", row["Release_Name"], ")"), NavigateUrl = ReleaseOverviewPage.BuildUrl((int)row["Application_Id"], (string)row["Release_Number"]), Tasks = new[] { SecuredTasks.Applications_View }, ApplicationId = (int)row["Application_Id"] }
+                        new SecuredLink() { Text = (string)row["Release_Number"] + Util.ConcatNE(" (", row["Release_Name"], ")"), NavigateUrl = Pages.Releases.ReleaseOverviewPage.BuildUrl((int)row["Application_Id"], Privobex.BuildMaster.Data.DB.Context.Default.Releases_GetReleaseSlim((int)row["Application_Id"], (string)row["Release_Number"]).Release_Id), Tasks = new[] { SecuredTasks.Applications_View }, ApplicationId = (int)row["Application_Id"] }
                     )
                     .AddRow()
                     .AddCell("Build")
@@ -118,7 +120,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Users
             if (dt.Rows.Count == 0)
             {
                 this.MainContent.Add(
-                    new InfoBox() { BoxType = InfoBox.InfoBoxTypes.Notification, Controls = { new LiteralControl("There are no manual actions requiring your attention at this time.") } }
+                    new InfoBox(InfoBox.InfoBoxTypes.Notification) { Controls = { new LiteralControl("There are no manual actions requiring your attention at this time.") } }
                 );
             }
         }
