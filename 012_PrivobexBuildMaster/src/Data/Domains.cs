@@ -22,7 +22,7 @@ namespace Privobex.BuildMaster.Data;
 /// to codes. The same code letter often means different things in different domains ("S" is Normal,
 /// Scalar, Standard, Simple or Service), so always validate a code against its own domain.
 /// </summary>
-public static class Domains
+public static partial class Domains
 {
     /// <summary>
     /// Stores booleans as "Y" or "N".
@@ -1071,6 +1071,15 @@ public static class Domains
             error = null;
             return code;
         }
+    }
+    /// <summary>
+    /// The older package source type codes: the same letters as <see cref="PackageTypes"/>.
+    /// </summary>
+    [DbDataDomain]
+    public static class PackageSourceTypes
+    {
+        public const string Universal = PackageTypes.Universal;
+        public const string NuGet = PackageTypes.NuGet;
     }
     /// <summary>
     /// Package type codes, kept consistent with AttachedPackageType by the conversion methods

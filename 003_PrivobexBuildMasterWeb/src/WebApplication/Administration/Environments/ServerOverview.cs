@@ -17,6 +17,7 @@ using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Licensing;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.ClientResources;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 {
@@ -257,7 +258,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
             return ph;
         }
 
-        private static Control GetServerLink(Servers server)
+        private static Control GetServerLink(Privobex.BuildMaster.Data.Tables.Servers server)
         {
             var svr = new ImageTextHyperLink
             {

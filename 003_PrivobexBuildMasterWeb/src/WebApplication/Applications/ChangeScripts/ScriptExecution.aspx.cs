@@ -9,6 +9,7 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.Controls;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeScripts
 {
@@ -57,7 +58,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeScripts
         {
             this.scriptExecRow = StoredProcs.DatabaseChangeScripts_GetDatabaseChangeScriptExecution( this.ScriptExecutionId ).ExecuteDataRow();
 
-            this.Title = string.Format( "{0} - Database Change Script Execution Details - {1}", this.ApplicationContext.ApplicationName, this.scriptExecRow["Script_Name"] );
+            this.Title = string.Format( "{0} - Database Change Script Execution Details - {1}", ApplicationContext.ApplicationName, this.scriptExecRow["Script_Name"] );
 
             tblScriptDetails.AddRow()
                 .AddCell( "Executed By" )

@@ -15,6 +15,7 @@ using Privobex.Web.PageStates;
 using HE = System.Web.UI.HtmlControls;
 using UI = System.Web.UI;
 using WC = System.Web.UI.WebControls;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 {
@@ -53,7 +54,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             this.lnkDelete.NavigateUrl = WUtil.CreateDelegateWithArgs(InactivateConfigurationFile, "configurationFileId", this.ConfigurationFileId.ToString());
 
             // Link release page
-            this.Title = string.Format("{0} Configuration File Overview - {1}", this.ApplicationContext.ApplicationName, configFile["FilePath_Text"]);
+            this.Title = string.Format("{0} Configuration File Overview - {1}", ApplicationContext.ApplicationName, configFile["FilePath_Text"]);
             // Only whether any release exists is used: editing is disabled and a create-release
             // hint shown when there is none.
             var releaseDataTable = BuildMaster.Data.StoredProcs.Releases_GetReleases(this.ApplicationId, null, 1).ExecuteDataTable();
@@ -344,6 +345,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             ctx.Response.Redirect(GetLocalReturnUrl(ctx));
         }
 
-        protected override Security.SecuredTask[] TasksPerformed { get { return new SecuredTask[] { SecuredTasks.ViewConfigurationFile }; } }
+        protected override Web.Security.SecuredTask[] TasksPerformed { get { return new SecuredTask[] { SecuredTasks.ViewConfigurationFile }; } }
     }
 }

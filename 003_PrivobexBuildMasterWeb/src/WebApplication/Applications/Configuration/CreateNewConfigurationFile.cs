@@ -16,6 +16,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Handling;
 using Privobex.BuildMaster.Web.Controls.Plugins;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 {
@@ -196,7 +197,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             var result =
                 StoredProcs.ConfigurationFiles_CreateConfigurationFile(
                     null,
-                    ((this.ApplicationContext.DeployablesTable.Rows.Count == 1) ? (int)this.ApplicationContext.DeployablesTable.Rows[0]["Deployable_Id"] : int.Parse(this.ddlDeployable.SelectedValue)),
+                    ((ApplicationContext.DeployablesTable.Rows.Count == 1) ? (int)ApplicationContext.DeployablesTable.Rows[0]["Deployable_Id"] : int.Parse(this.ddlDeployable.SelectedValue)),
                     this.txtFileName.Text
                 );
             result.ExecuteNonQuery();
