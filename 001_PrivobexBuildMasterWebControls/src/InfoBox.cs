@@ -31,6 +31,8 @@ namespace Privobex.BuildMaster.Web.Controls
             public const InfoBoxType Success = InfoBoxType.Success;
             public const InfoBoxType Question = InfoBoxType.Question;
             public const InfoBoxType Help = InfoBoxType.Help;
+            public const InfoBoxType Alert = InfoBoxType.Warning;
+            public const InfoBoxType Notice = InfoBoxType.Notice;
         }
     }
 }

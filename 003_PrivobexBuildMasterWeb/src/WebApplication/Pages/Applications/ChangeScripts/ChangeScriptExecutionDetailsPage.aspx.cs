@@ -62,7 +62,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
                 {
                     { execution.Application_Name, ApplicationOverviewPage.BuildUrl(execution.Application_Id) },
                     { "Database Change Scripts", ChangeScriptsOverviewPage.BuildUrl(execution.Application_Id) },
-                    { execution.Script_Name, ScriptPage.BuildUrl(execution.Application_Id, execution.Script_Id) },
+                    { execution.Script_Name, ChangeScriptPage.BuildUrl(execution.Application_Id, execution.Script_Id) },
                     { WUtil.FormatUtcDateTime(execution.ExecutedOn_Date), string.Empty }
                 },
                 new StyledTable(
@@ -74,7 +74,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
                     new StyledTableRow(
                         "Status",
                         new StyledTableCell(
-                            new StatusImg { Status = execution.Success_Indicator ? StatusType.Active : StatusType.Failed },
+                            new StatusImg { Status = execution.Success_Indicator ? StatusType.Success : StatusType.Failed },
                             execution.Success_Indicator ? " Success" : " Failed"
                         )
                     ),
@@ -84,7 +84,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
                         {
                             Text = execution.Release_Name,
                             Tasks = new[] { SecuredTask.ReleasesView },
-                            NavigateUrl = Pages.Applications.Releases.ReleaseOverviewPage.BuildUrl(execution.Application_Id, execution.Release_Number)
+                            NavigateUrl = Pages.Releases.ReleaseOverviewPage.BuildUrl(execution.Application_Id, DB.Context.Default.Releases_GetReleaseSlim(execution.Application_Id, execution.Release_Number).Release_Id)
                         }
                     ),
                     new StyledTableRow(
@@ -96,7 +96,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
                         new SecuredLink
                         {
                             Text = execution.Provider_Name ?? "(unknown, provider deleted)",
-                            NavigateUrl = Pages.Applications.Databases.DatabaseDetailsPage.BuildUrl(execution.Application_Id, execution.Provider_Id ?? 0),
+                            NavigateUrl = Pages.Databases.EditDatabaseProviderPage.BuildUrl(execution.Application_Id, execution.Provider_Id ?? 0),
                             Visible = execution.Provider_Id != null,
                             Tasks = new[] { SecuredTask.DatabasesView }
                         }

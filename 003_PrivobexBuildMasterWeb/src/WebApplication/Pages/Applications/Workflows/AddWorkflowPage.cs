@@ -100,7 +100,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
 
                         // Closes the dialog and sends the parent window to the new workflow's
                         // details.
-                        this.CloseModalWindow(WorkflowDetailsPage.BuildUrl(this.ApplicationId, workflowId));
+                        this.CloseModalWindow(WorkflowsOverviewPage.BuildUrl(this.ApplicationId, txtName.Text));
                     }
                 };
 

@@ -130,7 +130,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
                     throw new SecurityException("Workflow has active builds that must be rejected, but user does not have permission to reject a build.");
 
                 foreach (var b in activeBuilds)
-                    StoredProcs.Builds_RejectBuild(b.Application_Id, b.Release_Number, b.Build_Number, "Rejected due to workflow change.").ExecuteNonQuery();
+                    StoredProcs.Builds_RejectBuild(b.Build_Id, "Rejected due to workflow change.").ExecuteNonQuery();
             }
 
             switch (action)

@@ -10,6 +10,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 using Privobex.BuildMaster.Web.WebApplication.Controls.Workflows;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.Web.ClientResources;
+using Privobex.Web.Controls;
 using Privobex.Web.PageFree;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows

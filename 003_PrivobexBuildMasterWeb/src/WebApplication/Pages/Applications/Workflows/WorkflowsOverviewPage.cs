@@ -8,6 +8,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
+using ModalHyperLink = Privobex.BuildMaster.Web.Controls.ModalHyperLink;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
 {
@@ -49,7 +50,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
             // link only when there is something to restore.
             var hasInactiveWorkflows = StoredProcs.Workflows_GetWorkflows(this.ApplicationId, null, YN.Yes)
                 .Execute()
-                .Any(w => !w.Active_Indicator);
+                .Any(w => w.Active_Indicator != YN.Yes);
 
             Title = application.Application_Name + " Workflows";
 
