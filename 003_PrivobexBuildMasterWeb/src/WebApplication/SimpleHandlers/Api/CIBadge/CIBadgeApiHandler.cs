@@ -45,7 +45,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.CIBadge
                 throw new HttpException(403, "An API key is required to view CI badges.");
             if (apiKey.Key == null)
                 throw new HttpException(403, "The specified API key was not found in the system.");
-            if (!apiKey.Key.AllowCIBadgeApi)
+            if (!((ApiKey)apiKey.Key).AllowCIBadgeApi)
                 throw new HttpException(403, "The specified API key does not allow access to the CI badge API.");
 
             HandleUserImpersonation(context, apiKey.Key);
@@ -152,7 +152,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.CIBadge
                 if (firstStageName == null)
                     return null;
 
-                var executions = await db.Builds_GetStageTargetExecutionsAsync(buildId: build2.Build_Id, stageName: firstStageName);
+                var executions = await db.Builds_GetStageTargetExecutionsAsync(null, null, null, build2.Build_Id, firstStageName);
 
                 if (executions.Count == 0)
                     return null;
@@ -168,15 +168,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.CIBadge
         private static async Task<bool> IsBuildMatchAsync(Data.Tables.Builds_Slim build, Dictionary<string, string> variables)
         {
             var context = new BuildMasterVariableEvaluationContext(
-                new Extensibility.SimpleBuildMasterContext(
+                new Privobex.BuildMaster.Extensibility.SimpleBuildMasterContext(
                     environmentId: null,
                     applicationId: build.Application_Id,
                     serverId: null,
-                    pipelineId: null,
-                    stageId: null,
                     executionId: null,
-                    gitReportingId: null,
-                    jobExecutionId: null,
                     releaseId: build.Release_Id,
                     buildId: build.Build_Id),
                 null
@@ -246,11 +242,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.CIBadge
             var linkPage = AH.CoalesceString(context.Request["page"], "build");
             string url;
             if (string.Equals(linkPage, "build", StringComparison.OrdinalIgnoreCase))
-                url = BuildOverviewPage.BuildUrl(execution);
+                url = Pages.Applications.Builds.BuildOverviewPage.BuildUrl(execution);
             else if (string.Equals(linkPage, "release", StringComparison.OrdinalIgnoreCase))
-                url = ReleaseOverviewPage.BuildUrl(execution.Application_Id.Value, execution.Release_Id.Value);
+                url = ReleaseOverviewPage.BuildUrl(execution.Application_Id, execution.Release_Id.Value);
             else if (string.Equals(linkPage, "application", StringComparison.OrdinalIgnoreCase))
-                url = ApplicationOverviewPage.BuildUrl(execution.Application_Id.Value);
+                url = ApplicationOverviewPage.BuildUrl(execution.Application_Id);
             else if (string.Equals(linkPage, "execution", StringComparison.OrdinalIgnoreCase))
                 url = ExecutionDetailsPage.BuildUrl(execution.Execution_Id);
             else
