@@ -1685,4 +1685,29 @@ public static partial class Domains
         public const string Included = "I";
         public const string Referenced = "R";
     }
+
+    /// <summary>
+    /// The scope of a variable declaration: the release, the build, a promotion or an execution in a
+    /// pipeline stage.
+    /// </summary>
+    [DbDataDomain]
+    public static class VariableScope
+    {
+        public const string Release = "R";
+        public const string Build = "B";
+        public const string Promotion = "P";
+        public const string Execution = "X";
+
+        public static string GetName(string code)
+        {
+            switch (code)
+            {
+                case Release: return "Release";
+                case Build: return "Build";
+                case Promotion: return "Promotion";
+                case Execution: return "Execution";
+                default: throw new ArgumentOutOfRangeException(nameof(code));
+            }
+        }
+    }
 }

@@ -26,15 +26,15 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
         private string scopeCode;
         private Data.Tables.VariableDeclarations declaration;
 
-        private ValidatingTextBox txtName;
-        private ValidatingTextBox txtDefaultValue;
+        private Privobex.Web.Controls.ValidatingTextBox txtName;
+        private Privobex.Web.Controls.ValidatingTextBox txtDefaultValue;
         private CheckBox chkRequired;
         private DropDownList ddlScope;
         private LiteralControl ctlName;
         private LiteralControl ctlScope;
         private InfoBox ctlError;
         private LiteralControl ctlErrorText;
-        private ValidatingTextBox txtStage;
+        private Privobex.Web.Controls.ValidatingTextBox txtStage;
 
         protected override string FriendlyExtensionComponentName => "Variable";
         protected override bool DisplayErrorsAsModal => false;
@@ -67,7 +67,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
 
         protected override void CreateChildControls()
         {
-            this.txtName = new ValidatingTextBox
+            this.txtName = new Privobex.Web.Controls.ValidatingTextBox
             {
                 Required = true,
                 Width = 250,
@@ -77,7 +77,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
             };
             this.ctlName = new LiteralControl();
             this.ctlScope = new LiteralControl();
-            this.txtDefaultValue = new ValidatingTextBox { Width = 250 };
+            this.txtDefaultValue = new Privobex.Web.Controls.ValidatingTextBox { Width = 250 };
             // Numeric variables get integer validation on their default value.
             if (this.ExtensionType == typeof(NumericVariable))
                 this.txtDefaultValue.Type = ValidationDataType.Integer;
@@ -87,7 +87,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
 
             this.ddlScope = new DropDownList { ID = "ddlScope" };
 
-            this.txtStage = new ValidatingTextBox
+            this.txtStage = new Privobex.Web.Controls.ValidatingTextBox
             {
                 AutoCompleteValues = DB.BuildExecutions_GetPipelineStageNames().Select(s => s.PipelineStage_Name),
                 Required = false,
@@ -158,10 +158,10 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                     this.ctlName.Text = HttpUtility.HtmlEncode(this.declaration.Variable_Name);
 
                     this.ddlScope.Visible = false;
-                    this.ctlScope.Text = HttpUtility.HtmlEncode(DataDomain<VariableScope>.GetName(this.declaration.Scope_Code));
+                    this.ctlScope.Text = HttpUtility.HtmlEncode(VariableScope.GetName(this.declaration.Scope_Code));
 
                     this.txtDefaultValue.Text = this.declaration.DefaultValue_Text;
-                    this.chkRequired.Checked = this.declaration.Required_Indicator == "Y";
+                    this.chkRequired.Checked = this.declaration.Required_Indicator;
                     // The required option only exists for build, promotion and execution scopes.
                     this.chkRequired.Visible = this.declaration.Scope_Code == VariableScope.Build
                         || this.declaration.Scope_Code == VariableScope.Promotion
@@ -177,7 +177,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                     // no longer allowing users to create Application variables
                     this.ddlScope.Items.AddRange(
                         new[] { VariableScope.Release, VariableScope.Build, VariableScope.Execution }
-                        .Select(c => new ListItem(DataDomain<VariableScope>.GetName(c), c))
+                        .Select(c => new ListItem(VariableScope.GetName(c), c))
                         .ToArray()
                     );
                     this.ddlScope.SelectedValue = this.scopeCode;
