@@ -1710,4 +1710,10 @@ public static partial class Domains
             }
         }
     }
+
+    /// <summary>How often a change control is performed.</summary>
+    public static class ChangeControlPerformanceTypes
+    {
+        public const string OncePerEnvironment = "E";
+    }
 }
