@@ -77,7 +77,7 @@ namespace Privobex.BuildMaster.Web.Controls
                 if (id==null)
                     continue;
 
-                var wf = Pipelines.PipelineCache.GetPipeline(id);
+                var wf = BuildMaster.Pipelines.PipelineCache.GetPipeline(id);
                 var item = new SelectListItem(r.Release_Name, r.Release_Number);
                 item.Attributes.Add("data-wfnam", r.Pipeline_Name);
                 // The colour attribute gets null when the cached pipeline has no Pipeline object.

@@ -31,7 +31,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                     new Tab(new A(ManageGlobalShellScriptsPage.BuildUrl(), "Shell Scripts"), selectedTab == SelectedTab.Shell),
                     new Tab(new A(ScriptsOverviewPage.BuildUrl(), "Legacy Scripts"), selectedTab == SelectedTab.Legacy) { Visible = BuildMasterConfig.Legacy.Scripts || selectedTab == SelectedTab.Legacy },
                     new Tab(new A(ManageGlobalTextTemplateAssetsPage.BuildUrl(), "Text Templates"), selectedTab == SelectedTab.TextTemplates),
-                    new Tab(new A(AllScriptsPage.BuildUrl(), "All Scripts"), selectedTab == SelectedTab.AllScripts) { Visible = BuildMasterConfig.PreviewFeatures.EnableNewApplicationNavigation }
+                    new Tab(new A(ListScriptsPage.BuildUrl(), "All Scripts"), selectedTab == SelectedTab.AllScripts) { Visible = BuildMasterConfig.PreviewFeatures.EnableNewApplicationNavigation }
                 )
             );
         }

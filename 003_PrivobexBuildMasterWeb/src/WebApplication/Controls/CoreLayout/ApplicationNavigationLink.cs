@@ -25,7 +25,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout
             if (this.Tasks == null || this.Tasks.Length == 0)
                 return Enumerable.Empty<ScopedTask>();
 
-            return this.Tasks.Select(t => new ScopedTask(t, null, applicationId, this.EnvironmentId, null));
+            return this.Tasks.Select(t => new ScopedTask((BuildMasterSecuredTask)t, applicationId, null, this.EnvironmentId));
         }
 
         public void SetVisibility(HashSet<ScopedTask> canPerform, int applicationId)
