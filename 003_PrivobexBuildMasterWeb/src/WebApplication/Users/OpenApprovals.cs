@@ -18,6 +18,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.PageFree;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Users
 {
@@ -39,10 +40,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Users
                 }
             );
 
-            var userName = WebUserContext.UserInfo.UserName;
+            var userName = WebUserContext.Current.UserInfo.UserName;
             // Group names are matched without regard to case, the same way the user name is
             // compared below.
-            var userGroups = WebUserContext.UserInfo.Groups.ToHashSet(StringComparer.OrdinalIgnoreCase);
+            var userGroups = WebUserContext.Current.UserInfo.Groups.ToHashSet(StringComparer.OrdinalIgnoreCase);
 
             // One stored-procedure call per application and one approval query per qualifying
             // build, so cost grows with the number of active builds.
@@ -50,7 +51,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Users
                 from a in Privobex.BuildMaster.Data.StoredProcs.Applications_GetApplications(null, null).Execute()
                 from b in Privobex.BuildMaster.Data.StoredProcs.Builds_GetBuilds(a.Application_Id, null, BuildStatus.Active, null).Execute()
                 where b.Next_Environment_Id != null
-                orderby b.Application_Name, b.Numeric_Release_Number descending, b.Sortable_Build_Number descending
+                orderby b.Application_Name, b.Release_Sequence descending, b.Build_Sequence descending
                 select new { Build = b, Approvals = Privobex.BuildMaster.Data.StoredProcs.Promotions_GetApprovalsReceived(b.Application_Id, b.Release_Number, b.Build_Number, b.Next_Environment_Id, null).Execute() } into b
                 select new
                 {
@@ -87,7 +88,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Users
                 table.Rows.Add(new StyledTableRow(
                     new SecuredLink() { Text = b.Build.Application_Name, NavigateUrl = ApplicationOverviewPage.BuildUrl(b.Build.Application_Id), HideIfUnauthorized = false, ApplicationId = b.Build.Application_Id, Tasks = new[] { SecuredTasks.Applications_Deployment_View } },
                     b.Build.Next_Environment_Name,
-                    new SecuredLink() { Text = b.Build.Release_Name, NavigateUrl = ReleaseOverviewPage.BuildUrl(b.Build.Application_Id, b.Build.Release_Number), HideIfUnauthorized = false, ApplicationId = b.Build.Application_Id, Tasks = new[] { SecuredTasks.Applications_View } },
+                    new SecuredLink() { Text = b.Build.Release_Name, NavigateUrl = Pages.Releases.ReleaseOverviewPage.BuildUrl(b.Build.Application_Id, b.Build.Release_Id.GetValueOrDefault()), HideIfUnauthorized = false, ApplicationId = b.Build.Application_Id, Tasks = new[] { SecuredTasks.Applications_View } },
                     new SecuredLink() { Text = b.Build.Build_Number, NavigateUrl = WUtil.RoutedUrl<Applications.Builds.Build>(b.Build.Application_Id, $"releaseNumber={Uri.EscapeDataString(b.Build.Release_Number)}", $"buildNumber={b.Build.Build_Number}"), HideIfUnauthorized = false, ApplicationId = b.Build.Application_Id, Tasks = new[] { SecuredTasks.Builds_View } },
                     b.Requirement.Requirement_Description ?? string.Empty,
                     new Privobex.Web.Controls.ButtonLinks.ButtonLink() { InnerText = "Approve", Href = WUtil.RoutedUrl<Privobex.BuildMaster.Web.WebApplication.Applications.Builds.Build>(b.Build.Application_Id, "releaseNumber=" + Uri.EscapeDataString(b.Build.Release_Number), "buildNumber=" + b.Build.Build_Number) }
@@ -99,7 +100,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Users
             // Row 0 is the header, so a count of one or less means no data rows; the message spans
             // every header cell.
             if (table.Rows.Count <= 1)
-                table.AddRow().AddCell("There are no approvals required by you at this time.").ColSpanLastCell(table.Rows[0].Cells.Count);
+                table.Rows.Add(new StyledTableRow(new StyledTableCell("There are no approvals required by you at this time.") { ColumnSpan = table.Rows[0].Cells.Count }));
         }
 
         /// <summary>
