@@ -36,14 +36,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
     [SecuredTaskRequired(BuildMasterSecuredTask.ManageBuilds)]
     [ApplicationNavigationCategory(PrimaryApplicationNavigationCategory.Builds)]
     [PageTitle("Import Build")]
-    internal sealed class ImportBuildPage : BuildMasterPage, Security.IScopedByApplication
+    internal sealed class ImportBuildPage : BuildMasterPage, Web.Security.IScopedByApplication
     {
         [QueryStringArgument]
         public int ApplicationId { get; set; }
         [QueryStringArgument(IsOptional = true)]
         public string ReleaseNumber { get; set; }
 
-        int? Security.IScopedByApplication.ApplicationId => this.ApplicationId;
+        int? Web.Security.IScopedByApplication.ApplicationId => this.ApplicationId;
 
         public static string BuildUrl(int applicationId, string releaseNumber = null)
         {

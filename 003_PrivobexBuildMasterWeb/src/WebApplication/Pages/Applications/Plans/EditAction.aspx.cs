@@ -19,16 +19,17 @@ using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 {
-    [Security.SecuredTaskRequired(Security.SecuredTask.PipelineManage)]
+    [Web.Security.SecuredTaskRequired(Web.Security.SecuredTask.PipelineManage)]
     [Tag("deployment-plans")]
     [ModalPage]
     [ApplicationCanonicalUrl("/plans/edit-action")]
     [ApplicationAlternateUrl("/Plans/EditAction.aspx")]
     internal sealed class EditActionModalPage
-        : ApplicationPageBase, Security.IScopedByEnvironment
+        : ApplicationPageBase, Web.Security.IScopedByEnvironment
     {
         [QueryStringArgument]
         public int PlanActionGroupId { get; set; }
@@ -67,7 +68,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         /// Environment-scoped security checks use the plan's environment, so resolving it triggers
         /// the plan lookup.
         /// </summary>
-        int? Security.IScopedByEnvironment.EnvironmentId
+        int? Web.Security.IScopedByEnvironment.EnvironmentId
         {
             get { return this.EnvironmentId; }
         }

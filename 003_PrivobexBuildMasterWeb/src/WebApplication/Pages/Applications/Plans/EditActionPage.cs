@@ -14,6 +14,7 @@ using Privobex.BuildMaster.Web.ActionTemplates;
 using Privobex.Web.ClientResources;
 using Privobex.BuildMaster.Web.Controls.PageTemplates;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Help;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 {
@@ -131,7 +132,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 
             return true;
         }
-        protected override string GetHelpUrl()
+        public override string GetHelpUrl()
         {
             return ActionHelpPage.BuildUrl(this.ctlActionEditorHost.ExtensionType, ApplicationId);
         }
