@@ -13,6 +13,7 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.PageFree;
 using Privobex.Web.Handlers;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Administration;
 using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
 
@@ -76,7 +77,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration
                 // disables the API.
                 CoreExConfig.ApiKey = txtLicenseKey.Text;
                 this.Response.Redirect(
-                    WUtil.RoutedUrl<Default>()
+                    AdministrationOverviewPage.BuildUrl()
                 );
             };
 

@@ -70,7 +70,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
             };
             // The click handler reads the id from the query string again instead of capturing
             // appId, so the postback URL must still carry applicationId.
-            purgeLink.Click += (s, e) => { StoredProcs.Applications_PurgeApplicationData(parseQueryStringId("applicationId")).ExecuteNonQuery(); CloseModalWindow(true); };
+            purgeLink.Click += (s, e) => { StoredProcs.Applications_PurgeApplicationData(parseQueryStringId("applicationId")).ExecuteNonQuery(); CloseWindow(true); };
 
             MainContent.Add(new InfoBox
             {

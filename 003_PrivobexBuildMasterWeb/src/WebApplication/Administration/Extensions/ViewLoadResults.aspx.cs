@@ -35,7 +35,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Extensions
                 var row = table.AddRow();
 
                 row.AddCell(
-                    new StatusImage() { Status = ext.LoadResult.Loaded ? StatusImage.Statuses.Success : StatusImage.Statuses.Failed },
+                    new StatusImg { Status = ext.LoadResult.Loaded ? StatusType.Success : StatusType.Failed },
                     new LiteralControl("&nbsp;"),
                     new HtmlEncodedLiteral(System.IO.Path.GetFileName(Privobex.BuildMaster.Util.CoalesceStr(ext.Path, ext.LoadResult.AssemblyPath)))
                 );

@@ -2,9 +2,11 @@ using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using System;
 using System.Web.UI.WebControls;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Providers
 {

@@ -149,7 +149,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Security
                         // number.
                         StoredProcs.Security_AddPrivilege(
                             null,
-                            this.DirectoryProviderId,
                             princpalName,
                             principalType,
                             int.Parse(roleItem.Value),
