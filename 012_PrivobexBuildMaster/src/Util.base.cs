@@ -33,6 +33,12 @@ namespace Privobex.BuildMaster
             return args.Length % 2 == 1 ? (TResult)args[args.Length - 1] : default;
         }
 
+        public static class Proxy
+        {
+            /// <summary>The stored provider with the id, recreated from its configuration.</summary>
+            public static Proxies.ProxiedProvider CreateProviderProxy(int providerId) => new Proxies.ProxiedProvider(Providers.CreateProviderFromId(providerId));
+        }
+
         public static class Agents
         {
             /// <summary>The agent of the server with the id, as its configuration describes it.</summary>
