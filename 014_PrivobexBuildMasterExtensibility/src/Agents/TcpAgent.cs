@@ -38,6 +38,9 @@ namespace Privobex.BuildMaster.Extensibility.Agents
 
         [Persistent]
         public string? InstanceId { get; set; }
+        /// <summary>The configuration of the legacy agent this one was converted from, which the revert page restores.</summary>
+        [Persistent]
+        public string? LegacyConfiguration { get; set; }
 
         public override RichDescription GetDescription() => this.GetDescription(null);
         public override RichDescription GetDescription(Servers? s)

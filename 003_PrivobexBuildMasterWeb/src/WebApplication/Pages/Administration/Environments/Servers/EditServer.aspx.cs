@@ -15,6 +15,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.BuildMaster.Web.Controls.ActionButtonContainer;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers
 {
@@ -87,7 +89,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
 
             // Runs only after the editor reports a successful save, then closes the modal and
             // refreshes the parent.
-            editor.ExtensionSaved += (s, e) => this.CloseModalWindow(refresh: true);
+            editor.ExtensionSaved += (s, e) => this.CloseModalWindow(true);
 
             this.MainContent.Add(
                 new InfoBox(

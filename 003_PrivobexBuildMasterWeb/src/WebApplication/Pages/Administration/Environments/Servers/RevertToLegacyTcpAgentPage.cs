@@ -65,7 +65,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
                         server.Server_Name,
                         agent.LegacyConfiguration,
                         server.Active_Indicator,
-                        server.ServerType_Code,
                         Server_Id: server.Server_Id
                     );
 
