@@ -21,8 +21,44 @@ namespace Privobex.BuildMaster.Data
         public static void Plans_UpdatePlan(int? Plan_Id, string Plan_Name, byte[] Plan_Bytes)
             => Plans_UpdatePlan(Plan_Id, Plan_Name, Plan_Bytes, Plans_GetPlan(Plan_Id)?.Environment_Id);
 
+        /// <summary>Stores the OtterScript of a legacy deployment plan.</summary>
+        public static void Plans_SetOtterScript(int? DeploymentPlan_Id, byte[] OtterScript_Bytes) => StoredProcs.Plans_SetOtterScript(DeploymentPlan_Id, OtterScript_Bytes).ExecuteNonQuery();
+        public static Outputs.Plans_GetDeploymentPlanActionGroup Plans_GetDeploymentPlanActionGroup(int? DeploymentPlanActionGroup_Id) => Context.Default.Plans_GetDeploymentPlanActionGroup(DeploymentPlanActionGroup_Id);
+
+        public static partial class Outputs
+        {
+            /// <summary>
+            /// The action group of a deployment plan, its actions, then the applications, environments
+            /// and workflow steps that use the plan.
+            /// </summary>
+            public sealed class Plans_GetDeploymentPlanActionGroup
+            {
+                public required IList<Tables.DeploymentPlanActionGroups_Extended> DeploymentPlanActionGroups_Extended { get; init; }
+                public required IList<Tables.ActionGroupActions_Extended> ActionGroupActions_Extended { get; init; }
+                public required IList<Tables.ApplicationDeploymentPlans> ApplicationDeploymentPlans { get; init; }
+            }
+        }
+
         public sealed partial class Context
         {
+            public Outputs.Plans_GetDeploymentPlanActionGroup Plans_GetDeploymentPlanActionGroup(int? DeploymentPlanActionGroup_Id)
+            {
+                var args = ArgFactory.Plans_GetDeploymentPlanActionGroup(DeploymentPlanActionGroup_Id);
+                using (var rdr = this.Execute("Plans_GetDeploymentPlanActionGroup", args, DatabaseCommandReturnType.MultipleResultSets))
+                {
+                    var tableDeploymentPlanActionGroups_Extended = DatabaseContext.ReadAndAdvance<Tables.DeploymentPlanActionGroups_Extended>(rdr);
+                    var tableActionGroupActions_Extended = DatabaseContext.ReadAndAdvance<Tables.ActionGroupActions_Extended>(rdr);
+                    var tableApplicationDeploymentPlans = DatabaseContext.ReadAndAdvance<Tables.ApplicationDeploymentPlans>(rdr);
+                    rdr.CopyOutputValues(args);
+                    return new Outputs.Plans_GetDeploymentPlanActionGroup
+                    {
+                        DeploymentPlanActionGroups_Extended = tableDeploymentPlanActionGroups_Extended,
+                        ActionGroupActions_Extended = tableActionGroupActions_Extended,
+                        ApplicationDeploymentPlans = tableApplicationDeploymentPlans
+                    };
+                }
+            }
+
             public IEnumerable<Tables.Plans_Extended> Plans_GetPlan(int? Plan_Id)
                 => this.EnumerateTable<Tables.Plans_Extended>("Plans_GetPlan", ArgFactory.Plans_GetPlan(Plan_Id));
 
@@ -34,6 +70,11 @@ namespace Privobex.BuildMaster.Data
 
             private static partial class ArgFactory
             {
+                public static GenericDbParameter[] Plans_GetDeploymentPlanActionGroup(int? DeploymentPlanActionGroup_Id) =>
+                [
+                    new GenericDbParameter("@DeploymentPlanActionGroup_Id", DbType.Int32, -1, ParameterDirection.Input, DeploymentPlanActionGroup_Id)
+                ];
+
                 public static GenericDbParameter[] Plans_GetPlan(int? Plan_Id) =>
                 [
                     new GenericDbParameter("@Plan_Id", DbType.Int32, -1, ParameterDirection.Input, Plan_Id)

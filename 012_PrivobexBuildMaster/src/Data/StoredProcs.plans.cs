@@ -19,4 +19,8 @@ public static partial class StoredProcs
             Arg.Text("@RequirementType_Name", requirementTypeName), Arg.Int("@Requirement_Id", requirementId, System.Data.ParameterDirection.InputOutput));
 
     public static Applications_GetWorkflowSteps Applications_GetWorkflowSteps(int? Application_Id, YNIndicator IncludeInactive_Indicator) => new(Application_Id, IncludeInactive_Indicator);
+
+    public static Workflows_AddOrRemoveApproval Workflows_AddOrRemoveApproval(int? Workflow_Id, int? Environment_Id, int? Approval_Sequence, string Principal_Name, string Approval_Description,
+        string PrincipalType_Code, string OrGroup_Indicator, int? RequiredInGroup_Count, string Action_Code, string AlreadyExists_Indicator)
+        => new(Workflow_Id, Environment_Id, Approval_Sequence, Principal_Name, Approval_Description, PrincipalType_Code, OrGroup_Indicator, RequiredInGroup_Count, Action_Code, AlreadyExists_Indicator);
 }

@@ -23,6 +23,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Resources
             public static ClientResource modal_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Modal.css");
             public static ClientResource primary_master_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/primary_master.js", PrivobexLibCR.jquery);
             public static ClientResource icons_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Icons.css");
+            public static ClientResource deploymentplans_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/DeploymentPlans.css");
         }
 
         /// <summary>
@@ -49,6 +50,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Resources
         );
         public static ClientResource inedobm_tabbeddeploymentplans => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/inedobm_tabbeddeploymentplans.js", PrivobexLibCR.jquery);
         public static ClientResource diff_match_patch_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/diff_match_patch.js");
+        public static ClientResource knockout_sortable_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/knockout-sortable.js", PrivobexLibWebCR.knockout);
         public static ClientResource dp_util_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/dp.js",PrivobexLibWebCR.knockout);
         public static ClientResource stupidtable => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/stupidtable.js", PrivobexLibCR.jquery);
         public static ClientResource AHWeb => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/AH/AHWeb.js", PrivobexLibCR.jquery);

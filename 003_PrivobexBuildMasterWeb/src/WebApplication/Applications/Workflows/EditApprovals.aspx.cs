@@ -80,7 +80,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Workflows
             if (approvalRequirements.Rows.Count == 0)
             {
                 phApprovals.Controls.Clear();
-                phApprovals.Add("No approvals have been entered for the selected workflow step yet.<br />");
+                phApprovals.Controls.Add(new LiteralControl("No approvals have been entered for the selected workflow step yet.<br />"));
             }
         }
 

@@ -11,6 +11,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.ClientResources;
+using Tables = Privobex.BuildMaster.Data.Tables;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Web;
 using Privobex.Data;
 using Privobex.BuildMaster.Files;
-using Privobex.BuildMaster.Util.Files;
+using static Privobex.BuildMaster.Util.Files;
 using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
@@ -13,6 +13,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.Security;
 using System.Collections.Generic;
+using Tables = Privobex.BuildMaster.Data.Tables;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 {

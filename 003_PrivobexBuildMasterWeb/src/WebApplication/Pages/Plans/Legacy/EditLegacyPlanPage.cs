@@ -5,6 +5,7 @@ using Privobex.Documentation;
 using Privobex.Web.Controls;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using CoreLayout = Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans.Legacy
 {
