@@ -13,7 +13,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans;
-using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using InfoBox = Privobex.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications
 {
@@ -50,7 +50,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications
         {
             var application = StoredProcs.Applications_GetApplication(base.ApplicationId)
                 .Execute()
-                .Applications_Extended
                 .FirstOrDefault();
 
             // Fails before any controls are built, so an unknown ID never renders a partial page.

@@ -15,7 +15,6 @@ using Privobex.BuildMaster.Security;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Approvals;
 using Privobex.BuildMaster.Web.Security;
-using Privobex.BuildMaster.Web.WebApplication.Controls.ApplicationGroups;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 

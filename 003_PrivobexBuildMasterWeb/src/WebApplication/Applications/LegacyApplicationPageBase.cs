@@ -22,5 +22,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications
         {
             get { return base.MasterPageFile; }
         }
+
+        /// <summary>
+        /// The application navigation link the page stands for; a page that names none stands for
+        /// the application's overview.
+        /// </summary>
+        public virtual WebApplication.Controls.ApplicationNavigationLinkRefs ApplicationNavigationLink
+        {
+            get { return WebApplication.Controls.ApplicationNavigationLinkRefs.Overview; }
+        }
     }
 }

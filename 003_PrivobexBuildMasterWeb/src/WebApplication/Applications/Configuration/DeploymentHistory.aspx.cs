@@ -8,6 +8,8 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Configuration;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
 using Privobex.Web.Controls;
+using ViewConfigurationFilePage = Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles.ViewConfigurationFilePage;
+using ExecutionDetailsPage = Privobex.BuildMaster.Web.WebApplication.Pages.Executions.ExecutionDetailsPage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 {
@@ -37,7 +39,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 
         private void DeploymentHistory_Load(object sender, EventArgs e)
         {
-            configFiles = StoredProcs.ConfigurationFiles_GetConfigurationFiles(this.ApplicationId, null, Domains.YN.Yes).ExecuteDataTable();
+            configFiles = StoredProcs.ConfigurationFiles_GetConfigurationFiles(this.ApplicationId, null, global::Privobex.Data.YNIndicator.Yes).ExecuteDataTable();
 
             if (!this.IsPostBack)
             {
@@ -66,7 +68,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             foreach (DataRow row in StoredProcs.ConfigurationFiles_GetConfigurationFileDeployments(
                 this.ApplicationId,
                 Util.NullIf(int.Parse(this.ctlFilter_File.SelectedItem.Value), 0),
-                null, null,
+                null,
                 Util.NullIf(int.Parse(this.ctlFilter_Server.SelectedItem.Value), 0),
                 Util.NullIf(int.Parse(this.ctlFilter_Count.SelectedItem.Value), 0)
             ).ExecuteDataTable().Rows)

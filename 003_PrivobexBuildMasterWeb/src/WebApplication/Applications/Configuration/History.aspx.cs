@@ -54,7 +54,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
         }
         private void ConfigurationFileHistory_Load(object sender, EventArgs e)
         {
-            this.configFiles = Data.StoredProcs.ConfigurationFiles_GetConfigurationFiles(this.ApplicationId, null, Data.Domains.YN.Yes).ExecuteDataTable();
+            this.configFiles = Data.StoredProcs.ConfigurationFiles_GetConfigurationFiles(this.ApplicationId, null, global::Privobex.Data.YNIndicator.Yes).ExecuteDataTable();
 
             // List files
             if (!this.IsPostBack)
@@ -102,14 +102,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
                         }
                     )
                     .AddCell(
-                        new Privobex.BuildMaster.Web.Controls.PopupHyperlink()
+                        new global::Privobex.Web.Controls.PopupHyperlink()
                         {
                             Text = string.Format(
                                 "{0} (v{1})",
                                 change["Instance_Name"],
                                 change["Version_Number"]
                             ),
-                            NavigateUrl = Pages.Applications.Configuration.ViewConfigurationFilePage.BuildUrl(
+                            NavigateUrl = Pages.ConfigFiles.ViewConfigurationFilePage.BuildUrl(
                                 (int)change["ConfigurationFile_Id"],
                                 (string)change["Instance_Name"],
                                 (int)change["Version_Number"]
