@@ -179,7 +179,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Gadgets
                     new Web.Controls.SecuredLink
                     {
                         Text = FormatTime(this.status.ExecutionStart_Date),
-                        ToolTip = string.Format("Last executed on: {0}", WUtil.FormatUtcDateTime(this.status.ExecutionStart_Date)),
+                        Title = string.Format("Last executed on: {0}", WUtil.FormatUtcDateTime(this.status.ExecutionStart_Date)),
                         NavigateUrl = Pages.Executions.ExecutionDetailsPage.BuildUrl(this.status.Execution_Id.Value),
                         Tasks = new[] { SecuredTask.ExecutionView },
                         ApplicationId = this.status.Application_Id,
