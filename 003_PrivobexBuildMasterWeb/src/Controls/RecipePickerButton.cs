@@ -54,7 +54,7 @@ namespace Privobex.BuildMaster.Web.Controls
         protected override void CreateChildControls()
         {
             // With no matching recipes installed, the control hides itself and builds no URL.
-            if (!ExtensionsManager.GetComponentsByBaseClass<RecipeBase>().Where(r => (((RecipePropertiesAttribute)r.Properties).RecipeScope & this.scopes) != 0).Any())
+            if (!ExtensionsManager.GetComponentsByBaseClass<RecipeBase>().Where(r => (Privobex.BuildMaster.Util.Reflection.GetCustomAttribute<RecipePropertiesAttribute>(r.ComponentType).RecipeScope & this.scopes) != 0).Any())
             {
                 this.Visible = false;
                 return;

@@ -2,6 +2,7 @@ using System.Linq;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Recipes;
 using Privobex.BuildMaster.Web.Controls;
+using Privobex.Extensibility;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Data;
 using Privobex.Web.Controls;
@@ -47,7 +48,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Recipes
 
             // A recipe is listed when its scope shares at least one flag with the requested
             // scopes; if none match, the pick list is empty.
-            var recipes = ExtensionsManager.GetComponentsByBaseClass<RecipeBase>().Where(r => (((RecipePropertiesAttribute)r.Properties).RecipeScope & this.RecipeScopes) != 0);
+            var recipes = ExtensionsManager.GetComponentsByBaseClass<RecipeBase>().Where(r => (Privobex.BuildMaster.Util.Reflection.GetCustomAttribute<RecipePropertiesAttribute>(r.ComponentType).RecipeScope & this.RecipeScopes) != 0);
 
             this.MainContent.Add(
                 new PageHeading { Description = this.CustomDescription },

@@ -74,14 +74,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Recipes
             return string.Equals(this.RecipeType.Name, "ExtensionApplicationRecipe", StringComparison.OrdinalIgnoreCase) ?
                 new Breadcrumb
                 {
-                    { "Admin", AdminOverviewPage.BuildUrl() },
+                    { "Admin", AdministrationOverviewPage.BuildUrl() },
                     { "Create New Application", CreateNewApplicationPage.BuildUrl() },
                     { recipeName, "" }
                 }
                 :
                 new Breadcrumb
                 {
-                    { "Admin", AdminOverviewPage.BuildUrl() },
+                    { "Admin", AdministrationOverviewPage.BuildUrl() },
                     { "Execute Recipe: " + recipeName, "" }
                 };
         }

@@ -2,6 +2,7 @@ using System.Linq;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Recipes;
 using Privobex.BuildMaster.Web.Controls;
+using Privobex.Extensibility;
 using Privobex.Web.PageFree;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Recipes
@@ -38,7 +39,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Recipes
             this.Title = this.CustomTitle;
 
             var recipes = ExtensionsManager.GetComponentsByBaseClass<RecipeBase>()
-                .Where(r => ((int)((RecipePropertiesAttribute)r.Properties).RecipeScope & this.RecipeScopes) != 0)
+                .Where(r => ((int)Privobex.BuildMaster.Util.Reflection.GetCustomAttribute<RecipePropertiesAttribute>(r.ComponentType).RecipeScope & this.RecipeScopes) != 0)
                 ;
 
             this.MainContent.Add(
