@@ -87,7 +87,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
             this.MainContent.Add(
                 new Breadcrumb()
                 {                    
-                    { "Admin", AdminOverviewPage.BuildUrl() },
+                    { "Admin", AdministrationOverviewPage.BuildUrl() },
                     { "Create New Application", CreateNewApplicationPage.BuildUrl() },
                     { recipeHost.RecipeName, string.Empty}
                 },
