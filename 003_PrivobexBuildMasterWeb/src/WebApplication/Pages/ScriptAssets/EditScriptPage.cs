@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Web;
 using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Web.Controls;
-using Privobex.BuildMaster.Web.Model.Rafts;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Scripts;
 using Privobex.Extensibility.RaftRepositories;
