@@ -16,6 +16,9 @@ public static class PrivobexExtensions
 
     public static int? AsNullableInt(this string s) => AH.ParseInt(s);
 
+    /// <summary>The integer the string holds (surrounding spaces ignored), or null when it holds none.</summary>
+    public static int? ParseN(this string s) => AH.ParseInt(s?.Trim());
+
     /// <summary>True when the value equals one of <paramref name="values"/>.</summary>
     public static bool In<T>(this T value, params T[] values) => values != null && values.Contains(value);
 

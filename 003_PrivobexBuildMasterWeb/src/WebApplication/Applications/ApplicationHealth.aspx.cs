@@ -13,7 +13,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans;
-using InfoBox = Privobex.Web.Controls.InfoBox;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications
 {

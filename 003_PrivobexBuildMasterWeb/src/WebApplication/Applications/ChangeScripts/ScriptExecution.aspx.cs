@@ -68,7 +68,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeScripts
                 .AddRow()
                 .AddCell( "Status" )
                 .AddCell(
-                    new StatusImage() { Status = this.scriptExecRow["Success_Indicator"].Equals( YN.Yes ) ? StatusImage.Statuses.Success : StatusImage.Statuses.Error },
+                    new StatusImg { Status = this.scriptExecRow["Success_Indicator"].Equals( YN.Yes ) ? StatusType.Success : StatusType.Failed },
                     new LiteralControl() { Text = (this.scriptExecRow["Success_Indicator"].Equals( YN.Yes )) ? " Success" : " Failed" }
                 )
                 .AddRow()
