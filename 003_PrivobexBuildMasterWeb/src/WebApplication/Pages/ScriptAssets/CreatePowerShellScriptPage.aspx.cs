@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.Extensibility.RaftRepositories;
 using Privobex.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
@@ -34,7 +36,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
             if (this.ApplicationId != null)
             {
                 // An ID with no matching application is refused, not treated as system scope.
-                appName = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.FirstOrDefault()?.Application_Name;
+                appName = DB.Applications_GetApplication(this.ApplicationId)?.Application_Name;
                 if (appName == null) throw new ArgumentException("Invalid application ID.");
                 this.Title = "Create " + appName + " PowerShell Script";
             }
@@ -65,7 +67,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
                 }
 
                 // ensure this is a unique name
-                if (DB.ScriptAssets_GetScriptByName(name, this.ApplicationId) != null)
+                if (RaftItems.GetItem(new RaftItemId(RaftId.DefaultRaftId, this.ApplicationId, RaftItemType.Script, name)).Exists)
                 {
                     e.IsValid = false;
                     return;
@@ -89,7 +91,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
 
                     // A null ApplicationId stores the script at system scope; it starts with empty
                     // content.
-                    DB.ScriptAssets_CreateOrUpdateScript(name, this.ApplicationId, []);
+                    RaftItems.WriteItem(new RaftItemId(RaftId.DefaultRaftId, this.ApplicationId, RaftItemType.Script, name), string.Empty);
 
                     this.CloseModalWindow();
                 }

@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.Extensibility.RaftRepositories;
 using Privobex.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
@@ -38,7 +40,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
             if (this.ApplicationId != null)
             {
                 // An ID with no matching application is refused, not treated as system scope.
-                appName = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.FirstOrDefault()?.Application_Name;
+                appName = DB.Applications_GetApplication(this.ApplicationId)?.Application_Name;
                 if (appName == null) throw new ArgumentException("Invalid application ID.");
                 this.Title = "Create " + appName + " Text Template";
             }
@@ -75,7 +77,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
 
                     // A null ApplicationId creates the template at system scope; it starts with
                     // empty content.
-                    DB.TextTemplates_CreateOrUpdateTemplate(txtName.Text.Trim(), this.ApplicationId, []);
+                    RaftItems.WriteItem(new RaftItemId(RaftId.DefaultRaftId, this.ApplicationId, RaftItemType.TextTemplate, txtName.Text.Trim()), string.Empty);
 
                     this.CloseModalWindow();
                 }
