@@ -192,7 +192,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers
                 {
                     if (tcpAgent != null){
                         this.ddlAgentType.SelectedValue = "windows";
-                        // this.legacyConfiguration = tcpAgent.LegacyConfiguration; // mended: the current agent keeps no legacy configuration
+                        this.legacyConfiguration = tcpAgent.LegacyConfiguration;
                     }
                     else if (ssh != null)
                         this.ddlAgentType.SelectedValue = "ssh";
@@ -377,7 +377,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers
                             Port = AH.ParseInt(this.txtPort.Value) ?? PrivobexDefaultPort,
                             EncryptionKey = ddlEncryptionType.SelectedValue == "enc-aes" ? AgentEndpoint.ParseEncryptionKey(txtEncryptionKey.Value) : null,
                             SslRequired = ddlEncryptionType.SelectedValue == "enc-ssl" ? chkRequireSsl.Checked : false,
-                            // EncryptionType = ddlEncryptionType.SelectedValue, LegacyConfiguration = this.legacyConfiguration, // mended: the current agent keeps the choice as EncryptionKey and SslRequired (above), and no legacy configuration
+                            // EncryptionType = ddlEncryptionType.SelectedValue, // mended: the current agent keeps the choice as EncryptionKey and SslRequired (above)
+                            LegacyConfiguration = this.legacyConfiguration,
                             InstanceId = AH.NullIf(this.txtInstanceId.Value?.Trim(), string.Empty)
                         };
                     }
