@@ -20,7 +20,7 @@ LANGUAGE sql STABLE AS $$
                'BuildTestResults_GetTestGroupResultsForBuild', 'Webhooks_CreateOrUpdateWebhook',
                'Releases_DeleteReleaseDeployables', 'Releases_AddReleaseDeployable',
                'RepositoryMonitors_CreateOrUpdateRepositoryMonitor', 'RepositoryMonitors_DeleteRepositoryMonitor', 'Webhooks_DeleteWebhook',
-               'Dashboards_GetApplications'),
+               'Dashboards_GetApplications', 'ContainerSources_GetContainerSources', 'Servers_SetServerType'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
