@@ -59,7 +59,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
             });
             // The deployment plan is loaded from the group's plan id; its application and
             // environment feed ApplicationId and EnvironmentId.
-            this.getUsage = new Lazy<ApplicationDeploymentPlans>(() => this.PlanActionGroup == null ? null : DB.Plans_GetDeploymentPlan(this.PlanActionGroup.DeploymentPlan_Id, null).ApplicationDeploymentPlans.FirstOrDefault());
+            this.getUsage = new Lazy<ApplicationDeploymentPlans>(() => this.PlanActionGroup == null ? null : DB.Plans_GetDeploymentPlan(this.PlanActionGroup.DeploymentPlan_Id).ApplicationDeploymentPlans.FirstOrDefault());
         }
 
         public int ApplicationId => this.getUsage?.Value?.Application_Id ?? 0;

@@ -34,8 +34,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                 ItemPickList.Create(
                     ExtensionsManager.GetComponentsByBaseClass<PredicateBase>().Where(p => !p.ComponentType.IsSubclassOf(typeof(GroupPredicateBase))).OrderBy(p => p.Name),
                     p => p.Name,
-                    description: p => p.Description,
-                    url: p => EditPredicatePage.BuildUrl(p.ComponentType, this.ApplicationId, this.EnvironmentId, this.PlanActionGroupId)
+                    getItemDescription: p => p.Description,
+                    getItemNavigateUrl: p => EditPredicatePage.BuildUrl(p.ComponentType, this.ApplicationId, this.EnvironmentId, this.PlanActionGroupId)
                 )
             );
         }
