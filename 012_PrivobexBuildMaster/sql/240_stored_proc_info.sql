@@ -20,7 +20,8 @@ LANGUAGE sql STABLE AS $$
                'BuildTestResults_GetTestGroupResultsForBuild', 'Webhooks_CreateOrUpdateWebhook',
                'Releases_DeleteReleaseDeployables', 'Releases_AddReleaseDeployable',
                'RepositoryMonitors_CreateOrUpdateRepositoryMonitor', 'RepositoryMonitors_DeleteRepositoryMonitor', 'Webhooks_DeleteWebhook',
-               'Dashboards_GetApplications', 'ContainerSources_GetContainerSources', 'Servers_SetServerType'),
+               'Dashboards_GetApplications', 'ContainerSources_GetContainerSources', 'Servers_SetServerType',
+               'Environments_UpdateServerGroupServers'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
