@@ -62,7 +62,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             
             // Fetch the data and create page title
             var ds = StoredProcs
-                .ConfigurationFiles_GetConfigurationFile(this.ConfigurationFileId, includeInactive)
+                .ConfigurationFiles_GetConfigurationFile(this.ConfigurationFileId, YNIndicator.TryParse(includeInactive))
                 .ExecuteDataSet("ConfigurationFiles_Extended", "ConfigurationFileInstances_Extended");
             DataRow configFileRow = ds.Tables["ConfigurationFiles_Extended"].Rows[0];
             DataTable configFileInstances = ds.Tables["ConfigurationFileInstances_Extended"];
@@ -121,12 +121,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 
                     this.tblInstances.AddRow()
                         .AddCell(
-                            new StatusImage { 
+                            new StatusImg { 
                                 Visible = string.Equals(includeInactive, YN.Yes),
                                 Status = Util.Decode(
                                     row["Active_Indicator"],
-                                    YN.Yes, StatusImage.Statuses.Active,
-                                    StatusImage.Statuses.Inactive
+                                    YN.Yes, StatusType.Success,
+                                    StatusType.NotApplicable
                                 )
                             },
                             instanceNameControl
@@ -190,13 +190,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
                 {
                     //create template
                     this.tblTemplateInstances.AddRow().AddCell(
-                        new StatusImage
+                        new StatusImg
                         {
                             Visible = string.Equals(includeInactive, YN.Yes),
                             Status = Util.Decode(
                                 row["Active_Indicator"],
-                                YN.Yes, StatusImage.Statuses.Active,
-                                StatusImage.Statuses.Inactive
+                                YN.Yes, StatusType.Success,
+                                StatusType.NotApplicable
                             )
                         },
                             new HtmlEncodedLiteral((string)row["Instance_Name"])
@@ -311,7 +311,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
                 Int32.Parse(ctx.Request.QueryString["configurationFileId"]),
                 ctx.Request.QueryString["instanceName"],
                 null,
-                ctx.Request.QueryString["activeIndicator"],
+                YNIndicator.TryParse(ctx.Request.QueryString["activeIndicator"]),
+                null,
                 null,
                 null)
             .ExecuteNonQuery();

@@ -19,7 +19,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using PageHeading = Privobex.BuildMaster.Web.Controls.PageHeading;
 
-using InfoBox = Privobex.Web.Controls.InfoBox;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Service
 {
     [ModalPage]
@@ -200,15 +200,15 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Service
                 {
                     // Running maps to Approved and Stopped maps to Failed. Every pending or paused
                     // state falls to Unknown.
-                    var icon = StatusImage.BuildImageHtml(
-                        Privobex.BuildMaster.Util.Decode<StatusImage.Statuses>(
+                    var icon = new StatusImg { Status =
+                        Privobex.BuildMaster.Util.Decode<StatusType>(
                             service.Status,
-                            ServiceControllerStatus.Running, StatusImage.Statuses.Approved,
-                            ServiceControllerStatus.Stopped, StatusImage.Statuses.Failed,
-                            StatusImage.Statuses.Unknown
+                            ServiceControllerStatus.Running, StatusType.Success,
+                            ServiceControllerStatus.Stopped, StatusType.Failed,
+                            StatusType.NotApplicable
                         ),
-                        36
-                    );
+                        Size = 36
+                    }.ToString();
 
                     // The hidden sc-status input is written before the visible icon so the page
                     // script can read the raw status text. The catch block always writes the same
@@ -221,7 +221,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Service
             catch (Exception ex)
             {
                 new HiddenStatusControl("Unknown").RenderControl(new HtmlTextWriter(context.Response.Output));
-                context.Response.Write(string.Format("{0} Unknown: {1}", StatusImage.BuildImageHtml(StatusImage.Statuses.Error, 36), ex.Message));
+                context.Response.Write(string.Format("{0} Unknown: {1}", new StatusImg { Status = StatusType.Failed, Size = 36 }, ex.Message));
             }
         }
 
