@@ -11,6 +11,7 @@ using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Extensibility.Providers;
 using Privobex.BuildMaster.Web.Controls.Extensions.Internal;
+using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.Serialization;
 using Privobex.Web.Controls;
@@ -110,9 +111,9 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
             // editor sees the new selection.
             this.ddlServers = new DropDownList { AutoPostBack = true };
             this.ddlServers.Items.AddRange(
-                DB.Servers_GetServers(YN.Yes)
+                DB.Servers_GetServers((YNIndicator)YN.Yes)
                 .Where(s => s.ServerType_Code == ServerTypeCodes.Server)
-                .Select(s => new ListItem(s.Server_Name, s.Server_Id.ToString()))
+                .Select(s => new ListItem(s.Server_Name, s.Server_Id.ToString())).ToArray()
             );
 
             this.chkLogCommandLineArguments = new CheckBox
@@ -173,7 +174,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                 using (var provider = this.CreateExtensionFromExtensionEditor())
                 using (var agent = BuildMasterAgent.Create(int.Parse(this.ddlServers.SelectedValue)))
                 {
-                    provider.SetAgent(agent, false);
+                    provider.SetAgent(AgentBase.FromAgent(agent), false);
                     provider.ValidateConnection();
                 }
 

@@ -1,3 +1,5 @@
+using Privobex.Extensibility.Agents;
+
 namespace Privobex.BuildMaster.Extensibility.Agents;
 
 /// <summary>
@@ -17,5 +19,22 @@ public abstract class AgentBase : IExtensible, IDisposable
 
     public virtual void Dispose()
     {
+    }
+
+    /// <summary>
+    /// Hands a current agent to code of the older model (such as ProviderBase.SetAgent): services
+    /// are taken from <paramref name="agent"/>, and disposing the result disposes it.
+    /// </summary>
+    public static AgentBase FromAgent(Agent agent) => new CurrentAgent(agent ?? throw new ArgumentNullException(nameof(agent)));
+
+    private sealed class CurrentAgent : AgentBase
+    {
+        private readonly Agent agent;
+
+        public CurrentAgent(Agent agent) => this.agent = agent;
+
+        public override T GetService<T>() => this.agent.GetService<T>();
+
+        public override void Dispose() => this.agent.Dispose();
     }
 }

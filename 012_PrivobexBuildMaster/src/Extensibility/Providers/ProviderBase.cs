@@ -1,4 +1,5 @@
 using Privobex.BuildMaster.Extensibility.Agents;
+using Privobex.Serialization;
 
 namespace Privobex.BuildMaster.Extensibility.Providers;
 
@@ -24,6 +25,12 @@ public abstract class ProviderBase : IExtensible, IDisposable
     /// The agent the provider works through, or null when it works on this machine.
     /// </summary>
     public AgentBase Agent { get; private set; }
+
+    /// <summary>
+    /// Whether the provider writes the command lines it runs to the log.
+    /// </summary>
+    [Persistent]
+    public bool LogCommandLineArguments { get; set; }
 
     /// <summary>
     /// Sets the agent the provider works through; when <paramref name="ownsAgent"/> is true the
