@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Licensing;
@@ -6,6 +7,7 @@ using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.Data;
 using Privobex.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
@@ -78,29 +80,32 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
         {
             // An empty release value is passed as null, and environment and count are parsed as
             // nullable ints, so an empty choice does not narrow the results.
-            foreach (System.Data.DataRow r in StoredProcs.ChangeControls_GetChangeControlPerformances(
+            var changeControls = DB.ChangeControls_GetChangeControls(ApplicationContext.ApplicationId, Util.NullIf(ctlFilter_Rel.SelectedItem.Value, string.Empty), YNIndicator.TryParse(ctlFilter_Active.SelectedItem.Value), null).ChangeControls_Extended.ToDictionary(c => c.ChangeControl_Id);
+            foreach (var p in DB.ChangeControls_GetChangeControlPerformances(
                 ApplicationContext.ApplicationId,
                 null,
-                Util.NullIf(ctlFilter_Rel.SelectedItem.Value, string.Empty),
-                ctlFilter_Active.SelectedItem.Value,
                 Util.Int.ParseN(ctlFilter_Env.SelectedItem.Value),
-                Util.Int.ParseN(ctlFilter_Count.SelectedItem.Value)
-            ).ExecuteDataTable().Rows)
+                YNIndicator.No,
+                Util.NullIf(ctlFilter_Rel.SelectedItem.Value, string.Empty),
+                null
+            ).Where(p => changeControls.ContainsKey(p.ChangeControl_Id)).Take(Util.Int.ParseN(ctlFilter_Count.SelectedItem.Value) ?? int.MaxValue))
             {
-                var changeControlName = new System.Web.UI.LiteralControl((string)r["ChangeControl_Name"]);
+                var r = changeControls[p.ChangeControl_Id];
+
+                var changeControlName = new System.Web.UI.LiteralControl(p.ChangeControl_Name);
 
                 this.tblChangeControlPerformances.AddRow()
                     .AddCell(changeControlName)
-                    .AddCell((string)r["Release_Name"])
-                    .AddCell((string)r["Environment_Name"])
-                    .AddCell((string)r["PerformedBy_User_Name"])
-                    .AddCell(WUtil.FormatUtcDateTime((DateTime)r["Performed_Date"]));
+                    .AddCell(r.Release_Name)
+                    .AddCell(p.Environment_Name)
+                    .AddCell(p.PerformedBy_User_Name)
+                    .AddCell(WUtil.FormatUtcDateTime(p.Performed_Date));
 
                 // Status icons are only shown when the active filter is "Y", and each row is
                 // marked Success or Inactive from its own Active_Indicator.
                 if (ctlFilter_Active.SelectedItem.Value == "Y")
                 {
-                    changeControlName.AddBefore(new StatusImage { Status = r["Active_Indicator"].Equals("Y") ? StatusImage.Statuses.Success : StatusImage.Statuses.Inactive }, new System.Web.UI.LiteralControl(" "));
+                    CUtil.AddBefore(changeControlName, new StatusImg { Status = r.Active_Indicator ? StatusType.Success : StatusType.NotApplicable }, new System.Web.UI.LiteralControl(" "));
                 }
             }
 

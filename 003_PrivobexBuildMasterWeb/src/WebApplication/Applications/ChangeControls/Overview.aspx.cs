@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 
 using Privobex.BuildMaster.Data;
+using Privobex.Data;
 using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Web;
 using Privobex.BuildMaster.Web.Controls;
@@ -51,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
 
             // Asking for one release is enough to tell whether any release exists, and without one
             // the list is replaced by a notice.
-            bool hasRelease = StoredProcs.Releases_GetReleases(this.ApplicationId, null, 1).Execute().Any();
+            bool hasRelease = StoredProcs.Releases_GetReleases(this.ApplicationId, null, null, 1).Execute().Any();
 
             this.ctlNoRelease.Visible = !hasRelease;
             this.ctlChangeControls.Visible = hasRelease;
@@ -82,12 +83,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
         {
             // An empty release value becomes null and the count is parsed as a nullable int, so
             // "all" choices apply no limit.
-            foreach (System.Data.DataRow r in StoredProcs.ChangeControls_GetChangeControls(
+            foreach (var r in DB.ChangeControls_GetChangeControls(
                 this.ApplicationId,
                 Util.NullIf(ctlFilter_Rel.SelectedItem.Value, string.Empty),
-                ctlFilter_Active.SelectedItem.Value,
-                Util.Int.ParseN(ctlFilter_Count.SelectedItem.Value)
-            ).ExecuteDataTable().Rows)
+                YNIndicator.TryParse(ctlFilter_Active.SelectedItem.Value),
+                null
+            ).ChangeControls_Extended.Take(Util.Int.ParseN(ctlFilter_Count.SelectedItem.Value) ?? int.MaxValue))
             {
                 // HideIfUnauthorized is false, so users without ChangeControlCreate still see the
                 // name, but its link is controlled by the task check.
@@ -95,8 +96,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
                 {
                     Tasks = new [] { SecuredTask.ChangeControlCreate },
                     HideIfUnauthorized = false,
-                    Text = (string)r["ChangeControl_Name"],
-                    NavigateUrl = "ChangeControl.aspx?changeControlId=" + r["ChangeControl_Id"]
+                    Text = r.ChangeControl_Name,
+                    NavigateUrl = "ChangeControl.aspx?changeControlId=" + r.ChangeControl_Id
                 };
 
                 // The last cell is a single space, which keeps the column count equal to the
@@ -104,13 +105,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
                 this.tblChangeControls.AddRow()
                     .AddCell(ccName)
                     .AddCell(new Controls.ReleaseNumber(r))
-                    .AddCell(WUtil.FormatUtcDateTime((DateTime)r["ModifiedOn_Date"]))
-                    .AddCell((string)r["Principal_Name"])
+                    .AddCell(WUtil.FormatUtcDateTime(r.ModifiedOn_Date))
+                    .AddCell(r.Principal_Name)
                     .AddCell(" ");
 
                 if (ctlFilter_Active.SelectedItem.Value == "Y")
                 {
-                    ccName.AddBefore(new StatusImage { Status = r["Active_Indicator"].Equals("Y") ? StatusImage.Statuses.Success : StatusImage.Statuses.Inactive }, new System.Web.UI.LiteralControl(" "));
+                    CUtil.AddBefore(ccName, new StatusImg { Status = r.Active_Indicator ? StatusType.Success : StatusType.NotApplicable }, new System.Web.UI.LiteralControl(" "));
                 }
 
             }
