@@ -73,6 +73,12 @@ namespace Privobex.BuildMaster.Configuration
             get { return i.ReadValue("MailServerPassword"); }
             set { i.WriteValue("MailServerPassword", value); }
         }
+        public static int DirectoryProvider
+        {
+            // The older pages' user directory provider; a missing or unparsable value reads as 0 (none).
+            get { return i.ReadInt32("DirectoryProvider") ?? 0; }
+            set { i.WriteValue("DirectoryProvider", value.ToString()); }
+        }
         public static int UserDirectoryId
         {
             // A missing or unparsable value reads as directory 1.

@@ -14,6 +14,7 @@ using Privobex.BuildMaster.Extensibility.Providers.UserDirectory;
 using Privobex.BuildMaster.Licensing;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.Web.Controls;
+using Privobex.Data;
 using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 using ValidatingTextBox = Privobex.BuildMaster.Web.Controls.ValidatingTextBox;
 
@@ -61,7 +62,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
                     // A null ChangeControlId makes this comparison false, so a new change control
                     // uses the current application context.
                     if (ChangeControlId > 0)
-                        return StoredProcs.ChangeControls_GetChangeControl(this.ChangeControlId).Execute().ChangeControls[0].Application_Id;
+                        return DB.ChangeControls_GetChangeControl(this.ChangeControlId).ChangeControls_Extended[0].Application_Id;
                     else
                         return ApplicationContext.ApplicationId;
                 }
@@ -80,20 +81,20 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
             if (this.ChangeControlId == null || this.Page.IsPostBack)
                 return;
 
-            using (var ds = StoredProcs.ChangeControls_GetChangeControl(this.ChangeControlId).ExecuteDataSet("ChangeControls", "ChangeControlEnvironments_Extended"))
+            var ds = DB.ChangeControls_GetChangeControl(this.ChangeControlId);
             {
-                var row = ds.Tables["ChangeControls"].Rows[0];
-                var environmentsIds = new List<string>(from d in ds.Tables["ChangeControlEnvironments_Extended"].Rows.Cast<DataRow>()
-                                                        select d["Environment_Id"].ToString());
+                var row = ds.ChangeControls_Extended[0];
+                var environmentsIds = new List<string>(from d in ds.ChangeControlEnvironments_Extended
+                                                        select d.Environment_Id.ToString());
 
-                this.txtChangeControlName.Text = (string)row["ChangeControl_Name"];
-                this.txtGroupName.Text = (string)row["Group_Name"];
-                this.txtDescription.Text = (string)row["Description_Text"];
-                this.txtPrincipal.Text = (string)row["Principal_Name"];
-                this.chkActive.Checked = row["Active_Indicator"].Equals(YN.Yes);
+                this.txtChangeControlName.Text = row.ChangeControl_Name;
+                this.txtGroupName.Text = row.Group_Name;
+                this.txtDescription.Text = row.Description_Text;
+                this.txtPrincipal.Text = row.Principal_Name;
+                this.chkActive.Checked = row.Active_Indicator;
                 // The release list is filled in Init from ApplicationId, so this value is expected
                 // to be among its items; it is disabled when editing.
-                this.ddlReleaseNumber.SelectedValue = (string)row["Release_Number"];
+                this.ddlReleaseNumber.SelectedValue = row.Release_Number;
 
                 foreach (ListItem item in this.cblEnvironments.Items)
                     item.Selected = environmentsIds.Contains(item.Value);
@@ -112,7 +113,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
 
             string principalType = (user == null || string.IsNullOrEmpty(user.UserName)) ? "G" : "U";
 
-            var proc = StoredProcs.ChangeControls_CreateOrUpdateChangeControl(
+            var changeControlId = DB.ChangeControls_CreateOrUpdateChangeControl(
                 ChangeControlId,
                 this.txtChangeControlName.Text,
                 ApplicationId,
@@ -122,13 +123,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
                 this.txtPrincipal.Text, //@Principal_Name
                 principalType, //@PrincipalType
                 ChangeControlPerformanceTypes.OncePerEnvironment,
-                chkActive.Checked ? "Y" : "N",
+                chkActive.Checked ? YNIndicator.Yes : YNIndicator.No,
                 this.GetSelectedEnvironmentsCsv());
 
-            proc.ExecuteNonQuery();
             // ChangeControl_Id is read after ExecuteNonQuery, so it holds the id the procedure
             // returns, including for a newly created record.
-            this.Response.Redirect("ChangeControl.aspx?changeControlId=" + proc.ChangeControl_Id);
+            this.Response.Redirect("ChangeControl.aspx?changeControlId=" + changeControlId);
         }
     
         private string GetSelectedEnvironmentsCsv()
@@ -187,7 +187,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
             this.txtPrincipal = new DirectoryBrowser
             {
                 ID = "txtPrincipal",
-                DisplayMode = DirectoryBrowser.DisplayModes.User,
+                DisplayMode = DirectoryBrowser.DisplayModes.Users,
                 DirectoryProviderId = CoreExConfig.DirectoryProvider,
                 AllowMultiple = false,
                 Required = true
