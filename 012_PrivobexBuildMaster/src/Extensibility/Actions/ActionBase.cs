@@ -1,3 +1,7 @@
+using System.Reflection;
+using Privobex.Documentation;
+using Privobex.Serialization;
+
 namespace Privobex.BuildMaster.Extensibility.Actions;
 
 /// <summary>
@@ -6,4 +10,22 @@ namespace Privobex.BuildMaster.Extensibility.Actions;
 /// </summary>
 public abstract class ActionBase : IExtensible
 {
+    /// <summary>
+    /// Seconds the action may run; 0 means no limit.
+    /// </summary>
+    [Persistent]
+    public int Timeout { get; set; }
+
+    /// <summary>
+    /// The text the plan shows for this action: by default the name and description of its
+    /// <see cref="ActionPropertiesAttribute"/>, or its type name when it has none.
+    /// </summary>
+    public virtual ExtendedRichDescription GetActionDescription()
+    {
+        var properties = this.GetType().GetCustomAttribute<ActionPropertiesAttribute>();
+        return new ExtendedRichDescription(
+            new RichDescription(properties?.Name ?? this.GetType().Name),
+            new RichDescription(properties?.Description ?? string.Empty)
+        );
+    }
 }
