@@ -160,3 +160,4 @@ namespace Privobex.BuildMaster.Data.Filters { }
 namespace Privobex.BuildMaster.Extensibility.ProcessRunners { }
 namespace Privobex.BuildMaster.Extensibility.Actions.BuildMaster { }
 namespace Privobex.Web.Controls.ExactElements { }
+namespace Privobex.Web.Controls.BoundControls { }

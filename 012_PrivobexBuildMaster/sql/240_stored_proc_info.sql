@@ -21,6 +21,7 @@ LANGUAGE sql STABLE AS $$
                'Releases_DeleteReleaseDeployables', 'Releases_AddReleaseDeployable',
                'RepositoryMonitors_CreateOrUpdateRepositoryMonitor', 'RepositoryMonitors_DeleteRepositoryMonitor', 'Webhooks_DeleteWebhook',
                'Dashboards_GetApplications', 'ContainerSources_GetContainerSources', 'Servers_SetServerType',
+               'Dashboards_GetDashboard', 'Dashboards_GetGadgets', 'Dashboards_GetGadget', 'Dashboards_CreateOrUpdateGadget',
                'Environments_UpdateServerGroupServers'),
            NULL::varchar,
            NULL::varchar,

@@ -37,7 +37,7 @@ namespace Privobex.BuildMaster.Extensibility;
 /// the first member that touches the manager, because the paths are read only once, during
 /// initialization.
 /// </summary>
-public static class ExtensionsManager
+public static partial class ExtensionsManager
 {
     /// <summary>
     /// Synchronous callers build the manager on their own thread, and async callers get it on a

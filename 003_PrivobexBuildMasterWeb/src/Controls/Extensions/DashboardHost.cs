@@ -15,7 +15,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
     /// <summary>
     /// Displays a dashboard with customizable gadgets.
     /// </summary>
-    public sealed class DashboardHost : Control
+    public sealed partial class DashboardHost : Control
     {
         private int dashboardId;
 

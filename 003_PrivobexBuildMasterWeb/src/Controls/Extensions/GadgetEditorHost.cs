@@ -7,6 +7,9 @@ using Privobex.BuildMaster.Web.Controls.Extensions.Internal;
 
 namespace Privobex.BuildMaster.Web.Controls.Extensions
 {
+    using Extensibility = Privobex.BuildMaster.Extensibility;
+    using Reflection = Privobex.BuildMaster.Util.Reflection;
+
     public sealed class GadgetEditorHost : ExtensionEditorHostBase<GadgetBase>
     {
         /// <summary>

@@ -38,10 +38,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         public int? BuildCount { get; set; }
         public string BuildStatus { get; set; }
         public string ReleaseNumber { get; set; }
+        /// <summary>Whether each build is named with its release (else by its number alone); true unless set.</summary>
+        public bool ShowReleaseColumn { get; set; } = true;
+        /// <summary>Whether the table shows its header row; true unless set.</summary>
+        public bool ShowColumnNames { get; set; } = true;
 
         protected override void Initialize()
         {
-            var table = new StyledTable(new StyledTableHeaderRow(new StyledTableHeaderCell("Application") { Visible = this.ShowApplicationName }, "Build", "Status", "Latest Stage", "Latest Deployment", string.Empty));
+            var table = new StyledTable(new StyledTableHeaderRow(new StyledTableHeaderCell("Application") { Visible = this.ShowApplicationName }, "Build", "Status", "Latest Stage", "Latest Deployment", string.Empty) { Visible = this.ShowColumnNames });
 
             // Null filters are passed straight to the query, and BuildCount caps how many rows
             // come back.
@@ -69,7 +73,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                             },
                             new SecuredLink
                             {
-                                Text = (b.Release_Name + " #" + b.Build_Number),
+                                Text = (this.ShowReleaseColumn ? b.Release_Name + " #" : "#") + b.Build_Number,
                                 NavigateUrl = BuildOverviewPage.BuildUrl(b),
                                 Tasks = new[] { BuildMasterSecuredTask.BuildsView },
                                 ApplicationId = b.Application_Id

@@ -10,6 +10,7 @@ using Privobex.BuildMaster.Extensibility.Gadgets;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Data;
+using Privobex.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds.Dashboard
 {
@@ -21,7 +22,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds.Dashboard
             this.MasterPageFile = "~/Resources/MasterPages/Application.master";
         }
 
-        protected override SecuredTask[] TasksPerformed { get { return new[] { Security.SecuredTasks.BuildMaster_Gadgets_Build }; } }
+        protected override SecuredTask[] TasksPerformed { get { return new[] { SecuredTasks.BuildMaster_Gadgets_Build }; } }
 
         private string ReleaseNumber { get { return Request.QueryString["releaseNumber"]; } }
         private string BuildNumber { get { return Request.QueryString["buildNumber"]; } }

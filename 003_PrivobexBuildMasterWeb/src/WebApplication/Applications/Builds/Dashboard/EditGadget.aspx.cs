@@ -3,6 +3,7 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Security;
 using System;
+using Privobex.Web.Controls;
 using System.Web.UI;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds.Dashboard
@@ -51,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds.Dashboard
             base.CreateChildControls();
 
             var host = new GadgetEditorHost();
-            host.ExtensionSaved += (s, e) => CloseWindow();
+            host.ExtensionSaved += (s, e) => CloseWindow(false);
 
             // Create mode needs a gadget type; edit mode loads everything from the stored id and
             // ignores the type.

@@ -10,7 +10,8 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.BoundControls;
-using IG = Privobex.Web.Gadgets;
+using IG = Privobex.BuildMaster.Extensibility.Gadgets;
+using Privobex.Serialization;
 using System.Web.UI;
 
 namespace Privobex.BuildMaster.Extensibility.Gadgets.Application
@@ -41,7 +42,7 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets.Application
             {
                 table.AddRow()
                     .AddCell(new Element("strong", evt.Event_Description), new LiteralControl(" by " + evt.User_Name))
-                    .AddCell(new SecuredModalHyperLink { Text = evt.Occurence_Date.ToLocalTime().ToShortDateString(), NavigateUrl = Web.WebApplication.Administration.Events.Event.BuildUrl(evt.EventOccurence_Id), Tasks = new[] { SecuredTask.AuditLogView } });
+                    .AddCell(new SecuredModalHyperLink { InnerText = evt.Occurence_Date?.ToLocalTime().ToShortDateString(), Href = Web.WebApplication.Pages.Administration.Events.EventDetailsPage.BuildUrl(evt.EventOccurence_Id), Tasks = new[] { (Privobex.Security.BuildMasterSecuredTask)SecuredTask.AuditLogView } });
             }
 
             // Without a row, the table would show only the heading, so an explanatory message is

@@ -9,6 +9,7 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Handlers;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
+using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Extensibility.Gadgets.Build
 {

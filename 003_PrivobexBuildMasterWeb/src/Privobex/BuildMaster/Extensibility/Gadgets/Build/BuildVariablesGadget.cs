@@ -9,6 +9,7 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.Data;
 using Privobex.Web.Controls;
 using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
+using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Extensibility.Gadgets.Build
 {
@@ -20,7 +21,7 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets.Build
             // Only variables scoped to the build itself are listed; values inherited from release
             // or application scope are filtered out.
             var list = new SimpleHtml.Ul(
-                    StoredProcs.Variables_GetVariableValues(null, null, null, context.ApplicationId, null, context.ReleaseNumber, context.BuildNumber, null).Execute().Where(v => v.Scope_Code == VariableScope.Build).ToList().Select(v =>
+                    DB.Variables_GetVariableValues(null, null, null, null, context.ApplicationId, null, context.ReleaseNumber, context.BuildNumber, null, null).Where(v => v.Scope_Code == VariableScope.Build).ToList().Select(v =>
                         new SimpleHtml.Li(
                             new SimpleHtml.Span("$" + v.Variable_Name) { Class = "name" },
                             "=",
