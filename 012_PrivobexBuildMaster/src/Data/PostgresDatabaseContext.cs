@@ -40,7 +40,9 @@ public partial class PostgresDatabaseContext : DatabaseContext
         { "ResourceMonitors_GetResourceMonitor", ResourceMonitors_GetResourceMonitor },
         { "ResourceMonitors_GetResourceMonitors", ResourceMonitors_GetResourceMonitors },
         { "Servers_GetServer", Servers_GetServer },
-        { "Servers_SearchServers", Servers_SearchServers }
+        { "Servers_SearchServers", Servers_SearchServers },
+        { "Workflows_GetGlobalWorkflows", Workflows_GetGlobalWorkflows },
+        { "Workflows_GetWorkflow", Workflows_GetWorkflow }
     }.ToFrozenDictionary();
     private static readonly ConcurrentDictionary<string, string[]> ParsedStoredProcOverrides = new();
 

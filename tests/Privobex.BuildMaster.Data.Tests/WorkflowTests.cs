@@ -1,0 +1,47 @@
+using Privobex.Data;
+using Xunit;
+
+namespace Privobex.BuildMaster.Data.Tests;
+
+/// <summary>Workflows as the older application and global workflow pages create, order and share them.</summary>
+public sealed class WorkflowTests
+{
+    private static string NewName() => "wf-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+
+    [Fact]
+    public void WorkflowStepsAndApprovalsAreSavedAndReadBack()
+    {
+        var appId = DB.Applications_CreateApplication(NewName());
+        var integration = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: NewName());
+        var production = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: NewName());
+
+        var workflowId = StoredProcs.Workflows_CreateOrUpdateWorkflow(null, appId, "Standard", YNIndicator.Yes, null, null, null, null, null, null, null).Execute();
+        StoredProcs.Workflows_CreateOrUpdateWorkflowStep(workflowId, integration).ExecuteNonQuery();
+        StoredProcs.Workflows_CreateOrUpdateWorkflowStep(workflowId, production).ExecuteNonQuery();
+        StoredProcs.Workflows_MoveWorkflowStep(workflowId, 2, 1).ExecuteNonQuery();
+
+        var workflow = StoredProcs.Workflows_GetWorkflow(workflowId).Execute();
+        Assert.Equal("Standard", workflow.Workflows_Extended.Single().Workflow_Name);
+        Assert.Equal([production.Value, integration.Value], workflow.WorkflowSteps_Extended.Select(s => s.Environment_Id));
+        Assert.Equal(integration, workflow.WorkflowSteps_Extended[0].Next_Environment_Id);
+        Assert.Contains(StoredProcs.Workflows_GetWorkflows(appId, "Y").Execute(), w => w.Workflow_Id == workflowId);
+
+        var add = StoredProcs.Workflows_AddOrRemoveApproval(workflowId, production, null, "Admin", "sign-off", "U", null, null, "A", null);
+        add.ExecuteNonQuery();
+        Assert.Equal("N", add.AlreadyExists_Indicator);
+        var again = StoredProcs.Workflows_AddOrRemoveApproval(workflowId, production, null, "Admin", null, "U", null, null, "A", null);
+        again.ExecuteNonQuery();
+        Assert.Equal("Y", again.AlreadyExists_Indicator);
+        var approvals = StoredProcs.Workflows_GetPromotionApprovalRequirements(workflowId, production).ExecuteDataTable();
+        Assert.Equal("Admin", approvals.Rows.Cast<System.Data.DataRow>().Single()["User_Name"]);
+
+        StoredProcs.Workflows_MakeGlobal(workflowId).Execute();
+        var global = StoredProcs.Workflows_GetGlobalWorkflows("N").Execute();
+        Assert.Contains(global.Workflows_Extended, w => w.Workflow_Id == workflowId);
+        Assert.Equal(2, global.WorkflowSteps_Extended.Count(s => s.Workflow_Id == workflowId));
+        Assert.Contains(StoredProcs.Workflows_GetWorkflows(appId, "Y").Execute(), w => w.Workflow_Id == workflowId);
+
+        StoredProcs.Workflows_DeleteApplicationWorkflow(appId, workflowId).Execute();
+        Assert.DoesNotContain(StoredProcs.Workflows_GetWorkflows(appId, "Y").Execute(), w => w.Workflow_Id == workflowId);
+    }
+}
