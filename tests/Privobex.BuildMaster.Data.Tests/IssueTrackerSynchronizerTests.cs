@@ -21,9 +21,8 @@ public sealed class IssueTrackerSynchronizerTests
         DB.Issues_CreateIssue(appId, "1.0.0", "Task", "kept locally", "", false);
         var tracker = new TrackerStandIn { Issues = ["A-1|Open|First", "A-2|Closed|Second"] };
         var providerId = StoredProcs.Providers_CreateOrUpdateProvider(null, Domains.ProviderTypes.IssueTracking, null, name, null, Persistence.SerializeToPersistedObjectXml(tracker), Domains.YN.No).Execute().Value;
+        DB.Applications_SetIssueTracker(appId, providerId, null, null);
         var application = DB.Applications_GetApplication(appId, null);
-        // The schema keeps no issue tracker on the application row: the older column is set on the row read.
-        application.IssueTracking_Provider_Id = providerId;
         var errors = new List<string>();
         var synchronizer = new IssueTrackerIssueSynchronizer();
         synchronizer.MessageLogged += (s, e) => { if (e.Level == MessageLevel.Error) errors.Add(e.Message); };

@@ -20,5 +20,6 @@ public enum DateTimeFormat
     LongDateTime,
     ShortDateTime,
     Date,
-    CondensedFullDateTime
+    CondensedFullDateTime,
+    AppendSuffix
 }

@@ -45,6 +45,7 @@ namespace Privobex.BuildMaster.Web
                 case DateTimeFormat.Relative:
                 case DateTimeFormat.FriendlyPhrase:
                 case DateTimeFormat.Friendly:
+                case DateTimeFormat.AppendSuffix:
                     // today's times show the time alone; other days the date as well
                     return local.Date == DateTime.Now.Date ? local.ToString("t", culture) : local.ToString("g", culture);
                 default:

@@ -7,5 +7,5 @@ public sealed partial class ScriptAssets
 {
     public int? Application_Id { get; set; }
     public string ScriptAsset_Name { get; set; }
-    public string Script_Text { get; set; }
+    public byte[] Script_Text { get; set; }
 }

@@ -8,7 +8,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
     [Privobex.Web.PageFree.ModalPageAttribute()]
     [Privobex.Web.PageFree.PageTitleAttribute("Create Shell Script")]
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_Manage)]
-    internal sealed class CreateShellScriptPage : Privobex.BuildMaster.Web.Controls.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
+    internal sealed class CreateShellScriptPage : BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
     {
         public CreateShellScriptPage()
         {
@@ -28,7 +28,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
             {
                 // A missing or unknown ApplicationId row yields null here, so the page fails
                 // instead of creating a script under a nonexistent application.
-                var applicationName = Privobex.BuildMaster.Data.DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.FirstOrDefault()?.Application_Name;
+                var applicationName = Privobex.BuildMaster.Data.DB.Applications_GetApplication(this.ApplicationId)?.Application_Name;
                 if (applicationName == null)
                     throw new ArgumentException("Invalid application ID.");
 
@@ -99,7 +99,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
     [Privobex.Web.PageFree.CanonicalUrlAttribute("/scripts/delete-text-template")]
     [Privobex.Web.PageFree.ModalPageAttribute()]
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_Manage)]
-    internal sealed class DeleteTextTemplatePage : Privobex.BuildMaster.Web.Controls.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
+    internal sealed class DeleteTextTemplatePage : BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
     {
         private readonly Lazy<Privobex.BuildMaster.Data.Tables.TextTemplates> script;
 
@@ -156,10 +156,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
 }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
 {
-    [Privobex.Web.PageFree.CanonicalUrlAttribute("/scripts/delete")]
     [Privobex.Web.PageFree.ModalPageAttribute()]
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_Manage)]
-    internal sealed class DeleteScriptPage : Privobex.BuildMaster.Web.Controls.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
+    internal sealed class DeleteScriptPage : BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
     {
         private readonly Lazy<Privobex.BuildMaster.Data.Tables.ScriptAssets> script;
 
@@ -219,7 +218,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
     [Privobex.Web.PageFree.CanonicalUrlAttribute("/scripts/edit-powershell")]
     [Privobex.Web.PageFree.ModalPageAttribute()]
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_View)]
-    internal sealed class EditPowerShellScriptPage : Privobex.BuildMaster.Web.Controls.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
+    internal sealed class EditPowerShellScriptPage : BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
     {
         private readonly Lazy<Privobex.BuildMaster.Data.Tables.ScriptAssets> script;
 
@@ -299,7 +298,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
     [Privobex.Web.PageFree.CanonicalUrlAttribute("/scripts/edit-shell")]
     [Privobex.Web.PageFree.ModalPageAttribute()]
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_View)]
-    internal sealed class EditShellScriptPage : Privobex.BuildMaster.Web.Controls.BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
+    internal sealed class EditShellScriptPage : BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
     {
         private readonly Lazy<Privobex.BuildMaster.Data.Tables.ScriptAssets> script;
 
@@ -480,7 +479,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Issues.Legacy
                 var rubbishBuffer = new StringBuilder();
                 var errorBuffer = new StringBuilder();
 
-                var synchronizer = new Privobex.BuildMaster.IssueTracking.LegacyIssueTrackerIssueSynchronizer
+                var synchronizer = new Privobex.BuildMaster.IssueTracking.IssueTrackerIssueSynchronizer
                 {
                     DeleteBuildMasterIssues = canDelete && chkDeleteManuallyAdded.Checked
                 };
@@ -494,7 +493,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Issues.Legacy
 
                 // First() throws if the application row is missing, which would surface as an
                 // unhandled error rather than in the error box.
-                var application = Privobex.BuildMaster.Data.DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.First();
+                var application = Privobex.BuildMaster.Data.DB.Applications_GetApplication(this.ApplicationId);
                 // The empty selection means "Sync all releases" and is passed as null so the
                 // synchronizer handles every active release.
                 synchronizer.SyncIssuesInApplication(application, Privobex.AH.NullIf(ddlRelease.SelectedValue, string.Empty));

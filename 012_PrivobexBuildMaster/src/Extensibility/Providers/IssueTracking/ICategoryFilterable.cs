@@ -7,4 +7,10 @@ namespace Privobex.BuildMaster.Extensibility.Providers.IssueTracking;
 public interface ICategoryFilterable
 {
     string[] CategoryIdFilter { get; set; }
+
+    /// <summary>The names of the category levels, outermost first (one drop-down list each).</summary>
+    string[] CategoryTypeNames { get; }
+
+    /// <summary>The outermost categories, each with its subcategories.</summary>
+    IssueTrackerCategory[] GetCategories();
 }

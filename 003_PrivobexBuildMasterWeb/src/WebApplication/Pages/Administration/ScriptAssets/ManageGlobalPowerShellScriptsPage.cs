@@ -45,7 +45,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ScriptAss
                 tblFiles.Rows.Add(
                     new StyledTableRow(
                         new PopupHyperlink(EditPowerShellScriptPage.BuildUrl(sa.ScriptAsset_Id), sa.ScriptAsset_Name.Substring(0, sa.ScriptAsset_Name.Length - 4)),
-                        Files.GetShortFileSize(sa.Script_Text.Length),
+                        Util.Files.GetShortFileSize(sa.Script_Text.Length),
                         WUtil.FormatFriendlyUserActionTime(sa.ModifiedBy_User_Name, sa.ModifiedOn_Date, DateTimeFormat.AppendSuffix),
                         new ActionButtonContainer(
                             new SmallDeleteButton

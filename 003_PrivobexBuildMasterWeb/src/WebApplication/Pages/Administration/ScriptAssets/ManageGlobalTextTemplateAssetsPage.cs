@@ -45,7 +45,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ScriptAss
                 tblTextTemplates.Rows.Add(
                     new StyledTableRow(
                         new PopupHyperlink(EditTextTemplatePage.BuildUrl(template.TextTemplate_Id), template.Template_Name),
-                        Files.GetShortFileSize(template.Template_Bytes.Length),
+                        Util.Files.GetShortFileSize(template.Template_Bytes.Length),
                         new ActionButtonContainer(
                                 new SmallDeleteButton
                                 {

@@ -11,8 +11,10 @@ using Privobex.BuildMaster.Web.PageFree;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Providers;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Issues;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Resources;
+using Privobex.Data;
 using Privobex.Documentation;
 using Privobex.Serialization;
 using Privobex.Web;
@@ -75,7 +77,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracki
                         CanManageIssues = WebUserContext.CanPerformTask(SecuredTask.IssueTracking_ManageIssues, applicationId: this.ApplicationId),
 
                         BuildMasterEnabled = (bool)app.IssueTracking_AllowBuildMasterIssues_Indicator,
-                        BuildMasterEnabledCallback = WUtil.CreateDelegate(this.ToggleAllowBuildMasterIssues)
+                        BuildMasterEnabledCallback = WUtil.CreateDelegate(ToggleAllowBuildMasterIssues)
                     }
                 },
                 new ActionButtonContainer(new CloseModalButtonLink())

@@ -80,7 +80,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ScriptAsset
                 table.Rows.Add(
                     new StyledTableRow(
                         new PopupHyperlink(EditPowerShellScriptPage.BuildUrl(script.ScriptAsset_Id), script.ScriptAsset_Name.Substring(0, script.ScriptAsset_Name.Length - 4)),
-                        Files.GetShortFileSize(script.Script_Text.Length),
+                        Util.Files.GetShortFileSize(script.Script_Text.Length),
                         WUtil.FormatFriendlyUserActionTime(script.ModifiedBy_User_Name, script.ModifiedOn_Date, DateTimeFormat.Short),
                         new ActionButtonContainer(
                             new SmallDeleteButton
