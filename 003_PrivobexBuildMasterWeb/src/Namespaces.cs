@@ -161,3 +161,7 @@ namespace Privobex.BuildMaster.Extensibility.ProcessRunners { }
 namespace Privobex.BuildMaster.Extensibility.Actions.BuildMaster { }
 namespace Privobex.Web.Controls.ExactElements { }
 namespace Privobex.Web.Controls.BoundControls { }
+namespace Privobex.BuildMaster.Web.Controls.CoreLayout { }
+namespace Privobex.Web.Controls.SimpleHtml.ClickBehavior { }
+namespace Privobex.Web.Controls.SimpleHtml.Navigation { }
+namespace Privobex.Web.Reporting { }

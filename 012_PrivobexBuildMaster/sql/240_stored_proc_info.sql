@@ -28,7 +28,8 @@ LANGUAGE sql STABLE AS $$
                'Workflows_CloneWorkflow', 'Workflows_CreateOrUpdateWorkflowStep', 'Workflows_DeleteStep', 'Workflows_MoveWorkflowStep',
                'Workflows_SetBuildStep', 'Workflows_GetPromotionApprovalRequirements', 'Workflows_AddOrRemoveApproval',
                'Workflows_MoveApproval', 'Promotions_GetRequirements', 'Promotions_CreateOrUpdateRequirement',
-               'Promotions_DeleteRequirement'),
+               'Promotions_DeleteRequirement',
+               'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
