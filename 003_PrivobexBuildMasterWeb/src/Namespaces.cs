@@ -88,6 +88,7 @@ namespace Privobex.Web.Context { }
 namespace Privobex.Web.Controls.Tables { }
 namespace Privobex.Licensing.Org { }
 namespace Privobex.Licensing.V2 { }
+namespace Privobex.Licensing.V2.PublishingApi { }
 namespace Privobex.BuildMaster.Web.Configuration { }
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans { }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Common { }

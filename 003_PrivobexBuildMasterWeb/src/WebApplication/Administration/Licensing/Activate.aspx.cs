@@ -150,7 +150,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Licensing
 
             divActivate.Controls.Add(
                 new Element("span") {
-                    InnerHtml = StatusImage.BuildImageHtml(StatusImage.Statuses.LoadingCircle) + " Contacting vendor.example for License Activation..."
+                    InnerHtml = new StatusImg { Status = StatusType.Loading }.ToString() + " Contacting vendor.example for License Activation..."
                 },
                 new RenderJQueryDocReadyDelegator(w =>
                 {
@@ -160,12 +160,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Licensing
                     w.Write("  var html = data;");
                     // The status icon HTML is JSON-encoded so that quotes in the markup cannot
                     // break the quoted script string.
-                    w.Write("  html = '{0}' + html;", JavaScript.JsonEncode(StatusImage.BuildImageHtml(StatusImage.Statuses.OK), true));
+                    w.Write("  html = '{0}' + html;", JavaScript.JsonEncode(new StatusImg { Status = StatusType.Success }.ToString(), true));
                     w.Write("  $('#{0} > span').html(html);", divActivate.ClientID);
                     w.Write("$('#{0}').fadeToggle('fast');", btnCloseWindow.ClientID);
                     w.Write(" }).error(function(xhr){");
                     w.Write("  var html = xhr.responseText;");
-                    w.Write("  html = '{0}' + html;", JavaScript.JsonEncode(StatusImage.BuildImageHtml(StatusImage.Statuses.Failed), true));
+                    w.Write("  html = '{0}' + html;", JavaScript.JsonEncode(new StatusImg { Status = StatusType.Failed }.ToString(), true));
                     w.Write("  $('#{0}').html(html);", divActivate.ClientID);
                     // The iframe is made taller so the manual activation table fits once it is
                     // revealed.

@@ -64,11 +64,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
             if (int.TryParse(this.Request.QueryString["originalActionSequence"], out originalActionSequenceTemp))
                 originalActionSequence = originalActionSequenceTemp;
 
-            DataTable resultsData = StoredProcs.BuildTestResults_GetTestResults(this.ExecutionId, this.GroupName, originalPlanId, originalActionSequence).ExecuteDataTable();
+            DataTable resultsData = StoredProcs.BuildTestResults_GetTestResults(this.ExecutionId, this.GroupName).ExecuteDataTable();
 
             // Passing means no row carries 'N'; an empty result set therefore counts as all
             // passed.
-            bool passedAll = resultsData.Select(String.Format("{0} = 'N'", "TestPassed_Indicator")).Length == 0;
+            bool passedAll = resultsData.Select(String.Format("{0} <> '{1}'", "TestStatus_Code", TestStatusCodes.Passed)).Length == 0;
 
             tblOverview.AddRow()
                 .AddCell(new LiteralControl("Environment"))
@@ -78,7 +78,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
                 .AddCell(new HtmlEncodedLiteral(Privobex.BuildMaster.Util.CoalesceStr(GroupName, "All Groups")))
                 .AddRow()
                 .AddCell(new LiteralControl("Test Results"))
-                .AddCell(new StatusImage { Status = passedAll ? StatusImage.Statuses.Passed : StatusImage.Statuses.Failed, AlternateText = passedAll ? "Passed" : "Failed" }, new LiteralControl(passedAll ? " All tests passed" : " One or more tests failed"))
+                .AddCell(new StatusImg { Status = passedAll ? StatusType.Success : StatusType.Failed, Alt = passedAll ? "Passed" : "Failed" }, new LiteralControl(passedAll ? " All tests passed" : " One or more tests failed"))
                 .AddRow()
                 .AddCell(new LiteralControl("Tests Started"))
                 .AddCell(new LiteralControl((resultsData.Compute("MIN(TestStarted_Date)", null).ToString())))
@@ -95,22 +95,22 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
                 {
                     // Single quotes are doubled because the group name goes inside a DataTable
                     // filter string literal.
-                    var groupPassedAll = resultsData.Select(String.Format("{0} = '{1}' AND {2} = 'N'", "Group_Name", ((string)dr["Group_Name"]).Replace("'", "''"), "TestPassed_Indicator")).Length == 0;
+                    var groupPassedAll = resultsData.Select(String.Format("{0} = '{1}' AND {2} <> '{3}'", "Group_Name", ((string)dr["Group_Name"]).Replace("'", "''"), "TestStatus_Code", TestStatusCodes.Passed)).Length == 0;
                     tblTestResults.AddHeaderRow()
-                        .AddHeaderCell(new StatusImage { Status = groupPassedAll ? StatusImage.Statuses.Passed : StatusImage.Statuses.Failed, AlternateText = groupPassedAll ? "Group tests passed" : "Group tests failed", ImageAlign = ImageAlign.Right }, new HtmlEncodedLiteral((string)dr["Group_Name"]));
+                        .AddHeaderCell(new StatusImg { Status = groupPassedAll ? StatusType.Success : StatusType.Failed, Alt = groupPassedAll ? "Group tests passed" : "Group tests failed", Style = "float: right;" }, new HtmlEncodedLiteral((string)dr["Group_Name"]));
                 }
 
                 // Any value other than YN.Yes, including DBNull, is shown as failed.
-                var passed = dr["TestPassed_Indicator"].Equals(YN.Yes);
+                var passed = dr["TestStatus_Code"].Equals(TestStatusCodes.Passed);
                 tblTestResults.AddRow()
-                    .AddCell(new StatusImage { Status = passed ? StatusImage.Statuses.Passed : StatusImage.Statuses.Failed, AlternateText = passed ? "Passed" : "Failed" })
+                    .AddCell(new StatusImg { Status = passed ? StatusType.Success : StatusType.Failed, Alt = passed ? "Passed" : "Failed" })
                     .AddCell(new Privobex.Web.Controls.SimpleHtml.Div(
                             string.Format("{0}: {1}", dr["Test_Sequence"], dr["Test_Name"]))
                         {
                             Class = "action-description-wrapper"
                         })
                     .AddCell(new LiteralControl(this.GetFormattedTime((DateTime)dr["TestStarted_Date"], (DateTime)dr["TestEnded_Date"])))
-                    .AddCell(new PopupHyperlink { NavigateUrl = ViewTestLogPage.BuildUrl(this.ApplicationId, this.ExecutionId, (string)dr["Group_Name"], (int)dr["Test_Sequence"]), Text = "[log]" });
+                    .AddCell(new PopupHyperlink { NavigateUrl = ViewTestLogPage.BuildUrl(this.ExecutionId, (string)dr["Group_Name"], (int)dr["Test_Sequence"]), Text = "[log]" });
 
                 currentGroupName = (string)dr["Group_Name"];
             }

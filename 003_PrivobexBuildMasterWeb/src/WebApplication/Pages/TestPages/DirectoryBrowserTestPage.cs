@@ -29,7 +29,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.TestPages
                 },
                 new DirectoryBrowser
                 {
-                    DisplayMode = DirectoryBrowser.DisplayModes.OnlyDirectories,
+                    DisplayMode = DirectoryBrowser.DisplayModes.Users,
                     DirectoryProviderId = 2,
                     DefaultText = "hell dars"
                 }
