@@ -16,6 +16,7 @@ using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Extensibility.Providers.SourceControl;
 using Privobex.BuildMaster.Proxies;
 using Privobex.BuildMaster.Data.Tables;
+using Privobex.Agents;
 
 using static Privobex.BuildMaster.Data.Domains;
 
@@ -57,7 +58,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
         private void LoadConfigurationFileVersion_Load(object sender, EventArgs e)
         {
             var ds = StoredProcs
-                .ConfigurationFiles_GetConfigurationFile(this.ConfigurationFileId, YN.No)
+                .ConfigurationFiles_GetConfigurationFile(this.ConfigurationFileId, YNIndicator.No)
                 .ExecuteDataSet("ConfigurationFiles_Extended", "ConfigurationFileInstances_Extended");
             this.configFileRow = ds.Tables["ConfigurationFiles_Extended"].Rows[0];
             this.deployableName = (string)configFileRow["Deployable_Name"];
@@ -82,7 +83,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 
                 foreach (DataRow row in StoredProcs.Environments_GetServers("N").ExecuteDataTable().Rows)
                     this.ddlServer.Items.Add(new ListItem((string)row["Server_Name"], row["Server_Id"].ToString()));
-                foreach (Providers provider in StoredProcs.Providers_GetProviders(ProviderTypes.SourceControl, null, null).Execute())
+                foreach (Providers provider in DB.Providers_GetProviders(ProviderTypes.SourceControl, null, null))
                     this.ddlSourceControlProviders.Items.Add(new ListItem(provider.Provider_Name, provider.Provider_Id.ToString()));
 
                 foreach (DataRow instanceRow in ds.Tables["ConfigurationFileInstances_Extended"].Rows)

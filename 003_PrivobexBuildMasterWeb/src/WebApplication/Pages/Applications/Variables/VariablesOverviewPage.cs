@@ -19,6 +19,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ReleaseTemplates;
+using ReleaseTemplatesOverviewPage = Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates.ReleaseTemplatesOverviewPage;
 using Privobex.ComponentModel;
 using Privobex.Web.Controls.ButtonLinks;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
@@ -77,7 +78,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Variables
 
                 // Promotion is folded into Execution here so both scopes land in the single
                 // Deployment section built below.
-                var vars = from d in DB.Variables_GetVariableDeclarations(applicationId: applicationId)
+                var vars = from d in DB.Variables_GetVariableDeclarations(null, applicationId)
                            select new { ConflatedScope = ConflateScopes(d.Scope_Code), Data = d };
                 // The group join over a fixed scope array always yields exactly three sections in
                 // this order, even when a scope has no declarations; scopes outside the array are
