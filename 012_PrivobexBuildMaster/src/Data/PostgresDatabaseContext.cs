@@ -39,6 +39,7 @@ public partial class PostgresDatabaseContext : DatabaseContext
         { "RepositoryMonitors_GetRepositoryMonitor", RepositoryMonitors_GetRepositoryMonitor },
         { "ResourceMonitors_GetResourceMonitor", ResourceMonitors_GetResourceMonitor },
         { "ResourceMonitors_GetResourceMonitors", ResourceMonitors_GetResourceMonitors },
+        { "Scripts_GetScript", Scripts_GetScript },
         { "Servers_GetServer", Servers_GetServer },
         { "Servers_SearchServers", Servers_SearchServers },
         { "Workflows_GetGlobalWorkflows", Workflows_GetGlobalWorkflows },

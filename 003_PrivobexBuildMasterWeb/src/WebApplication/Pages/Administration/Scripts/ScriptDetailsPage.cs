@@ -24,6 +24,7 @@ using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer
 using InfoBox = Privobex.Web.Controls.InfoBox;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
 {
+    using Security = Privobex.BuildMaster.Web.Security;
 	[CanonicalUrl("/administration/legacy-scripts/script")]
     [SecuredTaskRequired(BuildMasterSecuredTask.ScriptsView)]
     [Tag("script-repository")]

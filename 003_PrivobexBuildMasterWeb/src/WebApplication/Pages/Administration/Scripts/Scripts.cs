@@ -159,7 +159,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
                 Rows = 5
             };
             var ddlType = new DropDownList();
-            ddlType.Items.AddRange(D.ScriptParameterTypes.GetValues().Select(v => new ListItem(D.ScriptParameterTypes.GetName(v), v)));
+            ddlType.Items.AddRange(D.ScriptParameterTypes.GetValues().Select(v => new ListItem(D.ScriptParameterTypes.GetName(v), v)).ToArray());
             ddlType.SelectedValue = D.ScriptParameterTypes.Standard;
 
             if (parameter != null)

@@ -38,7 +38,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
                     ItemCollectionSource = ExtensionsManager.GetComponentsByBaseClass<ScriptTypeBase>(),
                     GetItemTitle = i => i.Name,
                     GetItemDescription = i => i.Description,
-                    GetItemNavigateUrl = i => CreateOrUpdateScriptPage.BuildUrl(i.ComponentType == typeof(Extensibility.ScriptTypes.ShellScriptType) ? "sh" : "powershell")
+                    GetItemNavigateUrl = i => CreateOrUpdateScriptPage.BuildUrl(i.ComponentType == typeof(Privobex.BuildMaster.Extensibility.ScriptTypes.ShellScriptType) ? "sh" : "powershell")
                 },
                 new ActionButtonContainer(
                     new CloseModalButtonLink()
