@@ -23,6 +23,9 @@ namespace Privobex.BuildMaster.Web.Controls
 
         public HyperLinkTypes HyperLinkType { get; set; }
 
+        /// <summary>Script run when the link is clicked, before it is followed ("return false" cancels it).</summary>
+        public string OnClientClick { get; set; }
+
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
             switch (this.HyperLinkType)
@@ -43,6 +46,8 @@ namespace Privobex.BuildMaster.Web.Controls
                     writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "window.open(this.href, '_blank', 'width=645,height=480,resizable=yes'); return false;");
                     break;
             }
+            if (!string.IsNullOrEmpty(this.OnClientClick) && this.HyperLinkType != HyperLinkTypes.Popup && this.HyperLinkType != HyperLinkTypes.ModalWindow)
+                writer.AddAttribute(HtmlTextWriterAttribute.Onclick, this.OnClientClick);
             base.AddAttributesToRender(writer);
         }
     }

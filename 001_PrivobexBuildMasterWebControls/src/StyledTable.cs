@@ -207,6 +207,19 @@ namespace Privobex.BuildMaster.Web.Controls
             cell.Width = width;
             return (T)this;
         }
+        /// <summary>
+        /// Applies the edit to the last cell in the last row of the table.
+        /// </summary>
+        public T EditLastCell(Action<TableCell> edit)
+        {
+            if (this.Rows.Count == 0)
+                throw new InvalidOperationException("No Rows.");
+            var row = this.Rows[this.Rows.Count - 1];
+            if (row.Cells.Count == 0)
+                throw new InvalidOperationException("No Cells.");
+            edit(row.Cells[row.Cells.Count - 1]);
+            return (T)this;
+        }
 
         /// <summary>
         /// Creates a new table cell instance containing the specified controls and returns it.

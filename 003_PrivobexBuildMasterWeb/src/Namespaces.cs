@@ -160,3 +160,12 @@ namespace Privobex.BuildMaster.Data.Filters { }
 namespace Privobex.BuildMaster.Extensibility.ProcessRunners { }
 namespace Privobex.BuildMaster.Extensibility.Actions.BuildMaster { }
 namespace Privobex.Web.Controls.ExactElements { }
+namespace Privobex.BuildMaster.Extensibility.Analytics { }
+namespace Privobex.BuildMaster.Extensibility.BuildProcessStartConditions { }
+namespace Privobex.BuildMaster.Extensibility.DatabaseProviders { }
+namespace Privobex.BuildMaster.Extensibility.FilePermissions { }
+namespace Privobex.BuildMaster.Extensibility.IssueSources { }
+namespace Privobex.BuildMaster.Extensibility.ReleaseSources { }
+namespace Privobex.BuildMaster.Extensibility.RepositoryMappings { }
+namespace Privobex.BuildMaster.Extensibility.Tokens { }
+namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases.Dashboard { }

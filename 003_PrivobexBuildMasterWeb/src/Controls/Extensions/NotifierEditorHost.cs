@@ -76,7 +76,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                 MaxLength = 50,
                 Width = 300,
                 Required = true,
-                Text = this.notifier != null ? this.notifier.Notifier_Name : Reflection.GetCustomAttribute<NotifierPropertiesAttribute>(this.ExtensionType).Name
+                Text = this.notifier != null ? this.notifier.Notifier_Name : Util.Reflection.GetCustomAttribute<NotifierPropertiesAttribute>(this.ExtensionType).Name
             };
 
             this.chkActive = new CheckBox

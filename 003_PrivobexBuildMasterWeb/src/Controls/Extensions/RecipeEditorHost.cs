@@ -73,8 +73,8 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
             base.InitializeNew(recipeType);
 
             // Requires the recipe type to carry RecipePropertiesAttribute.
-            this.RecipeName = Reflection.GetCustomAttribute<RecipePropertiesAttribute>(this.ExtensionType).Name;
-            this.RecipeDescription = Reflection.GetCustomAttribute<RecipePropertiesAttribute>(this.ExtensionType).Description;
+            this.RecipeName = Util.Reflection.GetCustomAttribute<RecipePropertiesAttribute>(this.ExtensionType).Name;
+            this.RecipeDescription = Util.Reflection.GetCustomAttribute<RecipePropertiesAttribute>(this.ExtensionType).Description;
 
         }
         public string RecipeName { get; private set; }
@@ -98,7 +98,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
 
         private bool IsScopedAs(RecipeScopes scope)
         {
-            var attr = Reflection.GetCustomAttribute<RecipePropertiesAttribute>(this.ExtensionType);
+            var attr = Util.Reflection.GetCustomAttribute<RecipePropertiesAttribute>(this.ExtensionType);
             // Flags test: true if any scope bit overlaps.
             return attr != null && (attr.RecipeScope & scope) != 0;
         }
@@ -142,7 +142,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                     var scmProviderId = 0;
                     // No break, so if several providers match the name case-insensitively, the id
                     // from the last matching row is used.
-                    foreach (DataRow dr in StoredProcs.Providers_GetProviders(Domains.ProviderTypes.SourceControl, null, null).ExecuteDataTable().Rows)
+                    foreach (DataRow dr in StoredProcs.Providers_GetProviders(Domains.ProviderTypes.SourceControl).ExecuteDataTable().Rows)
                     {
                         if (string.Equals(scmRecipe.SourceControlProviderName, dr["Provider_Name"].ToString(), StringComparison.OrdinalIgnoreCase))
                             scmProviderId = (int)dr["Provider_Id"];
@@ -154,7 +154,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                     {
                         var p = scmRecipe.InstantiateSourceControlProvider();
 
-                        var cspcop = StoredProcs.Providers_CreateOrUpdateProvider(null, Domains.ProviderTypes.SourceControl, null, scmRecipe.SourceControlProviderName, p.ToString(), Persistence.SerializeToPersistedObjectXml(p), "Y");
+                        var cspcop = StoredProcs.Providers_CreateOrUpdateProvider(null, Domains.ProviderTypes.SourceControl, null, scmRecipe.SourceControlProviderName, p.ToString(), Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(p), "Y");
                         cspcop.ExecuteNonQuery();
                         scmProviderId = cspcop.Provider_Id.Value;
                     }
@@ -170,7 +170,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
             if (typeof(IApplicationCreatingRecipe).IsAssignableFrom(this.ExtensionType))
             {
                 // application name
-                var txtApplicationName = new ValidatingTextBox { Width = 300, Text = PrivobexLib.Util.CoalesceStr(customEditor.DefaultNewApplicationName, Reflection.GetCustomAttribute<RecipePropertiesAttribute>(this.ExtensionType).Name), Required = true };
+                var txtApplicationName = new ValidatingTextBox { Width = 300, Text = PrivobexLib.Util.CoalesceStr(customEditor.DefaultNewApplicationName, Util.Reflection.GetCustomAttribute<RecipePropertiesAttribute>(this.ExtensionType).Name), Required = true };
                 // The name must not match any existing application. Single quotes are doubled for
                 // the DataTable.Select filter, so Bob's App becomes 'Bob''s App'. DataTable
                 // comparisons are case-insensitive by default, so a name that differs only in case
@@ -231,21 +231,16 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                 this.actionsToExecute += recipe =>
                 {
                     // create application
-                    var cap = StoredProcs.Applications_CreateApplication(
+                    var newApplicationId = DB.Applications_CreateApplication(
                         txtApplicationName.Text,
                         this.Is<IExtendedApplicationCreatingRecipe>() ? ctlReleaseScheme.SelectedReleaseNumberScheme : Domains.ReleaseNumberSchemes.MajorMinor,
-                        null,
                         this.Is<IExtendedApplicationCreatingRecipe>() ? ctlBuildScheme.SelectedBuildNumberScheme : Domains.BuildNumberSchemes.Sequential,
-                        Domains.YN.No,
-                        Domains.YN.No,
-                        ddlApplicationGroup.GetOrCreateApplicationGroup(),
-                        null
+                        ddlApplicationGroup.GetOrCreateApplicationGroup()
                     );
-                    cap.ExecuteNonQuery();
 
                     // enter values into recipe
                     ((IApplicationCreatingRecipe)recipe).ApplicationName = txtApplicationName.Text;
-                    ((IApplicationCreatingRecipe)recipe).ApplicationId = cap.Application_Id.Value;
+                    ((IApplicationCreatingRecipe)recipe).ApplicationId = newApplicationId.Value;
                     ((IApplicationCreatingRecipe)recipe).ApplicationGroup = ddlApplicationGroup.Text;
 
                     if (recipe is IExtendedApplicationCreatingRecipe)
@@ -263,7 +258,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
 
             if (typeof(IWorkflowCreatingRecipe).IsAssignableFrom(this.ExtensionType))
             {
-                var envReq = Reflection.GetCustomAttribute<WorkflowCreatingRequirementsAttribute>(this.ExtensionType);
+                var envReq = Util.Reflection.GetCustomAttribute<WorkflowCreatingRequirementsAttribute>(this.ExtensionType);
                 var envs = StoredProcs.Environments_GetEnvironments(null).ExecuteDataTable().Rows;
                 var txtWorkflow = new ValidatingTextBox { Width = 300, Required = true };
 
@@ -380,7 +375,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
 
                 // Without script the textbox stays visible, so this key lists name = id pairs for
                 // typing the comma-separated order by hand.
-                ffgWorkflow.Description.Contents.Controls.Add(
+                ffgWorkflow.Controls.Add(
                     new LiteralControl { Text = @"<noscript><br /><br />Environment ID key:<br />" },
                     new RenderDelegator(w =>
                         {
@@ -411,9 +406,9 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                         null,
                         null
                     );
-                    cwp.ExecuteNonQuery();
+                    var newWorkflowId = cwp.Execute();
 
-                    recipeWorkflow.WorkflowId = cwp.Workflow_Id.Value;
+                    recipeWorkflow.WorkflowId = newWorkflowId.Value;
 
                     // Entries that are not integers are dropped, so "3,x,7" gives [3,7] and empty
                     // text gives no steps. Duplicates are kept.
@@ -608,8 +603,8 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                         // and later ones keep Disabled from creation. Matching is by title, so
                         // step titles must be unique or Single throws.
                         foreach (var item in wizardStepTimeline.Controls.OfType<TimelineItem2>().TakeWhile(item => item.Title != customEditor.CurrentWizardStep.Title))
-                            item.Status = StatusType.Enabled;
-                        wizardStepTimeline.Controls.OfType<TimelineItem2>().Single(item => item.Title == customEditor.CurrentWizardStep.Title).Status = StatusType.Running;
+                            item.Status = StatusType.Success;
+                        wizardStepTimeline.Controls.OfType<TimelineItem2>().Single(item => item.Title == customEditor.CurrentWizardStep.Title).Status = StatusType.Pending;
                     };
                 }
 
@@ -643,7 +638,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
             var c = new Timeline2() { Visible = visible };
 
             foreach (var step in wizardSteps.WizardStepOrder)
-                c.Controls.Add(new TimelineItem2 { Title = step.Title, Status = StatusType.Disabled });
+                c.Controls.Add(new TimelineItem2 { Title = step.Title, Status = StatusType.NotApplicable });
 
             return c;
         }

@@ -8,6 +8,7 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Controls.Extensions;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Documentation;
+using Privobex.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Recipes
 {
@@ -61,7 +62,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Recipes
                 }
                 else
                 {
-                    this.Response.Redirect(WUtil.RoutedUrl<AllApplications>());
+                    this.Response.Redirect(Pages.AllApplicationsPage.BuildUrl());
                 }
             };
 

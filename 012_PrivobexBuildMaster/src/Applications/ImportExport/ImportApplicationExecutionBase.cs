@@ -85,9 +85,22 @@ public abstract class ImportApplicationExecutionBase : GeneralExecution
 
     /// <summary>
     /// With no package source configured, the built-in default feed URL is used.
+    /// The older import page names the feed and its credentials itself; those win over the package source's.
     /// </summary>
-    private string UniversalFeedUrl => this.packageSource.Value?.ApiEndpointUrl ?? "https://packages.example/upack/BuildMasterTemplates/";
-    private string ProGetCredentials => this.packageSource.Value?.CredentialName;
+    [Persistent]
+    public string UniversalFeedUrl
+    {
+        get => this.universalFeedUrl ?? this.packageSource.Value?.ApiEndpointUrl ?? "https://packages.example/upack/BuildMasterTemplates/";
+        set => this.universalFeedUrl = value;
+    }
+    [Persistent]
+    public string ProGetCredentials
+    {
+        get => this.proGetCredentials ?? this.packageSource.Value?.CredentialName;
+        set => this.proGetCredentials = value;
+    }
+    private string universalFeedUrl;
+    private string proGetCredentials;
 
     public sealed override ActiveExecutionStatus GetProgress()
     {

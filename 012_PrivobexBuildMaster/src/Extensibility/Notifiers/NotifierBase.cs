@@ -1,3 +1,5 @@
+using Privobex.BuildMaster.Events;
+
 namespace Privobex.BuildMaster.Extensibility.Notifiers;
 
 /// <summary>
@@ -6,4 +8,8 @@ namespace Privobex.BuildMaster.Extensibility.Notifiers;
 /// </summary>
 public abstract class NotifierBase : IExtensible
 {
+    /// <summary>
+    /// The events the notifier is sent (their codes are stored beside its configuration).
+    /// </summary>
+    public abstract EventPropertiesAttribute[] Events { get; }
 }

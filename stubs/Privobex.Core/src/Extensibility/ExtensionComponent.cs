@@ -30,5 +30,10 @@ public sealed class ExtensionComponent
     /// <summary>The tags of the type's [Tag] attributes, each once.</summary>
     public string[] Tags => this.ComponentType.GetCustomAttributes<Privobex.Documentation.TagAttribute>().SelectMany(t => t.Tags).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
 
+    /// <summary>The interfaces the component type implements.</summary>
+    public Type[] ImplementedInterfaces => this.ComponentType.GetInterfaces();
+    /// <summary>The path of the extension's logo on the extension gallery (relative to its integration URL).</summary>
+    public string ExtensionLogoRelativeUrl => "/extensions/" + Uri.EscapeDataString(this.ExtensionName ?? this.ExtensionAssemblyName) + "/logo";
+
     public override string ToString() => this.Name;
 }

@@ -62,7 +62,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
                         .AddCell(apps)
                         .AddCell(
                                 new ActionButtonContainer(
-                                    new SmallEditButton { NavigateUrl = WUtil.RoutedUrl<EditGroup>("applicationGroupId=" + group["ApplicationGroup_Id"].ToString()) },
+                                    new SmallEditButton { Href = Pages.Administration.Applications.EditGroupPage.BuildUrl((int)group["ApplicationGroup_Id"]) },
                                     new SmallDeleteConfirmationButton 
                                     {
                                         DeleteDelegate = () => { StoredProcs.ApplicationGroups_DeleteApplicationGroup((int)group["ApplicationGroup_Id"]).Execute(); },
@@ -70,7 +70,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
                                         ButtonText = "Delete Group",
                                         WarningText = "Are you sure you want to delete the \"" + group["ApplicationGroup_Name"] + "\" application group?" + (apps.Length > 0 ? " The applications in this group will become ungrouped." : "")
                                     },
-                                    new RecipePickerButton(Extensibility.Recipes.RecipeScopes.ApplicationGroup)
+                                    new RecipePickerButton(Privobex.BuildMaster.Extensibility.Recipes.RecipeScopes.ApplicationGroup)
                                     {
                                         DisplayType = RecipePickerButton.DisplayTypes.Image,
                                         RecipePropertyInfo = new RecipePropertyInfo
@@ -93,7 +93,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
                 new ActionButtonContainer(
                     new Privobex.Web.Controls.ButtonLinks.OpenModalButtonLink()
                     {
-                        Href = WUtil.RoutedUrl<EditGroup>(),
+                        Href = Pages.Administration.Applications.EditGroupPage.BuildUrl(),
                         InnerText = "Create New Application Group"
                     }));
         }

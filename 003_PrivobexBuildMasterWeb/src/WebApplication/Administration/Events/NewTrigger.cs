@@ -21,6 +21,7 @@ using Privobex.Web;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.BuildMaster.ListPickers;
 using Privobex.BuildMaster.Web.Extensibility;
+using Privobex.Extensibility;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Events
 {

@@ -47,14 +47,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Events
             foreach (var trigger in StoredProcs.Notifiers_GetNotifiers(null).Execute().Where(n => n.Owner_User_Name == null))
             {
                 table.AddRow()
-                    .AddCell(new StatusImg { Status = (trigger.Active_Indicator == "Y" ? StatusType.Ready : StatusType.Disabled) }).WidthLastCell(20)
+                    .AddCell(new StatusImg { Status = (trigger.Active_Indicator == "Y" ? StatusType.Success : StatusType.NotApplicable) }).WidthLastCell(20)
                     .AddCell(
                         new Privobex.Web.Controls.SimpleHtml.Element("strong", trigger.Notifier_Name),
                         new P(trigger.Notifier_Description) { Style = "margin: 0;" }
                     )
                     .AddCell(
                         new ActionButtonContainer(
-                            new SmallEditButton { NavigateUrl = EditNotifierPage.BuildUrl(trigger.Notifier_Id, true) },
+                            new SmallEditButton { Href = EditNotifierPage.BuildUrl(trigger.Notifier_Id, true) },
                             new SmallDeleteConfirmationButton
                             {
                                 ModalTitle = string.Format("Delete \"{0}\" Trigger", trigger.Notifier_Name),

@@ -15,6 +15,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.Web.Controls;
 using Privobex.Web.Handlers;
+using Privobex.Data;
 using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
@@ -45,7 +46,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
             // First() throws when no change control matches the query-string id, so an unknown id
             // fails here rather than showing an empty page.
             getApplicationId = new Lazy<int>(
-                () => StoredProcs.ChangeControls_GetChangeControl(this.ChangeControlId).Execute().ChangeControls.First().Application_Id
+                () => DB.ChangeControls_GetChangeControl(this.ChangeControlId).ChangeControls_Extended.First().Application_Id
             );
 
             this.Init += new EventHandler(ChangeControl_Init);
@@ -73,24 +74,24 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
                 return;
 	        }
 
-            DataRow row;
-            using (var ds = StoredProcs.ChangeControls_GetChangeControl(this.ChangeControlId).ExecuteDataSet("ChangeControls", "ChangeControlEnvironments_Extended"))
+            Data.Tables.ChangeControls_Extended row;
+            var ds = DB.ChangeControls_GetChangeControl(this.ChangeControlId);
             {
                 // Rows[0] assumes the change control exists; an unknown id has already thrown when
                 // ApplicationId was read.
-                row = ds.Tables["ChangeControls"].Rows[0];
-                var environmentNames = new List<string>(from d in ds.Tables["ChangeControlEnvironments_Extended"].Rows.Cast<DataRow>()
-                                                        select d["Environment_Name"].ToString());
+                row = ds.ChangeControls_Extended[0];
+                var environmentNames = new List<string>(from d in ds.ChangeControlEnvironments_Extended
+                                                        select d.Environment_Name);
 
-                this.Title = string.Format("{0} Change Control - {1}", ApplicationContext.ApplicationName, row["ChangeControl_Name"]);
+                this.Title = string.Format("{0} Change Control - {1}", ApplicationContext.ApplicationName, row.ChangeControl_Name);
 
                 this.tblChangeControlDetails
-                    .AddRow().AddCell("Group").AddCell((string)row["Group_Name"])
+                    .AddRow().AddCell("Group").AddCell(row.Group_Name)
                     .AddRow().AddCell("Release").WidthLastCell(125).AddCell(new ReleaseNumber(row))
-                    .AddRow().AddCell("Created").AddCell(WUtil.FormatUtcDateTime((DateTime)row["CreatedOn_Date"]))
-                    .AddRow().AddCell("Modified").AddCell(WUtil.FormatUtcDateTime((DateTime)row["ModifiedOn_Date"]))
-                    .AddRow().AddCell("Responsible " + (row["PrincipalType_Code"].Equals("U") ? "User" : "Group")).AddCell((string)row["Principal_Name"])
-                    .AddRow().AddCell("Status").AddCell(row["Active_Indicator"].Equals("Y") ? "Active" : "Inactive")
+                    .AddRow().AddCell("Created").AddCell(WUtil.FormatUtcDateTime(row.CreatedOn_Date))
+                    .AddRow().AddCell("Modified").AddCell(WUtil.FormatUtcDateTime(row.ModifiedOn_Date))
+                    .AddRow().AddCell("Responsible " + (row.PrincipalType_Code == "U" ? "User" : "Group")).AddCell(row.Principal_Name)
+                    .AddRow().AddCell("Status").AddCell(row.Active_Indicator ? "Active" : "Inactive")
                     .AddRow().AddCell("Environments").AddCell(string.Join(", ", environmentNames.ToArray()));
                 if (WebUserContext.Current.IsAuthorizedForTask(BuildMasterTasks.AddEditDeleteChangeControls))
                 {
@@ -104,22 +105,22 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
                     .ColSpanLastCell(this.tblChangeControlDetails.Rows[0].Cells[0].ColumnSpan);
                 }
 
-                this.tblChangeControlDescription.AddRow().AddCell((string)row["Description_Text"]);
+                this.tblChangeControlDescription.AddRow().AddCell(row.Description_Text);
             }
 
         
             // The fourth argument "Y" is passed as a filter to the performances query, alongside
             // the application and change control ids.
-            using (var tblChangeControlPerformances = StoredProcs.ChangeControls_GetChangeControlPerformances(ApplicationContext.ApplicationId, this.ChangeControlId, null, "Y", null, null).ExecuteDataTable())
+            var performances = DB.ChangeControls_GetChangeControlPerformances(ApplicationContext.ApplicationId, this.ChangeControlId, null, YNIndicator.Yes, null, null);
             {
-                foreach (DataRow performance in tblChangeControlPerformances.Rows)
+                foreach (var performance in performances)
                 {
                     this.tblChangeControlPerformances.AddRow()
-                            .AddCell((string)performance["Environment_Name"])
-                            .AddCell((string)performance["PerformedBy_User_Name"])
-                            .AddCell(WUtil.FormatUtcDateTime((DateTime)performance["Performed_Date"]))
-                            .AddCell(Util.CoalesceStr(performance["Execution_Id"] as int?, "-"))
-                            .AddCell((string)performance["Notes_Text"]);
+                            .AddCell(performance.Environment_Name)
+                            .AddCell(performance.PerformedBy_User_Name)
+                            .AddCell(WUtil.FormatUtcDateTime(performance.Performed_Date))
+                            .AddCell("-")
+                            .AddCell(performance.Notes_Text);
                 }
                 // Only the header row is present when the query returned no performances, so a
                 // single spanning placeholder row is added instead.
@@ -162,7 +163,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
             this.ctlBreadcrumb.Add(ApplicationContext.ApplicationName, ApplicationOverviewPage.BuildUrl(ApplicationId));
             this.ctlBreadcrumb.Add("Change Controls", "Overview.aspx");
             // The last breadcrumb gets an empty URL because it is the current page.
-            this.ctlBreadcrumb.Add(row["ChangeControl_Name"].ToString(), string.Empty);
+            this.ctlBreadcrumb.Add(row.ChangeControl_Name, string.Empty);
     
             this.ctlRecipes.Controls.Add(
                 new RecipePickerButton(RecipeScopes.ChangeControlsTab)

@@ -31,7 +31,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
             // With no active release there is nothing to show, so the user is sent to create one.
             if (activeReleases.FirstOrDefault() == null)
             {
-                Response.Redirect(WUtil.RoutedUrl<CreateRelease>());
+                Response.Redirect(Pages.Applications.Releases.CreateOrEditReleasePage.BuildUrl(ApplicationId));
                 return;
             }
             // A single active release skips the list and opens that release directly.

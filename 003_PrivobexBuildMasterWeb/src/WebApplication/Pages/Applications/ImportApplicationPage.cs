@@ -14,6 +14,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
 {
@@ -171,8 +172,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                             };
 
                             int? executionId = await new DB.Context(false).Executions_CreateManualExecutionAsync(
-                                operationName: "Import Application",
-                                executionParameters: exec.SerializeToPersistedObjectXml()
+                                "Import Application",
+                                exec.SerializeToPersistedObjectXml()
                             );
 
                             this.CloseModalWindow(ExecutionInProgressPage.BuildUrl(executionId.Value));

@@ -3,6 +3,7 @@ using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Recipes;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.Extensibility;
+using Privobex.Web.Controls;
 using Privobex.Web.PageFree;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Recipes

@@ -12,6 +12,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Users.Notifiers;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Handlers;
+using Privobex.Extensibility;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Users.Notifiers
 {

@@ -90,6 +90,24 @@ namespace Privobex.Web.Controls
         /// <summary>Adds mixed content to a control's children, in order, as the collection form does.</summary>
         public static void Add(this Control control, params object[] items) => control.Controls.Add(items);
 
+        /// <summary>Adds an element of the tag holding the text (HTML-encoded).</summary>
+        public static void AddHtml(this ControlCollection controls, string tagName, string text) => controls.Add(new SimpleHtml.Element(tagName, text));
+
+        /// <summary>Adds literal HTML made from a format string and its arguments.</summary>
+        public static void AddLiteral(this ControlCollection controls, string format, params object[] args) => controls.Add(new LiteralControl(string.Format(format, args)));
+
+        /// <summary>The controls of the type among the collection's controls and their descendants, in document order.</summary>
+        public static IEnumerable<T> Find<T>(this ControlCollection controls) where T : Control
+        {
+            foreach (Control control in controls)
+            {
+                if (control is T match)
+                    yield return match;
+                foreach (var descendant in control.Controls.Find<T>())
+                    yield return descendant;
+            }
+        }
+
         /// <summary>Adds options to a select's children.</summary>
         public static void AddRange(this ControlCollection controls, IEnumerable<SimpleHtml.Option> options) => controls.Add((options ?? Enumerable.Empty<SimpleHtml.Option>()).ToArray());
     }

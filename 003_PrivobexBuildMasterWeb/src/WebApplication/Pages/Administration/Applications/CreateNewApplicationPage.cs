@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using Privobex.BuildMaster.Configuration;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Recipes;
+using Privobex.Extensibility;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
@@ -64,7 +65,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
 
             try
             {
-                var availableExtensions = ExtensionDownloader.Gallery.GetAvailableUpdates(true, false, null).Extensions;
+                var availableExtensions = ExtensionDownloader.Gallery.GetAvailableUpdatesAsync(true, false, null).GetAwaiter().GetResult();
                 internetAccessible = true;
             }
             catch
@@ -77,7 +78,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
             this.MainContent.Add(
                 new Breadcrumb
                 {
-                    { "Admin", AdminOverviewPage.BuildUrl() },
+                    { "Admin", AdministrationOverviewPage.BuildUrl() },
                     { "Create New Application", String.Empty }
                 },
                 new Div(
@@ -107,7 +108,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
                         "/Resources/Images/Layout/CreateNewApplication/clone.png",
                         "Duplicate Existing",
                         "Use an existing application as a template for a new one.",
-                        CloneApplicationPage.BuildUrl(),
+                        Pages.Applications.CloneApplicationPage.BuildUrl(),
                         true
                     )
                 )
@@ -122,7 +123,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
                 },
                 new H1("Wizard Applications"),
                 new Div(
-                    from c in ExtensionsManager.GetComponentsByBaseClass<RecipeBase>(false, true)
+                    from c in ExtensionsManager.GetComponentsByBaseClass<RecipeBase>()
                     where FilterNewApplicationComponents(c)
                     where c.ImplementedInterfaces.Contains(typeof(IApplicationCreatingRecipe)) || c.ComponentTypeName == "Privobex.BuildMasterExtensions.WindowsSdk.Recipes.ExtensionApplicationRecipe"
                     select new CreateApplicationLinkBox(
@@ -133,7 +134,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
                             ? (c.ComponentTypeName == "Privobex.BuildMasterExtensions.WindowsSdk.Recipes.ExtensionApplicationRecipe")
                                 ? Pages.Recipes.ExecuteRecipePage.BuildUrl(c.ComponentType, null)
                                 : ExecuteNewApplicationRecipePage.BuildUrl(c.ComponentType)
-                            : InstallExtensionsPage.BuildUrl(c.ExtensionName, ExecuteNewApplicationRecipePage.BuildUrl(c.ComponentTypeNameAndAssembly), true),
+                            : Privobex.Common.WebApplication.Pages.Administration.Extensions.InstallExtensionsPage.BuildUrl(c.ExtensionName),
                         !c.IsInstalled
                     )
                 )
@@ -177,7 +178,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
             {
                 return "/resources/images/layout/createnewapplication/buildmaster.png";
             }
-            if (c.ComponentType == typeof(SimpleWebsiteRecipe))
+            if (c.ComponentTypeName == "SimpleWebsiteRecipe")
             {
                 return "/resources/images/layout/createnewapplication/blank.png";
             }

@@ -9,8 +9,9 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.Web;
 using Privobex.Web.Controls;
 using Privobex.Web.PageFree;
+using Privobex.Web.Controls.SimpleHtml;
 using Tables = Privobex.BuildMaster.Data.Tables;
-using StyledTable = Privobex.Web.Controls.StyledTable;
+using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users.Notifiers
 {
@@ -72,7 +73,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users.Notifiers
         private static void AppendRow(StyledTable table, Tables.Notifiers notifier, bool renderOwner)
         {
             var row = table.AddRow();
-            row.AddCell(new StatusImg() { Status = notifier.Active_Indicator == "Y" ? StatusType.Active : StatusType.Inactive });
+            row.AddCell(new StatusImg() { Status = notifier.Active_Indicator == "Y" ? StatusType.Success : StatusType.NotApplicable });
             if (renderOwner)
             {
                 table.AddCell(notifier.Owner_User_Name);
@@ -88,7 +89,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Users.Notifiers
                 new ActionButtonContainer(
                     new SmallEditButton()
                     {
-                        NavigateUrl = EditNotifierPage.BuildUrl(notifier.Notifier_Id, false),
+                        Href = EditNotifierPage.BuildUrl(notifier.Notifier_Id, false),
                         ModalWidth = 800,
                         ModalHeight = 600
                     },
