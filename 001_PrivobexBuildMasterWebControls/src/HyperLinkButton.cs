@@ -22,6 +22,9 @@ namespace Privobex.BuildMaster.Web.Controls
         }
 
         public HyperLinkTypes HyperLinkType { get; set; }
+        /// <summary>The size of the window a pop-up or modal link opens.</summary>
+        public int WindowWidth { get; set; } = 645;
+        public int WindowHeight { get; set; } = 480;
 
         /// <summary>Script run when the link is clicked, before it is followed ("return false" cancels it).</summary>
         public string OnClientClick { get; set; }
@@ -43,7 +46,7 @@ namespace Privobex.BuildMaster.Web.Controls
                     break;
                 case HyperLinkTypes.Popup:
                 case HyperLinkTypes.ModalWindow:
-                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "window.open(this.href, '_blank', 'width=645,height=480,resizable=yes'); return false;");
+                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "window.open(this.href, '_blank', 'width=" + this.WindowWidth + ",height=" + this.WindowHeight + ",resizable=yes'); return false;");
                     break;
             }
             if (!string.IsNullOrEmpty(this.OnClientClick) && this.HyperLinkType != HyperLinkTypes.Popup && this.HyperLinkType != HyperLinkTypes.ModalWindow)
