@@ -3,6 +3,7 @@ using System.Linq;
 using System.Data;
 using System.Web.UI.HtmlControls;
 using Privobex.BuildMaster.Data;
+using Privobex.Data;
 using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Gadgets;
 using Privobex.BuildMaster.Web.Controls;
