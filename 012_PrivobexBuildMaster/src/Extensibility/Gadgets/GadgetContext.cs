@@ -4,7 +4,7 @@ using Privobex.BuildMaster.Data;
 namespace Privobex.BuildMaster.Extensibility.Gadgets
 {
     /// <summary>What a gadget is drawn for: an application (and its group), a release of it, a build of that release.</summary>
-    public sealed class GadgetContext
+    public sealed partial class GadgetContext
     {
         private int? applicationGroupId;
         private bool applicationGroupRead;
