@@ -11,12 +11,24 @@ public static partial class ExtensionsManager
     public static IEnumerable<ExtensionComponent<TProperties>> GetComponentsByProperties<TProperties>() where TProperties : ExtensionPropertiesAttribute
     {
         return GetAllComponents().Select(c => c.ComponentType)
-            .Concat(typeof(TProperties).Assembly.GetTypes())
+            .Concat(GetLoadableTypes(typeof(TProperties).Assembly))
             .Where(t => t.IsClass && !t.IsAbstract)
             .Distinct()
             .Select(t => (type: t, properties: t.GetCustomAttribute<TProperties>()))
             .Where(c => c.properties != null)
             .Select(c => new ExtensionComponent<TProperties>(c.type, c.properties))
             .ToList();
+    }
+
+    private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException ex)
+        {
+            return ex.Types.Where(t => t != null);
+        }
     }
 }
