@@ -24,6 +24,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Resources
             public static ClientResource primary_master_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/primary_master.js", PrivobexLibCR.jquery);
             public static ClientResource icons_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Icons.css");
             public static ClientResource deploymentplans_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/DeploymentPlans.css");
+            public static ClientResource actiongrouppicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/actiongrouppicker.js", PrivobexLibWebCR.knockout);
+
+            public static class deploymentplans
+            {
+                public static ClientResource deploymentplans_global_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/DeploymentPlans/deploymentplans_global.js", PrivobexLibWebCR.knockout);
+                public static ClientResource deploymentplans_applications_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/DeploymentPlans/deploymentplans_applications.js", PrivobexLibWebCR.knockout);
+            }
         }
 
         /// <summary>
@@ -49,6 +56,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Resources
             ControlResources.inedobm_url
         );
         public static ClientResource inedobm_tabbeddeploymentplans => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/inedobm_tabbeddeploymentplans.js", PrivobexLibCR.jquery);
+        public static ClientResource inedobm_planpicker => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/inedobm_planpicker.js", PrivobexLibCR.jquery);
         public static ClientResource diff_match_patch_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/diff_match_patch.js");
         public static ClientResource knockout_sortable_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/knockout-sortable.js", PrivobexLibWebCR.knockout);
         public static ClientResource dp_util_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/dp.js",PrivobexLibWebCR.knockout);

@@ -18,7 +18,7 @@ public sealed partial class DeploymentPlanActionGroups_Extended
     public int? DeploymentPlan_Id { get; set; }
     public YNIndicator Iterate_Deployables_Indicator { get; set; }
     public YNIndicator Iterate_Servers_Indicator { get; set; }
-    public YNIndicator OnFailure_Continue_Indicator { get; set; }
+    public YNIndicator? OnFailure_Continue_Indicator { get; set; }
     public int? OnFailure_DeploymentPlanActionGroup_Id { get; set; }
     public string OnFailure_DeploymentPlanActionGroup_Name { get; set; }
     public int? OnFailure_DeploymentPlanActionGroup_Sequence { get; set; }

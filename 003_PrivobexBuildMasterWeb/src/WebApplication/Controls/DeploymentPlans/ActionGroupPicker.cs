@@ -38,7 +38,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans
 
             var ctlContainer = new Div(snippet) { ID = "ctlActionGroupPickerContainer" };
 
-            var applications = DB.Applications_GetApplications().Where(a => WebUserContext.CanPerformTask(BuildMasterSecuredTask.DeployPlan, appId: a.Application_Id));
+            var applications = DB.Applications_GetApplications(null).Where(a => WebUserContext.CanPerformTask(BuildMasterSecuredTask.DeployPlan, applicationId: a.Application_Id));
 
             var planInfo = DB.Plans_GetDeploymentPlans(Domains.YN.Yes);
             var applicationDeploymentPlans= planInfo.ApplicationDeploymentPlans;

@@ -33,7 +33,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans
             if (deploymentPlanId == null)
                 throw new NotImplementedException();
 
-            var plan = Plans_GetDeploymentPlan(deploymentPlanId, null);
+            var plan = Plans_GetDeploymentPlan(deploymentPlanId);
             var deploymentPlan = plan.DeploymentPlans.FirstOrDefault();
 
             return new

@@ -19,6 +19,9 @@ using D = Privobex.BuildMaster.Data.Domains;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 {
+    using Pipelines = Privobex.BuildMaster.Pipelines;
+    using PlanImporter = Privobex.BuildMaster.Extensibility.LegacyPlanImporter.PlanImporter;
+
     [ModalPage(MinimumWidth = 720, MinimumHeight = 600)]
     [PageTitle("Convert Deployment Plan to OtterScript")]
     [CanonicalUrl("/plans/convert-to-otterscript")]

@@ -160,7 +160,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
         [Privobex.Security.ForceManualTaskValidation]
         private static object GetActionGroups(int applicationId, int deploymentPlanId)
         {
-            var plan = DB.Plans_GetDeploymentPlan(deploymentPlanId, "N");
+            var plan = DB.Plans_GetDeploymentPlan(deploymentPlanId);
 
             if (!WebUserContext.CanPerformTask(Privobex.Security.BuildMasterSecuredTask.PerformManualDeployment, null, applicationId))
             {

@@ -23,7 +23,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 {
     [CanonicalUrl("/plans/edit-shared-action-group")]
     [ModalPage, PageTitle("Edit Shared Action Group")]
-    [Tag(Tags.DeploymentPlans, Tags.Actions)]
+    [Privobex.Documentation.Tag(Tags.DeploymentPlans, Tags.Actions)]
     internal sealed class EditSharedActionGroupPage : BuildMasterPage
     {
         [QueryStringArgument]

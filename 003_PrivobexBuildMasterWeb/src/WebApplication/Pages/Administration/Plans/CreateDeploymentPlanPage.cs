@@ -36,7 +36,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Plans
         protected override void CreateChildControls()
         {
             // First() throws if the given id matches no plan.
-            var template = this.DeploymentPlanId == null ? null : DB.Plans_GetDeploymentPlan(this.DeploymentPlanId, null).DeploymentPlans.First();
+            var template = this.DeploymentPlanId == null ? null : DB.Plans_GetDeploymentPlan(this.DeploymentPlanId).DeploymentPlans.First();
 
             var txtName = new Privobex.Web.Controls.ValidatingTextBox
             {

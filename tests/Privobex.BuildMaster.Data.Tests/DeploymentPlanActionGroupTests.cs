@@ -1,0 +1,35 @@
+using Xunit;
+
+namespace Privobex.BuildMaster.Data.Tests;
+
+/// <summary>The action groups of the older deployment plans, as the plan editor and the copy page move, link and copy them.</summary>
+public sealed class DeploymentPlanActionGroupTests
+{
+    [Fact]
+    public void ActionGroupIsLinkedAndCopiedIntoAnotherPlan()
+    {
+        var sourcePlanId = DB.Plans_CreateOrUpdateDeploymentPlan("Source");
+        var targetPlanId = DB.Plans_CreateOrUpdateDeploymentPlan("Target");
+        var groupId = DB.Plans_CreateDeploymentPlanActionGroup(sourcePlanId, null, "Deploy", null, null, null, Domains.YN.Yes, null, null, null, null, null);
+        var actionGroupId = DB.Plans_GetDeploymentPlanActionGroup(groupId).DeploymentPlanActionGroups_Extended.Single().ActionGroup_Id;
+        DB.Plans_CreateOrUpdateAction(actionGroupId, null, null, null, null, false, null, "First", true, null, false, null, null, null);
+        DB.Plans_CreateOrUpdateAction(actionGroupId, null, null, null, null, false, null, "Second", true, null, false, null, null, null);
+        DB.Plans_ResequenceAction(groupId, 2, 1);
+
+        Util.Plans.LinkActionGroup(groupId.Value, targetPlanId);
+        Util.Plans.CopyActionGroup(groupId.Value, targetPlanId);
+
+        var target = DB.Plans_GetDeploymentPlan(targetPlanId);
+        var groups = target.DeploymentPlanActionGroups_Extended;
+        Assert.Equal([1, 2], groups.Select(g => g.DeploymentPlanActionGroup_Sequence));
+        Assert.Equal(actionGroupId, groups[0].ActionGroup_Id);
+        Assert.Equal(2, groups[0].DeploymentPlanActionGroup_Count);
+        Assert.NotEqual(actionGroupId, groups[1].ActionGroup_Id);
+        Assert.Equal(1, groups[1].DeploymentPlanActionGroup_Count);
+        Assert.Equal("Deploy", groups[1].ActionGroup_Name);
+        Assert.Equal(["Second", "First"], target.ActionGroupActions_Extended.Where(a => a.ActionGroup_Id == groups[1].ActionGroup_Id).OrderBy(a => a.Action_Sequence).Select(a => a.Short_Description));
+
+        DB.Plans_DeleteDeploymentPlan(sourcePlanId);
+        Assert.Equal(2, DB.Plans_GetDeploymentPlan(targetPlanId).ActionGroupActions_Extended.Count(a => a.ActionGroup_Id == actionGroupId));
+    }
+}
