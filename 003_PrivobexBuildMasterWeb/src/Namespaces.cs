@@ -123,6 +123,9 @@ namespace Privobex.BuildMaster.Web.Controls.Instances { }
 namespace Privobex.Linq { }
 namespace Privobex.BuildMaster.Web.Controls.Releases { }
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.Builds { }
+namespace Privobex.BuildMaster.Web.WebApplication.Controls.MarkupExtensions { }
+namespace Privobex.BuildMaster.Web.WebApplication.Controls.Widgets { }
+namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines.PropertyEditors { }
 namespace Privobex.Reflection { }
 namespace Privobex.Web.Configuration { }
 namespace Privobex.Collections { }

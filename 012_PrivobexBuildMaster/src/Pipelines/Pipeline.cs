@@ -19,7 +19,7 @@ using Newtonsoft.Json;
 
 namespace Privobex.BuildMaster.Pipelines;
 
-public sealed class Pipeline
+public sealed partial class Pipeline
 {
     private readonly List<PipelineStage> stages = [];
     private readonly List<TemplateVariable> templateVariables = [];

@@ -470,6 +470,11 @@ public sealed class PipelineStageTarget
     public string? EnvironmentName { get; set; }
 
     /// <summary>
+    /// The build importer template of the older pipelines, on a first stage target
+    /// </summary>
+    public Privobex.BuildMaster.Extensibility.BuildImporters.BuildImporterTemplateBase? BuildImporterTemplate { get; set; }
+
+    /// <summary>
     /// Explicit list of servers to deploy to
     /// </summary>
     public IList<string> ServerNames

@@ -1,3 +1,5 @@
+using Privobex.Serialization;
+
 namespace Privobex.BuildMaster.Extensibility.BuildImporters;
 
 /// <summary>
@@ -6,4 +8,13 @@ namespace Privobex.BuildMaster.Extensibility.BuildImporters;
 /// </summary>
 public abstract class BuildImporterBase : IExtensible
 {
+    /// <summary>The server the import runs on; null for the template's.</summary>
+    [Persistent]
+    public int? ServerId { get; set; }
+    /// <summary>The deployable the imported artifact belongs to; empty for the template's.</summary>
+    [Persistent]
+    public string DeployableName { get; set; }
+    /// <summary>The extension configuration the importer uses; null for the template's.</summary>
+    [Persistent]
+    public int? ExtensionConfigurerId { get; set; }
 }

@@ -19,6 +19,15 @@ namespace Privobex.Web.Controls
             this.field = new Div(content) { Class = "field", IsIdRequired = false };
         }
 
+        public SlimFormField(object label, System.Web.UI.Control control)
+            : this(label, new object[] { control })
+        {
+        }
+        public SlimFormField(object label, System.Web.UI.Control[] controls)
+            : this(label, (object[])controls)
+        {
+        }
+
         public object HelpText { get; set; }
         public string Category { get; set; }
 

@@ -28,7 +28,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
         protected InfoBox ctlError;
         protected ValidatingTextBox txtName;
         protected CheckBox chkActive;
-        protected VariableTemplate ctlVariables;
+        protected VariablesPrompt ctlVariables;
         protected DropDownList ddlReleaseFilter;
         protected DropDownList ddlReleasePipelines;
         protected ValidatingTextBox txtReleaseNumber;
@@ -157,7 +157,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
             }
 
             this.chkActive = new CheckBox { Checked = true, Text = "This build trigger will execute" };
-            this.ctlVariables = LegacyVariableTemplate.CreateForBuildSchedule(this.ApplicationId, this.ScheduleId);
+            this.ctlVariables = new VariablesPrompt(global::Privobex.BuildMaster.Applications.ReleaseTemplate.LoadFromRaft((global::Privobex.BuildMaster.ApplicationId)this.ApplicationId, global::Privobex.BuildMaster.Applications.ApplicationConfiguration.TryCreate((global::Privobex.BuildMaster.ApplicationId)this.ApplicationId)?.DefaultReleaseTemplateName ?? "Default").ReleaseTemplate?.BuildVariables ?? new System.Collections.Generic.List<global::Privobex.BuildMaster.Applications.TemplateVariable>(), new Privobex.Extensibility.ListVariableSources.ValueEnumerationContext(this.ApplicationId));
 
             this.MainContent.Add(
                 this.GetInfoBox,

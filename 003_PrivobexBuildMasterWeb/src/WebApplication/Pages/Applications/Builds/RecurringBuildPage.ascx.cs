@@ -17,6 +17,7 @@ using Privobex.Web.Controls;
 using Privobex.Web.PageFree;
 using InfoBox = Privobex.Web.Controls.InfoBox;
 using TimePicker = Privobex.Web.Controls.TimePicker;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
@@ -355,7 +356,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
             this.ctlDailyFieldGroup =
                 new SlimFormField(
                     label: "Daily build:",
-                    controls: new WebControl[]
+                    controls: new Control[]
                     {
                     new SimpleHtml.Span("Every "),
                     this.ddlDaily,

@@ -26,7 +26,8 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using System.ComponentModel;
 using Privobex.Web.PageFree;
-using StyledTable = Privobex.Web.Controls.StyledTable;
+using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using InfoBox = Privobex.Web.Controls.InfoBox;
 using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
@@ -131,7 +132,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
         private static string GetEditUrl(Data.Tables.BuildSchedules_Extended scheduleRow)
         {
             var type = scheduleRow.Schedule_Type;
-            var appId = scheduleRow.Application_Id;
+            var appId = scheduleRow.Application_Id.Value;
             var scheduleId = scheduleRow.Schedule_Id;
             var providerId = scheduleRow.SourceControl_Provider_Id;
             var filterWorkflowId = scheduleRow.Releasefilter_Workflow_Id;
@@ -258,7 +259,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 
                 if (this.scheduleRow.Recurrence_Type.Equals("Daily"))
                 {
-                    int dayFrequency = this.scheduleRow.RecurrenceFrequency_Value.Value;
+                    int dayFrequency = int.Parse(this.scheduleRow.RecurrenceFrequency_Value);
                     if (dayFrequency == 1)
                         recurrenceDescription.Append("every day");
                     else
@@ -266,7 +267,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                 }
                 else if (this.scheduleRow.Recurrence_Type.Equals("Weekly"))
                 {
-                    int weekFrequency = this.scheduleRow.RecurrenceFrequency_Value.Value;
+                    int weekFrequency = int.Parse(this.scheduleRow.RecurrenceFrequency_Value);
                     if (weekFrequency != 1)
                         recurrenceDescription.AppendFormat("every {0} weeks on ", weekFrequency);
 
@@ -296,7 +297,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                 }
                 else if (this.scheduleRow.Recurrence_Type.Equals("Monthly"))
                 {
-                    int monthFrequency = this.scheduleRow.RecurrenceFrequency_Value.Value;
+                    int monthFrequency = int.Parse(this.scheduleRow.RecurrenceFrequency_Value);
                     if (monthFrequency == 1)
                         recurrenceDescription.Append("every month on ");
                     else
