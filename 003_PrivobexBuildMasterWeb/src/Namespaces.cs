@@ -88,6 +88,7 @@ namespace Privobex.Web.Context { }
 namespace Privobex.Web.Controls.Tables { }
 namespace Privobex.Licensing.Org { }
 namespace Privobex.Licensing.V2 { }
+namespace Privobex.Licensing.V2.PublishingApi { }
 namespace Privobex.BuildMaster.Web.Configuration { }
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans { }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Common { }
@@ -163,3 +164,8 @@ namespace Privobex.BuildMaster.Data.Filters { }
 namespace Privobex.BuildMaster.Extensibility.ProcessRunners { }
 namespace Privobex.BuildMaster.Extensibility.Actions.BuildMaster { }
 namespace Privobex.Web.Controls.ExactElements { }
+namespace Privobex.Web.Controls.BoundControls { }
+namespace Privobex.BuildMaster.Web.Controls.CoreLayout { }
+namespace Privobex.Web.Controls.SimpleHtml.ClickBehavior { }
+namespace Privobex.Web.Controls.SimpleHtml.Navigation { }
+namespace Privobex.Web.Reporting { }
