@@ -10,7 +10,7 @@ namespace Privobex.BuildMaster.Web.Controls
     /// Utility methods for dealing with web controls.
     /// </summary>
     [Browsable(false), EditorBrowsable(EditorBrowsableState.Never), Obsolete("CUtil will be removed in BuildMaster v5. Use the this.Controls.Add(...) extension methods in Privobex.Web.Controls on the Controls property.")]
-    public static class CUtil
+    public static partial class CUtil
     {
         /// <summary>
         /// Adds the specified control to the other control's child controls.

@@ -7,9 +7,20 @@ namespace Privobex.BuildMaster.Web.Controls
     public class StandardFormField : Div
     {
         public StandardFormField(string label, params Control[] controls)
-            : base(string.IsNullOrEmpty(label) ? null : new Div(label) { Class = "label" }, new Div(controls) { Class = "controls" })
+            : base(new Div(controls) { Class = "controls" })
         {
+            this.LabelText = label;
             this.Classes.Add("standardFormField");
+        }
+
+        /// <summary>The field's label, which a page may change before the field renders.</summary>
+        public string LabelText { get; set; }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            if (!string.IsNullOrEmpty(this.LabelText))
+                this.Controls.AddAt(0, new Div(this.LabelText) { Class = "label" });
         }
     }
 }

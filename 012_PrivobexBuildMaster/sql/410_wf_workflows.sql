@@ -235,8 +235,9 @@ LANGUAGE sql STABLE AS $$
      ORDER BY A."Approval_Sequence"
 $$;
 
--- With the action code A, adds an approval (last) unless the principal already has one on the step, which
--- AlreadyExists_Indicator then says; with U, updates the one at the sequence; with R, removes it.
+-- With the action code A and no sequence, adds an approval (last) unless the principal already has one on
+-- the step, which AlreadyExists_Indicator then says; with A and a sequence, updates the one at the sequence;
+-- with R, removes it.
 CREATE FUNCTION "Workflows_AddOrRemoveApproval"("Workflow_Id" integer, "Environment_Id" integer, "Approval_Sequence" integer,
     "Principal_Name" varchar, "Approval_Description" text, "PrincipalType_Code" char, "OrGroup_Indicator" boolean,
     "RequiredInGroup_Count" integer, "Action_Code" char, INOUT "AlreadyExists_Indicator" boolean)
@@ -244,7 +245,7 @@ LANGUAGE plpgsql AS $$
 #variable_conflict use_column
 BEGIN
     "AlreadyExists_Indicator" := FALSE;
-    IF $9 = 'A' THEN
+    IF $9 = 'A' AND $3 IS NULL THEN
         IF EXISTS (SELECT 1 FROM "WorkflowStepApprovals" A WHERE A."Workflow_Id" = $1 AND A."Environment_Id" = $2
                       AND A."Principal_Name" = $4 AND A."PrincipalType_Code" = COALESCE($6, 'U')) THEN
             "AlreadyExists_Indicator" := TRUE;
@@ -253,7 +254,7 @@ BEGIN
                 (SELECT COALESCE(MAX(A."Approval_Sequence"), 0) + 1 FROM "WorkflowStepApprovals" A WHERE A."Workflow_Id" = $1 AND A."Environment_Id" = $2),
                 $4, COALESCE($6, 'U'), $5, COALESCE($7, FALSE), $8);
         END IF;
-    ELSIF $9 = 'U' THEN
+    ELSIF $9 = 'A' THEN
         UPDATE "WorkflowStepApprovals" A
            SET "Principal_Name" = COALESCE($4, A."Principal_Name"), "Approval_Description" = $5,
                "PrincipalType_Code" = COALESCE($6, A."PrincipalType_Code"), "OrGroup_Indicator" = COALESCE($7, A."OrGroup_Indicator"),

@@ -5,7 +5,7 @@ using Privobex.Configuration.Sources;
 
 namespace Privobex.BuildMaster.Web.WebApplication
 {
-    public sealed class WebConfig : Config
+    public sealed partial class WebConfig : Config
     {
         /// <summary>
         /// A single private instance backs every static property, so all of them read and write the

@@ -110,7 +110,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications
                 // Stops here when the environmentId in the query string matches no environment.
                 if (env == null) throw new InvalidOperationException("Environment not found.");
 
-                this.txtName.DirectoryProviderId = Configuration.CoreExConfig.DirectoryProvider;
+                this.txtName.DirectoryProviderId = global::Privobex.BuildMaster.Configuration.CoreExConfig.DirectoryProvider;
 
                 if (ApprovalSequence > 0)
                 {
@@ -144,23 +144,23 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications
 
             // Run on every request, not only the first, so the name field and labels follow the
             // selected type after a postback.
-            this.txtName.DisplayMode = this.ddlApprovalType.SelectedValue == "U" ?  DirectoryBrowser.DisplayModes.UserNames :  DirectoryBrowser.DisplayModes.GroupNames;
+            this.txtName.DisplayMode = this.ddlApprovalType.SelectedValue == "U" ?  DirectoryBrowser.DisplayModes.Users :  DirectoryBrowser.DisplayModes.Groups;
             // The description is cleared first because the switch below adds text to it on every
             // load.
-            this.ctlPrincipalNameFieldGroup.Description.Contents.Controls.Clear();
+            this.ctlPrincipalNameFieldGroup.Description = null;
 
             switch (ddlApprovalType.SelectedValue)
             {
                 case "U":
-                    this.ctlPrincipalNameFieldGroup.Description.Heading = "User Name";
-                    CUtil.Add(this.ctlPrincipalNameFieldGroup.Description.Contents, "Enter the name of the user required for approval.");
+                    this.ctlPrincipalNameFieldGroup.Name = "User Name";
+                    this.ctlPrincipalNameFieldGroup.Description = "Enter the name of the user required for approval.";
                     this.ctlGroupMembersFieldGroup.Visible = false;
                     this.ctlNameFormField.LabelText = "User Name:";
                     break;
 
                 case "G":
-                    this.ctlPrincipalNameFieldGroup.Description.Heading = "Group Name";
-                    CUtil.Add(this.ctlPrincipalNameFieldGroup.Description.Contents, "Enter the name of a group with one or more users required for approval.");
+                    this.ctlPrincipalNameFieldGroup.Name = "Group Name";
+                    this.ctlPrincipalNameFieldGroup.Description = "Enter the name of a group with one or more users required for approval.";
                     this.ctlGroupMembersFieldGroup.Visible = true;
                     this.ctlNameFormField.LabelText = "Group Name:";
                     break;
