@@ -21,6 +21,8 @@ namespace Privobex.BuildMaster.Web.Controls
         public string Name { get; set; }
         public string Description { get; set; }
         public bool EndGroup { get; set; }
+        /// <summary>Draws the group in the narrow layout of the older pop-up pages.</summary>
+        public bool Narrow { get; set; }
 
         protected override void Initialize()
         {
@@ -28,6 +30,8 @@ namespace Privobex.BuildMaster.Web.Controls
             this.Classes.Add("formFieldGroup");
             if (this.EndGroup)
                 this.Classes.Add("endGroup");
+            if (this.Narrow)
+                this.Classes.Add("narrow");
             this.Controls.AddAt(0, new Div(new H3(this.Name ?? string.Empty), new LiteralHtml(this.Description ?? string.Empty)) { Class = "info" });
         }
     }

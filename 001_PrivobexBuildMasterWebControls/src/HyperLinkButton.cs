@@ -22,6 +22,9 @@ namespace Privobex.BuildMaster.Web.Controls
         }
 
         public HyperLinkTypes HyperLinkType { get; set; }
+        /// <summary>The size of the window a pop-up or modal link opens.</summary>
+        public int WindowWidth { get; set; } = 645;
+        public int WindowHeight { get; set; } = 480;
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
@@ -40,7 +43,7 @@ namespace Privobex.BuildMaster.Web.Controls
                     break;
                 case HyperLinkTypes.Popup:
                 case HyperLinkTypes.ModalWindow:
-                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "window.open(this.href, '_blank', 'width=645,height=480,resizable=yes'); return false;");
+                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "window.open(this.href, '_blank', 'width=" + this.WindowWidth + ",height=" + this.WindowHeight + ",resizable=yes'); return false;");
                     break;
             }
             base.AddAttributesToRender(writer);

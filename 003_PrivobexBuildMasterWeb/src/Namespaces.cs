@@ -160,3 +160,7 @@ namespace Privobex.BuildMaster.Data.Filters { }
 namespace Privobex.BuildMaster.Extensibility.ProcessRunners { }
 namespace Privobex.BuildMaster.Extensibility.Actions.BuildMaster { }
 namespace Privobex.Web.Controls.ExactElements { }
+namespace Privobex.BuildMaster.Web.Controls.CoreLayout { }
+namespace Privobex.Web.Controls.SimpleHtml.ClickBehavior { }
+namespace Privobex.Web.Controls.SimpleHtml.Navigation { }
+namespace Privobex.Web.Reporting { }

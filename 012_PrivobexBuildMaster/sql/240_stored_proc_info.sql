@@ -21,7 +21,8 @@ LANGUAGE sql STABLE AS $$
                'Releases_DeleteReleaseDeployables', 'Releases_AddReleaseDeployable',
                'RepositoryMonitors_CreateOrUpdateRepositoryMonitor', 'RepositoryMonitors_DeleteRepositoryMonitor', 'Webhooks_DeleteWebhook',
                'Dashboards_GetApplications', 'ContainerSources_GetContainerSources', 'Servers_SetServerType',
-               'Environments_UpdateServerGroupServers'),
+               'Environments_UpdateServerGroupServers',
+               'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')

@@ -184,6 +184,9 @@ namespace Privobex.BuildMaster.Web.WebApplication
             timeoutFieldInfo?.SetValue(null, BuildMasterConfig.Web.FormsAuthenticationTimeout);
         }
 
+        /// <summary>The product's own client files (/resources, /pages, /controls): embedded, else from the web root.</summary>
+        internal static readonly ClientResourceHandler BmResourcesHandler = new ClientResourceHandler(typeof(Resources.WebResources).Assembly, true);
+
         private static void ConfigureDynamicHttpHandling()
         {
             DynamicHttpHandling.AddHandler(new MappedResourceHandler());
@@ -194,7 +197,7 @@ namespace Privobex.BuildMaster.Web.WebApplication
             DynamicHttpHandling.AddHandler(a => a.Url.StartsWith("/resources", StringComparison.OrdinalIgnoreCase) ||
                 a.Url.StartsWith("/pages", StringComparison.OrdinalIgnoreCase) ||
                 a.Url.StartsWith("/controls", StringComparison.OrdinalIgnoreCase),
-                new ClientResourceHandler(typeof(Resources.WebResources).Assembly, true));
+                BmResourcesHandler);
             DynamicHttpHandling.AddHandler(
                 a => a.Url.StartsWith("/0x44/BuildMaster/Privobex.BuildMaster.Web.WUtil+Builds/DownloadArtifact") || 
                 a.Url.StartsWith("/0x44/BuildMaster/Privobex.BuildMaster.Web.WUtil%2BBuilds/DownloadArtifact"),

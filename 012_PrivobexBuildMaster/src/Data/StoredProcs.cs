@@ -137,7 +137,7 @@ public static partial class StoredProcs
     public static StoredProcedure Applications_AddImportedDeployable(int? Deployable_Id, int? Application_Id)
         => new("Applications_AddImportedDeployable", Arg.Int("@Deployable_Id", Deployable_Id), Arg.Int("@Application_Id", Application_Id));
     public static StoredProcedure Environments_AddOrRemoveServer(int? Server_Id, int? Environment_Id, string AddRemove_Indicator)
-        => new("Environments_AddOrRemoveServer", Arg.Int("@Server_Id", Server_Id), Arg.Int("@Environment_Id", Environment_Id), Arg.Code("@AddRemove_Indicator", AddRemove_Indicator));
+        => new("Environments_AddOrRemoveServer", Arg.Int("@Server_Id", Server_Id), Arg.Int("@Environment_Id", Environment_Id), Arg.YN("@AddRemove_Indicator", AddRemove_Indicator));
     public static StoredProcedure Environments_UpdateServerGroupServers(int? ServerGroup_Id, string ServerIds_Csv)
         => new("Environments_UpdateServerGroupServers", Arg.Int("@ServerGroup_Id", ServerGroup_Id), Arg.Text("@ServerIds_Csv", ServerIds_Csv));
     public static Environments_UpdateServerStatus Environments_UpdateServerStatus(int? Server_Id, string ServerStatus_Code) => new(Server_Id, ServerStatus_Code);

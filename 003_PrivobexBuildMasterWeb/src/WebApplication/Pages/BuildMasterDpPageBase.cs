@@ -182,7 +182,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
             return new
             {
                 HeaderNavigationLinks = new HeaderNavigationLinks(),
-                HeaderApplicationTab = new HeaderApplicationTab(),
+                HeaderApplicationTab = new HeaderApplicationTab(null),
                 ApplicationNavigationBar = appNavBar,
                 BmReleaseNumber,
                 BmBuildNumber,

@@ -24,6 +24,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Resources
             public static ClientResource primary_master_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/primary_master.js", PrivobexLibCR.jquery);
             public static ClientResource icons_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Icons.css");
             public static ClientResource deploymentplans_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/DeploymentPlans.css");
+            public static ClientResource detectserver_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/detectserver.js", PrivobexLibCR.jquery);
         }
 
         /// <summary>

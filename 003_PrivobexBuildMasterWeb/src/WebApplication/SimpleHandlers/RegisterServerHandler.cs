@@ -8,6 +8,7 @@ using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Agents.LegacyTcp;
 using Privobex.BuildMaster.Extensibility.Agents.Soap;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.Data;
 using Privobex.Security;
 using Privobex.Serialization;
 using Privobex.Web.Handlers;
@@ -57,7 +58,7 @@ internal sealed class RegisterServerHandler : SimpleHandler
         if (serverName.Length > 50)
             serverName = serverName.Substring(0, 50);
 
-        var servers = DB.Servers_GetServers(Active_Indicator: YN.Yes).ToList();
+        var servers = DB.Servers_GetServers(IncludeInactive_Indicator: YNIndicator.No).ToList();
         if (servers.Any(s => string.Equals(s.Server_Name, serverName, StringComparison.OrdinalIgnoreCase)))
         {
             if (serverName.Length > 45)
@@ -85,9 +86,8 @@ internal sealed class RegisterServerHandler : SimpleHandler
             DB.Servers_CreateOrUpdateServer(
                 Server_Id: null,
                 Server_Name: serverName,
-                Server_Type_Code: ServerTypeCodes.Server,
-                Agent_Configuration_Text: agent.SerializeToPersistedObjectXml(),
-                Active_Indicator: YN.Yes
+                Agent_Configuration: agent.SerializeToPersistedObjectXml(),
+                Active_Indicator: YNIndicator.Yes
             );
             context.Response.Write("Successfully registered server as " + serverName);
         }

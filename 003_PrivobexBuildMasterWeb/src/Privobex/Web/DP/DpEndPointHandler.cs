@@ -319,13 +319,13 @@ namespace Privobex.Web.DP
 
     }
 
-    [ApiUrl("/dp/api", "/DP/api")]
+    [ApiUrl("/dp/api"), ApiUrl("/DP/api")]
     abstract class ProductBase : DpEndPointHandler
     {
 
     }
 
-    [ApiUrl("v4/product", "v4beta/product")]
+    [ApiUrl("v4/product"), ApiUrl("v4beta/product")]
     sealed class ProductV4 : ProductBase
     {
         [ApiUrl("thousand")]

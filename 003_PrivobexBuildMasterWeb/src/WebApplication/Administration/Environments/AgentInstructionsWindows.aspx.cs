@@ -78,8 +78,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
                     string.Format(
                         Instructions,
                         DownloadAgent.BuildUrl(),
-                        WUtil.RoutedUrl<EditServer>("agentType=" + HttpUtility.UrlEncode(typeof(Extensibility.Agents.Soap.SoapAgent).FullName + "," + typeof(Extensibility.Agents.Soap.SoapAgent).Assembly.GetName().Name)),
-                        WUtil.RoutedUrl<EditServer>("agentType=" + HttpUtility.UrlEncode(typeof(Extensibility.Agents.Tcp.TcpAgent).FullName + "," + typeof(Extensibility.Agents.Tcp.TcpAgent).Assembly.GetName().Name))
+                        WUtil.RoutedUrl<EditServer>("agentType=" + HttpUtility.UrlEncode(typeof(Privobex.BuildMaster.Extensibility.Agents.Soap.SoapAgent).FullName + "," + typeof(Privobex.BuildMaster.Extensibility.Agents.Soap.SoapAgent).Assembly.GetName().Name)),
+                        WUtil.RoutedUrl<EditServer>("agentType=" + HttpUtility.UrlEncode(typeof(Privobex.BuildMaster.Extensibility.Agents.TcpAgent).FullName + "," + typeof(Privobex.BuildMaster.Extensibility.Agents.TcpAgent).Assembly.GetName().Name))
                     )
                 )
             );

@@ -56,7 +56,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
                 this.Title = "Edit Server Group";
 
                 var server = StoredProcs
-                    .Environments_GetServer(this.ServerId, 0).Execute()
+                    .Environments_GetServer(this.ServerId).Execute()
                     .Servers
                     .FirstOrDefault();
                 // FirstOrDefault yields null when no server matches the id, so an unknown serverId

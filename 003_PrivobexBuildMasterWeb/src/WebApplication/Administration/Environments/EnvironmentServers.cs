@@ -10,6 +10,7 @@ using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.ClientResources;
 using Privobex.Diagnostics;
@@ -67,7 +68,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 
             foreach (DataRow serverRow in StoredProcs.Environments_GetServers(YN.Yes).ExecuteDataTable().Rows)
             {
-                AgentBase agent = null;
+                Privobex.Extensibility.Agents.Agent agent = null;
                 // Only plain servers get an agent; groups keep agent null, which later selects the
                 // group icon.
                 if (YN.No.Equals(serverRow["ServerGroup_Indicator"]))

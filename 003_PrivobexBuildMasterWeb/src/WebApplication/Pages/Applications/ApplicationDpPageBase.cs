@@ -37,7 +37,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
         {
         }
 
-        public virtual int ApplicationId => this.ApplicationContext.ApplicationId;
+        public virtual int ApplicationId => ApplicationContext.ApplicationId;
         /// <summary>
         /// The explicit interface member exposes the same id as a nullable value.
         /// </summary>

@@ -23,7 +23,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages._DpExamples
         public override Applications_Extended CreateInitialData()
         {
             //use applicationId to load application
-            return StoredProcs.Applications_GetApplication(ApplicationId).Execute().Applications_Extended.First();
+            return StoredProcs.Applications_GetApplication(ApplicationId).Execute().First();
         }
 
         /// <summary>

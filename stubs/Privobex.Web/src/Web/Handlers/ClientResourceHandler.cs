@@ -41,6 +41,20 @@ namespace Privobex.Web.Handlers
             return new DelegatingHttpHandler(ctx => this.Serve(ctx, url, relative), true);
         }
 
+        /// <summary>
+        /// The file at the physical path when it exists, else the embedded resource of that relative path, else an
+        /// empty stream (the page still opens without the file).
+        /// </summary>
+        public Stream GetResourceStream(string physicalPath, string resourcePath)
+        {
+            if (this.fallBackToWebRoot && !string.IsNullOrEmpty(physicalPath) && File.Exists(physicalPath))
+                return File.OpenRead(physicalPath);
+
+            var resourceName = (resourcePath ?? string.Empty).TrimStart('/').Replace('/', '.');
+            var found = this.assembly.GetManifestResourceNames().FirstOrDefault(n => n.Equals(resourceName, StringComparison.OrdinalIgnoreCase) || n.EndsWith("." + resourceName, StringComparison.OrdinalIgnoreCase));
+            return found != null ? this.assembly.GetManifestResourceStream(found) : new MemoryStream();
+        }
+
         private void Serve(HttpContext context, string url, string relative)
         {
             var response = context.Response;

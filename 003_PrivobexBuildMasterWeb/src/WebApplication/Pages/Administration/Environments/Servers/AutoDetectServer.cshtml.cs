@@ -19,6 +19,7 @@ using Privobex.Web.Handlers;
 using System.Threading;
 using Privobex.Agents;
 using Privobex.Serialization;
+using Privobex.Data;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers
 {
@@ -75,7 +76,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
                 InfoBoxType.Error,
                 new P("BuildMaster could not configure this server automatically. If you are sure an agent is installed, you may continue by supplying connection information manually."),
                 new ActionButtonContainer(
-                    new ButtonLink { InnerText = "Configure Manually", Href = SelectAgentTypePage.BuildUrl(true) }
+                    new ButtonLink { InnerText = "Configure Manually", Href = SelectAgentTypePage.BuildUrl() }
                 )
             )
             {
@@ -173,14 +174,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
                 using (agent)
                 {
                     var fileOps = agent.GetService<IFileOperationsExecuter>();
-                    fileOps.GetDirectoryEntry(
-                        new GetDirectoryEntryCommand
-                        {
-                            Path = FileOperationsExecuter.GetBaseWorkingDirectory(fileOps),
-                            IncludeRootPath = false,
-                            Recurse = false
-                        }
-                    );
+                    fileOps.GetDirectoryInfoAsync(FileOperationsExecuter.GetBaseWorkingDirectory(fileOps)).GetAwaiter().GetResult();
                 }
 
                 return true;
@@ -202,7 +196,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
                 name = name.Substring(0, 50);
 
             // Case-insensitive, so "Build01" and "build01" count as the same name.
-            var existingServerNames = DB.Environments_GetServers(YN.Yes)
+            var existingServerNames = DB.Servers_GetServers(YNIndicator.Yes)
                 .Select(s => s.Server_Name)
                 .ToHashSet(StringComparer.OrdinalIgnoreCase);
 
@@ -236,15 +230,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
             agent.HostName = hostName;
             BuildMasterAgent buildMasterAgent = (BuildMasterAgent)agent;
 
-            int? newId = DB.Environments_CreateOrUpdateServer(
+            int? newId = DB.Servers_CreateOrUpdateServer(
                 Server_Id: null,
                 Server_Name: name,
-                ServerType_Code: ServerTypeCodes.Server,
                 Agent_Configuration: Persistence.SerializeToPersistedObjectXml(buildMasterAgent),
-                Active_Indicator: YN.Yes,
-                Locale_Name: null,
-                Server_Notes: null,
-                VersionControlAgentOnly_Indicator: null
+                Active_Indicator: YNIndicator.Yes
             );
 
             // A new server was requested, so an ID is expected back; the client navigates to its

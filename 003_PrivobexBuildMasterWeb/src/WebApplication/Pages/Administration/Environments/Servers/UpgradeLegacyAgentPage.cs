@@ -18,6 +18,10 @@ using Privobex.Web.HttpArgs;
 using System;
 using Privobex.BuildMaster.Extensibility.Agents.LegacyTcp;
 using Privobex.BuildMaster.Extensibility;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
+using ExecutionInProgressPage = Privobex.BuildMaster.Web.WebApplication.Pages.Executions.ExecutionInProgressPage;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environments.Servers
 {
@@ -80,7 +84,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Environme
                     };
                     // Passing Server_Id updates the existing server instead of creating a new one.
                     // Name, active flag and type code are carried over unchanged.
-                    DB.Servers_CreateOrUpdateServer(server.Server_Name, Persistence.SerializeToPersistedObjectXml(otterAgent), server.Active_Indicator, server.ServerType_Code, Server_Id: server.Server_Id);
+                    DB.Servers_CreateOrUpdateServer(server.Server_Name, Persistence.SerializeToPersistedObjectXml(otterAgent), server.Active_Indicator, Server_Id: server.Server_Id);
 
                     this.RedirectAndCompleteRequest(CreateOrEditServerPage.BuildUrl(this.ServerId));
                 }

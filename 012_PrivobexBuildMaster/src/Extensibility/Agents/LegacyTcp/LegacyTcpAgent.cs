@@ -1,0 +1,27 @@
+using System.ComponentModel;
+using Privobex.Documentation;
+using Privobex.Serialization;
+
+namespace Privobex.BuildMaster.Extensibility.Agents.LegacyTcp;
+
+/// <summary>
+/// The pre-5.1 self-hosted agent (binary TCP protocol). Only its persisted settings are kept, so that
+/// servers registered with it can be listed, edited and converted; the server offers none of its
+/// services (the older protocol is not rebuilt), so asking it for one throws NotSupportedException.
+/// </summary>
+[DisplayName("Legacy Agent (Self-hosted)")]
+[Description("An agent running as a Windows service on a remote server, reached over the older binary TCP protocol.")]
+public sealed class LegacyTcpAgent : BuildMasterAgent, IHostedAgent
+{
+    [Persistent]
+    public string HostName { get; set; }
+
+    [Persistent]
+    public int PortNumber { get; set; }
+
+    public override RichDescription GetDescription() => new($"Legacy TCP Agent ({this.HostName}:{this.PortNumber})");
+
+    protected override object GetAgentServiceInternal(Type service) => null;
+
+    public IHostedAgentInfo GetHostedAgentInfo(IHostedAgentContext context) => throw new NotSupportedException("The pre-5.1 agent protocols are not available on this server.");
+}
