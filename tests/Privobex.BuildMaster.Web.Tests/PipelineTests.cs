@@ -110,7 +110,7 @@ namespace Privobex.BuildMaster.Web.Tests
                 this.process.BeginErrorReadLine();
             }
 
-            public async Task<(HttpStatusCode Status, string Body)> SendAsync(HttpMethod method, string path, (string Name, string Value)? header = null, Dictionary<string, string> form = null)
+            public async Task<(HttpStatusCode Status, string Body)> SendAsync(HttpMethod method, string path, (string Name, string Value)? header = null, Dictionary<string, string> form = null, (string Text, string MediaType)? body = null)
             {
                 using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = System.TimeSpan.FromSeconds(60) })
                 {
@@ -121,6 +121,8 @@ namespace Privobex.BuildMaster.Web.Tests
                             request.Headers.Add(header.Value.Name, header.Value.Value);
                         if (form != null)
                             request.Content = new FormUrlEncodedContent(form);
+                        if (body != null)
+                            request.Content = new StringContent(body.Value.Text, System.Text.Encoding.UTF8, body.Value.MediaType);
                         try
                         {
                             using (var response = await client.SendAsync(request))
