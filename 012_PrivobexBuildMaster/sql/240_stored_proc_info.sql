@@ -29,7 +29,8 @@ LANGUAGE sql STABLE AS $$
                'Workflows_SetBuildStep', 'Workflows_GetPromotionApprovalRequirements', 'Workflows_AddOrRemoveApproval',
                'Workflows_MoveApproval', 'Promotions_GetRequirements', 'Promotions_CreateOrUpdateRequirement',
                'Promotions_DeleteRequirement',
-               'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup'),
+               'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup',
+               'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
