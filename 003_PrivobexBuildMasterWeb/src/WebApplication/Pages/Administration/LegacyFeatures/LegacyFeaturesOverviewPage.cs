@@ -5,6 +5,7 @@ using Privobex.BuildMaster.Extensibility.ManualExecutions;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions;
 using Privobex.BuildMaster.WebApplication.Pages.Executions;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.Security;
 using Privobex.Serialization;
 using Privobex.Web.Context;
@@ -52,8 +53,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.LegacyFea
                     // Value is read unchecked, so a failed insert that returns no id throws here
                     // instead of redirecting.
                     int id = DB.Executions_CreateManualExecution(
-                        name: "Detect Legacy Features",
-                        configurationXml: executer.SerializeToPersistedObjectXml()
+                        ExecutionType_Name: "Detect Legacy Features",
+                        Execution_Configuration: executer.SerializeToPersistedObjectXml()
                     ).Value;
 
                     ServiceUtil.RunExecuter("Execution Dispatcher");

@@ -36,8 +36,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.LegacyFea
                     // and the parent is sent to the progress page for the new id.
                     var executer = new MigrateLegacyConfigurationFilesExecution();
                     int id = DB.Executions_CreateManualExecution(
-                        name: "Migrate Configuration Files",
-                        configurationXml: executer.SerializeToPersistedObjectXml()
+                        ExecutionType_Name: "Migrate Configuration Files",
+                        Execution_Configuration: executer.SerializeToPersistedObjectXml()
                     ).Value;
 
                     ServiceUtil.RunExecuter("Execution Dispatcher");
