@@ -263,7 +263,3 @@ LANGUAGE sql STABLE AS $$
      ORDER BY P."Plan_Name"
 $$;
 
-CREATE FUNCTION "Pipelines_GetPipelines"() RETURNS SETOF "Pipelines"
-LANGUAGE sql STABLE AS $$
-    SELECT * FROM "Pipelines" ORDER BY "Pipeline_Name"
-$$;

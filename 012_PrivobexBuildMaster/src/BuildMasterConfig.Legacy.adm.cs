@@ -55,13 +55,6 @@ public static partial class BuildMasterConfig
             get => ReadValue<bool>();
             set => WriteValue(value);
         }
-        /// <summary>Whether source control triggered builds are in use.</summary>
-        [Undisclosed]
-        public static bool? ScmTriggers
-        {
-            get => ReadValue<bool>();
-            set => WriteValue(value);
-        }
         /// <summary>Whether URL build triggers are in use.</summary>
         [Undisclosed]
         public static bool? UrlTriggers

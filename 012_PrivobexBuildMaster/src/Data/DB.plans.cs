@@ -61,9 +61,6 @@ namespace Privobex.BuildMaster.Data
         public static int? Plans_CreateOrUpdateDeploymentPlan(string DeploymentPlan_Name = null, YNIndicator? AllowLocalChanges_Indicator = null, int? Application_Id = null, int? DeploymentPlan_Id = null)
             => StoredProcs.Plans_CreateOrUpdateDeploymentPlan(DeploymentPlan_Id, DeploymentPlan_Name, null, Application_Id, AllowLocalChanges_Indicator).Execute() ?? DeploymentPlan_Id;
 
-        /// <summary>Every pipeline, global or of an application.</summary>
-        public static IList<Tables.Pipelines> Pipelines_GetPipelines() => Context.Default.Pipelines_GetPipelines().ToList();
-
         public static partial class Outputs
         {
             /// <summary>The deployment plans, then the applications' uses of them.</summary>
@@ -104,8 +101,6 @@ namespace Privobex.BuildMaster.Data
                     };
                 }
             }
-
-            public IEnumerable<Tables.Pipelines> Pipelines_GetPipelines() => this.EnumerateTable<Tables.Pipelines>("Pipelines_GetPipelines", []);
 
             public IEnumerable<Tables.Plans_Extended> Plans_GetPlan(int? Plan_Id)
                 => this.EnumerateTable<Tables.Plans_Extended>("Plans_GetPlan", ArgFactory.Plans_GetPlan(Plan_Id));
