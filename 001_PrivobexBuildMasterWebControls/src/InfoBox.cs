@@ -33,6 +33,7 @@ namespace Privobex.BuildMaster.Web.Controls
             public const InfoBoxType Help = InfoBoxType.Help;
             public const InfoBoxType Alert = InfoBoxType.Warning;
             public const InfoBoxType Notice = InfoBoxType.Notice;
+            public const InfoBoxType Note = InfoBoxType.Note;
         }
     }
 }

@@ -30,6 +30,17 @@ namespace Privobex.BuildMaster
             public static ProviderBase CreateProviderFromId(int providerId) => CreateProviderFromId<ProviderBase>(providerId);
 
             /// <summary>
+            /// The stored provider with the id, working through the agent (disposed with the
+            /// provider when <paramref name="ownsAgent"/> is true).
+            /// </summary>
+            public static TProvider CreateProviderFromId<TProvider>(int providerId, Extensibility.Agents.BuildMasterAgent agent, bool ownsAgent) where TProvider : ProviderBase
+            {
+                var provider = CreateProviderFromId<TProvider>(providerId);
+                provider.SetAgent(Extensibility.Agents.AgentBase.FromAgent(agent), ownsAgent);
+                return provider;
+            }
+
+            /// <summary>
             /// The <see cref="Domains.ProviderTypes"/> code of a provider type, from its base class;
             /// for a type of none of them, null or (when <paramref name="throwIfNotFound"/>) an error.
             /// </summary>

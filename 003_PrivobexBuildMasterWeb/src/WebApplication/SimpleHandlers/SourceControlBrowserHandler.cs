@@ -9,6 +9,7 @@ using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Extensibility.Providers.SourceControl;
 using Privobex.BuildMaster.Variables;
+using Privobex.BuildMaster.Web.Controls;
 using Privobex.Extensibility;
 using Privobex.Web;
 using Privobex.Web.Handlers;

@@ -66,6 +66,12 @@ public abstract class BuildMasterAgent : Agent
 
         return agent;
     }
+    /// <summary>
+    /// The agent of the BuildMaster server itself (the built-in extensions' local agent), for work
+    /// that runs on no configured server.
+    /// </summary>
+    public static BuildMasterAgent CreateLocalAgent()
+        => (BuildMasterAgent)Activator.CreateInstance(Type.GetType("Privobex.BuildMaster.Extensibility.Agents.Local.LocalAgent,BuildMasterExtensions", true))!;
 
 
     /// <summary>

@@ -30,7 +30,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 
         protected override void CreateChildControls()
         {
-            var scmProviders = StoredProcs.Providers_GetProviders(ProviderTypes.SourceControl, null, null).Execute();
+            var scmProviders = DB.Providers_GetProviders(ProviderTypes.SourceControl, null, null);
 
             if (!scmProviders.Any())
             {
