@@ -28,7 +28,7 @@ LANGUAGE sql STABLE AS $$
                'Workflows_CloneWorkflow', 'Workflows_CreateOrUpdateWorkflowStep', 'Workflows_DeleteStep', 'Workflows_MoveWorkflowStep',
                'Workflows_SetBuildStep', 'Workflows_GetPromotionApprovalRequirements', 'Workflows_AddOrRemoveApproval',
                'Workflows_MoveApproval', 'Promotions_GetRequirements', 'Promotions_CreateOrUpdateRequirement',
-               'Promotions_DeleteRequirement',
+               'Promotions_DeleteRequirement', 'Executions_GetManualActionsInProgressForUser', 'Executions_CompleteManualAction',
                'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup'),
            NULL::varchar,
            NULL::varchar,

@@ -72,6 +72,14 @@ namespace Privobex.BuildMaster.Web
 
                 return list;
             }
+
+            /// <summary>Completes the manual action named by the executionPlanActionId argument as done by the user, then returns to the page that asked.</summary>
+            public static void ProcessManualAction(HttpContext context)
+            {
+                int manualActionId = int.Parse(context.Request.QueryString["executionPlanActionId"]);
+                StoredProcs.Executions_CompleteManualAction(manualActionId, WebUserContext.Current.UserInfo.UserName).Execute();
+                RedirectBack(context);
+            }
         }
 
         public static class Environments
