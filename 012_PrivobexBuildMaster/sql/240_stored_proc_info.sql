@@ -30,7 +30,8 @@ LANGUAGE sql STABLE AS $$
                'Workflows_MoveApproval', 'Promotions_GetRequirements', 'Promotions_CreateOrUpdateRequirement',
                'Promotions_DeleteRequirement',
                'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup',
-               'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier'),
+               'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier',
+               'Promotions_DeleteRequirement', 'Executions_GetManualActionsInProgressForUser', 'Executions_CompleteManualAction'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
