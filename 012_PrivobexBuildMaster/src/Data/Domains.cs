@@ -1697,6 +1697,13 @@ public static partial class Domains
         public const string Build = "B";
         public const string Promotion = "P";
         public const string Execution = "X";
+        // The scopes of the older system variables (VariableDefinitions_Extended.Scope_Code).
+        public const string Global = "G";
+        public const string ApplicationGroup = "AG";
+        public const string Application = "A";
+        public const string Deployable = "D";
+        public const string Environment = "E";
+        public const string Server = "S";
 
         public static string GetName(string code)
         {
@@ -1706,6 +1713,12 @@ public static partial class Domains
                 case Build: return "Build";
                 case Promotion: return "Promotion";
                 case Execution: return "Execution";
+                case Global: return "Global";
+                case ApplicationGroup: return "Application Group";
+                case Application: return "Application";
+                case Deployable: return "Deployable";
+                case Environment: return "Environment";
+                case Server: return "Server";
                 default: throw new ArgumentOutOfRangeException(nameof(code));
             }
         }

@@ -10,7 +10,8 @@ using Privobex.Extensibility;
 namespace Privobex.BuildMaster.Extensibility.ManualExecutions
 {
     /// <summary>
-    /// Looks for the legacy features whose data this server holds and stores what it finds in the
+    /// Looks for the legacy features whose data this server holds (providers, change controls, older
+    /// system variables, extension configuration profiles) and stores what it finds in the
     /// legacy settings, with this run as the last detection run; a feature it does not check keeps
     /// no finding, and the dashboard shows it as unknown.
     /// </summary>
@@ -20,6 +21,7 @@ namespace Privobex.BuildMaster.Extensibility.ManualExecutions
         {
             BuildMasterConfig.Legacy.SourceControlProviders = Detect(context, "Source control providers", () => DB.Providers_GetProviders(Domains.ProviderTypes.SourceControl).Count);
             BuildMasterConfig.Legacy.IssueTrackingProviders = Detect(context, "Issue tracking providers", () => DB.Providers_GetProviders(Domains.ProviderTypes.IssueTracking).Count);
+            BuildMasterConfig.Legacy.Variables = Detect(context, "Legacy (non-template) variables", () => DB.Variables_GetVariableDefinitions().Count);
             BuildMasterConfig.Legacy.ChangeControls = Detect(context, "Change controls", () => DB.ChangeControls_GetChangeControls(null, null, null, null).ChangeControls_Extended.Count);
             BuildMasterConfig.Legacy.ExtensionConfigurations = Detect(
                 context,

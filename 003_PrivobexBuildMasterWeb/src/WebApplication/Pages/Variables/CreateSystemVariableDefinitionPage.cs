@@ -121,7 +121,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
         {
             if (scope == Domains.VariableScope.Application)
             {
-                var application = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.FirstOrDefault();
+                var application = DB.Applications_GetApplication(this.ApplicationId);
                 if (application != null)
                 {
                     return application.Application_Name;
@@ -172,7 +172,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
             System.Collections.Generic.IEnumerable<SelectListItem> items = null;
 
             if (scope == Domains.VariableScope.Application)
-                items = DB.Applications_GetApplications().Select(i => new SelectListItem(i.Application_Name, i.Application_Id.ToString()));
+                items = DB.Applications_GetApplications(null).Select(i => new SelectListItem(i.Application_Name, i.Application_Id.ToString()));
             else if (scope == Domains.VariableScope.ApplicationGroup)
                 items = DB.ApplicationGroups_GetApplicationGroups().Select(i => new SelectListItem(i.ApplicationGroup_Name, i.ApplicationGroup_Id.ToString()));
             else if (scope == Domains.VariableScope.Deployable)
