@@ -6,6 +6,17 @@ namespace Privobex.BuildMaster.Web.Controls
 {
     public sealed class PartialRenderDirective
     {
+        public PartialRenderDirective()
+        {
+        }
+
+        /// <summary>The target to render again, and the data the page's partial render is asked with.</summary>
+        public PartialRenderDirective(Control target, string data)
+        {
+            this.Target = target;
+            this.Data = data;
+        }
+
         public Control Target { get; set; }
         public String Data { get; set; }
 

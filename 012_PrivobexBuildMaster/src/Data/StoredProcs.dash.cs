@@ -12,4 +12,8 @@ public static partial class StoredProcs
     public static StoredProcedure Dashboards_CreateOrUpdateGadget(int? Gadget_Id, int? Dashboard_Id, int? Dashboard_Zone, int? Display_Sequence, string DashboardGadget_Name, string DashboardGadget_Description, string DashboardGadget_Configuration)
         => new("Dashboards_CreateOrUpdateGadget", Arg.Int("@Gadget_Id", Gadget_Id), Arg.Int("@Dashboard_Id", Dashboard_Id), Arg.Int("@Dashboard_Zone", Dashboard_Zone), Arg.Int("@Display_Sequence", Display_Sequence),
             Arg.Text("@DashboardGadget_Name", DashboardGadget_Name), Arg.Text("@DashboardGadget_Description", DashboardGadget_Description), Arg.Text("@DashboardGadget_Configuration", DashboardGadget_Configuration));
+
+    /// <summary>The notes of a release (none when there is no such release), or of one build of it, named by their numbers.</summary>
+    public static Releases_GetReleaseNotes Releases_GetReleaseNotes(int? Application_Id, string Release_Number, string Build_Number)
+        => new(DB.Releases_GetReleaseSlim(Application_Id, Release_Number)?.Release_Id, Build_Number == null ? null : DB.Builds_GetBuild(Application_Id, Release_Number, Build_Number)?.Build_Id);
 }

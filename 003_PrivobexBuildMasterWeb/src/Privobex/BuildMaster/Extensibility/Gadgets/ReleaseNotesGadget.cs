@@ -9,6 +9,10 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
+using EditReleaseNotePage = Privobex.BuildMaster.Web.WebApplication.Pages.Releases.EditReleaseNotePage;
+using ModalHyperLink = Privobex.BuildMaster.Web.Controls.ModalHyperLink;
+using PartialRenderDirective = Privobex.BuildMaster.Web.Controls.PartialRenderDirective;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Extensibility.Gadgets
 {
@@ -57,7 +61,7 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets
                     new StyledTableCell(new ActionButtonContainer(
                         new ModalHyperLink
                         {
-                            NavigateUrl = EditReleaseNotePage.BuildUrl(note.Application_Id, note.Release_Number, sequenceId: note.ReleaseNote_Sequence),
+                            NavigateUrl = EditReleaseNotePage.BuildUrl(note.Release_Id, sequenceNumber: note.ReleaseNote_Sequence),
                             CssClass = "SmallEditButton",
                             UpdateOnClose = new PartialRenderDirective(tbl, "release-notes"),
                             Visible = WebUserContext.CanPerformTask(SecuredTask.Release_EditReleaseNote, context.ApplicationGroupId, context.ApplicationId, note.Environment_Id)
@@ -89,7 +93,7 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets
                 tbl.Rows.Add(new StyledTableRow(new StyledTableCell(
                     new OpenModalButtonLink
                     {
-                        Href = EditReleaseNotePage.BuildUrl(context.ApplicationId.Value, context.ReleaseNumber, context.BuildNumber),
+                        Href = EditReleaseNotePage.BuildUrl(DB.Releases_GetReleaseSlim(context.ApplicationId, context.ReleaseNumber).Release_Id, context.BuildNumber == null ? null : DB.Builds_GetBuild(context.ApplicationId, context.ReleaseNumber, context.BuildNumber)?.Build_Id),
                         InnerText = "Add Note",
                         UpdateOnClose = new PartialRenderDirective(tbl, "release-notes")
                     })
