@@ -89,19 +89,21 @@ SELECT DP."Application_Id", A."Application_Name", DP."DeploymentPlan_Id", DP."De
 -- Plans_GetDeploymentPlans, Plans_GetDeploymentPlan and Plans_GetDeploymentPlanActionGroup return several
 -- result sets: PostgresDatabaseContext runs them as scripts (PostgresDatabaseContext.Plans.cs).
 
--- A new deployment plan, or a renamed one with new OtterScript; the plan's id comes back in DeploymentPlan_Id.
+-- A new deployment plan (of an application and environment when given), or a renamed one with new OtterScript;
+-- the plan's id comes back in DeploymentPlan_Id.
 CREATE FUNCTION "Plans_CreateOrUpdateDeploymentPlan"(INOUT "DeploymentPlan_Id" integer, "DeploymentPlan_Name" varchar,
-    "OtterScript_Bytes" bytea, "Application_Id" integer DEFAULT NULL, "AllowLocalChanges_Indicator" boolean DEFAULT NULL)
+    "OtterScript_Bytes" bytea, "Application_Id" integer DEFAULT NULL, "AllowLocalChanges_Indicator" boolean DEFAULT NULL,
+    "Environment_Id" integer DEFAULT NULL)
 LANGUAGE plpgsql AS $$
 BEGIN
     IF $1 IS NULL THEN
-        INSERT INTO "DeploymentPlans" ("DeploymentPlan_Name", "OtterScript_Bytes", "Application_Id", "AllowLocalChanges_Indicator")
-        VALUES ($2, $3, $4, COALESCE($5, FALSE))
+        INSERT INTO "DeploymentPlans" ("DeploymentPlan_Name", "OtterScript_Bytes", "Application_Id", "AllowLocalChanges_Indicator", "Environment_Id")
+        VALUES ($2, $3, $4, COALESCE($5, FALSE), $6)
         RETURNING "DeploymentPlans"."DeploymentPlan_Id" INTO "DeploymentPlan_Id";
     ELSE
         UPDATE "DeploymentPlans" P
            SET "DeploymentPlan_Name" = $2, "OtterScript_Bytes" = COALESCE($3, P."OtterScript_Bytes"),
-               "AllowLocalChanges_Indicator" = COALESCE($5, P."AllowLocalChanges_Indicator")
+               "AllowLocalChanges_Indicator" = COALESCE($5, P."AllowLocalChanges_Indicator"), "Environment_Id" = COALESCE($6, P."Environment_Id")
          WHERE P."DeploymentPlan_Id" = $1;
     END IF;
 END
@@ -266,4 +268,15 @@ $$;
 CREATE FUNCTION "Pipelines_GetPipelines"() RETURNS SETOF "Pipelines"
 LANGUAGE sql STABLE AS $$
     SELECT * FROM "Pipelines" ORDER BY "Pipeline_Name"
+$$;
+
+-- The deployables (at most Deployable_Count) whose name or whose application's name starts with the text, as
+-- the action group page's deployable picker searches them.
+CREATE FUNCTION "Applications_FindDeployables"("Search_Text" varchar, "Deployable_Count" integer) RETURNS SETOF "Deployables_Extended"
+LANGUAGE sql STABLE AS $$
+    SELECT * FROM "Deployables_Extended" D
+     WHERE D."Deployable_Name" ILIKE replace(replace(replace($1, '\', '\\'), '%', '\%'), '_', '\_') || '%'
+        OR D."Application_Name" ILIKE replace(replace(replace($1, '\', '\\'), '%', '\%'), '_', '\_') || '%'
+     ORDER BY D."Application_Name", D."Deployable_Name"
+     LIMIT $2
 $$;

@@ -32,4 +32,28 @@ public sealed class DeploymentPlanActionGroupTests
         DB.Plans_DeleteDeploymentPlan(sourcePlanId);
         Assert.Equal(2, DB.Plans_GetDeploymentPlan(targetPlanId).ActionGroupActions_Extended.Count(a => a.ActionGroup_Id == actionGroupId));
     }
+
+    [Fact]
+    public void ExportedPlanIsImportedIntoAnotherPlan()
+    {
+        var sourcePlanId = DB.Plans_CreateOrUpdateDeploymentPlan("Exported");
+        var groupId = DB.Plans_CreateDeploymentPlanActionGroup(sourcePlanId, null, "Build", "Builds it", null, "BuildServer", Domains.YN.Yes, Domains.YN.Yes, null, null, null, null);
+        var actionGroupId = DB.Plans_GetDeploymentPlanActionGroup(groupId).DeploymentPlanActionGroups_Extended.Single().ActionGroup_Id;
+        DB.Plans_CreateOrUpdateAction(actionGroupId, null, null, "Target", "Copies the files", true, "<config/>", "Copy", false, 3, false, null, null, null);
+
+        var xml = new MemoryStream();
+        using (var writer = System.Xml.XmlWriter.Create(xml))
+            Util.Plans.ExportToXml(sourcePlanId.Value, writer);
+        var targetPlanId = DB.Plans_CreateOrUpdateDeploymentPlan("Imported");
+        xml.Position = 0;
+        Util.Plans.UploadUtil.ImportFromXml(targetPlanId.Value, xml);
+
+        var target = DB.Plans_GetDeploymentPlan(targetPlanId);
+        var group = target.DeploymentPlanActionGroups_Extended.Single();
+        Assert.Equal(("Build", "Builds it", "BuildServer", true, true), (group.ActionGroup_Name, group.ActionGroup_Description, group.Server_Variable_Name, (bool)group.Active_Indicator, (bool)group.Parallel_Indicator));
+        var action = target.ActionGroupActions_Extended.Single();
+        Assert.Equal(("Copy", "Copies the files", "Target", "<config/>", 3, true, false), (action.Short_Description, action.Long_Description, action.Server_Variable_Name, action.Action_Configuration, action.Retry_Count, (bool)action.ResumeNextOnFailure_Indicator, (bool)action.Active_Indicator));
+
+        Assert.Equal(Util.Plans.ValidationLevel.Error, Util.Plans.UploadUtil.ValidateXml(new MemoryStream(System.Text.Encoding.UTF8.GetBytes("<Other/>"))).Single().Level);
+    }
 }

@@ -61,6 +61,10 @@ namespace Privobex.BuildMaster.Data
         public static int? Plans_CreateOrUpdateDeploymentPlan(string DeploymentPlan_Name = null, YNIndicator? AllowLocalChanges_Indicator = null, int? Application_Id = null, int? DeploymentPlan_Id = null)
             => StoredProcs.Plans_CreateOrUpdateDeploymentPlan(DeploymentPlan_Id, DeploymentPlan_Name, null, Application_Id, AllowLocalChanges_Indicator).Execute() ?? DeploymentPlan_Id;
 
+        /// <summary>The deployables (at most Deployable_Count) whose name or whose application's name starts with the text.</summary>
+        public static IList<Tables.Deployables> Applications_FindDeployables(string Search_Text, int? Deployable_Count)
+            => StoredProcs.Applications_FindDeployables(Search_Text, Deployable_Count).Execute();
+
         /// <summary>Every pipeline, global or of an application.</summary>
         public static IList<Tables.Pipelines> Pipelines_GetPipelines() => Context.Default.Pipelines_GetPipelines().ToList();
 

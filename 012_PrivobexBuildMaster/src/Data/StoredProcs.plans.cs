@@ -45,7 +45,10 @@ public static partial class StoredProcs
             Arg.Text("@Predicate_Configuration", Predicate_Configuration), Arg.Int("@DeploymentPlanActionGroup_Id", DeploymentPlanActionGroup_Id, System.Data.ParameterDirection.InputOutput));
 
     /// <summary>Creates (with no id) or updates a deployment plan, of an application when given; the id comes back in DeploymentPlan_Id.</summary>
-    public static ScalarProcedure<int?> Plans_CreateOrUpdateDeploymentPlan(int? DeploymentPlan_Id, string DeploymentPlan_Name, byte[] OtterScript_Bytes, int? Application_Id, YNIndicator? AllowLocalChanges_Indicator)
+    public static ScalarProcedure<int?> Plans_CreateOrUpdateDeploymentPlan(int? DeploymentPlan_Id, string DeploymentPlan_Name, byte[] OtterScript_Bytes, int? Application_Id, YNIndicator? AllowLocalChanges_Indicator,
+        int? Environment_Id = null)
         => new("Plans_CreateOrUpdateDeploymentPlan", "@DeploymentPlan_Id", Arg.Int("@DeploymentPlan_Id", DeploymentPlan_Id, System.Data.ParameterDirection.InputOutput), Arg.Text("@DeploymentPlan_Name", DeploymentPlan_Name),
-            Arg.Bytes("@OtterScript_Bytes", OtterScript_Bytes), Arg.Int("@Application_Id", Application_Id), Arg.YN("@AllowLocalChanges_Indicator", AllowLocalChanges_Indicator));
+            Arg.Bytes("@OtterScript_Bytes", OtterScript_Bytes), Arg.Int("@Application_Id", Application_Id), Arg.YN("@AllowLocalChanges_Indicator", AllowLocalChanges_Indicator), Arg.Int("@Environment_Id", Environment_Id));
+    public static StoredProcedure<Tables.Deployables> Applications_FindDeployables(string Search_Text, int? Deployable_Count)
+        => new("Applications_FindDeployables", Arg.Text("@Search_Text", Search_Text), Arg.Int("@Deployable_Count", Deployable_Count));
 }

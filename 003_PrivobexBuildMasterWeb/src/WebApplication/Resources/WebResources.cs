@@ -25,6 +25,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Resources
             public static ClientResource icons_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/Icons.css");
             public static ClientResource deploymentplans_css => new StylesheetResource(typeof(WebResources).Assembly, "/Resources/StyleSheets/DeploymentPlans.css");
             public static ClientResource detectserver_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/detectserver.js", PrivobexLibCR.jquery);
+            public static ClientResource deployablepicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/deployablepicker.js", PrivobexLibCR.jquery);
             public static ClientResource actiongrouppicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/actiongrouppicker.js", PrivobexLibWebCR.knockout);
 
             public static class deploymentplans

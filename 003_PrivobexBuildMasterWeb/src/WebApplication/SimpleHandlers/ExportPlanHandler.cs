@@ -58,7 +58,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers
                 context.Response.Clear();
                 context.Response.AddHeader("Content-Disposition", $"attachment; filename=\"{fileName}\"");
                 context.Response.ContentType = "text/xml";
-                Plans.ExportToXml(deploymentPlanId, writer);
+                Util.Plans.ExportToXml(deploymentPlanId, writer);
                 context.Response.Output.Close();
             }
         }

@@ -31,9 +31,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 
         private sealed class DeployablePicker : HiddenField
         {
-            private readonly Lazy<Applications_GetApplication> getApplicationInfo;
+            private readonly Lazy<Applications_Extended> getApplicationInfo;
             private readonly Lazy<Applications_Extended> getApplication;
-            private readonly Lazy<List<Deployables_Extended>> getDeployables;
+            private readonly Lazy<List<Deployables>> getDeployables;
             private readonly Lazy<List<DeployablesImported_Extended>> getImportedDeployables;
             private readonly Lazy<string> getDefaultDeployableName;
             private List<string> deployables;
@@ -41,9 +41,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 
             public DeployablePicker()
             {
-                this.getApplicationInfo = new Lazy<Applications_GetApplication>(() => !this.ApplicationId.HasValue ? null : DB.Applications_GetApplication(this.ApplicationId));
-                this.getApplication = new Lazy<Applications_Extended>(() => getApplicationInfo.Value?.Applications_Extended.First());
-                this.getDeployables = new Lazy<List<Deployables_Extended>>(() => getApplicationInfo.Value?.Deployables_Extended.ToList());
+                this.getApplicationInfo = new Lazy<Applications_Extended>(() => !this.ApplicationId.HasValue ? null : DB.Applications_GetApplication(this.ApplicationId));
+                this.getApplication = new Lazy<Applications_Extended>(() => getApplicationInfo.Value);
+                this.getDeployables = new Lazy<List<Deployables>>(() => !this.ApplicationId.HasValue ? null : DB.Applications_GetDeployables(this.ApplicationId).ToList());
                 this.getImportedDeployables = new Lazy<List<DeployablesImported_Extended>>(() => !this.ApplicationId.HasValue ? null : DB.Applications_GetImportedDeployables(this.ApplicationId).ToList());
                 this.getDefaultDeployableName = new Lazy<string>(() =>
                 {
@@ -232,7 +232,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                         return app.Application_Name;
                 }
 
-                var deployableApp = DB.Applications_GetApplication(applicationId).Applications_Extended.FirstOrDefault();
+                var deployableApp = DB.Applications_GetApplication(applicationId);
                 if (deployableApp != null)
                     return deployableApp.Application_Name;
 

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Web.UI.WebControls;
-using Privobex.BuildMaster.Util.Plans;
+using static Privobex.BuildMaster.Util.Plans;
 using Privobex.Documentation;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -27,7 +27,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
         protected override void CreateChildControls()
         {
             var ctlFile = new FileUpload();
-            var ctlFileValidator = new Controls.StyledCustomValidator();
+            var ctlFileValidator = new Privobex.BuildMaster.Web.Controls.StyledCustomValidator();
             // Without a file the page is invalid, and the Import click returns before anything is
             // read.
             ctlFileValidator.ServerValidate += (s, e) => e.IsValid = ctlFile.HasFile;

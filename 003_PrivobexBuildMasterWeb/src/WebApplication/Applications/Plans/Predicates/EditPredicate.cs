@@ -60,10 +60,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans.Predicates
         {
             this.PreInit += delegate { this.MainContent.Add(this.ctlPredicateEditorHost); };
             this.Load += new EventHandler(EditPredicate_Load);
-            this.ctlPredicateEditorHost.ExtensionSaved += new EventHandler<Controls.Extensions.Internal.ExtensionSavedEventArgs<PredicateBase>>(ctlPredicateEditorHost_ExtensionSaved);
+            this.ctlPredicateEditorHost.ExtensionSaved += new EventHandler<Privobex.BuildMaster.Web.Controls.Extensions.Internal.ExtensionSavedEventArgs<PredicateBase>>(ctlPredicateEditorHost_ExtensionSaved);
         }
 
-        void ctlPredicateEditorHost_ExtensionSaved(object sender, Controls.Extensions.Internal.ExtensionSavedEventArgs<PredicateBase> e)
+        void ctlPredicateEditorHost_ExtensionSaved(object sender, Privobex.BuildMaster.Web.Controls.Extensions.Internal.ExtensionSavedEventArgs<PredicateBase> e)
         {
             string serializedPredicates;
             if (this.AddingNewPredicate)

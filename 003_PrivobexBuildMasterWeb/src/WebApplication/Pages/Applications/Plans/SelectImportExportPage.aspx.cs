@@ -51,7 +51,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         {
             // First() throws if the environment id matches no row, so an unknown or deleted
             // environment fails the request instead of rendering an empty name.
-            var environment = StoredProcs.Environments_GetEnvironment(this.EnvironmentId).Execute().Environments.First();
+            var environment = StoredProcs.Environments_GetEnvironment(this.EnvironmentId).Execute().Environments_Extended.First();
 
             MainContent.Add(
                 new Div(
