@@ -265,11 +265,6 @@ LANGUAGE sql STABLE AS $$
      ORDER BY P."Plan_Name"
 $$;
 
-CREATE FUNCTION "Pipelines_GetPipelines"() RETURNS SETOF "Pipelines"
-LANGUAGE sql STABLE AS $$
-    SELECT * FROM "Pipelines" ORDER BY "Pipeline_Name"
-$$;
-
 -- The deployables (at most Deployable_Count) whose name or whose application's name starts with the text, as
 -- the action group page's deployable picker searches them.
 CREATE FUNCTION "Applications_FindDeployables"("Search_Text" varchar, "Deployable_Count" integer) RETURNS SETOF "Deployables_Extended"

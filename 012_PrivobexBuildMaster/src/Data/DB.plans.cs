@@ -65,9 +65,6 @@ namespace Privobex.BuildMaster.Data
         public static IList<Tables.Deployables> Applications_FindDeployables(string Search_Text, int? Deployable_Count)
             => StoredProcs.Applications_FindDeployables(Search_Text, Deployable_Count).Execute();
 
-        /// <summary>Every pipeline, global or of an application.</summary>
-        public static IList<Tables.Pipelines> Pipelines_GetPipelines() => Context.Default.Pipelines_GetPipelines().ToList();
-
         public static partial class Outputs
         {
             /// <summary>The deployment plans, then the applications' uses of them.</summary>
@@ -108,8 +105,6 @@ namespace Privobex.BuildMaster.Data
                     };
                 }
             }
-
-            public IEnumerable<Tables.Pipelines> Pipelines_GetPipelines() => this.EnumerateTable<Tables.Pipelines>("Pipelines_GetPipelines", []);
 
             public IEnumerable<Tables.Plans_Extended> Plans_GetPlan(int? Plan_Id)
                 => this.EnumerateTable<Tables.Plans_Extended>("Plans_GetPlan", ArgFactory.Plans_GetPlan(Plan_Id));
