@@ -316,3 +316,75 @@ CREATE PROCEDURE "Promotions_DeleteRequirement"("Requirement_Id" integer)
 LANGUAGE sql AS $$
     DELETE FROM "BuildPromotionRequirements" WHERE "Requirement_Id" = $1
 $$;
+
+-- The older promotion requirements of a workflow step (extensions stored as persisted-object XML, in
+-- order), and where each stands for a build promoted to the step's environment, with the state users
+-- edit on the promotion page.
+CREATE TABLE "PromotionRequirements" (
+    "Workflow_Id" integer NOT NULL,
+    "Environment_Id" integer NOT NULL,
+    "PromotionRequirement_Sequence" integer NOT NULL,
+    "PromotionRequirement_Name" varchar NOT NULL,
+    "PromotionRequirement_Description" text,
+    "PromotionRequirement_Configuration" text NOT NULL,
+    PRIMARY KEY ("Workflow_Id", "Environment_Id", "PromotionRequirement_Sequence"),
+    FOREIGN KEY ("Workflow_Id", "Environment_Id") REFERENCES "WorkflowSteps" ON DELETE CASCADE
+);
+
+CREATE TABLE "PromotionRequirementStatuses" (
+    "Application_Id" integer NOT NULL REFERENCES "Applications" ON DELETE CASCADE,
+    "Release_Number" varchar NOT NULL,
+    "Build_Number" varchar NOT NULL,
+    "Environment_Id" integer NOT NULL REFERENCES "Environments" ON DELETE CASCADE,
+    "PromotionRequirement_Sequence" integer NOT NULL,
+    "PromotionRequirementStatus_Code" char(1) NOT NULL,
+    "PromotionRequirementStatus_Text" text,
+    "PromotionRequirementState_Configuration" text,
+    PRIMARY KEY ("Application_Id", "Release_Number", "Build_Number", "Environment_Id", "PromotionRequirement_Sequence")
+);
+
+CREATE VIEW "PromotionRequirements_Extended" AS
+SELECT P.* FROM "PromotionRequirements" P;
+
+CREATE FUNCTION "PromotionRequirements_GetPromotionRequirements"("Workflow_Id" integer, "Environment_Id" integer)
+RETURNS SETOF "PromotionRequirements_Extended"
+LANGUAGE sql STABLE AS $$
+    SELECT * FROM "PromotionRequirements_Extended" P
+     WHERE P."Workflow_Id" = $1 AND P."Environment_Id" = $2
+     ORDER BY P."PromotionRequirement_Sequence"
+$$;
+
+CREATE FUNCTION "PromotionRequirements_GetPromotionRequirement"("Workflow_Id" integer, "Environment_Id" integer, "PromotionRequirement_Sequence" integer)
+RETURNS SETOF "PromotionRequirements_Extended"
+LANGUAGE sql STABLE AS $$
+    SELECT * FROM "PromotionRequirements_Extended" P
+     WHERE P."Workflow_Id" = $1 AND P."Environment_Id" = $2 AND P."PromotionRequirement_Sequence" = $3
+$$;
+
+-- Deletes the requirement at the sequence; the later ones move up.
+CREATE PROCEDURE "PromotionRequirements_DeletePromotionRequirement"("Workflow_Id" integer, "Environment_Id" integer, "PromotionRequirement_Sequence" integer)
+LANGUAGE sql AS $$
+    DELETE FROM "PromotionRequirements"
+     WHERE "Workflow_Id" = $1 AND "Environment_Id" = $2 AND "PromotionRequirement_Sequence" = $3;
+    UPDATE "PromotionRequirements" SET "PromotionRequirement_Sequence" = "PromotionRequirement_Sequence" - 1
+     WHERE "Workflow_Id" = $1 AND "Environment_Id" = $2 AND "PromotionRequirement_Sequence" > $3;
+$$;
+
+CREATE FUNCTION "PromotionRequirements_GetPromotionRequirementStatus"("Application_Id" integer, "Release_Number" varchar, "Build_Number" varchar,
+    "Environment_Id" integer, "PromotionRequirement_Sequence" integer) RETURNS SETOF "PromotionRequirementStatuses"
+LANGUAGE sql STABLE AS $$
+    SELECT * FROM "PromotionRequirementStatuses" S
+     WHERE S."Application_Id" = $1 AND S."Release_Number" = $2 AND S."Build_Number" = $3 AND S."Environment_Id" = $4
+       AND S."PromotionRequirement_Sequence" = $5
+$$;
+
+CREATE PROCEDURE "PromotionRequirements_SetPromotionRequirementStatus"("Application_Id" integer, "Release_Number" varchar, "Build_Number" varchar,
+    "Environment_Id" integer, "PromotionRequirement_Sequence" integer, "PromotionRequirementStatus_Code" char,
+    "PromotionRequirementStatus_Text" text, "PromotionRequirementState_Configuration" text)
+LANGUAGE sql AS $$
+    INSERT INTO "PromotionRequirementStatuses" VALUES ($1, $2, $3, $4, $5, $6, $7, $8)
+    ON CONFLICT ("Application_Id", "Release_Number", "Build_Number", "Environment_Id", "PromotionRequirement_Sequence") DO UPDATE
+        SET "PromotionRequirementStatus_Code" = EXCLUDED."PromotionRequirementStatus_Code",
+            "PromotionRequirementStatus_Text" = EXCLUDED."PromotionRequirementStatus_Text",
+            "PromotionRequirementState_Configuration" = EXCLUDED."PromotionRequirementState_Configuration"
+$$;

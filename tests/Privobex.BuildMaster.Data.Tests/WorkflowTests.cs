@@ -44,4 +44,18 @@ public sealed class WorkflowTests
         StoredProcs.Workflows_DeleteApplicationWorkflow(appId, workflowId).Execute();
         Assert.DoesNotContain(StoredProcs.Workflows_GetWorkflows(appId, "Y").Execute(), w => w.Workflow_Id == workflowId);
     }
+
+    [Fact]
+    public void PromotionRequirementStateIsSavedAndReadBackForItsBuild()
+    {
+        var appId = DB.Applications_CreateApplication(NewName());
+        var environmentId = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: NewName());
+
+        StoredProcs.PromotionRequirements_SetPromotionRequirementStatus(appId, "1.0", "1", environmentId, 1, Domains.PromotionRequirementStatus.InProgress, "half done", "<State />").Execute();
+        StoredProcs.PromotionRequirements_SetPromotionRequirementStatus(appId, "1.0", "1", environmentId, 1, Domains.PromotionRequirementStatus.InProgress, "done", "<State Done=\"True\" />").Execute();
+
+        var status = Assert.Single(StoredProcs.PromotionRequirements_GetPromotionRequirementStatus(appId, "1.0", "1", environmentId, 1).Execute());
+        Assert.Equal(("I", "done", "<State Done=\"True\" />"), (status.PromotionRequirementStatus_Code, status.PromotionRequirementStatus_Text, status.PromotionRequirementState_Configuration));
+        Assert.Empty(StoredProcs.PromotionRequirements_GetPromotionRequirementStatus(appId, "1.0", "2", environmentId, 1).Execute());
+    }
 }

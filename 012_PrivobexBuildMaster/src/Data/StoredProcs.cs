@@ -176,7 +176,7 @@ public static partial class StoredProcs
         => new("Environments_ResequenceEnvironment", Arg.Int("@Environment_Id", Environment_Id), Arg.Int("@Swapped_Environment_Id", Swapped_Environment_Id));
     public static StoredProcedure Plans_DeleteAction(int? PlanActionGroup_Id, int? Action_Sequence)
         => new("Plans_DeleteAction", Arg.Int("@PlanActionGroup_Id", PlanActionGroup_Id), Arg.Int("@Action_Sequence", Action_Sequence));
-    public static StoredProcedure PromotionRequirements_GetPromotionRequirements(int? Workflow_Id, int? Environment_Id)
+    public static StoredProcedure<Tables.PromotionRequirements_Extended> PromotionRequirements_GetPromotionRequirements(int? Workflow_Id, int? Environment_Id)
         => new("PromotionRequirements_GetPromotionRequirements", Arg.Int("@Workflow_Id", Workflow_Id), Arg.Int("@Environment_Id", Environment_Id));
     public static Builds_GetExecution Builds_GetExecution(int? Execution_Id) => new(Execution_Id);
     public static DatabaseChangeScripts_GetDatabaseChangeScriptExecution DatabaseChangeScripts_GetDatabaseChangeScriptExecution(int? ScriptExecution_Id) => new(ScriptExecution_Id);

@@ -14,6 +14,7 @@ using Privobex.BuildMaster.Web.Controls.Promotions;
 using Privobex.BuildMaster.Web.Rendering;
 using Privobex.Data;
 using Privobex.Diagnostics;
+using PromotionContext = Privobex.Extensibility.PromotionRequirements.PromotionContext;
 
 namespace Privobex.BuildMaster.Web.Controls.Extensions
 {
