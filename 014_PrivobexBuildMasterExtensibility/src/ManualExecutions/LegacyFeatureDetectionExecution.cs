@@ -4,13 +4,14 @@ using System.Threading.Tasks;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.Configurers.Extension;
 using Privobex.BuildMaster.GeneralExecutions;
+using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.Extensibility;
 
 namespace Privobex.BuildMaster.Extensibility.ManualExecutions
 {
     /// <summary>
-    /// Looks for the legacy features whose data this server holds (providers, change controls, older
+    /// Looks for the legacy features whose data this server holds (deployment plans, providers, change controls, older
     /// system variables, extension configuration profiles) and stores what it finds in the
     /// legacy settings, with this run as the last detection run; a feature it does not check keeps
     /// no finding, and the dashboard shows it as unknown.
@@ -19,6 +20,7 @@ namespace Privobex.BuildMaster.Extensibility.ManualExecutions
     {
         public override Task ExecuteAsync(IGeneralExecutionContext context)
         {
+            BuildMasterConfig.Legacy.DeploymentPlans = Detect(context, "Legacy deployment plans", () => DB.Plans_GetDeploymentPlans(YNIndicator.Yes).DeploymentPlans.Count);
             BuildMasterConfig.Legacy.SourceControlProviders = Detect(context, "Source control providers", () => DB.Providers_GetProviders(Domains.ProviderTypes.SourceControl).Count);
             BuildMasterConfig.Legacy.IssueTrackingProviders = Detect(context, "Issue tracking providers", () => DB.Providers_GetProviders(Domains.ProviderTypes.IssueTracking).Count);
             BuildMasterConfig.Legacy.Variables = Detect(context, "Legacy (non-template) variables", () => DB.Variables_GetVariableDefinitions().Count);
