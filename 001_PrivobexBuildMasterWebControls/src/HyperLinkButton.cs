@@ -26,6 +26,9 @@ namespace Privobex.BuildMaster.Web.Controls
         public int WindowWidth { get; set; } = 645;
         public int WindowHeight { get; set; } = 480;
 
+        /// <summary>Script run when the link is clicked, before it is followed ("return false" cancels it).</summary>
+        public string OnClientClick { get; set; }
+
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
             switch (this.HyperLinkType)
@@ -46,6 +49,8 @@ namespace Privobex.BuildMaster.Web.Controls
                     writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "window.open(this.href, '_blank', 'width=" + this.WindowWidth + ",height=" + this.WindowHeight + ",resizable=yes'); return false;");
                     break;
             }
+            if (!string.IsNullOrEmpty(this.OnClientClick) && this.HyperLinkType != HyperLinkTypes.Popup && this.HyperLinkType != HyperLinkTypes.ModalWindow)
+                writer.AddAttribute(HtmlTextWriterAttribute.Onclick, this.OnClientClick);
             base.AddAttributesToRender(writer);
         }
     }
