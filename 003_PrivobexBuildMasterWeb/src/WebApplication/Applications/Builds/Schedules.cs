@@ -21,6 +21,8 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds;
 using Privobex.Data;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using ModalHyperLink = Privobex.BuildMaster.Web.Controls.ModalHyperLink;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 {
@@ -412,12 +414,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             {
                 if (scheduleRow["Active_Indicator"].Equals("Y"))
                     return new Control[] {
-                        new StatusImage { Status = StatusImage.Statuses.Success },
+                        new StatusImg { Status = StatusType.Success },
                         new LiteralControl(" Active (this automatic build will execute)")
                     };
                 else
                     return new Control[] {
-                        new StatusImage { Status = StatusImage.Statuses.Inactive },
+                        new StatusImg { Status = StatusType.NotApplicable },
                         new LiteralControl(" Inactive (this automatic build will <b>not</b> execute)")
                     };
             }
