@@ -62,19 +62,21 @@ CREATE TABLE "BuildPromotionRequirements" (
 
 CREATE VIEW "Workflows_Extended" AS
 SELECT W.*, W."Application_Id" AS "Single_Application_Id", A."Application_Name" AS "Single_Application_Name",
-       NULL::varchar AS "Build_DeploymentPlan_Name",
+       DP."DeploymentPlan_Name" AS "Build_DeploymentPlan_Name",
        EXISTS (SELECT 1 FROM "ApplicationWorkflows" AW WHERE AW."Workflow_Id" = W."Workflow_Id") AS "InUse_Indicator"
   FROM "Workflows" W
-  LEFT JOIN "Applications" A ON A."Application_Id" = W."Application_Id";
+  LEFT JOIN "Applications" A ON A."Application_Id" = W."Application_Id"
+  LEFT JOIN "DeploymentPlans" DP ON DP."DeploymentPlan_Id" = W."Build_DeploymentPlan_Id";
 
 CREATE VIEW "WorkflowSteps_Extended" AS
-SELECT S.*, W."Workflow_Name", E."Environment_Name", NULL::varchar AS "DeploymentPlan_Name",
+SELECT S.*, W."Workflow_Name", E."Environment_Name", DP."DeploymentPlan_Name",
        (SELECT N."Environment_Id" FROM "WorkflowSteps" N
          WHERE N."Workflow_Id" = S."Workflow_Id" AND N."Step_Sequence" > S."Step_Sequence"
          ORDER BY N."Step_Sequence" LIMIT 1) AS "Next_Environment_Id"
   FROM "WorkflowSteps" S
   JOIN "Workflows" W ON W."Workflow_Id" = S."Workflow_Id"
-  JOIN "Environments" E ON E."Environment_Id" = S."Environment_Id";
+  JOIN "Environments" E ON E."Environment_Id" = S."Environment_Id"
+  LEFT JOIN "DeploymentPlans" DP ON DP."DeploymentPlan_Id" = S."DeploymentPlan_Id";
 
 CREATE VIEW "BuildPromotionRequirements_Extended" AS
 SELECT R.* FROM "BuildPromotionRequirements" R;
