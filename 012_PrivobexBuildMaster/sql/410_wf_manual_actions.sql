@@ -18,9 +18,11 @@ LANGUAGE sql STABLE AS $$
      ORDER BY X."Start_Date", M."Execution_Id", M."ManualAction_Sequence"
 $$;
 
--- Completes the manual action with the id, as done by the user.
-CREATE PROCEDURE "Executions_CompleteManualAction"("ManualAction_Id" integer, "CompletedBy_User_Name" varchar)
+-- Completes the manual action with the id, as done by the user, when it is assigned to the user or to one of
+-- the user's groups (comma-separated).
+CREATE PROCEDURE "Executions_CompleteManualAction"("ManualAction_Id" integer, "CompletedBy_User_Name" varchar, "GroupNames_Csv" text)
 LANGUAGE sql AS $$
     UPDATE "ManualActions" SET "CompletedBy_User_Name" = $2, "Completed_Date" = now()
      WHERE "ManualAction_Id" = $1 AND "CompletedBy_User_Name" IS NULL
+       AND ("AssignedTo_Principal_Name" = $2 OR "AssignedTo_Principal_Name" = ANY (string_to_array(NULLIF($3, ''), ',')))
 $$;

@@ -20,7 +20,10 @@ public sealed class ManualActionTests
         Assert.Empty(StoredProcs.Executions_GetManualActionsInProgressForUser("someone", "Developers").ExecuteDataTable().Rows.Cast<System.Data.DataRow>()
             .Where(r => (int)r["Execution_Id"] == executionId));
 
-        StoredProcs.Executions_CompleteManualAction((int)rows[0]["BuildExecution_PlanAction_Id"], "someone").Execute();
+        var manualActionId = (int)rows[0]["BuildExecution_PlanAction_Id"];
+        StoredProcs.Executions_CompleteManualAction(manualActionId, "outsider", "Developers").Execute();
+        Assert.Null(DB.Executions_IsManualActionComplete(executionId, sequence));
+        StoredProcs.Executions_CompleteManualAction(manualActionId, "someone", "Developers,Operators").Execute();
         Assert.Equal("someone", DB.Executions_IsManualActionComplete(executionId, sequence));
     }
 }

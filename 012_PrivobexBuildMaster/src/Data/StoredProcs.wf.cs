@@ -7,8 +7,10 @@ namespace Privobex.BuildMaster.Data;
 /// </summary>
 public static partial class StoredProcs
 {
-    public static StoredProcedure Executions_CompleteManualAction(int? ManualAction_Id, string CompletedBy_User_Name)
-        => new("Executions_CompleteManualAction", Arg.Int("@ManualAction_Id", ManualAction_Id), Arg.Text("@CompletedBy_User_Name", CompletedBy_User_Name));
+    /// <summary>Completes the manual action as done by the user, when it is assigned to the user or to one of the groups.</summary>
+    public static StoredProcedure Executions_CompleteManualAction(int? ManualAction_Id, string CompletedBy_User_Name, string GroupNames_Csv)
+        => new("Executions_CompleteManualAction", Arg.Int("@ManualAction_Id", ManualAction_Id), Arg.Text("@CompletedBy_User_Name", CompletedBy_User_Name),
+            Arg.Text("@GroupNames_Csv", GroupNames_Csv));
 
     public static PromotionRequirements_GetPromotionRequirement PromotionRequirements_GetPromotionRequirement(int? Workflow_Id, int? Environment_Id, int? PromotionRequirement_Sequence)
         => new(Workflow_Id, Environment_Id, PromotionRequirement_Sequence);

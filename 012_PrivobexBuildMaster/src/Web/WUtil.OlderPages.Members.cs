@@ -73,11 +73,15 @@ namespace Privobex.BuildMaster.Web
                 return list;
             }
 
-            /// <summary>Completes the manual action named by the executionPlanActionId argument as done by the user, then returns to the page that asked.</summary>
+            /// <summary>
+            /// Completes the manual action named by the executionPlanActionId argument as done by the user (when it is
+            /// assigned to the user or to one of the user's groups), then returns to the page that asked.
+            /// </summary>
             public static void ProcessManualAction(HttpContext context)
             {
                 int manualActionId = int.Parse(context.Request.QueryString["executionPlanActionId"]);
-                StoredProcs.Executions_CompleteManualAction(manualActionId, WebUserContext.Current.UserInfo.UserName).Execute();
+                var user = WebUserContext.Current.UserInfo;
+                StoredProcs.Executions_CompleteManualAction(manualActionId, user.UserName, string.Join(",", user.Groups)).Execute();
                 RedirectBack(context);
             }
         }
