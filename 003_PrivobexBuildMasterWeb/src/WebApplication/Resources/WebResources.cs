@@ -32,6 +32,20 @@ namespace Privobex.BuildMaster.Web.WebApplication.Resources
                 public static ClientResource deploymentplans_global_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/DeploymentPlans/deploymentplans_global.js", PrivobexLibWebCR.knockout);
                 public static ClientResource deploymentplans_applications_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/DeploymentPlans/deploymentplans_applications.js", PrivobexLibWebCR.knockout);
             }
+
+            public static class genericbuildmasterpicker
+            {
+                public static ClientResource buildstatuspicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/genericbuildmasterpicker/buildstatuspicker.js", PrivobexLibCR.jquery);
+                public static ClientResource executionstatuspicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/genericbuildmasterpicker/executionstatuspicker.js", PrivobexLibCR.jquery);
+                public static ClientResource promotionstatuspicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/genericbuildmasterpicker/promotionstatuspicker.js", PrivobexLibCR.jquery);
+                public static ClientResource releasestatuspicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/genericbuildmasterpicker/releasestatuspicker.js", PrivobexLibCR.jquery);
+                public static ClientResource purgebuildpicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/genericbuildmasterpicker/purgebuildpicker.js", PrivobexLibCR.jquery);
+                public static ClientResource purgebuildartifactpicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/genericbuildmasterpicker/purgebuildartifactpicker.js", PrivobexLibCR.jquery);
+                public static ClientResource purgeconfigurationfilepicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/genericbuildmasterpicker/purgeconfigurationfilepicker.js", PrivobexLibCR.jquery);
+                public static ClientResource purgeconfigurationfileinstancepicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/genericbuildmasterpicker/purgeconfigurationfileinstancepicker.js", PrivobexLibCR.jquery);
+                public static ClientResource purgereleasepicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/genericbuildmasterpicker/purgereleasepicker.js", PrivobexLibCR.jquery);
+                public static ClientResource uploadbuildartifactpicker_js => new JavascriptResource(typeof(WebResources).Assembly, "/Resources/jQuery/inedobm/genericbuildmasterpicker/uploadbuildartifactpicker.js", PrivobexLibCR.jquery);
+            }
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.AdminEdit
         {
             // Grouped applications sort before ungrouped ones, then by display name. For example
             // "Web: Api" comes before "Tools" even though T sorts before W.
-            return from a in DB.Applications_GetApplications().Select(
+            return from a in DB.Applications_GetApplications(null).Select(
                         (a) =>
                         {
                             // The group name prefixes the display name only when the application
@@ -180,7 +180,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.AdminEdit
             return new
             {
                 apps = GetApplications(),
-                statuses = DataDomain<BuildStatus>.ToArray(),
+                statuses = BuildStatus.ToArray(),
                 urls = AjaxMethods.Urls
             };
         }
@@ -296,7 +296,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.AdminEdit
             return new
             {
                 apps = GetApplications(),
-                statuses = DataDomain<PromotionStatus>.ToArray(),
+                statuses = PromotionStatus.ToArray(),
                 urls = AjaxMethods.Urls
             };
         }
