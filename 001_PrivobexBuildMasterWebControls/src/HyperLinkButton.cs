@@ -25,6 +25,10 @@ namespace Privobex.BuildMaster.Web.Controls
         /// <summary>The size of the window a pop-up or modal link opens.</summary>
         public int WindowWidth { get; set; } = 645;
         public int WindowHeight { get; set; } = 480;
+        /// <summary>Whether the window a pop-up or modal link opens has scroll bars.</summary>
+        public bool PopupWindowScrollBars { get; set; } = true;
+        /// <summary>Whether the window a pop-up or modal link opens takes the screen's width instead of <see cref="WindowWidth"/>.</summary>
+        public bool AutoSizePopupToScreenWidth { get; set; }
 
         /// <summary>Script run when the link is clicked, before it is followed ("return false" cancels it).</summary>
         public string OnClientClick { get; set; }
@@ -46,7 +50,7 @@ namespace Privobex.BuildMaster.Web.Controls
                     break;
                 case HyperLinkTypes.Popup:
                 case HyperLinkTypes.ModalWindow:
-                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "window.open(this.href, '_blank', 'width=" + this.WindowWidth + ",height=" + this.WindowHeight + ",resizable=yes'); return false;");
+                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "window.open(this.href, '_blank', 'width=" + (this.AutoSizePopupToScreenWidth ? "' + screen.availWidth + '" : this.WindowWidth.ToString()) + ",height=" + this.WindowHeight + ",resizable=yes,scrollbars=" + (this.PopupWindowScrollBars ? "yes" : "no") + "'); return false;");
                     break;
             }
             if (!string.IsNullOrEmpty(this.OnClientClick) && this.HyperLinkType != HyperLinkTypes.Popup && this.HyperLinkType != HyperLinkTypes.ModalWindow)

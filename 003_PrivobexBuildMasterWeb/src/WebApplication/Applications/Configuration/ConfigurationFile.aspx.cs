@@ -16,6 +16,7 @@ using HE = System.Web.UI.HtmlControls;
 using UI = System.Web.UI;
 using WC = System.Web.UI.WebControls;
 using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using ViewConfigurationFilePage = Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles.ViewConfigurationFilePage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 {
@@ -57,7 +58,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             this.Title = string.Format("{0} Configuration File Overview - {1}", ApplicationContext.ApplicationName, configFile["FilePath_Text"]);
             // Only whether any release exists is used: editing is disabled and a create-release
             // hint shown when there is none.
-            var releaseDataTable = BuildMaster.Data.StoredProcs.Releases_GetReleases(this.ApplicationId, null, 1).ExecuteDataTable();
+            var releaseDataTable = BuildMaster.Data.StoredProcs.Releases_GetReleases(this.ApplicationId, null, null, 1).ExecuteDataTable();
 
             bool isActive = configFile["Active_Indicator"].ToString() == Data.Domains.YN.Yes;
 
@@ -110,7 +111,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             const int deploymentCount = 10;
             // One more row than shown is fetched, only to learn whether a "More..." link is
             // needed: 11 rows returned means 10 are drawn plus the link.
-            var deployDataTable = Data.StoredProcs.ConfigurationFiles_GetConfigurationFileDeployments(this.ApplicationId, this.ConfigurationFileId, null, null, null, deploymentCount + 1).ExecuteDataTable();
+            var deployDataTable = Data.StoredProcs.ConfigurationFiles_GetConfigurationFileDeployments(this.ApplicationId, this.ConfigurationFileId, null, null, deploymentCount + 1).ExecuteDataTable();
 
             // Caps the drawn rows at deploymentCount even though up to deploymentCount + 1 came
             // back.
@@ -341,7 +342,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             if (!WebUserContext.CanPerformTask(SecuredTasks.ModifyConfigurationFiles, applicationId: configFile.Application_Id))
                 throw new System.Security.SecurityException();
 
-            Data.StoredProcs.ConfigurationFiles_UpdateConfigurationFile(int.Parse(ctx.Request.QueryString["configurationFileId"]), Data.Domains.YN.No).ExecuteNonQuery();
+            Data.StoredProcs.ConfigurationFiles_UpdateConfigurationFile(int.Parse(ctx.Request.QueryString["configurationFileId"]), global::Privobex.Data.YNIndicator.No, null, null, null).ExecuteNonQuery();
             ctx.Response.Redirect(GetLocalReturnUrl(ctx));
         }
 
