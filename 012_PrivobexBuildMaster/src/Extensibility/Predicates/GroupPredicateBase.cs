@@ -9,4 +9,7 @@ public abstract class GroupPredicateBase : PredicateBase
 {
     [Persistent]
     public PredicateBase[] Predicates { get; set; }
+
+    /// <summary>The group's description, followed (with includePredicates) by its predicates'.</summary>
+    public abstract string ToString(bool includePredicates);
 }

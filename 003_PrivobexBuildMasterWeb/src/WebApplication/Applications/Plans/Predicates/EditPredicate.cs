@@ -112,12 +112,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans.Predicates
         {
             if (this.PredicateType != null)
             {
-                this.ctlPredicateEditorHost.Initialize(this.ApplicationId, this.PlanActionGroupId, this.PredicateType);
+                this.ctlPredicateEditorHost.Initialize(this.PredicateType, this.PlanActionGroupId, this.ApplicationId);
                 this.Title = string.Format("Create New {0}", Privobex.BuildMaster.Util.Reflection.GetCustomAttribute<ExtensionPropertiesAttribute>(this.PredicateType).Name);
             }
             else
             {
-                this.ctlPredicateEditorHost.Initialize(this.ApplicationContext.ApplicationId, this.PlanActionGroupId, this.CurrentPredicates, this.PredicatePath);
+                this.ctlPredicateEditorHost.Initialize(Privobex.BuildMaster.Util.Predicates.FromPath(this.CurrentPredicates, this.PredicatePath), this.PlanActionGroupId, this.ApplicationId);
                 this.Title = string.Format("Edit {0}", Privobex.BuildMaster.Util.Reflection.GetCustomAttribute<ExtensionPropertiesAttribute>(Privobex.BuildMaster.Util.Predicates.FromPath(this.CurrentPredicates, this.PredicatePath).GetType()).Name);
             }
         }

@@ -159,7 +159,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans.Predicates
                         "path=" + path,
                         "predicateConfiguration=" + HttpUtility.UrlEncode(this.PredicateConfiguration)
                     ),
-                    CssClass = "inlineButton",
+                    Class = "inlineButton",
                     Visible = group != null
                 },
                 new LiteralControl(" "),
