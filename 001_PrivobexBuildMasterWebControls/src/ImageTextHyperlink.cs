@@ -66,6 +66,10 @@ namespace Privobex.BuildMaster.Web.Controls
             // while LeftWithText adds encoded text and closes the div.
             if( !String.IsNullOrEmpty( this.ImageUrl ) )
             {
+                // After writes the text first and ends with the image.
+                if( this.ImageLocation == ImageLocations.After )
+                    writer.Write( "<span style=\"vertical-align: middle; margin-right: 5px;\">" + HttpUtility.HtmlEncode( this.Text ) + "</span>" );
+
                 if( this.ImageLocation == ImageLocations.LeftWithText )
                     writer.Write( "<div>" );
 
@@ -75,7 +79,7 @@ namespace Privobex.BuildMaster.Web.Controls
                 image.Style.Add( System.Web.UI.HtmlTextWriterStyle.VerticalAlign, "middle" );
                 image.RenderControl( writer );
 
-                if( this.ImageLocation == ImageLocations.NoText )
+                if( this.ImageLocation == ImageLocations.NoText || this.ImageLocation == ImageLocations.After )
                     return;
 
                 // Text is HTML-encoded here, just as in the text-only branch below.
@@ -99,7 +103,11 @@ namespace Privobex.BuildMaster.Web.Controls
             /// <summary>
             /// Image will be displayed on the left and text will be displayed on the right.
             /// </summary>
-            LeftWithText
+            LeftWithText,
+            /// <summary>
+            /// Text will be displayed on the left and the image on the right.
+            /// </summary>
+            After
         }
     }
 }

@@ -25,6 +25,7 @@ using Privobex.Linq;
 using System.Xml;
 using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 using SimpleTabStrip = Privobex.BuildMaster.Web.Controls.SimpleTabStrip;
+using ImageTextHyperLink = Privobex.BuildMaster.Web.Controls.ImageTextHyperlink;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.ApplicationManagement.ConfigurationFiles
 {
@@ -67,7 +68,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ApplicationManage
             this.ctlNewerReleases.Attributes["style"] = "width: 95%; margin: auto;";
 
             var dsResult = StoredProcs
-                .ConfigurationFiles_GetConfigurationFile(ConfigurationFileId, Domains.YN.No)
+                .ConfigurationFiles_GetConfigurationFile(ConfigurationFileId, YNIndicator.No)
                 .ExecuteDataSet("ConfigurationFiles_Extended", "ConfigurationFileInstances_Extended");
 
             // Rows[0] assumes the procedure always returns the file row; a missing file makes this
@@ -245,7 +246,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ApplicationManage
             xml = xDoc.OuterXml;
             #endregion
 
-            StoredProcs.ConfigurationFiles_CreateConfigurationFileVersions(ConfigurationFileId, xml).ExecuteNonQuery();
+            StoredProcs.ConfigurationFiles_CreateConfigurationFileVersions(ConfigurationFileId, xml, ddlReleaseNumber.SelectedValue).ExecuteNonQuery();
 
             #region delete file
 
