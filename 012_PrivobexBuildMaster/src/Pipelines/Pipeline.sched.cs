@@ -10,7 +10,7 @@ partial class Pipeline
     /// The pipeline stored in a row of the Pipelines table (persisted-object XML); null for a null row.
     /// </summary>
     public static Pipeline? CreateFromTable(Data.Tables.Pipelines? pipeline)
-        => pipeline == null ? null : (Pipeline)Persistence.DeserializeFromPersistedObjectXml(pipeline.Pipeline_Configuration);
+        => pipeline == null ? null : XML.XmlPipeline.Load(new StringReader(pipeline.Pipeline_Configuration)).ToPipeline();
     /// <summary>
     /// The pipeline stored under the id in the Pipelines table; null when there is none.
     /// </summary>

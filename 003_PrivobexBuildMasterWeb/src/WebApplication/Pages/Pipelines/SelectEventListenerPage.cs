@@ -15,6 +15,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 {
@@ -39,7 +40,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             // This is read once per render. Users with manage-all rights see every listener type.
             // Others see only those whose properties attribute exists and sets
             // RequiresManageAllPrivileges to false.
-            var auth = Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.Global_ManageAll);
+            var auth = Privobex.BuildMaster.Web.Security.WebUserContext.CanPerformTask(BuildMasterSecuredTask.Global_ManageAll);
 
             var pipelineEventCodes = BuildMasterEvent.GetWorkflowOnlyBuildMasterEvents().Select(e => e.EventCode).ToList();
 
@@ -54,7 +55,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                         select c,
                     GetItemTitle = c => c.Name,
                     GetItemDescription = c => c.Description,
-                    GetItemNavigateUrl = c => CreateOrEditEventListenerPage.BuildUrl(c.ComponentType, pipelineId: this.PipelineId, stageName: this.StageName),
+                    GetItemNavigateUrl = c => CreateOrEditEventListenerPage.BuildUrl(c.ComponentType),
                     NavigateParent = false
                 },
                 new ActionButtonContainer(

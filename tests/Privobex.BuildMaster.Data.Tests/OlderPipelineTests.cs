@@ -1,0 +1,46 @@
+using Npgsql;
+using Privobex.BuildMaster.Infrastructure;
+using Privobex.BuildMaster.Pipelines;
+using Xunit;
+
+namespace Privobex.BuildMaster.Data.Tests;
+
+/// <summary>
+/// The older pipelines stored as XML in the Pipelines table and addressed by their id, as the older
+/// pipeline pages change them (API.Pipelines), on the database tests/run sets up.
+/// </summary>
+public sealed class OlderPipelineTests
+{
+    [Fact]
+    public void StageVariableIsSavedReadBackAndDeleted()
+    {
+        const string stage = "Privobex.BuildMaster.Pipelines.PipelineStage";
+        var pipelineId = NewPipeline(
+            "<Privobex.BuildMaster.Pipelines.Pipeline><Properties Name=\"Older\"><Stages>"
+            + $"<{stage}><Properties Name=\"Integration\" /></{stage}><{stage}><Properties Name=\"Testing\" /></{stage}>"
+            + "</Stages></Properties></Privobex.BuildMaster.Pipelines.Pipeline>");
+
+        API.Pipelines.CreateOrUpdateVariable(pipelineId, "Target", new VariableValueJsonModel("qa-01", true), "testing");
+
+#pragma warning disable CS0618 // the older pipelines keep their variables by name
+        var pipeline = Pipeline.CreateFromId(pipelineId)!;
+        Assert.Equal(["Integration", "Testing"], pipeline.Stages.Select(s => s.Name));
+        var variable = pipeline.Stages.TryGetStage("Testing")!.Variables!["Target"];
+        Assert.Equal("qa-01", variable.Value);
+        Assert.True(variable.Sensitive);
+        Assert.Empty(pipeline.Variables ?? new Dictionary<string, VariableValueJsonModel>());
+
+        API.Pipelines.DeleteVariable(pipelineId, "Target", "Testing");
+        Assert.Empty(Pipeline.CreateFromId(pipelineId)!.Stages.TryGetStage("Testing")!.Variables!);
+#pragma warning restore CS0618
+    }
+
+    private static int NewPipeline(string xml)
+    {
+        using var conn = new NpgsqlConnection(SchemaContext.ConnectionString);
+        conn.Open();
+        using var cmd = new NpgsqlCommand("""INSERT INTO "Pipelines" ("Pipeline_Name", "Pipeline_Configuration") VALUES ('Older', $1::xml) RETURNING "Pipeline_Id" """, conn);
+        cmd.Parameters.AddWithValue(xml);
+        return (int)cmd.ExecuteScalar()!;
+    }
+}
