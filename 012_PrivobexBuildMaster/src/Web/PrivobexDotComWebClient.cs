@@ -1,3 +1,4 @@
+// Stand-in for the client of the maker's site: it refuses every request (no key is fetched or activated).
 using System.Collections.Specialized;
 using System.Net;
 

@@ -1,3 +1,4 @@
+// Stand-in for the pre-5.1 self-hosted agent: its settings only; the older TCP protocol is not rebuilt.
 using System.ComponentModel;
 using Privobex.Documentation;
 using Privobex.Serialization;

@@ -1,3 +1,4 @@
+// Stand-in for the pre-5.1 SOAP agent: its settings only; the older protocol is not rebuilt.
 using System.ComponentModel;
 using Privobex.Documentation;
 using Privobex.Serialization;
