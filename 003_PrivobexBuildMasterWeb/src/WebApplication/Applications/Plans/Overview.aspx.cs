@@ -16,7 +16,7 @@ using Privobex.Web.Handlers;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
 {
-    [Privobex.BuildMaster.Web.WebApplication.Pages.ApplicationNavigationCategory(Controls.CoreLayout.PrimaryApplicationNavigationCategory.DeploymentPlans)]
+    [Privobex.BuildMaster.Web.WebApplication.Pages.ApplicationNavigationCategory(Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout.PrimaryApplicationNavigationCategory.DeploymentPlans)]
     [Privobex.BuildMaster.Tag("deployment-plans")]
     [Privobex.BuildMaster.Tag("actions")]
     internal sealed class Overview : LegacyPageBase

@@ -12,6 +12,7 @@ using Privobex.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
+using Privobex.Web.HttpArgs;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans
 {
@@ -75,9 +76,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans
                             resequenceActionUrl = DynamicHttpHandling.GetJavascriptDataUrl((Func<int, int, int, int, bool, object>)AjaxMethods.ResequenceAction),
                             resequenceActionGroupUrl = DynamicHttpHandling.GetJavascriptDataUrl((Func<int, int, bool, bool, object>)AjaxMethods.ResequenceActionGroup),
                             createActionGroup = DynamicHttpHandling.GetJavascriptDataUrl((Func<int?, int?, int?, object>)AjaxMethods.CreateActionGroup),
-                            addActionTypes = new[] { new { text = "Add Action", url = ActionSearchPage.BuildUrl() } }
-                                .Concat(ScriptActions.GetAllScriptActions().Select(a => new { text = a.Action.Name, url = AddScriptActionPage.BuildUrl(scriptTypeCode: a.ScriptTypeCode) })),
-                            groupActions = new[] { new { text = "Copy to...", url = CopyActionGroupPage.BuildUrl() } },
+                            addActionTypes = new[] { new { text = "Add Action", url = HttpArgumentProvider.BuildUrl<ActionSearchPage>() } }
+                                .Concat(ScriptActions.GetAllScriptActions().Select(a => new { text = a.Action.Name, url = HttpArgumentProvider.BuildUrl<AddScriptActionPage>(AddScriptActionPage.Arg("ScriptTypeCode", a.ScriptTypeCode)) })),
+                            groupActions = new[] { new { text = "Copy to...", url = HttpArgumentProvider.BuildUrl<CopyActionGroupPage>() } },
                             editable = canEdit,
                             logsViewable = WebUserContext.CanPerformTask(BuildMasterSecuredTask.DeploymentPlans_Edit)
                         }

@@ -15,6 +15,8 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 {
     [CanonicalUrl("/plans/add-script")]

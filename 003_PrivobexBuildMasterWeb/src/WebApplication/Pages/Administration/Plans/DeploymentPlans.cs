@@ -48,7 +48,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Plans
             // application listed only once in the warning.
             var appIds = plan.ApplicationDeploymentPlans.Select(p => p.Application_Id).Distinct();
             var applications = from p in appIds
-                               join a in DB.Applications_GetApplications()
+                               join a in DB.Applications_GetApplications(null)
                                on p equals a.Application_Id
                                select a;
 
