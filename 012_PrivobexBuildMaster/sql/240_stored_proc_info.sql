@@ -35,7 +35,7 @@ LANGUAGE sql STABLE AS $$
                'PromotionRequirements_SetPromotionRequirementStatus',
                'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup',
                'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier',
-               'LogMessages_GetMessageByGuid'),
+               'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')

@@ -14,6 +14,7 @@ using Privobex.BuildMaster.Web.Controls.Layout;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.Data;
+using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Xml;
 using Privobex.Diagnostics;
