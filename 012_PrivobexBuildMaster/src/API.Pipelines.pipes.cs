@@ -10,7 +10,7 @@ public static partial class API
     /// <summary>
     /// The older pipelines, addressed by their id in the Pipelines table.
     /// </summary>
-    public static class Pipelines
+    public static partial class Pipelines
     {
         /// <summary>Sets the pipeline's variable, or the stage's when a stage name is given.</summary>
         public static void CreateOrUpdateVariable(int pipelineId, string variableName, VariableValueJsonModel value, string? stageName = null)

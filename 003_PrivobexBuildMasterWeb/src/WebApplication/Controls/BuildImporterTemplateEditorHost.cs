@@ -15,6 +15,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Controls
 {
@@ -58,6 +60,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         protected override string FriendlyExtensionComponentName => "Build Importer Template";
 
         private int PipelineId { get; set; }
+        /// <summary>
+        /// Set when the template is a workflow's build step rather than a pipeline's; it is saved
+        /// to the workflow then.
+        /// </summary>
+        internal int? WorkflowId { get; set; }
 
         /// <summary>
         /// Sets up the editor for a new template; throws if the type does not derive from
@@ -92,6 +99,15 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 throw new InvalidOperationException("First stage target does not have a build importer template.");
 
             base.InitializeExistingInstance(buildImporter);
+        }
+        /// <summary>
+        /// Sets up the editor from a template stored as persisted-object XML.
+        /// </summary>
+        internal void Initialize(int pipelineId, string templateXml)
+        {
+            this.PipelineId = pipelineId;
+
+            base.InitializeExisting(templateXml);
         }
         protected override void CreateChildControls()
         {
@@ -138,7 +154,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         }
         protected override void SaveExtension()
         {
-            API.Pipelines.SetBuildImporterTemplate(this.PipelineId, this.Extension);
+            if (this.WorkflowId != null)
+                StoredProcs.Workflows_SetBuildStep(this.WorkflowId, null, Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(this.Extension)).Execute();
+            else
+                API.Pipelines.SetBuildImporterTemplate(this.PipelineId, this.Extension);
         }
         protected override ExtensionEditorContext CreateEditorContext()
         {

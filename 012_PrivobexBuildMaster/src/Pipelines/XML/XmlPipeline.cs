@@ -253,6 +253,17 @@ internal sealed class XmlPipeline : XmlPipelineElement
         public IEnumerable<string> ServerNames => this.PropSArrVal();
         public IEnumerable<string> ServerRoleNames => this.PropSArrVal();
         public DefaultTargetServerContext DefaultServerContext => this.PropEnumVal<DefaultTargetServerContext>();
+        /// <summary>
+        /// The older pipelines' build importer template, kept as persisted-object XML in the text of
+        /// the BuildImporterTemplate element; null when there is none.
+        /// </summary>
+        public Extensibility.BuildImporters.BuildImporterTemplateBase? BuildImporterTemplate
+        {
+            get {
+                var xml = this.El.Element("Properties")?.Element(nameof(BuildImporterTemplate))?.Value;
+                return string.IsNullOrEmpty(xml) ? null : (Extensibility.BuildImporters.BuildImporterTemplateBase)Persistence.DeserializeFromPersistedObjectXml(xml);
+            }
+        }
 
 
 
@@ -262,7 +273,8 @@ internal sealed class XmlPipeline : XmlPipelineElement
             EnvironmentName = this.EnvironmentName,
             ServerNames = this.ServerNames.ToList(),
             ServerRoleNames = this.ServerRoleNames.ToList(),
-            DefaultServerContext = this.DefaultServerContext
+            DefaultServerContext = this.DefaultServerContext,
+            BuildImporterTemplate = this.BuildImporterTemplate
         };
     }
 

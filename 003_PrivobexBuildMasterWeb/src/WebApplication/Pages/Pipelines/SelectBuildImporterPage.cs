@@ -2,15 +2,19 @@ using System;
 using System.Linq;
 using Privobex.BuildMaster.Extensibility.BuildImporters;
 using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines.PropertyEditors;
 using Privobex.Extensibility;
+using Privobex.Extensibility.RaftRepositories;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 {
@@ -37,11 +41,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 
             // Every loaded build importer extension is listed, each linking to its own editor for
             // this pipeline.
-            var importers = Extensibility.ExtensionsManager.GetComponentsByBaseClass<BuildImporterBase>();
+            var importers = Privobex.BuildMaster.Extensibility.ExtensionsManager.GetComponentsByBaseClass<BuildImporterBase>();
 
             this.MainContent.Add(
                 new UnderlinedTabs(
-                    new Tab("Stage Details", EditStagePage.BuildUrl(this.PipelineId, null)),
+                    new Tab("Stage Details", EditStagePage.BuildUrl(Data.DB.Pipelines_GetPipeline(this.PipelineId) is var row ? RaftItemId.Parse(RaftItemType.Pipeline, row.Application_Id, row.Pipeline_Name) : null, null)),
                     new Tab("Build Import", BuildUrl(this.PipelineId), true)
                 ),
                 InfoBox.Warning(

@@ -41,7 +41,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
 
         protected override void CreateChildControls()
         {
-            var host = new BuildImporterTemplateEditorHost();
+            var host = new BuildImporterTemplateEditorHost { WorkflowId = this.WorkflowId };
             // Without a type argument the page edits the existing template configuration.
             if (this.BuildImporterType == null)
             {

@@ -13,6 +13,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ExtensionComponent = Privobex.Extensibility.ExtensionComponent;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
 {
@@ -200,7 +201,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
                     workflow.AutoCancelReleases_Indicator,
                     workflow.Color_Code,
                     this.AutoPromote ? "Y" : "N",
-                    workflow.AllowLocalChanges_Indicator
+                    workflow.AllowLocalChanges_Indicator ? "Y" : "N"
                 ).Execute();
             }
             else
