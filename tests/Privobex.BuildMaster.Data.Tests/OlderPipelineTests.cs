@@ -35,6 +35,31 @@ public sealed class OlderPipelineTests
 #pragma warning restore CS0618
     }
 
+    [Fact]
+    public void BuildImporterTemplateReplacesFirstStageTargetsAndIsReadBack()
+    {
+        const string stage = "Privobex.BuildMaster.Pipelines.PipelineStage";
+        const string target = "Privobex.BuildMaster.Pipelines.PipelineStageTarget";
+        var pipelineId = NewPipeline(
+            "<Privobex.BuildMaster.Pipelines.Pipeline><Properties Name=\"Older\"><Stages>"
+            + $"<{stage}><Properties Name=\"Build\"><Targets><{target}><Properties EnvironmentName=\"Integration\" /></{target}></Targets></Properties></{stage}>"
+            + "</Stages></Properties></Privobex.BuildMaster.Pipelines.Pipeline>");
+
+        API.Pipelines.SetBuildImporterTemplate(pipelineId, new TestImporterTemplate { ServerId = 1, DeployableName = "Web", Source = "builds/web" });
+
+        var pipeline = Pipeline.CreateFromId(pipelineId)!;
+        var template = Assert.IsType<TestImporterTemplate>(pipeline.GetBuildImporterTemplate());
+        Assert.Equal("builds/web", template.Source);
+        Assert.Equal("Web", template.DeployableName);
+        Assert.Single(pipeline.Stages.First().Targets);
+    }
+
+    public sealed class TestImporterTemplate : Extensibility.BuildImporters.BuildImporterTemplateBase
+    {
+        [Privobex.Serialization.Persistent]
+        public string? Source { get; set; }
+    }
+
     private static int NewPipeline(string xml)
     {
         using var conn = new NpgsqlConnection(SchemaContext.ConnectionString);
