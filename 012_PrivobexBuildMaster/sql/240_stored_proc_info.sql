@@ -11,7 +11,7 @@ LANGUAGE sql STABLE AS $$
            P.proname LIKE '\_\_%' OR P.prorettype = 'trigger'::regtype OR P.proname IN (
                'Environments_GetAncestorEnvironments', 'Executions_SetVariables', 'RetentionPolicies_BuildsInScope',
                'RetentionPolicies_IsPastRetention', 'Session_GetUserName', 'Session_SetUserName',
-               'BuildSchedules_GetBuildSchedules',
+               'BuildSchedules_GetBuildSchedules', 'BuildSchedules_SetReleaseFilterWorkflow',
                'IssueSources_UpdateLastPull', 'Users_GetUser', 'VariableValueRenderers_CreateOrUpdateVariableValueRenderer',
                'VariableValueRenderers_DeleteVariableValueRenderer', 'VariableValueRenderers_GetVariableValueRenderer',
                'LicenseKeys_ActivateLicenseKey', 'LicenseKeys_AddLicenseKey', 'LicenseKeys_DeleteLicenseKey',

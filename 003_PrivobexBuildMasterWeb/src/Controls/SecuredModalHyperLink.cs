@@ -58,6 +58,25 @@ namespace Privobex.BuildMaster.Web.Controls
             }
         }
 
+        /// <summary>The link's URL (the older name of Href).</summary>
+        public string NavigateUrl
+        {
+            get => this.Href;
+            set => this.Href = value;
+        }
+
+        private string imageUrl;
+        /// <summary>An image (an application-relative path) shown as the link's content.</summary>
+        public string ImageUrl
+        {
+            get => this.imageUrl;
+            set
+            {
+                this.imageUrl = value;
+                this.Add(new Privobex.Web.Controls.SimpleHtml.Img(System.Web.VirtualPathUtility.ToAbsolute(value)));
+            }
+        }
+
         public string ToolTip
         {
             get

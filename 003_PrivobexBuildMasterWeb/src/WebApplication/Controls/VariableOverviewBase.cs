@@ -185,8 +185,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 new Privobex.BuildMaster.Web.Controls.SecuredModalHyperLink
                 {
                     ImageUrl = "~/Resources/Images/Icons/smalladdicon.svg",
-                    NavigateUrl = CreateVariablePage.BuildUrl(this.VariableScope, this.ApplicationId),
-                    ToolTip = "Create a new " + DataDomain<VariableScope>.GetName(this.VariableScope) + " variable definition",
+                    NavigateUrl = CreateVariablePage.BuildUrl(this.VariableScope, this.ApplicationId.GetValueOrDefault()),
+                    ToolTip = "Create a new " + Data.Domains.VariableScope.GetName(this.VariableScope) + " variable definition",
                     RefreshOnClose = true,
                     Visible = !this.HideAddIcon
                 }

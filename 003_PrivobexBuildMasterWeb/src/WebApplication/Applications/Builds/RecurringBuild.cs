@@ -130,7 +130,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                     // Hours take priority. A stored interval of 120 gives h=2 and m=0, so the hour
                     // list is used. A sub-hour interval such as 45 gives h=0 and m=45, so the
                     // units are switched to minutes.
-                    SplitMinutes((short)dr["DailyInterval_Minutes"], out h, out m);
+                    SplitMinutes(Convert.ToInt32(dr["DailyInterval_Minutes"]), out h, out m);
                     if (h > 0)
                     {
                         this.ddlDailyFrequency_Recur_DayInterval.SelectedValue = h.ToString();
