@@ -34,7 +34,8 @@ LANGUAGE sql STABLE AS $$
                'PromotionRequirements_DeletePromotionRequirement', 'PromotionRequirements_GetPromotionRequirementStatus',
                'PromotionRequirements_SetPromotionRequirementStatus',
                'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup',
-               'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier'),
+               'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier',
+               'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')

@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.StoredProcedures;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Web;
 using Privobex.Web;
@@ -98,6 +99,10 @@ namespace Privobex.BuildMaster.Web
         /// The older pages' name of the current application.
         /// </summary>
         public static string ApplicationName => ApplicationRow?["Application_Name"] as string;
+        /// <summary>
+        /// The older pages' deployables of the current application (Deployable_Id, Deployable_Name, ...).
+        /// </summary>
+        public static DataTable DeployablesTable => ResultForms.Table(DB.Applications_GetDeployables(ApplicationId));
 
         /// <summary>
         /// Gets the database context for the cached application.

@@ -45,7 +45,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
         {
             this.Init += this.CreateNewConfigurationFile_Init;
             this.Load += new System.EventHandler(this.CreateNewConfigurationFile_Load);
-            this.Title = string.Format("Create New {0} Configuration File", base.ApplicationContext.ApplicationName);
+            this.Title = string.Format("Create New {0} Configuration File", ApplicationContext.ApplicationName);
         }
 
         private void CreateNewConfigurationFile_Init(object sender, EventArgs e)
@@ -60,19 +60,19 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
                 return; // < < < < < < < < < < <
 
             // populate the deployables and velocity versions
-            foreach (DataRow drApplication in base.ApplicationContext.DeployablesTable.Rows)
+            foreach (DataRow drApplication in ApplicationContext.DeployablesTable.Rows)
                 ddlDeployable.Items.Add(new ListItem()
                     {
                         Text = drApplication["Deployable_Name"].ToString(),
                         Value = drApplication["Deployable_Id"].ToString()
                     });
-            if (base.ApplicationContext.DeployablesTable.Rows.Count == 1)
+            if (ApplicationContext.DeployablesTable.Rows.Count == 1)
                 this.ctlDeployable.Visible = false;
 
             // populate the environments
             int? firstEnvironmentId = null;
             foreach (DataRow dr in StoredProcs
-                .Environments_GetEnvironments(base.ApplicationContext.ApplicationId)
+                .Environments_GetEnvironments(ApplicationContext.ApplicationId)
                 .ExecuteDataTable()
                 .Rows)
             {
@@ -140,7 +140,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 
             // see if the file name exists already for this app & deployable
             foreach (DataRow dr in StoredProcs
-                .ConfigurationFiles_GetConfigurationFiles(base.ApplicationContext.ApplicationId, int.Parse(this.ddlDeployable.SelectedValue), YN.Yes)
+                .ConfigurationFiles_GetConfigurationFiles(ApplicationContext.ApplicationId, int.Parse(this.ddlDeployable.SelectedValue), YN.Yes)
                 .ExecuteDataTable()
                 .Rows)
             {

@@ -93,6 +93,9 @@ namespace Privobex.Web.Controls
         /// <summary>Adds an element of the tag holding the text (HTML-encoded).</summary>
         public static void AddHtml(this ControlCollection controls, string tagName, string text) => controls.Add(new SimpleHtml.Element(tagName, text));
 
+        /// <summary>Adds an element of the tag holding the text, HTML-encoded (the older name of <see cref="AddHtml"/>).</summary>
+        public static void AddHtmlEncoded(this ControlCollection controls, string tagName, string text) => controls.AddHtml(tagName, text);
+
         /// <summary>Adds literal HTML made from a format string and its arguments.</summary>
         public static void AddLiteral(this ControlCollection controls, string format, params object[] args) => controls.Add(new LiteralControl(string.Format(format, args)));
 
