@@ -35,6 +35,7 @@ LANGUAGE sql STABLE AS $$
                'PromotionRequirements_SetPromotionRequirementStatus',
                'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup',
                'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier',
+               'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues',
                'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles'),
            NULL::varchar,
            NULL::varchar,
