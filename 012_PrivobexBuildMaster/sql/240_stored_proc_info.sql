@@ -35,7 +35,8 @@ LANGUAGE sql STABLE AS $$
                'PromotionRequirements_SetPromotionRequirementStatus',
                'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup',
                'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier',
-               'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues'),
+               'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues',
+               'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
