@@ -11,7 +11,7 @@ LANGUAGE sql STABLE AS $$
            P.proname LIKE '\_\_%' OR P.prorettype = 'trigger'::regtype OR P.proname IN (
                'Environments_GetAncestorEnvironments', 'Executions_SetVariables', 'RetentionPolicies_BuildsInScope',
                'RetentionPolicies_IsPastRetention', 'Session_GetUserName', 'Session_SetUserName',
-               'BuildSchedules_GetBuildSchedules',
+               'BuildSchedules_GetBuildSchedules', 'BuildSchedules_SetReleaseFilterWorkflow',
                'IssueSources_UpdateLastPull', 'Users_GetUser', 'VariableValueRenderers_CreateOrUpdateVariableValueRenderer',
                'VariableValueRenderers_DeleteVariableValueRenderer', 'VariableValueRenderers_GetVariableValueRenderer',
                'LicenseKeys_ActivateLicenseKey', 'LicenseKeys_AddLicenseKey', 'LicenseKeys_DeleteLicenseKey',
@@ -35,7 +35,8 @@ LANGUAGE sql STABLE AS $$
                'PromotionRequirements_SetPromotionRequirementStatus',
                'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup',
                'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier',
-               'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues'),
+               'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues',
+               'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
