@@ -15,6 +15,7 @@ using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ExtensionComponent = Privobex.Extensibility.ExtensionComponent;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
 {
