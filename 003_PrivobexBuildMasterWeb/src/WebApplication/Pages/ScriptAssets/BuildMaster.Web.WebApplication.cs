@@ -156,6 +156,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
 }
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
 {
+    [Privobex.Web.PageFree.CanonicalUrlAttribute("/scripts/delete")]
     [Privobex.Web.PageFree.ModalPageAttribute()]
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_Manage)]
     internal sealed class DeleteScriptPage : BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
