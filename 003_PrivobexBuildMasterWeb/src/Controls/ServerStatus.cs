@@ -29,7 +29,7 @@ namespace Privobex.BuildMaster.Web.Controls
         protected override void CreateChildControls()
         {
             this.Controls.Add ( new LiteralControl ( "<span title=\"" + HttpUtility.HtmlEncode ( Title ?? "" ) + "\" id=\"server-" + ServerID + "\">" ) );
-            this.Controls.Add ( new StatusImage { Status = GetStatusImageStatus ( StatusCode, IsActive ) } );
+            this.Controls.Add ( new StatusImg { Status = GetStatusImageStatus ( StatusCode, IsActive ) } );
             // StatusCode and the name from GetName are written without encoding, unlike Title.
             this.Controls.Add ( new LiteralControl ( " <span>" + ( IsActive ? Privobex.BuildMaster.Data.Domains.ServerStatus.GetName ( StatusCode ) : "Inactive" ) ) );
             this.Controls.Add ( new LiteralControl ( "</span>" ) );
@@ -45,24 +45,24 @@ namespace Privobex.BuildMaster.Web.Controls
         /// Inactive servers always show the Inactive icon whatever their code; unknown codes also
         /// fall back to Inactive.
         /// </summary>
-        internal static StatusImage.Statuses GetStatusImageStatus ( string serverStatusCode, bool active )
+        internal static StatusType GetStatusImageStatus ( string serverStatusCode, bool active )
         {
             if ( !active )
-                return StatusImage.Statuses.Inactive;
+                return StatusType.NotApplicable;
 
             if ( serverStatusCode == Privobex.BuildMaster.Data.Domains.ServerStatus.Ready )
-                return StatusImage.Statuses.Good;
+                return StatusType.Success;
 
             if ( serverStatusCode == Privobex.BuildMaster.Data.Domains.ServerStatus.Executing || serverStatusCode == Privobex.BuildMaster.Data.Domains.ServerStatus.Checking || serverStatusCode == Privobex.BuildMaster.Data.Domains.ServerStatus.Updating )
-                return StatusImage.Statuses.Working;
+                return StatusType.Loading;
 
             if ( serverStatusCode == Privobex.BuildMaster.Data.Domains.ServerStatus.Locked || serverStatusCode == Privobex.BuildMaster.Data.Domains.ServerStatus.Outdated )
-                return StatusImage.Statuses.Warning;
+                return StatusType.Warning;
 
             if ( serverStatusCode == Privobex.BuildMaster.Data.Domains.ServerStatus.Error )
-                return StatusImage.Statuses.Bad;
+                return StatusType.Failed;
 
-            return StatusImage.Statuses.Inactive;
+            return StatusType.NotApplicable;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers
                 {
                     id = server.Server_Id,
                     statusName = Privobex.BuildMaster.Data.Domains.ServerStatus.GetName(server.ServerStatus_Code),
-                    statusHtml = StatusImage.BuildImageHtml(Privobex.BuildMaster.Web.Controls.ServerStatus.GetStatusImageStatus(server.ServerStatus_Code))
+                    statusHtml = new StatusImg { Status = Privobex.BuildMaster.Web.Controls.ServerStatus.GetStatusImageStatus(server.ServerStatus_Code, true) }.ToString()
                 });
             }
 

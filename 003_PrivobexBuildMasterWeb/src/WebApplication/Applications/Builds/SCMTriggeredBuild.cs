@@ -23,7 +23,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
     public sealed class SCMTriggeredBuild : AutomatedBuildPageBase
     {
         private List<FormFieldGroup> formFieldGroups = new List<FormFieldGroup>();
-        private SourceControlFileFolderPicker txtSourcePath;
+        private ScmBrowserTextBox txtSourcePath;
         private ValidatingTextBox txtScmQuietPeriod;
 
         private int SourceControlProviderId
@@ -83,11 +83,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
         {
             var prov = StoredProcs.Providers_GetProvider(this.SourceControlProviderId).Execute();
 
-            this.txtSourcePath = new SourceControlFileFolderPicker
+            this.txtSourcePath = new ScmBrowserTextBox
             {
-                DisplayMode = SourceControlBrowser.DisplayModes.RepositoriesAndFolders,
-                SourceControlProviderId = this.SourceControlProviderId,
-                ServerId = prov.ExecuteOn_Server_Id ?? 0
+                SourceControlProviderId = this.SourceControlProviderId
             };
 
             this.txtScmQuietPeriod = new ValidatingTextBox { DefaultText = "none", Type = System.Web.UI.WebControls.ValidationDataType.Integer, Width = 75 };

@@ -16,6 +16,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Controls.ButtonLinks;
 
 using InfoBox = Privobex.Web.Controls.InfoBox;
+using ServerStatus = Privobex.BuildMaster.Data.Domains.ServerStatus;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
 {
