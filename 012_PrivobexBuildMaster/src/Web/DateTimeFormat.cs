@@ -21,5 +21,6 @@ public enum DateTimeFormat
     ShortDateTime,
     Date,
     CondensedFullDateTime,
-    AppendSuffix
+    AppendSuffix,
+    ShortDate
 }

@@ -35,6 +35,7 @@ namespace Privobex.BuildMaster.Web
                     return local.ToString("F", culture);
                 case DateTimeFormat.DateOnly:
                 case DateTimeFormat.Date:
+                case DateTimeFormat.ShortDate:
                     return local.ToString("d", culture);
                 case DateTimeFormat.DateTime24Short:
                     return local.ToString("yyyy-MM-dd HH:mm", culture);

@@ -113,9 +113,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
                 this.tblConfigFiles
                     .AddRow()
                     .AddCell(
-                        new StatusImage()
+                        new StatusImg()
                         {
-                            Status = row[DB.ConfigurationFiles.Active_Indicator].Equals(Data.Domains.YN.Yes) ? StatusImage.Statuses.Good : StatusImage.Statuses.Off,
+                            Status = row[DB.ConfigurationFiles.Active_Indicator].Equals(Data.Domains.YN.Yes) ? StatusType.Success : StatusType.NotApplicable,
                             Visible = ctlFilter_Active.SelectedItem.Value.Equals(Data.Domains.YN.Yes)
                         },
                         new LiteralControl() { Text=" " },

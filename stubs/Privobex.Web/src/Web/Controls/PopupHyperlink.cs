@@ -36,6 +36,17 @@ namespace Privobex.Web.Controls
         /// <summary>A link that is not enabled is written without its URL, so it shows but cannot be followed.</summary>
         public bool Enabled { get; set; } = true;
 
+        /// <summary>The image shown before the text ("~/" is the application's root).</summary>
+        public string ImageUrl { get; set; }
+        public string AlternateText { get; set; }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            if (!string.IsNullOrEmpty(this.ImageUrl))
+                this.Controls.AddAt(0, new Img(this.ResolveUrl(this.ImageUrl), this.AlternateText ?? string.Empty));
+        }
+
         private void SetPopupAttributes()
         {
             if (!this.Enabled)
