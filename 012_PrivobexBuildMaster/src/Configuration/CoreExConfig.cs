@@ -28,6 +28,14 @@ namespace Privobex.BuildMaster.Configuration
         /// </summary>
         protected override IConfigSource GetConfigSource() => new DatabaseConfigSource();
 
+        /// <summary>
+        /// The older server pages set it to 0 when they show, so that agents' statuses are asked for again at once.
+        /// </summary>
+        public static int AgentStatusUpdateCountdown
+        {
+            get { int value; return int.TryParse(i.ReadValue("AgentStatusUpdateCountdown"), out value) ? value : 0; }
+            set { i.WriteValue("AgentStatusUpdateCountdown", value.ToString()); }
+        }
         public static string ExtensionsPath
         {
             get { return i.ReadValue("ExtensionsPath"); }

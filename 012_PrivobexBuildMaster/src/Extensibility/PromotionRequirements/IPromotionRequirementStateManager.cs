@@ -10,4 +10,7 @@ public interface IPromotionRequirementStateManager
 {
     /// <summary>The state a promotion starts with before anyone has saved one.</summary>
     PromotionRequirementStateBase GetInitialState(PromotionContext context);
+
+    /// <summary>Gives the requirement the state saved for the promotion it is checked for.</summary>
+    void SetState(PromotionRequirementStateBase state);
 }

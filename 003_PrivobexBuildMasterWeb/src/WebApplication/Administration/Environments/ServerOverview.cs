@@ -18,6 +18,7 @@ using Privobex.BuildMaster.Licensing;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.ClientResources;
 using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using ModalHyperLink = Privobex.BuildMaster.Web.Controls.ModalHyperLink;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 {
@@ -103,7 +104,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
             var displayingServers = 0;
             var totalServers = envAndSvr.Tables["Servers"].Rows.Count;
 
-            foreach (Servers server in envAndSvr.Tables["Servers"].AsStrongTyped<Servers>())
+            foreach (var server in envAndSvr.Tables["Servers"].AsStrongTyped<Privobex.BuildMaster.Data.Tables.Servers>())
             {
                 // Server groups always go to the groups table, whatever the filter selections are;
                 // only single servers are filtered.
@@ -186,7 +187,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 
             var addNewServerGroup = new OpenModalButtonLink
                                         {
-                                            Href = WUtil.RoutedUrl<Pages.Administration.Environments.Servers.EditServerGroup>(),
+                                            Href = WUtil.RoutedUrl<Pages.Administration.Environments.Servers.EditServerGroupPage>(),
                                             InnerText = "Add New Server Group",
                                             Visible = (isAuthorizedForAction && licenseAllowsAdditional),
                                             ModalHeight = 260
@@ -200,7 +201,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
             };
 
 
-            this.MainContent.Controls.Add(
+            this.MainContent.Add(
                 new InlineScriptResource { ResourceName = "Privobex.BuildMaster.Web.WebApplication.Administration.Environments.ServerUpdates.js", Replacements = new { serverAdded = "", updateInterval = 5 } },
                 new PageHeading
                 {
@@ -216,7 +217,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
                 new ActionButtonContainer(
                     new OpenModalButtonLink
                     {
-                        Href = SelectAgentTypeModalPage.BuildUrl(),
+                        Href = SelectAgentTypePage.BuildUrl(),
                         InnerText = "Add New Server",
                         Visible = (isAuthorizedForAction && licenseAllowsAdditional)
                 ,
@@ -262,16 +263,16 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
         {
             var svr = new ImageTextHyperLink
             {
-                NavigateUrl = WUtil.RoutedUrl<Pages.Administration.Environments.Servers.Server>("serverId=" + server.Server_Id),
+                NavigateUrl = WUtil.RoutedUrl<Pages.Administration.Environments.Servers.ServerDetailsPage>("serverId=" + server.Server_Id),
                 Text = server.Server_Name,
-                ImageLocation = ImageTextHyperLink.ImageLocations.Left
+                ImageLocation = ImageTextHyperLink.ImageLocations.LeftWithText
             };
 
             // Groups link to the group page rather than the server page, with their own icon.
             if ("Y".Equals(server.ServerGroup_Indicator))
             {
                 svr.NavigateUrl = WUtil.RoutedUrl<ServerGroup>("serverId=" + server.Server_Id);
-                svr.CssClass = "ServerGroupIcon";
+                svr.Class = "ServerGroupIcon";
                 svr.AlternateText = "Server Group";
                 svr.ToolTip = "Server Group";
             }
@@ -281,13 +282,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
                 // ignores case.
                 if (server.Agent_Name.Equals("Local Agent", StringComparison.OrdinalIgnoreCase))
                 {
-                    svr.CssClass = "PrimaryServerIcon";
+                    svr.Class = "PrimaryServerIcon";
                     svr.AlternateText = "BuildMaster Server";
                     svr.ToolTip = "BuildMaster Server";
                 }
                 else
                 {
-                    svr.CssClass = "ServerIcon";
+                    svr.Class = "ServerIcon";
                     svr.AlternateText = "Server";
                     svr.ToolTip = "Server";
                 }

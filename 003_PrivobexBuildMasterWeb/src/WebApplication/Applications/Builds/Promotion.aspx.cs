@@ -18,6 +18,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
     using Privobex.BuildMaster.Web.Security;
     using Privobex.Web.Controls;
     using Privobex.Web.Controls.ButtonLinks;
+    using Privobex.Extensibility.PromotionRequirements;
+    using RenderDelegator = Privobex.BuildMaster.Web.Controls.RenderDelegator;
+    using RenderJQueryDocReadyDelegator = Privobex.BuildMaster.Web.Controls.RenderJQueryDocReadyDelegator;
 
     [Tag("promotions")]
     public partial class Promotion : HereticalPageBase
@@ -53,7 +56,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 
             if (this.promotion == null)
             {
-                CUtil.Add(tblPromotionDetails.Rows[2].Cells[1], new StatusImage { Status = StatusImage.Statuses.None }, new LiteralControl(" <em>Not yet promoted</em>"));
+                CUtil.Add(tblPromotionDetails.Rows[2].Cells[1], new StatusImg { Status = StatusType.NotApplicable }, new LiteralControl(" <em>Not yet promoted</em>"));
                 CUtil.Add(tblPromotionDetails.Rows[3].Cells[1], new LiteralControl("N/A"));
                 CUtil.Add(tblPromotionDetails.Rows[4].Cells[1], new LiteralControl("N/A"));
 
@@ -62,7 +65,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             {
                 var promotionStatus = promotion["PromotionStatus_Name"].ToString();
                 CUtil.Add(tblPromotionDetails.Rows[2].Cells[1],
-                    new StatusImage { Status = Util.Decode<StatusImage.Statuses, string>(promotion["PromotionStatus_Name"].ToString(), "AwaitingExecution", StatusImage.Statuses.Unapproved, "Completed", StatusImage.Statuses.Success, "Executing", StatusImage.Statuses.Running, "Failed", StatusImage.Statuses.Failure, StatusImage.Statuses.None) },
+                    new StatusImg { Status = Util.Decode<StatusType, string>(promotion["PromotionStatus_Name"].ToString(), "AwaitingExecution", StatusType.Pending, "Completed", StatusType.Success, "Executing", StatusType.Loading, "Failed", StatusType.Failed, StatusType.NotApplicable) },
                     new LiteralControl(" " + promotionStatus),
                     new LiteralControl
                     {
@@ -229,7 +232,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                                 .AddCell(
                                     new RenderDelegator(w =>
                                         {
-                                            w.Write(StatusImage.BuildImageHtml(!pr.IsRequired(ctx) ? StatusImage.Statuses.None : pr.IsMet(ctx) ? StatusImage.Statuses.Success : StatusImage.Statuses.Unapproved));
+                                            w.Write(new StatusImg { Status = !pr.IsRequired(ctx) ? StatusType.NotApplicable : pr.IsMet(ctx) ? StatusType.Success : StatusType.Pending }.ToString());
                                         })
                                 )
 
@@ -262,7 +265,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                     var approvalComplete = "Y".Equals(row["ApprovalComplete_Indicator"]);
                     this.tblApprovalsRequired.AddRow()
                         .AddCell(
-                            new StatusImage { Status = approvalComplete ? StatusImage.Statuses.Success : StatusImage.Statuses.Unapproved },
+                            new StatusImg { Status = approvalComplete ? StatusType.Success : StatusType.Pending },
                             new HtmlEncodedLiteral(string.Format(" {0}", row["Approval_Description"])),
                             new HtmlEncodedLiteral { Visible = !Convert.IsDBNull(row["RequiredInGroup_Count"]), Text = string.Format(" ({0} of {1} received)", row["ApprovalsReceived_Count"], row["RequiredInGroup_Count"]) }
                         );
@@ -312,7 +315,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                 foreach (DataRow row in StoredProcs.Builds_GetPromotionApprovals((int?)this.ApplicationId, this.ReleaseNumber, this.BuildNumber, this.EnvironmentId).ExecuteDataTable().Rows)
                 {
                     this.tblApprovalsReceived.AddRow()
-                        .AddCell(new StatusImage { Status = StatusImage.Statuses.Success })
+                        .AddCell(new StatusImg { Status = StatusType.Success })
                         .AddCell(new HtmlEncodedLiteral(row["Environment_Name"].ToString()))
                         .AddCell(new HtmlEncodedLiteral(row["User_Name"].ToString()))
                         .AddCell(
@@ -346,17 +349,16 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 
                     this.tblExecutions.AddRow()
                         .AddCell(
-                            new StatusImage
+                            new StatusImg
                             {
                                 Status = 
-                                    status == "Canceled" ? StatusImage.Statuses.Failure :
-                                    status == "Executing" ? StatusImage.Statuses.Running :
-                                    status == "Failed" ? StatusImage.Statuses.Failure :
-                                    status == "Pending" ? StatusImage.Statuses.Unapproved :
-                                    status == "Succeeded" ? StatusImage.Statuses.Success :
-                                    status == "Succeeded (with warnings)" ? StatusImage.Statuses.Warning :
-                                    StatusImage.Statuses.None,
-                                AlternateText = status
+                                    status == "Canceled" ? StatusType.Failed :
+                                    status == "Executing" ? StatusType.Loading :
+                                    status == "Failed" ? StatusType.Failed :
+                                    status == "Pending" ? StatusType.Pending :
+                                    status == "Succeeded" ? StatusType.Success :
+                                    status == "Succeeded (with warnings)" ? StatusType.Warning :
+                                    StatusType.NotApplicable
                             },
                             new LiteralControl(" "),
                             new SecuredLink
