@@ -14,7 +14,7 @@ namespace Privobex.BuildMaster.Web.Controls
     /// <summary>
     /// Table whose rows can be dragged; each reorder is posted to the URL of MakeSortableDelegate.
     /// </summary>
-    internal class SortableStyledTable : Privobex.Web.Controls.StyledTable
+    internal partial class SortableStyledTable : Privobex.Web.Controls.StyledTable
     {
         private Dictionary<StyledTableRow, string> rowIdentifiers = new Dictionary<StyledTableRow, string>();
 

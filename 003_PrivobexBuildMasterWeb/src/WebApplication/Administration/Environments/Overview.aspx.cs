@@ -17,6 +17,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
+using EnvironmentPage = Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Environments.EnvironmentPage;
+using ModalHyperLink = Privobex.BuildMaster.Web.Controls.ModalHyperLink;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 {
@@ -151,7 +153,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
                                     Text = (string)server["Server_Name"],
                                     NavigateUrl = server["ServerGroup_Indicator"].Equals("Y")
                                         ? WUtil.RoutedUrl<ServerGroup>("serverId=" + server["Server_Id"])
-                                        : WUtil.RoutedUrl<Server>("serverId=" + server["Server_Id"]),
+                                        : WUtil.RoutedUrl<Pages.Administration.Environments.Servers.ServerDetailsPage>("serverId=" + server["Server_Id"]),
                                 }
                             );
                         }
@@ -162,9 +164,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
                     tblEnvironments
                         .AddRow(env["Environment_Id"].ToString())
                             .AddCell(
-                                new StatusImage
+                                new StatusImg
                                 {
-                                    Status = env["Active_Indicator"].Equals("Y") ? StatusImage.Statuses.OK : StatusImage.Statuses.Deleted,
+                                    Status = env["Active_Indicator"].Equals("Y") ? StatusType.Success : StatusType.NotApplicable,
                                     Visible = ctlActiveFilter.SelectedItem.Value.Equals("Y")
                                 },
                                 new LiteralControl(" "),
