@@ -34,6 +34,7 @@ namespace Privobex.BuildMaster.Web.Controls
             public const InfoBoxType Alert = InfoBoxType.Warning;
             public const InfoBoxType Notice = InfoBoxType.Notice;
             public const InfoBoxType Note = InfoBoxType.Note;
+            public const InfoBoxType Android = InfoBoxType.Information;
         }
     }
 }

@@ -36,7 +36,9 @@ LANGUAGE sql STABLE AS $$
                'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup',
                'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier',
                'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues',
-               'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles'),
+               'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles',
+               'Plans_CreatePlanActionGroup', 'Plans_UpdateActionGroup', 'Plans_UpdatePlanActionGroup', 'Plans_DeletePlanActionGroup',
+               'Plans_DeleteAction', 'Plans_GetPlansInApplications'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')

@@ -37,6 +37,7 @@ public partial class PostgresDatabaseContext : DatabaseContext
         { "Plans_GetDeploymentPlan", Plans_GetDeploymentPlan },
         { "Plans_GetDeploymentPlanActionGroup", Plans_GetDeploymentPlanActionGroup },
         { "Plans_GetDeploymentPlans", Plans_GetDeploymentPlans },
+        { "Plans_GetPlanActionGroup", Plans_GetPlanActionGroup },
         { "Releases_GetRelease", Releases_GetRelease },
         { "RemoteRepositories_GetRemoteRepository", RemoteRepositories_GetRemoteRepository },
         { "RepositoryMonitors_GetRepositoryMonitor", RepositoryMonitors_GetRepositoryMonitor },

@@ -16,4 +16,13 @@ public sealed class Applications_GetApplication(int? Application_Id, string Appl
         return row != null ? [row] : [];
     }
     public DataRow ExecuteDataRow() => ResultForms.Row(this.Execute());
+    /// <summary>The application's row, then its deployables, as the older pages read them.</summary>
+    public DataSet ExecuteDataSet(params string[] tableNames)
+    {
+        var application = this.Execute().ToList();
+        var set = new DataSet();
+        set.Tables.Add(ResultForms.Table(application, tableNames.ElementAtOrDefault(0)));
+        set.Tables.Add(ResultForms.Table(application.Count > 0 ? DB.Applications_GetDeployables(application[0].Application_Id) : [], tableNames.ElementAtOrDefault(1)));
+        return set;
+    }
 }

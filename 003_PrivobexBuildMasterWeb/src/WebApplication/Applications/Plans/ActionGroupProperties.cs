@@ -18,6 +18,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
     using Privobex.Web.ClientResources;
     using Privobex.Web.Controls;
     using Privobex.Web.Controls.ButtonLinks;
+    using ModalHyperLink = Privobex.BuildMaster.Web.Controls.ModalHyperLink;
 
     [Tag("actions")]
     [Tag("deployment-plans")]
@@ -129,7 +130,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
             var btnPredicates = new ModalHyperLink
             {
                 ImageUrl = "/Resources/Images/Icons/smallediticon.svg",
-                ImageLocation = ModalHyperLink.ImageLocations.Left,
+                ImageLocation = ModalHyperLink.ImageLocations.LeftWithText,
                 Text = "Edit Predicates...",
                 NavigateUrl = WUtil.RoutedUrl<Predicates.Overview>(
                     "planActionGroupId=" + this.PlanActionGroupId, 

@@ -88,7 +88,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                 newActionStoredProc.ExecuteNonQuery();
             }
 
-            this.CloseWindow(PlanOverviewPage.BuildUrl(this.ApplicationId, this.EnvironmentId));
+            this.CloseWindow(PlanOverviewPage.BuildUrl(this.ApplicationId));
         }
     }
 }

@@ -65,7 +65,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
 
             createCommand.ExecuteNonQuery();
 
-            this.CloseWindow(PlanOverviewPage.BuildUrl(this.ApplicationId, this.EnvironmentId));
+            this.CloseWindow(PlanOverviewPage.BuildUrl(this.ApplicationId));
         }
     }
 }

@@ -76,12 +76,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                 {
                     ID = "ddlDeployable"
                 };
-                var appStoredProc = StoredProcs.Applications_GetApplication(this.ApplicationContext.ApplicationId);
+                var appStoredProc = StoredProcs.Applications_GetApplication(ApplicationContext.ApplicationId);
 
                 foreach (DataRow r in appStoredProc.ExecuteDataSet(new[] { "Applications_Extended", "Deployables_Extended" }).Tables["Deployables_Extended"].Rows)
                     ddlDeployable.Items.Add(new ListItem((string)r["Deployable_Name"], r["Deployable_Id"].ToString()));
 
-                foreach (DataRow r in StoredProcs.Applications_GetImportedDeployables(this.ApplicationContext.ApplicationId).ExecuteDataTable().Rows)
+                foreach (DataRow r in StoredProcs.Applications_GetImportedDeployables(ApplicationContext.ApplicationId).ExecuteDataTable().Rows)
                     ddlDeployable.Items.Add(new ListItem(string.Format("{0} (from {1})", r["Deployable_Name"], r["ImportedFrom_Application_Name"]), r["Deployable_Id"].ToString()));
 
                 ddlDeployable.Items.Add(new ListItem("(all deployables)", "all"));

@@ -15,6 +15,7 @@ using Privobex.BuildMaster.Web.WebApplication.Applications.Plans.Predicates;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using Privobex.Web.Handlers;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
@@ -232,7 +233,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                     new ImageTextHyperLink {
                         ImageUrl = "~/Resources/Images/Icons/arrow-up.png",
                         AlternateText = "Move Action Up",
-                        NavigateUrl = WUtil.CreateDelegate(this.MoveActionThenRedirect) + "&planActionGroupId=" + this.PlanActionGroupId + "&environmentId="
+                        NavigateUrl = WUtil.CreateDelegate(MoveActionThenRedirect) + "&planActionGroupId=" + this.PlanActionGroupId + "&environmentId="
                             + this.EnvironmentId + "&id=" + actionRow["Action_Sequence"] + "&swappedId=" + getReferencedSeq(actionRow, -1)
                             + "&returnUrl=" + HttpUtility.UrlEncode(this.Request.RawUrl),
                         Visible = controlsAreEnabled
@@ -241,7 +242,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                     new ImageTextHyperLink { 
                         ImageUrl = "~/Resources/Images/Icons/arrow-down.png",
                         AlternateText = "Move Action Down",
-                        NavigateUrl = WUtil.CreateDelegate(this.MoveActionThenRedirect) + "&planActionGroupId=" + this.PlanActionGroupId + "&environmentId="
+                        NavigateUrl = WUtil.CreateDelegate(MoveActionThenRedirect) + "&planActionGroupId=" + this.PlanActionGroupId + "&environmentId="
                             + this.EnvironmentId + "&id=" + actionRow["Action_Sequence"] + "&swappedId=" + getReferencedSeq(actionRow, 1)
                             + "&returnUrl=" + HttpUtility.UrlEncode(this.Request.RawUrl),
                         Visible = controlsAreEnabled
@@ -252,7 +253,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                     {
                         ImageUrl = "~/Resources/Images/Icons/delete.png",
                         AlternateText = "Delete Action",
-                        NavigateUrl = DelegateHandler.Create(this.DeleteAction) 
+                        NavigateUrl = DelegateHandler.Create(DeleteAction) 
                             + "?planActionGroupId=" + this.PlanActionGroupId 
                             + "&actSeq=" + actionRow["Action_Sequence"] 
                             + "&returnUrl=" + HttpUtility.UrlEncode(this.Request.RawUrl),
@@ -284,7 +285,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
             // setup ajax for sortable lists
             actionTable.Set(t =>
             {
-                t.MakeSortableDelegate = this.MoveAction;
+                t.MakeSortableDelegate = MoveAction;
                 t.AjaxData = "planActionGroupId:" + PlanActionGroupId;
                 // The last row holds "Add New Action" and is kept out of drag sorting. It must
                 // stay the final row added to the table.
@@ -361,7 +362,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
         [WriteExceptionsAsText, SecuredTaskRequired(SecuredTask.ExecutePlans)]
         private static void MoveAction(HttpContext ctx)
         {
-            var args = new SortableStyledTable.HttpArgs(ctx);
+            var args = SortableStyledTableArgs.Parse(ctx);
 
             try
             {

@@ -59,7 +59,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
 
         private void ExecutionInProgress_PreInit(object sender, EventArgs e)
         {
-            this.applicationId = this.ApplicationContext.ApplicationId;
+            this.applicationId = ApplicationContext.ApplicationId;
             this.releaseNumber = Request.QueryString["releaseNumber"];
             this.buildNumber = Request.QueryString["buildNumber"];
             this.actionsInProgress = (DataTable)StoredProcs.Plans_GetActionsInProgress(this.applicationId, this.releaseNumber, this.buildNumber).ExecuteDataTable();

@@ -11,6 +11,7 @@ using Privobex.BuildMaster.Web.Controls.DeploymentPlans;
 using Privobex.BuildMaster.Web.HttpHandlers;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
+using Privobex.Web.Controls;
 using Privobex.Web.Handlers;
 
 
@@ -25,7 +26,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
 
         public Overview()
         {
-            this.Title = this.ApplicationContext.ApplicationName + " Deployment Plans";
+            this.Title = ApplicationContext.ApplicationName + " Deployment Plans";
             this.MasterPageFile = "~/Resources/MasterPages/Application.master";
             // A request with environmentId redirects to the plain page URL with a fragment naming
             // that environment's tab; Single throws unless exactly one environment matches.
@@ -34,8 +35,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                 if (this.EnvironmentId <= 0)
                     return;
 
-                Environments environment = Data.StoredProcs.Environments_GetEnvironment(this.EnvironmentId).Execute().Environments.Single();
-                Response.Redirect(this.WUtil.RoutedUrl<Overview>() + "#" + EnvironmentTab.FormatId(environment.Environment_Name));
+                var environment = Data.StoredProcs.Environments_GetEnvironment(this.EnvironmentId).Execute().Environments_Extended.Single();
+                Response.Redirect(WUtil.RoutedUrl<Overview>() + "#" + EnvironmentTab.FormatId(environment.Environment_Name));
             };
         }
 
@@ -90,7 +91,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
             // result shows the info box and hides expand/collapse.
             var environments = from env in Data.StoredProcs.Environments_GetEnvironments(ApplicationContext.ApplicationId).Execute()
                                where WebUserContext.Current.IsAuthorizedForTask(SecuredTask.ManageDeploymentPlans, this.ApplicationId, env.Environment_Id)
-                               select env;
+                               select new Data.Tables.Environments { Environment_Id = env.Environment_Id, Environment_Name = env.Environment_Name };
 
             this.ctlTabbedDeploymentPlans = new TabbedDeploymentPlans
             {
@@ -100,8 +101,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                 ChangeActionGroupUrl = DelegateHandler.Create(ChangeActionGroup),
                 ChangeActionGroupEnvironmentUrl = DelegateHandler.Create(ChangeActionGroupEnvironment),
                 Environments = environments,
-                PlansInApplications = Data.StoredProcs.Plans_GetPlansInApplications(this.ApplicationId, null, null).ExecuteDataTable().AsStrongTyped<Plans_InApplications>(),
-                RenderDeployableName = this.WUtil.Applications.HasMoreThan1Deployable(this.ApplicationId)
+                PlansInApplications = Data.StoredProcs.Plans_GetPlansInApplications(this.ApplicationId, null, null).Execute(),
+                RenderDeployableName = WUtil.Applications.HasMoreThan1Deployable(this.ApplicationId)
             };
 
             this.MainContent.Add(
@@ -123,7 +124,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                         new HyperLinkButton()
                         {
                             Text = "Create or Edit Workflow",
-                            NavigateUrl = Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows.WorkflowsOvervewPage.BuildUrl(this.ApplicationId)
+                            NavigateUrl = Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows.WorkflowsOverviewPage.BuildUrl(this.ApplicationId)
                         }
                     )}
                 },

@@ -16,6 +16,7 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
 {
@@ -86,7 +87,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
 
             // An empty result means the action does not derive from ProviderBasedAction<>, so no
             // provider has to be chosen and the request goes straight to the edit page.
-            var closedArguments = Util.Reflection.GetGenericArgumentsFromAncestor(this.actionType, typeof(ProviderBasedAction<>));
+            var closedArguments = this.actionType.GetGenericArgumentsFromAncestor(typeof(ProviderBasedAction<>));
 
             if (closedArguments.Length == 0)
             {
@@ -104,7 +105,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
             {
                 // A null or DBNull provider id becomes 0, which is treated as "not configured" and
                 // skips the lookup.
-                int issueTrackingProviderId = (int)Util.Coalesce(this.ApplicationContext.ApplicationRow["IssueTracking_Provider_Id"], 0);
+                int issueTrackingProviderId = (int)Util.Coalesce(ApplicationContext.ApplicationRow["IssueTracking_Provider_Id"], 0);
                 DataRow itProvider = issueTrackingProviderId == 0 ? null : StoredProcs.Providers_GetProvider(issueTrackingProviderId).ExecuteDataRow();
                 if (itProvider == null)
                 {
@@ -151,7 +152,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                         new HyperLink()
                         {
                             Target = "_top",
-                            NavigateUrl = WUtil.RoutedUrl<Administration.Providers.Overview>("providerTypeCode=S"),
+                            NavigateUrl = Pages.Administration.Providers.ProviderOverviewPage.BuildUrl(ProviderTypes.SourceControl),
                             Text = "Source Control Providers"
                         },
                         new LiteralControl(" link in the \"Administration\" section."
@@ -162,7 +163,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                         new HyperLink()
                         {
                             Target = "_top",
-                            NavigateUrl = Pages.Applications.Databases.DatabasesOverviewPage.BuildUrl(this.ApplicationId),
+                            NavigateUrl = Pages.Databases.DatabasesOverviewPage.BuildUrl(this.ApplicationId),
                             Text = "Database Connections"
                         },
                         new LiteralControl(" link under the \"Configuration and Databases\" menu."
