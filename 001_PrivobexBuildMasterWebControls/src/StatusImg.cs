@@ -38,6 +38,9 @@ namespace Privobex.BuildMaster.Web.Controls
         /// <summary>The icon of an execution's status name.</summary>
         public static StatusImg FromExecutionStatus(string executionStatusName) => new StatusImg { Status = GetExecutionStatus(executionStatusName) };
 
+        /// <summary>The URL of a status's icon.</summary>
+        public static string GetStatusImageUrl(StatusType status) => GetImageUrl(status);
+
         protected override void Initialize()
         {
             this.Src = GetImageUrl(this.Status);

@@ -10,4 +10,7 @@ public sealed class ActionPropertiesAttribute : ExtensionPropertiesAttribute
         : base(name, description)
     {
     }
+
+    /// <summary>Whether a new action of this type runs on the local server, so no server is asked for.</summary>
+    public bool DefaultToLocalServer { get; set; }
 }

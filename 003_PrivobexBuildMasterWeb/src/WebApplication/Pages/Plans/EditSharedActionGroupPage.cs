@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
 using static Privobex.BuildMaster.Data.DB.Outputs;
-using Privobex.BuildMaster.Data.DB.Results;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility.Predicates;
 using Privobex.BuildMaster.Web.Controls;

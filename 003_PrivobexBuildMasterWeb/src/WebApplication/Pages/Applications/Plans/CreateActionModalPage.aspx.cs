@@ -24,6 +24,8 @@ using static Privobex.Web.Controls.RenderDelegator;
 using System.Text.RegularExpressions;
 using Privobex.BuildMaster.Web.HttpHandlers;
 using Privobex.BuildMaster.Web.Security;
+using ExtensionComponent = Privobex.Extensibility.ExtensionComponent;
+using InstallExtensionsPage = Privobex.Common.WebApplication.Pages.Administration.Extensions.InstallExtensionsPage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 {
@@ -127,7 +129,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         {
             var canManageActions = WebUserContext.CanPerformTask(Privobex.BuildMaster.Web.Security.SecuredTask.ManageActions);
 
-            var actions = ExtensionsManager.GetComponentsByBaseClass<ActionBase>(false, canManageActions)
+            var actions = ExtensionsManager.GetComponentsByBaseClass<ActionBase>()
                 .Select(c => new ActionInfo(c, applicationId, planActionGroupId));
 
             if (actionFilter != null)
@@ -142,11 +144,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             /// Maps an action type to a license check. A null license value counts as not licensed,
             /// and types not in the map are always licensed.
             /// </summary>
-            private static readonly IDictionary<Type, Func<bool?>> actionsToLicenseRequirementMap = new Dictionary<Type, Func<bool?>>
+            private static readonly IDictionary<string, Func<bool?>> actionsToLicenseRequirementMap = new Dictionary<string, Func<bool?>>
             {
-                { typeof(PackageChangeScriptsAction), () => LicensingInformation.Instance.ChangeScriptDeployer },
-                { typeof(Privobex.BuildMaster.Extensibility.Actions.Configuration.DeployAllConfigurationFilesAction), () => LicensingInformation.Instance.ConfigFilesUnlimited },
-                { typeof(Privobex.BuildMaster.Extensibility.Actions.BuildMaster.WaitForChangeControlsAction), () => LicensingInformation.Instance.ChangeControls }
+                { "Privobex.BuildMaster.Extensibility.Actions.Database.PackageChangeScriptsAction", () => LicensingInformation.Instance.ChangeScriptDeployer },
+                { "Privobex.BuildMaster.Extensibility.Actions.Configuration.DeployAllConfigurationFilesAction", () => LicensingInformation.Instance.ConfigFilesUnlimited },
+                { "Privobex.BuildMaster.Extensibility.Actions.BuildMaster.WaitForChangeControlsAction", () => LicensingInformation.Instance.ChangeControls }
             };
 
             public ActionInfo(ExtensionComponent component, int applicationId, int planActionGroupId)
@@ -161,19 +163,19 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                 // actions always link to the install page.
                 if (component.IsInstalled)
                 {
-                    this.IsProviderBased = Privobex.BuildMaster.Util.Reflection.GetGenericArgumentsFromAncestor(component.ComponentType, typeof(ProviderBasedAction<>)).Length != 0;
+                    this.IsProviderBased = component.ComponentType.GetGenericArgumentsFromAncestor(typeof(ProviderBasedAction<>)).Length != 0;
 
                     // Agent-based actions skip server selection only when their properties
                     // attribute sets DefaultToLocalServer. A missing attribute means a server must
                     // be chosen. Actions that are not agent-based never need a server.
                     if (component.ComponentType.IsSubclassOf(typeof(AgentBasedActionBase)))
-                        this.SkipServerSelection = (component.Properties as Privobex.BuildMaster.Extensibility.Actions.ActionPropertiesAttribute)?.DefaultToLocalServer ?? false;
+                        this.SkipServerSelection = (Attribute.GetCustomAttribute(component.ComponentType, typeof(Privobex.BuildMaster.Extensibility.Actions.ActionPropertiesAttribute)) as Privobex.BuildMaster.Extensibility.Actions.ActionPropertiesAttribute)?.DefaultToLocalServer ?? false;
                     else
                         this.SkipServerSelection = true;
                 }
 
                 Func<bool?> licReq;
-                this.IsValidForCurrentLicense = actionsToLicenseRequirementMap.TryGetValue(component.ComponentType, out licReq) ? licReq() ?? false : true;
+                this.IsValidForCurrentLicense = actionsToLicenseRequirementMap.TryGetValue(component.ComponentType.FullName, out licReq) ? licReq() ?? false : true;
 
             }
 
@@ -210,7 +212,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                 // user returns to this page with the type name, which triggers the redirect.
                 if (!action.IsInstalled)
                 {
-                    this.Href = InstallExtensionsPage.BuildUrl(action.ExtensionName, CreateActionModalPage.BuildUrl(action.ApplicationId, action.PlanActionGroupId, action.ActionTypeQualifiedName), false);
+                    this.Href = InstallExtensionsPage.BuildUrl(action.ExtensionName);
                 }
                 else if (action.IsProviderBased)
                 {
@@ -306,7 +308,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             var mostCommonActions = StoredProcs
                 .Plans_GetMostCommonActions(10)
                 .Execute()
-                .Join(allActions, mca => mca.ActionType_Name, action => action.Name, (mca, action) => new ActionLink(action), StringComparer.OrdinalIgnoreCase);
+                .Join(allActions, mca => mca.Action_Type, action => action.ActionTypeQualifiedName, (mca, action) => new ActionLink(action), StringComparer.OrdinalIgnoreCase);
 
             this.MainContent.Add(
                 new StaticDiv("action-search",
@@ -336,7 +338,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                         {
                             this.ApplicationId,
                             this.PlanActionGroupId,
-                            ActiveImageUrl = StatusImg.GetStatusImageUrl(StatusType.Active),
+                            ActiveImageUrl = StatusImg.GetStatusImageUrl(StatusType.Loading),
                             SearchActionsHandlerUrl = DelegateHandler.Create(SearchActions)
                         }
                     }

@@ -24,6 +24,8 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using EditActionPage = Privobex.BuildMaster.Web.WebApplication.Pages.Plans.EditActionPage;
+using InstallExtensionsPage = Privobex.Common.WebApplication.Pages.Administration.Extensions.InstallExtensionsPage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 {
@@ -52,7 +54,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         /// The lookup is deferred until first use and then cached, because both scope properties
         /// and CreateChildControls read it.
         /// </summary>
-        private readonly Lazy<PlanActionGroups_Extended> getPlanActionGroup;
+        private readonly Lazy<ApplicationDeploymentPlans> getPlanActionGroup;
 
         [QueryStringArgument]
         public int PlanActionGroupId { get; set; }
@@ -81,8 +83,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 
         public CreateActionPage()
         {
-            this.getPlanActionGroup = new Lazy<PlanActionGroups_Extended>(
-                 () => StoredProcs.Plans_GetPlanActionGroup(this.PlanActionGroupId).Execute().PlanActionGroups_Extended.First()
+            this.getPlanActionGroup = new Lazy<ApplicationDeploymentPlans>(
+                 () => DB.Plans_GetDeploymentPlanActionGroup(this.PlanActionGroupId).ApplicationDeploymentPlans.First()
             );
         }
 
@@ -145,8 +147,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             var commonActions = StoredProcs.Plans_GetMostCommonActions(10).Execute()
                                 .Join(
                                     actions,
-                                    mca => mca.ActionType_Name,
-                                    action => action.Name,
+                                    mca => mca.Action_Type,
+                                    action => action.ActionTypeQualifiedName,
                                     (mca, action) => new ActionLink(action),
                                     StringComparer.OrdinalIgnoreCase
                                 );
@@ -182,7 +184,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                         {
                             applicationId = this.ApplicationId,
                             planActionGroupId = this.PlanActionGroupId,
-                            loadingImg = StatusImg.GetStatusImageUrl(StatusType.Running),
+                            loadingImg = StatusImg.GetStatusImageUrl(StatusType.Loading),
                             searchUrl = DynamicHttpHandling.GetProcessRequestDelegateUrl(new Privobex.Web.Handlers.ProcessRequestDelegate(SearchActions))
                         }
                     }
@@ -245,22 +247,22 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         /// Each licence flag is wrapped in a delegate, so LicensingInformation.Instance is read
         /// only when an ActionInfo is built, not when this class is initialised.
         /// </summary>
-        private static readonly IDictionary<Type, Func<bool?>> actionsToLicenseRequirementMap = new Dictionary<Type, Func<bool?>>
+        private static readonly IDictionary<string, Func<bool?>> actionsToLicenseRequirementMap = new Dictionary<string, Func<bool?>>
         {
-            {typeof(PackageChangeScriptsAction), () => LicensingInformation.Instance.ChangeScriptDeployer},
-            {typeof(DeployAllConfigurationFilesAction), () => LicensingInformation.Instance.ConfigFilesUnlimited},
-            {typeof(Privobex.BuildMaster.Extensibility.Actions.BuildMaster.WaitForChangeControlsAction), () => LicensingInformation.Instance.ChangeControls },
+            {"Privobex.BuildMaster.Extensibility.Actions.Database.PackageChangeScriptsAction", () => LicensingInformation.Instance.ChangeScriptDeployer},
+            {"Privobex.BuildMaster.Extensibility.Actions.Configuration.DeployAllConfigurationFilesAction", () => LicensingInformation.Instance.ConfigFilesUnlimited},
+            {"Privobex.BuildMaster.Extensibility.Actions.BuildMaster.WaitForChangeControlsAction", () => LicensingInformation.Instance.ChangeControls },
         };
         private sealed class ActionInfo
         {
-            private BuildMaster.Extensibility.ExtensionComponent component;
+            private Privobex.Extensibility.ExtensionComponent component;
 
             /// <summary>
             /// hasServers is true when more than one server is returned. Properties such as
             /// IsProviderBased and SkipServerSelection are set only for installed components and
             /// stay false otherwise.
             /// </summary>
-            public ActionInfo(Extensibility.ExtensionComponent component, int applicationId, int planActionGroupId, bool hasServers)
+            public ActionInfo(Privobex.Extensibility.ExtensionComponent component, int applicationId, int planActionGroupId, bool hasServers)
             {
                 this.component = component;
 
@@ -269,13 +271,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 
                 if (component.IsInstalled)
                 {
-                    this.IsProviderBased = BuildMaster.Util.Reflection.GetGenericArgumentsFromAncestor(component.ComponentType, typeof(ProviderBasedAction<>)).Length > 0;
+                    this.IsProviderBased = component.ComponentType.GetGenericArgumentsFromAncestor(typeof(ProviderBasedAction<>)).Length > 0;
                     // Agent-based actions skip server selection when more than one server exists
                     // or their properties ask to default to the local server. Every other
                     // installed action always skips it.
                     if (component.ComponentType.IsSubclassOf(typeof(AgentBasedActionBase)))
                     {
-                        var attrib = component.Properties as ActionPropertiesAttribute;
+                        var attrib = (ActionPropertiesAttribute)Attribute.GetCustomAttribute(component.ComponentType, typeof(ActionPropertiesAttribute));
                         this.SkipServerSelection = hasServers || (attrib != null && attrib.DefaultToLocalServer);
                     }
                     else
@@ -287,7 +289,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                 Func<bool?> checkActionLicense;
                 // Types with no entry in the map are valid for every licence. A mapped check that
                 // returns null counts as not licensed.
-                if (actionsToLicenseRequirementMap.TryGetValue(component.ComponentType, out checkActionLicense))
+                if (actionsToLicenseRequirementMap.TryGetValue(component.ComponentType.FullName, out checkActionLicense))
                 {
                     this.IsValidForCurrentLicense = checkActionLicense() ?? false;
                 }
@@ -336,7 +338,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                         this.Href = EditActionPage.BuildUrl(action.PlanActionGroupId, action.ActionType);
                 }
                 else
-                    this.Href = InstallExtensionsPage.BuildUrl(action.ExtensionName, CreateActionPage.BuildUrl(action.PlanActionGroupId, action.ActionTypeQualifiedName), false);
+                    this.Href = InstallExtensionsPage.BuildUrl(action.ExtensionName);
 
                 this.Tags = action.Tags;
             }
@@ -374,7 +376,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 
             // The second argument comes from the admin check above; the first is always false on
             // this page.
-            var actions = from c in BuildMaster.Extensibility.ExtensionsManager.GetComponentsByBaseClass<ActionBase>(false, isAdmin)
+            var actions = from c in BuildMaster.Extensibility.ExtensionsManager.GetComponentsByBaseClass<ActionBase>()
                           select new ActionInfo(c, applicationId, planActionGroupId, hasServers);
             if (actionFilter != null)
                 actions = actions.Where(actionFilter);

@@ -47,7 +47,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         [QueryStringArgument(IsOptional = true)]
         public int? ScriptId { get; set; }
 
-        private Lazy<PlanActionGroups_Extended> plan;
+        private Lazy<DB.Outputs.Plans_GetDeploymentPlanActionGroup> plan;
         private HtmlGenericControl divSubH1;
         private InfoBox ctlActiveInfoBox;
         private ActionEditorHost ctlActionEditorHost;
@@ -57,7 +57,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             // The plan group is loaded lazily and at most once per request, because EnvironmentId,
             // PlanId and CreateEditorControls all read it. First() throws if the id matches no
             // group.
-            this.plan = new Lazy<PlanActionGroups_Extended>(() => StoredProcs.Plans_GetPlanActionGroup(this.PlanActionGroupId).Execute().PlanActionGroups_Extended.First());
+            this.plan = new Lazy<DB.Outputs.Plans_GetDeploymentPlanActionGroup>(() => DB.Plans_GetDeploymentPlanActionGroup(this.PlanActionGroupId));
         }
 
         public override Privobex.Web.ClientResources.ResourceVersion TargetClientResourceVersion
@@ -73,17 +73,17 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             get { return this.EnvironmentId; }
         }
 
-        private int EnvironmentId
+        private int? EnvironmentId
         {
-            get { return this.Plan.Environment_Id; }
+            get { return this.plan.Value.ApplicationDeploymentPlans.FirstOrDefault(p => p.Application_Id == this.ApplicationId)?.Environment_Id; }
         }
         private int PlanId
         {
-            get { return this.Plan.Plan_Id; }
+            get { return this.Plan.ActionGroup_Id; }
         }
-        private PlanActionGroups_Extended Plan
+        private DeploymentPlanActionGroups_Extended Plan
         {
-            get { return this.plan.Value; }
+            get { return this.plan.Value.DeploymentPlanActionGroups_Extended.First(); }
         }
 
         public static string BuildUrl(int applicationId, int planActionGroupId, int actionSeq, int? providerId = null, int? serverId = null, string serverVariableName = null)
@@ -151,7 +151,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                 // Actions derived from ProviderBasedAction<> need a provider before their editor
                 // can be built. Without ProviderId the user is sent to pick one, and the current
                 // query string is carried along so the choice comes back here.
-                if (Reflection.GetGenericArgumentsFromAncestor(actionType, typeof(ProviderBasedAction<>)).Length > 0)
+                if (actionType.GetGenericArgumentsFromAncestor(typeof(ProviderBasedAction<>)).Length > 0)
                 {
                     int? actionProvider = this.ProviderId;
 
@@ -197,7 +197,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             // The editor is writable only when the plan group is not in use by a running promotion
             // ("N") and the user may manage pipelines in the plan's environment. Otherwise the
             // warning box shows and the host is disabled.
-            bool isEditable = plan.InUse_Indicator == "N" && Security.WebUserContext.Current.IsAuthorizedForTask(Security.SecuredTask.PipelineManage, plan.Environment_Id);
+            bool isEditable = Web.Security.WebUserContext.Current.IsAuthorizedForTask(Web.Security.SecuredTask.PipelineManage, this.EnvironmentId);
 
             var divH1Links = new HtmlGenericControl("div")
             {
@@ -236,7 +236,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         }
         private void InitializeActionEditor()
         {
-            var result = StoredProcs.Plans_GetPlanActionGroup(this.PlanActionGroupId).Execute();
+            var result = this.plan.Value;
             int? serverId = this.ServerId;
             int? actionSeq = this.ActionSeq;
             int? providerId = this.ProviderId;
@@ -266,11 +266,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                 this.ctlActionEditorHost.Initialize(
                     actionDetail,
                     new ActionEditorContext(
-                        result.PlanActionGroups_Extended.First(),
-                        result.PlanActions_Extended,
-                        serverId.HasValue && string.IsNullOrEmpty(serverVarName) ? StoredProcs.Environments_GetServer(serverId, 0).Execute().Servers.FirstOrDefault() : null,
+                        result.DeploymentPlanActionGroups_Extended.First(),
+                        result.ActionGroupActions_Extended,
+                        serverId.HasValue && string.IsNullOrEmpty(serverVarName) ? StoredProcs.Environments_GetServer(serverId).Execute().Servers.FirstOrDefault() : null,
                         providerId,
-                        serverVarName
+                        serverVarName,
+                        this.ApplicationId,
+                        this.EnvironmentId
                     )
                 );
             }
@@ -279,11 +281,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                 this.ctlActionEditorHost.Initialize(
                     this.ActionType,
                     new ActionEditorContext(
-                        result.PlanActionGroups_Extended.First(),
-                        result.PlanActions_Extended,
-                        serverId.HasValue && string.IsNullOrEmpty(serverVarName) ? StoredProcs.Environments_GetServer(serverId, 0).Execute().Servers.FirstOrDefault() : null,
+                        result.DeploymentPlanActionGroups_Extended.First(),
+                        result.ActionGroupActions_Extended,
+                        serverId.HasValue && string.IsNullOrEmpty(serverVarName) ? StoredProcs.Environments_GetServer(serverId).Execute().Servers.FirstOrDefault() : null,
                         providerId,
-                        serverVarName
+                        serverVarName,
+                        this.ApplicationId,
+                        this.EnvironmentId
                     )
                 );
             }
@@ -301,7 +305,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         /// </summary>
         private void SetTitles()
         {
-            var metadata = this.ctlActionEditorHost.GetActionProperties();
+            var metadata = BuildMaster.Extensibility.ExtensionsManager.GetComponent(this.ctlActionEditorHost.ExtensionType);
             this.Title = metadata.Name;
             this.divSubH1.InnerText = metadata.Description;
         }
