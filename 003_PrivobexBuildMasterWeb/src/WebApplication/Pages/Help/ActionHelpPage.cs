@@ -74,7 +74,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Help
             {
                 // FirstOrDefault leaves the default in place when the application id matches no
                 // row.
-                var application = DB.Applications_GetApplication(this.ApplicationId).Applications_Extended.FirstOrDefault();
+                var application = DB.Applications_GetApplication(this.ApplicationId);
                 if (application != null)
                     variableSupport = application.VariableSupport_Code;
             }
