@@ -23,7 +23,7 @@ LANGUAGE sql STABLE AS $$
                'Dashboards_GetApplications', 'ContainerSources_GetContainerSources', 'Servers_SetServerType',
                'Dashboards_GetDashboard', 'Dashboards_GetGadgets', 'Dashboards_GetGadget', 'Dashboards_CreateOrUpdateGadget',
                'Environments_UpdateServerGroupServers',
-               'ScriptAssets_DeleteScript', 'TextTemplates_DeleteTemplate',
+               'ScriptAssets_DeleteScript', 'TextTemplates_DeleteTemplate', 'Plans_AddPlanVersion',
                'Workflows_GetWorkflows', 'Workflows_GetWorkflowStep', 'Workflows_CreateOrUpdateWorkflow', 'Workflows_DeleteWorkflow',
                'Workflows_MakeGlobal', 'Workflows_AssignGlobalWorkflowToApplication', 'Workflows_DeleteApplicationWorkflow',
                'Workflows_CloneWorkflow', 'Workflows_CreateOrUpdateWorkflowStep', 'Workflows_DeleteStep', 'Workflows_MoveWorkflowStep',

@@ -31,7 +31,7 @@ namespace Privobex.BuildMaster
             public static bool? ParseN(string value) => bool.TryParse(value?.Trim(), out var result) ? result : null;
         }
 
-        public static class Files
+        public static partial class Files
         {
             /// <summary>The size of the file at the path, as <see cref="GetShortFileSize(long)"/> gives it.</summary>
             public static string GetShortFileSize(string fileName) => GetShortFileSize(new FileInfo(fileName).Length);

@@ -35,7 +35,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
         public ComparePlanVersionsPage()
         {
             this.getApplications = new Lazy<IList<Tables.Applications_Extended>>(
-                () => DB.Applications_GetApplications(appId: null, includeInternal: null)
+                () => DB.Applications_GetApplications(null, null)
             );
 
             // With no application id, the final argument is the Y/N form of true, so the global
@@ -172,7 +172,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                 ),
                 new ContentContainer(
                     new TwoColumnContainer(
-                        col1: new Div(
+                        new Div(
                             new TitledContainer("Source Plan Version",
                                 new StyledTable(
                                     new StyledTableRow("Application:", sourceApplicationList),
@@ -181,7 +181,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                                 )
                             )
                         ),
-                        col2: new Div(
+                        new Div(
                             new TitledContainer("Target Plan Version",
                                 new StyledTable(
                                     new StyledTableRow("Application:", targetApplicationList),

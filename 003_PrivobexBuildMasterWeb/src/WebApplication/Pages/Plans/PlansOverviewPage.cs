@@ -21,6 +21,11 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using Privobex.BuildMaster.Rafts;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 {
@@ -65,14 +70,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                 new StyledTableHeaderRow("Plan Name", "Version", "Last Modified", "Environment", ""),
                 from p in plans
                 select new StyledTableRow(
-                    new PopupHyperlink(PlanEditorPage.BuildUrl(p.Plan_Id, RaftItemType.OtterScriptPlan, p.Plan_Name), p.Plan_Name),
+                    new PopupHyperlink(PlanEditorPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.OtterScriptPlan, p.Plan_Name)), p.Plan_Name),
                     new A(PlanVersionsPage.BuildUrl(p.Plan_Id), p.PlanVersion_Id.ToString()),
                     WUtil.FormatFriendlyUserActionTime(p.ModifiedBy_User_Name, p.ModifiedOn_Date),
                     p.Environment_Name ?? "-",
                     new ActionButtonContainer(
                         new ModalHyperLink(EditPlanDetailsPage.BuildUrl(p.Plan_Id), "edit details"),
                         " | ",
-                        new ModalHyperLink(DeletePlanPage.BuildUrl(p.Plan_Id), "delete")
+                        new ModalHyperLink(DeletePlanPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.OtterScriptPlan, p.Plan_Name)), "delete")
                     )
                     {
                         Visible = canEdit

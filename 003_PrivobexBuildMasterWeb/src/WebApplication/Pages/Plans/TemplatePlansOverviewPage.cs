@@ -19,6 +19,10 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using Privobex.BuildMaster.Rafts;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 {
@@ -64,10 +68,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                 new StyledTableHeaderRow("Module Name", "Version", "Last Modified", ""),
                 from p in modules
                 select new StyledTableRow(
-                    new PopupHyperlink(PlanEditorPage.BuildUrl(p.Plan_Id, RaftItemType.Module, p.Plan_Name), p.Plan_Name),
+                    new PopupHyperlink(PlanEditorPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.Module, p.Plan_Name)), p.Plan_Name),
                     new A(PlanVersionsPage.BuildUrl(p.Plan_Id), p.PlanVersion_Id.ToString()),
                     WUtil.FormatFriendlyUserActionTime(p.ModifiedBy_User_Name, p.ModifiedOn_Date),
-                    new ActionButtonContainer(new SmallDeleteButton { Href = DeletePlanPage.BuildUrl(p.Plan_Id) })
+                    new ActionButtonContainer(new SmallDeleteButton { Href = DeletePlanPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.Module, p.Plan_Name)) })
                     {
                         // Hides the delete action for users without manage rights; the delete page
                         // has its own security attribute.

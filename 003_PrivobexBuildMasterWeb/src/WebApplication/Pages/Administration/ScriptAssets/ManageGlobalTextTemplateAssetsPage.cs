@@ -14,6 +14,9 @@ using Privobex.Web.PageFree;
 
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using Privobex.BuildMaster.Rafts;
+using Privobex.Extensibility.RaftRepositories;
+
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ScriptAssets
 {
     /// <summary>
@@ -44,7 +47,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ScriptAss
             {
                 tblTextTemplates.Rows.Add(
                     new StyledTableRow(
-                        new PopupHyperlink(EditTextTemplatePage.BuildUrl(template.TextTemplate_Id), template.Template_Name),
+                        new PopupHyperlink(EditTextTemplatePage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, template.Application_Id, RaftItemType.TextTemplate, template.Template_Name)), template.Template_Name),
                         Util.Files.GetShortFileSize(template.Template_Bytes.Length),
                         new ActionButtonContainer(
                                 new SmallDeleteButton

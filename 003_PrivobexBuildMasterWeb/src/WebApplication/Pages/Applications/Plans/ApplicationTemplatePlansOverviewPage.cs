@@ -16,6 +16,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.PageFree;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using Privobex.BuildMaster.Rafts;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 {
@@ -46,13 +47,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                 new StyledTableHeaderRow("Module Name", "Version", "Last Modified", ""),
                 from p in plans
                 select new StyledTableRow(
-                    new PopupHyperlink(PlanEditorPage.BuildUrl(p.Plan_Id, RaftItemType.Plan, p.Plan_Name), p.Plan_Name),
+                    new PopupHyperlink(PlanEditorPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.Plan, p.Plan_Name)), p.Plan_Name),
                     new A(PlanVersionsPage.BuildUrl(p.Plan_Id), p.PlanVersion_Id.ToString()),
                     WUtil.FormatFriendlyUserActionTime(p.ModifiedBy_User_Name, p.ModifiedOn_Date),
                     new ActionButtonContainer(
                         new SmallDeleteButton()
                         {
-                            Href = DeletePlanPage.BuildUrl(p.Plan_Id)
+                            Href = DeletePlanPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.Plan, p.Plan_Name))
                         }
                     )
                 ),
@@ -63,7 +64,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                 new ApplicationNavigationBanner(this.ApplicationId, Title),
                 new ContentContainer(
                     new UnderlinedTabs(
-                        new Tab("Plans", ApplicationPlansOverviewPage.BuildUrl(this.ApplicationId), false),
+                        new Tab("Plans", PlanOverviewPage.BuildUrl(this.ApplicationId), false),
                         new Tab("Modules", BuildUrl(this.ApplicationId), true)
                     ),
                     table,

@@ -20,6 +20,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using Privobex.BuildMaster.Rafts;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 {
@@ -65,7 +66,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                             new A(ComparePlanVersionsPage.BuildUrl(plan, version), "compare with current"),
                             " | "
                         ) { Visible = plan.PlanVersion_Id != version.PlanVersion_Id },
-                        new PopupHyperlink(PlanEditorPage.BuildUrl(version.Plan_Id, plan.PlanType_Code == PlanTypes.Deployment ? RaftItemType.PlanOfDeployment : RaftItemType.Plan, plan.Plan_Name, version.PlanVersion_Id), canEdit ? "edit" : "view")
+                        new PopupHyperlink(PlanEditorPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, plan.Application_Id, plan.PlanType_Code == PlanTypes.Deployment ? RaftItemType.PlanOfDeployment : RaftItemType.Plan, plan.Plan_Name), version.PlanVersion_Id.ToString()), canEdit ? "edit" : "view")
                     )
                 ));
             }
@@ -104,7 +105,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             if (plan.Application_Id != null)
             {
                 var plansUrl = plan.PlanType_Code == PlanTypes.Deployment
-                    ? ApplicationPlansOverviewPage.BuildUrl(plan.Application_Id.Value)
+                    ? PlanOverviewPage.BuildUrl(plan.Application_Id.Value)
                     : ApplicationTemplatePlansOverviewPage.BuildUrl(plan.Application_Id.Value);
 
                 banner = new ApplicationNavigationBanner(plan.Application_Id.Value, plan.Plan_Name + " Versions", new BannerSection("Count:", countList))

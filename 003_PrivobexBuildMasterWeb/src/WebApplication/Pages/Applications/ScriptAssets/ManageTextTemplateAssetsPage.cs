@@ -17,6 +17,8 @@ using Privobex.Web.Controls.SimpleHtml;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 using StyledTable = Privobex.Web.Controls.StyledTable;
+using Privobex.BuildMaster.Rafts;
+using Privobex.Extensibility.RaftRepositories;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ScriptAssets
 {
@@ -73,7 +75,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ScriptAsset
             {
                 table.Rows.Add(
                     new StyledTableRow(
-                        new PopupHyperlink(EditTextTemplatePage.BuildUrl(template.TextTemplate_Id), template.Template_Name),
+                        new PopupHyperlink(EditTextTemplatePage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, template.Application_Id, RaftItemType.TextTemplate, template.Template_Name)), template.Template_Name),
                         Util.Files.GetShortFileSize(template.Template_Bytes.Length),
                         new ActionButtonContainer(
                             new SmallDeleteButton
