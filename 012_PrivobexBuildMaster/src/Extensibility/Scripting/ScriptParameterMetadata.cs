@@ -3,6 +3,7 @@ namespace Privobex.BuildMaster.Extensibility.Scripting;
 /// <summary>
 /// A parameter a script's text declares; a null member means the text says nothing of it.
 /// </summary>
+[Serializable]
 public sealed class ScriptParameterMetadata
 {
     public string Name { get; set; }

@@ -4,7 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Privobex.Agents;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Extensibility.Providers;
 using Privobex.BuildMaster.Extensibility.Providers.SourceControl;
@@ -60,11 +62,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
             var scriptType = ExtensionsManager.GetComponentsByProperties<ScriptTypePropertiesAttribute>()
                 .First(s => string.Equals(s.Properties.ScriptTypeCode, this.ScriptTypeCode, StringComparison.OrdinalIgnoreCase));
 
-            var txtFileBrowser = new SourceControlFileFolderPicker()
-            {
-                Required=true,
-                Visible = false
-            };
+            ValidatingTextBox txtFileBrowser = this.ProviderId != null
+                ? new ScmBrowserTextBox { SourceControlProviderId = this.ProviderId, Required = true, Visible = false }
+                : new FileBrowserTextBox { ServerId = this.ServerId, IncludeFiles = true, BindToControlId = null, Required = true, Visible = false };
 
             var ctlUploader = new FileUpload();
             var ddlEncoding = new EncodingPicker();
@@ -75,9 +75,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
             // for the prompt text and both are set on the picker.
             if (this.ProviderId != null)
             {
-                var provider = StoredProcs.Providers_GetProvider(this.ProviderId).Execute();
+                var provider = DB.Providers_GetProvider(this.ProviderId);
                 text = string.Format("Select the {0} script in {1} to import.", scriptType.Name, provider.Provider_Name);
-                txtFileBrowser.SourceControlProviderId = this.ProviderId.Value;
 
                 // With a provider or server the file is picked by path, so the upload control is
                 // hidden, and the Click handler uses that to choose its source.
@@ -89,9 +88,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
             {
                 // Zero is passed as the second argument, and First throws if no server comes back
                 // for the id.
-                var server = StoredProcs.Environments_GetServer(this.ServerId, 0).Execute().Servers.First();
+                var server = StoredProcs.Environments_GetServer(this.ServerId).Execute().Servers.First();
                 text = string.Format("Select the {0} script on {1} to import.", scriptType.Name, server.Server_Name);
-                txtFileBrowser.ServerId = this.ServerId.Value;
 
                 ctlUploader.Visible = false;
                 txtFileBrowser.Visible = true;
@@ -112,7 +110,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
             var ctlErrorText = new P();
             var ctlErrorBox = new InfoBox
             {
-                BoxType = InfoBox.InfoBoxTypes.Error,
+                BoxType = InfoBoxType.Error,
                 Visible = false,
                 Controls = { ctlErrorText }
             };
@@ -197,7 +195,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
                 {
                     scriptName = Path.GetFileNameWithoutExtension(PathEx.GetFileName(txtFileBrowser.Text));
 
-                    using (var agent = Util.Agents.CreateAgentFromId(this.ServerId))
+                    using (var agent = Util.Agents.CreateAgentFromId(this.ServerId.Value))
                     using (var stream = agent.GetService<IFileOperationsExecuter>().OpenFile(txtFileBrowser.Text, FileMode.Open, FileAccess.Read))
                     {
                         scriptStream = new SlimMemoryStream();
@@ -271,24 +269,24 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
             {
                 // The null first argument asks for a new script rather than an update, and the
                 // returned id keys the parameters and version below.
-                var scriptId = StoredProcs.Scripts_CreateOrUpdateScript(null, txtScriptName.Text, txtScriptDescription.Text, this.ScriptTypeCode, Privobex.BuildMaster.Data.Domains.YN.Yes, Privobex.BuildMaster.Data.Domains.YN.Yes).Execute().Value;
+                var scriptId = DB.Scripts_CreateOrUpdateScript(null, txtScriptName.Text, txtScriptDescription.Text, this.ScriptTypeCode, true, true).Value;
 
                 var metadata = this.ViewState["ScriptMetadata"] as ScriptMetadata;
                 if (metadata != null && metadata.Parameters != null)
                 {
                     foreach (var parameter in metadata.Parameters)
                     {
-                        StoredProcs.Scripts_CreateOrUpdateParameter(
+                        DB.Scripts_CreateOrUpdateParameter(
                             scriptId,
                             parameter.Name,
                             parameter.InputTypeCode ?? Privobex.BuildMaster.Data.Domains.ScriptParameterTypes.Standard,
                             parameter.DefaultValue,
                             parameter.Description
-                        ).Execute();
+                        );
                     }
                 }
 
-                StoredProcs.Scripts_CreateVersion(null, scriptId, (byte[])this.ViewState["ScriptData"]).Execute();
+                DB.Scripts_CreateVersion(null, scriptId, (byte[])this.ViewState["ScriptData"]);
 
                 CloseModalWindow(ScriptDetailsPage.BuildUrl(scriptId));
             };
