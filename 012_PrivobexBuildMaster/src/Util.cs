@@ -151,6 +151,8 @@ namespace Privobex.BuildMaster
 
             public static object DeSerializeFromPersistedObjectXml(string xml) => global::Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml(xml);
 
+            public static IEnumerable<System.Reflection.PropertyInfo> GetPersistentProperties(Type type, bool includePrivates) => global::Privobex.Serialization.Persistence.GetPersistentProperties(type, includePrivates);
+
             public static string SerializeStringArray(IEnumerable<string> values) => global::Privobex.Serialization.Persistence.SerializeStringArray(values);
 
             public static string[] DeserializeToStringArray(string value) => global::Privobex.Serialization.Persistence.DeserializeToStringArray(value);

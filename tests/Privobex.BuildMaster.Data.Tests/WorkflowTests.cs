@@ -58,4 +58,40 @@ public sealed class WorkflowTests
         Assert.Equal(("I", "done", "<State Done=\"True\" />"), (status.PromotionRequirementStatus_Code, status.PromotionRequirementStatus_Text, status.PromotionRequirementState_Configuration));
         Assert.Empty(StoredProcs.PromotionRequirements_GetPromotionRequirementStatus(appId, "1.0", "2", environmentId, 1).Execute());
     }
+
+    [Fact]
+    public void StepPromotionRequirementsAreAddedLastUpdatedAtTheirSequenceAndReadBack()
+    {
+        var appId = DB.Applications_CreateApplication(NewName());
+        var integration = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: NewName());
+        var production = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: NewName());
+        var workflowId = StoredProcs.Workflows_CreateOrUpdateWorkflow(null, appId, "Standard", YNIndicator.Yes, null, null, null, null, null, null, null).Execute();
+        StoredProcs.Workflows_CreateOrUpdateWorkflowStep(workflowId, integration).ExecuteNonQuery();
+        StoredProcs.Workflows_CreateOrUpdateWorkflowStep(workflowId, production).ExecuteNonQuery();
+
+        StoredProcs.PromotionRequirements_CreateOrUpdatePromotionRequirement(workflowId, production, null, "Unit Tests", "tests pass", "<A />").Execute();
+        StoredProcs.PromotionRequirements_CreateOrUpdatePromotionRequirement(workflowId, production, null, "Time", "after 5", "<B />").Execute();
+        StoredProcs.PromotionRequirements_CreateOrUpdatePromotionRequirement(workflowId, production, 1, "Unit Tests", "all tests pass", "<A Strict=\"True\" />").Execute();
+
+        var requirements = StoredProcs.PromotionRequirements_GetPromotionRequirements(workflowId, production).Execute();
+        Assert.Equal([(1, "all tests pass", "<A Strict=\"True\" />"), (2, "after 5", "<B />")],
+            requirements.Select(r => (r.PromotionRequirement_Sequence, r.PromotionRequirement_Description, r.PromotionRequirement_Configuration)));
+        Assert.Equal("<B />", StoredProcs.PromotionRequirements_GetPromotionRequirement(workflowId, production, 2).Execute().PromotionRequirement_Configuration);
+
+        var step = StoredProcs.Workflows_GetWorkflowStep(workflowId, production).ExecuteDataRow();
+        Assert.Equal((integration.Value, 1), ((int)step["Previous_Environment_Id"], (int)step["Previous_Step_Sequence"]));
+    }
+
+    [Fact]
+    public void ExtensionRequirementsByIdAreCreatedUpdatedAndReadBack()
+    {
+        var environmentId = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: NewName());
+
+        var requirementId = StoredProcs.Promotions_CreateOrUpdateExtensionRequirement(environmentId, null, "tests pass", "Ext.UnitTests,Ext", "<A />", null).Execute();
+        StoredProcs.Promotions_CreateOrUpdateExtensionRequirement(environmentId, null, "all tests pass", "Ext.UnitTests,Ext", "<A Strict=\"True\" />", requirementId).Execute();
+
+        var requirement = Assert.Single(StoredProcs.Promotions_GetRequirements(environmentId, null).Execute());
+        Assert.Equal((requirementId.Value, "Ext.UnitTests,Ext", "all tests pass", "<A Strict=\"True\" />"),
+            (requirement.Requirement_Id, requirement.RequirementType_Code, requirement.Requirement_Description, requirement.Requirement_Configuration));
+    }
 }

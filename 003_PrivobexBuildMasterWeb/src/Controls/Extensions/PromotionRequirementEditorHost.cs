@@ -1,6 +1,9 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.PromotionRequirements;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Web.Controls.Extensions.Internal;
@@ -13,6 +16,16 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
     public sealed class PromotionRequirementEditorHost : ExtensionEditorHostBase<PromotionRequirementBase>
     {
         private PromotionRequirementEditorContext context;
+        /// <summary>
+        /// Set by the overloads of the workflow pages: the step's environment and workflow (none for a
+        /// requirement of the environment alone), and the requirement edited, by id or by sequence.
+        /// </summary>
+        private int? environmentId;
+        private int? workflowId;
+        private int? requirementId;
+        private int? promotionRequirementSeq;
+        private bool bySequence;
+        private bool byId;
 
         /// <summary>
         /// Gets the name of the promotion requirement.
@@ -69,17 +82,79 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                 throw new IndexOutOfRangeException(string.Format("Automatic approval gate index {0} not found in {1} pipeline stage {2}.", index, pipeline.Name, stageName));
 
             var approval = stage.Gate.AutomaticApprovals[index];
-            this.InitializeExistingInstance(approval);
+            this.InitializeExistingInstance(approval as object as PromotionRequirementBase ?? throw new NotSupportedException("A pipeline's automatic approvals are promotion requirements of the newer kind, which this host does not edit."));
+        }
+
+        /// <summary>
+        /// Initializes the host to edit the requirement with the specified id (the workflow pages' requirements by id).
+        /// </summary>
+        public void Initialize(int requirementId)
+        {
+            var requirement = StoredProcs.Promotions_GetRequirements(null, null).Execute().FirstOrDefault(r => r.Requirement_Id == requirementId)
+                ?? throw new ArgumentException(string.Format("Promotion requirement (ID={0}) not found.", requirementId), nameof(requirementId));
+
+            this.environmentId = requirement.Environment_Id;
+            this.workflowId = requirement.Workflow_Id;
+            this.requirementId = requirementId;
+            this.byId = true;
+            this.InitializeExisting(requirement.Requirement_Configuration);
+        }
+        /// <summary>
+        /// Initializes the host to create a requirement of the specified type for the environment, in the workflow when one is given.
+        /// </summary>
+        public void Initialize(int environmentId, int? workflowId, Type promotionRequirementType)
+        {
+            this.environmentId = environmentId;
+            this.workflowId = workflowId;
+            this.byId = true;
+            this.InitializeNew(promotionRequirementType);
+        }
+        /// <summary>
+        /// Initializes the host to create a requirement of the specified type last in the workflow step's requirements.
+        /// </summary>
+        public void Initialize(int workflowId, int environmentId, Type promotionRequirementType)
+        {
+            this.workflowId = workflowId;
+            this.environmentId = environmentId;
+            this.bySequence = true;
+            this.InitializeNew(promotionRequirementType);
+        }
+        /// <summary>
+        /// Initializes the host to edit the workflow step's requirement at the specified sequence.
+        /// </summary>
+        public void Initialize(int workflowId, int environmentId, int promotionRequirementSeq)
+        {
+            var requirement = StoredProcs.PromotionRequirements_GetPromotionRequirement(workflowId, environmentId, promotionRequirementSeq).Execute()
+                ?? throw new ArgumentException(string.Format("Promotion requirement {0} of the workflow step not found.", promotionRequirementSeq), nameof(promotionRequirementSeq));
+
+            this.workflowId = workflowId;
+            this.environmentId = environmentId;
+            this.promotionRequirementSeq = promotionRequirementSeq;
+            this.bySequence = true;
+            this.InitializeExisting(requirement.PromotionRequirement_Configuration);
         }
 
         protected override void SaveExtension()
         {
-            API.Pipelines.CreateOrUpdateAutomaticApproval(this.context.PipelineId, this.context.StageName, this.Extension, context.Index);
+            if (this.bySequence)
+            {
+                StoredProcs.PromotionRequirements_CreateOrUpdatePromotionRequirement(this.workflowId, this.environmentId, this.promotionRequirementSeq,
+                    this.ExtensionType.GetCustomAttribute<ExtensionPropertiesAttribute>()?.Name ?? this.ExtensionType.Name, this.Extension.ToString(),
+                    Util.Persistence.SerializeToPersistedObjectXml(this.Extension)).Execute();
+            }
+            else if (this.byId)
+            {
+                this.requirementId = StoredProcs.Promotions_CreateOrUpdateExtensionRequirement(this.environmentId, this.workflowId, this.Extension.ToString(),
+                    this.ExtensionType.FullName + "," + this.ExtensionType.Assembly.GetName().Name, Util.Persistence.SerializeToPersistedObjectXml(this.Extension),
+                    this.requirementId).Execute();
+            }
+            else
+                throw new NotSupportedException("A pipeline's automatic approvals are promotion requirements of the newer kind; this host's requirement can't be stored in pipeline " + this.context.PipelineId + ".");
         }
 
         protected override ExtensionEditorContext CreateEditorContext()
         {
-            return this.context;
+            return (ExtensionEditorContext)this.context ?? ExtensionEditorContext.Empty;
         }
     }
 }

@@ -22,6 +22,8 @@ using Privobex.Web.Controls.ExactElements;
 using System.Data;
 using Privobex.BuildMaster.Web.Controls.Plans;
 using Privobex.BuildMaster.Extensibility.Recipes;
+using CustomEditorAttribute = Privobex.BuildMaster.Web.Controls.CustomEditorAttribute;
+using ModalHyperLink = Privobex.BuildMaster.Web.Controls.ModalHyperLink;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Workflows
 {
@@ -68,12 +70,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Workflows
         {
             this.workflowStep = StoredProcs.Workflows_GetWorkflowStep(WorkflowId, EnvironmentId).ExecuteDataRow();
 
-            this.Title = string.Format("{0} {1} Workflow: {2}", this.ApplicationContext.ApplicationName, workflowStep["Workflow_Name"], workflowStep["Environment_Name"]);
+            this.Title = string.Format("{0} {1} Workflow: {2}", this.getWorkflow.Value.Single_Application_Name, workflowStep["Workflow_Name"], workflowStep["Environment_Name"]);
 
-            var plans = StoredProcs.Plans_GetDeploymentPlan(null, this.ApplicationId, this.EnvironmentId, null).Execute();
+            var plans = StoredProcs.Plans_GetDeploymentPlan(workflowStep["DeploymentPlan_Id"] as int?).Execute();
             string modalHeaderText = plans.DeploymentPlans.Select(p => p.DeploymentPlan_Name).FirstOrDefault()
-                ?? plans.ApplicationDeploymentPlans_Extended.Select(a => string.Format("{0}: {1}", a.Application_Name, a.Environment_Name)).FirstOrDefault()
-                ?? string.Format("{0}: {1}", this.ApplicationContext.ApplicationName, workflowStep["Environment_Name"]);
+                ?? plans.ApplicationDeploymentPlans.Select(a => string.Format("{0}: {1}", a.Application_Name, a.Environment_Name)).FirstOrDefault()
+                ?? string.Format("{0}: {1}", this.getWorkflow.Value.Single_Application_Name, workflowStep["Environment_Name"]);
 
             this.tblOverview.AddRow().AddCell(new LiteralControl("Workflow")).AddCell(new HtmlEncodedLiteral(workflowStep["Workflow_Name"].ToString()))
                 .AddRow().AddCell(new LiteralControl("Previous Step"))
@@ -84,12 +86,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Workflows
                 .AddCell(!workflowStep["Next_Environment_Id"].Equals(DBNull.Value) ? new ImageTextHyperLink() { Text = string.Format("{0}. {1}", workflowStep["Next_Step_Sequence"], workflowStep["Next_Environment_Name"]), NavigateUrl = string.Format("EditWorkflowStep.aspx?workflowId={0}&environmentId={1}", this.WorkflowId, workflowStep["Next_Environment_Id"]) } : (Control)new LiteralControl("<i>N/A</i>"))
                 .AddRow().AddCell(new LiteralControl("Deployment Plan"))
                 .AddCell(new HtmlEncodedLiteral(modalHeaderText), new LiteralControl("&nbsp;"),
-                    new Controls.SecuredModalHyperLink()
+                    new SecuredModalHyperLink()
                     {
-                        Text = "[change]",
+                        InnerText = "[change]",
                         NavigateUrl = ChangeDeploymentPlanPage.BuildUrl(this.ApplicationId, this.EnvironmentId),
-                        Tasks = new[] { SecuredTask.WorkflowsManage, SecuredTask.PlansManage },
-                        TaskMode = Controls.SecuredModalHyperLink.TaskValidationMode.RequireAll,
+                        Tasks = new[] { (Privobex.Security.BuildMasterSecuredTask)SecuredTask.WorkflowsManage, (Privobex.Security.BuildMasterSecuredTask)SecuredTask.PlansManage },
+                        TaskMode = SecuredModalHyperLink.TaskValidationMode.RequireAll,
                         ApplicationId = this.ApplicationId,
                         EnvironmentId = this.EnvironmentId,
                     }

@@ -9,6 +9,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.PageFree;
 using Privobex.Web;
 using Privobex.Web.ClientResources;
+using Privobex.Web.Controls;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 

@@ -16,6 +16,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using ExtensionComponent = Privobex.Extensibility.ExtensionComponent;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using InstallExtensionsPage = Privobex.Common.WebApplication.Pages.Administration.Extensions.InstallExtensionsPage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
 {
@@ -76,9 +78,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
         {
             if (!component.IsInstalled)
             {
-                // The editor URL is passed as the destination after installation, so the user
-                // lands on the same requirement type.
-                return InstallExtensionsPage.BuildUrl(component.ExtensionName, EditPromotionRequirementModalPage.BuildUrl(this.ApplicationId, this.WorkflowId, this.EnvironmentId, component.ComponentType), false);
+                // The install page that is built takes no return URL; after installing, the
+                // user picks the requirement type again.
+                return InstallExtensionsPage.BuildUrl(component.ExtensionName);
             }
             else
             {
