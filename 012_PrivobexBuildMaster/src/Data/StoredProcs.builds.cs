@@ -11,4 +11,7 @@ public static partial class StoredProcs
     /// <summary>The older form, which lists the versions of every file of the application when the file is null.</summary>
     public static ConfigurationFiles_GetConfigurationFileVersionsOfApplication ConfigurationFiles_GetConfigurationFileVersions(int? ConfigurationFile_Id, int? Application_Id, string Instance_Name, string Release_Number, int? Environment_Id, int? Version_Count)
         => new(ConfigurationFile_Id, Application_Id, Instance_Name, Release_Number, Environment_Id, Version_Count);
+    /// <summary>The older form, for a build's promotion to an environment: its workflow's requirements there and the approvals received.</summary>
+    public static Promotions_GetApprovalsReceivedOfPromotion Promotions_GetApprovalsReceived(int? Application_Id, string Release_Number, string Build_Number, int? Environment_Id, int? Approval_Id)
+        => new(Application_Id, Release_Number, Build_Number, Environment_Id, Approval_Id);
 }

@@ -33,7 +33,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
         /// </summary>
         protected override void CreateChildControls()
         {
-            this.AdditionalHeadContent.Add(
+            this.HeadContent.Add(
                 new StyleBlock(
                   @"table.styled-table td { white-space: nowrap; }"
                 )

@@ -15,6 +15,7 @@ using Privobex.Web.Controls.SimpleHtml;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Extensibility.Recipes;
 using Privobex.BuildMaster.Web.WebApplication.Applications.Releases;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 {
@@ -96,7 +97,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                     ),
                     Visible = WebConfig.DashboardEditingEnabled
                 },
-                new Privobex.BuildMaster.Extensibility.Gadgets.Release.IssueSummaryGadget().CreateFullSizeGadgetControl(new GadgetContext(this.ApplicationId, this.ReleaseNumber, this.BuildNumber)),
+                new HyperLinkButton { Text = "Issues", NavigateUrl = Pages.Issues.IssuesOverviewPage.BuildUrl(this.ApplicationId, this.ReleaseNumber) },
                 new InfoBox() 
                 {
                     BoxType = InfoBox.InfoBoxTypes.Warning,
