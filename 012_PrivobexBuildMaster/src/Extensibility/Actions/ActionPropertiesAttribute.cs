@@ -4,7 +4,7 @@ namespace Privobex.BuildMaster.Extensibility.Actions;
 /// Names an action and describes it.
 /// </summary>
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-public sealed class ActionPropertiesAttribute : ExtensionPropertiesAttribute
+public sealed partial class ActionPropertiesAttribute : ExtensionPropertiesAttribute
 {
     public ActionPropertiesAttribute(string name, string description)
         : base(name, description)

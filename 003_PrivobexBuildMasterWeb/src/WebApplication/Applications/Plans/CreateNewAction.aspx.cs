@@ -48,7 +48,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
 
             dtActions.PrimaryKey = new[] { dtActions.Columns[TableDefs2.ActionTypes.ActionType_Name] };
 
-            var actions = ExtensionsManager.GetComponentsByProperties<ActionPropertiesAttribute>(false);
+            var actions = ExtensionsManager.GetComponentsByProperties<ActionPropertiesAttribute>();
             foreach (var action in actions)
             {
                 // The value order must match the column order added above.
@@ -93,29 +93,29 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
             // get a table of action types
             var dtActions = GetActions();
             var rows = new List<DataRow>();
-            List<Type> removableTypes = new List<Type>();
+            List<string> removableTypes = new List<string>();
 
             // "!= true" treats a null licence flag the same as false, which hides the action.
             if (LicensingInformation.Instance.ChangeScriptDeployer != true)
             {
-                removableTypes.Add(typeof(PackageChangeScriptsAction));
+                removableTypes.Add("Privobex.BuildMaster.Extensibility.Actions.Database.PackageChangeScriptsAction");
             }
 
             if (LicensingInformation.Instance.ConfigFilesUnlimited != true)
             {
-                removableTypes.Add(typeof(DeployAllConfigurationFilesAction));
+                removableTypes.Add("Privobex.BuildMaster.Extensibility.Actions.Configuration.DeployAllConfigurationFilesAction");
             }
 
             if (LicensingInformation.Instance.ChangeControls != true)
             {
-                removableTypes.Add(typeof(WaitForChangeControlsAction));
+                removableTypes.Add("Privobex.BuildMaster.Extensibility.Actions.BuildMaster.WaitForChangeControlsAction");
             }
 
             // Matching rows are gathered first and removed afterwards, because removing rows while
             // enumerating dtActions.Rows would break the loop.
             foreach (DataRow dr in dtActions.Rows)
             {
-                if (removableTypes.Contains((Type)dr["Action_Type"])) { rows.Add(dr); }
+                if (removableTypes.Contains(((Type)dr["Action_Type"]).FullName)) { rows.Add(dr); }
             }
 
             foreach (var row in rows) { dtActions.Rows.Remove(row); }

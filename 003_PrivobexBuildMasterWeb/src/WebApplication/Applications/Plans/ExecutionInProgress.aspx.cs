@@ -123,19 +123,19 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                     {
                         case "Canceled":
                         case "Failed":
-                            clueTip.ImageUrl = StatusImage.GetImageUrl(StatusImage.Statuses.Failed);
+                            clueTip.ImageUrl = StatusImg.GetStatusImageUrl(StatusType.Failed);
                             break;
                         case "Executing":
-                            clueTip.ImageUrl = StatusImage.GetImageUrl(StatusImage.Statuses.InProgress);
+                            clueTip.ImageUrl = StatusImg.GetStatusImageUrl(StatusType.Loading);
                             break;
                         case "Pending":
-                            clueTip.ImageUrl = StatusImage.GetImageUrl(StatusImage.Statuses.Pending);
+                            clueTip.ImageUrl = StatusImg.GetStatusImageUrl(StatusType.Pending);
                             break;
                         case "Succeeded":
-                            clueTip.ImageUrl = StatusImage.GetImageUrl(StatusImage.Statuses.Success);
+                            clueTip.ImageUrl = StatusImg.GetStatusImageUrl(StatusType.Success);
                             break;
                         default:
-                            clueTip.ImageUrl = StatusImage.GetImageUrl(StatusImage.Statuses.Pending);
+                            clueTip.ImageUrl = StatusImg.GetStatusImageUrl(StatusType.Pending);
                             break;
                     }
                     TimelineItem tim = new TimelineItem(clueTip, string.Empty) { DisplayOldStyleClueTip = true };
@@ -196,7 +196,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
         protected void btnCancelExecution_Click(object sender, EventArgs e)
         {
             StoredProcs.Executions_CancelExecution(this.executionId).ExecuteNonQuery();
-            Response.Redirect(WUtil.RoutedUrl<Applications.Executions.ExecutionDetails>(this.ApplicationId, "executionId=" + this.executionId));
+            Response.Redirect(WUtil.RoutedUrl<Executions.ExecutionDetails>(this.ApplicationId, "executionId=" + this.executionId));
         }
     }
 }
