@@ -38,7 +38,7 @@ LANGUAGE sql STABLE AS $$
                'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues',
                'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles',
                'Plans_CreatePlanActionGroup', 'Plans_UpdateActionGroup', 'Plans_UpdatePlanActionGroup', 'Plans_DeletePlanActionGroup',
-               'Plans_DeleteAction', 'Plans_GetPlansInApplications'),
+               'Plans_DeleteAction', 'Plans_GetPlansInApplications', 'Plans_ChangeActionGroupEnvironment'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')

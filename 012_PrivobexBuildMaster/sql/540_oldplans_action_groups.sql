@@ -97,6 +97,25 @@ BEGIN
 END
 $$;
 
+-- Moves a placement to the end of its application's deployment plan for another environment (made when there is none).
+CREATE PROCEDURE "Plans_ChangeActionGroupEnvironment"("PlanActionGroup_Id" integer, "Environment_Id" integer)
+LANGUAGE plpgsql AS $$
+DECLARE
+    app_id integer := (SELECT P."Application_Id" FROM "DeploymentPlanActionGroups" G JOIN "DeploymentPlans" P ON P."DeploymentPlan_Id" = G."DeploymentPlan_Id"
+                        WHERE G."DeploymentPlanActionGroup_Id" = $1);
+    plan_id integer;
+BEGIN
+    SELECT P."DeploymentPlan_Id" INTO plan_id FROM "DeploymentPlans" P
+     WHERE P."Application_Id" = app_id AND P."Environment_Id" = $2 ORDER BY P."DeploymentPlan_Id" LIMIT 1;
+    IF plan_id IS NULL THEN
+        INSERT INTO "DeploymentPlans" ("DeploymentPlan_Name", "Application_Id", "Environment_Id")
+        VALUES ((SELECT E."Environment_Name" FROM "Environments" E WHERE E."Environment_Id" = $2), app_id, $2)
+        RETURNING "DeploymentPlans"."DeploymentPlan_Id" INTO plan_id;
+    END IF;
+    CALL "Plans_ChangeActionGroupDeploymentPlan"($1, plan_id);
+END
+$$;
+
 -- Saves the settings of an action group itself, which its placements that do not override them show.
 CREATE PROCEDURE "Plans_UpdateActionGroup"("Plan_Id" integer, "Active_Indicator" boolean, "ActionGroup_Name" varchar,
     "ActionGroup_Description" text, "Predicate_Configuration" text)

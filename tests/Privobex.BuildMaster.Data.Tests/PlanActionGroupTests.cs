@@ -36,6 +36,9 @@ public sealed class PlanActionGroupTests
         Assert.Equal("Copy files", prod.Tables["PlanActions_Extended"].Rows[0]["Action_Description"]);
         Assert.Equal("Deploy site", StoredProcs.Plans_GetPlanActionGroup(testPlacement).ExecuteDataRow()["ActionGroup_Name"]);
 
+        StoredProcs.Plans_ChangeActionGroupEnvironment(testPlacement, prodId).ExecuteNonQuery();
+        Assert.Equal([prodPlacement, testPlacement], StoredProcs.Plans_GetPlansInApplications(appId, prodId, null).Execute().Select(p => p.PlanActionGroup_Id));
+
         StoredProcs.Plans_DeletePlanActionGroup(testPlacement).ExecuteNonQuery();
         Assert.Equal(1, (int)StoredProcs.Plans_GetPlanActionGroup(prodPlacement).ExecuteDataRow()["Plan_ActionGroup_Count"]);
         StoredProcs.Plans_DeleteAction(prodPlacement, 1).ExecuteNonQuery();

@@ -218,7 +218,7 @@ namespace Privobex.BuildMaster.Web.Controls.DeploymentPlans
                         scriptActions.Select(
                             action => new ModalHyperLink()
                             {
-                                NavigateUrl = AddScriptActionPage.BuildUrl(plan.Application_Id, plan.PlanActionGroup_Id, action.ScriptTypeCode),
+                                NavigateUrl = WebApplication.Pages.Plans.AddScriptActionPage.BuildUrl(plan.PlanActionGroup_Id, action.ScriptTypeCode),
                                 Text = action.Action.Name,
                                 ToolTip = action.Action.Description,
                                 UpdateOnClose = container,
