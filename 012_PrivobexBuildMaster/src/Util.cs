@@ -31,7 +31,7 @@ namespace Privobex.BuildMaster
             public static bool? ParseN(string value) => bool.TryParse(value?.Trim(), out var result) ? result : null;
         }
 
-        public static class Files
+        public static partial class Files
         {
             /// <summary>The size of the file at the path, as <see cref="GetShortFileSize(long)"/> gives it.</summary>
             public static string GetShortFileSize(string fileName) => GetShortFileSize(new FileInfo(fileName).Length);
@@ -150,6 +150,8 @@ namespace Privobex.BuildMaster
             public static object DeserializeFromPersistedObjectXml(string xml) => global::Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml(xml);
 
             public static object DeSerializeFromPersistedObjectXml(string xml) => global::Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml(xml);
+
+            public static IEnumerable<System.Reflection.PropertyInfo> GetPersistentProperties(Type type, bool includePrivates) => global::Privobex.Serialization.Persistence.GetPersistentProperties(type, includePrivates);
 
             public static string SerializeStringArray(IEnumerable<string> values) => global::Privobex.Serialization.Persistence.SerializeStringArray(values);
 
