@@ -34,6 +34,24 @@ public sealed class DeploymentPlanActionGroupTests
     }
 
     [Fact]
+    public void SharedActionGroupIsEditedForEveryPlanThatLinksIt()
+    {
+        var firstPlanId = DB.Plans_CreateOrUpdateDeploymentPlan("First");
+        var secondPlanId = DB.Plans_CreateOrUpdateDeploymentPlan("Second");
+        var groupId = DB.Plans_CreateDeploymentPlanActionGroup(firstPlanId, null, "Shared", null, null, null, Domains.YN.Yes, null, null, null, null, null);
+        var actionGroupId = DB.Plans_GetDeploymentPlanActionGroup(groupId).DeploymentPlanActionGroups_Extended.Single().ActionGroup_Id;
+        Util.Plans.LinkActionGroup(groupId.Value, secondPlanId);
+
+        DB.Plans_UpdateActionGroup(actionGroupId, actionGroup_Name: "Renamed", actionGroup_Description: "Both plans", predicate_Configuration: "<Predicate/>", server_Id: null, server_Variable_Name: "Target");
+
+        var data = DB.Plans_GetActionGroup(actionGroupId);
+        var group = data.ActionGroups.Single();
+        Assert.Equal(("Renamed", "Both plans", "<Predicate/>", "Target"), (group.ActionGroup_Name, group.ActionGroup_Description, group.Predicate_Configuration, group.Server_Variable_Name));
+        Assert.Equal([firstPlanId.Value, secondPlanId.Value], data.ActionGroupUsage_Slim.Select(u => u.DeploymentPlan_Id));
+        Assert.Equal("Renamed", DB.Plans_GetDeploymentPlan(secondPlanId).DeploymentPlanActionGroups_Extended.Single().ActionGroup_Name);
+    }
+
+    [Fact]
     public void ExportedPlanIsImportedIntoAnotherPlan()
     {
         var sourcePlanId = DB.Plans_CreateOrUpdateDeploymentPlan("Exported");

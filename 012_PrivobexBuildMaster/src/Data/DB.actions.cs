@@ -1,9 +1,12 @@
+using System.Data;
 using System.Linq;
+using Privobex.Data;
 
 namespace Privobex.BuildMaster.Data
 {
     /// <summary>
-    /// The actions of the older plans, as the action editor reads and saves them.
+    /// The actions of the older plans, as the action editor reads and saves them, and the action groups
+    /// that several plans share.
     /// </summary>
     public static partial class DB
     {
@@ -21,6 +24,63 @@ namespace Privobex.BuildMaster.Data
                 Target_Server_Id, Target_Server_Variable_Name, ExtensionConfiguration_Id);
             proc.ExecuteNonQuery();
             return proc.Action_Sequence;
+        }
+
+        /// <summary>The action group, then the deployment plans' links to it.</summary>
+        public static Outputs.Plans_GetActionGroup Plans_GetActionGroup(int? ActionGroup_Id) => Context.Default.Plans_GetActionGroup(ActionGroup_Id);
+
+        /// <summary>Sets an action group's name, description, predicate and default server, as every plan that links it sees them.</summary>
+        public static void Plans_UpdateActionGroup(int? ActionGroup_Id, string actionGroup_Name, string actionGroup_Description, string predicate_Configuration, int? server_Id, string server_Variable_Name)
+            => Context.Default.Plans_UpdateActionGroup(ActionGroup_Id, actionGroup_Name, actionGroup_Description, predicate_Configuration, server_Id, server_Variable_Name);
+
+        public static partial class Outputs
+        {
+            /// <summary>The action group, then the deployment plans' links to it.</summary>
+            public sealed class Plans_GetActionGroup
+            {
+                public required IList<Tables.ActionGroups> ActionGroups { get; init; }
+                public required IList<Tables.ActionGroupUsage_Slim> ActionGroupUsage_Slim { get; init; }
+            }
+        }
+
+        public sealed partial class Context
+        {
+            public Outputs.Plans_GetActionGroup Plans_GetActionGroup(int? ActionGroup_Id)
+            {
+                var args = ArgFactory.Plans_GetActionGroup(ActionGroup_Id);
+                using (var rdr = this.Execute("Plans_GetActionGroup", args, DatabaseCommandReturnType.MultipleResultSets))
+                {
+                    var tableActionGroups = DatabaseContext.ReadAndAdvance<Tables.ActionGroups>(rdr);
+                    var tableActionGroupUsage_Slim = DatabaseContext.ReadAndAdvance<Tables.ActionGroupUsage_Slim>(rdr);
+                    rdr.CopyOutputValues(args);
+                    return new Outputs.Plans_GetActionGroup
+                    {
+                        ActionGroups = tableActionGroups,
+                        ActionGroupUsage_Slim = tableActionGroupUsage_Slim
+                    };
+                }
+            }
+
+            public void Plans_UpdateActionGroup(int? ActionGroup_Id, string ActionGroup_Name, string ActionGroup_Description, string Predicate_Configuration, int? Server_Id, string Server_Variable_Name)
+                => this.ExecuteNonQuery("Plans_UpdateActionGroup", ArgFactory.Plans_UpdateActionGroup(ActionGroup_Id, ActionGroup_Name, ActionGroup_Description, Predicate_Configuration, Server_Id, Server_Variable_Name));
+
+            private static partial class ArgFactory
+            {
+                public static GenericDbParameter[] Plans_GetActionGroup(int? ActionGroup_Id) =>
+                [
+                    new GenericDbParameter("@ActionGroup_Id", DbType.Int32, -1, ParameterDirection.Input, ActionGroup_Id)
+                ];
+
+                public static GenericDbParameter[] Plans_UpdateActionGroup(int? ActionGroup_Id, string ActionGroup_Name, string ActionGroup_Description, string Predicate_Configuration, int? Server_Id, string Server_Variable_Name) =>
+                [
+                    new GenericDbParameter("@ActionGroup_Id", DbType.Int32, -1, ParameterDirection.Input, ActionGroup_Id),
+                    new GenericDbParameter("@ActionGroup_Name", DbType.AnsiString, -1, ParameterDirection.Input, ActionGroup_Name),
+                    new GenericDbParameter("@ActionGroup_Description", DbType.String, -1, ParameterDirection.Input, ActionGroup_Description),
+                    new GenericDbParameter("@Predicate_Configuration", DbType.String, -1, ParameterDirection.Input, Predicate_Configuration),
+                    new GenericDbParameter("@Server_Id", DbType.Int32, -1, ParameterDirection.Input, Server_Id),
+                    new GenericDbParameter("@Server_Variable_Name", DbType.AnsiString, -1, ParameterDirection.Input, Server_Variable_Name)
+                ];
+            }
         }
     }
 }

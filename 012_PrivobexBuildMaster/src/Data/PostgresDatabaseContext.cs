@@ -34,6 +34,7 @@ public partial class PostgresDatabaseContext : DatabaseContext
         { "EventListeners_GetEventListeners", EventListeners_GetEventListeners },
         { "Events_GetEventOccurrence", Events_GetEventOccurrence },
         { "Infrastructure_GetInfrastructure", Infrastructure_GetInfrastructure },
+        { "Plans_GetActionGroup", Plans_GetActionGroup },
         { "Plans_GetDeploymentPlan", Plans_GetDeploymentPlan },
         { "Plans_GetDeploymentPlanActionGroup", Plans_GetDeploymentPlanActionGroup },
         { "Plans_GetDeploymentPlans", Plans_GetDeploymentPlans },
