@@ -2,8 +2,8 @@
 -- plans' links to it (Plans_GetActionGroup, a script in PostgresDatabaseContext.actions.cs) and sets its
 -- properties for every plan that links it.
 
--- Sets an action group's name, description, predicate and default server.
-CREATE PROCEDURE "Plans_UpdateActionGroup"("ActionGroup_Id" integer, "ActionGroup_Name" varchar, "ActionGroup_Description" text,
+-- Sets an action group's name, description, predicate and default server (DB.Plans_UpdateActionGroup).
+CREATE PROCEDURE "Plans_UpdateSharedActionGroup"("ActionGroup_Id" integer, "ActionGroup_Name" varchar, "ActionGroup_Description" text,
     "Predicate_Configuration" text, "Server_Id" integer, "Server_Variable_Name" varchar)
 LANGUAGE sql AS $$
     UPDATE "ActionGroups"

@@ -62,7 +62,7 @@ namespace Privobex.BuildMaster.Data
             }
 
             public void Plans_UpdateActionGroup(int? ActionGroup_Id, string ActionGroup_Name, string ActionGroup_Description, string Predicate_Configuration, int? Server_Id, string Server_Variable_Name)
-                => this.ExecuteNonQuery("Plans_UpdateActionGroup", ArgFactory.Plans_UpdateActionGroup(ActionGroup_Id, ActionGroup_Name, ActionGroup_Description, Predicate_Configuration, Server_Id, Server_Variable_Name));
+                => this.ExecuteNonQuery("Plans_UpdateSharedActionGroup", ArgFactory.Plans_UpdateActionGroup(ActionGroup_Id, ActionGroup_Name, ActionGroup_Description, Predicate_Configuration, Server_Id, Server_Variable_Name));
 
             private static partial class ArgFactory
             {
