@@ -23,6 +23,7 @@ LANGUAGE sql STABLE AS $$
                'Dashboards_GetApplications', 'ContainerSources_GetContainerSources', 'Servers_SetServerType',
                'Dashboards_GetDashboard', 'Dashboards_GetGadgets', 'Dashboards_GetGadget', 'Dashboards_CreateOrUpdateGadget',
                'Environments_UpdateServerGroupServers',
+               'Plans_UpdateSharedActionGroup',
                'ScriptAssets_DeleteScript', 'TextTemplates_DeleteTemplate', 'Plans_AddPlanVersion',
                'Workflows_GetWorkflows', 'Workflows_GetWorkflowStep', 'Workflows_CreateOrUpdateWorkflow', 'Workflows_DeleteWorkflow',
                'Workflows_MakeGlobal', 'Workflows_AssignGlobalWorkflowToApplication', 'Workflows_DeleteApplicationWorkflow',
@@ -39,7 +40,7 @@ LANGUAGE sql STABLE AS $$
                'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues',
                'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles',
                'Plans_CreatePlanActionGroup', 'Plans_UpdateActionGroup', 'Plans_UpdatePlanActionGroup', 'Plans_DeletePlanActionGroup',
-               'Plans_DeleteAction', 'Plans_GetPlansInApplications', 'Plans_UpdateSharedActionGroup'),
+               'Plans_DeleteAction', 'Plans_GetPlansInApplications'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
