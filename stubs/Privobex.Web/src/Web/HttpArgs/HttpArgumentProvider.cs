@@ -98,10 +98,12 @@ namespace Privobex.Web.HttpArgs
         {
             if (handlerType == null)
                 throw new ArgumentNullException(nameof(handlerType));
-            var canonical = handlerType.GetCustomAttribute<CanonicalUrlAttribute>(true);
-            if (canonical == null)
+            // A page routed by a regular expression (an application page's URL) gives its root, which
+            // its callers put after their own prefix (/applications/{id}).
+            var url = handlerType.GetCustomAttribute<CanonicalUrlAttribute>(true)?.Url ?? handlerType.GetCustomAttribute<RegexUrlAttribute>(true)?.RootUrl;
+            if (url == null)
                 throw new InvalidOperationException(handlerType.FullName + " has no canonical URL.");
-            return canonical.Url + BuildQueryString(handlerType, args);
+            return url + BuildQueryString(handlerType, args);
         }
 
         /// <summary>The query string ("?a=1&amp;b=2", or empty) of the arguments that have a value.</summary>
