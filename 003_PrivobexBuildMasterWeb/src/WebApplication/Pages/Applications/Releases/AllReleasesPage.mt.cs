@@ -38,6 +38,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
         [QueryStringArgument(IsOptional = true)]
         public int? WorkflowId { get; set; }
 
+        /// <summary>
+        /// The older schema's application setting; applications here have none and always allow several
+        /// active releases, as the built release list does.
+        /// </summary>
+        private bool AllowMultipleActiveReleases => true;
+
         public static string BuildUrl(int applicationId, int? workflowId = null)
         {
             return ApplicationPageBase.BuildBaseUrl<AllReleasesPage>(applicationId, Arg("WorkflowId", workflowId));
@@ -61,8 +67,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
             var workflowDropDown = new SlimFilterDropDown(filter);
             workflowDropDown.Items.Add(new ListItem("any pipeline", ""));
             workflowDropDown.Items.AddRange(
-                from w in DB.Pipelines_GetPipelines(this.ApplicationId)
-                select new ListItem(w.Pipeline_Name, w.Pipeline_Id.ToString())
+                (from w in DB.Pipelines_GetPipelines().Where(p => p.Application_Id == null || p.Application_Id == this.ApplicationId)
+                select new ListItem(w.Pipeline_Name, w.Pipeline_Id.ToString())).ToArray()
             );
             // A null WorkflowId gives an empty string, which selects the "any pipeline" item.
             workflowDropDown.SelectedValue = this.WorkflowId.ToString();
@@ -177,7 +183,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
         [SecuredTaskRequired(SecuredTask.ManageReleases_Level1)]
         private static void ResequenceRelease(HttpContext context)
         {
-            var args = new HttpArgs(context);
+            var args = SortableStyledTableArgs.Parse(context);
             try
             {
                 var releases = DB.Releases_GetReleasesSlim(args.ApplicationId);
