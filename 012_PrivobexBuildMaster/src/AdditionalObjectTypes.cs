@@ -182,5 +182,7 @@ namespace Privobex.BuildMaster
         public string PipelineStage { get; }
         public int? PromotionId { get; }
         public int? ExecutionId { get; }
+        /// <summary>The executions the promotion started: the one of <see cref="ExecutionId"/>, if any.</summary>
+        public IReadOnlyList<int> ExecutionIds => this.ExecutionId is int id ? [id] : [];
     }
 }

@@ -23,6 +23,9 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
+using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
+using InfoBox = Privobex.Web.Controls.InfoBox;
+using ValidatingTextBox = Privobex.BuildMaster.Web.Controls.ValidatingTextBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 {
@@ -115,14 +118,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 
                     // The importer editor comes from the pipeline's build importer template;
                     // without one, the page links to plain build creation instead.
-                    var template = Pipelines.Pipeline.CreateFromId(release.Pipeline_Id.Value).GetBuildImporterTemplate();
+                    var template = Privobex.BuildMaster.Pipelines.Pipeline.CreateFromId(release.Pipeline_Id.Value).GetBuildImporterTemplate();
                     if (template == null)
                     {
                         this.MainContent.Add(
                             new InfoBox(
                                 InfoBoxType.Information,
                                 new B("The selected release's pipeline does not have a build importer template associated with it."),
-                                new P("You need to ", new A(CreateBuildPage.BuildUrl(this.ApplicationId, release?.Release_Number), "create a build instead."))
+                                new P("You need to ", new A(Privobex.BuildMaster.Web.WebApplication.Pages.Builds.CreateBuildPage.BuildUrl(this.ApplicationId, release?.Release_Number), "create a build instead."))
                             ),
                             new ActionButtonContainer(
                                 new CloseModalButtonLink()
@@ -229,7 +232,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                                 ctlError.Controls.Add(new P("Could not create build: " + ex.Message), new P("See the error log for details."));
                                 ctlError.Visible = true;
 
-                                Diagnostics.Logger.Log(Diagnostics.MessageLevel.Error, "Could not create build: " + ex.Message, "HTTP", ex.ToString());
+                                Privobex.Diagnostics.Logger.Log(Privobex.Diagnostics.MessageLevel.Error, "Could not create build: " + ex.Message, "HTTP", ex.ToString());
 
                                 return;
                             }
@@ -237,9 +240,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                             // When promotion started an execution, the first one is opened;
                             // otherwise the new build's overview is opened.
                             if (build.ExecutionIds.Count > 0)
-                                this.CloseModalWindow(ExecutionInProgressPage.BuildUrl(build.ExecutionIds[0]));
+                                this.CloseModalWindow(Privobex.BuildMaster.Web.WebApplication.Pages.Executions.ExecutionInProgressPage.BuildUrl(build.ExecutionIds[0]));
                             else
-                                this.CloseModalWindow(BuildOverviewPage.BuildUrl(this.ApplicationId, txtReleaseNumber.SelectedReleaseNumber, build.BuildNumber));
+                                this.CloseModalWindow(BuildOverviewPage.BuildUrl(this.ApplicationId, build.BuildId));
                         }
                     );
 
@@ -270,7 +273,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
         private static string GetRequestedBuildNumberDefaultText(Type importerType)
         {
             // The interface is matched by its simple name, not by type identity.
-            var customProviderType = importerType.GetInterface(typeof(Extensibility.BuildImporters.ICustomBuildNumberProvider).Name);
+            var customProviderType = importerType.GetInterface(typeof(Privobex.BuildMaster.Extensibility.BuildImporters.ICustomBuildNumberProvider).Name);
             if (customProviderType == null)
                 return "auto";
 

@@ -34,7 +34,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
 
         public ReExecutePage()
         {
-            this.executionInfo = new Lazy<BuildExecutions_Extended>(() => DB.Builds_GetExecution(this.ExecutionId));
+            this.executionInfo = new Lazy<BuildExecutions_Extended>(() => DB.Builds_GetBuildExecution(this.ExecutionId));
         }
 
         [QueryStringArgument]
@@ -65,19 +65,19 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
 
             // A release with no matching template falls back to the legacy variable editor built
             // from the execution itself.
-            var template = ReleaseTemplate.TryCreateFromName(execution.Application_Id, release.ReleaseTemplate_Name);
+            var template = ReleaseTemplate.LoadFromRaft(execution.Application_Id, release.ReleaseTemplate_Name).ReleaseTemplate;
 
-            VariableTemplate ctlVariables;
+            VariablesPrompt ctlVariables;
             if (template != null)
             {
-                ctlVariables = new VariableTemplate(
+                ctlVariables = new VariablesPrompt(
                     template.DeploymentVariables,
                     new ValueEnumerationContext(execution.Application_Id, execution.Release_Id, execution.Build_Id, execution.PipelineStage_Name)
                 );
             }
             else
             {
-                ctlVariables = LegacyVariableTemplate.CreateForExecution(execution);
+                ctlVariables = VariablesPrompt.ForPromotion(new DataModels.BuildModel(execution.Build_Id.Value), execution.PipelineStage_Name);
             }
 
             var ctlSubmitButton = new PostBackButtonLink("Re-Deploy", () =>
@@ -93,7 +93,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                 if (pl == null)
                     throw new InvalidOperationException("Execution pipeline has been deleted, cannot re-execute.");
 
-                var stage = ((Pipelines.Pipeline)Persistence.DeserializeFromPersistedObjectXml(pl.Pipeline_Configuration)).Stages.TryGetStage(execution.PipelineStage_Name);
+                var stage = Privobex.BuildMaster.Pipelines.Pipeline.CreateFromTable(pl).Stages.TryGetStage(execution.PipelineStage_Name);
                 if (stage == null)
                     throw new InvalidOperationException("Execution pipeline stage has been deleted, cannot re-execute.");
 
@@ -110,11 +110,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                 // was created; in every other case it goes back to the build overview.
                 if (ctlExecutionTimePicker.ExecuteImmediately && executionIds.Count == 1)
                 {
-                    this.CloseModalWindow(Privobex.BuildMaster.WebApplication.Pages.Executions.ExecutionInProgressPage.BuildUrl(executionIds[0]));
+                    this.CloseModalWindow(Privobex.BuildMaster.Web.WebApplication.Pages.Executions.ExecutionInProgressPage.BuildUrl(executionIds[0]));
                 }
                 else
                 {
-                    this.CloseModalWindow(BuildOverviewPage.BuildUrl(execution.Application_Id, execution.Release_Number, execution.Build_Number));
+                    this.CloseModalWindow(BuildOverviewPage.BuildUrl(execution.Application_Id, execution.Build_Id.GetValueOrDefault()));
                 }
             });
 
