@@ -19,7 +19,7 @@ namespace Privobex.BuildMaster.Web.Controls
     /// <summary>
     /// Variable Overview for setting and validation of application variables.
     /// </summary>
-    public sealed class VariableOverview : WebControl
+    public sealed partial class VariableOverview : WebControl
     {
         #region Variables
         private DataTable _Variables;

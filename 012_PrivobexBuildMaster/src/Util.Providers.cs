@@ -52,6 +52,8 @@ namespace Privobex.BuildMaster
                     return Domains.ProviderTypes.IssueTracking;
                 if (typeof(SourceControlProviderBase).IsAssignableFrom(providerType))
                     return Domains.ProviderTypes.SourceControl;
+                if (typeof(Extensibility.Providers.UserDirectory.UserDirectoryProviderBase).IsAssignableFrom(providerType))
+                    return Domains.ProviderTypes.Directory;
 
                 return throwIfNotFound ? throw new ArgumentException(providerType + " is not a provider type.", nameof(providerType)) : null;
             }

@@ -54,6 +54,44 @@ public sealed class OlderPipelineTests
         Assert.Single(pipeline.Stages.First().Targets);
     }
 
+    [Fact]
+    public void PipelineCreatedInATransactionIsReadBackWithItsStagesAndTargets()
+    {
+        var applicationId = DB.Applications_CreateApplication("older-pipelines-" + Guid.NewGuid().ToString("N").Substring(0, 10))!.Value;
+#pragma warning disable CS0618 // the older pipelines keep their post-deployment options
+        var pipeline = new Pipeline
+        {
+            Name = "Standard",
+            PostDeploymentOptions = new PipelinePostDeploymentOptions { CreateRelease = true, DeployRelease = false },
+            Stages =
+            {
+                new PipelineStage { Name = "Build", Targets = { new PipelineStageTarget { PlanName = "Build Ext", DefaultServerContext = DefaultTargetServerContext.Specific, ServerNames = ["local"] } } },
+                new PipelineStage { Name = "Deploy", Targets = { new PipelineStageTarget { PlanName = "Deploy Ext", EnvironmentName = "Integration" } } }
+            }
+        };
+
+        int pipelineId;
+        using (var context = new DB.Context(true))
+        {
+            context.BeginTransaction();
+            pipelineId = API.Pipelines.WithContext(context).CreatePipeline(pipeline, applicationId, true);
+            context.CommitTransaction();
+        }
+
+        var row = DB.Pipelines_GetPipeline(pipelineId);
+        Assert.Equal(applicationId, row.Application_Id);
+        var read = Pipeline.CreateFromTable(row)!;
+        Assert.Equal("Standard", read.Name);
+        Assert.Equal(["Build", "Deploy"], read.Stages.Select(s => s.Name));
+        var target = read.Stages[0].Targets.Single();
+        Assert.Equal(("Build Ext", DefaultTargetServerContext.Specific), (target.ScriptId, target.DefaultServerContext));
+        Assert.Equal(["local"], target.ServerNames);
+        Assert.Equal("Integration", read.Stages[1].Targets.Single().EnvironmentName);
+        Assert.True(read.PostDeploymentOptions!.CreateRelease);
+        Assert.False(read.PostDeploymentOptions.DeployRelease);
+#pragma warning restore CS0618
+    }
+
     public sealed class TestImporterTemplate : Extensibility.BuildImporters.BuildImporterTemplateBase
     {
         [Privobex.Serialization.Persistent]

@@ -1641,8 +1641,9 @@ public static partial class Domains
         public const string Database = "D";
         public const string IssueTracking = "I";
         public const string SourceControl = "S";
+        public const string Directory = "U";
 
-        private static readonly ReadOnlyCollection<string> values = new([Database, IssueTracking, SourceControl]);
+        private static readonly ReadOnlyCollection<string> values = new([Database, IssueTracking, SourceControl, Directory]);
 
         public static string[] ToArray()
         {
@@ -1655,6 +1656,7 @@ public static partial class Domains
                 case "D": return "Database";
                 case "I": return "Issue Tracking";
                 case "S": return "Source Control";
+                case "U": return "User Directory";
                 default: throw new ArgumentOutOfRangeException(nameof(code));
             }
         }

@@ -13,9 +13,9 @@ using Privobex.BuildMaster.Web;
 
 namespace Privobex.BuildMaster.Web
 {
-	public static class ExtensionDownloader
+	public static partial class ExtensionDownloader
 	{
-        public static class Gallery
+        public static partial class Gallery
         {
             public static async Task<UpdateInfo> GetAvailableUpdatesAsync(bool useKey, bool includeReleaseNotes, XDocument usageData = null)
             {
@@ -80,7 +80,7 @@ namespace Privobex.BuildMaster.Web
                 return new UpdateInfo(new Version((string)doc.Root.Attribute("currentVersion")), notes);
             }
 
-            public sealed class UpdateInfo 
+            public sealed partial class UpdateInfo 
             {
                 internal UpdateInfo(Version buildMasterVersion, IDictionary<Version, ReleaseNote[]> releaseNotes)
                 {

@@ -91,14 +91,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
 
                 // A null id creates the group, otherwise that group is updated.
                 StoredProcs.ApplicationGroups_CreateOrUpdateApplicationGroup(
-                    applicationGroupId: groupId,
-                    applicationGroupName: txtName.Text,
-                    applicationGroupDescription: txtDescription.Text
+                    ApplicationGroup_Id: groupId,
+                    ApplicationGroup_Name: txtName.Text,
+                    ApplicationGroup_Description: txtDescription.Text
                 ).ExecuteNonQuery();
                 // Variables are saved after the group row. In create mode the overview was built
                 // with a null group id.
                 ctlVariables.UpdateVariables();
-                this.CloseModalWindow();
+                this.CloseWindow(true);
             };
 
             this.MainContent.Add(

@@ -16,6 +16,10 @@ using Privobex.Web.ClientResources;
 using Privobex.Web.PageFree;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Service;
 using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using Default = Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AdministrationOverviewPage;
+using ExtensionUpdater = Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions.ExtensionUpdater;
+using InstallExtensionsModalPage = Privobex.Common.WebApplication.Pages.Administration.Extensions.InstallExtensionsPage;
+using InstallExtensionsStatusPage = Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extensions.InstallExtensionsStatusPage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Extensions
 {
@@ -41,9 +45,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Extensions
 
             // A download already running takes over the page; the list and install button are not
             // built, so a second install cannot be started from here.
-            if (ExtensionDownloader.InProgress)
+            if (ExtensionUpdater.Current?.Done == false)
             {
-                this.Response.Redirect(WUtil.RoutedUrl<InstallExtensionsModalPage>());
+                this.Response.Redirect(InstallExtensionsStatusPage.BuildUrl());
                 return;
             }
 
@@ -194,7 +198,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Extensions
 
                 // Clicking with nothing ticked does nothing and stays on this page.
                 if (selectedExtensions.Length > 0)
-                    this.Response.Redirect(WUtil.RoutedUrl<InstallExtensionsModalPage>("extensions=" + HttpUtility.UrlEncode(Privobex.BuildMaster.Util.Persistence.SerializeStringArray(selectedExtensions))));
+                    this.Response.Redirect(InstallExtensionsModalPage.BuildUrl(string.Join(",", selectedExtensions)));
             };
 
             table.AddFooterRow().AddCell(btnInstallExts).ColSpanLastCell(3);                                                                            
@@ -254,9 +258,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Extensions
             var ctlPathNotFoundError = new InfoBox() { BoxType = InfoBox.InfoBoxTypes.Warning, Visible = false };
 
 
-            var ctlExtPath = new SourceControlFileFolderPicker()
+            var ctlExtPath = new FileBrowserTextBox()
             {
-                DisplayMode = SourceControlBrowser.DisplayModes.FoldersOnly,
                 ServerId = 1,
                 Width = 500,
                 Text = CoreExConfig.ExtensionsPath
@@ -298,7 +301,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Extensions
 
             // Any state other than Stopped, including starting or stopping, locks the path editor
             // and hides the save button.
-            if (ServiceUtil.GetStatus() != ServiceControllerStatus.Stopped)
+            if (ServiceUtil.GetStatus() != ExtendedServiceStatus.Stopped)
             {
                 ifServiceCant.Visible = true;
                 ctlExtPath.Enabled = false;

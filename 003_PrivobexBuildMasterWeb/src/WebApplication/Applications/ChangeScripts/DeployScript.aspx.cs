@@ -13,6 +13,7 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Web.Controls;
 using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using ScriptPage = Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScripts.ChangeScriptPage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeScripts
 {
@@ -47,7 +48,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeScripts
 
         private void DeployScript_Load( object sender, EventArgs e )
         {
-            this.scriptRow = StoredProcs.DatabaseChangeScripts_GetChangeScript( this.ApplicationId, this.ScriptId ).ExecuteDataRow();
+            this.scriptRow = StoredProcs.DatabaseChangeScripts_GetChangeScript( this.ScriptId ).ExecuteDataRow();
 
             this.ctlBreadcrumb.Add( ApplicationContext.ApplicationName, ApplicationOverviewPage.BuildUrl( ApplicationId ));
             this.ctlBreadcrumb.Add( "Change Scripts", ChangeScriptsOverviewPage.BuildUrl( ApplicationId ) );

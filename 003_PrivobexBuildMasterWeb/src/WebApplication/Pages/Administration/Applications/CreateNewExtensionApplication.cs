@@ -147,9 +147,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
                         var applicationId = (int)context.Applications_CreateApplication(
                             appName,
                             ReleaseNumberSchemes.MajorMinorRevision,
-                            default,
-                            BuildNumberSchemes.Sequential,
-                            YNIndicator.Yes
+                            BuildNumberSchemes.Sequential
                         );
 
                         // Plan names must match the PlanName values in the pipeline stages below.
@@ -187,7 +185,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
                                     Targets = {
                                         new PipelineStageTarget {
                                             PlanName = "Build " + appName,
-                                            DefaultServerContext = DefaultTargetServerContext.All,
+                                            DefaultServerContext = DefaultTargetServerContext.AllInEnvironment,
                                             ServerNames = agents
                                         }
                                     }
@@ -198,7 +196,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
                                     Targets = {
                                         new PipelineStageTarget {
                                             PlanName = "Deploy " + appName,
-                                            DefaultServerContext = DefaultTargetServerContext.All,
+                                            DefaultServerContext = DefaultTargetServerContext.AllInEnvironment,
                                             ServerNames = agents
                                         }
                                     }

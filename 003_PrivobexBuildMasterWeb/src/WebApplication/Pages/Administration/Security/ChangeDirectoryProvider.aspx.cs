@@ -12,6 +12,7 @@ using Privobex.BuildMaster.Web.WebApplication.Pages.Administration;
 using Privobex.Web;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Server;
+using AdminOverviewPage = Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AdministrationOverviewPage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 {
@@ -20,7 +21,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
     /// every user's sign-in source.
     /// </summary>
     [PageFree.PageTitle("User Directory & Authentication Configuration")]
-    [PageFree.CanonicalUrl("/administration/security/change-directory-provider")]
+    [Privobex.Web.PageFree.CanonicalUrl("/administration/security/change-directory-provider")]
     [Tag("ldap")]
     [Tag("security")]
     [Tag("users")]
@@ -233,7 +234,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
 
                         // Matches the role by its exact name "Administrator"; if absent, only the
                         // warning is shown.
-                        var adminRole = StoredProcs.Security_GetRoles(null).Execute().Roles.Where(r => r.Role_Name == "Administrator").FirstOrDefault();
+                        var adminRole = StoredProcs.Security_GetRoles(null).Execute().Where(r => r.Role_Name == "Administrator").FirstOrDefault();
                         if (adminRole != null)
                         {
                             Privobex.Web.Controls.CExtensions.AddLiteral(warning.Controls, "<p>Since there is an \"Administrator\" role in the system, you may grant your Windows identity \"{0}\" the privilege to perform the Administrator role.</p>", windowsIdentity);
