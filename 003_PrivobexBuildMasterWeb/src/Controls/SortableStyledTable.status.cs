@@ -4,34 +4,14 @@ using Privobex.Web.Controls;
 
 namespace Privobex.BuildMaster.Web.Controls
 {
-    // The older pages' members: the table built row by row and cell by cell in one chain, and the
-    // reorder post read as HttpArgs.
+    // The older pages' members: a draggable row added in a chain (SortableStyledTableRows adds the cells),
+    // and the reorder post read as HttpArgs.
     internal partial class SortableStyledTable
     {
-        /// <summary>Adds a heading row, to which AddHeaderCell adds cells.</summary>
-        public SortableStyledTable AddHeaderRow()
-        {
-            this.Rows.Add(new StyledTableHeaderRow());
-            return this;
-        }
-
-        public SortableStyledTable AddHeaderCell(string text)
-        {
-            this.Rows[this.Rows.Count - 1].Cells.Add(new StyledTableHeaderCell(text));
-            return this;
-        }
-
         /// <summary>Adds a draggable row known by the id, to which AddCell adds cells.</summary>
         public SortableStyledTable AddRow(string rowId)
         {
             this.AddRow(rowId, new object[0]);
-            return this;
-        }
-
-        /// <summary>Adds a cell holding the content to the last row.</summary>
-        public SortableStyledTable AddCell(params object[] content)
-        {
-            this.Rows[this.Rows.Count - 1].AddCell(content);
             return this;
         }
 
