@@ -8,6 +8,7 @@ using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Promotions;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
 using Privobex.Web.ClientResources;
+using VariablesPrompt = Privobex.BuildMaster.Web.WebApplication.Controls.Variables.VariablesPrompt;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 {
@@ -20,7 +21,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
         /// <summary>
         /// Control to display variables
         /// </summary>
-        private VariableOverview ctlExecutionVariables;
+        private VariablesPrompt ctlExecutionVariables;
 
         protected override ResourceVersion TargetClientScriptVersion
         {
@@ -70,14 +71,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             this.txtExecuteOn_Date = new Privobex.BuildMaster.Web.Controls.DatePicker { MaxLength = 10, ID = "txtExecuteOn_Date" };
             // ExecutionId 0 means no execution exists yet, so the variables are for a new
             // execution of this build.
-            this.ctlExecutionVariables = new VariableOverview 
-            { 
-                ApplicationId = this.ApplicationId, 
-                ReleaseNumber = this.ReleaseNumber, 
-                BuildNumber = this.BuildNumber, 
-                EnvironmentId = this.EnvironmentId.NullIf(0), 
-                ExecutionId = 0
-            };
+            this.ctlExecutionVariables = VariablesPrompt.ForPromotion(new DataModels.BuildModel(DB.Builds_GetBuild(this.ApplicationId, this.ReleaseNumber, this.BuildNumber)), null);
 
             // EndGroup is set to false so the Variables group added next stays in the same form
             // section.
@@ -178,24 +172,24 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 
             // YN.No starts a full run rather than resuming from a failed action, and it passes the
             // variable XML entered on the page.
-            StoredProcs.Builds_InitiateBuildExecution(
+            var initiation = StoredProcs.Builds_InitiateBuildExecution(
                 ApplicationId,
                 this.ReleaseNumber,
                 this.BuildNumber,
                 this.EnvironmentId.NullIf(0),
                 this.getExecutionStartDate(),
                 Data.Domains.YN.No,
-                this.ctlExecutionVariables.GetVariablesXml(),
+                this.ctlExecutionVariables.VariablesXml,
                 null
-            )
-            .ExecuteNonQuery();
+            );
+            initiation.ExecuteNonQuery();
 
             // An immediate run goes to the in-progress page; a scheduled one goes to the promotion
             // details page, using EnvironmentId even when it is 0.
             if (chkExecuteImmediately.Checked)
-                this.CloseWindow(ExecutionInProgressPage.BuildUrl(ApplicationId, this.ReleaseNumber, this.BuildNumber));
+                this.CloseWindow(Pages.Executions.ExecutionInProgressPage.BuildUrl(initiation.Execution_Id.Value));
             else
-                this.Response.Redirect(PromotionDetailsPage.BuildUrl(ApplicationId, this.ReleaseNumber, this.BuildNumber, this.EnvironmentId));
+                this.Response.Redirect(PromotionDetailsPage.BuildUrl(initiation.Promotion_Id.Value));
         }
 
         protected override Privobex.BuildMaster.Web.Security.SecuredTask[] TasksPerformed

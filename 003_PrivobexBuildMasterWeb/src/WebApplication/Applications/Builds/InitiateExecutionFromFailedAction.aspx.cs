@@ -9,6 +9,8 @@ using Privobex.Web.ClientResources;
 using System.Web.UI.WebControls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Collections;
+using Privobex.Web.Controls;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 {
@@ -135,7 +137,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             // passes no variables.
             btnRedeploy.Click += (s, e) =>
             {
-                StoredProcs
+                var initiation = StoredProcs
                     .Builds_InitiateBuildExecution(
                         ApplicationId,
                         ReleaseNumber,
@@ -145,12 +147,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                         Data.Domains.YN.Yes,
                         null,
                         null
-                     )
-                    .ExecuteNonQuery();
+                     );
+                initiation.ExecuteNonQuery();
 
                 // After queueing, the popup closes and the opener goes to the in-progress page for
                 // this build.
-                this.CloseWindow(ExecutionInProgressPage.BuildUrl(ApplicationId, ReleaseNumber, BuildNumber));
+                this.CloseWindow(Pages.Executions.ExecutionInProgressPage.BuildUrl(initiation.Execution_Id.Value));
             };
 
             // This error box is never made visible here; it is placed in the layout above the info

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Web.WebApplication.Controls.Variables;
@@ -46,7 +47,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Variables
 
         protected override void CreateChildControls()
         {
-            var ctlVariables = LegacyVariableTemplate.CreateForRelease(this.ApplicationId, this.ReleaseId);
+            var ctlVariables = new VariablesPrompt(Privobex.BuildMaster.Applications.ReleaseTemplate.LoadFromRaft(this.ApplicationId, getRelease.Value.ReleaseTemplate_Name).ReleaseTemplate?.ReleaseVariables ?? new List<Privobex.BuildMaster.Applications.TemplateVariable>(), new Privobex.Extensibility.ListVariableSources.ValueEnumerationContext(this.ApplicationId, this.ReleaseId, null, null));
 
             var lbUpdate = new PostBackButtonLink
             {
@@ -60,21 +61,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Variables
                 {
                     foreach (var val in values)
                     {
-                        context.Variables_CreateOrUpdateVariableDefinition(
-                            Variable_Name: val.Key,
-                            Job_Id: null,
-                            Step_Number: null,
-                            Custom_Attribute_Id: null,
-                            Server_Id: null,
-                            Application_Id: getRelease.Value.Application_Id,
-                            Deployable_Id: null,
-                            Release_Number: getRelease.Value.Release_Number,
-                            Pipeline_Stage_Id: null,
-                            Environment_Id: null,
-                            Server_Role_Id: null,
-                            Value_Text: val.Value,
-                            Mask_In_Logs_Indicator: false
-                        );
+                        var varprops = Privobex.BuildMaster.Util.Variables.ExtractVariableData(val.Key, val.Value);
+                        context.Variables_CreateOrUpdateReleaseVariable(getRelease.Value.Release_Id, varprops.Name.Name, varprops.VariableTypeCode, (Privobex.Data.VarBinaryInput?)varprops.Value, false, false);
                     }
                 }
 
