@@ -192,6 +192,7 @@ CREATE TABLE "Releases" (
     "CancelledBy_User_Name" varchar,
     "CancelledOn_Date" timestamptz,
     "CancelledReason_Text" varchar,
+    "Workflow_Id" integer, -- the older pages' workflow of the release (550_procs_releases.sql)
     UNIQUE ("Application_Id", "Release_Number")
 );
 

@@ -39,7 +39,10 @@ LANGUAGE sql STABLE AS $$
                'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues',
                'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles',
                'Plans_CreatePlanActionGroup', 'Plans_UpdateActionGroup', 'Plans_UpdatePlanActionGroup', 'Plans_DeletePlanActionGroup',
-               'Plans_DeleteAction', 'Plans_GetPlansInApplications'),
+               'Plans_DeleteAction', 'Plans_GetPlansInApplications',
+               'Applications_GetWorkflowSteps', 'BuildOutputs_GetOutputs', 'Builds_AddApproval', 'Builds_GetPromotionRequiredApprovalsByUser',
+               'ConfigurationFiles_ReactivateConfigurationFile', 'DatabaseChangeScripts_AddDatabaseProvider',
+               'DatabaseChangeScripts_GetDatabaseChangeScriptExecutions', 'Plans_GetActionsInProgress', 'Releases_GetSortableReleaseNumber'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
