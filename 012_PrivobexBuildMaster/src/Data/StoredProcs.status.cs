@@ -4,7 +4,7 @@ using Privobex.Data;
 namespace Privobex.BuildMaster.Data;
 
 /// <summary>
-/// The older calls of the SCM-triggered build schedule page and the older promotion page and the older environment and server overviews.
+/// The older calls of the SCM-triggered build schedule page and the older environment and server overviews.
 /// </summary>
 public static partial class StoredProcs
 {
@@ -13,12 +13,6 @@ public static partial class StoredProcs
         int? ReleaseFilter_Workflow_Id, string Active_Indicator)
         => new(Schedule_Id, Schedule_Name, Application_Id, SourceControl_Path_Name, SourceControl_Provider_Id, SourceControl_QuietPeriod_Minutes,
             ReleaseFilter_ReleaseType_Code, ReleaseFilter_Workflow_Id, Active_Indicator);
-
-    /// <summary>The latest promotion of a build, named by its numbers, to the environment (none when there is no such build or promotion).</summary>
-    public static Builds_GetPromotion Builds_GetPromotion(int? Application_Id, string Release_Number, string Build_Number, int? Environment_Id)
-        => new(DB.Builds_GetBuild(Application_Id, Release_Number, Build_Number) is { } build
-            ? DB.Builds_GetPromotions(build.Build_Id).Where(p => p.Environment_Id == Environment_Id).OrderByDescending(p => p.Promotion_Id).FirstOrDefault()?.Promotion_Id
-            : null);
 
     public static Environments_GetEnvironmentsAndServers Environments_GetEnvironmentsAndServers(string IncludeInactive_Environments_Indicator, string IncludeInactive_Servers_Indicator)
         => new(YNIndicator.TryParse(IncludeInactive_Environments_Indicator), YNIndicator.TryParse(IncludeInactive_Servers_Indicator));
