@@ -27,12 +27,14 @@ using Privobex.Web;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
 using Privobex.Web.ClientResources;
 using Privobex.Icons;
+using InfoBox = Privobex.BuildMaster.Web.Controls.InfoBox;
+using VariablesPrompt = Privobex.BuildMaster.Web.WebApplication.Controls.Variables.VariablesPrompt;
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 {
     [Tag("builds")]
     internal sealed class CreateNewBuild : BuildPageBase
     {
-        private VariableOverview ctlVariables;
+        private VariablesPrompt ctlVariables;
         private Releases_Extended release;
         private Privobex.BuildMaster.Web.Controls.ReleasePicker txtReleaseNumber;
         private DeployablesListing ctlDeployables;
@@ -45,8 +47,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                 // Child controls must exist before the posted release choice can be copied into
                 // the variable and deployable controls below.
                 this.EnsureChildControls();
-                if (ctlVariables != null && txtReleaseNumber != null)
-                    ctlVariables.ReleaseNumber = txtReleaseNumber.SelectedValue;
                 // An empty selection would leave the listing without a release to query, so the
                 // release number set in CreateChildControls is kept instead.
                 if (ctlDeployables != null && txtReleaseNumber != null && !String.IsNullOrEmpty(txtReleaseNumber.SelectedValue))
@@ -67,11 +67,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                         StoredProcs.Builds_RejectBuild(ApplicationId, release.Release_Number, b.First().Build_Number, "Superseded by new build").ExecuteNonQuery();
                     // The two "Y" arguments match what the button passes as the promote flag for
                     // both promotion parameters.
-                    var newBuild = StoredProcs.Builds_CreateBuild(ApplicationId, release.Release_Number, "Y", "Y", null, null, this.ctlVariables.GetVariablesXml(), null, null);
+                    var newBuild = StoredProcs.Builds_CreateBuild(ApplicationId, release.Release_Number, "Y", "Y", null, null, this.ctlVariables.VariablesXml, null, null);
                     newBuild.ExecuteNonQuery();
                     // Redirect ends the response, so the rest of the normal page rendering never
                     // runs on auto-creation.
-                    this.Response.Redirect(ExecutionInProgressPage.BuildUrl(ApplicationId, release.Release_Number, newBuild.Build_Number));
+                    this.Response.Redirect(newBuild.Execution_Id is int executionId ? Pages.Executions.ExecutionInProgressPage.BuildUrl(executionId) : Pages.Applications.Builds.BuildOverviewPage.BuildUrl(ApplicationId, newBuild.Build_Id.Value));
                 }
             };
         }
@@ -115,7 +115,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                                     new HtmlEncodedLiteral("You need to "),
                                     new HyperLink
                                     {
-                                        NavigateUrl = WUtil.RoutedUrl<Releases.CreateRelease>(ApplicationId),
+                                        NavigateUrl = Pages.Applications.Releases.CreateOrEditReleasePage.BuildUrl(ApplicationId),
                                         Text = "create a release"
                                     },
                                     new HtmlEncodedLiteral(" before you can create a build.")
@@ -134,7 +134,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             // release number.
             release = (releases.Where(r => r.Release_Number == ReleaseNumber).FirstOrDefault()) ?? releases.First();
 
-            var app = StoredProcs.Applications_GetApplication(ApplicationId).Execute().Applications_Extended.First();
+            var app = StoredProcs.Applications_GetApplication(ApplicationId).Execute().First();
 
             // Read once while the controls are built; the click handler later uses this same
             // result to decide which build to reject.
@@ -157,7 +157,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             var chkRejectCurrentBuild = new CheckBox
             {
                 Text = "Reject Current Build in First Environment",
-                Enabled = app.AllowMultipleActiveBuilds_Indicator == "N" && activeBuilds.Any(b => b.Current_Environment_Id == b.First_Environment_Id),
+                Enabled = Privobex.BuildMaster.Pipelines.Pipeline.CreateFromId(release.Pipeline_Id ?? 0)?.Stages.FirstOrDefault()?.AllowMultipleActiveBuilds == false && activeBuilds.Any(b => b.Current_Environment_Id == b.First_Environment_Id),
                 Checked = true
             };
 
@@ -167,12 +167,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                 Checked = true    
             };
 
-            this.ctlVariables = new VariableOverview
-            {
-                ApplicationId = this.ApplicationId,
-                ReleaseNumber = release.Release_Number,
-                BuildNumber = "PLACEHOLDER"
-            };
+            this.ctlVariables = new VariablesPrompt(Privobex.BuildMaster.Applications.ReleaseTemplate.LoadFromRaft(this.ApplicationId, release.ReleaseTemplate_Name).ReleaseTemplate?.BuildVariables ?? new System.Collections.Generic.List<Privobex.BuildMaster.Applications.TemplateVariable>(), new Privobex.Extensibility.ListVariableSources.ValueEnumerationContext(this.ApplicationId, release.Release_Id));
 
             var btnCreate = new Button
             {
@@ -198,7 +193,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                 var promote = chkPromote.Checked ? "Y" : "N";
                 // Uses the picker's posted value as the release, while the redirect for a promoted
                 // build uses the release resolved during control creation.
-                var newBuild = StoredProcs.Builds_CreateBuild(ApplicationId, this.txtReleaseNumber.SelectedValue, promote, promote, null, null, this.ctlVariables.GetVariablesXml(), null, null);
+                var newBuild = StoredProcs.Builds_CreateBuild(ApplicationId, this.txtReleaseNumber.SelectedValue, promote, promote, null, null, this.ctlVariables.VariablesXml, null, null);
                 newBuild.ExecuteNonQuery();
 
                 string url;
@@ -206,7 +201,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                 // page; otherwise to the build's details.
                 if (chkPromote.Checked)
                 {
-                    url = ExecutionInProgressPage.BuildUrl(ApplicationId, release.Release_Number, newBuild.Build_Number);
+                    url = newBuild.Execution_Id is int executionId ? Pages.Executions.ExecutionInProgressPage.BuildUrl(executionId) : Pages.Applications.Builds.BuildOverviewPage.BuildUrl(ApplicationId, newBuild.Build_Id.Value);
                 }
                 else
                 {
@@ -256,7 +251,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                         new StandardFormField(
                             String.Empty,
                             chkRejectCurrentBuild
-                        ) { Visible = app.AllowMultipleActiveBuilds_Indicator == "Y" },
+                        ) { Visible = Privobex.BuildMaster.Pipelines.Pipeline.CreateFromId(release.Pipeline_Id ?? 0)?.Stages.FirstOrDefault()?.AllowMultipleActiveBuilds == true },
                         new StandardFormField(
                             String.Empty,
                             chkPromote
@@ -283,7 +278,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 
             protected override void CreateChildControls()
             {
-                var ownDeployableRows = StoredProcs.Applications_GetDeployables(ApplicationId).Execute();
+                var ownDeployableRows = DB.Applications_GetDeployables(ApplicationId);
                 var importedDeplayableRows = StoredProcs.Applications_GetImportedDeployables(ApplicationId).Execute();
                 var deployableRows = from d in ownDeployableRows
 							         select new 
@@ -302,7 +297,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                 // types compare by value; the result is sorted by name for display.
                 var allDeployables = deployableRows.Union(importedDeployables).OrderBy(d=> d.Deployable_Name);
 
-                var releaseDeployableRows = StoredProcs.Releases_GetRelease(this.ApplicationId, this.ReleaseNumber).Execute().ReleaseDeployables_Extended;
+                var releaseDeployableRows = DB.Releases_GetReleaseDeployables(this.ApplicationId, DB.Releases_GetReleaseSlim(this.ApplicationId, this.ReleaseNumber).Release_Id);
                 var tbl = new BuildMasterStyledTable();
                 foreach (var dep in allDeployables)
                 {
@@ -311,7 +306,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                     var included = releaseDeployableRows.Select(d => d.Deployable_Id).Contains(dep.Deployable_Id);
                     var row = tbl.AddRow();
                     row.AddCell(
-                        new StatusImage { Status = included ? StatusImage.Statuses.Positive : StatusImage.Statuses.Pending },
+                        new StatusImg { Status = included ? StatusType.Success : StatusType.Pending },
                         new Controls.Spacer(),
                         GetEncodedNameOrDefault(releaseDeployableRows.FirstOrDefault(d => d.Deployable_Id == dep.Deployable_Id), dep.Deployable_Name)
                     );
@@ -328,10 +323,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                         new LiteralControl("<br />"),
                         new ImageTextHyperLink
                         {
-                            NavigateUrl = WUtil.RoutedUrl<Releases.EditRelease>("releaseNumber=" + ReleaseNumber),
+                            NavigateUrl = Pages.Applications.Releases.CreateOrEditReleasePage.BuildUrl(this.ApplicationId, ReleaseNumber),
                             Text = string.Format("Edit Release Deployables for Release {0}...", ReleaseNumber),
                             ImageUrl = IconImage.GetIconImageUrl(PrivobexLibIcons.F3Silk.Package_go, IconDimensions.d16x16),
-                            ImageLocation = ImageTextHyperLink.ImageLocations.Left
+                            ImageLocation = ImageTextHyperLink.ImageLocations.LeftWithText
                         }
                     );
                 }
