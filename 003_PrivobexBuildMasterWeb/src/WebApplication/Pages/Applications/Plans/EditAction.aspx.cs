@@ -47,7 +47,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         [QueryStringArgument(IsOptional = true)]
         public int? ScriptId { get; set; }
 
-        private Lazy<DB.Outputs.Plans_GetDeploymentPlanActionGroup> plan;
+        private Lazy<PlanActionGroups_Extended> plan;
         private HtmlGenericControl divSubH1;
         private InfoBox ctlActiveInfoBox;
         private ActionEditorHost ctlActionEditorHost;
@@ -57,7 +57,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             // The plan group is loaded lazily and at most once per request, because EnvironmentId,
             // PlanId and CreateEditorControls all read it. First() throws if the id matches no
             // group.
-            this.plan = new Lazy<DB.Outputs.Plans_GetDeploymentPlanActionGroup>(() => DB.Plans_GetDeploymentPlanActionGroup(this.PlanActionGroupId));
+            this.plan = new Lazy<PlanActionGroups_Extended>(() => StoredProcs.Plans_GetPlanActionGroup(this.PlanActionGroupId).Execute().PlanActionGroups_Extended.First());
         }
 
         public override Privobex.Web.ClientResources.ResourceVersion TargetClientResourceVersion
@@ -73,17 +73,17 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             get { return this.EnvironmentId; }
         }
 
-        private int? EnvironmentId
+        private int EnvironmentId
         {
-            get { return this.plan.Value.ApplicationDeploymentPlans.FirstOrDefault(p => p.Application_Id == this.ApplicationId)?.Environment_Id; }
+            get { return this.Plan.Environment_Id; }
         }
         private int PlanId
         {
-            get { return this.Plan.ActionGroup_Id; }
+            get { return this.Plan.Plan_Id; }
         }
-        private DeploymentPlanActionGroups_Extended Plan
+        private PlanActionGroups_Extended Plan
         {
-            get { return this.plan.Value.DeploymentPlanActionGroups_Extended.First(); }
+            get { return this.plan.Value; }
         }
 
         public static string BuildUrl(int applicationId, int planActionGroupId, int actionSeq, int? providerId = null, int? serverId = null, string serverVariableName = null)
@@ -197,7 +197,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             // The editor is writable only when the plan group is not in use by a running promotion
             // ("N") and the user may manage pipelines in the plan's environment. Otherwise the
             // warning box shows and the host is disabled.
-            bool isEditable = Web.Security.WebUserContext.Current.IsAuthorizedForTask(Web.Security.SecuredTask.PipelineManage, this.EnvironmentId);
+            bool isEditable = plan.InUse_Indicator == "N" && Web.Security.WebUserContext.Current.IsAuthorizedForTask(Web.Security.SecuredTask.PipelineManage, plan.Environment_Id);
 
             var divH1Links = new HtmlGenericControl("div")
             {
@@ -236,7 +236,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         }
         private void InitializeActionEditor()
         {
-            var result = this.plan.Value;
+            var result = DB.Plans_GetDeploymentPlanActionGroup(this.PlanActionGroupId);
             int? serverId = this.ServerId;
             int? actionSeq = this.ActionSeq;
             int? providerId = this.ProviderId;
