@@ -10,11 +10,11 @@ namespace Privobex.BuildMaster.Web
         partial class Gallery
         {
             /// <summary>
-            /// Asks the product updates service as <see cref="GetAvailableUpdatesAsync"/> does; a service
-            /// that can't be reached throws.
+            /// The extension gallery is the maker's service, which is not asked: it offers no extensions
+            /// and no version newer than this one, and no licence key is sent anywhere.
             /// </summary>
             public static UpdateInfo GetAvailableUpdates(bool useKey, bool includeReleaseNotes)
-                => GetAvailableUpdatesAsync(useKey, includeReleaseNotes).GetAwaiter().GetResult();
+                => new(typeof(Gallery).Assembly.GetName().Version, new SortedList<Version, ReleaseNote[]>());
 
             /// <summary>The extensions loaded from the extensions path, by name.</summary>
             public static IDictionary<string, GalleryExtensionInfo> GetInstalledExtensions()
@@ -22,15 +22,12 @@ namespace Privobex.BuildMaster.Web
                 return ExtensionsManager.GetExtensions()
                     .GroupBy(e => e.Name, StringComparer.OrdinalIgnoreCase)
                     .Select(g => g.First())
-                    .ToDictionary(e => e.Name, e => new GalleryExtensionInfo(e.Name, e.Version, e.Description), StringComparer.OrdinalIgnoreCase);
+                    .ToDictionary(e => e.Name, e => new GalleryExtensionInfo(e.Name, e.Version, e.Description ?? string.Empty), StringComparer.OrdinalIgnoreCase);
             }
 
             partial class UpdateInfo
             {
-                /// <summary>
-                /// The extensions the gallery offers, by name. The service's reply lists releases
-                /// only, so the gallery offers none.
-                /// </summary>
+                /// <summary>The extensions the gallery offers, by name.</summary>
                 public IDictionary<string, GalleryExtensionInfo> Extensions { get; } = new Dictionary<string, GalleryExtensionInfo>(StringComparer.OrdinalIgnoreCase);
             }
 
