@@ -53,6 +53,7 @@ public sealed class ExampleRecipeRunTests
         Assert.Equal(release.Release_Sequence, StoredProcs.Releases_GetSortableReleaseNumber(appId, "1.0", null).Execute().Value);
         Assert.Equal(["1.0/CreateWhiskeysTable", "1.0/InsertWhiskeys", "1.1/AddPriceColumn"],
             StoredProcs.DatabaseChangeScripts_GetChangeScripts(appId, null, "N", null).Execute().Select(s => s.Release_Number + "/" + s.Script_Name));
+        Assert.Equal(environments, StoredProcs.DatabaseChangeScripts_GetDatabaseProviders(appId, null).Execute().Select(p => p.Environment_Id.Value).OrderBy(i => i));
         lock (RecordingDatabaseProvider.Executed)
             Assert.Equal([(connection1, release.Release_Sequence, "CreateWhiskeysTable"), (connection1, release.Release_Sequence, "InsertWhiskeys")],
                 RecordingDatabaseProvider.Executed.Where(x => x.ConnectionString == connection1));

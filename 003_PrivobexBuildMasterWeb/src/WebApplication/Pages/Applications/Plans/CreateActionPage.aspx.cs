@@ -54,7 +54,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
         /// The lookup is deferred until first use and then cached, because both scope properties
         /// and CreateChildControls read it.
         /// </summary>
-        private readonly Lazy<ApplicationDeploymentPlans> getPlanActionGroup;
+        private readonly Lazy<PlanActionGroups_Extended> getPlanActionGroup;
 
         [QueryStringArgument]
         public int PlanActionGroupId { get; set; }
@@ -83,8 +83,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 
         public CreateActionPage()
         {
-            this.getPlanActionGroup = new Lazy<ApplicationDeploymentPlans>(
-                 () => DB.Plans_GetDeploymentPlanActionGroup(this.PlanActionGroupId).ApplicationDeploymentPlans.First()
+            this.getPlanActionGroup = new Lazy<PlanActionGroups_Extended>(
+                 () => StoredProcs.Plans_GetPlanActionGroup(this.PlanActionGroupId).Execute().PlanActionGroups_Extended.First()
             );
         }
 
