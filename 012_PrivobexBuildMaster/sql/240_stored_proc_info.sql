@@ -45,7 +45,9 @@ LANGUAGE sql STABLE AS $$
                'Plans_DeleteAction', 'Plans_GetPlansInApplications',
                'Applications_GetWorkflowSteps', 'BuildOutputs_GetOutputs', 'Builds_AddApproval', 'Builds_GetPromotionRequiredApprovalsByUser',
                'ConfigurationFiles_ReactivateConfigurationFile', 'DatabaseChangeScripts_AddDatabaseProvider',
-               'DatabaseChangeScripts_GetDatabaseChangeScriptExecutions', 'Plans_GetActionsInProgress', 'Releases_GetSortableReleaseNumber'),
+               'DatabaseChangeScripts_GetDatabaseChangeScriptExecutions', 'Plans_GetActionsInProgress', 'Releases_GetSortableReleaseNumber',
+               'DatabaseChangeScripts_GetDatabaseChangeScriptExecutions', 'DatabaseChangeScripts_GetDatabaseProviders',
+               'Plans_GetActionsInProgress', 'Releases_GetSortableReleaseNumber'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')

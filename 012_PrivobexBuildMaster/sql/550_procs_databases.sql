@@ -1,5 +1,5 @@
 -- The older calls of database change scripts: the database providers (250_providers.sql) an application uses in
--- an environment, and the history of the scripts' executions.
+-- an environment, added and listed, and the history of the scripts' executions.
 
 CREATE TABLE "DatabaseChangeScriptProviders" (
     "Provider_Id" integer NOT NULL REFERENCES "Providers" ON DELETE CASCADE,
@@ -12,6 +12,22 @@ CREATE PROCEDURE "DatabaseChangeScripts_AddDatabaseProvider"("Provider_Id" integ
 LANGUAGE sql AS $$
     INSERT INTO "DatabaseChangeScriptProviders" ("Provider_Id", "Application_Id", "Environment_Id") VALUES ($1, $2, $3)
     ON CONFLICT DO NOTHING
+$$;
+
+CREATE VIEW "DatabaseChangeScriptProviders_Extended" AS
+SELECT DP.*, P."Provider_Name", P."Provider_Description", A."Application_Name", E."Environment_Name"
+  FROM "DatabaseChangeScriptProviders" DP
+  JOIN "Providers" P ON P."Provider_Id" = DP."Provider_Id"
+  JOIN "Applications" A ON A."Application_Id" = DP."Application_Id"
+  LEFT JOIN "Environments" E ON E."Environment_Id" = DP."Environment_Id";
+
+-- The database providers of an application (in an environment, when given), by name.
+CREATE FUNCTION "DatabaseChangeScripts_GetDatabaseProviders"("Application_Id" integer, "Environment_Id" integer)
+RETURNS SETOF "DatabaseChangeScriptProviders_Extended"
+LANGUAGE sql STABLE AS $$
+    SELECT * FROM "DatabaseChangeScriptProviders_Extended" DP
+     WHERE DP."Application_Id" = $1 AND ($2 IS NULL OR DP."Environment_Id" = $2)
+     ORDER BY DP."Provider_Name"
 $$;
 
 -- The executions of a script, or of an application's scripts (of a release, of active scripts only unless asked),
