@@ -70,7 +70,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
                     new BannerSection("Count:", ddlCount),
                     new BannerSection("Modified instance:", instance))
                 {
-                    { "Configuration Files", ConfigurationFileOverviewPage.BuildUrl(this.ApplicationId) }
+                    { "Configuration Files", Applications.Configuration.ConfigurationFileOverviewPage.BuildUrl(this.ApplicationId) }
                 },
                 new ContentContainer(versions)
             );

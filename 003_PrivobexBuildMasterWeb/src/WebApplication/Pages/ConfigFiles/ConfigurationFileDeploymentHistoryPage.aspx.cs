@@ -95,7 +95,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
                     new BannerSection("File:", fileSelect),
                     new BannerSection("Server:", serverSelect)
                 )
-                { { "Configuration Files", ConfigurationFileOverviewPage.BuildUrl(this.ApplicationId) } },
+                { { "Configuration Files", Applications.Configuration.ConfigurationFileOverviewPage.BuildUrl(this.ApplicationId) } },
                 new ContentContainer(table)
             );
         }
@@ -181,7 +181,6 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
         }
     }
 
-    [ApplicationCanonicalUrl("/configuration-files")]
     internal sealed class ConfigurationFileOverviewPage : ApplicationPageBase
     {
         public static string BuildUrl(int applicationId)

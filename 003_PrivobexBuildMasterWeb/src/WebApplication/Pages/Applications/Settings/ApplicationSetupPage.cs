@@ -694,7 +694,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                     }
                 }
 
-                ISimpleControl configurationLinkControl = new A(Pages.ConfigFiles.ConfigurationFileOverviewPage.BuildUrl(this.applicationId), "Configuration Files");
+                ISimpleControl configurationLinkControl = new A(Pages.Applications.Configuration.ConfigurationFileOverviewPage.BuildUrl(this.applicationId), "Configuration Files");
 
                 return (
                     new StyledTableRow(configurationFileNameControl, configurationSummaryControl, configurationLinkControl),
