@@ -41,7 +41,11 @@ LANGUAGE sql STABLE AS $$
                'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles',
                'DatabaseChangeScripts_LogExecution',
                'Plans_CreatePlanActionGroup', 'Plans_UpdateActionGroup', 'Plans_UpdatePlanActionGroup', 'Plans_DeletePlanActionGroup',
-               'Plans_DeleteAction', 'Plans_GetPlansInApplications', 'Plans_ChangeActionGroupEnvironment'),
+               'Plans_DeleteAction', 'Plans_GetPlansInApplications', 'Plans_ChangeActionGroupEnvironment',
+               'Plans_DeleteAction', 'Plans_GetPlansInApplications',
+               'Applications_GetWorkflowSteps', 'BuildOutputs_GetOutputs', 'Builds_AddApproval', 'Builds_GetPromotionRequiredApprovalsByUser',
+               'ConfigurationFiles_ReactivateConfigurationFile', 'DatabaseChangeScripts_AddDatabaseProvider',
+               'DatabaseChangeScripts_GetDatabaseChangeScriptExecutions', 'Plans_GetActionsInProgress', 'Releases_GetSortableReleaseNumber'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')
