@@ -14,6 +14,9 @@ public static partial class StoredProcs
     /// <summary>The older form, for a build's promotion to an environment: its workflow's requirements there and the approvals received.</summary>
     public static Promotions_GetApprovalsReceivedOfPromotion Promotions_GetApprovalsReceived(int? Application_Id, string Release_Number, string Build_Number, int? Environment_Id, int? Approval_Id)
         => new(Application_Id, Release_Number, Build_Number, Environment_Id, Approval_Id);
+    /// <summary>The older form, by build and environment: the build's promotions to the stages that deploy to the environment.</summary>
+    public static Builds_GetPromotionOfEnvironment Builds_GetPromotion(int? Application_Id, string Release_Number, string Build_Number, int? Environment_Id)
+        => new(Application_Id, Release_Number, Build_Number, Environment_Id);
     /// <summary>The older form, by build and environment: the build's latest promotion there deployed again.</summary>
     public static Builds_InitiateBuildExecutionOfEnvironment Builds_InitiateBuildExecution(int? Application_Id, string Release_Number, string Build_Number, int? Environment_Id, DateTime? Start_Date,
         string ResumeFromFailedAction_Indicator, string Variables_Xml, int? Execution_Id)

@@ -1,4 +1,5 @@
 using System.Data;
+using Privobex.Data;
 
 namespace Privobex.BuildMaster.Data.StoredProcedures;
 
@@ -32,13 +33,22 @@ public sealed class Builds_GetPromotionOfEnvironment(int? Application_Id, string
             {
                 Promotion_Id = p.Promotion_Id,
                 Build_Id = build.Build_Id,
+                Application_Id = build.Application_Id,
                 Application_Name = build.Application_Name,
                 Release_Number = build.Release_Number,
                 Release_Name = build.Release_Name,
                 Build_Number = build.Build_Number,
                 PipelineStage_Name = p.PipelineStage_Name,
                 Environment_Id = Environment_Id,
-                Environment_Name = environmentName
+                Environment_Name = environmentName,
+                PromotionStatus_Name = p.PromotionStatus_Name,
+                Promoted_Date = p.Promoted_Date,
+                PromotedBy_Name = p.PromotedBy_Name,
+                Forced_Indicator = p.Forced_Indicator,
+                Comments_Text = p.Comments_Text,
+                StatusOverridden_Date = p.StatusOverridden_Date,
+                StatusOverriddenBy_User_Name = p.StatusOverriddenBy_User_Name,
+                StatusOverriddenReason_Text = p.StatusOverriddenReason_Text
             })
             .ToList();
     }
@@ -49,6 +59,7 @@ public sealed class Builds_GetPromotionOfEnvironment(int? Application_Id, string
     {
         public int Promotion_Id { get; set; }
         public int Build_Id { get; set; }
+        public int Application_Id { get; set; }
         public string Application_Name { get; set; }
         public string Release_Number { get; set; }
         public string Release_Name { get; set; }
@@ -56,5 +67,13 @@ public sealed class Builds_GetPromotionOfEnvironment(int? Application_Id, string
         public string PipelineStage_Name { get; set; }
         public int? Environment_Id { get; set; }
         public string Environment_Name { get; set; }
+        public string PromotionStatus_Name { get; set; }
+        public DateTime Promoted_Date { get; set; }
+        public string PromotedBy_Name { get; set; }
+        public YNIndicator Forced_Indicator { get; set; }
+        public string Comments_Text { get; set; }
+        public DateTime? StatusOverridden_Date { get; set; }
+        public string StatusOverriddenBy_User_Name { get; set; }
+        public string StatusOverriddenReason_Text { get; set; }
     }
 }

@@ -102,7 +102,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                 ctlH2.InnerText = string.Format(
                     "Re-execute {0} {1} Build {2} in {3}",
                     promotion["Application_Name"],
-                    promotion["Release_Number"],
+                    promotion["Release_Name"],
                     promotion["Build_Number"],
                     promotion["Environment_Name"]
                 );
