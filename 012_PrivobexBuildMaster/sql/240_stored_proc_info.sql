@@ -47,7 +47,7 @@ LANGUAGE sql STABLE AS $$
                'ConfigurationFiles_ReactivateConfigurationFile', 'DatabaseChangeScripts_AddDatabaseProvider',
                'DatabaseChangeScripts_GetDatabaseChangeScriptExecutions', 'Plans_GetActionsInProgress', 'Releases_GetSortableReleaseNumber',
                'DatabaseChangeScripts_GetDatabaseChangeScriptExecutions', 'DatabaseChangeScripts_GetDatabaseProviders',
-               'Plans_GetActionsInProgress', 'Releases_GetSortableReleaseNumber'),
+               'Environments_ResequenceEnvironment', 'Plans_GetActionsInProgress', 'Releases_GetSortableReleaseNumber'),
            NULL::varchar,
            NULL::varchar,
            (SELECT string_agg(A.name, ',')

@@ -6,8 +6,8 @@ namespace Privobex.BuildMaster.Data.Tests;
 
 /// <summary>
 /// The older pages' calls that run procedures by name (550_procs_*.sql): a plan's OtterScript, an application's
-/// workflow steps, a build's approvals, reports and actions in progress, a configuration file reactivated and
-/// the change script execution history.
+/// workflow steps, a build's approvals, reports and actions in progress, a configuration file reactivated, the
+/// change script execution history and environments reordered.
 /// </summary>
 public sealed class OlderProcedureTests
 {
@@ -120,5 +120,17 @@ public sealed class OlderProcedureTests
         var ofRelease = Assert.Single(StoredProcs.DatabaseChangeScripts_GetDatabaseChangeScriptExecutions(null, appId, "N", "1.1", null, null, null).Execute());
         Assert.Equal((executionId, "AddColumn"), (ofRelease.Execution_Id, ofRelease.Script_Name));
         Assert.Empty(StoredProcs.DatabaseChangeScripts_GetDatabaseChangeScriptExecutions(null, appId, "N", null, null, null, -1).Execute());
+    }
+
+    [Fact]
+    public void SwappedEnvironmentsTradeTheirPlacesInTheList()
+    {
+        var first = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: NewName());
+        var second = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: NewName());
+
+        StoredProcs.Environments_ResequenceEnvironment(second, first).ExecuteNonQuery();
+
+        var order = StoredProcs.Environments_GetEnvironments().Execute().Select(e => e.Environment_Id).Where(id => id == first || id == second);
+        Assert.Equal([second.Value, first.Value], order);
     }
 }
