@@ -38,6 +38,7 @@ LANGUAGE sql STABLE AS $$
                'Environments_AddOrRemoveServer', 'Environments_AddOrRemoveServerFromGroup',
                'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier',
                'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues',
+               'Builds_GetExecutionPlans', 'Builds_GetExecutionPlanActions',
                'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles',
                'DatabaseChangeScripts_LogExecution',
                'Plans_CreatePlanActionGroup', 'Plans_UpdateActionGroup', 'Plans_UpdatePlanActionGroup', 'Plans_DeletePlanActionGroup',

@@ -20,6 +20,8 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
+using ExecutionStatus = Privobex.BuildMaster.Data.Domains.ExecutionStatusName;
+using ExecutionInProgressPage = Privobex.BuildMaster.Web.WebApplication.Pages.Executions.ExecutionInProgressPage;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
 {
@@ -89,7 +91,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
             // forward user to "in progress" view if the execution has not yet completed
             if(executionRow["ExecutionStatus_Name"].Equals(ExecutionStatus.Executing) && (YN.Yes != Request.QueryString["noAutoRedirect"]))
             {
-                Response.Redirect(ExecutionInProgressPage.BuildUrl(this.ApplicationId, this.ExecutionId));
+                Response.Redirect(ExecutionInProgressPage.BuildUrl(this.ExecutionId));
             }
         }
 
@@ -126,7 +128,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
                 .AddRow()
                 .AddCell(new LiteralControl("Execution Status"))
                 .AddCell(
-                    new StatusImage() { Status = Util.Decode<StatusImage.Statuses, string>(status, ExecutionStatus.Canceled, StatusImage.Statuses.Error, ExecutionStatus.Executing, StatusImage.Statuses.Executing, ExecutionStatus.Failed, StatusImage.Statuses.Error, ExecutionStatus.Pending, StatusImage.Statuses.Pending, ExecutionStatus.Succeeded, StatusImage.Statuses.Success, "Succeeded (with warnings)", StatusImage.Statuses.Warning, StatusImage.Statuses.Info) },
+                    new StatusImg { Status = Util.Decode<StatusType, string>(status, ExecutionStatus.Canceled, StatusType.Failed, ExecutionStatus.Executing, StatusType.Loading, ExecutionStatus.Failed, StatusType.Failed, ExecutionStatus.Pending, StatusType.Pending, ExecutionStatus.Succeeded, StatusType.Success, "Succeeded (with warnings)", StatusType.Warning, StatusType.NotApplicable) },
                     new LiteralControl("&nbsp;" + status));
 
             PlaceHolder testResultGroups = new PlaceHolder();
@@ -137,7 +139,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
             {
                 if (start) testResultGroups.Add("<br />");
                 testResultGroups.Add(
-                    new StatusImage() { Status = object.Equals(row["Total_Tests"],row["Passed_Tests"]) ? StatusImage.Statuses.Success : StatusImage.Statuses.Error },
+                    new StatusImg { Status = object.Equals(row["Total_Tests"],row["Passed_Tests"]) ? StatusType.Success : StatusType.Failed },
                     new LiteralControl(" "),
                     new SecuredLink()
                     {
@@ -170,7 +172,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
                         },
                         new ButtonLink()
                         {
-                            Href = ExecutionInProgressPage.BuildUrl(this.ApplicationId, this.ExecutionId),
+                            Href = ExecutionInProgressPage.BuildUrl(this.ExecutionId),
                             InnerText = "Switch to Live View",
                             Class = "buttonMinor"
                         })
@@ -189,7 +191,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
 
                 tblActions.AddHeaderRow()
                     .AddHeaderCell(
-                        new StatusImage() { Status = planActionsWereSuccessful ? StatusImage.Statuses.Success : StatusImage.Statuses.Error, AlternateText = planActionsWereSuccessful ? "Succeeded" : "Failed", ImageAlign = ImageAlign.Right },
+                        new StatusImg { Status = planActionsWereSuccessful ? StatusType.Success : StatusType.Failed, Alt = planActionsWereSuccessful ? "Succeeded" : "Failed", Style = "float: right" },
                         new LiteralControl("&nbsp;" + HttpUtility.HtmlEncode(Util.CoalesceStr(executionPlanRow["ActionGroup_Name"], executionPlanRow["Deployable_Name"], "(Unnamed Plan)"))));
 
                 // Actions are matched to their plan by Original_PlanActionGroup_Id within this
@@ -216,22 +218,22 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
                     var time = new LiteralControl(this.GetFormattedTime(started, ended, out seconds));
                     var links = new Control();
 
-                    links.Controls.Add( new PopupHyperlink { NavigateUrl = ViewExecutionLogPage.BuildUrl(this.ApplicationId, (int)r["Execution_Id"], null, (int)r["BuildExecution_PlanAction_Id"]), Text = "[log]" });
+                    links.Controls.Add( new PopupHyperlink { NavigateUrl = "ViewLog.aspx?executionId=" + r["Execution_Id"] + "&buildExecutionPlanActionId=" + r["BuildExecution_PlanAction_Id"], Text = "[log]" });
                     links.Controls.Add(new LiteralControl(" "));
                     // The tests link shows only for actions that recorded test results.
                     links.Controls.Add( new SecuredLink {NavigateUrl="TestResults.aspx?executionId=" + this.ExecutionId + "&originalPlanId=" + r["Original_PlanActionGroup_Id"] + "&originalActionSequence=" + r["Original_Action_Sequence"] , Text="[tests]", Tasks= new SecuredTask[]{SecuredTask.TestResults_View}, Visible=r["HasTestResults_Indicator"].Equals(YN.Yes)});
 
                     tblActions.AddRow()
-                        .AddCell(new StatusImage()
+                        .AddCell(new StatusImg
                         {
-                            Status = actionStatus.Equals(ExecutionStatus.Canceled) ? StatusImage.Statuses.Error
-                                : actionStatus.Equals(ExecutionStatus.Executing) ? StatusImage.Statuses.Executing
-                                : actionStatus.Equals(ExecutionStatus.Failed) ? StatusImage.Statuses.Error
-                                : actionStatus.Equals(ExecutionStatus.Pending) ? StatusImage.Statuses.Pending
-                                : actionStatus.Equals("Succeeded (with warnings)") ? StatusImage.Statuses.Warning
-                                : actionStatus.Equals(ExecutionStatus.Succeeded) ? StatusImage.Statuses.Success
-                                : StatusImage.Statuses.Info,
-                            AlternateText = actionStatus
+                            Status = actionStatus.Equals(ExecutionStatus.Canceled) ? StatusType.Failed
+                                : actionStatus.Equals(ExecutionStatus.Executing) ? StatusType.Loading
+                                : actionStatus.Equals(ExecutionStatus.Failed) ? StatusType.Failed
+                                : actionStatus.Equals(ExecutionStatus.Pending) ? StatusType.Pending
+                                : actionStatus.Equals("Succeeded (with warnings)") ? StatusType.Warning
+                                : actionStatus.Equals(ExecutionStatus.Succeeded) ? StatusType.Success
+                                : StatusType.NotApplicable,
+                            Alt = actionStatus
                         })
                         .AddCell(swapColumns ? links : new Div(description) { Class = "action-description-wrapper" }).WidthLastCell(swapColumns ? 75 : 740)
                         .AddCell(swapColumns ? time : time)
@@ -241,10 +243,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
                 }
 
                 var footer = tblActions.AddFooterRow()
-                    .AddCell(new StatusImage() { Status = planActionsWereSuccessful ? StatusImage.Statuses.Success : StatusImage.Statuses.Error, AlternateText = planActionsWereSuccessful ? "Succeeded" : "Failed" });
+                    .AddCell(new StatusImg { Status = planActionsWereSuccessful ? StatusType.Success : StatusType.Failed, Alt = planActionsWereSuccessful ? "Succeeded" : "Failed" });
                 footer.AddCell(new LiteralControl("ALL"))
                     .AddCell(new LiteralControl(this.GetFormattedTime(totalTime)))
-                    .AddCell(new PopupHyperlink { NavigateUrl = ViewExecutionLogPage.BuildUrl(this.ApplicationId, this.ExecutionId, (int)executionPlanRow["Original_PlanActionGroup_Id"], null), Text = "[log]" });
+                    .AddCell(new PopupHyperlink { NavigateUrl = "ViewLog.aspx?executionId=" + this.ExecutionId + "&planId=" + executionPlanRow["Original_PlanActionGroup_Id"], Text = "[log]" });
                   
             }
 
@@ -259,7 +261,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
             tblActions.AddFooterRow()
                 .AddCell(new LiteralControl("TOTAL"))
                 .AddCell(new LiteralControl(this.GetFormattedTime(ex_start, ex_end)))
-                .AddCell(new PopupHyperlink { NavigateUrl = ViewExecutionLogPage.BuildUrl(this.ApplicationId, this.ExecutionId, null, null), Text = "[complete log]" });
+                .AddCell(new PopupHyperlink { NavigateUrl = "ViewLog.aspx?executionId=" + this.ExecutionId, Text = "[complete log]" });
 
             // Header rows carry the plan name in a single cell, so each header cell is stretched
             // across all four action columns. Footer rows get the footerRow class so they are
@@ -288,7 +290,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Executions
             this.ctlBreadcrumb.AddExecutionLinks(this.ExecutionId);
 
             this.ctlRecipes.Controls.Add(
-                new RecipePickerButton(Extensibility.Recipes.RecipeScopes.Execution)
+                new RecipePickerButton(BuildMaster.Extensibility.Recipes.RecipeScopes.Execution)
                 {
                     RecipePropertyInfo = new RecipePropertyInfo
                     {
