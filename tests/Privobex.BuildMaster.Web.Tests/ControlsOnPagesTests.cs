@@ -48,5 +48,15 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Matches("<label class=\"label\">Password:</label><div class=\"field\"><input type=\"password\"[^>]* placeholder=\"unchanged\"", html);
             Assert.DoesNotContain("s3cret", html);
         }
+
+        /// <summary>An older page without markup (the extension gallery) draws its inputs in a form of its own, listing the loaded extensions.</summary>
+        [Fact]
+        public void OlderExtensionsPage_ListsTheLoadedExtensionsInAForm()
+        {
+            var html = Get("/administration/extensions-forold");
+
+            Assert.StartsWith("<form method=\"post\"", html.TrimStart());
+            Assert.Contains("<b>BuildMasterExtensions</b>", html);
+        }
     }
 }

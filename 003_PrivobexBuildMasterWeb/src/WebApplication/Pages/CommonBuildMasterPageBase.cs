@@ -27,9 +27,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
             this.PreInit += (s, e) => this.InitializeHttpArguments();
             this.Init += (s, e) =>
             {
-                // the head content and main content the page adds go into its head and its form
+                // the head content and main content the page adds go into its head and its form;
+                // a page without markup gets a form of its own, as its inputs need one
                 ((Control)this.Header ?? this).Controls.Add(this.ctlAdditionalHeadContent);
-                ((Control)this.Form ?? this).Controls.Add(this.ctlMainContent);
+                if (this.Form == null)
+                    this.Controls.Add(new System.Web.UI.HtmlControls.HtmlForm());
+                this.Form.Controls.Add(this.ctlMainContent);
             };
         }
 
