@@ -39,7 +39,7 @@ LANGUAGE sql STABLE AS $$
                'Notifiers_GetNotifier', 'Notifiers_GetNotifiers', 'Notifiers_CreateOrUpdateNotifier', 'Notifiers_DeleteNotifier',
                'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues',
                'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles',
-               'DatabaseChangeScripts_LogExecution',
+               'DatabaseChangeScripts_LogExecution', 'ChangeControlPerformances_GetReleaseSummary',
                'Plans_CreatePlanActionGroup', 'Plans_UpdateActionGroup', 'Plans_UpdatePlanActionGroup', 'Plans_DeletePlanActionGroup',
                'Plans_DeleteAction', 'Plans_GetPlansInApplications', 'Plans_ChangeActionGroupEnvironment',
                'Plans_DeleteAction', 'Plans_GetPlansInApplications',

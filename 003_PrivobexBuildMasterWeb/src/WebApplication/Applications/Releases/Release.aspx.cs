@@ -33,6 +33,8 @@ using Privobex.BuildMaster;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
 {
+    using Security = Privobex.BuildMaster.Web.Security;
+
     [Tag("releases")]
     [Pages.ApplicationNavigationCategory(WebApplication.Controls.CoreLayout.PrimaryApplicationNavigationCategory.Builds)]
     public class Release : HereticalPageBase
@@ -92,11 +94,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
             this.tblReleaseDetails.AddRow().AddCell("Target Date").AddCell(new LiteralControl(Util.CoalesceStr(string.Format("{0:d}", this.release["Target_Date"]), "<em>Not set</em>")));
 
             this.tblReleaseDetails.AddRow().AddCell("Status").AddCell(
-                new StatusImage { Status = Util.Decode<StatusImage.Statuses, object>(this.release["ReleaseStatus_Name"],
-                    Domains.ReleaseStatus.Active, StatusImage.Statuses.Active,
-                    Domains.ReleaseStatus.Deployed, StatusImage.Statuses.Succeeded,
-                    Domains.ReleaseStatus.Cancelled, StatusImage.Statuses.Failed,
-                    StatusImage.Statuses.Unknown) },
+                new StatusImg { Status = Util.Decode<StatusType, object>(this.release["ReleaseStatus_Name"],
+                    Domains.ReleaseStatus.Active, StatusType.Pending,
+                    Domains.ReleaseStatus.Deployed, StatusType.Success,
+                    Domains.ReleaseStatus.Cancelled, StatusType.Failed,
+                    StatusType.NotApplicable) },
                 new LiteralControl(" " + this.release["ReleaseStatus_Name"].ToString()),
                 new LiteralControl
                 {
@@ -177,14 +179,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                     {
                         Title = row["Environment_Name"].ToString(),
                         Status = Util.Decode<StatusType>(PromotionStatus_Name,
-                            Domains.PromotionStatus.Completed, StatusType.Complete,
+                            Domains.PromotionStatus.Completed, StatusType.Success,
                             Domains.PromotionStatus.Failed, StatusType.Failed,
-                            Domains.PromotionStatus.Executing, StatusType.Running,
-                            Domains.PromotionStatus.AwaitingExecution, StatusType.Active,
-                            StatusType.Default
+                            Domains.PromotionStatus.Executing, StatusType.Loading,
+                            Domains.PromotionStatus.AwaitingExecution, StatusType.Pending,
+                            StatusType.NotApplicable
                         ),
                         OpenModal = true,
-                        Href = Convert.IsDBNull(row["Build_Number"]) ? null : PromotionDetailsPage.BuildUrl((int)row["Application_Id"], row["Release_Number"].ToString(), row["Build_Number"].ToString(), (int)row["Environment_Id"]),
+                        Href = Convert.IsDBNull(row["Promotion_Id"]) ? null : PromotionDetailsPage.BuildUrl((int)row["Promotion_Id"]),
 
                         Enabled = !Convert.IsDBNull(row["Build_Number"]) && WebUserContext.Current.IsAuthorizedForTask(SecuredTask.Promote_Build, (int)row["Environment_Id"])
                     });
@@ -237,7 +239,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                                 new ActionButtonContainer(new OpenModalButtonLink
                                 {
                                     InnerText = "Set Version",
-                                    Href = SetReleaseConfigurationFileVersion.BuildUrl(this.ApplicationId, this.ReleaseNumber, result.ConfigFile.ConfigurationFile_Id),
+                                    Href = Pages.Releases.SetReleaseConfigurationFileVersion.BuildUrl((int)this.release["Release_Id"], result.ConfigFile.ConfigurationFile_Id),
                                     Visible = WebUserContext.CanPerformTasks(new[] {
                                         SecuredTask.Manage_Release,
                                         SecuredTask.Manage_ConfigurationFiles
@@ -257,17 +259,17 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                 foreach (DataRow row in StoredProcs.Builds_GetBuilds(this.ApplicationId, this.ReleaseNumber, null, 5).ExecuteDataTable().Rows)
                 {
                     string ExecutionStatus_Name = row["Current_ExecutionStatus_Name"].ToString();
-                    if (ExecutionStatus_Name.Equals(Domains.ExecutionStatus.Succeeded) && row["CurrentExecution_WarningLogEntry_Indicator"].Equals(Domains.YN.Yes))
+                    if (ExecutionStatus_Name.Equals(Domains.ExecutionStatus.Normal) && row["CurrentExecution_WarningLogEntry_Indicator"].Equals(Domains.YN.Yes))
                     {
                         ExecutionStatus_Name = "Succeeded (with warnings)";
                     }
 
                     this.tblRecentBuilds.AddRow().AddCell(
-                        new StatusImage { Status = Util.Decode<StatusImage.Statuses>(row["BuildStatus_Name"],
-                            Domains.BuildStatus.Active, StatusImage.Statuses.Active,
-                            Domains.BuildStatus.Deployed, StatusImage.Statuses.Succeeded,
-                            Domains.BuildStatus.Rejected, StatusImage.Statuses.Failed,
-                            StatusImage.Statuses.Unknown) },
+                        new StatusImg { Status = Util.Decode<StatusType>(row["BuildStatus_Name"],
+                            Domains.BuildStatus.Active, StatusType.Pending,
+                            Domains.BuildStatus.Deployed, StatusType.Success,
+                            Domains.BuildStatus.Rejected, StatusType.Failed,
+                            StatusType.NotApplicable) },
                         new LiteralControl(" "),
                         new SecuredLink
                         {
@@ -280,9 +282,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                     this.tblRecentBuilds.AddCell(
                         new SecuredModalHyperLink
                         {
-                            Text = row["Current_Environment_Name"].ToString(),
-                            NavigateUrl = PromotionDetailsPage.BuildUrl((int)row["Application_Id"], (string)row["Release_Number"], (string)row["Build_Number"], (int)(Util.Coalesce(row["Current_Environment_Id"], 0))),
-                            Tasks = new[] { SecuredTask.View_Build },
+                            InnerText = row["Current_Environment_Name"].ToString(),
+                            Href = Convert.IsDBNull(row["Latest_Promotion_Id"]) ? null : PromotionDetailsPage.BuildUrl((int)row["Latest_Promotion_Id"]),
+                            Tasks = new[] { (Privobex.Security.BuildMasterSecuredTask)SecuredTask.View_Build },
                             EnvironmentId = (int)(Util.Coalesce(row["Current_Environment_Id"], 0)),
                             Visible = !Convert.IsDBNull(row["Current_Environment_Id"])
                         },
@@ -295,16 +297,16 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
 
                     this.tblRecentBuilds.AddCell(
                         new LiteralControl("Last Executed: "),
-                        new StatusImage
+                        new StatusImg
                         {
-                            Status = Util.Decode<StatusImage.Statuses>(ExecutionStatus_Name,
-                                Domains.ExecutionStatus.Canceled, StatusImage.Statuses.Failed,
-                                Domains.ExecutionStatus.Executing, StatusImage.Statuses.Running,
-                                Domains.ExecutionStatus.Failed, StatusImage.Statuses.Failed,
-                                Domains.ExecutionStatus.Pending, StatusImage.Statuses.Active,
-                                Domains.ExecutionStatus.Succeeded, StatusImage.Statuses.Succeeded,
-                                "Succeeded (with warnings)", StatusImage.Statuses.OkayWarning,
-                                StatusImage.Statuses.Unknown)
+                            Status = Util.Decode<StatusType>(ExecutionStatus_Name,
+                                Domains.ExecutionStatus.Warning, StatusType.Warning,
+                                Domains.ExecutionRunState.Executing, StatusType.Loading,
+                                Domains.ExecutionStatus.Error, StatusType.Failed,
+                                Domains.ExecutionRunState.Pending, StatusType.Pending,
+                                Domains.ExecutionStatus.Normal, StatusType.Success,
+                                "Succeeded (with warnings)", StatusType.Warning,
+                                StatusType.NotApplicable)
                         },
                         new LiteralControl(" "),
                         new LiteralControl
@@ -315,7 +317,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                         new SecuredLink
                         {
                             Text = WUtil.FormatUtcDateTime(row["Current_ExecutionStart_Date"] as DateTime?),
-                            NavigateUrl = ExecutionDetailsPage.BuildUrl(Util.Int.ParseZ(row["Current_Execution_Id"].ToString()), null),
+                            NavigateUrl = Pages.Executions.ExecutionDetailsPage.BuildUrl(Util.Int.ParseZ(row["Current_Execution_Id"].ToString()), null),
                             Tasks = new[] { SecuredTask.View_Execution },
                             EnvironmentId = (int)(Privobex.BuildMaster.Util.Coalesce(row["Current_Environment_Id"], 0)),
                             Visible = !Convert.IsDBNull(row["Current_Execution_Id"])
@@ -337,7 +339,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                         new SecuredLink
                         {
                             Text = string.Format("View All {0} Builds", release["Builds_Count"]),
-                            NavigateUrl = BuildHistoryPage.BuildUrl(this.ApplicationId, release["Release_Number"].ToString()),
+                            NavigateUrl = Pages.Builds.ListBuildsPage.BuildUrl(this.ApplicationId),
                             Tasks = new[] { SecuredTask.View_History },
                             Visible = (int)release["Builds_Count"] > 5
                         }
@@ -352,12 +354,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
 
                 if (!Convert.IsDBNull(ApplicationContext.ApplicationRow["IssueTracking_Provider_Id"]))
                 {
-                    this.ctlIssuesContainer.Controls.Add(
-                        new IssueSummaryGadget
-                        {
-                            IncludeDescriptions = true
-                        }.CreateFullSizeGadgetControl(new GadgetContext(this.ApplicationId, this.ReleaseNumber))
-                    );
+                    this.ctlIssuesContainer.Controls.Add(new IssueSummary2(this.ApplicationId, this.ReleaseNumber));
                 }
 
                 var targetProcedure = StoredProcs.ChangeControls_GetChangeControls(
@@ -433,7 +430,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                                         HyperLinkType = HyperLinkButton.HyperLinkTypes.Styled,
                                         NavigateUrl = PerformChangeControlPage.BuildUrl(
                                             applicationId: ApplicationContext.ApplicationId,
-                                            id: (int)environmentRow["ChangeControl_Id"],
+                                            changeControlId: (int)environmentRow["ChangeControl_Id"],
                                             environmentId: environmentRow["Environment_Id"] as int?),
                                         Text = $"Perform in {environmentRow["Environment_Name"]}"
                                     },
@@ -442,7 +439,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                         }
 
                         performanceTable.AddRow().AddCell(
-                            new StatusImage { Status = performed ? StatusImage.Statuses.Succeeded : StatusImage.Statuses.Active },
+                            new StatusImg { Status = performed ? StatusType.Success : StatusType.Pending },
                             new LiteralControl(" "),
                             new LiteralControl(HttpUtility.HtmlEncode(environmentRow["Environment_Name"].ToString())),
                             perfromanceStatusDescription);
@@ -458,14 +455,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
 
                 this.tblChangeControls.Visible = this.tblChangeControls.Rows.Count > 1;
 
-                var dbScripts = StoredProcs.DatabaseChangeScripts_GetChangeScripts(this.ApplicationId, this.ReleaseNumber, null, null).ExecuteDataTable();
+                var dbScripts = StoredProcs.DatabaseChangeScripts_GetChangeScripts(this.ApplicationId, this.ReleaseNumber, (YNIndicator?)null, null).ExecuteDataTable();
                 foreach (DataRow row in dbScripts.Rows)
                 {
                     this.tblChangeScripts.AddRow().AddCell(
                         new System.Web.UI.WebControls.HyperLink
                         {
                             Text = row["Script_Name"].ToString(),
-                            NavigateUrl = ScriptPage.BuildUrl(this.ApplicationId, (int)row["Script_Id"])
+                            NavigateUrl = ChangeScriptPage.BuildUrl(this.ApplicationId, (int)row["Script_Id"])
                         }
                     ).AddCell(
                         new LiteralControl
@@ -512,7 +509,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                     CUtil.Add(this.ctlCancelBox, new ActionButtonContainer(
                         new OpenModalButtonLink
                         {
-                            Href = CancelReleasePage.BuildUrl(this.ApplicationId, this.ReleaseNumber),
+                            Href = Pages.Releases.CancelReleasePage.BuildUrl((int)this.release["Release_Id"]),
                             InnerText = "Cancel Release " + this.release["Release_Name"],
                             ModalHeight = 300
                         }
@@ -526,7 +523,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                     CUtil.Add(this.ctlUncancelBox,
                         new P("This release was canceled on ", WUtil.FormatUtcDateTime((DateTime)this.release["CancelledOn_Date"]), !string.IsNullOrWhiteSpace(cancelledReason) ? " because: " + cancelledReason : "."),
                         new P("It may be restored to active status."),
-                        new ActionButtonContainer(new OpenModalButtonLink { Href = RestoreReleasePage.BuildUrl(this.ApplicationId, this.ReleaseNumber), InnerText = "Restore Release " + this.release["Release_Name"], ModalHeight = 300 })
+                        new ActionButtonContainer(new OpenModalButtonLink { Href = Pages.Releases.RestoreReleasePage.BuildUrl((int)this.release["Release_Id"]), InnerText = "Restore Release " + this.release["Release_Name"], ModalHeight = 300 })
                     );
                 }
 
@@ -564,8 +561,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                 throw new SecurityException();
 
             StoredProcs.Releases_DeleteReleaseNote(
-                int.Parse(ctx.Request.QueryString["applicationId"]),
-                ctx.Request.QueryString["releaseNumber"],
+                (int)StoredProcs.Releases_GetRelease(int.Parse(ctx.Request.QueryString["applicationId"]),
+                    ctx.Request.QueryString["releaseNumber"]).ExecuteDataRow()["Release_Id"],
                 int.Parse(ctx.Request.QueryString["seq"])
             ).ExecuteNonQuery();
 
