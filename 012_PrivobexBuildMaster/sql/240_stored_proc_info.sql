@@ -40,7 +40,7 @@ LANGUAGE sql STABLE AS $$
                'LogMessages_GetMessageByGuid', 'Builds_GetExecutionLog', 'BuildExecutionPlanAction_GetVariableValues',
                'Builds_GetExecutionPlans', 'Builds_GetExecutionPlanActions',
                'ConfigurationFiles_CreateDeployableConfigurationFile', 'ConfigurationFiles_GetDeployableConfigurationFiles',
-               'DatabaseChangeScripts_LogExecution',
+               'DatabaseChangeScripts_LogExecution', 'ChangeControlPerformances_GetReleaseSummary',
                'Plans_CreatePlanActionGroup', 'Plans_UpdateActionGroup', 'Plans_UpdatePlanActionGroup', 'Plans_DeletePlanActionGroup',
                'Plans_DeleteAction', 'Plans_GetPlansInApplications', 'Plans_ChangeActionGroupEnvironment',
                'Plans_DeleteAction', 'Plans_GetPlansInApplications',
