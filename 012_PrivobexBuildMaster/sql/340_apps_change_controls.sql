@@ -79,7 +79,7 @@ $$;
 
 -- Creates a change control (no id) or updates one, and sets its environments to the ids of the
 -- comma-separated list.
-CREATE PROCEDURE "ChangeControls_CreateOrUpdateChangeControl"(INOUT "ChangeControl_Id" integer, "ChangeControl_Name" varchar,
+CREATE FUNCTION "ChangeControls_CreateOrUpdateChangeControl"(INOUT "ChangeControl_Id" integer, "ChangeControl_Name" varchar,
     "Application_Id" integer, "Release_Number" varchar, "Group_Name" varchar, "Description_Text" text, "Principal_Name" varchar,
     "PrincipalType_Code" char, "PerformanceType_Code" char, "Active_Indicator" boolean, "Environment_Ids_Csv" text)
 LANGUAGE plpgsql AS $$
