@@ -54,7 +54,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 {
                     // The definition is matched by name and the full context, from environment
                     // through execution, so the value applies only at that exact combination.
-                    StoredProcs.Variables_CreateOrUpdateVariableDefinition(v.VariableName, this.EnvironmentId, this.ServerId, this.ApplicationGroupId, this.ApplicationId, this.DeployableId, this.ReleaseNumber, this.BuildNumber, this.ExecutionId, value, Data.Domains.YN.No).Execute();
+                    DB.Variables_CreateOrUpdateVariableDefinition(v.VariableName, this.EnvironmentId, this.ServerId, this.ApplicationGroupId, this.ApplicationId, this.DeployableId, value, Privobex.Data.YNIndicator.No);
                 }
             }
         }

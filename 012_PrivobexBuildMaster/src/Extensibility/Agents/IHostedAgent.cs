@@ -7,4 +7,5 @@ namespace Privobex.BuildMaster.Extensibility.Agents;
 public interface IHostedAgent
 {
     IHostedAgentInfo GetHostedAgentInfo(IHostedAgentContext context);
+    void Restart(IHostedAgentContext context);
 }

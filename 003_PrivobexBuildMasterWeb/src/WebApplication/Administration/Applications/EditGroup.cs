@@ -9,6 +9,7 @@ using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using ValidatingTextBox = Privobex.Web.Controls.ValidatingTextBox;
+using VariableOverview = Privobex.BuildMaster.Web.Controls.VariableOverview;
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
 {
     /// <summary>

@@ -21,9 +21,11 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Handlers;
+using Privobex.Agents;
 using Privobex.BuildMaster.Agents;
 using Privobex.BuildMaster.Files;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables;
+using VariableOverview = Privobex.BuildMaster.Web.WebApplication.Controls.VariableOverview;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
 {
@@ -105,7 +107,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
                         .AddCell(this.server["Server_Id"].ToString())
                     .AddRow()
                         .AddCell("Active")
-                        .AddCell(new StatusImage() { Status = ((string)this.server["Active_Indicator"] == "Y") ? StatusImage.Statuses.Success : StatusImage.Statuses.Failed },
+                        .AddCell(new StatusImg() { Status = ((string)this.server["Active_Indicator"] == "Y") ? StatusType.Success : StatusType.Failed },
                                 new LiteralControl(((string)this.server["Active_Indicator"] == "Y") ? " Active" : " Inactive"))
                     .AddRow()
                         .AddCell("Created")
@@ -322,7 +324,7 @@ $(function(){{
             public FileDownloadDialog()
             {
                 this.Text = "Download File";
-                this.CssClass = "button";
+                this.Class = "button";
 
                 this.PreRender += (_, _e) =>
                 {
@@ -393,7 +395,7 @@ $(function(){{
                     var providerId = Util.Int.ParseZ(request.Form["providerId"]);
                     var selectPath = request.Form["selectPath"];
                     var path = request.Form["path"];
-                    var displayMode = (request.Form["displayMode"] == "FoldersAndFiles") ? SourceControlBrowser.DisplayModes.FoldersAndFiles : SourceControlBrowser.DisplayModes.FoldersOnly;
+                    var displayMode = (request.Form["displayMode"] == "FoldersAndFiles") ? SourceControlBrowser.DisplayModes.FoldersAndFiles : SourceControlBrowser.DisplayModes.Folders;
 
                     // Server Id for file locator ...
                     var serverId = Util.Int.ParseZ(request.QueryString["serverId"]);

@@ -29,6 +29,7 @@ using Privobex.Web.Controls;
 using Privobex.Web.Controls.Extended;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
+using VariableOverview = Privobex.BuildMaster.Web.Controls.VariableOverview;
 using Privobex.BuildMaster;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases

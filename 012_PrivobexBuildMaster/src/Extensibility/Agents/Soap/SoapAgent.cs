@@ -25,4 +25,5 @@ public sealed class SoapAgent : BuildMasterAgent, IHostedAgent
     protected override object GetAgentServiceInternal(Type service) => null;
 
     public IHostedAgentInfo GetHostedAgentInfo(IHostedAgentContext context) => throw new NotSupportedException("The pre-5.1 agent protocols are not available on this server.");
+    public void Restart(IHostedAgentContext context) => throw new NotSupportedException("The pre-5.1 agent protocols are not available on this server.");
 }
