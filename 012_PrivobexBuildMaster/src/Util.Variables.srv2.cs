@@ -10,7 +10,7 @@ namespace Privobex.BuildMaster
             /// context, if any. Definitions are not kept per release, build or execution, so those narrow nothing.
             /// </summary>
             public static IEnumerable<EnumeratedVariable> EnumerateVariables(int? environmentId, int? serverId, int? applicationGroupId, int? applicationId, int? deployableId,
-                string releaseNumber, string buildNumber, int? executionId)
+                string releaseNumber = null, string buildNumber = null, int? executionId = null)
             {
                 var definitions = Data.DB.Variables_GetVariableDefinitions()
                     .Where(d => d.Environment_Id == environmentId && d.Server_Id == serverId && d.ApplicationGroup_Id == applicationGroupId
@@ -28,6 +28,7 @@ namespace Privobex.BuildMaster
                 public string Name => this.Declaration.Variable_Name;
                 public Data.Tables.VariableDeclarations Declaration { get; } = declaration;
                 public Data.Tables.VariableDefinitions_Extended Definition { get; } = definition;
+                public string Value => this.Definition?.Value_Text;
             }
         }
     }

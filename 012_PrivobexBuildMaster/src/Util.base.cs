@@ -44,5 +44,12 @@ namespace Privobex.BuildMaster
             /// <summary>The agent of the server with the id, as its configuration describes it.</summary>
             public static Agent CreateAgentFromId(int serverId) => Task.Run(() => Factory.CreateAgentAsync(serverId)).GetAwaiter().GetResult();
         }
+
+        public static class ConfigurationFiles
+        {
+            /// <summary>The version's contents as deployed to the server: its template filled from the instance and the variables.</summary>
+            public static byte[] GetConfigurationFileContents(Data.Tables.ConfigurationFileVersions_Extended configFile, string releaseNumber, int serverId, bool forceMostRecentTemplate)
+                => Data.DUtil.GetConfigurationFileContents(configFile, null, releaseNumber, serverId, forceMostRecentTemplate);
+        }
     }
 }

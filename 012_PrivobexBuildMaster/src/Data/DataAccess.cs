@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Privobex.BuildMaster.Templating;
-using Privobex.BuildMaster.Util.Variables;
+using VariableInfo = Privobex.BuildMaster.Util.Variables;
 
 namespace Privobex.BuildMaster.Data
 {

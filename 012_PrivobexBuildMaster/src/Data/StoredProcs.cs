@@ -30,6 +30,9 @@ public static partial class StoredProcs
     public static Builds_GetBuilds Builds_GetBuilds(int? Application_Id, string Release_Number = null, string BuildStatus_Name = null, int? Build_Count = null) => new(Application_Id, Release_Number, BuildStatus_Name, Build_Count);
     public static DatabaseChangeScripts_GetChangeScripts DatabaseChangeScripts_GetChangeScripts(int? Application_Id, string Release_Number = null, YNIndicator? IncludeInactive_Indicator = null, int? DatabaseChangeScript_Count = null) => new(Application_Id, Release_Number, IncludeInactive_Indicator, DatabaseChangeScript_Count);
     public static ConfigurationFiles_GetConfigurationFileVersion ConfigurationFiles_GetConfigurationFileVersion(int? ConfigurationFile_Id, string Instance_Name = null, int? Version_Number = null) => new(ConfigurationFile_Id, Instance_Name, Version_Number);
+    /// <summary>The older form: with no version number, the instance's version as of the version the release uses (the latest when the release names none).</summary>
+    public static ConfigurationFiles_GetConfigurationFileVersion ConfigurationFiles_GetConfigurationFileVersion(int? ConfigurationFile_Id, string Instance_Name, int? Version_Number, string Release_Number)
+        => new(ConfigurationFile_Id, Instance_Name, Version_Number ?? (Release_Number == null ? null : new ConfigurationFiles_GetConfigurationFileVersionsOfApplication(ConfigurationFile_Id, null, null, Release_Number, null, 1).Execute().FirstOrDefault()?.Version_Number));
     public static ApplicationGroups_GetApplicationGroups ApplicationGroups_GetApplicationGroups() => new();
     public static DatabaseChangeScripts_GetChangeScript DatabaseChangeScripts_GetChangeScript(int? Script_Id) => new(Script_Id);
     public static Builds_RejectBuild Builds_RejectBuild(int? Build_Id, string Rejection_Notes = null) => new(Build_Id, Rejection_Notes);

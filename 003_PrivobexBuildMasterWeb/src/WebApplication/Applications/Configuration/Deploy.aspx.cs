@@ -7,6 +7,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
+using Privobex.Agents;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
@@ -31,7 +32,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
         protected FormFieldGroup ctlServerFormFieldGroup;
         protected DropDownList ddlServers;
         protected FormFieldGroup ctlDeployToLocationFieldGroup;
-        protected ScmBrowserTextBox ctlFileLocation;
+        protected FileBrowserTextBox ctlFileLocation;
         protected HtmlGenericControl divLastDeployed;
         protected ValidatingTextBox txtFileName;
         protected FormFieldGroup ctlInstanceNameFieldGroup;
@@ -93,7 +94,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
         }
         private void Deploy_Init(object sender, EventArgs e)
         {
-            DataRowCollection releaseRows = StoredProcs.Releases_GetReleases(ApplicationContext.ApplicationId, (string)null, (int?)null).ExecuteDataTable().Rows;
+            DataRowCollection releaseRows = StoredProcs.Releases_GetReleases(ApplicationContext.ApplicationId, (string)null, Release_Count: (int?)null).ExecuteDataTable().Rows;
             // With one release or none, a choice adds nothing, so the release field is hidden; the
             // list is still filled so SelectedValue carries that single release.
             if (releaseRows.Count <= 1)
@@ -134,7 +135,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 
                 this.ddlInstance.Items.Add(new ListItem(""));
 
-                var versions = StoredProcs.ConfigurationFiles_GetConfigurationFile(ConfigurationFileId, Domains.YN.No).ExecuteDataSet(new string[] { "ConfigurationFiles_Extended", "ConfigurationFileVersions_Extended" }).Tables["ConfigurationFileVersions_Extended"];
+                var versions = StoredProcs.ConfigurationFiles_GetConfigurationFile(ConfigurationFileId, (Privobex.Data.YNIndicator)Domains.YN.No).ExecuteDataSet(new string[] { "ConfigurationFiles_Extended", "ConfigurationFileVersions_Extended" }).Tables["ConfigurationFileVersions_Extended"];
 
                 // Only instances the user may deploy for that application and environment are
                 // offered, so deployment rights are enforced through the list contents.
@@ -155,7 +156,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 
                 // No deployment row means the last-deployed note is neither cleared nor rewritten,
                 // so text from a server chosen earlier can remain.
-                var lastDeployment = StoredProcs.ConfigurationFiles_GetConfigurationFileDeployments(this.ApplicationId, this.ConfigurationFileId, null, null, this.ctlFileLocation.ServerId, null).ExecuteDataRow();
+                var lastDeployment = StoredProcs.ConfigurationFiles_GetConfigurationFileDeployments(this.ApplicationId, this.ConfigurationFileId, null, this.ctlFileLocation.ServerId, null).ExecuteDataRow();
                 if (lastDeployment != null)
                 {
                     divLastDeployed.Controls.Clear();
@@ -274,7 +275,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
                     fileOps.WriteFileBytes(fileOps.CombinePath(deployPath, fileName), Util.ConfigurationFiles.GetConfigurationFileContents(cfgFile, ddlReleaseNumber.SelectedValue, deployToServerId, chkForceCurrentTemplate.Checked));
                     // The deployment is recorded only after the write returns; a failure on one
                     // server stops the loop, and servers already written keep their records.
-                    StoredProcs.ConfigurationFiles_DeployConfigurationFile(null, null, ConfigurationFileId, instanceName, versionNumber, deployToServerId, deployPath).ExecuteNonQuery();
+                    StoredProcs.ConfigurationFiles_DeployConfigurationFile(null, ConfigurationFileId, instanceName, versionNumber, deployToServerId, deployPath, null).ExecuteNonQuery();
                 }
             };
 

@@ -1,0 +1,34 @@
+using System.Text;
+using Privobex.Data;
+using Xunit;
+
+namespace Privobex.BuildMaster.Data.Tests;
+
+/// <summary>
+/// The oldest configuration file deployment: an instance of key=value entries fills its template instance's
+/// %NAME% variables, with the template as of the release or the latest one.
+/// </summary>
+public sealed class ConfigurationFileTemplateTests
+{
+    private static string Version(string instance, string text)
+        => $"<Version Instance_Name=\"{instance}\" File_Bytes=\"{Convert.ToBase64String(Encoding.UTF8.GetBytes(text))}\"/>";
+
+    [Fact]
+    public void InstanceFillsTheTemplateOfItsReleaseOrTheLatest()
+    {
+        var appId = DB.Applications_CreateApplication("tpl-" + Guid.NewGuid().ToString("N").Substring(0, 10));
+        DB.Releases_CreateOrUpdateRelease(appId, "1.0", null, null);
+        var fileId = DB.ConfigurationFiles_CreateConfigurationFile(appId, "web.config", "web", null);
+        DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Template", null, YNIndicator.Yes, null, null, null);
+        DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Prod", null, YNIndicator.No, "Template", null, null);
+        DB.ConfigurationFiles_CreateConfigurationFileVersions(fileId,
+            "<ConfigFiles>" + Version("Template", "conn=%Conn%; 50% of %Missing%") + Version("Prod", "Conn=Server=db;x\n\nOther") + "</ConfigFiles>", "1.0");
+        DB.ConfigurationFiles_CreateConfigurationFileVersions(fileId, "<ConfigFiles>" + Version("Template", "v2 %CONN%") + "</ConfigFiles>", null);
+
+        var prod = StoredProcs.ConfigurationFiles_GetConfigurationFileVersion(fileId, "Prod", null, "1.0").Execute().Single();
+        string render(bool forceMostRecentTemplate) => Encoding.Default.GetString(Util.ConfigurationFiles.GetConfigurationFileContents(prod, "1.0", 1, forceMostRecentTemplate));
+
+        Assert.Equal("conn=Server=db;x; 50% of %Missing%", render(false));
+        Assert.Equal("v2 Server=db;x", render(true));
+    }
+}
