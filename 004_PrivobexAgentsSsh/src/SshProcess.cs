@@ -39,7 +39,7 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
         this.startInfo = startInfo;
 
         this.cancelSource = new CancellationTokenSource();
-        this.pidCompletionSource = new TaskCompletionSource<int>();
+        this.pidCompletionSource = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
         this.pidLock = new object();
     }
 
@@ -266,9 +266,9 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
                 // normal output.
                 if (!this.pidCompletionSource.Task.IsCompleted)
                 {
-                    // The result is set on another thread so continuations of the pid task do not
-                    // run inline inside the read loop while the lock is held.
-                    _ = Task.Factory.StartNew(() => this.pidCompletionSource.TrySetResult(pid));
+                    // Continuations of the pid task run on another thread, not inline inside the read
+                    // loop while the lock is held.
+                    this.pidCompletionSource.TrySetResult(pid);
                     return;
                 }
             }
@@ -285,13 +285,17 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
         lock (this.pidLock)
         {
             if (!this.pidCompletionSource.Task.IsCompleted)
-                _ = Task.Factory.StartNew(() => this.pidCompletionSource.TrySetCanceled());
+                this.pidCompletionSource.TrySetCanceled();
         }
 
-        // The exit status is read only after EOF on both streams; with no channel, -1 stands for
-        // an unknown exit code.
+        // The exit status is read only after EOF on both streams and the remote side's close, which
+        // follows the status; with no channel, -1 stands for an unknown exit code.
         if (this.channel != 0)
+        {
+            if (outputTask.Status == TaskStatus.RanToCompletion)
+                this.session.Invoke(() => NativeMethods.libssh2_channel_wait_closed(this.channel), this.session.DisposeToken, default);
             this.ExitCode = NativeMethods.libssh2_channel_get_exit_status(this.channel);
+        }
         else
             this.ExitCode = -1;
 

@@ -191,6 +191,7 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
             var outputStreamTask = this.CopyChannelStreamAsync(channel, 0, outputDataReceived, combined.Token);
             var errorStreamTask = this.CopyChannelStreamAsync(channel, 1, errorDataReceived, combined.Token);
             await Task.WhenAll(outputStreamTask, errorStreamTask).ConfigureAwait(false);
+            await this.InvokeAsync(() => NativeMethods.libssh2_channel_wait_closed(channel), combined.Token).ConfigureAwait(false);
             return NativeMethods.libssh2_channel_get_exit_status(channel);
         }
         finally

@@ -299,6 +299,10 @@ internal static partial class NativeMethods
     [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
     public static extern int libssh2_channel_send_eof(nint channel);
 
+    /// <summary>After EOF, reads until the remote side closes the channel (its exit status comes before that).</summary>
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_channel_wait_closed(nint channel);
+
     /// <summary><paramref name="channel_type"/> is a UTF-8 string, NOT null-terminated, of the size given by the adjacent length parameter.</summary>
     [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
     internal static unsafe extern nint libssh2_channel_open_ex(nint session, byte* channel_type, uint channel_type_len, uint window_size, uint packet_size, nint message, uint message_len);
