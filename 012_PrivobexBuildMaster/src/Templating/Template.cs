@@ -9,11 +9,11 @@ namespace Privobex.BuildMaster.Templating;
 /// </summary>
 public sealed class DataContext(DataSet dataSet)
 {
-    public DataSet DataSet { get; } = dataSet ?? throw new ArgumentNullException(nameof(dataSet));
+    private readonly DataSet dataSet = dataSet ?? throw new ArgumentNullException(nameof(dataSet));
 
     internal bool TryGetValue(string name, out string value)
     {
-        foreach (DataTable table in this.DataSet.Tables)
+        foreach (DataTable table in this.dataSet.Tables)
         {
             if (table.Rows.Count > 0 && table.Columns.Contains(name))
             {
@@ -33,7 +33,7 @@ public sealed class DataContext(DataSet dataSet)
 /// </summary>
 public sealed class Template(string text)
 {
-    public string Text { get; } = text ?? string.Empty;
+    private readonly string text = text ?? string.Empty;
 
     public void Process(DataContext context, TextWriter destination)
     {
@@ -41,24 +41,24 @@ public sealed class Template(string text)
         int index = 0;
         while (true)
         {
-            int start = this.Text.IndexOf('%', index);
-            int end = start < 0 ? -1 : this.Text.IndexOf('%', start + 1);
+            int start = this.text.IndexOf('%', index);
+            int end = start < 0 ? -1 : this.text.IndexOf('%', start + 1);
             if (end < 0)
                 break;
 
-            if (context.TryGetValue(this.Text.Substring(start + 1, end - start - 1), out var value))
+            if (context.TryGetValue(this.text.Substring(start + 1, end - start - 1), out var value))
             {
-                result.Append(this.Text, index, start - index).Append(value);
+                result.Append(this.text, index, start - index).Append(value);
                 index = end + 1;
             }
             else
             {
-                result.Append(this.Text, index, start + 1 - index);
+                result.Append(this.text, index, start + 1 - index);
                 index = start + 1;
             }
         }
 
-        result.Append(this.Text, index, this.Text.Length - index);
+        result.Append(this.text, index, this.text.Length - index);
         destination.Write(result.ToString());
     }
 }
