@@ -102,6 +102,8 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication
                     return this.IsSecure() ? "on" : "off";
                 case "HTTP_USER_AGENT":
                     return this.context.Request.UserAgent;
+                case "GATEWAY_INTERFACE":
+                    return "CGI/1.1"; // as IIS says; System.Web then sends no chunks (the body goes out whole, with its length)
                 default:
                     return null;
             }

@@ -57,7 +57,7 @@ namespace Privobex.Web.ClientResources
         {
         }
 
-        /// <summary>Opens the resource's content, or returns null when it is found nowhere.</summary>
+        /// <summary>Opens the resource's content, or an empty stream (a blank placeholder) when it is found nowhere.</summary>
         public Stream Open(IClientResourceManager manager)
         {
             var path = (this.ResourcePath ?? string.Empty).TrimStart('~');
@@ -71,7 +71,7 @@ namespace Privobex.Web.ClientResources
             }
             var root = HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory;
             var file = Path.Combine(root, path.TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
-            return File.Exists(file) ? File.OpenRead(file) : null;
+            return File.Exists(file) ? File.OpenRead(file) : (Stream)new MemoryStream();
         }
 
         public override string ToString() => this.ResourcePath ?? this.Name ?? base.ToString();
