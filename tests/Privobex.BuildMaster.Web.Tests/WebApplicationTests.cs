@@ -100,6 +100,27 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains(">" + name + "</a>", html);
         }
 
+        /// <summary>Behind the licence check, an application's page under /applications/{id}/ as the module's router serves it.</summary>
+        [Fact]
+        public void ApplicationPage_UnderItsApplicationsPath_ShowsThatApplication()
+        {
+            var name = "web-app-overview-" + Guid.NewGuid().ToString("N");
+            var id = DB.Applications_CreateApplication(name);
+            ApplicationCache.Invalidate();
+            BuildMasterSdkConfig.Initialize();
+            var web = System.Reflection.Assembly.Load("Privobex.BuildMaster.Web");
+            var pages = (PageFreeHandler)Activator.CreateInstance(web.GetType("Privobex.BuildMaster.Web.WebApplication.PageFree.BuildMasterPageFreeHandler"), web);
+
+            var html = PageHost.Run(null, "GET", "/applications/" + id + "/overview", null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            }, out int status);
+
+            Assert.Equal(200, status);
+            Assert.Contains(name + " Overview", html);
+        }
+
         /// <summary>Posts the log-in form back the way its button does (WebForms postback of the page's own fields).</summary>
         private static async Task<HttpResponseMessage> LogInAsync(HttpClient client, string userName, string password)
         {
