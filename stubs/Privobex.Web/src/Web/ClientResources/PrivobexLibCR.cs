@@ -26,7 +26,7 @@ namespace Privobex.Web.ClientResources
 
         public static class inedojq
         {
-            public static ClientResource inedojq_frameddialog => new JavascriptResource("jQuery/inedojq/inedojq_frameddialog.js", jquery, jqui.jquery_ui);
+            public static ClientResource inedojq_frameddialog => new JavascriptResource("PrivobexLib/jQuery/inedojq/inedojq_frameddialog.js", jquery, jqui.jquery_ui);
         }
 
         public static class knockout

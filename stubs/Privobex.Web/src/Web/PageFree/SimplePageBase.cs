@@ -118,7 +118,8 @@ namespace Privobex.Web.PageFree
         {
             foreach (Control child in root.Controls)
             {
-                if (string.Equals(child.ID, id, StringComparison.Ordinal) || (child.ID != null && string.Equals(child.ClientID, id, StringComparison.Ordinal)))
+                if (string.Equals(child.ID, id, StringComparison.Ordinal) || (child.ID != null && string.Equals(child.ClientID, id, StringComparison.Ordinal))
+                    || (child is IMandatoryClientIdPolicyContainer m && !(child is Element) && m.IsIdRequired == true && m.ID == id))
                     return child;
                 var found = FindById(child, id);
                 if (found != null)
@@ -210,11 +211,24 @@ namespace Privobex.Web.PageFree
                 }
             }
 
+            /// <summary>A simple control whose script needs its element's id and has none gets the id of its place in the tree.</summary>
+            private static void AssignRequiredIds(Control root)
+            {
+                foreach (Control child in root.Controls)
+                {
+                    var target = (object)(child as SimpleControlHost)?.HostedControl ?? child;
+                    if (target is IMandatoryClientIdPolicyContainer m && !(target is Element) && m.IsIdRequired == true && string.IsNullOrEmpty(m.ID))
+                        m.ID = child.ClientID;
+                    AssignRequiredIds(child);
+                }
+            }
+
             protected override void Render(HtmlTextWriter writer)
             {
                 var owner = this.owner;
                 if (owner.completed)
                     return;
+                AssignRequiredIds(this);
                 if (owner.CloseModalOptions != null)
                 {
                     WriteCloseModal(writer, owner.CloseModalOptions);

@@ -3,6 +3,7 @@ using System.Web.UI;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Repositories;
 using Privobex.BuildMaster.Web;
+using Privobex.BuildMaster.Web.WebApplication.Controls;
 using Privobex.Data;
 using Privobex.Web;
 using Privobex.Web.Controls;
@@ -21,5 +22,8 @@ namespace Privobex.BuildMaster.WebApplication.Controls
         /// ID.
         /// </summary>
         private int? ApplicationId => TryGetSessionValue<int>(SessionKeys.ApplicationId) ?? RequestContext.TryGetCookieValue<int?>(StandardCookies.CurrentApplicationId);
+
+        /// <summary>The header's application navigator, showing the current application.</summary>
+        protected override void Initialize() => this.Add(new HeaderApplicationTab(this.ApplicationId is int id ? new ApplicationId(id) : null));
     }
 }
