@@ -80,6 +80,22 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("\"" + key + "\"", await response.Content.ReadAsStringAsync());
         }
 
+        /// <summary>The home page fetches its active releases into a block of its own, and its header offers the application navigator.</summary>
+        [Fact]
+        public async Task HomePage_LoadsItsActiveReleasesIntoItsBlock_AndShowsTheApplicationNavigator()
+        {
+            var (client, _) = this.host.CreateClient();
+            await LogInAsync(client, "Admin", "Admin");
+
+            var html = await client.GetStringAsync("/");
+
+            var load = Regex.Match(html, @"\$\('#([^']*)'\)\.html\(h\)\.load\('[^']*/GetActiveReleases'");
+            Assert.True(load.Success);
+            Assert.NotEqual(string.Empty, load.Groups[1].Value);
+            Assert.Contains("<div id=\"" + load.Groups[1].Value + "\">", html);
+            Assert.Contains("$('#privobex-bm-appnav').inedobm_appnav(", html);
+        }
+
         /// <summary>Behind the licence check (which the module applies before the handler runs), the page itself as the program routes it.</summary>
         [Fact]
         public void PageBehindTheLicenceCheck_RenderedThroughItsHandler_ListsTheApplications()
