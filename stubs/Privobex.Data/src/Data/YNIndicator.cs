@@ -3,8 +3,9 @@ namespace Privobex.Data;
 
 /// <summary>
 /// A yes/no flag stored by the database as the code "Y" or "N" (char(1)) or as a boolean.
-/// Converts to and from <see cref="bool"/> and from the codes "Y" and "N".
+/// Converts to and from <see cref="bool"/> and from the codes "Y" and "N"; in JSON it is a Boolean.
 /// </summary>
+[Newtonsoft.Json.JsonConverter(typeof(YNIndicatorJsonConverter))]
 public readonly struct YNIndicator : IEquatable<YNIndicator>
 {
     public static readonly YNIndicator Yes = new(true);
@@ -51,4 +52,11 @@ public readonly struct YNIndicator : IEquatable<YNIndicator>
     public static bool operator !=(YNIndicator a, YNIndicator b) => !a.Equals(b);
     public static bool operator ==(YNIndicator a, string b) => a.Equals(b);
     public static bool operator !=(YNIndicator a, string b) => !a.Equals(b);
+}
+
+internal sealed class YNIndicatorJsonConverter : Newtonsoft.Json.JsonConverter<YNIndicator>
+{
+    public override void WriteJson(Newtonsoft.Json.JsonWriter writer, YNIndicator value, Newtonsoft.Json.JsonSerializer serializer) => writer.WriteValue((bool)value);
+    public override YNIndicator ReadJson(Newtonsoft.Json.JsonReader reader, Type objectType, YNIndicator existingValue, bool hasExistingValue, Newtonsoft.Json.JsonSerializer serializer)
+        => reader.Value is string s ? YNIndicator.Parse(s) : (YNIndicator)Convert.ToBoolean(reader.Value);
 }
