@@ -1,5 +1,6 @@
-// Service status: statusUrl (GetServiceStatus) asked every few seconds; its log messages go to the page's
-// service output; start, stop, restart and a runner's "run now" post to their URLs.
+// Service status: statusUrl (GetServiceStatus, which waits a few seconds for log messages) asked again each
+// time it answers; its log messages go to the page's service output; start, stop, restart and a runner's
+// "run now" post to their URLs.
 function BmServiceMonitorPage(args) {
     var vm = {
         serviceName: args.serviceName,
@@ -14,7 +15,7 @@ function BmServiceMonitorPage(args) {
         runNow: function (e) { $.post(e.runNowUrl).always(refresh); }
     };
     var refresh = function () {
-        $.getJSON(args.statusUrl).done(function (s) {
+        return $.getJSON(args.statusUrl).done(function (s) {
             vm.status(s.ServiceStatus);
             vm.error(s.ServiceError || '');
             vm.canStart(s.CanStart);
@@ -26,6 +27,8 @@ function BmServiceMonitorPage(args) {
         });
     };
     ko.applyBindings(vm, $('.service-monitor')[0]);
-    refresh();
-    setInterval(refresh, 5000);
+    var poll = function () {
+        refresh().always(function () { setTimeout(poll, 1000); });
+    };
+    poll();
 }
