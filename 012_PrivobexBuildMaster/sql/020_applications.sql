@@ -73,12 +73,13 @@ BEGIN
     END IF;
 END $$;
 
+-- An empty name is no group: the id stays null.
 CREATE FUNCTION "ApplicationGroups_GetOrCreateApplicationGroup"("ApplicationGroup_Name" varchar, INOUT "ApplicationGroup_Id" integer)
 LANGUAGE plpgsql AS $$
 #variable_conflict use_column
 BEGIN
     SELECT G."ApplicationGroup_Id" INTO "ApplicationGroup_Id" FROM "ApplicationGroups" G WHERE G."ApplicationGroup_Name" = $1;
-    IF "ApplicationGroup_Id" IS NULL THEN
+    IF "ApplicationGroup_Id" IS NULL AND $1 <> '' THEN
         INSERT INTO "ApplicationGroups" ("ApplicationGroup_Name") VALUES ($1) RETURNING "ApplicationGroup_Id" INTO "ApplicationGroup_Id";
     END IF;
 END $$;

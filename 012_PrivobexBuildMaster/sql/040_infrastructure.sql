@@ -103,8 +103,8 @@ LANGUAGE plpgsql AS $$
 #variable_conflict use_column
 BEGIN
     IF $8 IS NULL THEN
-        INSERT INTO "Servers" ("Server_Name", "Agent_Configuration", "Active_Indicator", "Restricted_Indicator", "LogServerErrors_Indicator")
-        VALUES ($1, $2, COALESCE($3, TRUE), COALESCE($4, FALSE), COALESCE($7, TRUE))
+        INSERT INTO "Servers" ("Server_Name", "Agent_Configuration", "Active_Indicator", "Restricted_Indicator", "LogServerErrors_Indicator", "ServerStatus_Code")
+        VALUES ($1, $2, COALESCE($3, TRUE), COALESCE($4, FALSE), COALESCE($7, TRUE), 'UNKWN')
         RETURNING "Server_Id" INTO "Server_Id";
     ELSE
         UPDATE "Servers" S SET "Server_Name" = COALESCE($1, S."Server_Name"), "Agent_Configuration" = COALESCE($2, S."Agent_Configuration"),

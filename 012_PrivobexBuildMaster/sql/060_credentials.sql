@@ -36,8 +36,12 @@ CREATE TABLE "RemoteRepositoryBranches" (
     PRIMARY KEY ("SecureResource_Id", "GitBranch_Name")
 );
 
+-- CredentialType_Name: the legacy type name, else the script alias of the type in Configuration_Xml (its root
+-- element's name without the namespace and the "Credentials" suffix).
 CREATE VIEW "Credentials_Extended" AS
-SELECT C.*, C."LegacyResourceCredentialType_Name" AS "CredentialType_Name", A."Application_Name", E."Environment_Name"
+SELECT C.*, COALESCE(C."LegacyResourceCredentialType_Name",
+           regexp_replace((xpath('local-name(/*)', C."Configuration_Xml"))[1]::text, '^.*\.|Credentials$', '', 'g')) AS "CredentialType_Name",
+       A."Application_Name", E."Environment_Name"
   FROM "Credentials" C
        LEFT JOIN "Applications" A ON A."Application_Id" = C."Application_Id"
        LEFT JOIN "Environments" E ON E."Environment_Id" = C."Environment_Id";

@@ -1,7 +1,9 @@
 -- The procedures the JSON API (/api/json) offers: each function of the schema (one row a name: of a name
 -- declared with several argument lists, the first) with the names of its output parameters. Triggers,
 -- names beginning with "__", and the procedures the DB class has no static method for (helpers of other
--- procedures or of the data context, and those the program calls only through a context) are internal.
+-- procedures or of the data context, and those the program calls only through a context) are internal, and so are
+-- those whose method returns a value that none of its arguments carries (the API reads a returned value from the
+-- output argument of that name). An output "X_Out" stands for the argument X it returns.
 
 CREATE FUNCTION "__BuildMaster_GetStoredProcInfo"()
 RETURNS TABLE ("StoredProc_Name" varchar, "Internal_Indicator" boolean, "ReturnType_Name" varchar,
@@ -48,10 +50,12 @@ LANGUAGE sql STABLE AS $$
                'ConfigurationFiles_ReactivateConfigurationFile', 'DatabaseChangeScripts_AddDatabaseProvider',
                'DatabaseChangeScripts_GetDatabaseChangeScriptExecutions', 'Plans_GetActionsInProgress', 'Releases_GetSortableReleaseNumber',
                'DatabaseChangeScripts_GetDatabaseChangeScriptExecutions', 'DatabaseChangeScripts_GetDatabaseProviders',
-               'Environments_ResequenceEnvironment', 'Plans_GetActionsInProgress', 'Releases_GetSortableReleaseNumber'),
+               'Environments_ResequenceEnvironment', 'Plans_GetActionsInProgress', 'Releases_GetSortableReleaseNumber',
+               'Variables_CreateOrUpdateVariableDefinition', 'BuildSchedules_CreateOrUpdateURLTriggered', 'Configuration_GetOrAddValue',
+               'Pipelines_CreatePipeline', 'Plans_CreatePlan'),
            NULL::varchar,
            NULL::varchar,
-           (SELECT string_agg(A.name, ',')
+           (SELECT string_agg(regexp_replace(A.name, '_Out$', ''), ',')
               FROM unnest(P.proargnames, P.proargmodes) AS A(name, mode)
              WHERE A.mode IN ('o', 'b'))::varchar,
            obj_description(P.oid, 'pg_proc'),

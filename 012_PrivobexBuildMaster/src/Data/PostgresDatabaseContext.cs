@@ -564,7 +564,7 @@ SELECT *
         {
             return new string[]
             {
-"SELECT * FROM \"Servers\";",
+"SELECT * FROM \"Servers\" WHERE \"ServerType_Code\" = 'S';",
 "SELECT * FROM \"Environments_Extended\";",
 "SELECT * FROM \"ServerRoles_Extended\";",
 "SELECT * FROM \"EnvironmentServers_Extended\";",

@@ -19,6 +19,10 @@ namespace Privobex.BuildMaster.Web
         {
             public static async Task<UpdateInfo> GetAvailableUpdatesAsync(bool useKey, bool includeReleaseNotes, XDocument usageData = null)
             {
+                // The maker's update service is not asked (no licence key or usage data is sent): no newer
+                // version and no release notes, as GetAvailableUpdates answers.
+                return GetAvailableUpdates(useKey, includeReleaseNotes);
+
                 // SortedList keeps the release notes ordered by Version, so callers enumerating
                 // the result see releases from oldest to newest.
                 var notes = new SortedList<Version, ReleaseNote[]>();

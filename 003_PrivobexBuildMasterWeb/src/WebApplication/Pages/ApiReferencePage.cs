@@ -33,7 +33,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
 
             // one result/record per stored procedure
             var rows = new BuildMaster_GetStoredProcInfo().ExecuteDataTable().Rows.Cast<DataRow>()
-                .Where(dr => dr["Internal_Indicator"].ToString() == "N");
+                .Where(dr => !(bool)dr["Internal_Indicator"]); // an indicator is a boolean on PostgreSQL
 
             foreach (var row in rows)
             {

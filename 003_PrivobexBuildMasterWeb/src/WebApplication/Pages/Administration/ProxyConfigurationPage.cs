@@ -81,7 +81,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
             {
                 TextMode = TextBoxMode.MultiLine,
                 Rows = 4,
-                Text = String.Join(Environment.NewLine, BuildMasterConfig.Proxy.BypassUrls)
+                Text = String.Join(Environment.NewLine, BuildMasterConfig.Proxy.BypassUrls ?? new string[0])
             };
 
             var chkBypassLocal = new SimpleCheckBox

@@ -14,6 +14,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Recipes
     /// </summary>
     [ModalPage]
     [Tag("recipes")]
+    [CanonicalUrl("/recipes/select")]
     internal sealed class SelectRecipePage : BuildMasterPage
     {
         /// <summary>

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Data.SqlClient;
+using System.Data.Common;
 using System.Linq;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -80,7 +80,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
                     WebUserContext.InvalidateCache();
                     this.CloseModalWindow(true);
                 }
-                catch (SqlException ex)
+                catch (DbException ex)
                 {
                     ctlError.Controls.Add(new P("There was an error updating the application group: " + ex.Message));
                     ctlError.Visible = true;

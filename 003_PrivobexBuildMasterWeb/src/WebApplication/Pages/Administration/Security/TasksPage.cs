@@ -199,7 +199,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
                     new P("All authenticated users in BuildMaster Free Edition always have full administrator access regardless of any permissions restricted or granted below.")
                 )
                 {
-                    Visible = !adminAnonPrivId.HasValue && LicensingInformation.Current.LicenseKey.LicenseType == BuildMasterLicenseType.Free,
+                    Visible = !adminAnonPrivId.HasValue && LicensingInformation.Current.LicenseKey?.LicenseType == BuildMasterLicenseType.Free,
                     BoxType = InfoBoxType.Announcement
                 },
                 permissionsTbl,

@@ -73,8 +73,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                 return;
             }
 
-            // A key without the Ldap flag allows only the built-in directory.
-            var isExpress = !LicensingInformation.Current.LicenseKey.Ldap;
+            // A key without the Ldap flag (or no key) allows only the built-in directory.
+            var isExpress = LicensingInformation.Current.LicenseKey?.Ldap != true;
 
             this.Title = "Switch to " + directoryTable.UserDirectory_Name + " Directory";
 
