@@ -147,7 +147,7 @@ public sealed class ServiceTests
         try
         {
             var timeout = Stopwatch.StartNew();
-            while (DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name).ServerStatus_Code == null && timeout.Elapsed < TimeSpan.FromSeconds(60))
+            while (DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name).ServerStatus_Code != Domains.ServerStatus.Error && timeout.Elapsed < TimeSpan.FromSeconds(60))
                 await Task.Delay(100);
         }
         finally

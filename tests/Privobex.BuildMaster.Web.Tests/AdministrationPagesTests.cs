@@ -1,0 +1,65 @@
+using System;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Extensibility.Agents.Local;
+using Privobex.BuildMaster.Extensibility.UserDirectories;
+using Privobex.BuildMaster.Web.Security;
+using Privobex.Data;
+using Privobex.Extensions.Credentials;
+using Privobex.Serialization;
+using Privobex.Web.Handlers;
+using Privobex.Web.PageFree;
+using Xunit;
+
+namespace Privobex.BuildMaster.Web.Tests
+{
+    /// <summary>Administration pages rendered through their handlers as routed, as Admin, on the schema (no licence key).</summary>
+    public class AdministrationPagesTests
+    {
+        private static readonly PageFreeHandler Pages = new PageFreeHandler(System.Reflection.Assembly.Load("Privobex.BuildMaster.Web"));
+
+        private static string Get(string url)
+        {
+            BuildMasterSdkConfig.Initialize(); // as the module's first request does
+            var html = PageHost.Run(null, "GET", url, null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            }, out int status);
+            Assert.True(status == 200, status + ": " + html);
+            return html;
+        }
+
+        /// <summary>With no licence key, the pages that read the key's edition or directory flag read "unlicensed".</summary>
+        [Theory]
+        [InlineData("/administration/security/tasks", "id=\"tblTasks\"")]
+        [InlineData("/administration/security/change-directory?DirectoryId=1", "Switch to Built-in")]
+        public void PageReadingTheLicenceKey_WithNoKey_Renders(string url, string expected)
+        {
+            Assert.Contains(expected, Get(url));
+        }
+
+        /// <summary>A current (non-legacy) username and password credential is offered to a container source.</summary>
+        [Fact]
+        public void EditContainerSourcePage_OffersAStoredUsernamePasswordCredential()
+        {
+            var name = "registry-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            DB.Credentials_CreateOrUpdateCredential(name, null, null, null, Persistence.SerializeToPersistedObjectXml(new UsernamePasswordCredentials { UserName = "bob" }), null);
+
+            Assert.Contains("<option value=\"" + name + "\"", Get("/administration/container-sources/edit"));
+        }
+
+        /// <summary>A server group is no server: the export lists the servers, not the group.</summary>
+        [Fact]
+        public void ExportInfrastructurePage_WithAServerGroup_ListsOnlyTheServers()
+        {
+            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var serverId = DB.Servers_CreateOrUpdateServer("srv-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+            DB.Servers_CreateOrUpdateServer("grp-" + suffix, null, YNIndicator.Yes, "G", null, null, serverId.ToString(), null, null, null);
+
+            var html = Get("/administration/infrastructure/export");
+
+            Assert.Contains("srv-" + suffix, html);
+            Assert.DoesNotContain("grp-" + suffix, html);
+        }
+    }
+}
