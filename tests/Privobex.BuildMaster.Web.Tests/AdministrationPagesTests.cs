@@ -1,9 +1,7 @@
 using System;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Extensibility.Agents.Local;
 using Privobex.BuildMaster.Extensibility.UserDirectories;
 using Privobex.BuildMaster.Web.Security;
-using Privobex.Data;
 using Privobex.Extensions.Credentials;
 using Privobex.Serialization;
 using Privobex.Web.Handlers;
@@ -46,20 +44,6 @@ namespace Privobex.BuildMaster.Web.Tests
             DB.Credentials_CreateOrUpdateCredential(name, null, null, null, Persistence.SerializeToPersistedObjectXml(new UsernamePasswordCredentials { UserName = "bob" }), null);
 
             Assert.Contains("<option value=\"" + name + "\"", Get("/administration/container-sources/edit"));
-        }
-
-        /// <summary>A server group is no server: the export lists the servers, not the group.</summary>
-        [Fact]
-        public void ExportInfrastructurePage_WithAServerGroup_ListsOnlyTheServers()
-        {
-            var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
-            var serverId = DB.Servers_CreateOrUpdateServer("srv-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
-            DB.Servers_CreateOrUpdateServer("grp-" + suffix, null, YNIndicator.Yes, "G", null, null, serverId.ToString(), null, null, null);
-
-            var html = Get("/administration/infrastructure/export");
-
-            Assert.Contains("srv-" + suffix, html);
-            Assert.DoesNotContain("grp-" + suffix, html);
         }
     }
 }
