@@ -17,8 +17,9 @@ namespace Privobex.BuildMaster.Infrastructure
         public AllInfrastructureJsonModel(Infrastructure_GetInfrastructure infrastructure)
         {
             // Each GroupJoin is a left outer join, so a server with no environments, roles or
-            // variables is still listed with empty collections.
-            var servers = infrastructure.Servers.GroupJoin(
+            // variables is still listed with empty collections. The older server groups share the
+            // Servers table and are no servers here.
+            var servers = infrastructure.Servers.Where(s => s.ServerGroup_Indicator == "N").GroupJoin(
                 infrastructure.EnvironmentServers_Extended,
                 s => s.Server_Id,
                 e => e.Server_Id,
