@@ -80,6 +80,27 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("\"" + key + "\"", await response.Content.ReadAsStringAsync());
         }
 
+        [Fact]
+        public async Task ReleasesApi_WithAGrantingKey_RejectsABuild_AndRefusesAKeyWithoutTheGrant()
+        {
+            var name = "web-app-rel-" + Guid.NewGuid().ToString("N");
+            DB.ApiKeys_CreateOrUpdateApiKey(name, null, Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowReleaseAndPackageDeploymentApi = true }));
+            DB.ApiKeys_CreateOrUpdateApiKey(name + "-vars", null, Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowVariablesManagementApi = true }));
+            var appId = DB.Applications_CreateApplication(name);
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", null, null);
+            DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], null, null, null);
+            var (client, _) = this.host.CreateClient();
+
+            var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["key"] = name, ["applicationName"] = name, ["releaseNumber"] = "1.0", ["packageNumber"] = "1" });
+            var response = await client.PostAsync("/api/releases/packages/reject", form);
+            var body = await response.Content.ReadAsStringAsync();
+
+            Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+            Assert.Equal("rejected", (string)Newtonsoft.Json.Linq.JObject.Parse(body)["status"]);
+            response = await client.GetAsync("/api/releases?key=" + name + "-vars");
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+        }
+
         /// <summary>Behind the licence check (which the module applies before the handler runs), the page itself as the program routes it.</summary>
         [Fact]
         public void PageBehindTheLicenceCheck_RenderedThroughItsHandler_ListsTheApplications()

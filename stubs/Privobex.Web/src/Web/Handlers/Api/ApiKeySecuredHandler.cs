@@ -49,6 +49,7 @@ namespace Privobex.Web.Handlers.Api
         {
             var started = DateTimeOffset.Now;
             var apiKey = ReadApiKey(context.Request);
+            var requestBody = await ReadBodyAsync(context.Request).ConfigureAwait(true); // before the handler, whose readers may close the stream
             try
             {
                 if (this.AllowGZip && (context.Request.Headers["Accept-Encoding"] ?? string.Empty).IndexOf("gzip", StringComparison.OrdinalIgnoreCase) >= 0)
@@ -65,7 +66,7 @@ namespace Privobex.Web.Handlers.Api
                         context.Response.AppendHeader("Content-Encoding", "gzip");
                         buffer.Position = 0;
                         await buffer.CopyToAsync(context.Response.OutputStream).ConfigureAwait(true);
-                        await LogAsync(context, apiKey, started, context.Response.StatusCode, logged).ConfigureAwait(true);
+                        await LogAsync(context, apiKey, requestBody, started, context.Response.StatusCode, logged).ConfigureAwait(true);
                     }
                 }
                 else
@@ -73,13 +74,13 @@ namespace Privobex.Web.Handlers.Api
                     using (var output = new LoggedResponseStream(context.Response.OutputStream))
                     {
                         await this.ProcessRequestInternalAsync(context, output, apiKey).ConfigureAwait(true);
-                        await LogAsync(context, apiKey, started, context.Response.StatusCode, output.ToArray()).ConfigureAwait(true);
+                        await LogAsync(context, apiKey, requestBody, started, context.Response.StatusCode, output.ToArray()).ConfigureAwait(true);
                     }
                 }
             }
             catch (HttpException ex)
             {
-                await LogAsync(context, apiKey, started, ex.GetHttpCode(), Encoding.UTF8.GetBytes(ex.Message)).ConfigureAwait(true);
+                await LogAsync(context, apiKey, requestBody, started, ex.GetHttpCode(), Encoding.UTF8.GetBytes(ex.Message)).ConfigureAwait(true);
                 throw;
             }
         }
@@ -134,20 +135,25 @@ namespace Privobex.Web.Handlers.Api
             return string.IsNullOrEmpty(xml) ? null : Persistence.DeserializeFromPersistedObjectXml(xml) as ApiKey;
         }
 
-        private static async Task LogAsync(HttpContext context, WrappedApiKey apiKey, DateTimeOffset started, int statusCode, byte[] responseBody)
+        private static async Task<byte[]> ReadBodyAsync(HttpRequest request)
         {
-            if (logRequest == null)
-                return;
-            var request = context.Request;
-            byte[] requestBody;
             using (var copy = new MemoryStream())
             {
                 var input = request.InputStream;
                 if (input.CanSeek)
                     input.Position = 0;
                 await input.CopyToAsync(copy).ConfigureAwait(true);
-                requestBody = copy.ToArray();
+                if (input.CanSeek)
+                    input.Position = 0;
+                return copy.ToArray();
             }
+        }
+
+        private static async Task LogAsync(HttpContext context, WrappedApiKey apiKey, byte[] requestBody, DateTimeOffset started, int statusCode, byte[] responseBody)
+        {
+            if (logRequest == null)
+                return;
+            var request = context.Request;
             await logRequest(new LogRequestInput
             {
                 ApiKey = apiKey.KeyText ?? NotSpecified,
