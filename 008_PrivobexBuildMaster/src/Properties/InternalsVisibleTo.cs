@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// bmservice installs the integrated web server's service from its settings (IntegratedWebServerConfig).
+[assembly: InternalsVisibleTo("bmservice")]
