@@ -1,0 +1,2 @@
+$s.Dispose()
+Remove-Variable -Name s -Scope Global

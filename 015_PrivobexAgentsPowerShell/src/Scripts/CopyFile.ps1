@@ -1,0 +1,2 @@
+param([string]$srcPath, [string]$destPath, [bool]$overwrite)
+[System.IO.File]::Copy($srcPath, $destPath, $overwrite)

@@ -1,0 +1,3 @@
+param([string]$text)
+$stdin.Write($text)
+$stdin.Flush()

@@ -1,0 +1,2 @@
+param([byte[]]$data)
+$s.Write($data, 0, $data.Length)
