@@ -20,6 +20,12 @@ catch (GitRemoteException ex)
     Console.Error.WriteLine($"The remote answered HTTP {ex.StatusCode}. {ex.Message.Trim()}");
     return 1;
 }
+catch (Exception ex) when (ex is HttpRequestException or InvalidDataException or EndOfStreamException)
+{
+    // The host could not be reached, or what it answered is not a git repository.
+    Console.Error.WriteLine(ex.GetBaseException().Message.Trim());
+    return 1;
+}
 
 Console.WriteLine($"Cloned {stats.ObjectsReceived} objects ({stats.DataReceived} bytes) into {path} in {stats.ElapsedTime.TotalSeconds:0.00}s");
 
