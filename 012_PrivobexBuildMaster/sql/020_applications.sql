@@ -329,6 +329,7 @@ BEGIN
     IF $2 IS NOT NULL THEN
         UPDATE "Releases" R SET "Furthest_Build_Number" = COALESCE(R."Furthest_Build_Number", COALESCE($3, seq::varchar)) WHERE R."Release_Id" = $2;
     END IF;
+    CALL "Events_RaiseEvent"('BLDNEW', $1, COALESCE($3, seq::varchar), (SELECT R."Release_Number" FROM "Releases" R WHERE R."Release_Id" = $2), NULL, NULL, NULL);
 END $$;
 
 CREATE FUNCTION "Builds_ImportBuild"("Release_Id" integer, "Application_Id" integer, "Build_Number" varchar, "BuildStatus_Name" varchar,

@@ -1,18 +1,25 @@
 -- Events that occurred (with their details) and the event listeners that react to them.
--- (Events_RaiseEvent passes its details as DbType.Object, which PostgresDatabaseContext does not
--- map to a PostgreSQL type, so it has no procedure here.)
 
+-- The events the program raises, with the names its event classes read their details by (detail1, detail2, ...).
 CREATE TABLE "Events" (
     "Event_Code" varchar PRIMARY KEY,
-    "Event_Description" varchar
+    "Event_Description" varchar,
+    "Detail_Names" varchar[] NOT NULL DEFAULT '{}'
 );
+INSERT INTO "Events" VALUES
+    ('BLDNEW', 'Build Created', '{Build_Number,Release_Number}'),
+    ('EXCCMP', 'Execution Completed', '{Execution_Id}'),
+    ('EXCFAL', 'Execution Failed', '{Execution_Id}'),
+    ('RELDPL', 'Release Deployed', '{Release_Number}'),
+    ('SRVERR', 'Server Error', '{Server_Id}');
 
 CREATE TABLE "EventOccurences" (
     "EventOccurence_Id" serial PRIMARY KEY,
     "Event_Code" varchar NOT NULL,
     "Application_Id" integer REFERENCES "Applications" ON DELETE SET NULL,
     "User_Name" varchar,
-    "Occurence_Date" timestamptz NOT NULL DEFAULT now()
+    "Occurence_Date" timestamptz NOT NULL DEFAULT now(),
+    "Dispatched_Indicator" boolean NOT NULL DEFAULT FALSE
 );
 
 CREATE TABLE "EventOccurenceDetails" (
@@ -68,6 +75,29 @@ CREATE VIEW "EventListeners_Extended" AS SELECT L.* FROM "EventListeners" L;
 CREATE VIEW "EventListenerExecutions_Extended" AS
 SELECT X.*, O."Event_Code" FROM "Executions_Extended" X LEFT JOIN "EventOccurences" O ON O."EventOccurence_Id" = X."EventOccurrence_Id"
  WHERE X."ExecutionMode_Code" = 'E';
+
+-- The details come as text (PostgresDatabaseContext passes DbType.Object so); each is stored under its event's name for it.
+CREATE PROCEDURE "Events_RaiseEvent"("Event_Code" varchar, "Application_Id" integer, "detail1" text, "detail2" text, "detail3" text,
+    "detail4" text, "detail5" text)
+LANGUAGE plpgsql AS $$
+#variable_conflict use_column
+DECLARE
+    occurence_id integer;
+BEGIN
+    INSERT INTO "EventOccurences" ("Event_Code", "Application_Id", "User_Name") VALUES ($1, $2, "Session_GetUserName"())
+    RETURNING "EventOccurence_Id" INTO occurence_id;
+    INSERT INTO "EventOccurenceDetails" ("EventOccurence_Id", "Detail_Name", "Detail_Value")
+    SELECT occurence_id, N.name, (ARRAY[$3, $4, $5, $6, $7])[N.i]
+      FROM "Events" E, unnest(E."Detail_Names") WITH ORDINALITY N(name, i)
+     WHERE E."Event_Code" = $1;
+END $$;
+
+-- The occurrences the Event Listener Dispatcher has not handed to the listeners yet, oldest first, marked as handed.
+CREATE FUNCTION "Events_DispatchEventOccurrences"() RETURNS SETOF "EventOccurences_Extended"
+LANGUAGE sql AS $$
+    WITH D AS (UPDATE "EventOccurences" O SET "Dispatched_Indicator" = TRUE WHERE NOT O."Dispatched_Indicator" RETURNING O."EventOccurence_Id")
+    SELECT X.* FROM "EventOccurences_Extended" X JOIN D ON D."EventOccurence_Id" = X."EventOccurence_Id" ORDER BY X."EventOccurence_Id"
+$$;
 
 CREATE FUNCTION "Events_GetEventOccurrences"("Application_Id" integer, "Event_Count" integer, "After_EventOccurence_Id" integer)
 RETURNS SETOF "EventOccurences_Extended"

@@ -71,3 +71,7 @@ LANGUAGE sql STABLE AS $$ SELECT * FROM "Webhooks_Extended" W WHERE W."Webhook_I
 
 CREATE PROCEDURE "Webhooks_DeleteWebhook"("Webhook_Id" integer)
 LANGUAGE sql AS $$ DELETE FROM "Webhooks" W WHERE W."Webhook_Id" = $1 $$;
+
+-- The trigger ran now (UTC, as the list shows LastRun_Date).
+CREATE PROCEDURE "RepositoryMonitors_RecordRun"("RepositoryMonitor_Id" integer)
+LANGUAGE sql AS $$ UPDATE "RepositoryMonitors" M SET "LastRun_Date" = now() AT TIME ZONE 'UTC' WHERE M."RepositoryMonitor_Id" = $1 $$;

@@ -777,6 +777,8 @@ SELECT * FROM "EnvironmentServers_Extended" ES
                 value = BuildJson(inputs.Select(x => x.ToSqlDataRecord()));
             else if (p.Structured && v is IEnumerable<SqlDataRecord> records)
                 value = BuildJson(records);
+            else if (p.DbType == DbType.Object && v is not (null or string))
+                value = Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
             else if (v is YNIndicator ynInd)
                 value = (bool)ynInd;
             else if (v is string s)
@@ -827,6 +829,7 @@ SELECT * FROM "EnvironmentServers_Extended" ES
             DbType.Binary => NpgsqlDbType.Bytea,
             DbType.Decimal => NpgsqlDbType.Numeric,
             DbType.DateTime or DbType.DateTimeOffset => NpgsqlDbType.TimestampTz,
+            DbType.Object => NpgsqlDbType.Text,
             _ => throw new NotImplementedException()
         };
     }

@@ -73,7 +73,7 @@ internal static class AgentConnections
         return new ClientConnection(info.EndpointUrl, client, client.GetFileOps(), client);
     }
 
-    /// <summary>A connection through an agent client: its file operations and its processes.</summary>
+    /// <summary>A connection through an agent client: its file operations, its processes and the client.</summary>
     private sealed class ClientConnection(string endpoint, IDisposable client, IFileOperationsExecuter fileOps, IRemoteProcessExecuter processes) : AgentConnection
     {
         public override string Endpoint => endpoint;
@@ -84,6 +84,9 @@ internal static class AgentConnections
                 return new ValueTask<object?>(fileOps);
             if (serviceType.IsInstanceOfType(processes))
                 return new ValueTask<object?>(processes);
+            // the client itself: the server checker reads the agent's version from it
+            if (serviceType.IsInstanceOfType(client))
+                return new ValueTask<object?>(client);
             return new ValueTask<object?>((object?)null);
         }
 

@@ -105,10 +105,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 }
                 else
                 {
-                    RepositoryMonitor monitor;
+                    object monitor;
                     try
                     {
-                        monitor = (RepositoryMonitor)Persistence.DeserializeFromPersistedObjectXml(trigger.monitor.RepositoryMonitor_Configuration);
+                        monitor = Persistence.DeserializeFromPersistedObjectXml(trigger.monitor.RepositoryMonitor_Configuration);
                     }
                     catch
                     {
@@ -118,13 +118,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                     // A monitor type with no properties attribute falls back to the default
                     // attribute values.
                     var displayProps = monitor.GetType().GetCustomAttribute<RepositoryMonitorPropertiesAttribute>() ?? new RepositoryMonitorPropertiesAttribute();
-                    if (displayProps.UseScheduleUI)
+                    // A scheduled job (the Scheduled Job resource monitor) watches no repository: it is shown by its schedule.
+                    if (displayProps.UseScheduleUI || monitor is not RepositoryMonitor)
                     {
                         this.Rows.Add(this.FormatScheduleRow(trigger.monitor));
                     }
                     else
                     {
-                        this.Rows.Add(this.FormatMonitorRow(trigger.monitor, monitor, trigger.states, displayProps));
+                        this.Rows.Add(this.FormatMonitorRow(trigger.monitor, (RepositoryMonitor)monitor, trigger.states, displayProps));
                     }
                 }
             }

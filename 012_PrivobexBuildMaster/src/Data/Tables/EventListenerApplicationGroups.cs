@@ -5,5 +5,6 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class EventListenerApplicationGroups
 {
+    public int EventListener_Id { get; set; }
     public int ApplicationGroup_Id { get; set; }
 }

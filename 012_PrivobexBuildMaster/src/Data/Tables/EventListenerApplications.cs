@@ -5,5 +5,6 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class EventListenerApplications
 {
+    public int EventListener_Id { get; set; }
     public int Application_Id { get; set; }
 }

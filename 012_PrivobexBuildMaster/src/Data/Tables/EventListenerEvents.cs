@@ -5,4 +5,6 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class EventListenerEvents
 {
+    public int EventListener_Id { get; set; }
+    public string Event_Code { get; set; }
 }

@@ -5,5 +5,6 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class EventListenerStages
 {
+    public int EventListener_Id { get; set; }
     public string PipelineStage_Name { get; set; }
 }

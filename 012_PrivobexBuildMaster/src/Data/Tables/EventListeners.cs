@@ -7,6 +7,8 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class EventListeners
 {
+    public int EventListener_Id { get; set; }
+    public string Owner_User_Name { get; set; }
     public YNIndicator Active_Indicator { get; set; }
     public string EventListener_Configuration { get; set; }
 }

@@ -5,6 +5,7 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class EventOccurences_Extended
 {
+    public int? Application_Id { get; set; }
     public string Application_Name { get; set; }
     public int EventOccurence_Id { get; set; }
     public string Event_Code { get; set; }

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
+using Privobex.BuildMaster.Events;
 using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Execution.PriorityManager;
 using Privobex.BuildMaster.Execution.ResourcePools;
@@ -21,7 +22,8 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 /// <summary>
 /// Runs the executions queued for this node (builds, deployments, event listener and trigger plans, manual and
 /// general executions): each one begins, runs its plan through the plan engine (or its execution object),
-/// writes its log, and ends with the status the run reached. A running execution that is canceled is stopped.
+/// writes its log, and ends with the status the run reached (a deployment target's end raises Execution Completed,
+/// and Execution Failed when it failed). A running execution that is canceled is stopped.
 /// </summary>
 public sealed class ExecutionDispatcher : TaskRunner
 {
@@ -99,6 +101,14 @@ public sealed class ExecutionDispatcher : TaskRunner
             }
 
             DB.Executions_CompleteExecution(id, status);
+            // A deployment's target execution raises the events its listeners read by Execution_Id, as Execute-BuildMasterEventListener tells them.
+            if (execution.PipelineStageDeploymentExecution_Id != null)
+            {
+                DB.Events_RaiseEvent(ExecutionCompleteEvent.EventCode, execution.Application_Id, id);
+                if (status == "E")
+                    DB.Events_RaiseEvent(ExecutionFailedEvent.EventCode, execution.Application_Id, id);
+                API.RunExecuter(TaskRunnerNames.EventListenerDispatcher, null);
+            }
         }
         catch (Exception ex)
         {

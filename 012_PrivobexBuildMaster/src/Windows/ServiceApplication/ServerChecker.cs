@@ -1,5 +1,6 @@
 using Privobex.Agents;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Events;
 using Privobex.BuildMaster.Extensibility.Agents;
 using Privobex.BuildMaster.Messaging;
 using Privobex.Data;
@@ -9,7 +10,8 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 
 /// <summary>
 /// Checks that the agent of each active server answers (its file system is reached) and records the
-/// server's status, Ready or Error; a change of status is sent to the web nodes.
+/// server's status, Ready or Error, with the version the agent reports; a failure goes to the server's
+/// log, a change of status is sent to the web nodes, and a change to Error raises the Server Error event.
 /// </summary>
 public sealed class ServerChecker(Action<ServerStatusChangedMessage> statusChanged) : TaskRunner(TaskRunnerNames.ServerChecker, TimeSpan.FromMinutes(5))
 {
@@ -21,14 +23,16 @@ public sealed class ServerChecker(Action<ServerStatusChangedMessage> statusChang
             this.BeginSubtask(server.Server_Id, "Checking " + server.Server_Name);
             try
             {
-                var error = await CheckAsync(server).ConfigureAwait(false);
+                var (error, version) = await CheckAsync(server).ConfigureAwait(false);
                 var status = error == null ? Domains.ServerStatus.Ready : Domains.ServerStatus.Error;
                 var previous = server.ServerStatus_Code;
-                DB.Servers_UpdateServerStatus(server.Server_Id, status);
+                DB.Servers_UpdateServerStatus(server.Server_Id, status, version);
                 if (error != null)
-                    Logger.Log(MessageLevel.Warning, $"Server {server.Server_Name} could not be reached: {error.Message}", "Server Checker");
+                    DB.LogMessages_AddMessage($"Server {server.Server_Name} could not be reached: {error.Message}", (int)MessageLevel.Error, "Server Checker", PrivobexLib.UTF8Encoding.GetBytes(error.ToString()), Server_Id: server.Server_Id);
                 if (previous != status)
                     statusChanged(new ServerStatusChangedMessage(server.Server_Id, status, error));
+                if (previous != status && error != null)
+                    DB.Events_RaiseEvent(ServerErrorEvent.EventCode, null, server.Server_Id);
             }
             finally
             {
@@ -37,19 +41,19 @@ public sealed class ServerChecker(Action<ServerStatusChangedMessage> statusChang
         }
     }
 
-    /// <summary>Null when the server's agent answered; otherwise what went wrong.</summary>
-    private static async Task<Exception> CheckAsync(Data.Tables.Servers server)
+    /// <summary>No error and the version of the agent (where it reports one) when the server's agent answered; otherwise what went wrong.</summary>
+    private static async Task<(Exception Error, string Version)> CheckAsync(Data.Tables.Servers server)
     {
         try
         {
             using var agent = BuildMasterAgent.Create(server);
             var fileOps = await agent.GetServiceAsync<IFileOperationsExecuter>().ConfigureAwait(false);
             await fileOps.GetBaseWorkingDirectoryAsync().ConfigureAwait(false);
-            return null;
+            return (null, (await agent.TryGetServiceAsync<PrivobexAgentClientBase>().ConfigureAwait(false))?.MetaServerVersion?.ToString());
         }
         catch (Exception ex)
         {
-            return ex;
+            return (ex, null);
         }
     }
 }

@@ -30,8 +30,16 @@ public sealed class ServiceHost
             new ScheduledBuildDispatcher(),
             new RetentionPolicyDispatcher(() => this.ExecutionDispatcher?.Trigger()),
             new ServerChecker(m => this.messageQueue?.BroadcastMessage(m, "W")),
-            new SystemExecutionCleanup()
+            new SystemExecutionCleanup(),
+            new ScheduledPromotionDispatcher()
         };
+        // The runners whose throttle the configuration sets (seconds; -1 disables them).
+        if (BuildMasterConfig.Service.EventListenerThrottle >= 0)
+            runners.Add(new EventListenerDispatcher(TimeSpan.FromSeconds(BuildMasterConfig.Service.EventListenerThrottle)));
+        if (BuildMasterConfig.Service.PromotionRequirementVerifierThrottle >= 0)
+            runners.Add(this.PipelineStageValidator = new PipelineStageValidator(TimeSpan.FromSeconds(BuildMasterConfig.Service.PromotionRequirementVerifierThrottle)));
+        if (BuildMasterConfig.Service.ResourceMonitorThrottle >= 0)
+            runners.Add(new ResourceMonitorDispatcher(TimeSpan.FromSeconds(BuildMasterConfig.Service.ResourceMonitorThrottle)));
         if (executionDispatcherThrottle != null)
         {
             this.ExecutionDispatcher = new ExecutionDispatcher(executionDispatcherThrottle.Value);
@@ -41,6 +49,7 @@ public sealed class ServiceHost
     }
 
     public ExecutionDispatcher ExecutionDispatcher { get; }
+    public PipelineStageValidator PipelineStageValidator { get; }
     public IReadOnlyList<TaskRunner> Runners { get; }
     public int? NodeId { get; private set; }
 
@@ -99,6 +108,9 @@ public sealed class ServiceHost
                     Persistence.SerializeToPersistedObjectXml(new IssueSourceExecution { IssueSourceId = issues.IssueSourceId, ApplicationId = issues.ApplicationId, ReleaseId = issues.ReleaseId })
                 );
                 this.ExecutionDispatcher?.Trigger();
+                break;
+            case RunPromotionRequirementVerifierExecuterMessage verify:
+                this.PipelineStageValidator?.Verify(verify.BuildId);
                 break;
             case ReloadExtensionsMessage:
                 ExtensionsManager.Reload();

@@ -1,6 +1,7 @@
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Data.TableTypes;
+using Privobex.BuildMaster.Events;
 using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Pipelines.Events;
@@ -15,7 +16,8 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 /// queued for the execution dispatcher, all at once or one after another as the stage says; the deployment
 /// ends with the worst status its targets reached, and a failed target stops the ones after it. The
 /// pipeline's event listeners hear of the deployment; after a successful one, a next stage marked to
-/// promote automatically (and with no approvals to wait for) is deployed next.
+/// promote automatically (and with no approvals to wait for) is deployed next, and the last stage's raises
+/// Release Deployed.
 /// </summary>
 internal static class StageDeployment
 {
@@ -69,6 +71,7 @@ internal static class StageDeployment
             if (next == null)
             {
                 await pipeline.HandleEventAsync(build, PipelineEvent.AfterPipelineCompletion).ConfigureAwait(false);
+                DB.Events_RaiseEvent(ReleaseDeployedEvent.EventCode, build.Application_Id, build.Release_Number);
             }
             else if (next.AutoPromote && !next.Gate.HasApprovals)
             {

@@ -136,7 +136,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Repositor
 
                 this.Title = "Edit " + config.RepositoryMonitor_Name + " Repository Monitor";
 
-                var instance = (RepositoryMonitor)Persistence.DeserializeFromPersistedObjectXml(config.RepositoryMonitor_Configuration);
+                var instance = Persistence.DeserializeFromPersistedObjectXml(config.RepositoryMonitor_Configuration);
                 ctlEditor = RepositoryMonitorEditor.GetEditor(instance.GetType());
                 ctlEditor.BindToInstance(instance);
                 this.RepositoryMonitorType = instance.GetType();
