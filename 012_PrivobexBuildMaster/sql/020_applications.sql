@@ -305,6 +305,7 @@ LANGUAGE plpgsql AS $$
 #variable_conflict use_column
 DECLARE
     seq integer;
+    release_number varchar;
 BEGIN
     SELECT COALESCE(max(B."Build_Sequence"), 0) + 1 INTO seq
       FROM "Builds" B WHERE B."Application_Id" = $1 AND B."Release_Id" IS NOT DISTINCT FROM $2;
@@ -329,7 +330,8 @@ BEGIN
     IF $2 IS NOT NULL THEN
         UPDATE "Releases" R SET "Furthest_Build_Number" = COALESCE(R."Furthest_Build_Number", COALESCE($3, seq::varchar)) WHERE R."Release_Id" = $2;
     END IF;
-    CALL "Events_RaiseEvent"('BLDNEW', $1, COALESCE($3, seq::varchar), (SELECT R."Release_Number" FROM "Releases" R WHERE R."Release_Id" = $2), NULL, NULL, NULL);
+    SELECT R."Release_Number" INTO release_number FROM "Releases" R WHERE R."Release_Id" = $2;
+    CALL "Events_RaiseEvent"('BLDNEW', $1, COALESCE($3, seq::varchar), release_number, NULL, NULL, NULL);
 END $$;
 
 CREATE FUNCTION "Builds_ImportBuild"("Release_Id" integer, "Application_Id" integer, "Build_Number" varchar, "BuildStatus_Name" varchar,
