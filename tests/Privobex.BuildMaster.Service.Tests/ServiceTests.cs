@@ -7,9 +7,13 @@ using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.DataModels;
+using Privobex.BuildMaster.Events;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Agents.Local;
 using Privobex.BuildMaster.Extensibility.Agents.Ssh;
+using Privobex.BuildMaster.Extensibility.EventListeners.General;
+using Privobex.BuildMaster.Extensibility.PromotionRequirements;
+using Privobex.BuildMaster.Extensibility.ResourceMonitors;
 using Privobex.BuildMaster.Messaging;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Web.Tests;
@@ -155,7 +159,9 @@ public sealed class ServiceTests
             await host.StopAsync();
         }
 
-        Assert.Equal(Domains.ServerStatus.Error, DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name).ServerStatus_Code);
+        var server = DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name);
+        Assert.Equal(Domains.ServerStatus.Error, server.ServerStatus_Code);
+        Assert.StartsWith($"Server {name} could not be reached: ", Assert.Single(DB.Servers_GetServerLogs(server.Server_Id, 10)).Message_Text);
     }
 
     [Fact]
@@ -174,7 +180,8 @@ public sealed class ServiceTests
             web.StartListening();
 
             var runners = (TaskRunnerStatus[])await web.SendMessageWithResponseAsync(new GetExecuterStatusMessage(), host.NodeId);
-            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.ScheduledBuildDispatcher, TaskRunnerNames.RetentionPolicyDispatcher, TaskRunnerNames.ServerChecker, TaskRunnerNames.SystemExecutionPurge], runners.Select(r => r.TaskRunnerName));
+            Assert.Equal([TaskRunnerNames.ExecutionDispatcher, TaskRunnerNames.ScheduledBuildDispatcher, TaskRunnerNames.RetentionPolicyDispatcher, TaskRunnerNames.ServerChecker, TaskRunnerNames.SystemExecutionPurge,
+                TaskRunnerNames.ScheduledPromotionDispatcher, TaskRunnerNames.EventListenerDispatcher, TaskRunnerNames.PipelineStageValidator, TaskRunnerNames.ResourceMonitor], runners.Select(r => r.TaskRunnerName));
             Assert.All(runners, r => Assert.NotNull(r.LastRunTime));
         }
         finally
@@ -263,6 +270,100 @@ public sealed class ServiceTests
         var target = DB.Executions_GetExecutions(100, "C", null).Single(x => x.PipelineStageDeploymentExecution_Id == execution.Execution_Id);
         Assert.True(execution.ExecutionStatus_Code == "S", string.Join("\n", LogTexts(execution.Execution_Id).Concat(LogTexts(target.Execution_Id))));
         Assert.Equal("Deployed to Integration-" + suffix, Assert.Single(LogTexts(target.Execution_Id)));
+    }
+
+    [Fact]
+    public async Task EventListenerOfTheApplicationRunsItsPlanWhenABuildIsCreated()
+    {
+        var (suffix, appId) = CreateDeployableApplication("Log-Information unused;");
+        // As the listener page saves it: its event codes, its applications.
+        var listener = new OtterScriptEventListener { EventCodes = [BuildCreatedEvent.EventCode], PlanText = $"Log-Information \"build created {suffix}\";" };
+        DB.EventListeners_CreateOrUpdateEventListener("OtterScript", Persistence.SerializeToPersistedObjectXml(listener), "Admin", YNIndicator.Yes, string.Join(",", listener.GetEventTypes()), appId.ToString(), "", "", "|||");
+        DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], null, null, null);
+        var occurrence = DB.Events_GetEventOccurrences(appId, 1, null).Single();
+
+        var execution = await RunServiceUntilCompleteAsync(() => DB.Executions_GetExecutions(100, "C", null).FirstOrDefault(x => x.ExecutionMode_Code == "E" && x.PlanText_Bytes != null && PrivobexLib.UTF8Encoding.GetString(x.PlanText_Bytes).Contains(suffix))?.Execution_Id);
+
+        Assert.Equal(BuildCreatedEvent.EventCode, occurrence.Event_Code);
+        Assert.Equal(["1", "3.0"], DB.Events_GetEventOccurrence(occurrence.EventOccurence_Id).EventOccurenceDetails.OrderBy(d => d.Detail_Name).Select(d => d.Detail_Value));
+        Assert.Equal(["build created " + suffix], LogTexts(execution.Execution_Id));
+    }
+
+    [Fact]
+    public async Task ScheduledPromotionIsDeployedOnceItsTimeHasPassed()
+    {
+        var (_, appId) = CreateDeployableApplication("Log-Information \"Deployed to $EnvironmentName\";");
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
+        DB.Promotions_SchedulePromotion(buildId, "Integration", DateTime.UtcNow.AddMinutes(-1));
+
+        var execution = await RunServiceUntilCompleteAsync(() => DB.Builds_GetStageExecutions(buildId).SingleOrDefault(x => x.PipelineStage_Name == "Integration")?.Execution_Id);
+
+        Assert.Equal("S", execution.ExecutionStatus_Code);
+        Assert.Equal("Scheduled promotion.", DB.Builds_GetPromotions(buildId).Single(p => p.PipelineStage_Name == "Integration").Comments_Text);
+        Assert.Empty(DB.Promotions_GetScheduledForBuild(buildId, null, null));
+    }
+
+    [Fact]
+    public async Task VerifierMessageRecordsTheStatusOfEachRequirementOfTheBuildsStages()
+    {
+        _ = database.Value;
+        var suffix = Guid.NewGuid().ToString("N").Substring(0, 10);
+        PipelineStage stage(string name, string exePath) => new() { Name = name, Gate = { AutomaticApprovals = { new CommandLinePromotionRequirement { ExePath = exePath } } } };
+        var pipeline = new Pipeline { Name = "Checked", Stages = [stage("Integration", "/bin/true"), stage("Production", "/bin/false")] };
+        var appId = DB.Applications_CreateApplication("req-" + suffix);
+        DB.Rafts_CreateOrUpdateRaftItem(DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id, (int)RaftItemType.Pipeline, "Checked", null, null, PrivobexLib.UTF8Encoding.GetBytes(pipeline.ToJson()), appId);
+        DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Checked", null);
+
+        var host = new ServiceHost(TimeSpan.FromMinutes(1));
+        await host.StartAsync();
+        try
+        {
+            // After the validator's first pass, the build is verified only because the message names it.
+            var validator = host.Runners.Single(r => r.TaskRunnerName == TaskRunnerNames.PipelineStageValidator);
+            while (validator.NextRunTime == null)
+                await Task.Delay(100);
+            var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], null, null, null).Value;
+            await host.HandleMessageAsync(new RunPromotionRequirementVerifierExecuterMessage(buildId));
+
+            var timeout = Stopwatch.StartNew();
+            while (DB.Promotions_GetApprovalsReceived(buildId, null).Count < 2 && timeout.Elapsed < TimeSpan.FromSeconds(30))
+                await Task.Delay(100);
+
+            var received = DB.Promotions_GetApprovalsReceived(buildId, null).OrderBy(a => a.PipelineStage_Name).ToList();
+            Assert.Equal(["Integration:met:/bin/true returned exit code 0.", "Production:not met:/bin/false returned exit code 1."], received.Select(a => $"{a.PipelineStage_Name}:{a.Comments_Text}:{a.Requirement_Description}"));
+            Assert.All(received, a => Assert.Equal("A", a.RequirementType_Code));
+        }
+        finally
+        {
+            await host.StopAsync();
+        }
+    }
+
+    [Fact]
+    public async Task ScheduledJobCreatesABuildInTheLatestReleaseWhenItsScheduleFallsDue()
+    {
+        var (suffix, appId) = CreateDeployableApplication("Log-Information unused;");
+        // As the repository monitor page saves a scheduled job; every second.
+        await new DB.Context().RepositoryMonitors_CreateOrUpdateRepositoryMonitorAsync("job-" + suffix, appId, null, Persistence.SerializeToPersistedObjectXml(new ScheduledJobMonitor()), "* * * * * ?", true, null, null, null, null);
+
+        var host = new ServiceHost(null);
+        await host.StartAsync();
+        try
+        {
+            var timeout = Stopwatch.StartNew();
+            while (DB.Builds_GetBuilds(appId).Count == 0 && timeout.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                await Task.Delay(1000);
+                host.RunExecuter(TaskRunnerNames.ResourceMonitor, null);
+            }
+        }
+        finally
+        {
+            await host.StopAsync();
+        }
+
+        Assert.Equal("3.0", Assert.Single(DB.Builds_GetBuilds(appId)).Release_Number);
+        Assert.NotNull(DB.RepositoryMonitors_GetRepositoryMonitors(YNIndicator.Yes).Single(m => m.RepositoryMonitor_Name == "job-" + suffix).LastRun_Date);
     }
 
     /// <summary>
