@@ -1,17 +1,17 @@
 -- Events that occurred (with their details) and the event listeners that react to them.
 
--- The events the program raises, with the names its event classes read their details by (detail1, detail2, ...).
+-- The events the program raises, with the names its event classes read their details by (detail1, detail2, ...; comma separated).
 CREATE TABLE "Events" (
     "Event_Code" varchar PRIMARY KEY,
     "Event_Description" varchar,
-    "Detail_Names" varchar[] NOT NULL DEFAULT '{}'
+    "DetailNames_Csv" varchar NOT NULL DEFAULT ''
 );
 INSERT INTO "Events" VALUES
-    ('BLDNEW', 'Build Created', '{Build_Number,Release_Number}'),
-    ('EXCCMP', 'Execution Completed', '{Execution_Id}'),
-    ('EXCFAL', 'Execution Failed', '{Execution_Id}'),
-    ('RELDPL', 'Release Deployed', '{Release_Number}'),
-    ('SRVERR', 'Server Error', '{Server_Id}');
+    ('BLDNEW', 'Build Created', 'Build_Number,Release_Number'),
+    ('EXCCMP', 'Execution Completed', 'Execution_Id'),
+    ('EXCFAL', 'Execution Failed', 'Execution_Id'),
+    ('RELDPL', 'Release Deployed', 'Release_Number'),
+    ('SRVERR', 'Server Error', 'Server_Id');
 
 CREATE TABLE "EventOccurences" (
     "EventOccurence_Id" serial PRIMARY KEY,
@@ -88,7 +88,7 @@ BEGIN
     RETURNING "EventOccurence_Id" INTO occurence_id;
     INSERT INTO "EventOccurenceDetails" ("EventOccurence_Id", "Detail_Name", "Detail_Value")
     SELECT occurence_id, N.name, (ARRAY[$3, $4, $5, $6, $7])[N.i]
-      FROM "Events" E, unnest(E."Detail_Names") WITH ORDINALITY N(name, i)
+      FROM "Events" E, unnest(string_to_array(E."DetailNames_Csv", ',')) WITH ORDINALITY N(name, i)
      WHERE E."Event_Code" = $1;
 END $$;
 

@@ -273,20 +273,21 @@ public sealed class ServiceTests
     }
 
     [Fact]
-    public async Task EventListenerOfTheApplicationRunsItsPlanWhenABuildIsCreated()
+    public async Task EventListenerOfTheApplicationRunsItsPlanWhenADeploymentTargetCompletes()
     {
-        var (suffix, appId) = CreateDeployableApplication("Log-Information unused;");
+        var (suffix, buildId, _, _) = QueueDeployment("Log-Information \"Deployed\";");
+        var appId = DB.Builds_GetBuildById(buildId).Application_Id;
         // As the listener page saves it: its event codes, its applications.
-        var listener = new OtterScriptEventListener { EventCodes = [BuildCreatedEvent.EventCode], PlanText = $"Log-Information \"build created {suffix}\";" };
+        var listener = new OtterScriptEventListener { EventCodes = [ExecutionCompleteEvent.EventCode], PlanText = $"Log-Information \"completed {suffix}\";" };
         DB.EventListeners_CreateOrUpdateEventListener("OtterScript", Persistence.SerializeToPersistedObjectXml(listener), "Admin", YNIndicator.Yes, string.Join(",", listener.GetEventTypes()), appId.ToString(), "", "", "|||");
-        DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], null, null, null);
-        var occurrence = DB.Events_GetEventOccurrences(appId, 1, null).Single();
 
         var execution = await RunServiceUntilCompleteAsync(() => DB.Executions_GetExecutions(100, "C", null).FirstOrDefault(x => x.ExecutionMode_Code == "E" && x.PlanText_Bytes != null && PrivobexLib.UTF8Encoding.GetString(x.PlanText_Bytes).Contains(suffix))?.Execution_Id);
 
-        Assert.Equal(BuildCreatedEvent.EventCode, occurrence.Event_Code);
-        Assert.Equal(["1", "3.0"], DB.Events_GetEventOccurrence(occurrence.EventOccurence_Id).EventOccurenceDetails.OrderBy(d => d.Detail_Name).Select(d => d.Detail_Value));
-        Assert.Equal(["build created " + suffix], LogTexts(execution.Execution_Id));
+        Assert.Equal(["completed " + suffix], LogTexts(execution.Execution_Id));
+        var occurrence = DB.Events_GetEventOccurrences(appId, null, null).Last(o => o.Event_Code == ExecutionCompleteEvent.EventCode);
+        var detail = Assert.Single(DB.Events_GetEventOccurrence(occurrence.EventOccurence_Id).EventOccurenceDetails);
+        Assert.Equal("Execution_Id", detail.Detail_Name);
+        Assert.Equal(buildId, DB.Builds_GetPipelineStageTargetExecution(int.Parse(detail.Detail_Value)).Build_Id);
     }
 
     [Fact]

@@ -29,7 +29,7 @@ public sealed class ResourceMonitorDispatcher(TimeSpan throttle) : TaskRunner(Ta
             try
             {
                 var lastRun = job.LastRun_Date is DateTime last ? new DateTimeOffset(DateTime.SpecifyKind(last, DateTimeKind.Utc)) : since;
-                if (Persistence.DeserializeFromPersistedObjectXml(job.RepositoryMonitor_Configuration) is not ResourceMonitor
+                if (!Persistence.TryDeserializeFromPersistedObjectXml<ResourceMonitor>(job.RepositoryMonitor_Configuration, out _)
                     || !(new CronExpression(job.CronExpression_Text).GetNextValidTimeAfter(lastRun > since ? lastRun : since) <= now))
                     continue;
 
