@@ -13,7 +13,7 @@ public sealed class ReleaseTemplate
 {
     public string Name { get; set; }
     public string Pipeline { get; set; }
-    public IList<ReleaseDeployableTemplate> Deployables { get; set; }
+    public IList<ReleaseDeployableTemplate> Deployables { get; set; } = new List<ReleaseDeployableTemplate>();
     public DefaultDeployableOption DefaultDeployableOption { get; set; }
     public IList<TemplateVariable> ReleaseVariables { get; set; }
     public IList<TemplateVariable> BuildVariables { get; set; }

@@ -83,6 +83,27 @@ namespace Privobex.Web.Controls.SimpleHtml
             }
         }
 
+        /// <summary>
+        /// An element that must have an id and was given none takes one from its place in the page's control tree
+        /// ("e" and the child indexes down to it), so the request that renders it and its postback agree on it.
+        /// </summary>
+        public override string ID
+        {
+            get
+            {
+                var id = base.ID;
+                if (string.IsNullOrEmpty(id) && ((IMandatoryClientIdPolicyContainer)this).IsIdRequired == true && this.Page != null)
+                {
+                    id = string.Empty;
+                    for (Control c = this; c.Parent != null; c = c.Parent)
+                        id = "_" + c.Parent.Controls.IndexOf(c).ToString(System.Globalization.CultureInfo.InvariantCulture) + id;
+                    base.ID = id = "e" + id;
+                }
+                return id;
+            }
+            set => base.ID = value;
+        }
+
         string IMandatoryClientIdPolicyContainer.ID
         {
             get
@@ -139,6 +160,7 @@ namespace Privobex.Web.Controls.SimpleHtml
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
+            _ = this.ID; // one that must have an id takes it here, before a posted value is looked up by it
             this.EnsureChildControls();
         }
 
@@ -194,9 +216,10 @@ namespace Privobex.Web.Controls.SimpleHtml
 
         private string GetRenderedId()
         {
-            if (this.IsIdRequired == false)
+            var required = ((IMandatoryClientIdPolicyContainer)this).IsIdRequired;
+            if (required == false)
                 return null;
-            if (this.IsIdRequired == true && string.IsNullOrEmpty(this.ID))
+            if (required == true && string.IsNullOrEmpty(this.ID))
                 this.ID = "e" + Interlocked.Increment(ref autoIdCounter).ToString(System.Globalization.CultureInfo.InvariantCulture);
             return string.IsNullOrEmpty(this.ID) ? null : this.ClientID;
         }
