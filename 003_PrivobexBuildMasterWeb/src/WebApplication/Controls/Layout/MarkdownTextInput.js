@@ -5,8 +5,11 @@ var MarkdownTextInput = {
         function byId(id) {
             return document.getElementById(id) || document.querySelector('[id$="_' + id + '"]');
         }
-        var input = byId(args.InputId);
         var preview = byId(args.PreviewHostId);
+        // a text box given no id is the one in the same tabs as the preview
+        var input = args.InputId && byId(args.InputId);
+        for (var p = preview; p && !input; p = p.parentElement)
+            input = p.querySelector('textarea');
         var vm = { message: ko.observable('') };
         $(byId(args.PreviewTabHeadingId)).on('click', function () {
             $.post(args.GetPreviewUrl, { input: input ? input.value : '' })

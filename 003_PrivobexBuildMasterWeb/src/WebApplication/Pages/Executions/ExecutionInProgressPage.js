@@ -19,8 +19,9 @@ var ExecutionInProgressPage = {
             if (data.RedirectUrl) vm.redirectUrl(data.RedirectUrl);
             (data.Executions || []).forEach(function (e) {
                 if (e.Id === args.InitialExecutionId) {
+                    // the log is read from a sequence on (inclusive): the next read starts after the last line taken
                     (e.Log || []).forEach(function (l) { vm.log.push(l); });
-                    if (e.MaxLogSequence != null) nextLogSequence = e.MaxLogSequence;
+                    if ((e.Log || []).length && e.MaxLogSequence != null) nextLogSequence = e.MaxLogSequence + 1;
                 }
             });
             vm.ended(!!data.ExecutionsEnded);
