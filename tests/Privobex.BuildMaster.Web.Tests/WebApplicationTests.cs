@@ -158,6 +158,35 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains(name + " Overview", html);
         }
 
+        /// <summary>The advanced settings page's restart (its data URL) unloads the application's domain; the same server then serves a fresh one.</summary>
+        [Fact]
+        public async Task Restart_FromTheAdvancedSettingsPage_LeavesTheSameServerServingTheApplication()
+        {
+            var (client, _) = this.host.CreateClient();
+            await LogInAsync(client, "Admin", "Admin");
+            var page = await client.GetStringAsync("/administration/all-settings");
+
+            var response = await client.PostAsync(Regex.Match(page, "\"DataUrl\":\"([^\"]+)\"").Groups[1].Value, new StringContent(string.Empty));
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+
+            // The old domain answers until it unloads; then the server starts the application in a fresh one.
+            bool down = false, up = false;
+            for (int attempt = 0; attempt < 300 && !up; attempt++)
+            {
+                try
+                {
+                    using var health = await client.GetAsync("/health");
+                    up = down && health.StatusCode == HttpStatusCode.OK;
+                }
+                catch (HttpRequestException)
+                {
+                    down = true;
+                }
+                await Task.Delay(100);
+            }
+            Assert.True(up);
+        }
+
         /// <summary>Posts the log-in form back the way its button does (WebForms postback of the page's own fields).</summary>
         private static async Task<HttpResponseMessage> LogInAsync(HttpClient client, string userName, string password)
         {

@@ -78,7 +78,7 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication
             foreach (var prefix in prefixes)
                 this.listener.Prefixes.Add(prefix.EndsWith("/") ? prefix : prefix + "/");
             this.listener.Start();
-            AppDomain.CurrentDomain.DomainUnload += (s, e) => this.listener.Close();
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => this.listener.Stop();
 
             new Thread(this.Listen) { IsBackground = true }.Start();
         }
