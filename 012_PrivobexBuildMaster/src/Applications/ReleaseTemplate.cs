@@ -13,11 +13,11 @@ public sealed class ReleaseTemplate
 {
     public string Name { get; set; }
     public string Pipeline { get; set; }
-    public IList<ReleaseDeployableTemplate> Deployables { get; set; }
+    public IList<ReleaseDeployableTemplate> Deployables { get; set; } = [];
     public DefaultDeployableOption DefaultDeployableOption { get; set; }
-    public IList<TemplateVariable> ReleaseVariables { get; set; }
-    public IList<TemplateVariable> BuildVariables { get; set; }
-    public IList<TemplateVariable> DeploymentVariables { get; set; }
+    public IList<TemplateVariable> ReleaseVariables { get; set; } = [];
+    public IList<TemplateVariable> BuildVariables { get; set; } = [];
+    public IList<TemplateVariable> DeploymentVariables { get; set; } = [];
 
     /// <summary>
     /// Loads a release template by name from the rafts the application sees; errors (an empty or

@@ -338,8 +338,8 @@ public sealed partial class Pipeline
         if (this.Variables?.Count > 0)
         {
             this.MigrateLegacyVariables(this.Variables);
-            this.Variables = null;
         }
+        this.Variables = new Dictionary<string, VariableValueJsonModel>();
 
         // Remove renamed stage names for any stage that doesn't have the first name (in prior implementations, only the first name was saved)
         foreach (var stageWithRenamedName in this.Stages.GroupBy(s => s.Name).SelectMany(g => g.Where((s, i) => i > 0)))
@@ -420,8 +420,8 @@ public sealed partial class Pipeline
             if (stage.Variables?.Count > 0)
             {
                 this.MigrateLegacyVariables(stage.Variables, stage);
-                stage.Variables = null;
             }
+            stage.Variables = new Dictionary<string, VariableValueJsonModel>();
 
             if (stage.PreDeploymentSteps != null)
             {
@@ -436,8 +436,8 @@ public sealed partial class Pipeline
                     this.EventListeners.Add(script);
                 }
 
-                stage.PreDeploymentSteps = null;
             }
+            stage.PreDeploymentSteps = [];
 
             if (stage.PostDeploymentSteps != null)
             {
@@ -449,8 +449,8 @@ public sealed partial class Pipeline
                     this.EventListeners.Add(script);
                 }
 
-                stage.PostDeploymentSteps = null;
             }
+            stage.PostDeploymentSteps = [];
 
             if (stage.PostDeploymentEventListeners != null)
             {
@@ -478,8 +478,8 @@ public sealed partial class Pipeline
                     this.EventListeners.Add(transferEventListener2);
                 }
 
-                stage.PostDeploymentEventListeners = null;
             }
+            stage.PostDeploymentEventListeners = [];
         }
 
         if (this.PostDeploymentOptions?.DeployRelease == true)
@@ -509,7 +509,12 @@ public sealed partial class Pipeline
                 }
             );
         }
-        this.PostDeploymentOptions = null;
+        if (this.PostDeploymentOptions?.DeployRelease == false)
+            this.eventListeners.RemoveAll(l => l is DeployReleaseEventListener);
+        if (this.PostDeploymentOptions?.CancelReleases == false)
+            this.eventListeners.RemoveAll(l => l is CancelReleasesEventListener);
+        if (this.PostDeploymentOptions?.CreateRelease == false)
+            this.eventListeners.RemoveAll(l => l is CreateReleaseEventListener);
 
 
         // The three kinds of release listener above can already be present in the saved
@@ -519,6 +524,8 @@ public sealed partial class Pipeline
         {
             this.eventListeners.Remove(emptyRunOnce);
         }
+        // The older pages read and edit the legacy members: they are left empty, and the options mirror the listeners.
+        this.PostDeploymentOptions = new() { DeployRelease = this.eventListeners.OfType<DeployReleaseEventListener>().Any(), CancelReleases = this.eventListeners.OfType<CancelReleasesEventListener>().Any(), CreateRelease = this.eventListeners.OfType<CreateReleaseEventListener>().Any() };
     }
 
     private void MigrateLegacyVariables(IDictionary<string, VariableValueJsonModel> variables, PipelineStage? stage = null)

@@ -56,7 +56,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             var txtPlan = new SimpleInput
             {
                 Required = true,
-                Value = target?.PlanName,
+                Value = target?.ScriptId,
                 GetAutoCompleteValuesWithContext = async (string val, HttpContext ctx) =>
                 {
                     // Autocomplete offers the plans visible to this application, shown as
@@ -93,7 +93,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             // One option per existing position. When editing, the option at the target's own index
             // is preselected, so saving without a change keeps its order.
             var ddlSequence = new SelectList(
-                stage.Targets.Select((t, i) => new SelectListItem($"{i} - {t.EnvironmentName} ({t.PlanName})", i.ToString(), i == this.Index))
+                stage.Targets.Select((t, i) => new SelectListItem($"{i} - {t.EnvironmentName} ({t.ScriptId})", i.ToString(), i == this.Index))
             );
             // A new target gets an extra, preselected option with an empty value. It is meant to
             // leave the target at the end, where Add puts it, instead of moving it.

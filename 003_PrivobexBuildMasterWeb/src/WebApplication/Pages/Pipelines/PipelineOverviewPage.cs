@@ -493,7 +493,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                                     {
                                         Visible = (stage.TargetExecutionMode == TargetExecutionMode.Sequential),
                                     },
-                                    new PlanHyperlink(target.PlanName, this.PipelineId.ApplicationId),
+                                    new PlanHyperlink(target.ScriptId, this.PipelineId.ApplicationId),
                                     " to ",
                                     GetServerContextHtml(target)
                                 ),

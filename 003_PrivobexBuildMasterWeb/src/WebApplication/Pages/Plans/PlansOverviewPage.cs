@@ -61,23 +61,20 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 
             bool canEdit = WebUserContext.CanPerformTask(BuildMasterSecuredTask.Plans_ManageDefinition);
             // Deferred query: the Any() checks and the table binding may each run it.
-            var plans = DB.Plans_GetPlans(null, PlanTypes.Deployment).OrderBy(p => p.Plan_Name);
+            var plans = RaftItems.GetItems(ApplicationId.Global, RaftItemType.Plan).OrderBy(p => p.Name);
             var infoBox = new InfoBox(InfoBoxType.Information, "No Global Plans have been configured. A Global Plan is a plan that can be accessed by " +
                 "any application or scheduled task and can perform numerous tasks using OtterScript.")
             { Visible = !plans.Any() };
 
             var list = new StyledTable(
-                new StyledTableHeaderRow("Plan Name", "Version", "Last Modified", "Environment", ""),
+                new StyledTableHeaderRow("Plan Name", "Version", "Last Modified", ""),
                 from p in plans
                 select new StyledTableRow(
-                    new PopupHyperlink(PlanEditorPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.OtterScriptPlan, p.Plan_Name)), p.Plan_Name),
-                    new A(PlanVersionsPage.BuildUrl(p.Plan_Id), p.PlanVersion_Id.ToString()),
-                    WUtil.FormatFriendlyUserActionTime(p.ModifiedBy_User_Name, p.ModifiedOn_Date),
-                    p.Environment_Name ?? "-",
+                    new PopupHyperlink(PlanEditorPage.BuildUrl(p.RaftItemId), p.Name),
+                    new A(Rafts.ListRaftItemVersionsPage.BuildUrl(p.RaftItemId), p.ItemVersion),
+                    WUtil.FormatFriendlyUserActionTime(p.ModifiedByUser, p.LastWriteTime.UtcDateTime),
                     new ActionButtonContainer(
-                        new ModalHyperLink(EditPlanDetailsPage.BuildUrl(p.Plan_Id), "edit details"),
-                        " | ",
-                        new ModalHyperLink(DeletePlanPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.OtterScriptPlan, p.Plan_Name)), "delete")
+                        new ModalHyperLink(DeletePlanPage.BuildUrl(p.RaftItemId), "delete")
                     )
                     {
                         Visible = canEdit
@@ -86,7 +83,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                 {
                     // PlanName from the query string marks the matching row, for example a link
                     // back to a plan by name.
-                    Class = (p.Plan_Name == this.PlanName) ? "highlight" : ""
+                    Class = (p.Name == this.PlanName) ? "highlight" : ""
                 }
             )
             { Visible = plans.Any() };
@@ -134,7 +131,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                     new GlobalAssetsTabs(GlobalAssetsTabs.SelectedTab.Plans),
                     infoBox,
                     list,
-                    new ActionButtonContainer(new OpenModalButtonLink(CreatePlanPage.BuildUrl(PlanTypes.Deployment), "Create Plan"))
+                    new ActionButtonContainer(new OpenModalButtonLink(Scripts.CreateScriptPage.BuildUrl(RaftItemType.Plan), "Create Plan"))
                     {
                         Visible = canEdit
                     },

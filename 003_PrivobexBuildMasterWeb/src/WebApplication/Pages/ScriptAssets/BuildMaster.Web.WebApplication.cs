@@ -101,44 +101,29 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
     [Privobex.Security.SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ScriptAssets_Manage)]
     internal sealed class DeleteTextTemplatePage : BuildMasterSimplePage, Privobex.BuildMaster.Web.Security.IScopedByApplication
     {
-        private readonly Lazy<Privobex.BuildMaster.Data.Tables.TextTemplates> script;
-
-        public DeleteTextTemplatePage()
-        {
-            this.script = new Lazy<Privobex.BuildMaster.Data.Tables.TextTemplates>(() => Privobex.BuildMaster.Data.DB.TextTemplates_GetTemplate(this.TextTemplateId));
-        }
-
-        [Privobex.Web.HttpArgs.QueryStringArgument()]
-        public int TextTemplateId { get; set; }
+        [Privobex.BuildMaster.Web.RaftItemIdQueryStringArgument(ItemType = Privobex.Extensibility.RaftRepositories.RaftItemType.TextTemplate)]
+        public Privobex.BuildMaster.Rafts.RaftItemId TextTemplateId { get; set; }
         /// <summary>
-        /// Scoping is taken from the template row itself, so permission checks apply to the
-        /// template's own application rather than anything in the query string; a missing template
-        /// gives null.
+        /// Scoping is taken from the template's raft item id, so permission checks apply to the
+        /// template's own application.
         /// </summary>
-        int? Privobex.BuildMaster.Web.Security.IScopedByApplication.ApplicationId => this.script.Value?.Application_Id;
+        int? Privobex.BuildMaster.Web.Security.IScopedByApplication.ApplicationId => this.TextTemplateId.ApplicationId;
 
-        public static string BuildUrl(int textTemplateId)
+        public static string BuildUrl(Privobex.BuildMaster.Rafts.RaftItemId textTemplateId)
         {
             return Privobex.Web.HttpArgs.HttpArgumentProvider.BuildUrl<DeleteTextTemplatePage>(Arg("TextTemplateId", textTemplateId));
         }
 
         protected override void CreateChildControls()
         {
-            // An unknown TextTemplateId renders an empty modal rather than an error, unlike the
-            // edit pages which return 404.
-            if (this.script.Value == null)
-                return;
-
-            this.Title = "Delete " + this.script.Value.Template_Name + " Text Template";
+            this.Title = "Delete " + this.TextTemplateId.ItemName + " Text Template";
 
             var btnDelete = new Privobex.Web.Controls.ButtonLinks.PostBackButtonLink
             {
                 InnerText = "Delete Template",
                 ClickAsync = async () =>
                 {
-                    // Deletion uses the id from the query string, not the loaded row, so it relies
-                    // on the same id still resolving at postback.
-                    await new Privobex.BuildMaster.Data.DB.Context(false).TextTemplates_DeleteTemplateAsync(this.TextTemplateId);
+                    await Privobex.BuildMaster.Rafts.RaftItems.DeleteItemAsync(this.TextTemplateId);
                     Privobex.Web.PageFree.IPrivobexPageExtensions.CloseModalWindow(this);
                 }
             };
@@ -146,7 +131,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
             this.MainContent.Add(
                 Privobex.Web.Controls.InfoBox.Warning(
                     "Are you sure you want to delete the ",
-                    new Privobex.Web.Controls.SimpleHtml.B(this.script.Value.Template_Name),
+                    new Privobex.Web.Controls.SimpleHtml.B(this.TextTemplateId.ItemName),
                     " text template? This cannot be undone."
                 ),
                 new Privobex.Web.Controls.Layout.ActionButtonContainer(btnDelete, new Privobex.Web.Controls.ButtonLinks.CloseModalButtonLink())

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Controls;
@@ -7,6 +8,10 @@ using Privobex.Extensibility.RaftRepositories;
 using Privobex.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
+using Privobex.Web.Controls.Layout;
+using Privobex.BuildMaster.Web.WebApplication.Controls.Layout;
+using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
+using StyledTable = Privobex.Web.Controls.StyledTable;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 using Ap = Privobex.BuildMaster.Web.WebApplication.Pages.Plans;
@@ -30,6 +35,32 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Scripts
         public static string BuildUrl(ApplicationId applicationId = default, bool? global = default)
         {
             return BuildUrlBase<ListScriptsPage>(applicationId, Arg("Global", global));
+        }
+
+        protected override void CreateChildControls()
+        {
+            // The plans, modules and scripts of the application (or the global ones), filtered by Type, at most Count of them (50 by default).
+            var appId = this.Global ? ApplicationId.Global : this.ApplicationId;
+            int count = this.Count == "all" ? int.MaxValue : AH.ParseInt(this.Count) ?? 50;
+            var items = RaftItems.GetItems(appId, RaftItemType.Plan, RaftItemType.Module, RaftItemType.Script).Where(this.IsValidItem).Take(count).Select(i => new UnifiedScriptItem(i)).ToList();
+
+            var table = new StyledTable(new StyledTableHeaderRow("Name", "Type", "Version", "Last Modified", " "));
+            foreach (var i in items)
+            {
+                table.Rows.Add(
+                    new StyledTableRow(
+                        i.OpenerLink ?? new Span(i.Name),
+                        i.TypeName,
+                        i.VersionsControl,
+                        WUtil.FormatFriendlyUserActionTime(i.LastModifiedBy, i.LastModifiedDate),
+                        new ModalHyperLink(i.GetDeleteUrl?.Invoke(i.ItemId), "delete") { Visible = i.CanManage && i.GetDeleteUrl != null }
+                    )
+                );
+            }
+            if (items.Count == 0)
+                table.Rows.Add(new StyledTableRow(new StyledTableCell("There are no scripts.") { ColumnSpan = 5 }));
+
+            this.MainContent.Add(new BuildMasterBanner(this.ApplicationId, this.Title), new ContentContainer(table));
         }
 
         private bool IsValidItem(RaftItemLoadResults itm)

@@ -39,7 +39,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ScriptAss
             // agree.
             var canEdit = WebUserContext.CanPerformTask(BuildMasterSecuredTask.AdminManageScripts);
 
-            var textTemplates = DB.TextTemplates_GetTemplates(null);
+            var textTemplates = RaftItems.GetItems(ApplicationId.Global, RaftItemType.TextTemplate);
             // IsIdRequired gives the table a client id, which UpdateOnClose needs to refresh it
             // after a delete.
             var tblTextTemplates = new StyledTable(new StyledTableHeaderRow("Template Name", "Size", "")) { IsIdRequired = true };
@@ -47,12 +47,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ScriptAss
             {
                 tblTextTemplates.Rows.Add(
                     new StyledTableRow(
-                        new PopupHyperlink(EditTextTemplatePage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, template.Application_Id, RaftItemType.TextTemplate, template.Template_Name)), template.Template_Name),
-                        Util.Files.GetShortFileSize(template.Template_Bytes.Length),
+                        new PopupHyperlink(EditTextTemplatePage.BuildUrl(template.RaftItemId), template.Name),
+                        Util.Files.GetShortFileSize(template.Item.ItemSize ?? 0),
                         new ActionButtonContainer(
                                 new SmallDeleteButton
                                 {
-                                    Href = DeleteTextTemplatePage.BuildUrl(template.TextTemplate_Id),
+                                    Href = DeleteTextTemplatePage.BuildUrl(template.RaftItemId),
                                     Visible = canEdit,
                                     UpdateOnClose = tblTextTemplates
                                 }

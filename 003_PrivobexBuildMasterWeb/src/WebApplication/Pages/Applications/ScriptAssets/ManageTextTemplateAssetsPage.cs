@@ -61,9 +61,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ScriptAsset
             // Unlike the script pages, this check passes no applicationId, so edit rights are
             // tested without scoping to this application.
             bool canEdit = WebUserContext.CanPerformTask(BuildMasterSecuredTask.Scripts_EditScripts);
-            // Rows with a null Application_Id are dropped, so only templates owned by this
-            // application are listed.
-            var templates = new DB.Context(false).TextTemplates_GetTemplates(this.ApplicationId).Where(t => t.Application_Id != null).ToList();
+            // Only templates owned by this application are listed.
+            var templates = RaftItems.GetItems(this.ApplicationId, RaftItemType.TextTemplate);
 
             // The third header cell is empty; it sits over the delete button column.
             var table = new StyledTable(new StyledTableHeaderRow("Template Name", "Size", ""))
@@ -75,12 +74,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ScriptAsset
             {
                 table.Rows.Add(
                     new StyledTableRow(
-                        new PopupHyperlink(EditTextTemplatePage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, template.Application_Id, RaftItemType.TextTemplate, template.Template_Name)), template.Template_Name),
-                        Util.Files.GetShortFileSize(template.Template_Bytes.Length),
+                        new PopupHyperlink(EditTextTemplatePage.BuildUrl(template.RaftItemId), template.Name),
+                        Util.Files.GetShortFileSize(template.Item.ItemSize ?? 0),
                         new ActionButtonContainer(
                             new SmallDeleteButton
                             {
-                                Href = DeleteTextTemplatePage.BuildUrl(template.TextTemplate_Id),
+                                Href = DeleteTextTemplatePage.BuildUrl(template.RaftItemId),
                                 Visible = canEdit,
                                 UpdateOnClose = table
                             }
