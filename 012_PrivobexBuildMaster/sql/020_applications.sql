@@ -33,13 +33,15 @@ SELECT R.*, A."Application_Name", P."Pipeline_Id", P."Pipeline_Color"
 
 CREATE VIEW "Builds_Extended" AS
 SELECT B.*, A."Application_Name", R."Release_Number", R."Release_Name", R."Release_Sequence", R."ReleaseStatus_Name",
-       P."Pipeline_Id"
+       P."Pipeline_Id", LP.*
   FROM "Builds" B
        JOIN "Applications" A ON A."Application_Id" = B."Application_Id"
        LEFT JOIN "Releases" R ON R."Release_Id" = B."Release_Id"
        LEFT JOIN LATERAL (SELECT * FROM "Pipelines" P
                            WHERE P."Pipeline_Name" = B."Pipeline_Name" AND (P."Application_Id" = B."Application_Id" OR P."Application_Id" IS NULL)
-                           ORDER BY P."Application_Id" NULLS LAST LIMIT 1) P ON TRUE;
+                           ORDER BY P."Application_Id" NULLS LAST LIMIT 1) P ON TRUE
+       LEFT JOIN LATERAL (SELECT BP."PipelineStage_Name" AS "Latest_PipelineStage_Name", BP."Promotion_Id" AS "Latest_Promotion_Id", BP."Promoted_Date" AS "Latest_Promotion_Date"
+                            FROM "BuildPromotions" BP WHERE BP."Build_Id" = B."Build_Id" ORDER BY BP."Promotion_Id" DESC LIMIT 1) LP ON TRUE;
 
 CREATE VIEW "Builds_Slim" AS
 SELECT B."Build_Id", B."Application_Id", B."Release_Id", B."Pipeline_Name", B."CreatedOn_Date" FROM "Builds" B;

@@ -165,6 +165,52 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public async Task ClonedApplicationHasThePlansOfTheApplication()
+    {
+        var (name, appId) = NewApplicationWithPipeline();
+        RaftItems.WriteItem(RaftItemType.Plan, appId, "Deploy", "Log-Information cloned;");
+        var executionId = DB.Executions_CreateManualExecution("Clone", null).Value;
+
+        using (var log = ScopedExecutionLog.Create(executionId, "Clone"))
+            await new Privobex.BuildMaster.Extensibility.ManualExecutions.CloneApplicationExecution { ApplicationId = appId, NewApplicationName = name + "-clone" }.ExecuteAsync(new GeneralExecutionContext(executionId, log, CancellationToken.None));
+
+        var clone = DB.Applications_GetApplication(null, name + "-clone");
+        Assert.Equal("Log-Information cloned;", RaftItems.GetItem(RaftItemType.Plan, clone.Application_Id, "Deploy").Item.ReadAllText());
+    }
+
+    [Fact]
+    public async Task BackupToAPackageSourceUploadsThePackageToItsFeed()
+    {
+        BuildMasterSdkConfig.Initialize(); // as the service's start does
+        var (name, appId) = NewApplicationWithPipeline();
+        var tcp = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        tcp.Start();
+        var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)tcp.LocalEndpoint).Port}/upack/backups/";
+        tcp.Stop();
+        using var feed = new System.Net.HttpListener { Prefixes = { url } };
+        feed.Start();
+        var upload = Task.Run(async () =>
+        {
+            var request = await feed.GetContextAsync();
+            var body = new MemoryStream();
+            await request.Request.InputStream.CopyToAsync(body);
+            request.Response.StatusCode = 201;
+            request.Response.Close();
+            return (request.Request.HttpMethod, request.Request.Url.AbsolutePath, body);
+        });
+        var sourceId = DB.SecureResources_CreateOrUpdateSecureResource("backups-" + name, null, null, "G", Persistence.SerializeToPersistedObjectXml(new Privobex.Extensions.SecureResources.UniversalPackageSource { ApiEndpointUrl = url }), null).Value;
+        var executionId = DB.Executions_CreateManualExecution("Backup", null).Value;
+
+        using (var log = ScopedExecutionLog.Create(executionId, "Backup"))
+            await new Privobex.BuildMaster.Applications.ImportExport.ExportApplicationExecution { ApplicationIds = [appId], PackageVersion = "1.0.0", PackageSourceId = sourceId }.ExecuteAsync(new GeneralExecutionContext(executionId, log, CancellationToken.None));
+
+        var (method, path, package) = await upload;
+        Assert.Equal(("PUT", "/upack/backups/upload"), (method, path));
+        using var zip = new ZipArchive(package);
+        Assert.NotNull(zip.GetEntry("package/pipelines.json"));
+    }
+
+    [Fact]
     public async Task InvokeOperationRunsTheOperationItNamesWithItsArguments()
     {
         var (status, log, _) = await RunPlanAsync("Invoke-Operation (Name: \"Mocks::Start-Service\", Arguments: %(Name: MyService));");

@@ -78,10 +78,11 @@ public sealed class Artifact
     public Task<bool> FileExistsAsync(CancellationToken cancellationToken = default) => Task.FromResult(this.FileExists);
     public Task<Stream> OpenAsync(CancellationToken cancellationToken = default) => Task.FromResult<Stream>(new FileStream(this.FullPath, FileMode.Open, FileAccess.Read, FileShare.Read, 81920, true));
     public async Task<ZipArchive> OpenZipAsync(CancellationToken cancellationToken = default) => new ZipArchive(await this.OpenAsync(cancellationToken).ConfigureAwait(false), ZipArchiveMode.Read);
-    /// <summary>Removes the artifact's file (the purged artifact stays listed with its build).</summary>
+    /// <summary>Removes the artifact's file and its row.</summary>
     public void Delete()
     {
         if (this.FileExists)
             File.Delete(this.FullPath);
+        DB.AdminEdit_PurgeArtifact(this.BuildId, this.Name);
     }
 }

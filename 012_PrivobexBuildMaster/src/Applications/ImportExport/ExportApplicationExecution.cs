@@ -4,7 +4,10 @@ using System.Threading;
 using Newtonsoft.Json;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.GeneralExecutions;
+using Privobex.BuildMaster.Packages;
 using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Rafts;
+using Privobex.Extensibility.RaftRepositories;
 using Privobex.Diagnostics;
 using Privobex.Serialization;
 
@@ -13,7 +16,9 @@ namespace Privobex.BuildMaster.Applications.ImportExport;
 /// <summary>
 /// Exports applications as universal packages that <see cref="ImportApplicationExecution"/>
 /// reads back: upack.json at the root, and package/app.json (the application, its settings and
-/// its variables), package/pipelines.json (its own pipelines) and package/counts.json beside it.
+/// its variables), package/pipelines.json (its own pipelines), plans.json (its plans and modules),
+/// text-templates.json, scripts.json, secure-resources.json and package/counts.json beside it.
+/// Packages go to a folder, or to the package source named by its secure resource id.
 /// </summary>
 public sealed class ExportApplicationExecution : GeneralExecution
 {
@@ -53,13 +58,15 @@ public sealed class ExportApplicationExecution : GeneralExecution
 
     public override async Task ExecuteAsync(IGeneralExecutionContext context)
     {
-        if (string.IsNullOrEmpty(this.OutputDirectory))
+        if (string.IsNullOrEmpty(this.OutputDirectory) && this.PackageSourceId == 0)
         {
-            context.Log.LogError("No output directory is set; packages can only be written to a folder.");
+            context.Log.LogError("No output directory or package source is set.");
             return;
         }
 
-        Directory.CreateDirectory(this.OutputDirectory);
+        var feed = string.IsNullOrEmpty(this.OutputDirectory) ? new DecrepitProGetClient(DB.SecureResources_GetSecureResource(this.PackageSourceId)).UpackFeed : null;
+        if (feed == null)
+            Directory.CreateDirectory(this.OutputDirectory);
         foreach (var applicationId in this.ApplicationIds ?? [])
         {
             var application = DB.Applications_GetApplication(applicationId);
@@ -69,9 +76,14 @@ public sealed class ExportApplicationExecution : GeneralExecution
                 continue;
             }
 
-            var path = Path.Combine(this.OutputDirectory, $"{this.PackageName ?? application.Application_Name}-{this.PackageVersion}.upack");
+            var path = feed?.Endpoint.Uri.ToString() ?? Path.Combine(this.OutputDirectory, $"{this.PackageName ?? application.Application_Name}-{this.PackageVersion}.upack");
             context.Log.LogInformation($"Exporting {application.Application_Name} to {path}...");
             using var stream = await this.ExportApplicationAsync(applicationId, context.Log, context.CancellationToken);
+            if (feed != null)
+            {
+                await feed.UploadPackageAsync(stream, context.CancellationToken);
+                continue;
+            }
             using var file = File.Create(path);
             await stream.CopyToAsync(file, 81920, context.CancellationToken);
         }
@@ -83,6 +95,11 @@ public sealed class ExportApplicationExecution : GeneralExecution
         var application = DB.Applications_GetApplication(applicationId) ?? throw new ArgumentException($"There is no application with ID={applicationId}.", nameof(applicationId));
         var variables = await DB.Variables_GetVariablesForScopeAsync(Application_Id: applicationId);
         var pipelines = PipelineCache.GetApplicationPipelines(applicationId, includeInvalid: false, includeInactive: true).Select(p => new ExportedPipeline(p)).ToArray();
+        var items = RaftItems.GetItems(applicationId, RaftItemType.Plan, RaftItemType.Module, RaftItemType.TextTemplate, RaftItemType.Script).Select(i => i.Item).ToList();
+        var plans = items.Where(i => i.ItemType is RaftItemType.Plan or RaftItemType.Module).Select(i => new ExportedPlan(i)).ToArray();
+        var textTemplates = items.Where(i => i.ItemType == RaftItemType.TextTemplate).Select(i => new ExportedTextTemplate(i)).ToArray();
+        var scripts = items.Where(i => i.ItemType == RaftItemType.Script).Select(i => new ExportedScriptAsset(i)).ToArray();
+        var secureResources = DB.SecureResources_GetSecureResources(applicationId).Where(r => r.Application_Id == applicationId).Select(r => new ExportedSecureResource(r)).ToArray();
         cancellationToken.ThrowIfCancellationRequested();
 
         var buffer = new MemoryStream();
@@ -115,10 +132,14 @@ public sealed class ExportApplicationExecution : GeneralExecution
                 Variables = variables.Where(v => v.Application_Id == applicationId).Select(v => new ExportedVariable(v)).ToArray()
             });
             WriteJson(zip, "package/pipelines.json", pipelines);
-            WriteJson(zip, "package/counts.json", new ListCounts { Pipelines = pipelines.Length });
+            WriteJson(zip, "package/plans.json", plans);
+            WriteJson(zip, "package/text-templates.json", textTemplates);
+            WriteJson(zip, "package/scripts.json", scripts);
+            WriteJson(zip, "package/secure-resources.json", secureResources);
+            WriteJson(zip, "package/counts.json", new ListCounts { Pipelines = pipelines.Length, Plans = plans.Length, TextTemplates = textTemplates.Length, ScriptAssets = scripts.Length, SecureResources = secureResources.Length });
         }
 
-        log?.LogInformation($"Exported {application.Application_Name} with {variables.Count} variables and {pipelines.Length} pipelines.");
+        log?.LogInformation($"Exported {application.Application_Name} with {variables.Count} variables, {pipelines.Length} pipelines and {plans.Length} plans.");
         buffer.Position = 0;
         return buffer;
     }

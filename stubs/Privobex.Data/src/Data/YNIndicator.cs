@@ -3,9 +3,9 @@ namespace Privobex.Data;
 
 /// <summary>
 /// A yes/no flag stored by the database as the code "Y" or "N" (char(1)) or as a boolean.
-/// Converts to and from <see cref="bool"/> and from the codes "Y" and "N".
+/// Converts to and from <see cref="bool"/> and from the codes "Y" and "N"; sorts No before Yes.
 /// </summary>
-public readonly struct YNIndicator : IEquatable<YNIndicator>
+public readonly struct YNIndicator : IEquatable<YNIndicator>, IComparable<YNIndicator>
 {
     public static readonly YNIndicator Yes = new(true);
     public static readonly YNIndicator No = new(false);
@@ -38,6 +38,7 @@ public readonly struct YNIndicator : IEquatable<YNIndicator>
         char c => TryParse(c.ToString()) is YNIndicator p && this.Equals(p),
         _ => false
     };
+    public int CompareTo(YNIndicator other) => this.value.CompareTo(other.value);
     public override int GetHashCode() => this.value ? 1 : 0;
     public override string ToString() => this.value ? "Y" : "N";
 

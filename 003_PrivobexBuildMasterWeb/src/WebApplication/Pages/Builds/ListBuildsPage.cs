@@ -63,7 +63,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
             // If Count is missing or not a number, such as "all", ParseInt yields null and the
             // list uses 25.
             var history = new BuildHistory(
-                DB.Builds_GetBuilds(this.ApplicationId, this.ReleaseNumber, this.Status, Privobex.AH.ParseInt(this.Count) ?? 25),
+                DB.Builds_GetBuilds(this.ApplicationId, this.ReleaseNumber, this.Status == "any" ? null : this.Status, Privobex.AH.ParseInt(this.Count) ?? 25),
                 global
             );
 

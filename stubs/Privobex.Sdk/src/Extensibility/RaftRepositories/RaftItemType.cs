@@ -14,10 +14,6 @@ public enum RaftItemType
     Template = 5,
     Pipeline = 6,
     ReleaseTemplate = 7,
-    DeploymentPlan = 8,
-    PlanOfDeployment = 8,
-    BuildMasterDeploymentPlan = 8,
-    DeploymentPlanTemplate = 9,
     StandaloneJob = 10,
     StandaloneExecutable = 11,
     PowerShellScript = 12,
@@ -31,4 +27,16 @@ public enum RaftItemType
     List = 19,
     Event = 20,
     BuildFile = 21
+}
+
+/// <summary>The older names the product gives plan and module items: the same kinds, not kinds of their own.</summary>
+public static class RaftItemTypeNames
+{
+    extension(RaftItemType)
+    {
+        public static RaftItemType DeploymentPlan => RaftItemType.Plan;
+        public static RaftItemType PlanOfDeployment => RaftItemType.Plan;
+        public static RaftItemType BuildMasterDeploymentPlan => RaftItemType.Plan;
+        public static RaftItemType DeploymentPlanTemplate => RaftItemType.Module;
+    }
 }

@@ -4,7 +4,7 @@ using System.Web;
 
 namespace Privobex.Web.Handlers
 {
-    /// <summary>An asynchronous handler written as one method; the response's content type and encoding are set first.</summary>
+    /// <summary>An asynchronous handler written as one method; the response's content type and encoding are set and its query string arguments bound first.</summary>
     public abstract class SimpleAsyncHandler : IHttpAsyncHandler
     {
         protected virtual bool IsReusable => false;
@@ -19,6 +19,7 @@ namespace Privobex.Web.Handlers
         {
             context.Response.ContentType = this.ResponseContentType;
             context.Response.ContentEncoding = this.ResponseContentEncoding;
+            HttpArgs.HttpArgumentProvider.InitializeArguments(this, context);
             return this.ProcessRequestAsync(context);
         }
 
