@@ -30,6 +30,7 @@ public static class Program
         }
 
         Logger.AddMessenger(new ConsoleMessenger());
+        BuildMasterSdkConfig.Initialize(); // the HTTP clients package feeds are reached with, as the web application's module makes them
         ServiceHost host;
         try
         {
