@@ -435,7 +435,6 @@ public sealed partial class Pipeline
                     script.Event = PipelineEvent.BeforeExecution;
                     this.EventListeners.Add(script);
                 }
-
             }
             stage.PreDeploymentSteps = [];
 
@@ -448,7 +447,6 @@ public sealed partial class Pipeline
                     script.Event = step.RunOnFail ? PipelineEvent.AfterFailedExecution : PipelineEvent.AfterSuccessfulExecution;
                     this.EventListeners.Add(script);
                 }
-
             }
             stage.PostDeploymentSteps = [];
 
@@ -477,7 +475,6 @@ public sealed partial class Pipeline
                     transferEventListener2.PersistedConfigurationXml = Persistence.SerializeToPersistedObjectXml(el);
                     this.EventListeners.Add(transferEventListener2);
                 }
-
             }
             stage.PostDeploymentEventListeners = [];
         }
