@@ -30,8 +30,8 @@ public static class PrivobexExtensions
     /// <summary>The extension spelling of <see cref="AH.Switch{TKey, TResult}(TKey, IEqualityComparer{TKey})"/>.</summary>
     public static SwitchBuilder<TKey, TResult> Switch<TKey, TResult>(this TKey value, IEqualityComparer<TKey> comparer) => AH.Switch<TKey, TResult>(value, comparer);
 
-    /// <summary>The type's attribute of type <typeparamref name="T"/> (inherited ones included), or null.</summary>
-    public static T GetCustomAttribute<T>(this Type type) where T : Attribute => System.Reflection.CustomAttributeExtensions.GetCustomAttribute<T>(type, true);
+    /// <summary>The type's (first) attribute of type <typeparamref name="T"/> (inherited ones included), or null.</summary>
+    public static T GetCustomAttribute<T>(this Type type) where T : Attribute => (T)type.GetCustomAttributes(typeof(T), true).FirstOrDefault();
 
     /// <summary>The assembly's attribute of type <typeparamref name="T"/>, or null.</summary>
     public static T GetCustomAttribute<T>(this System.Reflection.Assembly assembly) where T : Attribute => System.Reflection.CustomAttributeExtensions.GetCustomAttribute<T>(assembly);

@@ -47,11 +47,6 @@ public sealed class SwitchBuilder<TKey, TResult> : ISwitch<TResult>
         return this;
     }
 
-    /// <summary>The matched result; with no match and no Default, an exception.</summary>
-    public TResult End()
-    {
-        if (!this.matched)
-            throw new InvalidOperationException("No case matched the value \"" + this.value + "\".");
-        return this.result;
-    }
+    /// <summary>The matched result; with no match and no Default, the type's default.</summary>
+    public TResult End() => this.result;
 }

@@ -420,7 +420,13 @@ public static class SlimBinaryFormatter
                 }
             }
 
-            if (members.Count == 0 && !typeof(Exception).IsAssignableFrom(type))
+            // A [Serializable] type (DriveInfo) is rebuilt from its fields, as the runtime's formatters do; others through their public setters.
+            if (members.Count == 0 && type.IsSerializable && !typeof(Exception).IsAssignableFrom(type))
+            {
+                for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+                    members.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsNotSerialized && seen.Add(f.Name)));
+            }
+            else if (members.Count == 0 && !typeof(Exception).IsAssignableFrom(type))
             {
                 members.AddRange(type.GetProperties(BindingFlags.Instance | BindingFlags.Public)
                     .Where(p => p.GetIndexParameters().Length == 0 && p.CanRead && p.GetSetMethod(true) != null));

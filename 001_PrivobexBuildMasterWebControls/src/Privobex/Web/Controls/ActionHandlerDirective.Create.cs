@@ -60,8 +60,13 @@ namespace Privobex.Web.Controls
             return directive;
         }
 
-        /// <summary>A static method keeps one handler (and so one URL); an instance's method gets a new one.</summary>
-        private static Delegate Cached(Delegate method, Delegate handler) => method.Target == null ? handlers.GetOrAdd(method, handler) : handler;
+        /// <summary>A static method keeps one handler (and so one URL); an instance's method gets a new one. The handler is checked as the method (its page's privileges).</summary>
+        private static Delegate Cached(Delegate method, Delegate handler)
+        {
+            handler = method.Target == null ? handlers.GetOrAdd(method, handler) : handler;
+            DynamicHttpHandling.SetCalledMethod(handler, method.Method);
+            return handler;
+        }
 
         /// <summary>A null argument is left out of the query string, and comes back as null (or the type's default).</summary>
         private static void AddArguments(ActionHandlerDirective directive, object[] args)

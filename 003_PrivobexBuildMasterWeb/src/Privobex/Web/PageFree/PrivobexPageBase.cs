@@ -15,7 +15,7 @@ namespace Privobex.Web.PageFree
     /// form holding main content, rendered in that order.
     /// </summary>
     [Undisclosed]
-    public abstract class PrivobexPageBase : Page, IPrivobexPage, IClientResourceHost
+    public abstract class PrivobexPageBase : Page, IPrivobexPage, IClientResourceHost, IClientResourceManagerHost
     {
         public static KeyValuePair<string, object> Arg(string name, object value) => new KeyValuePair<string, object>(name, value);
 
@@ -138,6 +138,9 @@ namespace Privobex.Web.PageFree
         {
             ctlClientResourceManager.IncludeClientResource(script);
         }
+
+        /// <summary>The older controls' spelling of <see cref="IncludeClientResource"/>.</summary>
+        public void IncludeScript(IClientResource script) => this.IncludeClientResource(script);
 
         /// <summary>
         /// CloseModalOptions takes priority over partial and full rendering; once it is set,

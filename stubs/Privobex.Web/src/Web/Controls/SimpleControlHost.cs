@@ -19,6 +19,19 @@ namespace Privobex.Web.Controls
                 this.HostedControl.WriteHtml(writer);
         }
 
+        /// <summary>System.Web controls inside a hosted container join the page's tree (through their topmost parent), so they post back.</summary>
+        protected override void OnInit(EventArgs e)
+        {
+            if (this.HostedControl is ISimpleControlContainer container && !(container is Control))
+            {
+                foreach (var root in (container.GetChildControls() ?? Enumerable.Empty<ISimpleControl>()).OfType<Control>().Select(TopmostParent).Where(c => !(c is Page)).Distinct().ToList())
+                    this.Controls.Add(root);
+            }
+            base.OnInit(e);
+        }
+
+        private static Control TopmostParent(Control control) => control.Parent == null ? control : TopmostParent(control.Parent);
+
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);

@@ -19,6 +19,7 @@ namespace Privobex.Web.Handlers
         private static readonly ConcurrentDictionary<string, Delegate> registered = new ConcurrentDictionary<string, Delegate>(StringComparer.OrdinalIgnoreCase);
         private static int closureCounter;
         private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, string> closureUrls = new System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, string>();
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, MethodInfo> calledMethods = new System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, MethodInfo>();
 
         public static void AddHandler(Handler handler)
         {
@@ -76,6 +77,9 @@ namespace Privobex.Web.Handlers
 
         public static string GetProcessRequestDelegateUrl(this Delegate processRequest) => GetDelegateUrl(processRequest);
 
+        /// <summary>A delegate that calls another method: its handler reports that method, whose attributes (privileges, licence) the module checks.</summary>
+        public static void SetCalledMethod(Delegate processRequest, MethodInfo method) => calledMethods.GetValue(processRequest, _ => method);
+
         /// <summary>The URL of a method scripts call for data (arguments by name, result as JSON).</summary>
         public static string GetJavascriptDataUrl(Delegate method) => GetDelegateUrl(method);
 
@@ -102,7 +106,7 @@ namespace Privobex.Web.Handlers
         {
             var key = url.TrimEnd('/');
             if (registered.TryGetValue(key, out var d))
-                return CreateHandler(d.Method, d.Target);
+                return CreateHandler(d.Method, d.Target, calledMethods.TryGetValue(d, out var called) ? called : null);
             var method = ResolveStaticMethod(key);
             return method == null ? null : CreateHandler(method, null);
         }
@@ -136,11 +140,11 @@ namespace Privobex.Web.Handlers
             return p.Length == 1 && p[0].ParameterType == typeof(HttpContext) && (m.ReturnType == typeof(void) || m.ReturnType == typeof(Task));
         }
 
-        private static IHttpHandler CreateHandler(MethodInfo method, object target)
+        private static IHttpHandler CreateHandler(MethodInfo method, object target, MethodInfo called = null)
         {
             if (IsRequestProcessor(method))
             {
-                return new DelegatingHttpHandler(method, ctx =>
+                return new DelegatingHttpHandler(called ?? method, ctx =>
                 {
                     var result = method.Invoke(target, new object[] { ctx });
                     return result as Task ?? Task.CompletedTask;

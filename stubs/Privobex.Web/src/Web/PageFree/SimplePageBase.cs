@@ -174,6 +174,7 @@ namespace Privobex.Web.PageFree
                     return;
                 var simple = new List<ISimpleControl>();
                 Collect(this, simple);
+                simple = simple.Distinct().ToList();
                 var posted = simple.OfType<ISimplePostControl>().Where(c => !(c is IPostBackDataHandler) && c.IsParticipatingInPost).ToList();
                 foreach (var control in posted)
                     control.SetValue(this.Request.Form[control.Key]);

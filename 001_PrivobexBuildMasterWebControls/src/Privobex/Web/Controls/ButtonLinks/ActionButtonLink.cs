@@ -62,10 +62,11 @@ namespace Privobex.Web.Controls.ButtonLinks
             string script =
                 Privobex.BuildMaster.Util.ConcatNE(new object[] { "if (confirm('", Privobex.BuildMaster.Util.JavaScript.JsonEncode(this.ConfirmationMessage, true), "')) " }) +
                 "$.inedobm_actionhyperlink(this.href,{" +
+                (this.UpdateOnClose == null ? (this.RefreshOnClose ? "refreshOnClose:true" : "") :
                 "partialrender:{" +
                 "selector:'" + HttpUtility.HtmlEncode(Privobex.BuildMaster.Util.JavaScript.JsonEncode(this.UpdateOnClose.GetSelector(), true)) + "'," +
                 "headerArgs:'" + HttpUtility.HtmlEncode(Privobex.BuildMaster.Util.JavaScript.JsonEncode(Privobex.BuildMaster.Util.CoalesceStr<string, string>(this.UpdateOnClose.Data, this.UpdateOnClose.Target.ID), true)) + "'" +
-                "}" +
+                "}") +
                 "});return false;";
 
             // The handler ends with "return false" so the browser does not also follow the href.
