@@ -403,3 +403,6 @@ SELECT 'Administrators', 'G', R."Role_Id", 'G' FROM "Roles" R WHERE R."Role_Name
 -- page checks users against the active directories.
 INSERT INTO "UserDirectories" ("UserDirectory_Name", "UserDirectory_Configuration", "Enabled_Indicator")
 VALUES ('Built-in', '<Privobex.BuildMaster.Extensibility.UserDirectories.BuiltInDirectory Assembly="Privobex.BuildMaster"><Properties /></Privobex.BuildMaster.Extensibility.UserDirectories.BuiltInDirectory>', TRUE);
+
+-- The service's name, as the installer names it (INEDOBMSVC): the older services overview asks the system about it.
+INSERT INTO "Configuration" ("Scope_Name", "Key_Name", "Value_Text") VALUES ('CoreEx', 'ServiceName', 'INEDOBMSVC');
