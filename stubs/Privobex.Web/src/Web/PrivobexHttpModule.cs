@@ -28,7 +28,6 @@ namespace Privobex.Web
             AddStep(app.AddOnPostResolveRequestCacheAsync, this.MapHandlerAsync);
             AddStep(app.AddOnPostMapRequestHandlerAsync, this.OnPostMapRequestHandlerAsync);
             AddStep(app.AddOnEndRequestAsync, this.EndRequestAsync);
-            app.PreRequestHandlerExecute += (s, e) => RequestContextFlow.Begin(((HttpApplication)s).Context);
             app.Error += (s, e) => this.Error((HttpApplication)s);
         }
 

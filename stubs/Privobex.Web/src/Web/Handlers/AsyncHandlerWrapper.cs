@@ -14,7 +14,8 @@ namespace Privobex.Web.Handlers
         public IHttpAsyncHandler Handler { get; }
         public bool IsReusable => this.Handler.IsReusable;
 
-        public IAsyncResult BeginProcessRequest(HttpContext context, AsyncCallback cb, object extraData) => this.Handler.BeginProcessRequest(context, cb, extraData);
+        /// <summary>The handler's awaits keep the request (Mono keeps <see cref="HttpContext.Current"/> per thread), as a page's do.</summary>
+        public IAsyncResult BeginProcessRequest(HttpContext context, AsyncCallback cb, object extraData) => RequestContextFlow.Run(() => this.Handler.BeginProcessRequest(context, cb, extraData));
 
         public void EndProcessRequest(IAsyncResult result) => this.Handler.EndProcessRequest(result);
 

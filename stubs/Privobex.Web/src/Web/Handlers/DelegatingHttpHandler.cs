@@ -54,7 +54,7 @@ namespace Privobex.Web.Handlers
                 return;
             }
 
-            this.process(context).GetAwaiter().GetResult();
+            TaskAsyncResult.Wait(RequestContextFlow.Run(() => this.process(context)), context);
         }
     }
 }

@@ -13,11 +13,8 @@ namespace Privobex.Web.Handlers
     {
         private const string Slot = "c";
 
-        /// <summary>Lets the request flow into the tasks this thread starts from now on (a plain async handler's awaits).</summary>
-        public static void Begin(HttpContext context) => CallContext.LogicalSetData(Slot, context);
-
         /// <summary>Starts <paramref name="start"/> with the current request flowing into its continuations.</summary>
-        public static Task Run(Func<Task> start)
+        public static T Run<T>(Func<T> start)
         {
             var context = HttpContext.Current;
             if (context == null)

@@ -58,6 +58,27 @@ namespace Privobex.Web.Handlers
             return result;
         }
 
-        public static void End(IAsyncResult result) => ((TaskAsyncResult)result).task.GetAwaiter().GetResult();
+        public static void End(IAsyncResult result) => Wait(((TaskAsyncResult)result).task, HttpContext.Current);
+
+        /// <summary>
+        /// Waits for a request's task. A Response.End (or Redirect) after an await aborts the pool thread the
+        /// continuation ran on (Mono's System.Web aborts whichever thread calls it), so the task ends with that
+        /// ThreadAbortException: the request is then completed, as Response.End does on the request's own thread,
+        /// rather than the exception being thrown on into System.Web's pipeline (as an error, or, where it resets an
+        /// abort this thread never had, failing there and leaving the request unanswered).
+        /// </summary>
+        public static void Wait(Task task, HttpContext context)
+        {
+            try
+            {
+                task.GetAwaiter().GetResult();
+            }
+            catch (ThreadAbortException)
+            {
+                if ((Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) != 0)
+                    Thread.ResetAbort(); // the continuation ran on this thread: the abort is the request's end, not this thread's
+                context?.ApplicationInstance?.CompleteRequest();
+            }
+        }
     }
 }
