@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Specialized;
+using System.Net;
+using System.Reflection;
+using System.Security;
+using System.Text.RegularExpressions;
+using System.Web;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Extensibility.UserDirectories;
+using Privobex.BuildMaster.Web.Security;
+using Privobex.Web.Handlers;
+using Privobex.Web.PageFree;
+using Xunit;
+
+namespace Privobex.BuildMaster.Web.Tests
+{
+    /// <summary>
+    /// Pages behind the licence check as the program routes them (the web assembly's page-free router, and the
+    /// delegate URLs the pages link to), on the schema BUILDMASTER_POSTGRES_CONNECTION_STRING names (tests/run sets it).
+    /// </summary>
+    public class PagesAsRoutedTests
+    {
+        private static readonly PageFreeHandler Pages = new PageFreeHandler(Assembly.Load("Privobex.BuildMaster.Web"));
+
+        static PagesAsRoutedTests()
+        {
+            BuildMasterSdkConfig.Initialize(); // as the module's first request does: the user context the pages check
+        }
+
+        /// <summary>The credential editor's inputs (an extension editor's) post back, and their values are saved.</summary>
+        [Fact]
+        public void CredentialEditor_PostedBack_SavesTheEditorsValues()
+        {
+            var url = "/secure-credentials/edit?Type=Privobex.Extensions.Credentials.UsernamePasswordCredentials%2cPrivobex.Sdk";
+            var name = "cred-" + Guid.NewGuid().ToString("N");
+            var page = AsAdmin("GET", url, null, out _);
+
+            var form = new NameValueCollection
+            {
+                ["__EVENTTARGET"] = Regex.Match(HttpUtility.HtmlDecode(page), @"__doPostBack\('([^']+)'").Groups[1].Value,
+                ["__EVENTARGUMENT"] = string.Empty,
+                [InputAfter(page, "Credential name:")] = name,
+                [InputAfter(page, "User name:")] = "alice",
+                [InputAfter(page, "Password:")] = "secret"
+            };
+            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+                form[hidden.Groups[1].Value] = form[hidden.Groups[1].Value] ?? HttpUtility.HtmlDecode(hidden.Groups[2].Value);
+            AsAdmin("POST", url, form, out int status);
+
+            Assert.Equal(200, status);
+            var saved = DB.Credentials_GetCredentialByName(name).Configuration_Xml;
+            Assert.Contains("UserName=\"alice\"", saved);
+            Assert.Contains("Password=\"secret\"", saved);
+        }
+
+        /// <summary>The users page's delete link, asked for by a user holding no task, is refused by the page's own [SecuredTaskRequired].</summary>
+        [Fact]
+        public void UsersPageDeleteLink_ForAUserWithoutPrivileges_IsRefused()
+        {
+            var name = "carol-" + Guid.NewGuid().ToString("N");
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            var link = WebUtility.HtmlDecode(Regex.Match(AsAdmin("GET", "/administration/security/users", null, out _), "href=\"(/0x44/[^\"]*arg1=" + name + ")\"").Groups[1].Value);
+
+            Exception refused = null;
+            PageHost.Run(null, "GET", link, null, ctx =>
+            {
+                WebUserContext.SetUser(new BuiltInDirectory.BuiltInUser("stranger", "Stranger", null));
+                ctx.Handler = DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, "GET", null, null));
+                refused = Record.Exception(() => ValidateSecurityTasks(ctx));
+                return refused == null ? ctx.Handler : new DelegatingHttpHandler(c => { });
+            });
+
+            Assert.IsAssignableFrom<SecurityException>(refused?.InnerException);
+            Assert.NotEmpty(DB.Users_GetUser(name).Users);
+        }
+
+        /// <summary>The in-progress page's cancel ([AjaxMethod]) checks its privilege after an await: the request's user is still known there.</summary>
+        [Fact]
+        public void CancelExecution_AsAdmin_CancelsTheExecutionAfterItsAwaits()
+        {
+            var executionId = DB.Executions_CreateManualExecution("Test", null);
+
+            var url = "/0x44/Privobex.BuildMaster.Web/Privobex.BuildMaster.Web.WebApplication.Pages.Executions.ExecutionInProgressPage/CancelExecution?executionId=" + executionId;
+            PageHost.Run(null, "GET", url, null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, "GET", null, null));
+            }, out int status);
+
+            Assert.Equal(302, status);
+            Assert.NotNull(DB.Executions_GetExecution(executionId).CanceledOn_Date);
+        }
+
+        private static string AsAdmin(string verb, string url, NameValueCollection form, out int status)
+            => PageHost.Run(null, verb, url, form, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            }, out status);
+
+        /// <summary>The module's own check of a mapped handler's privileges (it runs before the handler).</summary>
+        private static void ValidateSecurityTasks(HttpContext context)
+        {
+            var app = new HttpApplication();
+            typeof(HttpApplication).GetField("context", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(app, context);
+            Type.GetType("Privobex.BuildMaster.Web.WebApplication.BuildMasterHttpModule, Privobex.BuildMaster.Web")
+                .GetMethod("ValidateSecurityTasks", BindingFlags.Static | BindingFlags.NonPublic)
+                .Invoke(null, new object[] { app });
+        }
+
+        private static string InputAfter(string page, string label)
+        {
+            var input = Regex.Match(page, Regex.Escape(label) + "</label>.*?<(?:input|textarea)[^>]*\\sname=\"([^\"]+)\"", RegexOptions.Singleline);
+            Assert.True(input.Success, "No named input after " + label);
+            return input.Groups[1].Value;
+        }
+    }
+}
