@@ -43,9 +43,9 @@ namespace Privobex.BuildMaster.Web.Tests
             var html = Get("/secure-credentials/edit?CredentialId=" + id);
 
             Assert.Contains("Edit " + name + " Secure Credential", html);
-            Assert.Contains("<label class=\"label\">User name:</label><div class=\"field\"><input type=\"text\" value=\"alice\" />", html);
+            Assert.Matches("<label class=\"label\">User name:</label><div class=\"field\"><input type=\"text\" value=\"alice\" name=\"[^\"]+\" />", html);
             // A stored secret is never written back to the browser; the field says it is kept.
-            Assert.Matches("<label class=\"label\">Password:</label><div class=\"field\"><input type=\"password\"[^>]* placeholder=\"unchanged\"", html);
+            Assert.Matches("<label class=\"label\">Password:</label><div class=\"field\"><input placeholder=\"unchanged\" type=\"password\"", html);
             Assert.DoesNotContain("s3cret", html);
         }
 
