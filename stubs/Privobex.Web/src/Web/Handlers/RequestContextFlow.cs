@@ -14,7 +14,7 @@ namespace Privobex.Web.Handlers
         private const string Slot = "c";
 
         /// <summary>Starts <paramref name="start"/> with the current request flowing into its continuations.</summary>
-        public static Task Run(Func<Task> start)
+        public static T Run<T>(Func<T> start)
         {
             var context = HttpContext.Current;
             if (context == null)
