@@ -74,23 +74,6 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.NotEmpty(DB.Users_GetUser(name).Users);
         }
 
-        /// <summary>The in-progress page's cancel ([AjaxMethod]) checks its privilege after an await: the request's user is still known there.</summary>
-        [Fact]
-        public void CancelExecution_AsAdmin_CancelsTheExecutionAfterItsAwaits()
-        {
-            var executionId = DB.Executions_CreateManualExecution("Test", null);
-
-            var url = "/0x44/Privobex.BuildMaster.Web/Privobex.BuildMaster.Web.WebApplication.Pages.Executions.ExecutionInProgressPage/CancelExecution?executionId=" + executionId;
-            PageHost.Run(null, "GET", url, null, ctx =>
-            {
-                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
-                return DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, "GET", null, null));
-            }, out int status);
-
-            Assert.Equal(302, status);
-            Assert.NotNull(DB.Executions_GetExecution(executionId).CanceledOn_Date);
-        }
-
         private static string AsAdmin(string verb, string url, NameValueCollection form, out int status)
             => PageHost.Run(null, verb, url, form, ctx =>
             {

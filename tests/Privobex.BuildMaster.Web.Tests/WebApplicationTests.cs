@@ -80,20 +80,29 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("\"" + key + "\"", await response.Content.ReadAsStringAsync());
         }
 
-        /// <summary>The home page fetches its active releases into a block of its own, and its header offers the application navigator.</summary>
+        /// <summary>
+        /// The home page fetches its active releases into a block of its own (its data method checks the user's
+        /// privileges after awaiting the database), and its header offers the application navigator.
+        /// </summary>
         [Fact]
         public async Task HomePage_LoadsItsActiveReleasesIntoItsBlock_AndShowsTheApplicationNavigator()
         {
+            var name = "web-app-home-" + Guid.NewGuid().ToString("N");
+            var appId = DB.Applications_CreateApplication(name);
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", null, null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], null, null, null);
+            DB.Builds_PromoteBuild(buildId, null, Privobex.Data.YNIndicator.Yes, "Integration", Privobex.Data.YNIndicator.Yes);
             var (client, _) = this.host.CreateClient();
             await LogInAsync(client, "Admin", "Admin");
 
             var html = await client.GetStringAsync("/");
 
-            var load = Regex.Match(html, @"\$\('#([^']*)'\)\.html\(h\)\.load\('[^']*/GetActiveReleases'");
+            var load = Regex.Match(html, @"\$\('#([^']*)'\)\.html\(h\)\.load\('([^']*/GetActiveReleases)'");
             Assert.True(load.Success);
             Assert.NotEqual(string.Empty, load.Groups[1].Value);
             Assert.Contains("<div id=\"" + load.Groups[1].Value + "\">", html);
             Assert.Contains("$('#privobex-bm-appnav').inedobm_appnav(", html);
+            Assert.Contains(">" + name + "</a>", await client.GetStringAsync(load.Groups[2].Value));
         }
 
         [Fact]
