@@ -6,12 +6,16 @@ using Privobex.BuildMaster.Web.Security;
 using Privobex.Web.Handlers;
 using Privobex.Web.PageFree;
 using Xunit;
+using Privobex.BuildMaster.Extensibility.ManualExecutions;
+using Privobex.BuildMaster.Rafts;
+using Privobex.Serialization;
+using System.Text.RegularExpressions;
 
 namespace Privobex.BuildMaster.Web.Tests
 {
     /// <summary>
-    /// The administration screens drawn by KnockoutContainer: each page as the program routes it (as
-    /// <see cref="ControlsOnPagesTests"/> does) writes its embedded template and starts its script with its model.
+    /// The screens drawn by KnockoutContainer (administration and application work): each page as the program routes
+    /// it (as <see cref="ControlsOnPagesTests"/> does) writes its embedded template and starts its script with its model.
     /// </summary>
     public class KnockoutViewsTests
     {
@@ -107,6 +111,86 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("<div class=\"resequence-environments\">", html);
             Assert.Matches("ResequenceEnvironmentsPage.Init\\(\\{\"tree\":\\{\"id\":null,\"name\":\"ROOT\",\"children\":\\[.*\"name\":\"" + name + "\"", html);
             Assert.Contains("\"hiddenFieldId\":\"environment-tree-data\"", html);
+        }
+
+        [Fact]
+        public void CreateOrEditVariablePage_WritesItsEditorAndStartsItWithTheVariableToCreate()
+        {
+            var appId = DB.Applications_CreateApplication("knockout-var-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+
+            var html = Get("/variables/edit?DefaultVariableName=Greeting&ApplicationId=" + appId);
+
+            Assert.Contains("<div class=\"bm-variable-editor\">", html);
+            Assert.Contains("src=\"/pages/variables/createoreditvariablepage.cs.js?", html);
+            Assert.Matches("CreateOrEditVariablePage\\.Init\\(\\{\"data\":\\{[^}]*\"name\":\"Greeting\"[^}]*\"applicationId\":" + appId + ",", html);
+            Assert.Contains("\"hiddenFieldName\":\"ctlJsonResult\",\"hideScope\":false,\"appContext\":true", html);
+        }
+
+        /// <summary>The editors' fields are named after their place in the page, the same on the postback that reads them.</summary>
+        [Fact]
+        public void EditReleaseTemplatePage_StartsTheVariableEditorsAndTheDeployablesPickerOnTheirOwnFields()
+        {
+            var app = "knockout-app-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            DB.Applications_CreateApplication(app);
+            ApplicationCache.Invalidate();
+            var templateId = RaftItemId.Parse("Default::" + app + "::ReleaseTemplate::Default");
+            RaftItems.WriteItem(templateId, "{\"Name\":\"Default\",\"BuildVariables\":[{\"Name\":\"Color\",\"ListValues\":[\"red\",\"blue\"]}]}");
+            var url = "/release-templates/edit?ReleaseTemplateId=" + Uri.EscapeDataString(templateId.ToString());
+
+            var html = Get(url);
+
+            Assert.Contains("<div class=\"bm-template-variable-editor\">", html);
+            Assert.Contains("<div class=\"bm-release-deployables-picker\">", html);
+            var editors = Regex.Matches(html, "TemplateVariableEditor\\.Init\\(\\{\"varListId\":\"([^\"]+)\",\"variables\":(\\[[^\\]]*\\])");
+            Assert.Equal(3, editors.Count);
+            Assert.Contains("\"Name\":\"Color\"", editors[1].Groups[2].Value);
+            Assert.Contains("<div id=\"" + editors[1].Groups[1].Value + "\">", html);
+            var field = Regex.Match(html, "ReleaseDeployablesPicker\\.Init\\(\\{[^}]*\"hiddenStateField\":\"#([^\"]+)\"").Groups[1].Value;
+            Assert.Contains("<input id=\"" + field + "\" type=\"hidden\" name=\"" + field + "\" />", html);
+
+            var again = Get(url);
+            Assert.Contains("\"varListId\":\"" + editors[1].Groups[1].Value + "\"", again);
+            Assert.Contains("\"hiddenStateField\":\"#" + field + "\"", again);
+        }
+
+        [Fact]
+        public void EditConfigurationFilePage_StartsTheEditorWithEachInstanceText()
+        {
+            var appId = DB.Applications_CreateApplication("knockout-cf-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            var fileId = DB.ConfigurationFiles_CreateConfigurationFile(appId, "web.config", null, null).Value;
+            DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Testing", null, false, null, null, null);
+
+            var html = Get("/applications/configuration-files/edit?ConfigurationFileId=" + fileId);
+
+            Assert.Contains("<div class=\"bm-edit-configuration-file\">", html);
+            Assert.Matches("BmInitializeEditConfigurationFilePage\\(\\{\"ConfigurationFileId\":" + fileId + ",[^<]*\"Instances\":\\[\\{\"Name\":\"Testing\",\"Contents\":\"\"", html);
+            Assert.Contains("\"SaveConfigFileUrl\":\"/0x44/Privobex.BuildMaster.Web/Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles.EditConfigurationFilePage/SaveConfigFile\"", html);
+        }
+
+        [Fact]
+        public void ApplicationBasicSettingsPage_StartsTheMarkdownPreviewInItsTabs()
+        {
+            var appId = DB.Applications_CreateApplication("knockout-md-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            ApplicationCache.Invalidate();
+
+            var html = Get("/applications/" + appId + "/settings/basic");
+
+            Assert.Contains("<span class=\"bm-markdown-text-input\" data-bind=\"text: message\"></span>", html);
+            var tabs = Regex.Match(html, "SimpleTabs\\.Init\\(\\{\"selector\":\"#([^\"]+)\"\\}\\)").Groups[1].Value;
+            Assert.Contains("<div id=\"" + tabs + "\">", html);
+            Assert.Matches("MarkdownTextInput\\.Init\\(\\{\"GetPreviewUrl\":\"[^\"]+/GetPreview\",\"InputId\":null,\"PreviewHostId\":\"" + tabs + "_", html);
+        }
+
+        [Fact]
+        public void ExecutionInProgressPage_StartsFollowingTheExecution()
+        {
+            var id = DB.Executions_CreateManualExecution("Migrate Variables", Persistence.SerializeToPersistedObjectXml(new MigrateVariablesExecution())).Value;
+
+            var html = Get("/executions/execution-in-progress?ExecutionId=" + id);
+
+            Assert.Contains("<div class=\"bm-execution-in-progress\">", html);
+            Assert.Matches("ExecutionInProgressPage\\.Init\\(\\{[^<]*\"Executions\":\\[\\{\"Id\":" + id + ",", html);
+            Assert.Matches("ExecutionInProgressPage\\.Init\\(\\{[^<]*\"InitialExecutionId\":" + id + ",\"UpdateUrl\":\"/0x44/Privobex.BuildMaster.Web/[^\"]+/GetProgress\"", html);
         }
     }
 }
