@@ -178,9 +178,10 @@ namespace Privobex.BuildMaster.Web.Tests
             var response = await client.PostAsync(Regex.Match(page, "\"DataUrl\":\"([^\"]+)\"").Groups[1].Value, new StringContent(string.Empty));
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 
-            // The old domain answers until it unloads; then the server starts the application in a fresh one.
+            // The old domain answers until it unloads; then the server starts the application in a fresh one (slow on
+            // a busy machine: the whole suite runs at once).
             bool down = false, up = false;
-            for (int attempt = 0; attempt < 300 && !up; attempt++)
+            for (var until = DateTime.UtcNow.AddMinutes(2); DateTime.UtcNow < until && !up;)
             {
                 try
                 {
