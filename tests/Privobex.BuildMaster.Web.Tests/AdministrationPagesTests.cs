@@ -13,19 +13,7 @@ namespace Privobex.BuildMaster.Web.Tests
     /// <summary>Administration pages rendered through their handlers as routed, as Admin, on the schema (no licence key).</summary>
     public class AdministrationPagesTests
     {
-        private static readonly PageFreeHandler Pages = new PageFreeHandler(System.Reflection.Assembly.Load("Privobex.BuildMaster.Web"));
-
-        private static string Get(string url)
-        {
-            BuildMasterSdkConfig.Initialize(); // as the module's first request does
-            var html = PageHost.Run(null, "GET", url, null, ctx =>
-            {
-                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
-                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
-            }, out int status);
-            Assert.True(status == 200, status + ": " + html);
-            return html;
-        }
+        private static string Get(string url) => ControlsOnPagesTests.Render(url);
 
         /// <summary>With no licence key, the pages that read the key's edition or directory flag read "unlicensed".</summary>
         [Theory]

@@ -20,7 +20,10 @@ namespace Privobex.BuildMaster.Web.Tests
     {
         private static readonly PageFreeHandler Pages = new PageFreeHandler(System.Reflection.Assembly.Load("Privobex.BuildMaster.Web"));
 
-        private static string Get(string url)
+        private static string Get(string url) => System.Text.RegularExpressions.Regex.Replace(Render(url), @">\s+<", "><");
+
+        /// <summary>The page at the URL as Admin, through the page router (the other page test classes use it too).</summary>
+        internal static string Render(string url)
         {
             BuildMasterSdkConfig.Initialize(); // as the module's first request does
             var html = PageHost.Run(null, "GET", url, null, ctx =>
@@ -29,7 +32,7 @@ namespace Privobex.BuildMaster.Web.Tests
                 return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
             }, out int status);
             Assert.True(status == 200, status + ": " + html);
-            return System.Text.RegularExpressions.Regex.Replace(html, @">\s+<", "><");
+            return html;
         }
 
         /// <summary>The secure credentials screen opens a stored credential in 001's credentials editor.</summary>

@@ -19,19 +19,7 @@ namespace Privobex.BuildMaster.Web.Tests
     /// </summary>
     public class KnockoutViewsTests
     {
-        private static readonly PageFreeHandler Pages = new PageFreeHandler(System.Reflection.Assembly.Load("Privobex.BuildMaster.Web"));
-
-        private static string Get(string url)
-        {
-            BuildMasterSdkConfig.Initialize(); // as the module's first request does
-            var html = PageHost.Run(null, "GET", url, null, ctx =>
-            {
-                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
-                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
-            }, out int status);
-            Assert.True(status == 200, status + ": " + html);
-            return html;
-        }
+        private static string Get(string url) => ControlsOnPagesTests.Render(url);
 
         [Fact]
         public void AllSettingsPage_ListsEverySettingInItsTemplate()
