@@ -120,6 +120,17 @@ Log-Information never;
     }
 
     [Fact]
+    public async Task LogStatementOfSeveralWordsLogsTheRestOfTheStatement()
+    {
+        var output = Compiler.CompileText("set $Who = world;\nLog-Information Hello, $Who, from  here;");
+        var host = new TestHost();
+
+        await new ScriptExecuter(output.Script, host).ExecuteAsync();
+
+        Assert.Equal(new[] { "Information: Hello, world, from  here" }, host.Messages);
+    }
+
+    [Fact]
     public void ASyntaxErrorReportsItsLine()
     {
         var output = Compiler.CompileText("set $a = 1;\nif $a == 1\n{\n    Log-Information hi\n}\n");

@@ -171,9 +171,11 @@ namespace Privobex.ExecutionEngine.Parser
             var positional = new List<string>();
             var arguments = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             var outArguments = new Dictionary<string, RuntimeVariableName>(StringComparer.OrdinalIgnoreCase);
+            int start = -1, end = -1;
             while (true)
             {
                 this.SkipSpace();
+                end = this.position;
                 if (this.AtEnd)
                     throw this.Error($"Expected \";\" after \"{actionName}\".");
                 if (this.Current == ';')
@@ -190,15 +192,18 @@ namespace Privobex.ExecutionEngine.Parser
                 }
                 if (this.Current == '{' || this.Current == '}')
                     throw this.Error($"Expected \";\" after \"{actionName}\".");
+                if (start < 0)
+                    start = this.position;
                 positional.Add(this.ReadValue(ValueKind.Word));
             }
 
-            if (actionName.Namespace == null && positional.Count == 1 && arguments.Count == 0 && outArguments.Count == 0)
+            // A log statement's message is the whole rest of the statement (one value, or several words as written).
+            if (actionName.Namespace == null && positional.Count > 0 && arguments.Count == 0 && outArguments.Count == 0)
             {
                 foreach (LogLevel level in Enum.GetValues(typeof(LogLevel)))
                 {
                     if (string.Equals(actionName.Name, LogStatement.GetOperationName(level), StringComparison.OrdinalIgnoreCase))
-                        return new LogStatement(level, positional[0]);
+                        return new LogStatement(level, positional.Count == 1 ? positional[0] : this.text.Substring(start, end - start).Trim());
                 }
             }
             return new ActionStatement(actionName, arguments, positional, outArguments);
