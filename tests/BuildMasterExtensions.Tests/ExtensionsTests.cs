@@ -74,6 +74,8 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal(typeof(MockStartServiceOperation), ExtensionsManager.TryGetOperation("Mocks", "Start-Service"));
         Assert.Null(ExtensionsManager.TryGetOperation(null, "Start-Service"));
         Assert.Equal(typeof(PipelineNameVariableFunction), ExtensionsManager.TryGetVariableFunction("WorkflowName"));
+        // The sample plans of a new application wait with the core extension's Sleep.
+        Assert.NotNull(ExtensionsManager.TryGetOperation(null, "Sleep"));
     }
 
     [Fact]
@@ -311,6 +313,19 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public async Task ReleaseNoteWithoutApplicationAndReleaseIsWrittenForTheRunningOnes()
+    {
+        var (_, appId) = NewApplicationWithPipeline();
+        API.Releases.CreateRelease(appId, "Release", "2.0");
+        var releaseId = DB.Releases_GetReleaseSlim(appId, "2.0").Release_Id;
+
+        var (status, _, _) = await RunPlanAsync("Create-ReleaseNote (Note: shipped);", applicationId: appId, releaseId: releaseId);
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Equal("shipped", Assert.Single(DB.Releases_GetReleaseNotes(releaseId)).Notes_Text);
+    }
+
+    [Fact]
     public async Task EnsureReleaseCreatesAMissingReleaseWithItsName()
     {
         var (name, appId) = NewApplicationWithPipeline();
@@ -360,10 +375,10 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     /// Runs a plan as the service runs a build's: an execution queued for a new build, its log, and the
     /// service's plan host, which finds operations and functions by script name through the extensions manager.
     /// </summary>
-    private static async Task<(ExecutionStatus Status, List<string> Log, int BuildId)> RunPlanAsync(string plan, int? environmentId = null, string buildConfigurationXml = null, Action<int> prepareBuild = null, int? applicationId = null)
+    private static async Task<(ExecutionStatus Status, List<string> Log, int BuildId)> RunPlanAsync(string plan, int? environmentId = null, string buildConfigurationXml = null, Action<int> prepareBuild = null, int? applicationId = null, int? releaseId = null)
     {
         var appId = applicationId ?? DB.Applications_CreateApplication("ext-" + Guid.NewGuid().ToString("N").Substring(0, 12));
-        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], null, buildConfigurationXml, null);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, releaseId, null, [], null, buildConfigurationXml, null);
         prepareBuild?.Invoke(buildId.Value);
         var executionId = new DB.Context().Executions_CreateBuildExecution<DeploymentVariableEntry>(buildId, "Build", null, null, [], null, null).Value;
         var execution = DB.Executions_GetExecution(executionId);

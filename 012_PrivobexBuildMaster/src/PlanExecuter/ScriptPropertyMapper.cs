@@ -80,11 +80,16 @@ namespace Privobex.BuildMaster.PlanExecuter
 
                 // Reflects on the runtime type of target, which is the template instance when a
                 // template container was found. Only defaults declared as strings are expanded and
-                // coerced; non-string DefaultValue attributes are ignored here.
+                // coerced; non-string DefaultValue attributes are ignored here. A default is taken only
+                // by a property the statement leaves unset, and not by an output (its default names
+                // the variable it is read into).
+                var given = new HashSet<string>(type.GetProperties().Where(p => p.GetCustomAttributes<ScriptAliasAttribute>().Any(a => namedArgs.Keys.Contains(a.Alias, OtterScriptSymbolComparer.Instance))).Select(p => p.Name));
+                if (defaultArg != null)
+                    given.Add(type.GetCustomAttribute<System.ComponentModel.DefaultPropertyAttribute>()?.Name ?? string.Empty);
                 var baseProperties = target.GetType().GetBaseTypes()
                     .SelectMany(t => t.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty), (t, p) => new { Type = t, Property = p })
                     .Select(a => new { Attribute = a.Property.GetCustomAttribute<System.ComponentModel.DefaultValueAttribute>(), a.Property })
-                    .Where(a => a.Attribute != null)
+                    .Where(a => a.Attribute != null && !given.Contains(a.Property.Name) && !Attribute.IsDefined(a.Property, typeof(OutputAttribute)))
                     .Where(a => a.Attribute.Value is string)
                     .GroupBy(a => a.Property)
                     .Select(a => new { Property = a.Key, Value = (string)a.First().Attribute.Value });

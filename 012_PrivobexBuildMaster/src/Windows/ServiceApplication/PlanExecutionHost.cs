@@ -174,7 +174,7 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
                     status = ExecutionStatus.Warning;
             };
 
-            await ScriptPropertyMapper.SetPropertiesAsync(operation, statement, context).ConfigureAwait(false);
+            PlanExecuter.ScriptPropertyMapper.SetProperties(operation, statement, context);
             var operationContext = await OperationExecutionContext.CreateAsync(host, context).ConfigureAwait(false);
             host.currentOperation = new RunningOperation(statement.ActionName.FullName, operation, operationContext.ServerName);
             try
@@ -185,7 +185,7 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
             {
                 host.currentOperation = null;
             }
-            ScriptPropertyMapper.ReadOutputs(operation, statement, context);
+            PlanExecuter.ScriptPropertyMapper.ReadOutputs(operation, statement.OutArguments, context);
             return status;
         }
     }
