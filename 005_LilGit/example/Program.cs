@@ -20,9 +20,9 @@ catch (GitRemoteException ex)
     Console.Error.WriteLine($"The remote answered HTTP {ex.StatusCode}. {ex.Message.Trim()}");
     return 1;
 }
-catch (Exception ex) when (ex is HttpRequestException or InvalidDataException or EndOfStreamException)
+catch (Exception ex) when (ex is HttpRequestException or InvalidDataException or EndOfStreamException or ArgumentException)
 {
-    // The host could not be reached, or what it answered is not a git repository.
+    // The host could not be reached, what it answered is not a git repository, or the folder is not empty.
     Console.Error.WriteLine(ex.GetBaseException().Message.Trim());
     return 1;
 }

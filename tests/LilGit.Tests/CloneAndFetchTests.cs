@@ -101,6 +101,28 @@ public sealed class CloneAndFetchTests : IDisposable
         Assert.Equal(404, error.StatusCode);
     }
 
+    [Fact]
+    public async Task Example_CloneIntoFailedClonesFolder_PrintsErrorExitsOne()
+    {
+        // A failed clone leaves the folder skeleton; the example's second try into it is refused.
+        var clone = Path.Combine(root, "clone");
+        await Assert.ThrowsAsync<GitRemoteException>(() => GitRepository.CloneAsync(new GitCloneOptions(new GitRemoteConnectionInfo(server.BaseUrl + "missing.git"), clone)));
+        var error = new StringWriter();
+        var previous = Console.Error;
+        Console.SetError(error);
+        try
+        {
+            var main = System.Reflection.Assembly.Load("LilGitClone").EntryPoint!;
+            Assert.Equal(1, main.Invoke(null, [new[] { server.BaseUrl + "repo.git", clone }]));
+        }
+        finally
+        {
+            Console.SetError(previous);
+        }
+
+        Assert.Contains("directory is not empty", error.ToString());
+    }
+
     private static string Git(string directory, params string[] args)
     {
         var start = new ProcessStartInfo("git") { WorkingDirectory = directory, RedirectStandardOutput = true, RedirectStandardError = true };
