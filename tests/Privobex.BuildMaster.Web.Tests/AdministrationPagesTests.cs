@@ -33,5 +33,18 @@ namespace Privobex.BuildMaster.Web.Tests
 
             Assert.Contains("<option value=\"" + name + "\"", Get("/administration/container-sources/edit"));
         }
+
+        /// <summary>A new-application recipe's page asks for the application (name, group, environments) and creates none until it is run.</summary>
+        [Fact]
+        public void ExecuteNewApplicationRecipePage_AsksBeforeCreating()
+        {
+            var before = DB.Applications_GetApplications(null).Count;
+
+            var html = Get("/administration/applications/create/recipe?RecipeType=Privobex.BuildMaster.Extensibility.Recipes.StandardApplicationRecipe%2cPrivobex.BuildMaster");
+
+            Assert.Contains("Application Name:", html);
+            Assert.Contains("Environment Sequence:", html);
+            Assert.Equal(before, DB.Applications_GetApplications(null).Count);
+        }
     }
 }

@@ -8,6 +8,7 @@ using static Privobex.BuildMaster.Data.Domains;
 using Privobex.BuildMaster.Extensibility.Configurers.Extension;
 using Privobex.BuildMaster.Extensibility.EventListeners;
 using Privobex.BuildMaster.Extensibility.Providers;
+using Privobex.BuildMaster.Extensibility.Recipes;
 using Privobex.BuildMaster.Extensibility.Variables;
 using Privobex.Serialization;
 using Privobex.Web;
@@ -103,13 +104,14 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
             this.initializednew = true;
 
             this.Initialize(default(T), null, extensionType);
-            // A type with no persisted properties, no custom editor, and not a variable or event
-            // listener has nothing to edit. It is created and saved at once, and the saved event
-            // gets null arguments.
+            // A type with no persisted properties, no custom editor, and not a variable, event
+            // listener or recipe (whose host asks for what its interfaces name) has nothing to
+            // edit. It is created and saved at once, and the saved event gets null arguments.
             if (!Persistence.GetPersistentProperties(extensionType, true).Any() &&
                 extensionType.GetCustomAttribute<CustomEditorAttribute>() == null && 
                 !typeof(VariableBase).IsAssignableFrom(extensionType) &&
-                !typeof(EventListenerBase).IsAssignableFrom(extensionType))
+                !typeof(EventListenerBase).IsAssignableFrom(extensionType) &&
+                !typeof(RecipeBase).IsAssignableFrom(extensionType))
             {
                 this.Extension = this.CreateExtensionFromExtensionEditor();
                 this.SaveExtension();
