@@ -79,6 +79,21 @@ public sealed class BuildModelTests
         Assert.Equal([1, 2], model.GetManualApprovalStatus(stage).Select(s => s.ApprovalsReceived.Count));
     }
 
+    [Fact]
+    public async Task StageWhoseDeploymentWindowsAreClosedCannotBePromoted()
+    {
+        var appId = DB.Applications_CreateApplication("bm-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+        var tomorrow = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetDayName(DateTime.Now.AddDays(1).DayOfWeek);
+        var stage = new PipelineStage { Name = "Production", Gate = new PipelineStageGate { DeploymentWindows = [new DeploymentWindow { Days = [tomorrow], StartTime = "00:00:00", EndTime = "23:59:59" }] } };
+        RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [stage] }.ToJson());
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], "Release", null, null).Value;
+
+        var result = await new BuildModel(buildId).CanPromoteAsync("Production");
+
+        Assert.False(result.Success);
+        Assert.Contains("deployment window", result.FailureReason);
+    }
+
     private static int NewBuild()
     {
         var appId = DB.Applications_CreateApplication("bm-" + Guid.NewGuid().ToString("N").Substring(0, 10));

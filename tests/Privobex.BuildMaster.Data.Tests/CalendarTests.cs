@@ -1,5 +1,7 @@
 using Privobex.BuildMaster.Calendars;
 using Privobex.BuildMaster.Calendars.Filters;
+using Privobex.BuildMaster.Data.TableTypes;
+using Privobex.Data;
 using Privobex.Serialization;
 using Xunit;
 
@@ -31,5 +33,27 @@ public sealed class CalendarTests
         Assert.Empty(Calendar.Create(id).Views);
         DB.Calendars_DeleteCalendar(id);
         Assert.Null(Calendar.Create(id));
+    }
+
+    /// <summary>A view with past deployments, scheduled deployments and release target dates ticked shows each of them.</summary>
+    [Fact]
+    public void ViewShowsDeploymentsScheduledPromotionsAndReleaseTargetDates()
+    {
+        var appId = DB.Applications_CreateApplication("cal-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+        DB.Releases_CreateOrUpdateRelease(appId, "1.2.0", "Standard", null);
+        var releaseId = DB.Releases_GetReleaseSlim(appId, "1.2.0").Release_Id;
+        DB.Releases_CreateOrUpdateReleaseTargetDate(releaseId, "Target", DateTime.UtcNow.AddDays(2), null);
+        var deployed = DB.Builds_CreateBuild<IDeploymentVariableEntry>(appId, releaseId, null, null, null, null, null).Value;
+        var executionId = DB.Builds_InitiateBuildExecution(DB.Builds_PromoteBuild(deployed, null, YNIndicator.No, "Integration"), "Deploy", null, null, 0, null);
+        DB.Executions_CompleteExecution(executionId, "S");
+        var scheduled = DB.Builds_CreateBuild<IDeploymentVariableEntry>(appId, releaseId, null, null, null, null, null).Value;
+        DB.Promotions_SchedulePromotion(scheduled, "Integration", DateTime.UtcNow.AddDays(1));
+        var view = new View { ItemType = ViewItemType.Deployments | ViewItemType.ScheduledDeployments | ViewItemType.ReleaseTargetDates, Scope = new Scope { ApplicationId = appId } };
+
+        var entries = view.GetViewItems().SelectMany(i => i.GetEntries(view, new DateRange(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(3)))).ToList();
+
+        Assert.Contains(entries, e => e.Summary.EndsWith("1.2.0 #1 to Integration") && e.DateRange.OccursOnDate(DateTimeOffset.UtcNow));
+        Assert.Contains(entries, e => e.Summary.EndsWith("1.2.0 #2 to Integration") && e.DateRange.OccursOnDate(DateTimeOffset.UtcNow.AddDays(1)));
+        Assert.Contains(entries, e => e.Summary.EndsWith("1.2.0 Target") && e.DateRange.OccursOnDate(DateTimeOffset.UtcNow.AddDays(2)));
     }
 }

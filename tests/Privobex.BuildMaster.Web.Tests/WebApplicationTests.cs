@@ -167,6 +167,29 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains(name + " Overview", html);
         }
 
+        /// <summary>The issue create page follows the issue tracker settings page's toggle of internal issues (on for a new application).</summary>
+        [Fact]
+        public void CreateIssuePage_FollowsTheIssueTrackerSettingsToggle()
+        {
+            var id = DB.Applications_CreateApplication("web-issues-" + Guid.NewGuid().ToString("N")).Value;
+            BuildMasterSdkConfig.Initialize();
+            var web = System.Reflection.Assembly.Load("Privobex.BuildMaster.Web");
+            var pages = (PageFreeHandler)Activator.CreateInstance(web.GetType("Privobex.BuildMaster.Web.WebApplication.PageFree.BuildMasterPageFreeHandler"), web);
+            string createPage() => PageHost.Run(null, "GET", "/applications/" + id + "/issues/edit", null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            });
+
+            var enabled = createPage();
+            DB.Applications_SetIssueTracker(id, null, null, null, Privobex.Data.YNIndicator.No);
+            ApplicationCache.Invalidate(); // as the toggle does
+
+            Assert.Contains("Create Issue", enabled);
+            Assert.DoesNotContain("does not allow creating", enabled);
+            Assert.Contains("does not allow creating", createPage());
+        }
+
         /// <summary>The advanced settings page's restart (its data URL) unloads the application's domain; the same server then serves a fresh one.</summary>
         [Fact]
         public async Task Restart_FromTheAdvancedSettingsPage_LeavesTheSameServerServingTheApplication()

@@ -26,7 +26,10 @@ public sealed class ApplicationConfiguration
     public ArtifactStorageMode? ArtifactStorageMode { get; set; }
     [Persistent]
     public ReleaseUsageSettings ReleaseUsage { get; set; }
-    [Persistent]
+    /// <summary>
+    /// Not stored here: the application's IssueTracking_AllowBuildMasterIssues_Indicator (the issue tracker
+    /// settings page's toggle), which Applications_Extended fills in and the advanced settings page writes.
+    /// </summary>
     public bool AllowBuildMasterIssues { get; set; }
     [Persistent]
     public string QuickSettingsTemplateName { get; set; }

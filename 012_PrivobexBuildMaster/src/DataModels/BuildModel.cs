@@ -111,7 +111,8 @@ public sealed class BuildModel
 
     /// <summary>
     /// Whether the build may be promoted to the stage: it must be active, the stage must be in its pipeline,
-    /// and where the pipeline enforces the stage sequence, the stage before it must have completed.
+    /// where the pipeline enforces the stage sequence, the stage before it must have completed, its approvals
+    /// must be received, and now must fall in one of its deployment windows (a forced promotion skips this).
     /// </summary>
     public async Task<AnnotatedBool> CanPromoteAsync(string stageName)
     {
@@ -136,6 +137,8 @@ public sealed class BuildModel
         var approvals = await this.GetApprovalStatusAsync(stage).ConfigureAwait(false);
         if (!approvals.AreAllApprovalsReceived)
             return new AnnotatedBool($"Not every approval of stage \"{stage.Name}\" has been received.");
+        if (!this.GetDeploymentWindowStatus(stage).IsEligible)
+            return new AnnotatedBool($"The current time is not within a deployment window of stage \"{stage.Name}\".");
 
         return true;
     }

@@ -20,8 +20,22 @@ public sealed partial class Applications_Extended
             this.applicationConfiguration = null;
         }
     }
-    /// <summary>The settings read from ApplicationConfiguration_Xml (defaults when none are stored).</summary>
-    public Applications.ApplicationConfiguration ApplicationConfiguration => this.applicationConfiguration ??= Applications.ApplicationConfiguration.TryParse(this.applicationConfigurationXml) ?? new();
+    /// <summary>
+    /// The settings read from ApplicationConfiguration_Xml (defaults when none are stored), with
+    /// AllowBuildMasterIssues the application's IssueTracking_AllowBuildMasterIssues_Indicator.
+    /// </summary>
+    public Applications.ApplicationConfiguration ApplicationConfiguration
+    {
+        get
+        {
+            if (this.applicationConfiguration == null)
+            {
+                this.applicationConfiguration = Applications.ApplicationConfiguration.TryParse(this.applicationConfigurationXml) ?? new();
+                this.applicationConfiguration.AllowBuildMasterIssues = this.IssueTracking_AllowBuildMasterIssues_Indicator;
+            }
+            return this.applicationConfiguration;
+        }
+    }
     public int? ApplicationGroup_Id { get; set; }
     public string ApplicationGroup_Name { get; set; }
     public string Application_Description { get; set; }

@@ -207,6 +207,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                         appConfig.SerializeToPersistedObjectXml(),
                         AH.NullIf(ddlRafts.SelectedValue, string.Empty)
                     );
+                    // Internal issues are allowed by the application's issue tracking indicator, which the issue
+                    // tracker settings page toggles; the other issue tracking settings are written back as stored.
+                    db.Applications_SetIssueTracker(application.Application_Id, application.IssueTracking_Provider_Id, application.IssueTracking_CategoryIdList_Text, application.IssueTracking_Filter_Configuration, appConfig.AllowBuildMasterIssues);
 
                     db.CommitTransaction();
                 }

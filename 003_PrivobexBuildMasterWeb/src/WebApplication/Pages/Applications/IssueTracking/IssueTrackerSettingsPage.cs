@@ -154,6 +154,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracki
                 app.IssueTracking_AllowBuildMasterIssues_Indicator == YNIndicator.No ? YNIndicator.Yes : YNIndicator.No
             );
 
+            // The issue pages read the application through the cache.
+            ApplicationCache.Invalidate();
+
             // Redirecting back to the settings page makes it show the new state of the toggle.
             context.Response.Redirect(BuildUrl(applicationId));
         }
