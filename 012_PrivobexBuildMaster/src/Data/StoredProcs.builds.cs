@@ -22,9 +22,9 @@ public static partial class StoredProcs
         string ResumeFromFailedAction_Indicator, string Variables_Xml, int? Execution_Id)
         => new(Application_Id, Release_Number, Build_Number, Environment_Id, Start_Date, ResumeFromFailedAction_Indicator, Variables_Xml, Execution_Id);
     /// <summary>The oldest form, without a build id or importer: the build created and, as the flags say, promoted and deployed.</summary>
-    public static Builds_CreateBuildAndPromote Builds_CreateBuild(int? Application_Id, string Release_Number, string PromoteBuild_Indicator, string StartExecution_Indicator, DateTime? ExecutionStart_Date, string Build_Number,
+    public static Builds_CreateBuild Builds_CreateBuild(int? Application_Id, string Release_Number, string PromoteBuild_Indicator, string StartExecution_Indicator, DateTime? ExecutionStart_Date, string Build_Number,
         string Variables_Xml, int? PromoteTo_Environment_Id, string Promotion_Comments_Text)
-        => new(Application_Id, Release_Number, PromoteBuild_Indicator, StartExecution_Indicator, ExecutionStart_Date, Build_Number, Variables_Xml, PromoteTo_Environment_Id, Promotion_Comments_Text);
+        => new(Application_Id, Release_Number, PromoteBuild_Indicator, StartExecution_Indicator, ExecutionStart_Date, Build_Number, Variables_Xml, PromoteTo_Environment_Id, Promotion_Comments_Text, null, null);
     /// <summary>The older form, by application, release and build number.</summary>
     public static Builds_RejectBuild Builds_RejectBuild(int? Application_Id, string Release_Number, string Build_Number, string Rejection_Notes)
         => new(DB.Builds_GetBuild(Application_Id, Release_Number, Build_Number)?.Build_Id, Rejection_Notes);
