@@ -33,7 +33,7 @@ SELECT R.*, A."Application_Name", P."Pipeline_Id", P."Pipeline_Color"
 
 CREATE VIEW "Builds_Extended" AS
 SELECT B.*, A."Application_Name", R."Release_Number", R."Release_Name", R."Release_Sequence", R."ReleaseStatus_Name",
-       P."Pipeline_Id", LP.*
+       P."Pipeline_Id", LP.*, LX.*
   FROM "Builds" B
        JOIN "Applications" A ON A."Application_Id" = B."Application_Id"
        LEFT JOIN "Releases" R ON R."Release_Id" = B."Release_Id"
@@ -41,7 +41,11 @@ SELECT B.*, A."Application_Name", R."Release_Number", R."Release_Name", R."Relea
                            WHERE P."Pipeline_Name" = B."Pipeline_Name" AND (P."Application_Id" = B."Application_Id" OR P."Application_Id" IS NULL)
                            ORDER BY P."Application_Id" NULLS LAST LIMIT 1) P ON TRUE
        LEFT JOIN LATERAL (SELECT BP."PipelineStage_Name" AS "Latest_PipelineStage_Name", BP."Promotion_Id" AS "Latest_Promotion_Id", BP."Promoted_Date" AS "Latest_Promotion_Date"
-                            FROM "BuildPromotions" BP WHERE BP."Build_Id" = B."Build_Id" ORDER BY BP."Promotion_Id" DESC LIMIT 1) LP ON TRUE;
+                            FROM "BuildPromotions" BP WHERE BP."Build_Id" = B."Build_Id" ORDER BY BP."Promotion_Id" DESC LIMIT 1) LP ON TRUE
+       LEFT JOIN LATERAL (SELECT X."Execution_Id" AS "Latest_Execution_Id", X."ExecutionRunState_Code" AS "Latest_Execution_RunState_Code",
+                                 X."ExecutionStatus_Code" AS "Latest_Execution_Status_Code", X."Environment_Id" AS "Latest_Execution_Environment_Id"
+                            FROM "Executions" X WHERE X."Promotion_Id" = LP."Latest_Promotion_Id" AND X."ExecutionMode_Code" = 'S'
+                           ORDER BY X."Execution_Id" DESC LIMIT 1) LX ON TRUE;
 
 CREATE VIEW "Builds_Slim" AS
 SELECT B."Build_Id", B."Application_Id", B."Release_Id", B."Pipeline_Name", B."CreatedOn_Date" FROM "Builds" B;

@@ -1,37 +1,5 @@
--- Executions (builds, deployments, triggers, listeners, manual and system jobs) and their logs.
--- ExecutionMode_Code: B pipeline stage target, S pipeline stage, P build completion, H ad-hoc build,
--- T build trigger, E event listener, M manual, R retention policy, D change script.
--- ExecutionRunState_Code: P pending, X executing, C completed. ExecutionStatus_Code: S normal, W warning, E error.
-
-CREATE TABLE "Executions" (
-    "Execution_Id" serial PRIMARY KEY,
-    "ExecutionMode_Code" char(1) NOT NULL,
-    "ExecutionRunState_Code" char(1) NOT NULL DEFAULT 'P',
-    "ExecutionStatus_Code" char(1) NOT NULL DEFAULT 'S',
-    "Start_Date" timestamptz NOT NULL DEFAULT now(),
-    "End_Date" timestamptz,
-    "Application_Id" integer REFERENCES "Applications" ON DELETE CASCADE,
-    "Build_Id" integer REFERENCES "Builds" ON DELETE CASCADE,
-    "Promotion_Id" integer REFERENCES "BuildPromotions" ON DELETE CASCADE,
-    "Environment_Id" integer REFERENCES "Environments" ON DELETE SET NULL,
-    "Server_Id" integer,
-    "Plan_Name" varchar,
-    "PipelineStageTarget_Index" integer,
-    "PipelineStageDeploymentExecution_Id" integer,
-    "ExecutionType_Name" varchar,
-    "Execution_Configuration" xml,
-    "PlanText_Bytes" bytea,
-    "EventOccurrence_Id" integer,
-    "RetentionPolicy_Id" integer,
-    "RepositoryMonitor_Id" integer,
-    "Simulation_Indicator" boolean NOT NULL DEFAULT FALSE,
-    "AssignClusterNode_Indicator" boolean NOT NULL DEFAULT TRUE,
-    "ClusterNode_Id" integer,
-    "CreatedBy_User_Name" varchar,
-    "CreatedOn_Date" timestamptz NOT NULL DEFAULT now(),
-    "CanceledBy_User_Name" varchar,
-    "CanceledOn_Date" timestamptz
-);
+-- Executions (builds, deployments, triggers, listeners, manual and system jobs) and their logs
+-- (the Executions table is in 001_tables.sql, which Builds_Extended reads).
 
 CREATE TABLE "ExecutionVariables" (
     "Execution_Id" integer NOT NULL REFERENCES "Executions" ON DELETE CASCADE,
