@@ -84,13 +84,13 @@ BEGIN
             "PurgeIn_OnlyDeployedReleases_Indicator", "PurgeIn_OnlyRejectedBuilds_Indicator", "PurgeOrphanedArtifacts_Indicator", "PurgeIn_Pipeline_Name",
             "PurgeIn_Environment_Id", "Retention_Count", "Retention_Size", "Retention_Days_Count", "PurgeWindow_Start_Minutes", "PurgeWindow_Duration_Minutes",
             "Active_Indicator")
-        VALUES ($1, $2, $3, $4, COALESCE($5, FALSE), COALESCE($6, FALSE), COALESCE($7, FALSE), $8, $9, $10, $11, $12, $13, $14, COALESCE($15, TRUE))
+        VALUES ($1, $2, $3, $4, COALESCE($5, FALSE), COALESCE($6, FALSE), COALESCE($7, FALSE), NULLIF($8, ''), $9, $10, $11, $12, $13, $14, COALESCE($15, TRUE))
         RETURNING "RetentionPolicy_Id" INTO "RetentionPolicy_Id";
     ELSE
         UPDATE "RetentionPolicies" P
            SET "RetentionPolicy_Name" = $1, "PurgeType_Code" = $2, "PurgeIn_Application_Id" = $3, "PurgeIn_ApplicationGroup_Id" = $4,
                "PurgeIn_OnlyDeployedReleases_Indicator" = COALESCE($5, FALSE), "PurgeIn_OnlyRejectedBuilds_Indicator" = COALESCE($6, FALSE),
-               "PurgeOrphanedArtifacts_Indicator" = COALESCE($7, FALSE), "PurgeIn_Pipeline_Name" = $8, "PurgeIn_Environment_Id" = $9,
+               "PurgeOrphanedArtifacts_Indicator" = COALESCE($7, FALSE), "PurgeIn_Pipeline_Name" = NULLIF($8, ''), "PurgeIn_Environment_Id" = $9,
                "Retention_Count" = $10, "Retention_Size" = $11, "Retention_Days_Count" = $12, "PurgeWindow_Start_Minutes" = $13,
                "PurgeWindow_Duration_Minutes" = $14, "Active_Indicator" = COALESCE($15, P."Active_Indicator")
          WHERE P."RetentionPolicy_Id" = $16;
