@@ -119,6 +119,7 @@ public sealed class ServiceTests
         Assert.Contains("holding pool-" + suffix, LogTexts(second));
     }
 
+    /// <summary>The policy as the retention policy editor saves it: its pipeline "(any)" posted as "".</summary>
     [Fact]
     public async Task RetentionPolicyExecutionPurgesTheBuildsItsPolicyNames()
     {
@@ -128,7 +129,7 @@ public sealed class ServiceTests
         var policyId = DB.RetentionPolicies_CreateOrUpdateRetentionPolicy(
             RetentionPolicy_Name: "keep one", PurgeType_Code: "B", PurgeIn_Application_Id: appId, PurgeIn_ApplicationGroup_Id: null,
             PurgeIn_OnlyDeployedReleases_Indicator: null, PurgeIn_OnlyRejectedBuilds_Indicator: null, PurgeOrphanedArtifacts_Indicator: null,
-            PurgeIn_Pipeline_Name: null, PurgeIn_Environment_Id: null, Retention_Count: 1, Retention_Size: null, Retention_Days_Count: null,
+            PurgeIn_Pipeline_Name: "", PurgeIn_Environment_Id: null, Retention_Count: 1, Retention_Size: null, Retention_Days_Count: null,
             PurgeWindow_Start_Minutes: null, PurgeWindow_Duration_Minutes: null, Active_Indicator: YNIndicator.Yes);
         var executionId = DB.Executions_CreateRetentionPolicyExecution(policyId, YNIndicator.No).Value;
 
@@ -191,23 +192,26 @@ public sealed class ServiceTests
     }
 
     [Fact]
-    public async Task RecurringScheduleCreatesABuildOfTheActiveReleaseWhenDue()
+    public async Task RecurringScheduleCreatesABuildOfTheActiveReleaseWhenDueAndDeploysItToTheFirstStage()
     {
-        _ = database.Value;
-        var appId = DB.Applications_CreateApplication("sch-" + Guid.NewGuid().ToString("N").Substring(0, 12));
-        DB.Releases_CreateOrUpdateRelease(appId, "2.0", null, null);
+        var (_, appId) = CreateDeployableApplication("Log-Information \"Deployed to $EnvironmentName\";");
         // Daily, once, at the current minute (server local time), as the web application's recurring build page saves it.
         var minutes = (int)DateTime.Now.TimeOfDay.TotalMinutes;
         DB.BuildSchedules_CreateOrUpdateRecurring(null, "nightly", appId, minutes, null, null, "Daily", 1, null, null, null, null, null, null,
             Domains.BuildScheduleReleaseTypeFilter.All, null, null, null, YNIndicator.Yes);
 
-        var host = new ServiceHost(null);
+        var host = new ServiceHost(TimeSpan.FromMilliseconds(200));
         await host.StartAsync();
+        Data.Tables.Executions_Extended deployment = null;
         try
         {
             var timeout = Stopwatch.StartNew();
-            while (DB.Builds_GetBuilds(appId).Count == 0 && timeout.Elapsed < TimeSpan.FromSeconds(30))
+            while (deployment?.ExecutionRunState_Code != "C" && timeout.Elapsed < TimeSpan.FromSeconds(60))
+            {
                 await Task.Delay(100);
+                var created = DB.Builds_GetBuilds(appId).FirstOrDefault();
+                deployment = created == null ? null : DB.Builds_GetStageExecutions(created.Build_Id).Where(x => x.PipelineStage_Name == "Integration").Select(x => DB.Executions_GetExecution(x.Execution_Id)).FirstOrDefault();
+            }
             // The schedule ran for this day's time: a second pass creates nothing more.
             host.Runners.Single(r => r.TaskRunnerName == TaskRunnerNames.ScheduledBuildDispatcher).Trigger();
             await Task.Delay(1000);
@@ -218,7 +222,8 @@ public sealed class ServiceTests
         }
 
         var build = Assert.Single(DB.Builds_GetBuilds(appId));
-        Assert.Equal("2.0", build.Release_Number);
+        Assert.Equal("3.0", build.Release_Number);
+        Assert.Equal("S", deployment?.ExecutionStatus_Code);
     }
 
     [Fact]

@@ -1,8 +1,13 @@
 using System;
 using System.Web;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.Extensibility.UserDirectories;
+using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.Data;
+using Privobex.Extensibility.RaftRepositories;
 using Privobex.Extensions.Credentials;
 using Privobex.Serialization;
 using Privobex.Web.Handlers;
@@ -50,6 +55,21 @@ namespace Privobex.BuildMaster.Web.Tests
             // A stored secret is never written back to the browser; the field says it is kept.
             Assert.Matches("<label class=\"label\">Password:</label><div class=\"field\"><input placeholder=\"unchanged\" type=\"password\"", html);
             Assert.DoesNotContain("s3cret", html);
+        }
+
+        /// <summary>An application's builds list shows a build's latest deployment: its date, linked to the execution, in the execution's status.</summary>
+        [Fact]
+        public void BuildsPage_ShowsTheLatestDeploymentOfABuild()
+        {
+            var appId = DB.Applications_CreateApplication("lb-" + Guid.NewGuid().ToString("N").Substring(0, 8)).Value;
+            RaftItems.WriteItem(new RaftItemId(RaftId.DefaultRaftId, appId, RaftItemType.Pipeline, "Release"), new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }] }.ToJson());
+            var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, null, null, [], "Release", null, null).Value;
+            var executionId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(DB.Builds_PromoteBuild(buildId, null, YNIndicator.No, "Integration"), null, [], null, null).Value;
+            DB.Executions_CompleteExecution(executionId, "S");
+
+            var html = Get("/builds?ApplicationId=" + appId);
+
+            Assert.Contains("<span class=\"info-block success\"><a href=\"/executions/execution-details?ExecutionId=" + executionId + "\">", html);
         }
 
         /// <summary>An older page without markup (the extension gallery) draws its inputs in a form of its own, listing the loaded extensions.</summary>
