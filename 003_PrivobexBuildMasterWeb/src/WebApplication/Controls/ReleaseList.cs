@@ -197,10 +197,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 new RenderJQueryDocReadyDelegator(w =>
                 {
                     // The script rebinds after every successful ajax request because a partial
-                    // render replaces the table and drops the sort binding.
+                    // render replaces the table and drops the sort binding; a table still bound (the
+                    // notification bar's polls succeed too) is unbound first, so a click sorts once.
                     w.Write(@"
 function bindTable() {
-    $('#" + this.ClientID + @" table').stupidtable();
+    $('#" + this.ClientID + @" table').off('click.stupidtable').stupidtable();
 }
 
 // when PartialRender replaces the table, the stupidtable binding is lost; 

@@ -142,7 +142,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
                         {
                             w.Write(@"
 function bindTable() {
-    $('#" + ctlScriptContainer.ClientID + @" table').stupidtable();
+    $('#" + ctlScriptContainer.ClientID + @" table').off('click.stupidtable').stupidtable();
 }
 
 // when PartialRender replaces the table, the stupidtable binding is lost; 
