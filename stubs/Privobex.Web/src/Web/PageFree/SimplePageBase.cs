@@ -167,15 +167,24 @@ namespace Privobex.Web.PageFree
                 base.OnInit(e);
             }
 
-            /// <summary>Simple controls (not System.Web's post handlers) take their posted values, then listeners hear of the post.</summary>
+            /// <summary>
+            /// Simple controls (not System.Web's post handlers) take their posted values (one given no key posts under
+            /// its place in the page), then listeners hear of the post; a simple control's own event, which its script
+            /// posts as __EVENTTARGET (the control's id) and __EVENTARGUMENT ("name:argument"), runs last.
+            /// </summary>
             protected override void OnLoad(EventArgs e)
             {
                 base.OnLoad(e);
-                if (!this.IsPostBack)
-                    return;
                 var simple = new List<ISimpleControl>();
                 Collect(this, simple);
                 simple = simple.Distinct().ToList();
+                foreach (var control in simple.OfType<ISimplePostControl>().Where(c => string.IsNullOrEmpty(c.Key)))
+                {
+                    if (control is Control placed)
+                        control.Key = placed.UniqueID;
+                }
+                if (!this.IsPostBack)
+                    return;
                 var posted = simple.OfType<ISimplePostControl>().Where(c => !(c is IPostBackDataHandler) && c.IsParticipatingInPost).ToList();
                 foreach (var control in posted)
                     control.SetValue(this.Request.Form[control.Key]);
@@ -187,6 +196,14 @@ namespace Privobex.Web.PageFree
                 {
                     foreach (var control in posted)
                         control.ProcessValidPost();
+                    var target = this.Request.Form["__EVENTTARGET"];
+                    var processer = simple.OfType<ISimpleEventProcesser>().FirstOrDefault(p => !string.IsNullOrEmpty(target) && p is IMandatoryClientIdPolicyContainer c && c.ID == target);
+                    if (processer != null)
+                    {
+                        var argument = this.Request.Form["__EVENTARGUMENT"] ?? string.Empty;
+                        var colon = argument.IndexOf(':');
+                        processer.ProcessEventAsync(colon < 0 ? argument : argument.Substring(0, colon), colon < 0 ? null : argument.Substring(colon + 1)).GetAwaiter().GetResult();
+                    }
                 }
             }
 
