@@ -7,7 +7,10 @@ using System.Text.RegularExpressions;
 using System.Web;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.UserDirectories;
+using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.Extensibility.RaftRepositories;
 using Privobex.Web.Handlers;
 using Privobex.Web.PageFree;
 using Xunit;
@@ -51,6 +54,38 @@ namespace Privobex.BuildMaster.Web.Tests
             var saved = DB.Credentials_GetCredentialByName(name).Configuration_Xml;
             Assert.Contains("UserName=\"alice\"", saved);
             Assert.Contains("Password=\"secret\"", saved);
+        }
+
+        /// <summary>
+        /// The build page's manual approval checklist, posted back as its script posts it (the requirement's index in
+        /// its hidden input, the "add" event with the comments), records the approval, and the build can then be
+        /// promoted to that stage.
+        /// </summary>
+        [Fact]
+        public async System.Threading.Tasks.Task BuildPage_ApprovalPostedFromItsChecklist_LetsTheBuildBePromoted()
+        {
+            var appId = DB.Applications_CreateApplication("approve-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            var stage = new PipelineStage { Name = "Production", Gate = new PipelineStageGate { UserApprovals = [new UserApproval { Name = "Admin" }] } };
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [stage] }.ToJson());
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, null, null, [], "Release", null, null).Value;
+            var url = "/builds/build?BuildId=" + buildId;
+            var page = AsAdmin("GET", url, null, out _);
+
+            var checklist = Regex.Match(page, "<div id=\"([^\"]+)\" class=\"manual-approval-checklist\">.*?<input type=\"hidden\" name=\"([^\"]+)\"", RegexOptions.Singleline);
+            var form = new NameValueCollection
+            {
+                ["__EVENTTARGET"] = checklist.Groups[1].Value,
+                ["__EVENTARGUMENT"] = "add:fine by me",
+                [checklist.Groups[2].Value] = "0"
+            };
+            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__VIEWSTATE[A-Z]*|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+                form[hidden.Groups[1].Value] = HttpUtility.HtmlDecode(hidden.Groups[2].Value);
+            AsAdmin("POST", url, form, out int status);
+
+            Assert.Equal(200, status);
+            var model = new DataModels.BuildModel(buildId);
+            Assert.Equal("fine by me", Assert.Single(Assert.Single(model.GetManualApprovalStatus(stage)).ApprovalsReceived).Comments_Text);
+            Assert.True((await model.CanPromoteAsync("Production")).Success);
         }
 
         /// <summary>The users page's delete link, asked for by a user holding no task, is refused by the page's own [SecuredTaskRequired].</summary>

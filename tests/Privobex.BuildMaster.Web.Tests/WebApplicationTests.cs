@@ -126,6 +126,30 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
         }
 
+        /// <summary>
+        /// The client libraries (npm packages the build copies into the web root) and the screens' own scripts,
+        /// served with their content at the paths the pages include them by.
+        /// </summary>
+        [Theory]
+        [InlineData("/resources/jQuery/jquery-ui/jquery-ui.min.js", "dialog")]
+        [InlineData("/resources/jQuery/select2/select2.min.js", "formatResult")]
+        [InlineData("/Resources/jQuery/stupidtable.js", "stupidtable")]
+        [InlineData("/resources/jQuery/jquery.timepicker/jquery.timepicker.min.js", "timepicker")]
+        [InlineData("/pages/builds/manualapprovalchecklist.cs.js", "ManualApprovalChecklist")]
+        [InlineData("/resources/mapped/Controls/ReleasePicker.js", "inedobmx_ReleasePicker")]
+        [InlineData("/controls/layout/autoformfieldtabs.cs.js", "AutoFormFieldTabs")]
+        public async Task ClientScript_IsServedWhereThePagesIncludeIt(string url, string defines)
+        {
+            var (client, _) = this.host.CreateClient();
+
+            var response = await client.GetAsync(url);
+            if (response.StatusCode == HttpStatusCode.MovedPermanently)
+                response = await client.GetAsync(response.Headers.Location);
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains(defines, await response.Content.ReadAsStringAsync());
+        }
+
         /// <summary>Behind the licence check (which the module applies before the handler runs), the page itself as the program routes it.</summary>
         [Fact]
         public void PageBehindTheLicenceCheck_RenderedThroughItsHandler_ListsTheApplications()
