@@ -20,13 +20,14 @@ namespace Privobex.BuildMaster.Data
 
         /// <summary>
         /// The role that holds exactly the tasks of <paramref name="Tasks_Csv"/> (task ids, comma-separated)
-        /// and is named after them, created when missing.
+        /// and is named after their names, created when missing.
         /// </summary>
         public static int? Security_GetOrAddAnonymousRole(string Tasks_Csv)
         {
-            var name = string.Join(",", Tasks_Csv.Split(',').Select(t => int.Parse(t.Trim())).Distinct().OrderBy(t => t));
+            var ids = Tasks_Csv.Split(',').Select(t => int.Parse(t.Trim())).Distinct().OrderBy(t => t).ToList();
+            var name = string.Join(", ", Security_GetTasks().Where(t => ids.Contains(t.Task_Id)).OrderBy(t => t.Task_Id).Select(t => t.Task_Name));
             var role = Security_GetRoles(null).FirstOrDefault(r => r.Role_Name == name);
-            return role?.Role_Id ?? Security_CreateOrUpdateRole(null, name, null, name);
+            return role?.Role_Id ?? Security_CreateOrUpdateRole(null, name, null, string.Join(",", ids));
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Privobex.BuildMaster.Data
         /// Adds each key=value line of the configuration file's bytes to replacements; the template
         /// argument is not read here.
         /// </summary>
-        private static void ParseTemplateVariables(Dictionary<string, string> replacements, Tables.ConfigurationFileVersions_Extended configFile, Tables.ConfigurationFileVersions_Extended template)
+        internal static void ParseTemplateVariables(Dictionary<string, string> replacements, Tables.ConfigurationFileVersions_Extended configFile, Tables.ConfigurationFileVersions_Extended template)
         {
             //extract values from config file.
 
@@ -102,7 +102,7 @@ namespace Privobex.BuildMaster.Data
         /// Runs the template engine over fileContents with every replacement exposed as a column of
         /// table VARS in dataset SYSTEM.
         /// </summary>
-        private static byte[] ReplaceVariables(Dictionary<string, string> replacements, byte[] fileContents)
+        internal static byte[] ReplaceVariables(Dictionary<string, string> replacements, byte[] fileContents)
         {
             // Build up a dataset for the template engine out of the replacements dictionary
             DataTable table = new DataTable("VARS");

@@ -170,7 +170,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             // sends the user to the Variables page.
             var showActive = canEdit && !variable.HasMultipleScopes && variable.Scope != BuildMasterVariableScope.Server;
             return new StyledTableRow(
-                new StyledTableCell(new Span(variable.Name) { Visible = !showActive }, new ModalHyperLink(CreateOrEditVariablePage.BuildUrl(variable.Id), variable.Name.ToString()) { Visible = showActive, UpdateOnClose = parent }),
+                new StyledTableCell(new Span(variable.Name) { Visible = !showActive }, new ModalHyperLink(CreateOrEditVariablePage.BuildUrl((int)variable.Id), variable.Name.ToString()) { Visible = showActive, UpdateOnClose = parent }),
                 new StyledTableCell(value) { Class = "fixed-width" },
                 new StyledTableCell(new ActionButtonContainer(
                     new SmallDeleteActionButton(ActionHandlerDirective.Create<int>(DeleteVariable, variable.Id.Value), "Deleting a variable may affect plan executions. Are you sure you want to delete this variable?") { Visible = showActive, UpdateOnClose = parent },

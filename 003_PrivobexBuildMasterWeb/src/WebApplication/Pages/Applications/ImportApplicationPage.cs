@@ -144,9 +144,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
 
                             if (ddlImportFrom.SelectedValue == "source")
                             {
-                                var source = DB.PackageSources_GetPackageSource(AH.ParseInt(ddlPackageSource.SelectedValue));
-                                credentials = source.Credential_Name;
-                                feedUrl = source.Feed_Url;
+                                var source = SDK.GetPackageSources().First(s => s.ResourceInfo.Id == ddlPackageSource.PackageSourceId);
+                                credentials = source.ResourceInfo.CredentialName;
+                                feedUrl = source.FeedUrl;
                             }
                             else if (ddlImportFrom.SelectedValue == "feed")
                             {

@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
         [AjaxMethod]
         private static object GetConfigFiles(int applicationId, bool includeInactive)
         {
-            var data = DB.ConfigurationFiles_GetConfigurationFiles(applicationId);
+            var data = DB.ConfigurationFiles_GetConfigurationFiles(applicationId, IncludeInstances_Indicator: Privobex.Data.YNIndicator.Yes, IncludeVersions_Indicator: Privobex.Data.YNIndicator.Yes);
 
             return new
             {

@@ -68,6 +68,8 @@ public sealed class DirectoryRaftRepository2 : RaftRepository2
     {
         public override DateTimeOffset LastWriteTime { get; } = new DateTimeOffset(File.GetLastWriteTimeUtc(path), TimeSpan.Zero);
         public override long? ItemSize => new FileInfo(path).Length;
+        /// <summary>A directory keeps one version of each file, named by its last write time (UTC).</summary>
+        public override string ItemVersion => this.LastWriteTime.UtcDateTime.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
         public override Stream OpenRead() => new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
     }
 }

@@ -406,7 +406,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                 }
                 else
                 {
-                    nameControl = new SecuredModalHyperLink { Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, Href = Pages.Variables.CreateOrEditVariablePage.BuildUrl(result.Id), InnerText = settingName };
+                    nameControl = new SecuredModalHyperLink { Tasks = new[] { BuildMasterSecuredTask.ConfigureApplicationAdmin }, Href = Pages.Variables.CreateOrEditVariablePage.BuildUrl((int)result.Id), InnerText = settingName };
                     // A variable whose raw value still equals the template's initial value is
                     // treated as not yet set, so the row gets a warning. When both values are
                     // null, they also compare equal here.
