@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text;
 using Privobex.Data;
 using Xunit;
@@ -30,5 +31,22 @@ public sealed class ConfigurationFileTemplateTests
 
         Assert.Equal("conn=Server=db;x; 50% of %Missing%", render(false));
         Assert.Equal("v2 Server=db;x", render(true));
+    }
+
+    /// <summary>The deployer (as the deploy page and operation run it) writes the key/value template filled from the instance.</summary>
+    [Fact]
+    public async Task DeployerFillsTheKeyValueTemplateFromTheInstance()
+    {
+        var appId = DB.Applications_CreateApplication("tpl-" + Guid.NewGuid().ToString("N").Substring(0, 10));
+        var fileId = DB.ConfigurationFiles_CreateConfigurationFile(appId, "settings.ini", "settings", null);
+        DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Template", null, YNIndicator.Yes, null, Domains.ConfigurationFileTransformTypeCodes.KeyValuePair, null);
+        DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Integration", null, YNIndicator.No, "Template", null, null);
+        DB.ConfigurationFiles_CreateConfigurationFileVersions(fileId, "<ConfigFiles>" + Version("Template", "db.host=%DB_HOST%") + Version("Integration", "DB_HOST=int-db") + "</ConfigFiles>", null);
+        var version = StoredProcs.ConfigurationFiles_GetConfigurationFileVersion(fileId, "Integration").Execute().Single();
+        var context = new ConfigurationFiles.ManualConfigurationFileDeploymentContext(version, 0);
+        var text = new StringWriter();
+
+        Assert.True(await new ConfigurationFiles.ConfigurationFileDeployer(new() { ConfigurationFileId = fileId, InstanceName = "Integration" }).WriteAsync(context, context, text));
+        Assert.Equal("db.host=int-db", text.ToString());
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.UserDirectories;
 using Privobex.BuildMaster.Web.Security;
@@ -32,6 +33,17 @@ namespace Privobex.BuildMaster.Web.Tests
             DB.Credentials_CreateOrUpdateCredential(name, null, null, null, Persistence.SerializeToPersistedObjectXml(new UsernamePasswordCredentials { UserName = "bob" }), null);
 
             Assert.Contains("<option value=\"" + name + "\"", Get("/administration/container-sources/edit"));
+        }
+
+        /// <summary>A privilege granted for one task (as the add-permission dialog grants it) is listed under that task's name.</summary>
+        [Fact]
+        public void TasksPage_NamesThePrivilegeGrantedForOneTask()
+        {
+            var user = "granted-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var task = DB.Security_GetTasks().Single(t => t.Task_Name == "ManageUsers");
+            DB.Security_AddPrivilege(null, null, user, "U", DB.Security_GetOrAddAnonymousRole(task.Task_Id.ToString()).Value, null, null, null, "G");
+
+            Assert.Matches("(?s)<td[^>]*>ManageUsers</td>.*" + user, Get("/administration/security/tasks"));
         }
     }
 }

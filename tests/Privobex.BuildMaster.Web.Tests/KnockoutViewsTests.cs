@@ -72,6 +72,7 @@ namespace Privobex.BuildMaster.Web.Tests
             var html = Get("/administration/extensions");
             Assert.Contains("<div class=\"extensions-overview\">", html);
             Assert.Contains("\"name\":\"BuildMasterExtensions\"", html);
+            Assert.Contains("href: '/administration/extensions/extension?ExtensionName=' + encodeURIComponent(name)", html);
 
             var status = Get("/administration/extensions/install/status");
             Assert.Contains("<div class=\"install-extensions-status\">", status);

@@ -74,6 +74,92 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.NotEmpty(DB.Users_GetUser(name).Users);
         }
 
+        /// <summary>A variable's name on its application's variable list opens that variable's editor.</summary>
+        [Fact]
+        public void ApplicationVariablesPage_LinksEachVariableToItsEditor()
+        {
+            var appId = DB.Applications_CreateApplication("vars-" + Guid.NewGuid().ToString("N").Substring(0, 8)).Value;
+            var variableId = DB.Variables_CreateOrUpdateVariable("AppVar", "S", PrivobexLib.UTF8Encoding.GetBytes("app value"), Application_Id: appId).Value;
+            ApplicationCache.Invalidate();
+
+            var web = Assembly.Load("Privobex.BuildMaster.Web");
+            var applicationPages = (PageFreeHandler)Activator.CreateInstance(web.GetType("Privobex.BuildMaster.Web.WebApplication.PageFree.BuildMasterPageFreeHandler"), web);
+
+            var html = PageHost.Run(null, "GET", "/applications/" + appId + "/settings/variables", null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return applicationPages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            });
+
+            Assert.Contains("href=\"/variables/edit?VariableId=" + variableId + "\"", html);
+        }
+
+        /// <summary>The configuration file list's data method gives each file's instances and versions, and offers Deploy.</summary>
+        [Fact]
+        public void ConfigurationFileList_GivesEachFilesInstancesAndVersions()
+        {
+            var appId = DB.Applications_CreateApplication("cfl-" + Guid.NewGuid().ToString("N").Substring(0, 8)).Value;
+            var fileId = DB.ConfigurationFiles_CreateConfigurationFile(appId, "settings.ini", null, null).Value;
+            DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Integration", null, false, null, null, null);
+            DB.ConfigurationFiles_CreateConfigurationFileVersions(fileId, "<ConfigFiles><Version Instance_Name=\"Integration\" File_Bytes=\"\"/></ConfigFiles>", null);
+            ApplicationCache.Invalidate();
+            var url = Regex.Match(AsAdmin("GET", "/applications/" + appId + "/configuration-files", null, out _), "\"configFilesJsonUrl\":\"([^\"]+)\"").Groups[1].Value;
+
+            var json = PageHost.Run(null, "POST", url, new NameValueCollection { ["applicationId"] = appId.ToString(), ["includeInactive"] = "false" },
+                ctx => { WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin")); return DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, null, null, null)); });
+
+            Assert.Contains("\"instances\":[{\"name\":\"Integration\"", json);
+            Assert.Contains("\"Version_Number\":1,", json);
+            Assert.Contains("\"canDeploy\":true", json);
+        }
+
+        /// <summary>Import from a package source the page lists queues the import from that source's feed.</summary>
+        [Fact]
+        public void ImportApplicationPage_FromAListedPackageSource_QueuesTheImportFromItsFeed()
+        {
+            var feedUrl = "http://127.0.0.1:9/upack/apps-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "/";
+            var sourceId = DB.SecureResources_CreateOrUpdateSecureResource("apps-" + Guid.NewGuid().ToString("N").Substring(0, 8), null, null, "G",
+                Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new Privobex.Extensions.SecureResources.UniversalPackageSource { ApiEndpointUrl = feedUrl }), null).Value;
+            var page = AsAdmin("GET", "/import-application", null, out _);
+            var form = new NameValueCollection
+            {
+                ["__EVENTTARGET"] = Regex.Match(HttpUtility.HtmlDecode(page), @"__doPostBack\('([^']+)'[^>]*>Import Application Version").Groups[1].Value,
+                ["__EVENTARGUMENT"] = string.Empty,
+                [InputAfter(page, "Import from:")] = "source",
+                [InputAfter(page, "Package source:")] = sourceId.ToString(),
+                [InputAfter(page, "Package name:")] = "HelloApp",
+                [InputAfter(page, "Package version:")] = "1.0.0",
+                [InputAfter(page, "Application name:")] = "HelloCopy"
+            };
+            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+                form[hidden.Groups[1].Value] = form[hidden.Groups[1].Value] ?? HttpUtility.HtmlDecode(hidden.Groups[2].Value);
+
+            var executionId = Regex.Match(AsAdmin("POST", "/import-application", form, out int status), "ExecutionId=(\\d+)").Groups[1].Value;
+
+            Assert.Equal(200, status);
+            Assert.Contains("UniversalFeedUrl=\"" + feedUrl + "\"", DB.Executions_GetExecution(int.Parse(executionId)).Execution_Configuration);
+        }
+
+        /// <summary>The script list shows a directory raft's items beside the others.</summary>
+        [Fact]
+        public void ScriptsPage_ListsTheItemsOfADirectoryRaft()
+        {
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "raft-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(path, "Plans"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(path, "Plans", "FromDirectory.otter"), "Log-Information hello;");
+            var raftId = DB.Rafts_CreateOrUpdateRaft("dir-" + Guid.NewGuid().ToString("N").Substring(0, 8), null,
+                Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new Privobex.Extensions.RaftRepositories.DirectoryRaftRepository2 { RepositoryPath = path }));
+            try
+            {
+                Assert.Contains("FromDirectory.otter", AsAdmin("GET", "/scripts/all", null, out int status));
+                Assert.Equal(200, status);
+            }
+            finally
+            {
+                DB.Rafts_DeleteRaft(raftId);
+            }
+        }
+
         private static string AsAdmin(string verb, string url, NameValueCollection form, out int status)
             => PageHost.Run(null, verb, url, form, ctx =>
             {
@@ -93,7 +179,7 @@ namespace Privobex.BuildMaster.Web.Tests
 
         private static string InputAfter(string page, string label)
         {
-            var input = Regex.Match(page, Regex.Escape(label) + "</label>.*?<(?:input|textarea)[^>]*\\sname=\"([^\"]+)\"", RegexOptions.Singleline);
+            var input = Regex.Match(page, Regex.Escape(label) + "</label>.*?<(?:input|textarea|select)[^>]*\\sname=\"([^\"]+)\"", RegexOptions.Singleline);
             Assert.True(input.Success, "No named input after " + label);
             return input.Groups[1].Value;
         }
