@@ -9,9 +9,9 @@ using Privobex.IO;
 namespace Privobex.BuildMaster.ConfigurationFiles;
 
 /// <summary>
-/// Renders a stored version of a configuration file instance (its template filled from it, then its
-/// variables replaced as the file's replacement code says) and writes it through an agent's file operations, recording the
-/// deployment when asked.
+/// Renders a stored version of a configuration file instance (its template filled from it, then
+/// its variables replaced as the file's replacement code says) and writes it through an agent's
+/// file operations, recording the deployment when asked.
 /// </summary>
 public sealed class ConfigurationFileDeployer : ILogSink
 {
@@ -94,14 +94,16 @@ public sealed class ConfigurationFileDeployer : ILogSink
             // The template as of this version, filled from the instance as its template type says.
             var template = (await DB.ConfigurationFiles_GetConfigurationFileVersionAsync(version.ConfigurationFile_Id, version.Template_Instance_Name, version.Version_Number).ConfigureAwait(false)).First();
             var templateType = (await DB.ConfigurationFiles_GetConfigurationFileAsync(version.ConfigurationFile_Id).ConfigureAwait(false)).ConfigurationFileInstances_Extended.First(i => i.Instance_Name == version.Template_Instance_Name).TransformType_Code;
-            var values = new Dictionary<string, string>();
-            DUtil.ParseTemplateVariables(values, version, template);
-            text = templateType switch
+            if (templateType == Domains.ConfigurationFileTransformTypeCodes.XSLT)
+                text = XslCompiledTransformHelper.Transform(version.File_Bytes, template.File_Bytes);
+            else if (templateType == Domains.ConfigurationFileTransformTypeCodes.InverseXSLT)
+                text = XslCompiledTransformHelper.Transform(template.File_Bytes, version.File_Bytes);
+            else
             {
-                Domains.ConfigurationFileTransformTypeCodes.XSLT => XslCompiledTransformHelper.Transform(version.File_Bytes, template.File_Bytes),
-                Domains.ConfigurationFileTransformTypeCodes.InverseXSLT => XslCompiledTransformHelper.Transform(template.File_Bytes, version.File_Bytes),
-                _ => System.Text.Encoding.Default.GetString(DUtil.ReplaceVariables(values, template.File_Bytes))
-            };
+                var values = new Dictionary<string, string>();
+                DUtil.ParseTemplateVariables(values, version, template);
+                text = System.Text.Encoding.Default.GetString(DUtil.ReplaceVariables(values, template.File_Bytes));
+            }
         }
 
         var code = this.Options.VariableReplacementCode;
