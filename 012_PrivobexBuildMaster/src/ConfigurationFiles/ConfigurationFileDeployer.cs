@@ -9,9 +9,9 @@ using Privobex.IO;
 namespace Privobex.BuildMaster.ConfigurationFiles;
 
 /// <summary>
-/// Renders a stored version of a configuration file instance (its variables replaced as the
-/// file's replacement code says) and writes it through an agent's file operations, recording the
-/// deployment when asked.
+/// Renders a stored version of a configuration file instance (its template filled from it, then
+/// its variables replaced as the file's replacement code says) and writes it through an agent's
+/// file operations, recording the deployment when asked.
 /// </summary>
 public sealed class ConfigurationFileDeployer : ILogSink
 {
@@ -89,6 +89,23 @@ public sealed class ConfigurationFileDeployer : ILogSink
             return null;
 
         var text = PrivobexLib.UTF8Encoding.GetString(version.File_Bytes ?? []);
+        if (version.Template_Instance_Name != null)
+        {
+            // The template as of this version, filled from the instance as its template type says.
+            var template = (await DB.ConfigurationFiles_GetConfigurationFileVersionAsync(version.ConfigurationFile_Id, version.Template_Instance_Name, version.Version_Number).ConfigureAwait(false)).First();
+            var templateType = (await DB.ConfigurationFiles_GetConfigurationFileAsync(version.ConfigurationFile_Id).ConfigureAwait(false)).ConfigurationFileInstances_Extended.First(i => i.Instance_Name == version.Template_Instance_Name).TransformType_Code;
+            if (templateType == Domains.ConfigurationFileTransformTypeCodes.XSLT)
+                text = XslCompiledTransformHelper.Transform(version.File_Bytes, template.File_Bytes);
+            else if (templateType == Domains.ConfigurationFileTransformTypeCodes.InverseXSLT)
+                text = XslCompiledTransformHelper.Transform(template.File_Bytes, version.File_Bytes);
+            else
+            {
+                var values = new Dictionary<string, string>();
+                DUtil.ParseTemplateVariables(values, version, template);
+                text = System.Text.Encoding.Default.GetString(DUtil.ReplaceVariables(values, template.File_Bytes));
+            }
+        }
+
         var code = this.Options.VariableReplacementCode;
         if (string.IsNullOrEmpty(code) || code == Domains.ConfigurationFileVariableReplacementCodes.None)
             return text;
