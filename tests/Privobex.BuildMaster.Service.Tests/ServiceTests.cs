@@ -368,7 +368,10 @@ public sealed class ServiceTests
             await host.StopAsync();
         }
 
-        Assert.Equal("3.0", Assert.Single(DB.Builds_GetBuilds(appId)).Release_Number);
+        // The job falls due every second, so the host's own run and the test's may each have made one.
+        var builds = DB.Builds_GetBuilds(appId);
+        Assert.NotEmpty(builds);
+        Assert.All(builds, b => Assert.Equal("3.0", b.Release_Number));
         Assert.NotNull(DB.RepositoryMonitors_GetRepositoryMonitors(YNIndicator.Yes).Single(m => m.RepositoryMonitor_Name == "job-" + suffix).LastRun_Date);
     }
 
