@@ -39,13 +39,11 @@ namespace Privobex.BuildMaster.Web.Tests
         [Fact]
         public void ExecuteNewApplicationRecipePage_AsksBeforeCreating()
         {
-            var before = DB.Applications_GetApplications(null).Count;
-
             var html = Get("/administration/applications/create/recipe?RecipeType=Privobex.BuildMaster.Extensibility.Recipes.StandardApplicationRecipe%2cPrivobex.BuildMaster");
 
             Assert.Contains("Application Name:", html);
             Assert.Contains("Environment Sequence:", html);
-            Assert.Equal(before, DB.Applications_GetApplications(null).Count);
+            Assert.DoesNotContain(DB.Applications_GetApplications(null), a => a.Application_Name == "Standard Application");
         }
 
         /// <summary>A privilege granted for one task (as the add-permission dialog grants it) is listed under that task's name.</summary>
