@@ -126,6 +126,19 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
         }
 
+        /// <summary>A page that fails is answered in place by the module's Server Error page (its status, no redirect to /error).</summary>
+        [Fact]
+        public async Task PageThatFails_IsAnsweredInPlaceByTheServerErrorPage()
+        {
+            var (client, _) = this.host.CreateClient();
+            await LogInAsync(client, "Admin", "Admin");
+
+            var response = await client.GetAsync("/administration/error-log/entry?MessageId=-1");
+
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            Assert.Contains("<title>Server Error</title>", await response.Content.ReadAsStringAsync());
+        }
+
         /// <summary>Behind the licence check (which the module applies before the handler runs), the page itself as the program routes it.</summary>
         [Fact]
         public void PageBehindTheLicenceCheck_RenderedThroughItsHandler_ListsTheApplications()

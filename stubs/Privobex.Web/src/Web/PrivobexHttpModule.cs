@@ -28,7 +28,7 @@ namespace Privobex.Web
             AddStep(app.AddOnPostResolveRequestCacheAsync, this.MapHandlerAsync);
             AddStep(app.AddOnPostMapRequestHandlerAsync, this.OnPostMapRequestHandlerAsync);
             AddStep(app.AddOnEndRequestAsync, this.EndRequestAsync);
-            app.Error += (s, e) => this.Error((HttpApplication)s);
+            app.Error += (s, e) => RequestContextFlow.Run(() => { this.Error((HttpApplication)s); return 0; });
         }
 
         public virtual void Dispose()

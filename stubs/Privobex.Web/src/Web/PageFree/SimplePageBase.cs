@@ -137,6 +137,8 @@ namespace Privobex.Web.PageFree
                 return;
             this.IncludePageClientResources();
             ((IHttpHandler)new HostPage(this)).ProcessRequest(context);
+            if (context.Error != null)
+                context.ApplicationInstance?.CompleteRequest(); // rendered in place of an error: the page is the answer (System.Web then clears the error)
         }
 
         void IHttpHandler.ProcessRequest(HttpContext context) => Handlers.RequestContextFlow.Run(() => this.ProcessRequestAsync(context)).GetAwaiter().GetResult();
