@@ -52,6 +52,18 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.DoesNotContain("s3cret", html);
         }
 
+        /// <summary>A multi-line text box (the application's description) writes its text as stored, with none of the page's indenting inside.</summary>
+        [Fact]
+        public void ApplicationBasicSettingsPage_WritesTheDescriptionAsStored()
+        {
+            var appId = DB.Applications_CreateApplication("desc-" + Guid.NewGuid().ToString("N").Substring(0, 8), Application_Description: "# Accounts");
+            ApplicationCache.Invalidate();
+
+            var html = Render("/applications/" + appId + "/settings/basic");
+
+            Assert.Matches("<textarea[^>]*>\r?\n# Accounts</textarea>", html);
+        }
+
         /// <summary>An older page without markup (the extension gallery) draws its inputs in a form of its own, listing the loaded extensions.</summary>
         [Fact]
         public void OlderExtensionsPage_ListsTheLoadedExtensionsInAForm()

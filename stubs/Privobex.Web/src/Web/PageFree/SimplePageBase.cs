@@ -160,6 +160,9 @@ namespace Privobex.Web.PageFree
 
             public void IncludeClientResource(IClientResource resource) => this.owner.IncludeClientResource(resource);
 
+            /// <summary>A writer that does not indent: Mono's multi-line text box writes its text after a new line, where an indenting writer puts its tabs into the text.</summary>
+            protected override HtmlTextWriter CreateHtmlTextWriter(TextWriter tw) => new HtmlTextWriter(tw, string.Empty);
+
             protected override void OnInit(EventArgs e)
             {
                 this.Controls.Add(this.owner.HeadContent);
@@ -167,6 +170,24 @@ namespace Privobex.Web.PageFree
                 form.Controls.Add(this.owner.MainContent);
                 this.Controls.Add(form);
                 base.OnInit(e);
+            }
+
+            /// <summary>
+            /// A Response.End (or Redirect) after an await in a click aborts the pool thread the continuation ran on, and
+            /// its ThreadAbortException comes out here on the request's thread, which has no abort (System.Web's page
+            /// would reset one it never had): the request is ended, as <see cref="Handlers.TaskAsyncResult.Wait"/> does.
+            /// </summary>
+            protected override void RaisePostBackEvent(IPostBackEventHandler sourceControl, string eventArgument)
+            {
+                try
+                {
+                    base.RaisePostBackEvent(sourceControl, eventArgument);
+                }
+                catch (System.Threading.ThreadAbortException) when ((System.Threading.Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) == 0)
+                {
+                    this.owner.completed = true;
+                    this.Context.ApplicationInstance?.CompleteRequest();
+                }
             }
 
             /// <summary>Simple controls (not System.Web's post handlers) take their posted values, then listeners hear of the post.</summary>
