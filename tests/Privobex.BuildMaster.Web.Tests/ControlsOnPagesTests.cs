@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Specialized;
+using System.Text.RegularExpressions;
 using System.Web;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility.UserDirectories;
@@ -22,11 +24,11 @@ namespace Privobex.BuildMaster.Web.Tests
 
         private static string Get(string url) => System.Text.RegularExpressions.Regex.Replace(Render(url), @">\s+<", "><");
 
-        /// <summary>The page at the URL as Admin, through the page router (the other page test classes use it too).</summary>
-        internal static string Render(string url)
+        /// <summary>The page at the URL as Admin (the form posted back when given), through the page router (the other page test classes use it too).</summary>
+        internal static string Render(string url, NameValueCollection form = null)
         {
             BuildMasterSdkConfig.Initialize(); // as the module's first request does
-            var html = PageHost.Run(null, "GET", url, null, ctx =>
+            var html = PageHost.Run(null, form == null ? "GET" : "POST", url, form, ctx =>
             {
                 WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
                 return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
@@ -62,6 +64,38 @@ namespace Privobex.BuildMaster.Web.Tests
             var html = Render("/applications/" + appId + "/settings/basic");
 
             Assert.Matches("<textarea[^>]*>\r?\n# Accounts</textarea>", html);
+        }
+
+        /// <summary>
+        /// The recurring build page saves "Daily, every 5 minutes" posted as its form does: its monthly radio group, none of
+        /// whose radios is checked (so none is posted), passes event validation.
+        /// </summary>
+        [Fact]
+        public void RecurringBuildPage_SavesADailyScheduleWithNoMonthlyOptionChecked()
+        {
+            var name = "every5-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            var url = "/applications/" + appId + "/builds/recurring-build";
+            var page = Render(url);
+            string Match(string pattern) => HttpUtility.HtmlDecode(Regex.Match(page, pattern).Groups[1].Value);
+
+            Render(url, new NameValueCollection
+            {
+                ["__EVENTTARGET"] = Match("__doPostBack\\(&#39;([^&]+)&#39;,&#39;&#39;\\);return false;\">Save Build Trigger"),
+                ["__VIEWSTATE"] = Match("id=\"__VIEWSTATE\" value=\"([^\"]*)\""),
+                ["__EVENTVALIDATION"] = Match("id=\"__EVENTVALIDATION\" value=\"([^\"]*)\""),
+                [Match("maxlength=\"100\" name=\"([^\"]+)\"")] = name,
+                ["ddlFrequency"] = "Daily",
+                ["chkDailyFrequency"] = "chkDailyFrequency_Recur",
+                ["ddlDailyFrequency_Recur_DayInterval"] = "5",
+                ["ddlDailyFrequency_Recur_DayInterval_Units"] = "Minutes",
+                [Match("between <input type=\"text\" name=\"([^\"]+)\"")] = "12:00 AM",
+                [Match(" and <input type=\"text\" name=\"([^\"]+)\"")] = "11:55 PM"
+            });
+
+            var schedule = Assert.Single(DB.Context.Default.BuildSchedules_GetBuildSchedules(appId, null));
+            Assert.Equal((name, "Daily", 5), (schedule.Schedule_Name, schedule.Recurrence_Type, schedule.DailyInterval_Minutes));
         }
 
         /// <summary>An older page without markup (the extension gallery) draws its inputs in a form of its own, listing the loaded extensions.</summary>

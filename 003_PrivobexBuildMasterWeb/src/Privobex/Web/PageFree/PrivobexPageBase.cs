@@ -148,6 +148,7 @@ namespace Privobex.Web.PageFree
         /// </summary>
         protected override void Render(HtmlTextWriter writer)
         {
+            this.RegisterRadioGroupsForEventValidation(this);
             if (this.CloseModalOptions != null)
             {
                 this.RenderCloseWindow(writer, this.CloseModalOptions);
@@ -165,6 +166,23 @@ namespace Privobex.Web.PageFree
                 {
                     this.FullRender(writer);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Mono's radio button validates its group's posted value even when none of the group's radios is checked (nothing
+        /// posted), where .NET validates only a checked one: a group's empty answer is registered as valid.
+        /// </summary>
+        private void RegisterRadioGroupsForEventValidation(Control parent)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                if (control is System.Web.UI.WebControls.RadioButton radio && radio.GroupName.Length > 0)
+                {
+                    int i = radio.UniqueID.LastIndexOf(this.IdSeparator);
+                    this.ClientScript.RegisterForEventValidation(i < 0 ? radio.GroupName : radio.UniqueID.Substring(0, i + 1) + radio.GroupName); // its name attribute
+                }
+                this.RegisterRadioGroupsForEventValidation(control);
             }
         }
 
