@@ -98,6 +98,16 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal((name, "Daily", 5), (schedule.Schedule_Name, schedule.Recurrence_Type, schedule.DailyInterval_Minutes));
         }
 
+        /// <summary>The server page's script finds its server type list by the list's ID: the list has one, which its markup and its postback share.</summary>
+        [Fact]
+        public void ServerPage_ScriptFindsTheServerTypeListByItsId()
+        {
+            var html = Get("/servers/edit");
+
+            var id = Regex.Match(html, @"\$\('#([^']*)'\)\.change\(function\(\)\{\$\('#remote'\)\.hide\(\);").Groups[1].Value;
+            Assert.Contains("<select id=\"" + id + "\" name=\"" + id + "\"><option value=\"windows\"", html);
+        }
+
         /// <summary>An older page without markup (the extension gallery) draws its inputs in a form of its own, listing the loaded extensions.</summary>
         [Fact]
         public void OlderExtensionsPage_ListsTheLoadedExtensionsInAForm()

@@ -20,6 +20,7 @@ namespace Privobex.Web.Controls
             : base("select")
         {
             this.Items = new List<SelectListItem>(items ?? new SelectListItem[0]);
+            this.IsIdRequired = true; // pages' scripts find a list by its ID: one from its place in the page, which its postback reads too
         }
 
         public SelectList(IEnumerable<SelectListItem> items)
