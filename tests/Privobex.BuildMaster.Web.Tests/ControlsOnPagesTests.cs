@@ -54,6 +54,15 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.DoesNotContain("s3cret", html);
         }
 
+        /// <summary>A private key is taken in a multi-line field, which keeps the lines of a pasted PEM key (a password input drops them).</summary>
+        [Fact]
+        public void CreatePrivateKeyPage_TakesTheKeyInAMultiLineField()
+        {
+            var html = Get("/secure-credentials/create-private-key");
+
+            Assert.Contains("<label class=\"label\">Private key:</label><div class=\"field\"><textarea ", html);
+        }
+
         /// <summary>A multi-line text box (the application's description) writes its text as stored, with none of the page's indenting inside.</summary>
         [Fact]
         public void ApplicationBasicSettingsPage_WritesTheDescriptionAsStored()

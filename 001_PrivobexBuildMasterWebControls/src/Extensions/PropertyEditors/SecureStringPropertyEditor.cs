@@ -14,7 +14,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.PropertyEditors
         public SecureStringPropertyEditor(PropertyInfo property)
             : base(property, new ValidatingTextBox())
         {
-            this.EditorControl.TextMode = TextBoxMode.Password;
+            this.EditorControl.TextMode = this.EditMode == Privobex.Web.FieldEditMode.Multiline ? TextBoxMode.MultiLine : TextBoxMode.Password;
         }
 
         protected ValidatingTextBox EditorControl => (ValidatingTextBox)base.EditorControl;

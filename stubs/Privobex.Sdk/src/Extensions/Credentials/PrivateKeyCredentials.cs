@@ -19,6 +19,7 @@ public sealed class PrivateKeyCredentials : SecureCredentials
     public string UserName { get; set; }
     [Persistent(Encrypted = true)]
     [DisplayName("Private key")]
+    [Privobex.Web.FieldEditMode(Privobex.Web.FieldEditMode.Multiline)]
     public SecureString PrivateKey { get; set; }
     [Persistent(Encrypted = true)]
     [DisplayName("Passphrase")]
