@@ -54,6 +54,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
         /// <summary>Draws the part of the page a partial render request (the inedojq-partialrender header) names; by default the whole page.</summary>
         protected virtual void PartialRender(HtmlTextWriter writer, string data) => base.Render(writer);
 
+        /// <summary>A writer that does not indent: Mono's multi-line text box writes its text after a new line, where an indenting writer puts its tabs into the text.</summary>
+        protected override HtmlTextWriter CreateHtmlTextWriter(System.IO.TextWriter tw) => new HtmlTextWriter(tw, string.Empty);
+
         protected override void Render(HtmlTextWriter writer)
         {
             var data = this.Context?.Request.Headers["inedojq-partialrender"];

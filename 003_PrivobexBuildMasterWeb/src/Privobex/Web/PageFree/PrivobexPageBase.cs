@@ -186,6 +186,9 @@ namespace Privobex.Web.PageFree
             }
         }
 
+        /// <summary>A writer that does not indent: Mono's multi-line text box writes its text after a new line, where an indenting writer puts its tabs into the text.</summary>
+        protected override HtmlTextWriter CreateHtmlTextWriter(System.IO.TextWriter tw) => new HtmlTextWriter(tw, string.Empty);
+
         /// <summary>The layout a page is rendered in (popup windows), or null for the standard page with its bars.</summary>
         protected virtual FauxMasterPage FauxMasterPage => null;
 
