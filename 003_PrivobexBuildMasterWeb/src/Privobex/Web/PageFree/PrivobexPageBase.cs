@@ -148,6 +148,7 @@ namespace Privobex.Web.PageFree
         /// </summary>
         protected override void Render(HtmlTextWriter writer)
         {
+            this.RegisterRadioGroupsForEventValidation(this);
             if (this.CloseModalOptions != null)
             {
                 this.RenderCloseWindow(writer, this.CloseModalOptions);
@@ -167,6 +168,26 @@ namespace Privobex.Web.PageFree
                 }
             }
         }
+
+        /// <summary>
+        /// Mono's radio button validates its group's posted value even when none of the group's radios is checked (nothing
+        /// posted), where .NET validates only a checked one: a group's empty answer is registered as valid.
+        /// </summary>
+        private void RegisterRadioGroupsForEventValidation(Control parent)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                if (control is System.Web.UI.WebControls.RadioButton radio && radio.GroupName.Length > 0)
+                {
+                    int i = radio.UniqueID.LastIndexOf(this.IdSeparator);
+                    this.ClientScript.RegisterForEventValidation(i < 0 ? radio.GroupName : radio.UniqueID.Substring(0, i + 1) + radio.GroupName); // its name attribute
+                }
+                this.RegisterRadioGroupsForEventValidation(control);
+            }
+        }
+
+        /// <summary>A writer that does not indent: Mono's multi-line text box writes its text after a new line, where an indenting writer puts its tabs into the text.</summary>
+        protected override HtmlTextWriter CreateHtmlTextWriter(System.IO.TextWriter tw) => new HtmlTextWriter(tw, string.Empty);
 
         /// <summary>The layout a page is rendered in (popup windows), or null for the standard page with its bars.</summary>
         protected virtual FauxMasterPage FauxMasterPage => null;
