@@ -222,6 +222,23 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public void OperationArgumentsAreSetOnArrayNullableAndEnumProperties()
+    {
+        var context = new Privobex.ExecutionEngine.Variables.EmptyVariableEvaluationContext();
+        var manual = new Privobex.BuildMaster.Extensibility.Operations.General.ManualOperation();
+        var config = new Privobex.BuildMaster.Extensibility.Operations.Configuration.DeployConfigurationFileOperation();
+        var scan = new Privobex.BuildMaster.Extensibility.Operations.ProGet.PublishDependenciesOperation();
+
+        Privobex.BuildMaster.PlanExecuter.ScriptPropertyMapper.SetProperties(manual, new("Perform-ManualOperation", new Dictionary<string, string> { ["AssignedTo"] = "Admin", ["CC"] = "@(a@example.com, b@example.com)" }), context);
+        Privobex.BuildMaster.PlanExecuter.ScriptPropertyMapper.SetProperties(config, new("Deploy-ConfigFile", new Dictionary<string, string> { ["Instance"] = "Testing", ["VersionNumber"] = "" }), context);
+        Privobex.BuildMaster.PlanExecuter.ScriptPropertyMapper.SetProperties(scan, new("ProGet::Scan", new Dictionary<string, string> { ["ScanType"] = "npm" }), context);
+
+        Assert.Equal(new[] { "a@example.com", "b@example.com" }, manual.AdditionalCCEmailAddresses);
+        Assert.Null(config.VersionNumber);
+        Assert.Equal(Privobex.DependencyScan.DependencyScannerType.Npm, scan.ScanType);
+    }
+
+    [Fact]
     public async Task InvokeOtterScriptRunsItsTextAsANestedExecution()
     {
         var (status, log, _) = await RunPlanAsync("Invoke-OtterScript (Text: \"Log-Information `\"nested-`$Where`\";\", AdditionalVariables: %(Where: inside));");
@@ -323,6 +340,19 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
 
         Assert.Equal(ExecutionStatus.Normal, status);
         Assert.Equal("shipped", Assert.Single(DB.Releases_GetReleaseNotes(releaseId)).Notes_Text);
+    }
+
+    [Fact]
+    public async Task ReleaseNoteOfSeveralUnquotedWordsIsTheRestOfTheStatement()
+    {
+        var (_, appId) = NewApplicationWithPipeline();
+        API.Releases.CreateRelease(appId, "Release", "2.0");
+        var releaseId = DB.Releases_GetReleaseSlim(appId, "2.0").Release_Id;
+
+        var (status, _, _) = await RunPlanAsync("Create-ReleaseNote Build $ReleaseNumber deployed to ProGet.;", applicationId: appId, releaseId: releaseId);
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Equal("Build 2.0 deployed to ProGet.", Assert.Single(DB.Releases_GetReleaseNotes(releaseId)).Notes_Text);
     }
 
     [Fact]

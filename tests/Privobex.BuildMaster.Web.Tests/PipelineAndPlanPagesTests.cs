@@ -17,7 +17,8 @@ namespace Privobex.BuildMaster.Web.Tests
         private static string Get(string url)
         {
             BuildMasterSdkConfig.Initialize();
-            var pages = new PageFreeHandler(System.Reflection.Assembly.Load("Privobex.BuildMaster.Web"));
+            var web = System.Reflection.Assembly.Load("Privobex.BuildMaster.Web");
+            var pages = (PageFreeHandler)Activator.CreateInstance(web.GetType("Privobex.BuildMaster.Web.WebApplication.PageFree.BuildMasterPageFreeHandler"), web);
             var html = PageHost.Run(null, "GET", url, null, ctx =>
             {
                 WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
@@ -50,6 +51,19 @@ namespace Privobex.BuildMaster.Web.Tests
             RaftItems.WriteItem(new RaftItemId(RaftId.DefaultRaftId, ApplicationId.Global, RaftItemType.Plan, name), "Log-Information hi;");
 
             Assert.Contains(">" + name + "</a>", Get("/plans"));
+        }
+
+        [Fact]
+        public void ApplicationPlansTab_LeadsToTheApplicationsPlansWithTheirEditorLinks()
+        {
+            var name = "plans-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            RaftItems.WriteItem(new RaftItemId(RaftId.DefaultRaftId, appId, RaftItemType.Plan, "Deploy"), "Log-Information hi;");
+
+            var plansTab = System.Text.RegularExpressions.Regex.Match(Get("/applications/" + appId + "/modules"), "<a href=\"([^\"]+)\">Plans</a>").Groups[1].Value;
+
+            Assert.Contains("href=\"/plans/editor?PlanId=Default%3a%3a" + name + "%3a%3aPlan%3a%3aDeploy\"", Get(plansTab));
         }
 
         [Fact]

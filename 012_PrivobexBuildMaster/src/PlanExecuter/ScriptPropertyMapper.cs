@@ -271,6 +271,9 @@ namespace Privobex.BuildMaster.PlanExecuter
         {
             type = type ?? property.PropertyType;
             var underlying = Nullable.GetUnderlyingType(type) ?? type;
+            // An empty value leaves a nullable property unset.
+            if (underlying != type && value.AsString() == string.Empty)
+                return null;
 
             // Dictionary types are checked before the enumerable check because IEnumerable<T>
             // detection only matches the exact IEnumerable<> interface.
@@ -287,8 +290,8 @@ namespace Privobex.BuildMaster.PlanExecuter
             {
                 var values = value.AsEnumerable();
                 // A scalar given to a sequence property becomes a one-element array; a vector
-                // becomes a List of the element type. Each element is coerced recursively with the
-                // element type.
+                // becomes a List of the element type (an array for an array property). Each element
+                // is coerced recursively with the element type.
                 if (values == null)
                 {
                     var array = Array.CreateInstance(elementType, 1);
@@ -300,7 +303,9 @@ namespace Privobex.BuildMaster.PlanExecuter
                 foreach (var v in values)
                     list.Add(CoerceValue(v, property, elementType));
 
-                return list;
+                var items = Array.CreateInstance(elementType, list.Count);
+                list.CopyTo(items, 0);
+                return underlying.IsArray ? items : (object)list;
             }
             else if (underlying == typeof(string))
             {
@@ -344,7 +349,7 @@ namespace Privobex.BuildMaster.PlanExecuter
                     var values = new List<object>();
                     foreach (var el in value.AsEnumerable())
                     {
-                        var enumValue = Enum.Parse(underlying, el.AsString());
+                        var enumValue = Enum.Parse(underlying, el.AsString(), true);
                         values.Add(enumValue);
                     }
 
@@ -364,8 +369,8 @@ namespace Privobex.BuildMaster.PlanExecuter
                 }
                 else
                 {
-                    // Enum.Parse is case-sensitive here and accepts names or numeric text.
-                    return Enum.Parse(underlying, value.AsString());
+                    // Names in any case, or numeric text.
+                    return Enum.Parse(underlying, value.AsString(), true);
                 }
             }
             else if (underlying == typeof(RuntimeValue))
@@ -382,11 +387,13 @@ namespace Privobex.BuildMaster.PlanExecuter
 
         internal static Type GetEnumerableType(Type type)
         {
+            if (type.IsArray)
+                return type.GetElementType();
             if (!type.IsGenericType)
                 return null;
 
-            // Only a property declared exactly as IEnumerable<T> is treated as a sequence; List<T>
-            // or arrays are not.
+            // Besides arrays, only a property declared exactly as IEnumerable<T> is treated as a
+            // sequence; List<T> is not.
             if (type.GetGenericTypeDefinition() != typeof(IEnumerable<>))
                 return null;
 

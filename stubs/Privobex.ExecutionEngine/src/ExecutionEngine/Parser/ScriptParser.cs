@@ -206,6 +206,9 @@ namespace Privobex.ExecutionEngine.Parser
                         return new LogStatement(level, positional.Count == 1 ? positional[0] : this.text.Substring(start, end - start).Trim());
                 }
             }
+            // So is any other operation's default argument (several words as written, up to its "(" or ";").
+            if (positional.Count > 1)
+                positional = new List<string> { this.text.Substring(start, end - start).Trim() };
             return new ActionStatement(actionName, arguments, positional, outArguments);
         }
 

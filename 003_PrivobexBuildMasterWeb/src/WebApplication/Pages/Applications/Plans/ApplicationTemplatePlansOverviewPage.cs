@@ -64,7 +64,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                 new ApplicationNavigationBanner(this.ApplicationId, Title),
                 new ContentContainer(
                     new UnderlinedTabs(
-                        new Tab("Plans", PlanOverviewPage.BuildUrl(this.ApplicationId), false),
+                        new Tab("Plans", Pages.Scripts.ListScriptsPage.BuildUrl(this.ApplicationId), false),
                         new Tab("Modules", BuildUrl(this.ApplicationId), true)
                     ),
                     table,
