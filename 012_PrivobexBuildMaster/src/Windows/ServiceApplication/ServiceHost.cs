@@ -115,6 +115,9 @@ public sealed class ServiceHost
             case ReloadExtensionsMessage:
                 ExtensionsManager.Reload();
                 break;
+            case ReapplyConfigurationMessage:
+                Pipelines.PipelineCache.InvalidateAll();
+                break;
             case RestartServiceMessage:
                 RestartMan.RestartProcess();
                 break;

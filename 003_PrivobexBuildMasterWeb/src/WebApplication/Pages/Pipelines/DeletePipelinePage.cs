@@ -46,6 +46,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 
                 DeleteWorkingFile(this.PipelineId.ToString());
                 PipelineCache.InvalidateAll();
+                ServiceUtil.Messenger.SendMessage(new Messaging.ReapplyConfigurationMessage());
                 // After deletion, the list page opens for the pipeline's own application, or the
                 // global list when the pipeline is global.
                 if (this.PipelineId.ApplicationId.IsNotGlobal)

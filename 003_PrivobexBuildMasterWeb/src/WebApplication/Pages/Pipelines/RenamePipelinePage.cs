@@ -143,6 +143,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                         // All cached pipelines are invalidated, because entries under both the old
                         // and the new name are now stale.
                         PipelineCache.InvalidateAll();
+                        ServiceUtil.Messenger.SendMessage(new Messaging.ReapplyConfigurationMessage());
                         // The redirect id must carry the "global::" prefix for global pipelines,
                         // matching how names are parsed during validation.
                         var newName = this.PipelineId.ApplicationId.IsGlobal ? "global::" + txtName.Value : txtName.Value;

@@ -66,6 +66,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                 DeleteWorkingFile(this.PipelineId.ToString());
 
                 PipelineCache.InvalidateAll();
+                ServiceUtil.Messenger.SendMessage(new Messaging.ReapplyConfigurationMessage());
 
                 this.Context.Response.Redirect(PipelineOverviewPage.BuildUrl(this.PipelineId, this.ApplicationId));
             };
