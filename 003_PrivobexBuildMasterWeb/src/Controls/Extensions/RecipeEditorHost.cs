@@ -692,6 +692,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
             this.Extension.Execute();
             // Reached only if Execute returns without throwing.
             Security.WebUserContext.InvalidateCache();
+            ApplicationCache.Invalidate();
         }
 
         protected override ExtensionEditorContext CreateEditorContext()
