@@ -4,7 +4,7 @@ using Privobex.BuildMaster.Applications.ImportExport;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Executions;
 using Privobex.BuildMaster.Web.WebApplication.Controls.Packages;
-using Privobex.BuildMaster.Web.WebApplication.Pages.Administration.PackageSources;
+using Privobex.BuildMaster.Web.WebApplication.Pages.SecureResources;
 using Privobex.Extensibility.Credentials;
 using Privobex.Security;
 using Privobex.Serialization;
@@ -100,7 +100,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
 
             this.MainContent.Add(
                 new SlimFormField("Import from:", ddlImportFrom),
-                new SimpleHtml.Div(new SlimFormField("Package source:", new SimpleHtml.Div(ddlPackageSource) { Style = "width: 80%; display: inline-block;" }, " ", new SimpleHtml.A(EditPackageSourcePage.BuildUrl(returnUrl: BuildUrl(this.PackageSourceId)), "create...")))
+                new SimpleHtml.Div(new SlimFormField("Package source:", new SimpleHtml.Div(ddlPackageSource) { Style = "width: 80%; display: inline-block;" }, " ", new SimpleHtml.A(ListSecureResourcesPage.BuildUrl(), "create...") { Target = "_top" }))
                 {
                     Class = "source"
                 },
