@@ -187,6 +187,7 @@ BEGIN
     IF COALESCE($5, TRUE) THEN
         UPDATE "Builds" B SET "Furthest_PipelineStage_Name" = $4 WHERE B."Build_Id" = $1;
     END IF;
+    DELETE FROM "BuildPromotionsScheduled" S WHERE S."Build_Id" = $1 AND S."PipelineStage_Name" = $4;
 END $$;
 
 CREATE PROCEDURE "Builds_CompletePromotion"("Promotion_Id" integer, "PromotionStatus_Name" varchar, "StatusOverriddenReason_Text" varchar)
