@@ -309,6 +309,33 @@ public sealed class ServiceTests
         Assert.Empty(DB.Promotions_GetScheduledForBuild(buildId, null, null));
     }
 
+    /// <summary>A forced promotion (the promote page's) takes the build's scheduled promotion to that stage away, so the dispatcher does not promote it again.</summary>
+    [Fact]
+    public async Task ForcedPromotionRemovesTheBuildsScheduledPromotionToItsStage()
+    {
+        var (_, appId) = CreateDeployableApplication("Log-Information \"Deployed\";");
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
+        DB.Promotions_SchedulePromotion(buildId, "Production", DateTime.UtcNow.AddDays(1));
+
+        await new BuildModel(buildId).PromoteBuildAsync("Production", null, force: true);
+
+        Assert.Empty(DB.Promotions_GetScheduledForBuild(buildId, null, null));
+    }
+
+    /// <summary>The message the web application's pipeline save page sends has the running service read its pipelines again.</summary>
+    [Fact]
+    public async Task ReapplyConfigurationMessageHasTheServiceReadTheSavedPipeline()
+    {
+        var appId = new ApplicationId(CreateDeployableApplication("Log-Information \"Deployed\";").ApplicationId);
+        Assert.Equal(["Integration", "Production"], PipelineCache.GetPipeline(appId, "Deploy").Pipeline.Stages.Select(s => s.Name));
+        var saved = new Pipeline { Name = "Deploy", Stages = [new PipelineStage { Name = "Production" }] };
+        DB.Rafts_CreateOrUpdateRaftItem(DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id, (int)RaftItemType.Pipeline, "Deploy", null, null, PrivobexLib.UTF8Encoding.GetBytes(saved.ToJson()), appId.Id);
+
+        await new ServiceHost(TimeSpan.FromMinutes(1)).HandleMessageAsync(new ReapplyConfigurationMessage());
+
+        Assert.Equal(["Production"], PipelineCache.GetPipeline(appId, "Deploy").Pipeline.Stages.Select(s => s.Name));
+    }
+
     [Fact]
     public async Task VerifierMessageRecordsTheStatusOfEachRequirementOfTheBuildsStages()
     {

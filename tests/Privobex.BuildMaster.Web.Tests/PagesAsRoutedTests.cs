@@ -175,6 +175,38 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("UniversalFeedUrl=\"" + feedUrl + "\"", DB.Executions_GetExecution(int.Parse(executionId)).Execution_Configuration);
         }
 
+        /// <summary>The import page's "create..." leads to the secure resources, whose package sources its picker lists.</summary>
+        [Fact]
+        public void ImportApplicationPage_CreateLeadsToTheSecureResourcesItsPickerLists()
+        {
+            var href = Regex.Match(AsAdmin("GET", "/import-application", null, out _), "<a href=\"([^\"]+)\"[^>]*>create\\.\\.\\.</a>").Groups[1].Value;
+
+            Assert.Contains("Create Secure Resource", AsAdmin("GET", HttpUtility.HtmlDecode(href), null, out _));
+        }
+
+        /// <summary>An application a new-application recipe creates is listed at once on /all-applications.</summary>
+        [Fact]
+        public void NewApplicationRecipe_Run_ListsTheApplicationAtOnce()
+        {
+            var name = "recipe-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var environmentId = DB.Environments_CreateOrUpdateEnvironment("env-" + name);
+            var url = "/administration/applications/create/recipe?RecipeType=Privobex.BuildMaster.Extensibility.Recipes.StandardApplicationRecipe%2cPrivobex.BuildMaster";
+            AsAdmin("GET", "/all-applications", null, out _);
+            var page = AsAdmin("GET", url, null, out _);
+            var form = new NameValueCollection
+            {
+                [Regex.Match(page, "value=\"Standard Application\" name=\"([^\"]+)\"").Groups[1].Value] = name,
+                [Regex.Match(page, "name=\"([^\"]+)\"[^>]*display: none").Groups[1].Value] = environmentId.ToString(),
+                [Regex.Match(page, "name=\"([^\"]+)\" value=\"Execute Recipe\"").Groups[1].Value] = "Execute Recipe"
+            };
+            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+                form[hidden.Groups[1].Value] = HttpUtility.HtmlDecode(hidden.Groups[2].Value);
+
+            AsAdmin("POST", url, form, out _);
+
+            Assert.Contains(">" + name + "<", AsAdmin("GET", "/all-applications", null, out _));
+        }
+
         /// <summary>The script list shows a directory raft's items beside the others.</summary>
         [Fact]
         public void ScriptsPage_ListsTheItemsOfADirectoryRaft()
