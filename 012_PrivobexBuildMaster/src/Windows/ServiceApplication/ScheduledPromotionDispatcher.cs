@@ -7,7 +7,7 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 /// <summary>
 /// Runs the promotions scheduled at /builds/promote/schedule once their time has passed and the build may be
 /// promoted to the stage (all its approvals received): the build is promoted, the stage's deployment queued
-/// for the execution dispatcher, and the schedule removed. A promotion that may not happen yet waits.
+/// for the execution dispatcher (the promotion removes the schedule). A promotion that may not happen yet waits.
 /// </summary>
 public sealed class ScheduledPromotionDispatcher() : TaskRunner(TaskRunnerNames.ScheduledPromotionDispatcher, TimeSpan.FromMinutes(1))
 {
@@ -24,7 +24,6 @@ public sealed class ScheduledPromotionDispatcher() : TaskRunner(TaskRunnerNames.
 
                 var promotionId = await model.PromoteBuildAsync(scheduled.PipelineStage_Name, scheduled.Comments_Text ?? "Scheduled promotion.").ConfigureAwait(false);
                 await model.DeployBuildAsync(promotionId).ConfigureAwait(false);
-                DB.Promotions_SchedulePromotion(scheduled.Build_Id, scheduled.PipelineStage_Name, null);
             }
             catch (Exception ex)
             {
