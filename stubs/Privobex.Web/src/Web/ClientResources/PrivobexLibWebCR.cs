@@ -10,7 +10,7 @@ namespace Privobex.Web.ClientResources
         public static ClientResource knockout => PrivobexLibCR.knockout.knockout_js;
         public static ClientResource select2 => PrivobexLibCR.select2.select2_js;
         public static ClientResource ace => new JavascriptResource("ace/ace.js") { CharSet = "utf-8" };
-        public static ClientResource AH => new JavascriptResource("scripts/ah.js", jquery);
+        public static ClientResource AH => new JavascriptResource("PrivobexLib/scripts/ah.js", jquery);
         public static ClientResource CommonStyles => new StylesheetResource("styles/common.css");
         public static ClientResource ModalStyle => new StylesheetResource("styles/modal.css", CommonStyles);
         public static ClientResource NonmodalStyle => new StylesheetResource("styles/nonmodal.css", CommonStyles);

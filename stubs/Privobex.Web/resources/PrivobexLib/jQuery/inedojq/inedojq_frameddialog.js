@@ -1,37 +1,45 @@
 // Replacement for the maker's Privobex.Web library: the framed dialog its modal links open.
-// $.inedojq_frameddialog(url, options) shows the page at url in a frame over this page;
-// $.inedojq_frameddialog_close(options), called from inside the frame, removes it, then this page goes to
-// redirectOnClose, reloads (refreshOnClose, or triggerRefresh from the closing page), or reloads the
-// elements of partialRender.selector through the page's partial render (the whole page when an element
+// $.inedojq_frameddialog(url, options) shows the page at url in a named frame, a jQuery UI dialog over this page
+// ($('a').inedojq_frameddialog(options) opens its links so); the frame closes by $.inedojq_frameddialog_close(options),
+// called from inside it, or by the frame's own .dialog('close') (parent.jQuery('iframe[name="' + window.name + '"]')),
+// then this page goes to redirectOnClose, reloads (refreshOnClose, or triggerRefresh from the closing page), or
+// reloads the elements of partialRender.selector through the page's partial render (the whole page when an element
 // is not found on either side).
 (function ($) {
-    var dialogs = [];
+    var dialogs = [], count = 0;
 
     $.inedojq_frameddialog = function (url, options) {
         options = $.extend({ width: 800, height: 500 }, options);
-        var width = Math.min(options.width, $(window).width() - 20);
-        var height = Math.min(options.height, $(window).height() - 20);
-        var overlay = $('<div class="inedojq-frameddialog-overlay"></div>').css({
-            position: 'fixed', left: 0, top: 0, right: 0, bottom: 0, background: 'rgba(0,0,0,0.4)', zIndex: 1000 + dialogs.length * 2
+        var dialog = { options: options, closeOptions: {} };
+        dialog.frame = $('<iframe frameborder="0"></iframe>').attr({ src: url, name: 'inedojq_frameddialog' + (++count) }).css({ width: '100%', border: 0, padding: 0 });
+        dialog.frame.dialog({
+            modal: true,
+            resizable: !!options.resizable,
+            width: Math.min(options.width, $(window).width() - 20),
+            height: Math.min(options.height, $(window).height() - 20),
+            close: function () {
+                dialogs.splice($.inArray(dialog, dialogs), 1);
+                dialog.frame.dialog('destroy').remove();
+                afterClose($.extend({}, dialog.options, dialog.closeOptions));
+            }
         });
-        var box = $('<div class="inedojq-frameddialog"></div>').css({
-            position: 'fixed', left: '50%', top: '50%', width: width, height: height, marginLeft: -width / 2, marginTop: -height / 2,
-            background: '#fff', overflow: 'hidden', resize: options.resizable ? 'both' : 'none', zIndex: 1001 + dialogs.length * 2
-        });
-        $('<iframe frameborder="0"></iframe>').attr('src', url).css({ width: '100%', height: '100%', border: 0 }).appendTo(box);
-        overlay.on('click', function () { $.inedojq_frameddialog_close(); });
-        $('body').append(overlay, box);
-        dialogs.push({ overlay: overlay, box: box, options: options });
+        dialogs.push(dialog);
         return false;
     };
 
+    $.fn.inedojq_frameddialog = function (options) {
+        return this.on('click', function () { return $.inedojq_frameddialog(this.href, options); });
+    };
+
     $.inedojq_frameddialog_close = function (closeOptions) {
-        var dialog = dialogs.pop();
+        var dialog = dialogs[dialogs.length - 1];
         if (!dialog)
             return;
-        dialog.overlay.remove();
-        dialog.box.remove();
-        var options = $.extend({}, dialog.options, closeOptions);
+        dialog.closeOptions = closeOptions || {};
+        dialog.frame.dialog('close');
+    };
+
+    function afterClose(options) {
         if (options.redirectOnClose)
             window.location.href = options.redirectOnClose;
         else if (options.refreshOnClose || options.triggerRefresh)
@@ -51,5 +59,5 @@
                     });
             });
         }
-    };
+    }
 })(jQuery);
