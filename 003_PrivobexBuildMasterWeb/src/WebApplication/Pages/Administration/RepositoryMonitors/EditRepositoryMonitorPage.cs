@@ -184,7 +184,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Repositor
                 new SlimFormField("Run for application/group:", ddlApplicationsAndGroups),
                 new SlimFormField("Schedule (cron format):", txtCron)
                 {
-                    HelpText = @"This cron expression determines when the repository will be checked for changes. See the <a target=""_blank"" href=""https://www.quartz-scheduler.net/documentation/quartz-3.x/tutorial/crontrigger.html"">Quartz Documentation</a> for information about this format as well as examples.",
+                    HelpText = new LiteralHtml(@"This cron expression determines when the repository will be checked for changes. See the <a target=""_blank"" href=""https://www.quartz-scheduler.net/documentation/quartz-3.x/tutorial/crontrigger.html"">Quartz Documentation</a> for information about this format as well as examples."),
                     Category = "Advanced"
                 },
                 new SlimFormField("Run on server:", ddlServer)

@@ -98,10 +98,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
             this.MainContent.Add(
                 new SlimFormField("Script variable name:", txtName)
                 {
-                    HelpText = "This should be the <i>undecorated</i> name of the " +
+                    HelpText = new LiteralHtml("This should be the <i>undecorated</i> name of the " +
                         "variable which will be assigned to this " +
                         "value in the script (meaning this should not start with special " +
-                        "characters used to identify the variable like <b>$</b>)"
+                        "characters used to identify the variable like <b>$</b>)")
                 },
                 new SlimFormField("Value:", txtValue)
                 {
