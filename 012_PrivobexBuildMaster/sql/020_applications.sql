@@ -203,8 +203,15 @@ $$;
 CREATE PROCEDURE "Releases_PurgeReleaseData"("Application_Id" integer, "Release_Number" varchar)
 LANGUAGE sql AS $$ DELETE FROM "Releases" R WHERE R."Application_Id" = $1 AND R."Release_Number" = $2 $$;
 
+-- The release takes the sequence given; the releases from there to its old place move one step to make room.
 CREATE PROCEDURE "Releases_ResequenceRelease"("Application_Id" integer, "Release_Number" varchar, "Release_Sequence" bigint)
-LANGUAGE sql AS $$ UPDATE "Releases" R SET "Release_Sequence" = $3 WHERE R."Application_Id" = $1 AND R."Release_Number" = $2 $$;
+LANGUAGE sql AS $$
+    UPDATE "Releases" R SET "Release_Sequence" = CASE WHEN R."Release_Number" = $2 THEN $3
+            WHEN O."Release_Sequence" < $3 THEN R."Release_Sequence" - 1 ELSE R."Release_Sequence" + 1 END
+      FROM "Releases" O
+     WHERE O."Application_Id" = $1 AND O."Release_Number" = $2 AND R."Application_Id" = $1
+       AND (R."Release_Number" = $2 OR R."Release_Sequence" BETWEEN LEAST(O."Release_Sequence" + 1, $3) AND GREATEST(O."Release_Sequence" - 1, $3))
+$$;
 
 CREATE PROCEDURE "Releases_SetFurthestBuild"("Application_Id" integer, "Release_Number" varchar, "Build_Number" varchar)
 LANGUAGE sql AS $$ UPDATE "Releases" R SET "Furthest_Build_Number" = $3 WHERE R."Application_Id" = $1 AND R."Release_Number" = $2 $$;

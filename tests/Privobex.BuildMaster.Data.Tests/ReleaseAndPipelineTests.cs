@@ -145,6 +145,19 @@ public sealed class ReleaseAndPipelineTests
         Assert.True(new ManualApprovalStatus(new UserApproval { Name = "ann" }, new Tables.BuildApprovalsReceived_Extended { User_Name = "ann" }).IsMet);
     }
 
+    /// <summary>A release moved to another's place (the resequence page's call) takes it; those between move one step.</summary>
+    [Fact]
+    public void ReleaseResequencedToAnothersPlace_MovesThoseBetween()
+    {
+        var appId = NewApplication("seq", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] });
+        foreach (var number in new[] { "1.0", "2.0", "3.0" })
+            API.Releases.CreateRelease(appId, "Release", number);
+
+        DB.Releases_ResequenceRelease(appId, "3.0", DB.Releases_GetReleaseSlim(appId, "1.0").Release_Sequence);
+
+        Assert.Equal(["2.0", "1.0", "3.0"], DB.Releases_GetReleases(appId).Select(r => r.Release_Number));
+    }
+
     private static int NewApplication(string prefix, Pipeline pipeline)
     {
         var appId = DB.Applications_CreateApplication(prefix + "-" + Guid.NewGuid().ToString("N").Substring(0, 10), "MajorMinor").Value;
