@@ -88,6 +88,15 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.True((await model.CanPromoteAsync("Production")).Success);
         }
 
+        /// <summary>The repository monitor editor's help text links the cron format's documentation (its HTML written as HTML).</summary>
+        [Fact]
+        public void RepositoryMonitorEditor_HelpText_LinksTheCronDocumentation()
+        {
+            var page = AsAdmin("GET", "/administration/repository-monitors/edit?RepositoryMonitorType=Privobex.BuildMaster.Extensibility.ResourceMonitors.ScheduledJobMonitor%2cBuildMasterExtensions", null, out _);
+
+            Assert.Contains("See the <a target=\"_blank\" href=", page);
+        }
+
         /// <summary>The users page's delete link, asked for by a user holding no task, is refused by the page's own [SecuredTaskRequired].</summary>
         [Fact]
         public void UsersPageDeleteLink_ForAUserWithoutPrivileges_IsRefused()

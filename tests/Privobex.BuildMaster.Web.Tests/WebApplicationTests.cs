@@ -138,6 +138,13 @@ namespace Privobex.BuildMaster.Web.Tests
         [InlineData("/pages/builds/manualapprovalchecklist.cs.js", "ManualApprovalChecklist")]
         [InlineData("/resources/mapped/Controls/ReleasePicker.js", "inedobmx_ReleasePicker")]
         [InlineData("/controls/layout/autoformfieldtabs.cs.js", "AutoFormFieldTabs")]
+        [InlineData("/resources/PrivobexLib/scripts/ah.js", "AhValidation")]
+        [InlineData("/resources/PrivobexLib/jQuery/inedojq/inedojq_frameddialog.js", "$.fn.inedojq_frameddialog")]
+        [InlineData("/resources/mapped/Controls/ColorPicker.js", "$.fn.ColorPicker")]
+        [InlineData("/pages/executions/executiondetailspage.cs.js", "BmOtterScriptExecutionDetailsPage")]
+        [InlineData("/resources/mapped/Pages/ConfigFiles/DeployConfigurationFilePage.js", "BmDeployConfigurationFilePage_Init")]
+        [InlineData("/Resources/jQuery/inedobm/inedobm_sortableex.js", "$.fn.inedobm_sortableex")]
+        [InlineData("/pages/administration/security/effectiveprivilegespage.cs.js", "EffectivePrivilegesPage")]
         public async Task ClientScript_IsServedWhereThePagesIncludeIt(string url, string defines)
         {
             var (client, _) = this.host.CreateClient();
