@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using Npgsql;
+using Privobex.Agents.Tests;
 using Privobex.BuildMaster.ClusterManagement;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
@@ -119,6 +120,30 @@ public sealed class ServiceTests
         Assert.Contains("holding pool-" + suffix, LogTexts(second));
     }
 
+    [Fact]
+    public async Task DeploymentTargetOnServerRolesRunsItsPlanOnTheRolesServersInItsEnvironment()
+    {
+        var (suffix, appId) = CreateDeployableApplication("Create-Artifact app (From: " + AppDomain.CurrentDomain.BaseDirectory + ", Include: xunit.core.dll);");
+        // Two servers of the role, as the target page saves "Specific server roles...": only the one in Integration runs the plan.
+        var inEnvironment = DB.Servers_CreateOrUpdateServer("role-in-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes,
+            EnvironmentIds_Csv: DB.Environments_GetEnvironments().Single(e => e.Environment_Name == "Integration-" + suffix).Environment_Id.ToString());
+        var elsewhere = DB.Servers_CreateOrUpdateServer("role-out-" + suffix, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        DB.ServerRoles_CreateOrUpdateServerRole("role-" + suffix, inEnvironment + "," + elsewhere);
+        var pipeline = PipelineCache.GetPipeline(appId, "Deploy").Pipeline;
+        pipeline.Stages[0].Targets[0] = new PipelineStageTarget { ScriptId = "DeployPlan", EnvironmentName = "Integration-" + suffix, DefaultServerContext = DefaultTargetServerContext.RolesAndEnvironment, ServerRoleNames = ["role-" + suffix] };
+        var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
+        DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Pipeline, "Deploy", null, null, PrivobexLib.UTF8Encoding.GetBytes(pipeline.ToJson()), appId);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
+        var promotionId = DB.Builds_PromoteBuild(buildId, "to integration", YNIndicator.No, "Integration");
+        var executionId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null).Value;
+
+        await RunServiceUntilCompleteAsync(executionId);
+
+        var target = DB.Executions_GetExecutions(100, "C", null).Single(x => x.PipelineStageDeploymentExecution_Id == executionId);
+        Assert.True(target.ExecutionStatus_Code == "S", string.Join("\n", LogTexts(target.Execution_Id)));
+        Assert.Single(LogTexts(target.Execution_Id), l => l.StartsWith("Getting list of files in "));
+    }
+
     /// <summary>The policy as the retention policy editor saves it: its pipeline "(any)" posted as "".</summary>
     [Fact]
     public async Task RetentionPolicyExecutionPurgesTheBuildsItsPolicyNames()
@@ -163,6 +188,33 @@ public sealed class ServiceTests
         var server = DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name);
         Assert.Equal(Domains.ServerStatus.Error, server.ServerStatus_Code);
         Assert.StartsWith($"Server {name} could not be reached: ", Assert.Single(DB.Servers_GetServerLogs(server.Server_Id, 10)).Message_Text);
+    }
+
+    /// <summary>An SSH server saved as the server page saves it with "Temp path:" left empty (no temp path).</summary>
+    [Fact]
+    public async Task ServerCheckerMarksAnSshServerSavedWithoutATempPathReady()
+    {
+        _ = database.Value;
+        using var sshd = new LocalSshd();
+        var name = "ssh-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        var agent = new SshAgent { AgentHostName = "127.0.0.1", Port = sshd.Port, UserName = sshd.UserName, PrivateKey = PrivobexLib.UTF8Encoding.GetString(sshd.ClientKey) };
+        DB.Servers_CreateOrUpdateServer(name, Persistence.SerializeToPersistedObjectXml(agent), YNIndicator.Yes);
+
+        var host = new ServiceHost(TimeSpan.FromMinutes(1));
+        await host.StartAsync();
+        try
+        {
+            var timeout = Stopwatch.StartNew();
+            while (DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name).ServerStatus_Code is null or Domains.ServerStatus.Unknown or Domains.ServerStatus.Checking && timeout.Elapsed < TimeSpan.FromSeconds(60))
+                await Task.Delay(100);
+        }
+        finally
+        {
+            await host.StopAsync();
+        }
+
+        var server = DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name);
+        Assert.True(server.ServerStatus_Code == Domains.ServerStatus.Ready, string.Join("\n", DB.Servers_GetServerLogs(server.Server_Id, 10).Select(l => l.Message_Text)));
     }
 
     [Fact]

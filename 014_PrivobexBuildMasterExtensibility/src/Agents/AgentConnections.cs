@@ -33,9 +33,10 @@ internal static class AgentConnections
         return new ClientConnection(agent.HostName + ":" + agent.Port, client, await client.GetFileOperationsExecuterAsync(cancellationToken).ConfigureAwait(false), client);
     }
 
+    /// <summary>An unset temp path is the one the server page offers as its placeholder, "/tmp/buildmaster".</summary>
     private static async ValueTask<AgentConnection> ConnectSshAsync(SshAgent agent, bool connect, CancellationToken cancellationToken)
     {
-        var info = new SshConnectionInfo(agent.AgentHostName, agent.AgentTempPath, GetSshCredentials(agent), port: agent.Port > 0 ? agent.Port : 22);
+        var info = new SshConnectionInfo(agent.AgentHostName, AH.CoalesceString(agent.AgentTempPath, "/tmp/buildmaster"), GetSshCredentials(agent), port: agent.Port > 0 ? agent.Port : 22);
         var client = await SshAgentClient.ConnectAsync(info, cancellationToken).ConfigureAwait(false);
         return new ClientConnection(agent.AgentHostName + ":" + info.Port, client, client.GetFileOps(), client);
     }

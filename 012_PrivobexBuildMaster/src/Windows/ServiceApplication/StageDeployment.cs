@@ -84,7 +84,7 @@ internal static class StageDeployment
         return status;
     }
 
-    /// <summary>The servers a target deploys to when its plan names none, or an empty list when the plan runs with no server.</summary>
+    /// <summary>The servers a target deploys to when its plan names none (its servers, its environment's, or those of its roles in its environment), or an empty list when the plan runs with no server.</summary>
     public static IList<string> GetTargetServers(Executions_Extended execution)
     {
         if (execution.PipelineStageDeploymentExecution_Id == null || execution.PipelineStageTarget_Index == null)
@@ -96,6 +96,8 @@ internal static class StageDeployment
             DefaultTargetServerContext.Specific => target.ServerNames,
             DefaultTargetServerContext.AllInEnvironment when execution.Environment_Id != null
                 => DB.Environments_GetEnvironment(execution.Environment_Id).Servers.Select(s => s.Server_Name).ToList(),
+            DefaultTargetServerContext.RolesAndEnvironment => DB.ServerRoles_GetServerRoles().Where(r => target.ServerRoleNames.Contains(r.ServerRole_Name, StringComparer.OrdinalIgnoreCase))
+                .SelectMany(r => DB.Servers_SearchServers(r.ServerRole_Id, execution.Environment_Id).Servers).Select(s => s.Server_Name).Distinct().ToList(),
             _ => []
         };
     }
