@@ -87,6 +87,20 @@ public sealed class ServiceTests
         Assert.Equal("Production", DB.Builds_GetBuildById(buildId).Furthest_PipelineStage_Name);
     }
 
+    /// <summary>Integration promotes automatically into Production, whose deployment window is not now: the promotion is scheduled for the scheduled promotion dispatcher, which waits for the window.</summary>
+    [Fact]
+    public async Task AutomaticPromotionIntoAStageOutsideItsDeploymentWindowsIsScheduled()
+    {
+        var tomorrow = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetDayName(DateTime.Now.AddDays(1).DayOfWeek);
+        var (_, buildId, _, executionId) = QueueDeployment("Log-Information \"Deployed\";", new DeploymentWindow { StartTime = "00:00:00", EndTime = "23:59:59", Days = [tomorrow] });
+
+        var execution = await RunServiceUntilCompleteAsync(executionId);
+
+        Assert.Equal("S", execution.ExecutionStatus_Code);
+        Assert.Equal("Production", Assert.Single(DB.Promotions_GetScheduledForBuild(buildId, null, null)).PipelineStage_Name);
+        Assert.Equal(["Integration"], DB.Builds_GetStageExecutions(buildId).Select(x => x.PipelineStage_Name));
+    }
+
     [Fact]
     public async Task DeploymentWhoseTargetFailsFailsItsPromotionAndGoesNoFurther()
     {
@@ -407,9 +421,9 @@ public sealed class ServiceTests
     /// automatically, to Production (each on a local agent server), promoted to Integration and its
     /// deployment queued as the JSON API's Builds_PromoteBuild and Executions_CreatePipelineStageDeploymentExecution do.
     /// </summary>
-    private static (string Suffix, int BuildId, int? PromotionId, int ExecutionId) QueueDeployment(string plan)
+    private static (string Suffix, int BuildId, int? PromotionId, int ExecutionId) QueueDeployment(string plan, DeploymentWindow productionWindow = null)
     {
-        var (suffix, appId) = CreateDeployableApplication(plan);
+        var (suffix, appId) = CreateDeployableApplication(plan, productionWindow);
         var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
 
         var promotionId = DB.Builds_PromoteBuild(buildId, "to integration", YNIndicator.No, "Integration");
@@ -417,8 +431,8 @@ public sealed class ServiceTests
         return (suffix, buildId, promotionId, executionId);
     }
 
-    /// <summary>An application whose release 3.0 has the pipeline described above.</summary>
-    private static (string Suffix, int ApplicationId) CreateDeployableApplication(string plan)
+    /// <summary>An application whose release 3.0 has the pipeline described above (Production with the deployment window given).</summary>
+    private static (string Suffix, int ApplicationId) CreateDeployableApplication(string plan, DeploymentWindow productionWindow = null)
     {
         _ = database.Value;
         var suffix = Guid.NewGuid().ToString("N").Substring(0, 10);
@@ -429,7 +443,9 @@ public sealed class ServiceTests
             var target = new PipelineStageTarget { ScriptId = "DeployPlan", EnvironmentName = name + "-" + suffix, DefaultServerContext = DefaultTargetServerContext.Specific, ServerNames = ["local-" + suffix] };
             return new PipelineStage { Name = name, AutoPromote = autoPromote, Targets = [target] };
         }
-        var pipeline = new Pipeline { Name = "Deploy", Stages = [stage("Integration", false), stage("Production", true)] };
+        var pipeline = new Pipeline { Name = "Deploy", Stages = [stage("Integration", true), stage("Production", false)] };
+        if (productionWindow != null)
+            pipeline.Stages[1].Gate.DeploymentWindows = [productionWindow];
         var appId = DB.Applications_CreateApplication("dep-" + suffix);
         var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
         DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Pipeline, "Deploy", null, null, PrivobexLib.UTF8Encoding.GetBytes(pipeline.ToJson()), appId);

@@ -15,9 +15,9 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 /// queues for a promotion): one target execution per target of the stage (its plan, in its environment),
 /// queued for the execution dispatcher, all at once or one after another as the stage says; the deployment
 /// ends with the worst status its targets reached, and a failed target stops the ones after it. The
-/// pipeline's event listeners hear of the deployment; after a successful one, a next stage marked to
-/// promote automatically (and with no approvals to wait for) is deployed next, and the last stage's raises
-/// Release Deployed.
+/// pipeline's event listeners hear of the deployment; after a successful one to a stage marked to promote
+/// automatically, the next stage is deployed next (or, when it has approvals or deployment windows, its
+/// promotion scheduled for the scheduled promotion dispatcher), and the last stage's raises Release Deployed.
 /// </summary>
 internal static class StageDeployment
 {
@@ -73,7 +73,12 @@ internal static class StageDeployment
                 await pipeline.HandleEventAsync(build, PipelineEvent.AfterPipelineCompletion).ConfigureAwait(false);
                 DB.Events_RaiseEvent(ReleaseDeployedEvent.EventCode, build.Application_Id, build.Release_Number);
             }
-            else if (next.AutoPromote && !next.Gate.HasApprovals)
+            else if (stage.AutoPromote && (next.Gate.HasApprovals || next.Gate.DeploymentWindows.Count > 0))
+            {
+                DB.Promotions_SchedulePromotion(execution.Build_Id, next.Name, DateTime.UtcNow, "Promoted automatically.");
+                log.Log(new LogMessageEventArgs(MessageLevel.Information, $"Stage \"{next.Name}\" is scheduled: deployed once its approvals are received and in one of its deployment windows."));
+            }
+            else if (stage.AutoPromote)
             {
                 var promotionId = DB.Builds_PromoteBuild(execution.Build_Id, "Promoted automatically.", YNIndicator.No, next.Name);
                 var nextId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null);
