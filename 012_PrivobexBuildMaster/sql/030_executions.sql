@@ -200,7 +200,10 @@ LANGUAGE sql AS $$
 $$;
 
 CREATE PROCEDURE "Builds_DeployBuild"("Build_Id" integer)
-LANGUAGE sql AS $$ UPDATE "Builds" B SET "BuildStatus_Name" = 'Deployed' WHERE B."Build_Id" = $1 $$;
+LANGUAGE sql AS $$
+    UPDATE "Builds" B SET "BuildStatus_Name" = 'Deployed' WHERE B."Build_Id" = $1;
+    UPDATE "Releases" R SET "ReleaseStatus_Name" = 'Deployed' FROM "Builds" B WHERE B."Build_Id" = $1 AND R."Release_Id" = B."Release_Id";
+$$;
 
 CREATE FUNCTION "Builds_GetPromotion"("Promotion_Id" integer) RETURNS SETOF "BuildPromotions_Extended"
 LANGUAGE sql STABLE AS $$ SELECT * FROM "BuildPromotions_Extended" P WHERE P."Promotion_Id" = $1 $$;

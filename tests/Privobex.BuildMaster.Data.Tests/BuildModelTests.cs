@@ -26,6 +26,20 @@ public sealed class BuildModelTests
         Assert.Equal(("Rejected", "broken"), (build.BuildStatus_Name, build.Rejection_Notes));
     }
 
+    /// <summary>The pipeline's "Set Build as Deployed" listener (run after its last stage) marks the build and its release deployed.</summary>
+    [Fact]
+    public async Task DeployReleaseListenerMarksTheBuildAndItsReleaseDeployed()
+    {
+        var appId = DB.Applications_CreateApplication("bm-" + Guid.NewGuid().ToString("N").Substring(0, 10));
+        DB.Releases_CreateOrUpdateRelease(appId, "1.0", null, null);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], null, null, null).Value;
+
+        await new Pipelines.Events.DeployReleaseEventListener().EventOccurredAsync(new Pipelines.Events.PipelineEventInfo(Pipelines.Events.PipelineEvent.AfterPipelineCompletion, new DB.Context(), new BuildModel(buildId).Build));
+
+        var build = new BuildModel(buildId).Build;
+        Assert.Equal(("Deployed", "Deployed"), (build.BuildStatus_Name, build.ReleaseStatus_Name));
+    }
+
     [Fact]
     public void TestGroupResultsCountTheTestsThatPassedByTheirCode()
     {
