@@ -92,7 +92,7 @@ LANGUAGE plpgsql AS $$
 BEGIN
     IF $7 IS NULL THEN
         INSERT INTO "SecureResources" ("SecureResource_Name", "SecureResource_Description", "Application_Id", "ResourceType_Code", "Configuration_Xml", "Credential_Name")
-        VALUES ($1, $2, $3, $4, $5, $6)
+        VALUES ($1, $2, $3, COALESCE($4, 'G'), $5, $6)
         RETURNING "SecureResource_Id" INTO "SecureResource_Id";
     ELSE
         UPDATE "SecureResources" R SET "SecureResource_Name" = $1, "SecureResource_Description" = $2, "Application_Id" = $3,

@@ -17,7 +17,7 @@ LANGUAGE sql STABLE AS $$
                'IssueSources_UpdateLastPull', 'Users_GetUser', 'VariableValueRenderers_CreateOrUpdateVariableValueRenderer',
                'VariableValueRenderers_DeleteVariableValueRenderer', 'VariableValueRenderers_GetVariableValueRenderer',
                'LicenseKeys_ActivateLicenseKey', 'LicenseKeys_AddLicenseKey', 'LicenseKeys_DeleteLicenseKey',
-               'UserConfiguration_GetValue', 'Providers_CreateOrUpdateProvider', 'PackageSources_GetPackageSources',
+               'UserConfiguration_GetValue', 'Providers_CreateOrUpdateProvider',
                'Applications_CreateOrUpdateDeployable', 'BuildOutputs_GetOutputsForBuild',
                'BuildTestResults_GetTestGroupResultsForBuild', 'Webhooks_CreateOrUpdateWebhook',
                'Releases_DeleteReleaseDeployables', 'Releases_AddReleaseDeployable',

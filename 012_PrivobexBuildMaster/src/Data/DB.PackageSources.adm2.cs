@@ -1,11 +1,12 @@
-using System.Data;
-using Privobex.Data;
+using Privobex.Extensions.SecureResources;
+using Privobex.Serialization;
 
 namespace Privobex.BuildMaster.Data
 {
     /// <summary>
-    /// Package sources of the older form, as the package source administration pages and the
-    /// application import and backup pages read and change them.
+    /// Package sources as the package source administration pages and the application backup page
+    /// read and change them: the secure resources that are universal package sources, which the
+    /// pickers (SDK.GetPackageSources) list.
     /// </summary>
     public static partial class DB
     {
@@ -16,27 +17,25 @@ namespace Privobex.BuildMaster.Data
 
         public sealed partial class Context
         {
-            /// <summary>Every package source, by name.</summary>
+            /// <summary>Every package source (the secure resources that are universal package sources), by name.</summary>
             public IEnumerable<Tables.PackageSources> PackageSources_GetPackageSources()
-                => this.EnumerateTable<Tables.PackageSources>("PackageSources_GetPackageSources", []);
+                => this.SecureResources_GetSecureResources().Select(AsPackageSource).Where(s => s != null).OrderBy(s => s.PackageSource_Name).ToList();
 
             /// <summary>The package source with the id, or null (also for a null id).</summary>
             public Tables.PackageSources PackageSources_GetPackageSource(int? PackageSource_Id)
-                => PackageSource_Id == null ? null : this.ExecuteRow<Tables.PackageSources>("PackageSources_GetPackageSource", [new("@PackageSource_Id", DbType.Int32, -1, ParameterDirection.Input, PackageSource_Id)]);
+                => PackageSource_Id == null ? null : AsPackageSource(this.SecureResources_GetSecureResource(PackageSource_Id));
 
             /// <summary>Creates the source when the id is null, else updates it; returns its id. An empty credential name means anonymous access.</summary>
             public int? PackageSources_CreateOrUpdatePackageSource(string Feed_Url, string PackageSource_Name, string Credential_Name, string PackageSourceType_Code, int? PackageSource_Id = null)
-                => this.ExecuteScalar<int?>("PackageSources_CreateOrUpdatePackageSource",
-                    [
-                        new("@Feed_Url", DbType.String, -1, ParameterDirection.Input, Feed_Url),
-                        new("@PackageSource_Name", DbType.String, -1, ParameterDirection.Input, PackageSource_Name),
-                        new("@Credential_Name", DbType.String, -1, ParameterDirection.Input, Credential_Name),
-                        new("@PackageSourceType_Code", DbType.AnsiStringFixedLength, 1, ParameterDirection.Input, PackageSourceType_Code),
-                        new("@PackageSource_Id", DbType.Int32, -1, ParameterDirection.InputOutput, PackageSource_Id)
-                    ], 4);
+                => this.SecureResources_CreateOrUpdateSecureResource(PackageSource_Name, null, null, Domains.SecureResourceTypeCode.General,
+                    Persistence.SerializeToPersistedObjectXml(new UniversalPackageSource { ApiEndpointUrl = Feed_Url }), string.IsNullOrEmpty(Credential_Name) ? null : Credential_Name, PackageSource_Id);
 
-            public void PackageSources_DeletePackageSource(int? PackageSource_Id)
-                => this.ExecuteNonQuery("PackageSources_DeletePackageSource", [new("@PackageSource_Id", DbType.Int32, -1, ParameterDirection.Input, PackageSource_Id)]);
+            public void PackageSources_DeletePackageSource(int? PackageSource_Id) => this.SecureResources_DeleteSecureResource(PackageSource_Id);
+
+            private static Tables.PackageSources AsPackageSource(Tables.SecureResources r)
+                => r?.Resource is UniversalPackageSource upack
+                    ? new Tables.PackageSources { PackageSource_Id = r.SecureResource_Id, PackageSource_Name = r.SecureResource_Name, Feed_Url = upack.ApiEndpointUrl, Credential_Name = r.Credential_Name, PackageSourceType_Code = Domains.PackageSourceTypes.Universal }
+                    : null;
         }
     }
 }
