@@ -46,4 +46,28 @@ public sealed class ServerGroupAndContainerSourceTests
         DB.ContainerSources_DeleteContainerSource(id);
         Assert.Null(DB.ContainerSources_GetContainerSource(id, null));
     }
+
+    [Fact]
+    public void PackageSourceOfTheAdministrationTabIsAUniversalPackageSourceResource()
+    {
+        var name = NewName();
+        var id = DB.PackageSources_CreateOrUpdatePackageSource("http://127.0.0.1:9/upack/feed/", name, "", Domains.PackageSourceTypes.Universal);
+
+        var resource = new DB.Context(false).SecureResources_GetSecureResource(id);
+        Assert.Equal(name, resource.SecureResource_Name);
+        Assert.Equal("http://127.0.0.1:9/upack/feed/", Assert.IsType<Privobex.Extensions.SecureResources.UniversalPackageSource>(resource.Resource).ApiEndpointUrl);
+        Assert.Contains(new DB.Context(false).PackageSources_GetPackageSources(), s => s.PackageSource_Id == id && s.PackageSource_Name == name);
+
+        DB.PackageSources_DeletePackageSource(id);
+        Assert.Null(DB.PackageSources_GetPackageSource(id));
+    }
+
+    [Fact]
+    public async Task TemplatesSourceIsStoredAsAGeneralResource()
+    {
+        await Privobex.BuildMaster.Packages.ProGetClient.EnsureTemplatesSourceAsync();
+
+        var resource = await new DB.Context(false).SecureResources_GetSecureResourceByNameAsync("Templates");
+        Assert.Equal(Privobex.Extensibility.SecureResources.SecureResourceType.General, resource.ResourceType);
+    }
 }
