@@ -198,7 +198,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
                         ? new WebProxy
                         {
                             BypassProxyOnLocal = BuildMasterConfig.Proxy.BypassOnLocal,
-                            BypassList = BuildMasterConfig.Proxy.BypassUrls,
+                            BypassList = BuildMasterConfig.Proxy.BypassUrls ?? new string[0],
                             Address = new UriBuilder("http", BuildMasterConfig.Proxy.Host, BuildMasterConfig.Proxy.Port).Uri,
                             Credentials = new System.Net.NetworkCredential(BuildMasterConfig.Proxy.UserName, BuildMasterConfig.Proxy.Password)
                         }
