@@ -56,5 +56,15 @@ namespace Privobex.BuildMaster.Web.Tests
 
             Assert.Matches("(?s)<td[^>]*>ManageUsers</td>.*" + user, Get("/administration/security/tasks"));
         }
+
+        /// <summary>The package source page's "create..." link carries its credential types (a string array argument) to a page that opens.</summary>
+        [Fact]
+        public void EditPackageSourcePage_CreateCredentialLinkOpens()
+        {
+            var href = System.Web.HttpUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Match(Get("/administration/package-sources/edit"), "href=\"([^\"]*select-type[^\"]*)\"").Groups[1].Value);
+
+            Assert.Contains("CredentialAliasFilter=PrivobexProduct%2cUsernamePassword", href);
+            Get(href);
+        }
     }
 }

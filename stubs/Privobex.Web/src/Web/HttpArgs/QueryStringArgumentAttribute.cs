@@ -29,6 +29,8 @@ namespace Privobex.Web.HttpArgs
             var type = Nullable.GetUnderlyingType(targetType) ?? targetType;
             if (type == typeof(string))
                 return value;
+            if (type == typeof(string[]))
+                return value.Split(',');
             if (type.IsEnum)
                 return Enum.Parse(type, value, true);
             if (type == typeof(bool))
@@ -47,6 +49,8 @@ namespace Privobex.Web.HttpArgs
                     return null;
                 case bool b:
                     return b ? "true" : "false";
+                case string[] a:
+                    return string.Join(",", a);
                 case IFormattable f:
                     return f.ToString(null, CultureInfo.InvariantCulture);
                 default:
