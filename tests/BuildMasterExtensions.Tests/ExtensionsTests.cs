@@ -329,21 +329,12 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal("Owner", variable.Variable_Name);
     }
 
+    /// <summary>
+    /// A release note given neither Application nor Release (their defaults are the running ones), whose note is
+    /// several unquoted words (the rest of the statement).
+    /// </summary>
     [Fact]
-    public async Task ReleaseNoteWithoutApplicationAndReleaseIsWrittenForTheRunningOnes()
-    {
-        var (_, appId) = NewApplicationWithPipeline();
-        API.Releases.CreateRelease(appId, "Release", "2.0");
-        var releaseId = DB.Releases_GetReleaseSlim(appId, "2.0").Release_Id;
-
-        var (status, _, _) = await RunPlanAsync("Create-ReleaseNote (Note: shipped);", applicationId: appId, releaseId: releaseId);
-
-        Assert.Equal(ExecutionStatus.Normal, status);
-        Assert.Equal("shipped", Assert.Single(DB.Releases_GetReleaseNotes(releaseId)).Notes_Text);
-    }
-
-    [Fact]
-    public async Task ReleaseNoteOfSeveralUnquotedWordsIsTheRestOfTheStatement()
+    public async Task ReleaseNoteOfSeveralUnquotedWordsIsWrittenForTheRunningApplicationAndRelease()
     {
         var (_, appId) = NewApplicationWithPipeline();
         API.Releases.CreateRelease(appId, "Release", "2.0");

@@ -8,6 +8,7 @@ public sealed class LazyCached<T>
     private readonly TimeSpan? expiry;
     private readonly object sync = new();
     private Holder holder;
+    private int generation;
 
     public LazyCached(Func<T> factory) : this(factory, null)
     {
@@ -32,8 +33,11 @@ public sealed class LazyCached<T>
                 h = this.holder;
                 if (h == null || this.IsExpired(h))
                 {
+                    // A value made while Invalidate was called is this read's answer, but is not kept.
+                    var made = Volatile.Read(ref this.generation);
                     h = new Holder(this.factory(), DateTime.UtcNow);
-                    Volatile.Write(ref this.holder, h);
+                    if (made == Volatile.Read(ref this.generation))
+                        Volatile.Write(ref this.holder, h);
                 }
                 return h.Value;
             }
@@ -50,7 +54,11 @@ public sealed class LazyCached<T>
     }
 
     /// <summary>Drops the value; the next read makes it again.</summary>
-    public void Invalidate() => Volatile.Write(ref this.holder, null);
+    public void Invalidate()
+    {
+        Interlocked.Increment(ref this.generation);
+        Volatile.Write(ref this.holder, null);
+    }
 
     private bool IsExpired(Holder h) => this.expiry.HasValue && DateTime.UtcNow - h.Created >= this.expiry.Value;
 
