@@ -10,7 +10,7 @@ SELECT R.*, A."Application_Name", P."Pipeline_Id", P."Pipeline_Color",
        FB."Build_Id" AS "Furthest_Build_Id", FB."Furthest_PipelineStage_Name",
        LB."Build_Id" AS "Latest_Build_Id", LB."Build_Number" AS "Latest_Build_Number", LB."CreatedOn_Date" AS "Latest_Build_CreatedOn_Date",
        LP."PipelineStage_Name" AS "Latest_Promotion_PipelineStage_Name", LP."PromotionStatus_Name" AS "Latest_PromotionStatus_Name",
-       LP."Promoted_Date" AS "Latest_Promoted_Date"
+       LP."Promoted_Date" AS "Latest_Promoted_Date", LX.*
   FROM "Releases" R
        JOIN "Applications" A ON A."Application_Id" = R."Application_Id"
        LEFT JOIN LATERAL (SELECT * FROM "Pipelines" P
@@ -21,7 +21,13 @@ SELECT R.*, A."Application_Name", P."Pipeline_Id", P."Pipeline_Color",
                            ORDER BY B."Build_Sequence" DESC LIMIT 1) LB ON TRUE
        LEFT JOIN LATERAL (SELECT BP.* FROM "BuildPromotions" BP JOIN "Builds" PB ON PB."Build_Id" = BP."Build_Id"
                            WHERE PB."Release_Id" = R."Release_Id"
-                           ORDER BY BP."Promoted_Date" DESC LIMIT 1) LP ON TRUE;
+                           ORDER BY BP."Promoted_Date" DESC LIMIT 1) LP ON TRUE
+       LEFT JOIN LATERAL (SELECT X."Execution_Id" AS "Latest_Execution_Id", X."ExecutionRunState_Code" AS "Latest_Execution_RunState_Code",
+                                 X."ExecutionStatus_Code" AS "Latest_Execution_Status_Code", X."Environment_Id" AS "Latest_Execution_Environment_Id",
+                                 X."Start_Date" AS "Latest_Execution_Start_Date"
+                            FROM "Executions" X JOIN "Builds" XB ON XB."Build_Id" = X."Build_Id"
+                           WHERE XB."Release_Id" = R."Release_Id" AND X."ExecutionMode_Code" = 'S'
+                           ORDER BY X."Execution_Id" DESC LIMIT 1) LX ON TRUE;
 
 CREATE VIEW "Releases_Slim" AS
 SELECT R.*, A."Application_Name", P."Pipeline_Id", P."Pipeline_Color"

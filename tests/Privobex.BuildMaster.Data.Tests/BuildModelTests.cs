@@ -108,6 +108,40 @@ public sealed class BuildModelTests
         Assert.Contains("deployment window", result.FailureReason);
     }
 
+    [Fact]
+    public async Task StageWithAnUnmetAutomatedCheckCannotBePromoted()
+    {
+        var appId = DB.Applications_CreateApplication("bm-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+        var stage = new PipelineStage { Name = "Production", Gate = new PipelineStageGate { AutomatedChecks = new AutomatedChecks { Issues = new Issues { Closed = true } } } };
+        RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [stage] }.ToJson());
+        DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+        var releaseId = DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id;
+        DB.Issues_CreateIssue(appId, releaseId, "Bug", "open", "", false);
+        DB.Issues_CreateIssue(appId, releaseId, "Bug", "done", "", true);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, releaseId, null, [], "Release", null, null).Value;
+
+        var result = await new BuildModel(buildId).CanPromoteAsync("Production");
+
+        Assert.False(result.Success);
+        Assert.Equal("1 of 2 issues not closed", result.FailureReason);
+    }
+
+    /// <summary>A stage's default (no several active builds) rejects the release's build already in it when another enters.</summary>
+    [Fact]
+    public async Task BuildEnteringAStageRejectsTheReleasesEarlierBuildInIt()
+    {
+        var appId = DB.Applications_CreateApplication("bm-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+        RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }, new PipelineStage { Name = "Production", AllowMultipleActiveBuilds = true }] }.ToJson());
+        DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+        var releaseId = DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id;
+        var builds = Enumerable.Range(0, 4).Select(_ => DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, releaseId, null, [], "Release", null, null).Value).ToList();
+
+        foreach (var (buildId, stage) in builds.Zip(["Integration", "Integration", "Production", "Production"], (b, s) => (b, s)))
+            await new BuildModel(buildId).PromoteBuildAsync(stage);
+
+        Assert.Equal(["Rejected", "Active", "Active", "Active"], builds.Select(b => new BuildModel(b).Build.BuildStatus_Name));
+    }
+
     private static int NewBuild()
     {
         var appId = DB.Applications_CreateApplication("bm-" + Guid.NewGuid().ToString("N").Substring(0, 10));

@@ -1,8 +1,10 @@
 using System.Text;
+using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Rafts;
+using Privobex.Data;
 using Privobex.ExecutionEngine.Variables;
 using Privobex.Extensibility.RaftRepositories;
 using Xunit;
@@ -156,6 +158,33 @@ public sealed class ReleaseAndPipelineTests
         DB.Releases_ResequenceRelease(appId, "3.0", DB.Releases_GetReleaseSlim(appId, "1.0").Release_Sequence);
 
         Assert.Equal(["2.0", "1.0", "3.0"], DB.Releases_GetReleases(appId).Select(r => r.Release_Number));
+    }
+
+    [Fact]
+    public void ReleaseListsItsLatestStageDeployment()
+    {
+        var appId = NewApplication("latest", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] });
+        API.Releases.CreateRelease(appId, "Release", "1.0");
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+
+        var executionId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(DB.Builds_PromoteBuild(buildId, null, YNIndicator.No, "Production"), null, [], null, null);
+
+        var release = Assert.Single(DB.Releases_GetReleases(appId));
+        Assert.Equal((executionId, Domains.ExecutionRunState.Pending), (release.Latest_Execution_Id, release.Latest_Execution_RunState_Code));
+        Assert.NotNull(release.Latest_Execution_Start_Date);
+    }
+
+    [Fact]
+    public void PipelineRenamedInTheApplicationsActiveReleasesOnly()
+    {
+        var appId = NewApplication("ren", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] });
+        API.Releases.CreateRelease(appId, "Release", "1.0");
+        API.Releases.CreateRelease(appId, "Release", "2.0");
+        DB.Context.Default.Releases_CancelRelease(appId, "1.0", null);
+
+        DB.Pipelines_RenamePipeline("Release", "Shipping", appId, YNIndicator.Yes, YNIndicator.No);
+
+        Assert.Equal(["Release", "Shipping"], DB.Releases_GetReleases(appId).OrderBy(r => r.Release_Number).Select(r => r.Pipeline_Name));
     }
 
     private static int NewApplication(string prefix, Pipeline pipeline)

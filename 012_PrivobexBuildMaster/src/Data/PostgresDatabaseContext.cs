@@ -780,7 +780,7 @@ SELECT * FROM "EnvironmentServers_Extended" ES
             else if (p.DbType == DbType.Object && v is not (null or string))
                 value = Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
             else if (v is YNIndicator ynInd)
-                value = (bool)ynInd;
+                value = npgsqlParam.NpgsqlDbType == NpgsqlDbType.Char ? (object)(char)ynInd : (bool)ynInd;
             else if (v is string s)
                 value = StrikeNulls(s);
             else if (v is DateTimeOffset dtOffset)

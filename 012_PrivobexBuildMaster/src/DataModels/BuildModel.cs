@@ -136,7 +136,7 @@ public sealed class BuildModel
 
         var approvals = await this.GetApprovalStatusAsync(stage).ConfigureAwait(false);
         if (!approvals.AreAllApprovalsReceived)
-            return new AnnotatedBool($"Not every approval of stage \"{stage.Name}\" has been received.");
+            return new AnnotatedBool(approvals.AutomatedChecks.FirstOrDefault(c => c.State == PromotionRequirementState.Unsatisfied)?.Description.ToString() ?? $"Not every approval of stage \"{stage.Name}\" has been received.");
         if (!this.GetDeploymentWindowStatus(stage).IsEligible)
             return new AnnotatedBool($"The current time is not within a deployment window of stage \"{stage.Name}\".");
 
@@ -232,11 +232,20 @@ public sealed class BuildModel
     }
 
     /// <summary>
-    /// Promotes the build to the stage and returns the promotion's id.
+    /// Promotes the build to the stage and returns the promotion's id; where the stage does not allow several
+    /// active builds, the release's other active builds in it are rejected.
     /// </summary>
     public async Task<int> PromoteBuildAsync(string stageName, string? comments = null, bool force = false)
     {
         var promotionId = await this.Db.Builds_PromoteBuildAsync(this.BuildId, comments, force ? YNIndicator.Yes : YNIndicator.No, stageName).ConfigureAwait(false);
+        if (this.Build.Release_Id != null && this.Pipeline?.TryGetStage(stageName) is { AllowMultipleActiveBuilds: not true })
+        {
+            foreach (var earlier in await this.Db.Builds_GetBuildsAsync(this.Build.Application_Id, this.Build.Release_Number, Domains.BuildStatus.Active, null).ConfigureAwait(false))
+            {
+                if (earlier.Build_Id != this.BuildId && string.Equals(earlier.Latest_PipelineStage_Name, stageName, StringComparison.OrdinalIgnoreCase))
+                    await this.Db.Builds_RejectBuildAsync(earlier.Build_Id, $"Build {this.Build.Build_Number} entered stage \"{stageName}\".").ConfigureAwait(false);
+            }
+        }
         return promotionId!.Value;
     }
 
@@ -340,8 +349,8 @@ public sealed class BuildModel
             var open = issues.Count(i => checks.Issues.Statuses.Count > 0
                 ? !checks.Issues.Statuses.Contains(i.IssueTracker_IssueStatus_Text, StringComparer.OrdinalIgnoreCase)
                 : !(bool)i.Closed_Indicator);
-            var description = checks.Issues.Statuses.Count > 0 ? "issues in status " + string.Join(", ", checks.Issues.Statuses) : "issues closed";
-            results.Add(new AutomatedChecksStatus(open == 0 ? PromotionRequirementState.Satisfied : PromotionRequirementState.Unsatisfied, open == 0 ? "All " + description : $"{open} of {issues.Count} not " + description));
+            var description = checks.Issues.Statuses.Count > 0 ? "in status " + string.Join(", ", checks.Issues.Statuses) : "closed";
+            results.Add(new AutomatedChecksStatus(open == 0 ? PromotionRequirementState.Satisfied : PromotionRequirementState.Unsatisfied, open == 0 ? "All issues " + description : $"{open} of {issues.Count} issues not " + description));
         }
 
         if (!string.IsNullOrEmpty(checks.Variables))

@@ -11,8 +11,8 @@ public enum PromotionRequirementState
     Met,
     Satisfied,
     Compliant,
-    NotMet,
     Unsatisfied,
+    NotMet = Unsatisfied, // one state: the build page shows an unmet automated check Unsatisfied, the approval status fails on NotMet
     Noncompliant,
     Failed,
     Error,
