@@ -170,13 +170,16 @@ LANGUAGE sql STABLE AS $$
     SELECT DISTINCT R."Application_Id", R."Pipeline_Name" FROM "Releases" R WHERE R."Pipeline_Name" IS NOT NULL
 $$;
 
--- Include_Active / Include_Inactive: 'Y' to rename in active / in other releases.
+-- Include_Active / Include_Inactive: 'Y' to rename in active / in other releases and builds.
 CREATE PROCEDURE "Pipelines_RenamePipeline"("Old_Pipeline_Name" varchar, "New_Pipeline_Name" varchar, "LimitTo_Application_Id" integer,
     "Include_Active" char, "Include_Inactive" char)
 LANGUAGE sql AS $$
     UPDATE "Releases" R SET "Pipeline_Name" = $2
      WHERE R."Pipeline_Name" = $1 AND ($3 IS NULL OR R."Application_Id" = $3)
-       AND ((R."ReleaseStatus_Name" = 'Active' AND $4 = 'Y') OR (R."ReleaseStatus_Name" <> 'Active' AND $5 = 'Y'))
+       AND ((R."ReleaseStatus_Name" = 'Active' AND $4 = 'Y') OR (R."ReleaseStatus_Name" <> 'Active' AND $5 = 'Y'));
+    UPDATE "Builds" B SET "Pipeline_Name" = $2
+     WHERE B."Pipeline_Name" = $1 AND ($3 IS NULL OR B."Application_Id" = $3)
+       AND ((B."BuildStatus_Name" = 'Active' AND $4 = 'Y') OR (B."BuildStatus_Name" <> 'Active' AND $5 = 'Y'))
 $$;
 
 -- Releases (a number is unique within its application)

@@ -175,16 +175,18 @@ public sealed class ReleaseAndPipelineTests
     }
 
     [Fact]
-    public void PipelineRenamedInTheApplicationsActiveReleasesOnly()
+    public void PipelineRenamedInTheApplicationsActiveReleasesAndBuildsOnly()
     {
         var appId = NewApplication("ren", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] });
         API.Releases.CreateRelease(appId, "Release", "1.0");
         API.Releases.CreateRelease(appId, "Release", "2.0");
         DB.Context.Default.Releases_CancelRelease(appId, "1.0", null);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "2.0").Release_Id, null, [], "Release", null, null).Value;
 
         DB.Pipelines_RenamePipeline("Release", "Shipping", appId, YNIndicator.Yes, YNIndicator.No);
 
         Assert.Equal(["Release", "Shipping"], DB.Releases_GetReleases(appId).OrderBy(r => r.Release_Number).Select(r => r.Pipeline_Name));
+        Assert.Equal("Shipping", new BuildModel(buildId).Build.Pipeline_Name);
     }
 
     private static int NewApplication(string prefix, Pipeline pipeline)
