@@ -97,10 +97,10 @@ namespace Privobex.BuildMaster.Web.Tests
 
         /// <summary>
         /// The recurring build page saves "Daily, every 5 minutes" posted as its form does: its monthly radio group, none of
-        /// whose radios is checked (so none is posted), passes event validation.
+        /// whose radios is checked (so none is posted), passes event validation; then its dialog closes.
         /// </summary>
         [Fact]
-        public void RecurringBuildPage_SavesADailyScheduleWithNoMonthlyOptionChecked()
+        public void RecurringBuildPage_SavesADailyScheduleWithNoMonthlyOptionChecked_AndClosesItsDialog()
         {
             var name = "every5-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var appId = DB.Applications_CreateApplication(name).Value;
@@ -109,7 +109,7 @@ namespace Privobex.BuildMaster.Web.Tests
             var page = Render(url);
             string Match(string pattern) => HttpUtility.HtmlDecode(Regex.Match(page, pattern).Groups[1].Value);
 
-            Render(url, new NameValueCollection
+            var closing = Render(url, new NameValueCollection
             {
                 ["__EVENTTARGET"] = Match("__doPostBack\\(&#39;([^&]+)&#39;,&#39;&#39;\\);return false;\">Save Build Trigger"),
                 ["__VIEWSTATE"] = Match("id=\"__VIEWSTATE\" value=\"([^\"]*)\""),
@@ -125,6 +125,7 @@ namespace Privobex.BuildMaster.Web.Tests
 
             var schedule = Assert.Single(DB.Context.Default.BuildSchedules_GetBuildSchedules(appId, null));
             Assert.Equal((name, "Daily", 5), (schedule.Schedule_Name, schedule.Recurrence_Type, schedule.DailyInterval_Minutes));
+            Assert.Contains("p.$.inedojq_frameddialog_close(options);", closing);
         }
 
         /// <summary>The server page's script finds its server type list by the list's ID: the list has one, which its markup and its postback share.</summary>

@@ -216,6 +216,30 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains(">" + name + "<", AsAdmin("GET", "/all-applications", null, out _));
         }
 
+        /// <summary>The credential scope page's application list, changed, leads to the page for the application chosen.</summary>
+        [Fact]
+        public void SelectCredentialScopePage_ApplicationChosen_LeadsToThatApplicationsScope()
+        {
+            var appId = DB.Applications_CreateApplication("scope-" + Guid.NewGuid().ToString("N").Substring(0, 8)).Value;
+            DB.Environments_CreateOrUpdateEnvironment("scope-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            ApplicationCache.Invalidate();
+            var url = "/administration/credentials/select-scope";
+            var page = AsAdmin("GET", url, null, out _);
+            var list = Regex.Match(page, "<select id=\"[^\"]+\" name=\"([^\"]+)\"").Groups[1].Value;
+            var form = new NameValueCollection { ["__EVENTTARGET"] = list, ["__EVENTARGUMENT"] = string.Empty, [list] = appId.ToString() };
+            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__VIEWSTATE[A-Z]*|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+                form[hidden.Groups[1].Value] = HttpUtility.HtmlDecode(hidden.Groups[2].Value);
+
+            PageHost.Run(null, "POST", url, form, null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            }, out int status, out var headers);
+
+            Assert.Equal(302, status);
+            Assert.Equal(url + "?ApplicationId=" + appId, headers["Location"]);
+        }
+
         /// <summary>The script list shows a directory raft's items beside the others.</summary>
         [Fact]
         public void ScriptsPage_ListsTheItemsOfADirectoryRaft()

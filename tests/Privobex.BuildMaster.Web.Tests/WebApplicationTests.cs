@@ -145,6 +145,9 @@ namespace Privobex.BuildMaster.Web.Tests
         [InlineData("/resources/mapped/Pages/ConfigFiles/DeployConfigurationFilePage.js", "BmDeployConfigurationFilePage_Init")]
         [InlineData("/Resources/jQuery/inedobm/inedobm_sortableex.js", "$.fn.inedobm_sortableex")]
         [InlineData("/pages/administration/security/effectiveprivilegespage.cs.js", "EffectivePrivilegesPage")]
+        [InlineData("/pages/administration/environments/servers/serverdetailspage.cs.js", "ServerDetailsPage")]
+        [InlineData("/pages/administration/security/createoredittaskpage.cs.js", "CreateOrEditTaskPage")]
+        [InlineData("/pages/administration/security/createoreditrolepage.cs.js", "CreateOrEditRolePage")]
         public async Task ClientScript_IsServedWhereThePagesIncludeIt(string url, string defines)
         {
             var (client, _) = this.host.CreateClient();

@@ -161,6 +161,7 @@ namespace Privobex.Web.Controls
         bool IPostBackDataHandler.LoadPostData(string postDataKey, NameValueCollection postCollection)
             => this.TakePostedValue(postCollection[this.key ?? postDataKey]);
 
-        void IPostBackDataHandler.RaisePostDataChangedEvent() => this.RaiseChanged();
+        /// <summary>A change is handled as the simple post's: a list that handles that itself (redirecting to its choice) does so here.</summary>
+        void IPostBackDataHandler.RaisePostDataChangedEvent() => ((ISimplePostControl)this).ProcessValidPost();
     }
 }
