@@ -1,6 +1,5 @@
 -- Issues of an application's releases; database connections and the change scripts run against
--- them. (DatabaseChangeScripts_ImportChangeScript passes a Guid, which PostgresDatabaseContext does
--- not map to a PostgreSQL type, so it has no procedure here.)
+-- them.
 
 CREATE TABLE "Issues" (
     "Issue_Id" serial PRIMARY KEY,
@@ -189,6 +188,18 @@ BEGIN
          WHERE S."Script_Id" = $7;
     END IF;
 END $$;
+
+-- A change script restored into a release (of an imported application), keeping its guid and dates.
+CREATE FUNCTION "DatabaseChangeScripts_ImportChangeScript"("Script_Name" varchar, "Script_Text" text, "Active_Indicator" boolean,
+    "CreatedBy_User_Name" varchar, "CreatedOn_Date" timestamptz, "ModifiedBy_User_Name" varchar, "ModifiedOn_Date" timestamptz,
+    "Script_Guid" uuid, "Release_Id" integer, INOUT "Script_Id" integer)
+LANGUAGE sql AS $$
+    INSERT INTO "DatabaseChangeScripts" ("Script_Guid", "Application_Id", "Release_Id", "Script_Name", "Script_Text", "Active_Indicator",
+        "ModifiedBy_User_Name", "ModifiedOn_Date")
+    SELECT $8, R."Application_Id", $9, $1, $2, COALESCE($3, TRUE), COALESCE($6, $4), COALESCE($7, $5, now())
+      FROM "Releases" R WHERE R."Release_Id" = $9
+    RETURNING "Script_Id"
+$$;
 
 CREATE PROCEDURE "DatabaseChangeScripts_DeleteChangeScript"("Script_Id" integer)
 LANGUAGE sql AS $$ DELETE FROM "DatabaseChangeScripts" S WHERE S."Script_Id" = $1 $$;

@@ -146,24 +146,37 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
-    public async Task ExportedApplicationIsImportedBackWithItsVariablesAndPipelines()
+    public async Task ExportedApplicationIsImportedBackWithItsVariablesPipelinesReleasesConfigurationFilesAndHistory()
     {
         var (name, appId) = NewApplicationWithPipeline();
         DB.Variables_CreateOrUpdateVariable("Greeting", "S", PrivobexLib.UTF8Encoding.GetBytes("hello"), Application_Id: appId);
+        DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+        var fileId = DB.ConfigurationFiles_CreateConfigurationFile(appId, "app.config", "app", null, null, null);
+        DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Testing", null, YNIndicator.No, null, null, null);
+        DB.ConfigurationFiles_CreateConfigurationFileVersions(fileId, "<ConfigFiles><Version Instance_Name=\"Testing\" File_Bytes=\"" + Convert.ToBase64String(PrivobexLib.UTF8Encoding.GetBytes("host=db")) + "\"/></ConfigFiles>", null);
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], null, null, null);
+        var deployId = DB.Builds_InitiateBuildExecution(DB.Builds_PromoteBuild(buildId, null, YNIndicator.Yes, "Production"), "Deploy", null, null, null, null).Value;
+        using (var deployLog = ScopedExecutionLog.Create(deployId, "Deploy"))
+            Privobex.Diagnostics.LogSink.LogInformation(deployLog, "deployed");
         var directory = Path.Combine(Path.GetTempPath(), "bm-export-" + Guid.NewGuid().ToString("N"));
         var executionId = DB.Executions_CreateManualExecution("Export", null).Value;
 
         using (var log = ScopedExecutionLog.Create(executionId, "Export"))
         {
             var context = new GeneralExecutionContext(executionId, log, CancellationToken.None);
-            await new Privobex.BuildMaster.Applications.ImportExport.ExportApplicationExecution { ApplicationIds = [appId], OutputDirectory = directory, PackageVersion = "1.0.0" }.ExecuteAsync(context);
-            await new Privobex.BuildMaster.Applications.ImportExport.ImportApplicationExecution { FileName = Path.Combine(directory, name + "-1.0.0.upack"), ApplicationName = name + "-copy" }.ExecuteAsync(context);
+            await new Privobex.BuildMaster.Applications.ImportExport.ExportApplicationExecution { ApplicationIds = [appId], OutputDirectory = directory, PackageVersion = "1.0.0", IncludeHistory = true }.ExecuteAsync(context);
+            await new Privobex.BuildMaster.Applications.ImportExport.ImportApplicationExecution { FileName = Path.Combine(directory, name + "-1.0.0.upack"), ApplicationName = name + "-copy", ImportHistory = true }.ExecuteAsync(context);
         }
 
         var copy = DB.Applications_GetApplication(null, name + "-copy");
         var variable = Assert.Single(DB.Variables_GetVariablesForScope(Application_Id: copy.Application_Id), v => v.Application_Id == copy.Application_Id);
         Assert.Equal(("Greeting", "hello"), (variable.Variable_Name, PrivobexLib.UTF8Encoding.GetString(variable.Variable_Value)));
         Assert.Equal("Production", Assert.Single(PipelineCache.GetApplicationPipelines(copy.Application_Id)).Pipeline.Stages.Single().Name);
+        Assert.Equal("1.0", Assert.Single(DB.Releases_GetReleasesSlim(copy.Application_Id)).Release_Number);
+        var version = Assert.Single(DB.ConfigurationFiles_GetConfigurationFileVersions(DB.ConfigurationFiles_GetConfigurationFiles(copy.Application_Id).ConfigurationFiles_Extended.Single().ConfigurationFile_Id));
+        Assert.Equal(("Testing", "host=db"), (version.Instance_Name, PrivobexLib.UTF8Encoding.GetString(version.File_Bytes)));
+        var execution = Assert.Single(DB.Builds_GetBuildExecutions(copy.Application_Id, "1.0", null, null));
+        Assert.Contains(DB.Executions_GetLogEntries(execution.Execution_Id, null, null, YNIndicator.No), e => PrivobexLib.UTF8Encoding.GetString(e.LogEntry_Text) == "deployed");
     }
 
     [Fact]

@@ -829,6 +829,7 @@ SELECT * FROM "EnvironmentServers_Extended" ES
             DbType.Binary => NpgsqlDbType.Bytea,
             DbType.Decimal => NpgsqlDbType.Numeric,
             DbType.DateTime or DbType.DateTimeOffset => NpgsqlDbType.TimestampTz,
+            DbType.Guid => NpgsqlDbType.Uuid,
             DbType.Object => NpgsqlDbType.Text,
             _ => throw new NotImplementedException()
         };
