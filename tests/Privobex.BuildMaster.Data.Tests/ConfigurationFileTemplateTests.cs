@@ -49,4 +49,23 @@ public sealed class ConfigurationFileTemplateTests
         Assert.True(await new ConfigurationFiles.ConfigurationFileDeployer(new() { ConfigurationFileId = fileId, InstanceName = "Integration" }).WriteAsync(context, context, text));
         Assert.Equal("db.host=int-db", text.ToString());
     }
+    /// <summary>An XSLT template's output, written as UTF-8, declares UTF-8, so an XML reader takes the written bytes.</summary>
+    [Fact]
+    public async Task DeployerDeclaresTheXsltOutputInTheEncodingItIsWrittenIn()
+    {
+        var appId = DB.Applications_CreateApplication("xslt-" + Guid.NewGuid().ToString("N").Substring(0, 10));
+        var fileId = DB.ConfigurationFiles_CreateConfigurationFile(appId, "web.config", "web", null);
+        DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Template", null, YNIndicator.Yes, null, Domains.ConfigurationFileTransformTypeCodes.XSLT, null);
+        DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Prod", null, YNIndicator.No, "Template", null, null);
+        DB.ConfigurationFiles_CreateConfigurationFileVersions(fileId, "<ConfigFiles>" + Version("Template", "<a/>")
+            + Version("Prod", "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:template match=\"a\"><b/></xsl:template></xsl:stylesheet>") + "</ConfigFiles>", null);
+        var version = StoredProcs.ConfigurationFiles_GetConfigurationFileVersion(fileId, "Prod").Execute().Single();
+        var context = new ConfigurationFiles.ManualConfigurationFileDeploymentContext(version, 0);
+        var text = new StringWriter();
+
+        Assert.True(await new ConfigurationFiles.ConfigurationFileDeployer(new() { ConfigurationFileId = fileId, InstanceName = "Prod" }).WriteAsync(context, context, text));
+        var document = new System.Xml.XmlDocument();
+        document.Load(new MemoryStream(PrivobexLib.UTF8Encoding.GetBytes(text.ToString())));
+        Assert.Equal("b", document.DocumentElement.Name);
+    }
 }

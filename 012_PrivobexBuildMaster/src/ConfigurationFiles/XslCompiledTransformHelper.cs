@@ -25,7 +25,7 @@ namespace Privobex.BuildMaster.ConfigurationFiles
                 // while it is loaded.
                 var instanceDocument = new XmlDocument { XmlResolver = null };
                 instanceDocument.Load(instanceStream);
-                using (var stringWriter = new StringWriter())
+                using (var stringWriter = new Utf8StringWriter())
                 {
                     // No argument list is passed, so template parameters keep their declared
                     // defaults.
@@ -33,6 +33,12 @@ namespace Privobex.BuildMaster.ConfigurationFiles
                     return stringWriter.ToString();
                 }
             }
+        }
+
+        /// <summary>Text whose XML declaration names UTF-8, the encoding the deployer writes it in.</summary>
+        private sealed class Utf8StringWriter : StringWriter
+        {
+            public override System.Text.Encoding Encoding => PrivobexLib.UTF8Encoding;
         }
     }
 }
