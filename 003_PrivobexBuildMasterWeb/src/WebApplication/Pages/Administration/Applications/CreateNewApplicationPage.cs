@@ -59,14 +59,15 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
 
         protected override void CreateChildControls()
         {
-            // Probes the extension gallery once. Any failure, whatever its cause, leaves this
-            // false, and wizard icons then fall back to local images.
+            // Probes the extension gallery once. Any failure, whatever its cause, or a gallery
+            // offering no extensions (one not asked), leaves this false, and wizard icons then
+            // fall back to local images.
             bool internetAccessible = false;
 
             try
             {
                 var availableExtensions = ExtensionDownloader.Gallery.GetAvailableUpdatesAsync(true, false, null).GetAwaiter().GetResult();
-                internetAccessible = true;
+                internetAccessible = availableExtensions.Extensions.Count > 0;
             }
             catch
             { 
