@@ -63,6 +63,15 @@ public sealed class ServerGroupAndContainerSourceTests
     }
 
     [Fact]
+    public void PackageSourceKeepsTheTypeItWasSavedWith()
+    {
+        var id = DB.PackageSources_CreateOrUpdatePackageSource("http://127.0.0.1:9/nuget/feed/", NewName(), "", Domains.PackageSourceTypes.NuGet);
+
+        Assert.Equal(Domains.PackageSourceTypes.NuGet, DB.PackageSources_GetPackageSource(id).PackageSourceType_Code);
+        Assert.Equal(Domains.PackageSourceTypes.NuGet, Assert.Single(new DB.Context(false).PackageSources_GetPackageSources(), s => s.PackageSource_Id == id).PackageSourceType_Code);
+    }
+
+    [Fact]
     public async Task TemplatesSourceIsStoredAsAGeneralResource()
     {
         await Privobex.BuildMaster.Packages.ProGetClient.EnsureTemplatesSourceAsync();

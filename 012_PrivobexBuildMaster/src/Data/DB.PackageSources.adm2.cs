@@ -5,7 +5,7 @@ namespace Privobex.BuildMaster.Data
 {
     /// <summary>
     /// Package sources as the package source administration pages and the application backup page
-    /// read and change them: the secure resources that are universal package sources, which the
+    /// read and change them: the secure resources that are universal or NuGet package sources, which the
     /// pickers (SDK.GetPackageSources) list.
     /// </summary>
     public static partial class DB
@@ -17,7 +17,7 @@ namespace Privobex.BuildMaster.Data
 
         public sealed partial class Context
         {
-            /// <summary>Every package source (the secure resources that are universal package sources), by name.</summary>
+            /// <summary>Every package source (the secure resources that are universal or NuGet package sources), by name.</summary>
             public IEnumerable<Tables.PackageSources> PackageSources_GetPackageSources()
                 => this.SecureResources_GetSecureResources().Select(AsPackageSource).Where(s => s != null).OrderBy(s => s.PackageSource_Name).ToList();
 
@@ -28,13 +28,13 @@ namespace Privobex.BuildMaster.Data
             /// <summary>Creates the source when the id is null, else updates it; returns its id. An empty credential name means anonymous access.</summary>
             public int? PackageSources_CreateOrUpdatePackageSource(string Feed_Url, string PackageSource_Name, string Credential_Name, string PackageSourceType_Code, int? PackageSource_Id = null)
                 => this.SecureResources_CreateOrUpdateSecureResource(PackageSource_Name, null, null, Domains.SecureResourceTypeCode.General,
-                    Persistence.SerializeToPersistedObjectXml(new UniversalPackageSource { ApiEndpointUrl = Feed_Url }), string.IsNullOrEmpty(Credential_Name) ? null : Credential_Name, PackageSource_Id);
+                    Persistence.SerializeToPersistedObjectXml(PackageSourceType_Code == Domains.PackageSourceTypes.NuGet ? new NuGetPackageSource { ApiEndpointUrl = Feed_Url } : new UniversalPackageSource { ApiEndpointUrl = Feed_Url }), string.IsNullOrEmpty(Credential_Name) ? null : Credential_Name, PackageSource_Id);
 
             public void PackageSources_DeletePackageSource(int? PackageSource_Id) => this.SecureResources_DeleteSecureResource(PackageSource_Id);
 
             private static Tables.PackageSources AsPackageSource(Tables.SecureResources r)
-                => r?.Resource is UniversalPackageSource upack
-                    ? new Tables.PackageSources { PackageSource_Id = r.SecureResource_Id, PackageSource_Name = r.SecureResource_Name, Feed_Url = upack.ApiEndpointUrl, Credential_Name = r.Credential_Name, PackageSourceType_Code = Domains.PackageSourceTypes.Universal }
+                => r?.Resource is Privobex.Extensions.PackageSources.IPackageSource source and (UniversalPackageSource or NuGetPackageSource)
+                    ? new Tables.PackageSources { PackageSource_Id = r.SecureResource_Id, PackageSource_Name = r.SecureResource_Name, Feed_Url = source is UniversalPackageSource upack ? upack.ApiEndpointUrl : ((NuGetPackageSource)source).ApiEndpointUrl, Credential_Name = r.Credential_Name, PackageSourceType_Code = Domains.PackageTypes.FromPackageSource(source) }
                     : null;
         }
     }
