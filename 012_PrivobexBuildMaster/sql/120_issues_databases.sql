@@ -42,7 +42,8 @@ CREATE TABLE "DatabaseChangeScripts" (
     "Active_Indicator" boolean NOT NULL DEFAULT TRUE,
     "Group_Name" varchar,
     "ModifiedBy_User_Name" varchar,
-    "ModifiedOn_Date" timestamptz NOT NULL DEFAULT now()
+    "ModifiedOn_Date" timestamptz NOT NULL DEFAULT now(),
+    "Deployable_Id" integer
 );
 
 ALTER TABLE "Executions" ADD "DatabaseConnection_Id" integer REFERENCES "DatabaseConnections" ON DELETE SET NULL;
@@ -171,20 +172,20 @@ $$;
 CREATE UNIQUE INDEX "DatabaseChangeScripts_Name" ON "DatabaseChangeScripts" ("Release_Id", "Script_Name");
 
 CREATE FUNCTION "DatabaseChangeScripts_CreateOrUpdateChangeScript"("Application_Id" integer, "Release_Number" varchar, "Script_Name" varchar,
-    "Script_Text" text, "Active_Indicator" boolean, "Group_Name" varchar, INOUT "Script_Id" integer)
+    "Script_Text" text, "Active_Indicator" boolean, "Group_Name" varchar, INOUT "Script_Id" integer, "Deployable_Id" integer DEFAULT NULL)
 LANGUAGE plpgsql AS $$
 #variable_conflict use_column
 BEGIN
     IF $7 IS NULL THEN
-        INSERT INTO "DatabaseChangeScripts" ("Application_Id", "Release_Id", "Script_Name", "Script_Text", "Active_Indicator", "Group_Name", "ModifiedBy_User_Name")
-        SELECT $1, R."Release_Id", $3, $4, COALESCE($5, TRUE), $6, "Session_GetUserName"() FROM "Releases" R WHERE R."Application_Id" = $1 AND R."Release_Number" = $2
+        INSERT INTO "DatabaseChangeScripts" ("Application_Id", "Release_Id", "Script_Name", "Script_Text", "Active_Indicator", "Group_Name", "ModifiedBy_User_Name", "Deployable_Id")
+        SELECT $1, R."Release_Id", $3, $4, COALESCE($5, TRUE), $6, "Session_GetUserName"(), $8 FROM "Releases" R WHERE R."Application_Id" = $1 AND R."Release_Number" = $2
         RETURNING "Script_Id" INTO "Script_Id";
         IF "Script_Id" IS NULL THEN
             RAISE EXCEPTION 'Release % of application % not found.', $2, $1 USING ERRCODE = 'foreign_key_violation';
         END IF;
     ELSE
         UPDATE "DatabaseChangeScripts" S SET "Script_Name" = COALESCE($3, S."Script_Name"), "Script_Text" = COALESCE($4, S."Script_Text"),
-               "Active_Indicator" = COALESCE($5, S."Active_Indicator"), "Group_Name" = $6,
+               "Active_Indicator" = COALESCE($5, S."Active_Indicator"), "Group_Name" = $6, "Deployable_Id" = $8,
                "ModifiedBy_User_Name" = "Session_GetUserName"(), "ModifiedOn_Date" = now()
          WHERE S."Script_Id" = $7;
     END IF;

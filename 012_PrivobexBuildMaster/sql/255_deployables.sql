@@ -29,6 +29,15 @@ SELECT D.*, A."Application_Name"
   FROM "Deployables" D
        JOIN "Applications" A ON A."Application_Id" = D."Application_Id";
 
+-- A change script may belong to a deployable of its application (the older change script pages).
+ALTER TABLE "DatabaseChangeScripts" ADD FOREIGN KEY ("Deployable_Id") REFERENCES "Deployables" ON DELETE SET NULL;
+CREATE OR REPLACE VIEW "DatabaseChangeScripts_Extended" AS
+SELECT S.*, A."Application_Name", R."Release_Number", R."Release_Name", R."Release_Sequence" AS "Numeric_Release_Number", D."Deployable_Name"
+  FROM "DatabaseChangeScripts" S
+       JOIN "Applications" A ON A."Application_Id" = S."Application_Id"
+       JOIN "Releases" R ON R."Release_Id" = S."Release_Id"
+       LEFT JOIN "Deployables" D ON D."Deployable_Id" = S."Deployable_Id";
+
 CREATE FUNCTION "Applications_GetDeployables"("Application_Id" integer) RETURNS SETOF "Deployables_Extended"
 LANGUAGE sql STABLE AS $$ SELECT * FROM "Deployables_Extended" D WHERE $1 IS NULL OR D."Application_Id" = $1 ORDER BY D."Deployable_Name" $$;
 

@@ -216,6 +216,55 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains(">" + name + "<", AsAdmin("GET", "/all-applications", null, out _));
         }
 
+        /// <summary>An application's settings saved on its settings page show at once: the form opened again holds the new description.</summary>
+        [Fact]
+        public void EditApplicationPage_Save_ShowsTheNewValuesAtOnce()
+        {
+            var name = "edit-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var url = "/applications/" + DB.Applications_CreateApplication(name, Application_Description: "old") + "/settings";
+            var web = Assembly.Load("Privobex.BuildMaster.Web");
+            var pages = (PageFreeHandler)Activator.CreateInstance(web.GetType("Privobex.BuildMaster.Web.WebApplication.PageFree.BuildMasterPageFreeHandler"), web);
+            var page = AsAdmin("GET", url, null, out _, pages);
+
+            AsAdmin("POST", url, PostBack(page, "Save Basic Settings", new NameValueCollection
+            {
+                [Regex.Match(page, "value=\"" + name + "\" name=\"([^\"]+)\"").Groups[1].Value] = name,
+                [Regex.Match(page, "<textarea[^>]* name=\"([^\"]+)\"").Groups[1].Value] = "new"
+            }), out _, pages);
+
+            Assert.Matches("<textarea[^>]*>\r?\nnew</textarea>", AsAdmin("GET", url, null, out _, pages));
+        }
+
+        /// <summary>A change script saved with a deployable on its edit page is listed with it, under the list's filter by that deployable.</summary>
+        [Fact]
+        public void CreateOrUpdateChangeScriptPage_SavesTheScriptWithItsDeployable()
+        {
+            var appId = DB.Applications_CreateApplication("cs-" + Guid.NewGuid().ToString("N").Substring(0, 8)).Value;
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var deployableId = StoredProcs.Applications_CreateOrUpdateDeployable(null, appId, "Database", null).Execute();
+            var url = "/change-scripts/edit?ApplicationId=" + appId;
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Save Change Script", new NameValueCollection
+            {
+                [Regex.Match(page, "<select id=\"([^\"]+)\"").Groups[1].Value] = "1.0",
+                ["ddlDeployable"] = deployableId.ToString(),
+                [Regex.Match(page, "type=\"text\" name=\"([^\"]+)\"").Groups[1].Value] = "AddTable",
+                ["txtScript"] = "create table t (i int);"
+            }), out _);
+
+            Assert.Contains(">AddTable</a></td><td>Database</td>", AsAdmin("GET", "/applications/" + appId + "/change-scripts?Deployable=Database", null, out _));
+        }
+
+        /// <summary>The form of a page posted back by its button of the text given: the page's hidden fields and the values given.</summary>
+        private static NameValueCollection PostBack(string page, string button, NameValueCollection form)
+        {
+            form["__EVENTTARGET"] = Regex.Match(page, "__doPostBack\\(&#39;([^&]+)&#39;,&#39;&#39;\\);return false;\">" + button).Groups[1].Value;
+            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+                form[hidden.Groups[1].Value] ??= HttpUtility.HtmlDecode(hidden.Groups[2].Value);
+            return form;
+        }
+
         /// <summary>The script list shows a directory raft's items beside the others.</summary>
         [Fact]
         public void ScriptsPage_ListsTheItemsOfADirectoryRaft()
@@ -236,11 +285,11 @@ namespace Privobex.BuildMaster.Web.Tests
             }
         }
 
-        private static string AsAdmin(string verb, string url, NameValueCollection form, out int status)
+        private static string AsAdmin(string verb, string url, NameValueCollection form, out int status, PageFreeHandler pages = null)
             => PageHost.Run(null, verb, url, form, ctx =>
             {
                 WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
-                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+                return (pages ?? Pages).GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
             }, out status);
 
         /// <summary>The module's own check of a mapped handler's privileges (it runs before the handler).</summary>

@@ -16,16 +16,9 @@ namespace Privobex.BuildMaster.Data
         public static IList<Tables.Applications_Extended> Applications_SearchApplications()
             => Context.Default.Applications_GetApplications(null).ToList();
 
-        /// <summary>
-        /// The older call with a deployable: change scripts have no deployable in the schema, so only none
-        /// (null) is written.
-        /// </summary>
+        /// <summary>The older call with a deployable (null for none).</summary>
         public static int? DatabaseChangeScripts_CreateOrUpdateChangeScript(int? applicationId, string releaseNumber, int? deployableId, string scriptName, string scriptText, bool activeIndicator, int? changeScriptId)
-        {
-            if (deployableId != null)
-                throw new NotSupportedException("Change scripts of a deployable are not in the schema.");
-            return Context.Default.DatabaseChangeScripts_CreateOrUpdateChangeScript(applicationId, releaseNumber, scriptName, scriptText, activeIndicator ? Privobex.Data.YNIndicator.Yes : Privobex.Data.YNIndicator.No, null, changeScriptId);
-        }
+            => StoredProcs.DatabaseChangeScripts_CreateNewChangeScript(applicationId, releaseNumber, deployableId, scriptName, scriptText, activeIndicator ? "Y" : "N", changeScriptId).Execute();
 
         public sealed partial class Context
         {

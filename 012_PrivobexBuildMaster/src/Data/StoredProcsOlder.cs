@@ -24,10 +24,10 @@ public static partial class StoredProcs
     public static StoredProcedure<Tables.Providers> Providers_GetProvider(int? Provider_Id) => new("Providers_GetProvider", Arg.Int("@Provider_Id", Provider_Id));
     public static StoredProcedure DatabaseChangeScripts_AddDatabaseProvider(int? Provider_Id, int? Application_Id, int? Environment_Id)
         => new("DatabaseChangeScripts_AddDatabaseProvider", Arg.Int("@Provider_Id", Provider_Id), Arg.Int("@Application_Id", Application_Id), Arg.Int("@Environment_Id", Environment_Id));
-    /// <summary>The schema's DatabaseChangeScripts_CreateOrUpdateChangeScript does this job; its scripts belong to no deployable.</summary>
+    /// <summary>The schema's DatabaseChangeScripts_CreateOrUpdateChangeScript does this job, the deployable given last.</summary>
     public static ScalarProcedure<int?> DatabaseChangeScripts_CreateNewChangeScript(int? Application_Id, string Release_Number, int? Deployable_Id, string Script_Name, string Script_Text, string Active_Indicator, int? Script_Id)
         => new("DatabaseChangeScripts_CreateOrUpdateChangeScript", "@Script_Id", Arg.Int("@Application_Id", Application_Id), Arg.Text("@Release_Number", Release_Number),
-            Arg.Text("@Script_Name", Script_Name), Arg.Text("@Script_Text", Script_Text), Arg.YN("@Active_Indicator", Active_Indicator), Arg.Text("@Group_Name", null), Arg.Int("@Script_Id", Script_Id, System.Data.ParameterDirection.InputOutput));
+            Arg.Text("@Script_Name", Script_Name), Arg.Text("@Script_Text", Script_Text), Arg.YN("@Active_Indicator", Active_Indicator), Arg.Text("@Group_Name", null), Arg.Int("@Script_Id", Script_Id, System.Data.ParameterDirection.InputOutput), Arg.Int("@Deployable_Id", Deployable_Id));
     /// <summary>The older form's string flag ("Y"/"N") for whether inactive scripts are included.</summary>
     public static DatabaseChangeScripts_GetChangeScripts DatabaseChangeScripts_GetChangeScripts(int? Application_Id, string Release_Number, string IncludeInactive_Indicator, int? DatabaseChangeScript_Count)
         => new(Application_Id, Release_Number, IncludeInactive_Indicator == null ? null : (YNIndicator)IncludeInactive_Indicator, DatabaseChangeScript_Count);

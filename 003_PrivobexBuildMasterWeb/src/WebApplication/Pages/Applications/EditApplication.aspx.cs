@@ -70,8 +70,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
 
                 // The group picker may create a new group as part of saving.
                 Data.DB.Applications_EditApplication(this.ApplicationId, txtApplicationName.Text, txtApplicationDescription.Text, ddlApplicationGroup.GetOrCreateApplicationGroup(), null, null, null, null);
-                // Cached user privileges are dropped after the edit so the change is picked up on
-                // later requests.
+                // The cached applications and user privileges are dropped after the edit so the
+                // change is picked up on later requests.
+                ApplicationCache.Invalidate();
                 Privobex.BuildMaster.Web.Security.WebUserContext.InvalidateCache();
             };
 
