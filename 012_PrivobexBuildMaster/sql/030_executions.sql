@@ -273,11 +273,12 @@ LANGUAGE sql AS $$
      WHERE X."ExecutionRunState_Code" = 'X' AND X."ClusterNode_Id" IS NOT DISTINCT FROM $1
 $$;
 
--- Pending executions that are due (claimed by the node) and running ones of the node that were canceled.
+-- Pending executions that are due (claimed by the node, those queued with no node to assign too, as outside
+-- high availability mode) and running ones of the node that were canceled.
 CREATE FUNCTION "Executions_GetExecutionsToExecuteOrCancel"("ClusterNode_Id" integer) RETURNS SETOF "Executions_Extended"
 LANGUAGE sql AS $$
     UPDATE "Executions" X SET "ClusterNode_Id" = $1
-     WHERE X."ExecutionRunState_Code" = 'P' AND X."Start_Date" <= now() AND X."ClusterNode_Id" IS NULL AND X."AssignClusterNode_Indicator";
+     WHERE X."ExecutionRunState_Code" = 'P' AND X."Start_Date" <= now() AND X."ClusterNode_Id" IS NULL;
     SELECT * FROM "Executions_Extended" X
      WHERE (X."ExecutionRunState_Code" = 'P' AND X."Start_Date" <= now() AND X."ClusterNode_Id" IS NOT DISTINCT FROM $1)
         OR (X."ExecutionRunState_Code" = 'X' AND X."CanceledOn_Date" IS NOT NULL AND X."ClusterNode_Id" IS NOT DISTINCT FROM $1)

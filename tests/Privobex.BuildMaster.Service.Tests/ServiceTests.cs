@@ -17,6 +17,7 @@ using Privobex.BuildMaster.Extensibility.PromotionRequirements;
 using Privobex.BuildMaster.Extensibility.ResourceMonitors;
 using Privobex.BuildMaster.Messaging;
 using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Pipelines.Events;
 using Privobex.BuildMaster.Web.Tests;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
@@ -113,6 +114,44 @@ public sealed class ServiceTests
         Assert.Contains(LogTexts(executionId), l => l.StartsWith("Execution #") && l.EndsWith(" failed."));
         Assert.Equal("Failed", DB.Builds_GetPromotion(promotionId).PromotionStatus_Name);
         Assert.Equal(["Integration"], DB.Builds_GetStageExecutions(buildId).Select(x => x.PipelineStage_Name));
+    }
+
+    [Fact]
+    public async Task CancelingADeploymentCancelsItsRunningTarget()
+    {
+        var (_, _, _, executionId) = QueueDeployment("Sleep 20;");
+
+        // The deployment is canceled (as its in-progress page does) once its target runs; the wait ends when the target ends.
+        var target = await RunServiceUntilCompleteAsync(() =>
+        {
+            var running = DB.Executions_GetExecutions(100, "X", null).SingleOrDefault(x => x.PipelineStageDeploymentExecution_Id == executionId);
+            if (running != null)
+                DB.Executions_CancelExecution(executionId);
+            return DB.Executions_GetExecution(executionId).ExecutionRunState_Code == "C" ? DB.Executions_GetExecutions(100, null, null).Single(x => x.PipelineStageDeploymentExecution_Id == executionId).Execution_Id : null;
+        });
+
+        Assert.Equal("E", target.ExecutionStatus_Code);
+        Assert.NotNull(target.CanceledOn_Date);
+    }
+
+    /// <summary>Integration's pre-deployment step sets a build variable before its target runs and its post-deployment step runs after it; the pipeline's completion listener runs in an execution of its own once Production deployed.</summary>
+    [Fact]
+    public async Task StageStepsRunAroundItsTargetsAndCompletionListenersInTheirExecution()
+    {
+        var (_, buildId, _, executionId) = QueueDeployment("Log-Information \"Deployed\";", edit: p =>
+        {
+            p.Stages[0].PreDeploymentSteps = [new SetVariableStep("Checked", "yes").ToPreDeploymentStep()];
+            p.Stages[0].PostDeploymentSteps = [new CustomOtterScriptStep("Log-Information \"after success\";").ToPostDeploymentStep(false), new CustomOtterScriptStep("Log-Information \"after failure\";").ToPostDeploymentStep(true)];
+            p.EventListeners = [new SetVariableEventListener { Event = PipelineEvent.AfterPipelineCompletion, Name = "Completed", Value = "yes" }];
+        });
+
+        var completion = await RunServiceUntilCompleteAsync(() => DB.Executions_GetExecutions(100, null, null).SingleOrDefault(x => x.ExecutionMode_Code == "P" && x.Build_Id == buildId)?.Execution_Id);
+
+        Assert.True(completion.ExecutionStatus_Code == "S", string.Join("\n", LogTexts(completion.Execution_Id)));
+        Assert.Equal(["Checked", "Completed"], DB.Variables_GetBuildVariables(buildId).Select(v => v.Variable_Name).OrderBy(n => n));
+        var log = LogTexts(executionId);
+        Assert.Equal(["Variable set.", "after success"], [log[0], log[log.FindIndex(l => l.EndsWith(" succeeded.")) + 1]]);
+        Assert.DoesNotContain("after failure", log);
     }
 
     [Fact]
@@ -473,9 +512,9 @@ public sealed class ServiceTests
     /// automatically, to Production (each on a local agent server), promoted to Integration and its
     /// deployment queued as the JSON API's Builds_PromoteBuild and Executions_CreatePipelineStageDeploymentExecution do.
     /// </summary>
-    private static (string Suffix, int BuildId, int? PromotionId, int ExecutionId) QueueDeployment(string plan, DeploymentWindow productionWindow = null)
+    private static (string Suffix, int BuildId, int? PromotionId, int ExecutionId) QueueDeployment(string plan, DeploymentWindow productionWindow = null, Action<Pipeline> edit = null)
     {
-        var (suffix, appId) = CreateDeployableApplication(plan, productionWindow);
+        var (suffix, appId) = CreateDeployableApplication(plan, productionWindow, edit);
         var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
 
         var promotionId = DB.Builds_PromoteBuild(buildId, "to integration", YNIndicator.No, "Integration");
@@ -484,7 +523,7 @@ public sealed class ServiceTests
     }
 
     /// <summary>An application whose release 3.0 has the pipeline described above (Production with the deployment window given).</summary>
-    private static (string Suffix, int ApplicationId) CreateDeployableApplication(string plan, DeploymentWindow productionWindow = null)
+    private static (string Suffix, int ApplicationId) CreateDeployableApplication(string plan, DeploymentWindow productionWindow = null, Action<Pipeline> edit = null)
     {
         _ = database.Value;
         var suffix = Guid.NewGuid().ToString("N").Substring(0, 10);
@@ -498,6 +537,7 @@ public sealed class ServiceTests
         var pipeline = new Pipeline { Name = "Deploy", Stages = [stage("Integration", true), stage("Production", false)] };
         if (productionWindow != null)
             pipeline.Stages[1].Gate.DeploymentWindows = [productionWindow];
+        edit?.Invoke(pipeline);
         var appId = DB.Applications_CreateApplication("dep-" + suffix);
         var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
         DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Pipeline, "Deploy", null, null, PrivobexLib.UTF8Encoding.GetBytes(pipeline.ToJson()), appId);

@@ -152,6 +152,9 @@ public sealed class ExecutionDispatcher : TaskRunner
             case "S":
                 return await StageDeployment.RunAsync(execution, log, this.Trigger, cancellationToken).ConfigureAwait(false);
 
+            case "P":
+                return await StageDeployment.RunCompletionAsync(execution, log, cancellationToken).ConfigureAwait(false);
+
             case "R":
                 return await RetentionPolicyExecution.ExecuteAsync(execution.RetentionPolicy_Id, execution.Simulation_Indicator == YNIndicator.Yes, log, cancellationToken).ConfigureAwait(false);
 

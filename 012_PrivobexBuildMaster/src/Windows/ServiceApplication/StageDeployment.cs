@@ -7,6 +7,8 @@ using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Pipelines.Events;
 using Privobex.Data;
 using Privobex.Diagnostics;
+using Privobex.ExecutionEngine;
+using Privobex.ExecutionEngine.Executer;
 
 namespace Privobex.BuildMaster.Windows.ServiceApplication;
 
@@ -38,11 +40,14 @@ internal static class StageDeployment
             return "W";
         }
 
-        var status = "S";
+        // The stage's pre-deployment steps; when they fail, no target runs.
+        var status = await RunStatementsAsync(pipeline, PipelineEvent.BeforeExecution, stage.Name, execution, log, cancellationToken).ConfigureAwait(false);
         var targets = stage.Targets.Select((t, i) => (Target: t, Index: i)).ToList();
         var groups = stage.TargetExecutionMode == TargetExecutionMode.Parallel ? [targets] : targets.Select(t => new[] { t }.ToList()).ToList();
         foreach (var group in groups)
         {
+            if (status == "E")
+                break;
             var ids = new List<int>();
             foreach (var (target, index) in group)
             {
@@ -60,11 +65,13 @@ internal static class StageDeployment
                 if (result == "E" || (result == "W" && status == "S"))
                     status = result;
             }
-            if (status == "E")
-                break;
         }
 
-        await pipeline.HandleEventAsync(build, status == "E" ? PipelineEvent.AfterFailedExecution : PipelineEvent.AfterSuccessfulExecution).ConfigureAwait(false);
+        var after = status == "E" ? PipelineEvent.AfterFailedExecution : PipelineEvent.AfterSuccessfulExecution;
+        await pipeline.HandleEventAsync(build, after).ConfigureAwait(false);
+        var steps = await RunStatementsAsync(pipeline, after, stage.Name, execution, log, cancellationToken).ConfigureAwait(false);
+        if (steps == "E" || (steps == "W" && status == "S"))
+            status = steps;
         if (status != "E")
         {
             var next = pipeline.TryGetNextStage(stage);
@@ -87,6 +94,33 @@ internal static class StageDeployment
             }
         }
         return status;
+    }
+
+    /// <summary>Runs the build's pipeline's listeners on its completion (or rejection), which Pipeline.HandleEventAsync queued as this execution.</summary>
+    public static Task<string> RunCompletionAsync(Executions_Extended execution, ScopedExecutionLog log, CancellationToken cancellationToken)
+    {
+        var build = DB.Builds_GetBuildById(execution.Build_Id);
+        var pipeline = Pipeline.LoadFromRaft(build.Application_Id, build.Pipeline_Name);
+        if (!pipeline.Valid)
+        {
+            log.Log(new LogMessageEventArgs(MessageLevel.Error, $"Pipeline \"{build.Pipeline_Name}\" could not be loaded: {pipeline.Error}"));
+            return Task.FromResult("E");
+        }
+        var pevent = build.BuildStatus_Name == "Rejected" ? PipelineEvent.AfterBuildRejection : PipelineEvent.AfterPipelineCompletion;
+        return RunStatementsAsync(pipeline.Pipeline, pevent, null, execution, log, cancellationToken);
+    }
+
+    /// <summary>Runs the statements of the pipeline's statement listeners of the event (those of the stage, when one is named) as one plan in the execution.</summary>
+    private static async Task<string> RunStatementsAsync(Pipeline pipeline, PipelineEvent pevent, string stageName, Executions_Extended execution, ScopedExecutionLog log, CancellationToken cancellationToken)
+    {
+        var statements = pipeline.EventListeners.OfType<RunStatementEventListener>()
+            .Where(l => l.Event == pevent && (stageName == null || l.PipelineStageNames.Count == 0 || l.PipelineStageNames.Contains(stageName, StringComparer.OrdinalIgnoreCase)))
+            .Select(l => l.ToStatement()).ToList();
+        if (statements.Count == 0)
+            return "S";
+        using var host = new PlanExecutionHost(execution, log);
+        var status = await host.RunAsync(new ScopedStatementBlock(statements), cancellationToken).ConfigureAwait(false);
+        return status == ExecutionStatus.Normal ? "S" : status == ExecutionStatus.Warning ? "W" : "E";
     }
 
     /// <summary>The servers a target deploys to when its plan names none (its servers, its environment's, or those of its roles in its environment), or an empty list when the plan runs with no server.</summary>
@@ -129,7 +163,9 @@ internal static class StageDeployment
                 var execution = DB.Executions_GetExecution(executionId);
                 if (execution.ExecutionRunState_Code == "C")
                     return execution.ExecutionStatus_Code;
-                await Task.Delay(500, cancellationToken).ConfigureAwait(false);
+                // Not on the token: its own callback would end the wait first and drop the registration before it cancels the execution.
+                await Task.Delay(500).ConfigureAwait(false);
+                cancellationToken.ThrowIfCancellationRequested();
             }
         }
     }
