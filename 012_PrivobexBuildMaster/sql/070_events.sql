@@ -72,8 +72,15 @@ SELECT O.*, E."Event_Description", A."Application_Name"
 
 CREATE VIEW "EventListeners_Extended" AS SELECT L.* FROM "EventListeners" L;
 
+-- An event listener's execution with the application of its event occurrence, and the release and build its details name.
 CREATE VIEW "EventListenerExecutions_Extended" AS
-SELECT X.*, O."Event_Code" FROM "Executions_Extended" X LEFT JOIN "EventOccurences" O ON O."EventOccurence_Id" = X."EventOccurrence_Id"
+SELECT X."Execution_Id", O."Event_Code", O."Application_Id", R."Release_Id", B."Build_Id"
+  FROM "Executions" X
+       LEFT JOIN "EventOccurences" O ON O."EventOccurence_Id" = X."EventOccurrence_Id"
+       LEFT JOIN "EventOccurenceDetails" RN ON RN."EventOccurence_Id" = O."EventOccurence_Id" AND RN."Detail_Name" = 'Release_Number'
+       LEFT JOIN "Releases" R ON R."Application_Id" = O."Application_Id" AND R."Release_Number" = RN."Detail_Value"
+       LEFT JOIN "EventOccurenceDetails" BN ON BN."EventOccurence_Id" = O."EventOccurence_Id" AND BN."Detail_Name" = 'Build_Number'
+       LEFT JOIN "Builds" B ON B."Release_Id" = R."Release_Id" AND B."Build_Number" = BN."Detail_Value"
  WHERE X."ExecutionMode_Code" = 'E';
 
 -- The details come as text (PostgresDatabaseContext passes DbType.Object so); each is stored under its event's name for it.

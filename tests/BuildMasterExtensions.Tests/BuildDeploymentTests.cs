@@ -9,6 +9,7 @@ using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Extensibility.EventListeners;
 using Privobex.BuildMaster.Extensibility.EventListeners.Approvals;
 using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Pipelines.Events;
 using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
@@ -114,6 +115,26 @@ public sealed class BuildDeploymentTests : IClassFixture<ExtensionsFixture>
         var mail = Assert.Single(smtp.Messages);
         Assert.Contains("deployment to Production failed", mail);
         Assert.Contains("execution-" + target + ".log", mail);
+    }
+
+    [Fact]
+    public async Task PipelineWithAnEmailStepLoadsAndTheStepMailsWhenRun()
+    {
+        var stage = new PipelineStage { Name = "Production" };
+#pragma warning disable CS0618 // the pipeline editor's pre-deployment steps
+        stage.PreDeploymentSteps = [new SendEmailStep("ops@test.local", "Deploying", "It starts now.").ToPreDeploymentStep()];
+#pragma warning restore CS0618
+        var pipeline = Pipeline.CreateFromJson(new(RaftId.DefaultRaftId, Privobex.BuildMaster.ApplicationId.Global, RaftItemType.Pipeline, "Mail"), new Pipeline { Name = "Mail", Stages = [stage] }.ToJson());
+        var listener = Assert.Single(pipeline.EventListeners.OfType<SendEmailEventListener>());
+        var (_, stageExecution) = NewStageDeployment(new PipelineStage { Name = "Production" });
+        using var smtp = new SmtpSink();
+
+        var (status, log) = await RunPlanAsync(stageExecution, listener.ToStatement().ToString());
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        var mail = Assert.Single(smtp.Messages);
+        Assert.Contains("RCPT TO:<ops@test.local>", mail);
+        Assert.Contains("It starts now.", mail);
     }
 
     /// <summary>A build of a release whose pipeline has the stages, promoted to the first, and its stage deployment execution.</summary>

@@ -74,6 +74,15 @@ public sealed class EditorTests
         Assert.Equal("http://127.0.0.1/hook", written.Url);
     }
 
+    [Fact]
+    public void PropertyMarkedMultilineIsEditedInATextArea()
+    {
+        var editor = EventListenerEditor.GetEditor(typeof(OtterScriptEventListener));
+        editor.BindToInstance(new OtterScriptEventListener { PlanText = "Log-Information one;\nLog-Information two;" });
+
+        Assert.Matches(@"<textarea [^>]*>\s*Log-Information one;\r?\nLog-Information two;</textarea>", Render(editor.EditorControl));
+    }
+
     private static IEnumerable<ISimplePostControl> PostControls(Control root)
     {
         foreach (Control child in root.Controls)

@@ -261,10 +261,11 @@ public sealed class ServiceTests
     public async Task RecurringScheduleCreatesABuildOfTheActiveReleaseWhenDueAndDeploysItToTheFirstStage()
     {
         var (_, appId) = CreateDeployableApplication("Log-Information \"Deployed to $EnvironmentName\";");
-        // Daily, once, at the current minute (server local time), as the web application's recurring build page saves it.
+        // Daily, once, at the current minute (server local time), as the web application's recurring build page saves it; last run the day before.
         var minutes = (int)DateTime.Now.TimeOfDay.TotalMinutes;
-        DB.BuildSchedules_CreateOrUpdateRecurring(null, "nightly", appId, minutes, null, null, "Daily", 1, null, null, null, null, null, null,
+        var scheduleId = DB.BuildSchedules_CreateOrUpdateRecurring(null, "nightly", appId, minutes, null, null, "Daily", 1, null, null, null, null, null, null,
             Domains.BuildScheduleReleaseTypeFilter.All, null, null, null, YNIndicator.Yes);
+        DB.BuildSchedules_SetLastExecutionDate(scheduleId, DateTime.Now.AddDays(-1));
 
         var host = new ServiceHost(TimeSpan.FromMilliseconds(200));
         await host.StartAsync();
@@ -290,6 +291,19 @@ public sealed class ServiceTests
         var build = Assert.Single(DB.Builds_GetBuilds(appId));
         Assert.Equal("3.0", build.Release_Number);
         Assert.Equal("S", deployment?.ExecutionStatus_Code);
+    }
+
+    [Fact]
+    public async Task NewRecurringScheduleWaitsForItsNextSlotAfterItWasSaved()
+    {
+        var (_, appId) = CreateDeployableApplication("Log-Information \"Deployed\";");
+        // Every 5 minutes from midnight: today's latest slot came before it was saved.
+        DB.BuildSchedules_CreateOrUpdateRecurring(null, "every 5", appId, 0, null, 5, "Daily", 1, null, null, null, null, null, null,
+            Domains.BuildScheduleReleaseTypeFilter.All, null, null, null, YNIndicator.Yes);
+
+        await new ScheduledBuildDispatcher().RunAsync(CancellationToken.None);
+
+        Assert.Empty(DB.Builds_GetBuilds(appId));
     }
 
     [Fact]
@@ -359,6 +373,19 @@ public sealed class ServiceTests
         var detail = Assert.Single(DB.Events_GetEventOccurrence(occurrence.EventOccurence_Id).EventOccurenceDetails);
         Assert.Equal("Execution_Id", detail.Detail_Name);
         Assert.Equal(buildId, DB.Builds_GetPipelineStageTargetExecution(int.Parse(detail.Detail_Value)).Build_Id);
+    }
+
+    [Fact]
+    public async Task EventListenerPlanRunsInTheApplicationReleaseAndBuildItsEventNames()
+    {
+        var (suffix, appId) = CreateDeployableApplication("Log-Information \"Deployed\";");
+        var listener = new OtterScriptEventListener { EventCodes = [BuildCreatedEvent.EventCode], PlanText = $"Log-Information Build $BuildNumber of $ApplicationName $ReleaseNumber created {suffix};" };
+        DB.EventListeners_CreateOrUpdateEventListener("OtterScript", Persistence.SerializeToPersistedObjectXml(listener), "Admin", YNIndicator.Yes, string.Join(",", listener.GetEventTypes()), appId.ToString(), "", "", "|||");
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null);
+
+        var execution = await RunServiceUntilCompleteAsync(() => DB.Executions_GetExecutions(100, "C", null).FirstOrDefault(x => x.ExecutionMode_Code == "E" && x.PlanText_Bytes != null && PrivobexLib.UTF8Encoding.GetString(x.PlanText_Bytes).Contains(suffix))?.Execution_Id);
+
+        Assert.Equal([$"Build {DB.Builds_GetBuildById(buildId).Build_Number} of dep-{suffix} 3.0 created {suffix}"], LogTexts(execution.Execution_Id));
     }
 
     [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for the maker's core extension (PrivobexCore): only the Sleep operation the sample plans call.
+// Stand-in for the maker's core extension (PrivobexCore): the Sleep operation the sample plans call.
 using System.ComponentModel;
 using Privobex.Diagnostics;
 using Privobex.Documentation;

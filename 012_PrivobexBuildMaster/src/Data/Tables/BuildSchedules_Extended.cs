@@ -11,6 +11,7 @@ public sealed partial class BuildSchedules_Extended
     public int? Application_Id { get; set; }
     public string Application_Name { get; set; }
     public string BuildImporter_Configuration { get; set; }
+    public DateTime? Created_Date { get; set; }
     public int? DailyInterval_Minutes { get; set; }
     public int? EndTime_Minutes { get; set; }
     public DateTime? LastExecution_Date { get; set; }

@@ -5,4 +5,7 @@ namespace Privobex.BuildMaster.Data.Tables;
 /// </summary>
 public sealed partial class EventListenerExecutions_Extended
 {
+    public int? Application_Id { get; set; }
+    public int? Release_Id { get; set; }
+    public int? Build_Id { get; set; }
 }

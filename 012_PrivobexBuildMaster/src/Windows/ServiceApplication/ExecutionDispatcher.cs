@@ -136,6 +136,9 @@ public sealed class ExecutionDispatcher : TaskRunner
                 return await RunManualExecutionAsync(execution, log, run, cancellationToken).ConfigureAwait(false);
 
             case "E":
+                // The plan runs in the context of the application, release and build its event occurrence names.
+                var occurrence = DB.Executions_GetEventListenerExecution(execution.Execution_Id);
+                (execution.Application_Id, execution.Release_Id, execution.Build_Id) = (occurrence?.Application_Id, occurrence?.Release_Id, occurrence?.Build_Id);
                 return await RunPlanAsync(execution, PrivobexLib.UTF8Encoding.GetString(execution.PlanText_Bytes ?? []), log, run, cancellationToken).ConfigureAwait(false);
 
             case "H":

@@ -10,7 +10,7 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 /// the builds of the application's active releases). A schedule is due on the days its recurrence names
 /// (every N days, every N weeks on the days of its mask, every N months on a day, the last day or a
 /// weekday of a week), once at its start time or every interval between its start and end times (server
-/// local time, minutes after midnight), when it has not run since that time.
+/// local time, minutes after midnight), when its last run (or, before the first, its creation) came before that time.
 /// </summary>
 public sealed class ScheduledBuildDispatcher() : TaskRunner(TaskRunnerNames.ScheduledBuildDispatcher, TimeSpan.FromMinutes(1))
 {
@@ -23,7 +23,8 @@ public sealed class ScheduledBuildDispatcher() : TaskRunner(TaskRunnerNames.Sche
                 continue;
 
             var dueTime = GetDueTime(schedule, now);
-            if (dueTime == null || schedule.LastExecution_Date?.ToLocalTime() >= dueTime)
+            // A schedule that never ran counts from when it was saved: it first runs at its next slot after that.
+            if (dueTime == null || (schedule.LastExecution_Date ?? schedule.Created_Date)?.ToLocalTime() >= dueTime)
                 continue;
 
             try

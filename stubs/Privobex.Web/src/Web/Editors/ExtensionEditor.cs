@@ -13,7 +13,8 @@ namespace Privobex.Web.Editors
 {
     /// <summary>
     /// The form that edits an extension's settings: one field per persisted property of the extension type (a check
-    /// box for a flag, a list for an enum, a text box for text, numbers and lists of lines), labelled by its
+    /// box for a flag, a list for an enum, a text box for text and numbers, a multi-line one for lists of lines and text marked
+    /// [FieldEditMode(Multiline)]), labelled by its
     /// [DisplayName] and described by its [Description]. <see cref="BindToInstance"/> shows an instance's values;
     /// after a postback <see cref="WriteToInstance"/> puts the values entered back into an instance. A type may name
     /// its own editor (derived from this one, making its form in <see cref="CreateEditorControl"/>) with [CustomEditor],
@@ -178,7 +179,7 @@ namespace Privobex.Web.Editors
                 text.Type = ValidationDataType.Integer;
             else if (type == typeof(double) || type == typeof(decimal) || type == typeof(float))
                 text.Type = ValidationDataType.Double;
-            else if (IsListOfText(type))
+            else if (IsListOfText(type) || property.GetCustomAttribute<FieldEditModeAttribute>()?.EditMode == FieldEditMode.Multiline)
             {
                 text.TextMode = TextBoxMode.MultiLine;
                 text.Rows = 4;

@@ -1,4 +1,4 @@
-// Replacement for the maker's SDK library: only the members this product calls.
+// Replacement for the maker's Privobex.Web library: only the members this product calls.
 namespace Privobex.Web;
 
 /// <summary>How the plan editor presents a property.</summary>
