@@ -227,3 +227,26 @@ INSERT INTO "Tasks" ("Task_Id", "Task_Name") VALUES
 INSERT INTO "RoleTasks" ("Role_Id", "Task_Id")
 SELECT R."Role_Id", T."Task_Id" FROM "Roles" R CROSS JOIN "Tasks" T
 WHERE R."Role_Name" = 'Administer' AND T."Task_Id" >= 383;
+
+-- The task and role editors show each task under a heading, the part of its name before the first "_" ("Admin"
+-- shows as "Administration"): a task named without one goes under the area its name speaks of, or under "Other"
+-- where that area already holds a task of the same name.
+UPDATE "Tasks" T SET "Task_Name" = CASE WHEN EXISTS (SELECT 1 FROM "Tasks" E WHERE E."Task_Name" = N."Area" || '_' || T."Task_Name")
+    THEN 'Other' ELSE N."Area" END || '_' || T."Task_Name"
+FROM (SELECT "Task_Id", CASE
+    WHEN "Task_Name" ~ 'Credential|Resource' THEN 'Credentials'
+    WHEN "Task_Name" ~ 'Secur|Privilege|Permission|User|Role|ApiKey|Admins' THEN 'Security'
+    WHEN "Task_Name" ~ 'ConfigFile|ConfigurationFile' THEN 'ConfigurationFiles'
+    WHEN "Task_Name" ~ 'Database|ChangeScript' THEN 'Databases'
+    WHEN "Task_Name" ~ 'Issue|ChangeControl' THEN 'Issues'
+    WHEN "Task_Name" ~ 'Script|Librar|Raft|Asset' THEN 'Scripts'
+    WHEN "Task_Name" ~ 'Variable' THEN 'Variables'
+    WHEN "Task_Name" ~ 'Pipeline|Workflow' THEN 'Pipelines'
+    WHEN "Task_Name" ~ 'Plan|Action|Template|Recipe|Deployable' THEN 'Plans'
+    WHEN "Task_Name" ~ 'Server|Environment|Infrastructure|IIS|Windows|Agent' THEN 'Infrastructure'
+    WHEN "Task_Name" ~ 'Admin|System|Global|Extension|Setting|Config|Licens|Provider|Calendar|Advis|Warning|Temp|Source|Schedule|Diagnostic|Upgrade' THEN 'Admin'
+    WHEN "Task_Name" ~ 'Release' THEN 'Releases'
+    WHEN "Task_Name" ~ 'Build|Artifact|Promot|Reject|Approve|Package' THEN 'Builds'
+    WHEN "Task_Name" ~ 'Execut|Deploy|Cancel|Log' THEN 'Executions'
+    ELSE 'Applications' END AS "Area" FROM "Tasks" WHERE strpos("Task_Name", '_') = 0) N
+WHERE T."Task_Id" = N."Task_Id";

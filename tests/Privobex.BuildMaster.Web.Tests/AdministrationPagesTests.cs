@@ -46,15 +46,24 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.DoesNotContain(DB.Applications_GetApplications(null), a => a.Application_Name == "Standard Application");
         }
 
+        /// <summary>The task and role editors list the seeded tasks under the headings their names carry ("Admin_..." under Administration).</summary>
+        [Theory]
+        [InlineData("/administration/security/customize-tasks/edit")]
+        [InlineData("/administration/security/privileges/roles/edit")]
+        public void TaskAndRoleEditors_ListTheSeededTasksUnderTheirHeadings(string url)
+        {
+            Assert.Matches("<h2>\\s*Administration\\s*</h2>", Get(url));
+        }
+
         /// <summary>A privilege granted for one task (as the add-permission dialog grants it) is listed under that task's name.</summary>
         [Fact]
         public void TasksPage_NamesThePrivilegeGrantedForOneTask()
         {
             var user = "granted-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var task = DB.Security_GetTasks().Single(t => t.Task_Name == "ManageUsers");
+            var task = DB.Security_GetTasks().Single(t => t.Task_Name == "Security_ManageUsers");
             DB.Security_AddPrivilege(null, null, user, "U", DB.Security_GetOrAddAnonymousRole(task.Task_Id.ToString()).Value, null, null, null, "G");
 
-            Assert.Matches("(?s)<td[^>]*>ManageUsers</td>.*" + user, Get("/administration/security/tasks"));
+            Assert.Matches("(?s)<td[^>]*>Security_ManageUsers</td>.*" + user, Get("/administration/security/tasks"));
         }
 
         /// <summary>The package source page's "create..." link carries its credential types (a string array argument) to a page that opens.</summary>
