@@ -184,6 +184,30 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("UniversalFeedUrl=\"" + feedUrl + "\"", DB.Executions_GetExecution(int.Parse(executionId)).Execution_Configuration);
         }
 
+        /// <summary>A restore started from the page queues the import of the package name and version typed in its pickers.</summary>
+        [Fact]
+        public void RestoreApplicationPage_QueuesTheRestoreOfTheNameAndVersionTyped()
+        {
+            var sourceId = DB.SecureResources_CreateOrUpdateSecureResource("backups-" + Guid.NewGuid().ToString("N").Substring(0, 8), null, null, "G",
+                Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new Privobex.Extensions.SecureResources.UniversalPackageSource { ApiEndpointUrl = "http://127.0.0.1:9/upack/backups/" }), null).Value;
+            var page = AsAdmin("GET", "/restore-application", null, out _);
+            var form = new NameValueCollection
+            {
+                ["__EVENTTARGET"] = Regex.Match(HttpUtility.HtmlDecode(page), @"__doPostBack\('([^']+)'[^>]*>Restore<").Groups[1].Value,
+                ["__EVENTARGUMENT"] = string.Empty,
+                [InputAfter(page, "Package source:")] = sourceId.ToString(),
+                [InputAfter(page, "Name:")] = "HelloBackup",
+                [InputAfter(page, "Version:")] = "2612.14.1222",
+                [InputAfter(page, "Overwrite behavior:")] = "RenameRestored"
+            };
+            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+                form[hidden.Groups[1].Value] = form[hidden.Groups[1].Value] ?? HttpUtility.HtmlDecode(hidden.Groups[2].Value);
+
+            var executionId = Regex.Match(AsAdmin("POST", "/restore-application", form, out _), "ExecutionId=(\\d+)").Groups[1].Value;
+
+            Assert.Contains("PackageName=\"HelloBackup\" PackageVersion=\"2612.14.1222\"", DB.Executions_GetExecution(int.Parse(executionId)).Execution_Configuration);
+        }
+
         /// <summary>The import page's "create..." leads to the secure resources, whose package sources its picker lists.</summary>
         [Fact]
         public void ImportApplicationPage_CreateLeadsToTheSecureResourcesItsPickerLists()

@@ -29,9 +29,13 @@ namespace Privobex.BuildMaster.Web.WebApplication
                 throw new ArgumentNullException(nameof(response));
 
             if (clientDisconnectedTokenSupported)
-                return response.ClientDisconnectedToken;
+                return GetClientDisconnectedToken(response);
             else
                 return CancellationToken.None;
+
+            // A method of its own, compiled only when called: a runtime whose System.Web lacks the property
+            // (Mono's) could not compile the method that names it.
+            static CancellationToken GetClientDisconnectedToken(HttpResponse response) => response.ClientDisconnectedToken;
         }
 
         /// <summary>
