@@ -28,7 +28,7 @@ CREATE TABLE "DeploymentPlanActionGroups" (
     "DeploymentPlan_Id" integer NOT NULL REFERENCES "DeploymentPlans" ON DELETE CASCADE,
     "ActionGroup_Id" integer NOT NULL REFERENCES "ActionGroups" ON DELETE CASCADE,
     "DeploymentPlanActionGroup_Sequence" integer NOT NULL,
-    "OnFailure_Continue_Indicator" boolean,
+    "OnFailure_Continue_Indicator" boolean NOT NULL DEFAULT FALSE,
     "OnSuccess_DeploymentPlanActionGroup_Id" integer REFERENCES "DeploymentPlanActionGroups" ON DELETE SET NULL,
     "OnFailure_DeploymentPlanActionGroup_Id" integer REFERENCES "DeploymentPlanActionGroups" ON DELETE SET NULL
 );

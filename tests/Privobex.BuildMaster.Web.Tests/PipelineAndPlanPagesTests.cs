@@ -66,6 +66,18 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("href=\"/plans/editor?PlanId=Default%3a%3a" + name + "%3a%3aPlan%3a%3aDeploy\"", Get(plansTab));
         }
 
+        /// <summary>The legacy deployment plan editor (reached after "Create Deployment Plan") opens with its template and script call.</summary>
+        [Fact]
+        public void LegacyPlanEditor_OpensWithItsTemplate()
+        {
+            var planId = DB.Plans_CreateOrUpdateDeploymentPlan("legacy-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+
+            var html = Get("/administration/plans/edit-plan?DeploymentPlanId=" + planId);
+
+            Assert.Contains("class=\"bm-plan-editor\"", html);
+            Assert.Contains("BmGlobalDeploymentPlanEditor({\"id\":" + planId, html);
+        }
+
         [Fact]
         public void GlobalTextTemplates_ListsAGlobalTextTemplateOfTheRaft()
         {
