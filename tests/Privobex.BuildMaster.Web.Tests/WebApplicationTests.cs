@@ -148,6 +148,7 @@ namespace Privobex.BuildMaster.Web.Tests
         [InlineData("/pages/administration/environments/servers/serverdetailspage.cs.js", "ServerDetailsPage")]
         [InlineData("/pages/administration/security/createoredittaskpage.cs.js", "CreateOrEditTaskPage")]
         [InlineData("/pages/administration/security/createoreditrolepage.cs.js", "CreateOrEditRolePage")]
+        [InlineData("/pages/loginpage.cs.js", "#auto-login")]
         public async Task ClientScript_IsServedWhereThePagesIncludeIt(string url, string defines)
         {
             var (client, _) = this.host.CreateClient();
