@@ -89,6 +89,21 @@ public sealed class ServiceTests
         Assert.Equal("Production", DB.Builds_GetBuildById(buildId).Furthest_PipelineStage_Name);
     }
 
+    /// <summary>Production does not allow multiple active builds: the release's later build, promoted into it automatically, rejects the earlier one there.</summary>
+    [Fact]
+    public async Task AutomaticPromotionRejectsTheReleasesEarlierBuildInAStageWithoutMultipleActiveBuilds()
+    {
+        var (_, first, _, _) = QueueDeployment("Log-Information \"Deployed\";");
+        await RunServiceUntilCompleteAsync(() => DB.Builds_GetStageExecutions(first).SingleOrDefault(x => x.PipelineStage_Name == "Production")?.Execution_Id);
+        var build = DB.Builds_GetBuildById(first);
+        var second = DB.Builds_CreateBuild<DeploymentVariableEntry>(build.Application_Id, build.Release_Id, null, [], "Deploy", null, null).Value;
+        DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(DB.Builds_PromoteBuild(second, null, YNIndicator.No, "Integration"), null, [], null, null);
+
+        await RunServiceUntilCompleteAsync(() => DB.Builds_GetStageExecutions(second).SingleOrDefault(x => x.PipelineStage_Name == "Production")?.Execution_Id);
+
+        Assert.Equal(["Rejected", "Active"], new[] { first, second }.Select(id => DB.Builds_GetBuildById(id).BuildStatus_Name));
+    }
+
     /// <summary>Integration promotes automatically into Production, whose deployment window is not now: the promotion is scheduled for the scheduled promotion dispatcher, which waits for the window.</summary>
     [Fact]
     public async Task AutomaticPromotionIntoAStageOutsideItsDeploymentWindowsIsScheduled()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Privobex.BuildMaster.Tests;
 
-/// <summary>A pipeline read from its JSON keeps the older members the pages edit: the post-deployment options follow the release listeners.</summary>
+/// <summary>A pipeline read from its JSON keeps the older members the pages edit: the post-deployment options follow the release listeners, a stage's steps its step listeners.</summary>
 public class PipelineTests
 {
     private static readonly RaftItemId Id = new(RaftId.DefaultRaftId, ApplicationId.Global, RaftItemType.Pipeline, "Release");
@@ -24,5 +24,22 @@ public class PipelineTests
 
         Assert.False(saved.PostDeploymentOptions.DeployRelease);
         Assert.Empty(saved.EventListeners.OfType<DeployReleaseEventListener>());
+    }
+
+    /// <summary>A step added on the stage's page, saved and loaded again (twice), is listed for its stage once and runs as its listener; removed there, its listener goes too.</summary>
+    [Fact]
+    public void StageStepSavedAndLoadedIsListedForItsStage()
+    {
+        var pipeline = Pipeline.CreateFromJson(Id, "{\"Name\":\"Release\",\"Stages\":[{\"Name\":\"Integration\"}]}");
+        var step = new SendEmailStep("ops@example.test", "Deploying", "Soon").ToPreDeploymentStep();
+        pipeline.Stages[0].PreDeploymentSteps.Add(step);
+
+        var saved = Pipeline.CreateFromJson(Id, Pipeline.CreateFromJson(Id, pipeline.ToJson()).ToJson());
+
+        Assert.Equal([step], saved.Stages[0].PreDeploymentSteps);
+        var listener = Assert.IsType<SendEmailEventListener>(Assert.Single(saved.EventListeners));
+        Assert.Equal((PipelineEvent.BeforeExecution, "ops@example.test", "Integration"), (listener.Event, listener.To, listener.PipelineStageNames.Single()));
+        saved.Stages[0].PreDeploymentSteps.RemoveAt(0);
+        Assert.Empty(Pipeline.CreateFromJson(Id, saved.ToJson()).EventListeners);
     }
 }

@@ -423,8 +423,12 @@ public sealed partial class Pipeline
             }
             stage.Variables = new Dictionary<string, VariableValueJsonModel>();
 
+            // The older pages read and edit the stage's steps: where given, they stand for the stage's step listeners read before.
+            bool IsStep(PipelineEventListener l, bool pre) => l.PipelineStageNames.Count == 1 && string.Equals(l.PipelineStageNames[0], stage.Name, StringComparison.OrdinalIgnoreCase)
+                && (pre ? l.Event == PipelineEvent.BeforeExecution : l.Event is PipelineEvent.AfterSuccessfulExecution or PipelineEvent.AfterFailedExecution) && RunStatementEventListener.ToOtterScript(l) != null;
             if (stage.PreDeploymentSteps != null)
             {
+                this.eventListeners.RemoveAll(l => IsStep(l, true));
                 foreach (var step in stage.PreDeploymentSteps)
                 {
                     var script = RunStatementEventListener.FromOtterScript(step);
@@ -436,10 +440,11 @@ public sealed partial class Pipeline
                     this.EventListeners.Add(script);
                 }
             }
-            stage.PreDeploymentSteps = [];
+            stage.PreDeploymentSteps = this.eventListeners.Where(l => IsStep(l, true)).Select(RunStatementEventListener.ToOtterScript).ToList();
 
             if (stage.PostDeploymentSteps != null)
             {
+                this.eventListeners.RemoveAll(l => IsStep(l, false));
                 foreach (var step in stage.PostDeploymentSteps)
                 {
                     var script = RunStatementEventListener.FromOtterScript(step.Script);
@@ -448,7 +453,7 @@ public sealed partial class Pipeline
                     this.EventListeners.Add(script);
                 }
             }
-            stage.PostDeploymentSteps = [];
+            stage.PostDeploymentSteps = this.eventListeners.Where(l => IsStep(l, false)).Select(l => new PipelinePostDeploymentStep { Script = RunStatementEventListener.ToOtterScript(l), RunOnFail = l.Event == PipelineEvent.AfterFailedExecution }).ToList();
 
             if (stage.PostDeploymentEventListeners != null)
             {
@@ -521,7 +526,7 @@ public sealed partial class Pipeline
         {
             this.eventListeners.Remove(emptyRunOnce);
         }
-        // The older pages read and edit the legacy members: they are left empty, and the options mirror the listeners.
+        // The older pages read and edit the legacy members: the options mirror the listeners.
         this.PostDeploymentOptions = new() { DeployRelease = this.eventListeners.OfType<DeployReleaseEventListener>().Any(), CancelReleases = this.eventListeners.OfType<CancelReleasesEventListener>().Any(), CreateRelease = this.eventListeners.OfType<CreateReleaseEventListener>().Any() };
     }
 

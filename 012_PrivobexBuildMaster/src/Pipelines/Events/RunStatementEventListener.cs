@@ -10,6 +10,16 @@ public abstract class RunStatementEventListener : PipelineEventListener
 {
     public abstract Statement ToStatement();
 
+    /// <summary>The step script FromOtterScript reads back into the listener; null for a listener of no step's kind.</summary>
+    internal static string? ToOtterScript(PipelineEventListener listener) => listener switch
+    {
+        SendEmailEventListener e => new SendEmailStep(e.To, e.Subject, e.Body).ToString(),
+        SetVariableEventListener v => new SetVariableStep(v.Name, v.Value).ToString(),
+        PsExecEventListener p => new PsExecStep(p.PsScript).ToString(),
+        OsExecEventListener o => o.OtterScript,
+        _ => null
+    };
+
     /// <summary>
     /// Turns compiled OtterScript back into a typed listener, using the first additional header as
     /// the kind.

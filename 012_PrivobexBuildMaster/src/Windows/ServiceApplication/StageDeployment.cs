@@ -1,6 +1,7 @@
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Data.TableTypes;
+using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Events;
 using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Pipelines;
@@ -87,7 +88,7 @@ internal static class StageDeployment
             }
             else if (stage.AutoPromote)
             {
-                var promotionId = DB.Builds_PromoteBuild(execution.Build_Id, "Promoted automatically.", YNIndicator.No, next.Name);
+                var promotionId = await new BuildModel(build).PromoteBuildAsync(next.Name, "Promoted automatically.").ConfigureAwait(false);
                 var nextId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null);
                 log.Log(new LogMessageEventArgs(MessageLevel.Information, $"Stage \"{next.Name}\" promotes automatically: deploying it as execution #{nextId}."));
                 runExecutions();
