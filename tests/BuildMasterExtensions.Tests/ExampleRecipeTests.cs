@@ -20,7 +20,7 @@ public sealed class ExampleRecipeTests : IClassFixture<ExtensionsFixture>
         var recipe = Assert.Single(ExtensionsManager.GetComponentsByBaseClass<RecipeBase>(), c => c.ExtensionName == ExtensionsFixture.ExampleName);
 
         Assert.Equal("Privobex.BuildMasterExtensions.Tutorials.Database.DatabaseExampleRecipe", recipe.ComponentType.FullName);
-        Assert.Equal("Whiskey Menu", recipe.ComponentType.GetCustomAttribute<RecipePropertiesAttribute>().Name);
+        Assert.Equal("Whiskey Menu", recipe.Name); // as the create application page titles it
         Assert.Equal(2, recipe.ComponentType.GetCustomAttribute<WorkflowCreatingRequirementsAttribute>().MinimumEnvironmentCount);
     }
 

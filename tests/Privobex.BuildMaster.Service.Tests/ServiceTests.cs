@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Http;
 using Npgsql;
@@ -264,6 +265,37 @@ public sealed class ServiceTests
         finally
         {
             await host.StopAsync();
+        }
+
+        var server = DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name);
+        Assert.True(server.ServerStatus_Code == Domains.ServerStatus.Ready, string.Join("\n", DB.Servers_GetServerLogs(server.Server_Id, 10).Select(l => l.Message_Text)));
+    }
+
+    /// <summary>bmservice.exe run from its own folder with the example extension (017, which builds on 001) in the extensions folder.</summary>
+    [Fact]
+    public async Task ServiceWithTheExampleExtensionInstalledMarksALocalServerReady()
+    {
+        _ = database.Value;
+        var root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
+        var extensions = Path.Combine(Path.GetTempPath(), "bm-service-ext-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(extensions);
+        using (var package = ZipFile.Open(Path.Combine(extensions, "Privobex.BuildMasterExtensions.Tutorials.upack"), ZipArchiveMode.Create))
+            package.CreateEntryFromFile(Path.Combine(root, "017_PrivobexBuildMasterExtensionsTut/bin/Debug/Privobex.BuildMasterExtensions.Tutorials.dll"), "package/Privobex.BuildMasterExtensions.Tutorials.dll");
+        DB.Configuration_SetValue("Extensions.ExtensionsPath", extensions);
+        var name = "local-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        DB.Servers_CreateOrUpdateServer(name, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+
+        using var service = Process.Start(new ProcessStartInfo("mono", $"\"{root}/012_PrivobexBuildMaster/service/bin/Debug/bmservice.exe\" run") { UseShellExecute = false });
+        try
+        {
+            var timeout = Stopwatch.StartNew();
+            while (DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name).ServerStatus_Code is null or Domains.ServerStatus.Unknown or Domains.ServerStatus.Checking && timeout.Elapsed < TimeSpan.FromSeconds(60))
+                await Task.Delay(100);
+        }
+        finally
+        {
+            service.Kill();
+            DB.Configuration_SetValue("Extensions.ExtensionsPath", null);
         }
 
         var server = DB.Servers_GetServers(YNIndicator.No).Single(s => s.Server_Name == name);
