@@ -156,7 +156,7 @@ namespace Privobex.Web
 
         /// <summary>
         /// After the handler is chosen: the context's Handler is the dynamic handler, or null when there is none (and
-        /// no file of the web root answers the URL).
+        /// no file of the web root, nor System.Web's WebResource.axd, answers the URL).
         /// </summary>
         protected virtual Task PostMapRequestHandlerAsync(HttpApplication app) => Complete;
 
@@ -171,7 +171,7 @@ namespace Privobex.Web
             else if (mapped == NoHandler)
             {
                 var path = context.Request.PhysicalPath;
-                if (string.IsNullOrEmpty(path) || !File.Exists(path))
+                if ((string.IsNullOrEmpty(path) || !File.Exists(path)) && !(context.Handler is System.Web.Handlers.AssemblyResourceLoader))
                     context.Handler = null;
             }
             return this.PostMapRequestHandlerAsync(app);
