@@ -283,6 +283,20 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Matches("<textarea[^>]*>\r?\nnew</textarea>", AsAdmin("GET", url, null, out _, pages));
         }
 
+        /// <summary>The application's overview carries its tabs: links to its builds, releases and pipelines pages.</summary>
+        [Fact]
+        public void ApplicationOverviewPage_LinksTheApplicationsBuildsReleasesAndPipelines()
+        {
+            var appId = DB.Applications_CreateApplication("nav-" + Guid.NewGuid().ToString("N").Substring(0, 8)).Value;
+            var web = Assembly.Load("Privobex.BuildMaster.Web");
+            var pages = (PageFreeHandler)Activator.CreateInstance(web.GetType("Privobex.BuildMaster.Web.WebApplication.PageFree.BuildMasterPageFreeHandler"), web);
+
+            var html = AsAdmin("GET", "/applications/" + appId + "/overview", null, out _, pages);
+
+            foreach (var tab in new[] { "builds\">Builds<", "releases\">Releases<", "pipelines?Global=false\">Pipelines<" })
+                Assert.Contains("href=\"/applications/" + appId + "/" + tab, html);
+        }
+
         /// <summary>A change script saved with a deployable on its edit page is listed with it, under the list's filter by that deployable.</summary>
         [Fact]
         public void CreateOrUpdateChangeScriptPage_SavesTheScriptWithItsDeployable()

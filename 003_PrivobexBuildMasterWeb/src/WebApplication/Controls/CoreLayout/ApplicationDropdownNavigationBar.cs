@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Web;
 using Privobex.BuildMaster.Web.Security;
+using Privobex.BuildMaster.Web.WebApplication.Pages;
+using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
@@ -53,6 +57,33 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.CoreLayout
         public int ApplicationId { get; set; }
 
         public PrimaryApplicationNavigationCategory? SelectedCategory { get; set; }
+
+        /// <summary>
+        /// One item per category the application's pages use, linking that category's main page;
+        /// with no SelectedCategory given, the current page's own category is marked.
+        /// </summary>
+        protected override void Initialize()
+        {
+            base.Initialize();
+            var id = this.ApplicationId;
+            var handler = HttpContext.Current?.Handler is Privobex.Web.Handlers.AsyncHandlerWrapper wrapper ? wrapper.Handler : HttpContext.Current?.Handler;
+            var selected = this.SelectedCategory ?? handler?.GetType().GetCustomAttribute<ApplicationNavigationCategoryAttribute>()?.Primary;
+            PrimaryNavLi Nav(PrimaryApplicationNavigationCategory category, params object[] content) => new PrimaryNavLi(content) { Selected = category == selected };
+
+            this.Controls.Add(new Ul(
+                Nav(PrimaryApplicationNavigationCategory.Overview, this.TaskRestricted(ApplicationOverviewPage.BuildUrl(id), "Overview", BuildMasterSecuredTask.ViewApplication)),
+                Nav(PrimaryApplicationNavigationCategory.Builds, this.TaskRestricted(Pages.Builds.ListBuildsPage.BuildUrl(id), "Builds", BuildMasterSecuredTask.ViewApplication), new Ul(
+                    this.TaskRestrictedLi(Pages.Builds.ListBuildsPage.BuildUrl(id), "Builds", BuildMasterSecuredTask.ViewApplication),
+                    this.TaskRestrictedLi(Pages.Applications.Releases.ListReleasesPage.BuildUrl(id), "Releases", BuildMasterSecuredTask.ViewApplication))),
+                Nav(PrimaryApplicationNavigationCategory.Workflows, this.TaskRestricted(Pages.Pipelines.ListPipelinesPage.BuildUrl(id), "Pipelines")),
+                Nav(PrimaryApplicationNavigationCategory.ConfigurationAndDatabases, this.TaskRestricted(Pages.Applications.Configuration.ConfigurationFileOverviewPage.BuildUrl(id), "Configuration & Databases"), new Ul(
+                    this.TaskRestrictedLi(Pages.Applications.Configuration.ConfigurationFileOverviewPage.BuildUrl(id), "Configuration Files"),
+                    this.TaskRestrictedLi(Pages.Scripts.ListScriptsPage.BuildUrl(id), "Scripts"),
+                    this.TaskRestrictedLi(Pages.Applications.ChangeScripts.ChangeScriptsOverviewPage.BuildUrl(id), "Change Scripts"),
+                    this.TaskRestrictedLi(Pages.Databases.DatabasesOverviewPage.BuildUrl(id), "Databases", BuildMasterSecuredTask.ListDatabaseProviders))),
+                Nav(PrimaryApplicationNavigationCategory.Settings, this.TaskRestricted(EditApplicationPage.BuildUrl(id), "Settings", BuildMasterSecuredTask.ManageApplications))
+            ));
+        }
 
         protected override IEnumerable<Privobex.Web.ClientResources.ClientResource> GetClientResources()
         {
