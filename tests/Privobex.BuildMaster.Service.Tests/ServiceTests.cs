@@ -16,6 +16,7 @@ using Privobex.BuildMaster.Extensibility.Agents.Ssh;
 using Privobex.BuildMaster.Extensibility.EventListeners.General;
 using Privobex.BuildMaster.Extensibility.PromotionRequirements;
 using Privobex.BuildMaster.Extensibility.ResourceMonitors;
+using Privobex.BuildMaster.Infrastructure;
 using Privobex.BuildMaster.Messaging;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Pipelines.Events;
@@ -168,6 +169,21 @@ public sealed class ServiceTests
         var log = LogTexts(executionId);
         Assert.Equal(["Variable set.", "after success"], [log[0], log[log.FindIndex(l => l.EndsWith(" succeeded.")) + 1]]);
         Assert.DoesNotContain("after failure", log);
+    }
+
+    /// <summary>Variables set on the pipeline's page and on Integration's reach Integration's target, the stage's over the pipeline's.</summary>
+    [Fact]
+    public async Task StageTargetResolvesThePipelinesAndItsStagesVariables()
+    {
+        var (_, _, _, executionId) = QueueDeployment("Log-Information \"$StageVar $PipeVar\";", edit: p =>
+        {
+            p.Variables = new Dictionary<string, VariableValueJsonModel> { ["PipeVar"] = new("pv", false), ["StageVar"] = new("pipeline's", false) };
+            p.Stages[0].Variables = new Dictionary<string, VariableValueJsonModel> { ["StageVar"] = new("sv1", false) };
+        });
+
+        var target = await RunServiceUntilCompleteAsync(() => DB.Executions_GetExecutions(100, "C", null).SingleOrDefault(x => x.PipelineStageDeploymentExecution_Id == executionId)?.Execution_Id);
+
+        Assert.Equal(["sv1 pv"], LogTexts(target.Execution_Id));
     }
 
     [Fact]

@@ -42,4 +42,21 @@ public class PipelineTests
         saved.Stages[0].PreDeploymentSteps.RemoveAt(0);
         Assert.Empty(Pipeline.CreateFromJson(Id, saved.ToJson()).EventListeners);
     }
+
+    /// <summary>Variables set on the pipeline's and the stage's page, saved and loaded again (twice), are listed there once and kept as deploy variables; deleted there, they go.</summary>
+    [Fact]
+    public void PipelineAndStageVariablesSavedAndLoadedAreListedOnTheirPages()
+    {
+        var pipeline = Pipeline.CreateFromJson(Id, "{\"Name\":\"Release\",\"Stages\":[{\"Name\":\"Integration\"}]}");
+        pipeline.Variables["PipeVar"] = new("pv", false);
+        pipeline.Stages[0].Variables["StageVar"] = new("sv1", false);
+
+        var saved = Pipeline.CreateFromJson(Id, Pipeline.CreateFromJson(Id, pipeline.ToJson()).ToJson());
+
+        Assert.Equal(("PipeVar", "pv", "StageVar", "sv1"), (saved.Variables.Single().Key, saved.Variables.Single().Value.Value, saved.Stages[0].Variables.Single().Key, saved.Stages[0].Variables.Single().Value.Value));
+        Assert.Equal(["PipeVar", "StageVar"], saved.GetDeployVariables("Integration").Select(v => v.Name));
+        saved.Variables.Remove("PipeVar");
+        saved.Stages[0].Variables.Remove("StageVar");
+        Assert.Empty(Pipeline.CreateFromJson(Id, saved.ToJson()).TemplateVariables);
+    }
 }

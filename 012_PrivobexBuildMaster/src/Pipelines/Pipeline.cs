@@ -335,11 +335,16 @@ public sealed partial class Pipeline
     {
         // Legacy variables are moved before any stage is renamed, so variables copied from stages
         // use the stage names as they were saved.
+        // The older pages read and edit the pipeline's and each stage's variables: where given, they stand for its constant deploy variables read before.
+        static bool IsPageVariable(TemplateVariable v) => v.Usage == TemplateVariableUsage.Deploy && v.Type == VariableTemplateType.Constant && v.Name != null;
+        Dictionary<string, VariableValueJsonModel> PageVariables(Func<TemplateVariable, bool> scope) => this.templateVariables.Where(v => IsPageVariable(v) && scope(v))
+            .GroupBy(v => v.Name, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => new VariableValueJsonModel(g.Last().InitialValue, g.Last().Sensitive), StringComparer.OrdinalIgnoreCase);
+        if (this.Variables != null)
+            this.templateVariables.RemoveAll(v => IsPageVariable(v) && v.PipelineStageNames.Count == 0);
         if (this.Variables?.Count > 0)
         {
             this.MigrateLegacyVariables(this.Variables);
         }
-        this.Variables = new Dictionary<string, VariableValueJsonModel>();
 
         // Remove renamed stage names for any stage that doesn't have the first name (in prior implementations, only the first name was saved)
         foreach (var stageWithRenamedName in this.Stages.GroupBy(s => s.Name).SelectMany(g => g.Where((s, i) => i > 0)))
@@ -417,11 +422,18 @@ public sealed partial class Pipeline
             foreach (var approval in Enumerable.Empty<PromotionRequirement>().Concat(gates).Concat(issueTrackerGates).Concat(variableGates).Concat(unitTestGates).Concat(timeGates))
                 stage.Gate.AutomaticApprovals.Remove(approval);
 
+            bool InStage(TemplateVariable v) => v.PipelineStageNames.Contains(stage.Name, StringComparer.OrdinalIgnoreCase);
+            if (stage.Variables != null)
+            {
+                var read = this.templateVariables.Where(v => IsPageVariable(v) && InStage(v)).ToList();
+                read.ForEach(v => v.PipelineStageNames.RemoveAll(n => string.Equals(n, stage.Name, StringComparison.OrdinalIgnoreCase)));
+                this.templateVariables.RemoveAll(v => read.Contains(v) && v.PipelineStageNames.Count == 0);
+            }
             if (stage.Variables?.Count > 0)
             {
                 this.MigrateLegacyVariables(stage.Variables, stage);
             }
-            stage.Variables = new Dictionary<string, VariableValueJsonModel>();
+            stage.Variables = PageVariables(InStage);
 
             // The older pages read and edit the stage's steps: where given, they stand for the stage's step listeners read before.
             bool IsStep(PipelineEventListener l, bool pre) => l.PipelineStageNames.Count == 1 && string.Equals(l.PipelineStageNames[0], stage.Name, StringComparison.OrdinalIgnoreCase)
@@ -526,7 +538,8 @@ public sealed partial class Pipeline
         {
             this.eventListeners.Remove(emptyRunOnce);
         }
-        // The older pages read and edit the legacy members: the options mirror the listeners.
+        // The older pages read and edit the legacy members: the options mirror the listeners, the variables the pipeline-wide ones.
+        this.Variables = PageVariables(v => v.PipelineStageNames.Count == 0);
         this.PostDeploymentOptions = new() { DeployRelease = this.eventListeners.OfType<DeployReleaseEventListener>().Any(), CancelReleases = this.eventListeners.OfType<CancelReleasesEventListener>().Any(), CreateRelease = this.eventListeners.OfType<CreateReleaseEventListener>().Any() };
     }
 

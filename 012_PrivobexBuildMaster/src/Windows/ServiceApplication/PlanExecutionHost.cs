@@ -34,7 +34,8 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
         this.RootLog = log;
         this.variables = new(() => new BuildMasterVariableEvaluationContext(this));
         this.applicationGroupId = new(() => execution.Application_Id == null ? null : DB.Applications_GetApplication(execution.Application_Id)?.ApplicationGroup_Id);
-        // The variables stored with the execution (Executions_SetVariables): its stage deployment's, then its own.
+        // Its pipeline's deploy variables (the stage's over the pipeline's), then the variables stored with the execution (Executions_SetVariables): its stage deployment's, then its own.
+        this.Variables.AddRange(StageDeployment.GetDeployVariables(execution));
         foreach (var id in new[] { execution.PipelineStageDeploymentExecution_Id, execution.Execution_Id })
         {
             if (id != null)

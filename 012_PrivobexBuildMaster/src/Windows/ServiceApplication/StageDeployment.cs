@@ -6,6 +6,7 @@ using Privobex.BuildMaster.Events;
 using Privobex.BuildMaster.Execution;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Pipelines.Events;
+using Privobex.BuildMaster.Variables;
 using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.ExecutionEngine;
@@ -140,6 +141,15 @@ internal static class StageDeployment
                 .SelectMany(r => DB.Servers_SearchServers(r.ServerRole_Id, execution.Environment_Id).Servers).Select(s => s.Server_Name).Distinct().ToList(),
             _ => []
         };
+    }
+
+    /// <summary>The deploy variables of the execution's pipeline in its stage, the pipeline's before the stage's (so the stage's take precedence); none outside a stage.</summary>
+    public static IEnumerable<IRuntimeVariable> GetDeployVariables(Executions_Extended execution)
+    {
+        var (pipeline, stage, _) = execution.Build_Id == null || execution.PipelineStage_Name == null ? default : GetStage(execution);
+        return stage == null ? [] : pipeline.GetDeployVariables(stage.Name).OrderBy(v => v.PipelineStageNames.Count > 0)
+            .Select(v => new BuildMasterVariable(v.Name, v.InitialValue, v.PipelineStageNames.Count > 0 ? BuildMasterVariableScope.PipelineStage : BuildMasterVariableScope.Pipeline, v.Sensitive))
+            .Select(v => new RuntimeVariable(v.Name, v.Value)).ToList();
     }
 
     private static (Pipeline Pipeline, PipelineStage Stage, string Error) GetStage(Executions_Extended execution)
