@@ -215,7 +215,7 @@ public static partial class ExtensionsManager
             }
         );
 
-        manager.Initialize("BuildMasterExtensions", "BuildMaster", "Privobex.SDK", "PrivobexCore");
+        manager.Initialize("BuildMasterExtensions", "BuildMaster", "Privobex.SDK", "PrivobexCore", "Postgres");
         // Subscribed only after Initialize, so the initial load does not trigger a rebuild of the
         // lookups.
         manager.ExtensionsReloaded += Manager_ExtensionsReloaded;
