@@ -72,11 +72,16 @@ SELECT O.*, E."Event_Description", A."Application_Name"
 
 CREATE VIEW "EventListeners_Extended" AS SELECT L.* FROM "EventListeners" L;
 
--- An event listener's execution with the application of its event occurrence, and the release and build its details name.
+-- An event listener's execution with the application of its event occurrence, and the release and build its details name
+-- (by number, or as those of the execution its Execution_Id names).
 CREATE VIEW "EventListenerExecutions_Extended" AS
-SELECT X."Execution_Id", O."Event_Code", O."Application_Id", R."Release_Id", B."Build_Id"
+SELECT X."Execution_Id", O."Event_Code", O."Application_Id",
+       COALESCE(R."Release_Id", XB."Release_Id") AS "Release_Id", COALESCE(B."Build_Id", XB."Build_Id") AS "Build_Id"
   FROM "Executions" X
        LEFT JOIN "EventOccurences" O ON O."EventOccurence_Id" = X."EventOccurrence_Id"
+       LEFT JOIN "EventOccurenceDetails" XN ON XN."EventOccurence_Id" = O."EventOccurence_Id" AND XN."Detail_Name" = 'Execution_Id'
+       LEFT JOIN "Executions" OX ON OX."Execution_Id" = XN."Detail_Value"::integer
+       LEFT JOIN "Builds" XB ON XB."Build_Id" = OX."Build_Id"
        LEFT JOIN "EventOccurenceDetails" RN ON RN."EventOccurence_Id" = O."EventOccurence_Id" AND RN."Detail_Name" = 'Release_Number'
        LEFT JOIN "Releases" R ON R."Application_Id" = O."Application_Id" AND R."Release_Number" = RN."Detail_Value"
        LEFT JOIN "EventOccurenceDetails" BN ON BN."EventOccurence_Id" = O."EventOccurence_Id" AND BN."Detail_Name" = 'Build_Number'

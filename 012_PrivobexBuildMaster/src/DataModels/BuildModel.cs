@@ -232,12 +232,16 @@ public sealed class BuildModel
     }
 
     /// <summary>
-    /// Promotes the build to the stage and returns the promotion's id; where the stage does not allow several
+    /// Promotes the build to the stage and returns the promotion's id; the build becomes its release's furthest
+    /// when the stage is not before the furthest build's in the pipeline. Where the stage does not allow several
     /// active builds, the release's other active builds in it are rejected.
     /// </summary>
     public async Task<int> PromoteBuildAsync(string stageName, string? comments = null, bool force = false)
     {
         var promotionId = await this.Db.Builds_PromoteBuildAsync(this.BuildId, comments, force ? YNIndicator.Yes : YNIndicator.No, stageName).ConfigureAwait(false);
+        if (this.Build.Release_Id != null && this.Pipeline is { } pipeline && pipeline.Stages.IndexOf(stageName)
+            >= pipeline.Stages.IndexOf((await this.Db.Releases_GetReleaseByIdAsync(this.Build.Release_Id).ConfigureAwait(false)).Furthest_PipelineStage_Name))
+            await this.Db.Releases_SetFurthestBuildAsync(this.Build.Application_Id, this.Build.Release_Number, this.Build.Build_Number).ConfigureAwait(false);
         if (this.Build.Release_Id != null && this.Pipeline?.TryGetStage(stageName) is { AllowMultipleActiveBuilds: not true })
         {
             foreach (var earlier in await this.Db.Builds_GetBuildsAsync(this.Build.Application_Id, this.Build.Release_Number, Domains.BuildStatus.Active, null).ConfigureAwait(false))
