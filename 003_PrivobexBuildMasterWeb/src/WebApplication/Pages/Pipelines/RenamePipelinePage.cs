@@ -28,7 +28,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
     {
         public static string BuildUrl(RaftItemId pipelineId)
         {
-            return HttpArgumentProvider.BuildUrl<RenamePipelinePage>(Arg("PipelineId", pipelineId));
+            return BuildUrlBase<RenamePipelinePage>(pipelineId.ApplicationId, Arg("PipelineId", pipelineId));
         }
 
         protected override void CreateChildControls()

@@ -316,8 +316,8 @@ namespace Privobex.Web.PageFree
             {
                 var redirect = string.IsNullOrEmpty(options.RedirectParentUrl) ? "null" : HttpUtility.JavaScriptStringEncode(options.RedirectParentUrl, true);
                 writer.Write("<!DOCTYPE html><html><head><script type=\"text/javascript\">(function(){var p=window.parent||window.opener,r=" + redirect +
-                    ",t=" + (options.TriggerRefresh ? "true" : "false") + ";if(p&&p!==window){if(r)p.location.href=r;else if(t)p.location.reload();" +
-                    "if(p.$&&p.$.inedojq_frameddialog_close)p.$.inedojq_frameddialog_close();}else if(r){window.location.href=r;}else{window.close();}})();</script></head><body></body></html>");
+                    ",t=" + (options.TriggerRefresh ? "true" : "false") + ";if(p&&p!==window){if(r)p.location.href=r;else{if(t)p.location.reload();" +
+                    "if(p.$&&p.$.inedojq_frameddialog_close)p.$.inedojq_frameddialog_close();}}else if(r){window.location.href=r;}else{window.close();}})();</script></head><body></body></html>");
             }
         }
     }
