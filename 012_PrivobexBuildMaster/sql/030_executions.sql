@@ -229,9 +229,14 @@ CREATE FUNCTION "Builds_ImportBuildExecution"("Start_Date" timestamptz, "End_Dat
     "CreatedBy_User_Name" varchar, "CreatedOn_Date" timestamptz, "CanceledBy_User_Name" varchar, "CanceledOn_Date" timestamptz,
     "Environment_Id" integer, "Promotion_Id" integer, "Plan_Name" varchar, "PipelineStageTarget_Index" integer, INOUT "Execution_Id" integer)
 LANGUAGE sql AS $$
+    -- An execution with no target index is a stage deployment; a target execution goes under its promotion's stage
+    -- deployment imported last (the export writes executions oldest first).
     INSERT INTO "Executions" ("ExecutionMode_Code", "Start_Date", "End_Date", "ExecutionStatus_Code", "ExecutionRunState_Code", "CreatedBy_User_Name",
-        "CreatedOn_Date", "CanceledBy_User_Name", "CanceledOn_Date", "Environment_Id", "Promotion_Id", "Build_Id", "Plan_Name", "PipelineStageTarget_Index")
-    VALUES ('B', $1, $2, $3, $4, $5, COALESCE($6, now()), $7, $8, $9, $10, (SELECT BP."Build_Id" FROM "BuildPromotions" BP WHERE BP."Promotion_Id" = $10), $11, $12)
+        "CreatedOn_Date", "CanceledBy_User_Name", "CanceledOn_Date", "Environment_Id", "Promotion_Id", "Build_Id", "Plan_Name", "PipelineStageTarget_Index",
+        "PipelineStageDeploymentExecution_Id")
+    VALUES (CASE WHEN $12 IS NULL THEN 'S' ELSE 'B' END, $1, $2, $3, $4, $5, COALESCE($6, now()), $7, $8, $9, $10,
+            (SELECT BP."Build_Id" FROM "BuildPromotions" BP WHERE BP."Promotion_Id" = $10), $11, $12,
+            (SELECT max(S."Execution_Id") FROM "Executions" S WHERE $12 IS NOT NULL AND S."Promotion_Id" = $10 AND S."ExecutionMode_Code" = 'S'))
     RETURNING "Execution_Id"
 $$;
 
