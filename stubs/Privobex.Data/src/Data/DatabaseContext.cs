@@ -19,7 +19,7 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
     private DbTransaction transaction;
     private bool disposed;
 
-    protected DatabaseContext() : this(true)
+    protected DatabaseContext() : this(false)
     {
     }
     protected DatabaseContext(bool keepConnection) => this.keepConnection = keepConnection;
