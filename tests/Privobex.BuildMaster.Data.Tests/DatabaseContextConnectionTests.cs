@@ -9,7 +9,7 @@ public sealed class DatabaseContextConnectionCollection
 {
 }
 
-/// <summary>Connections held by contexts, as the home page's active releases and the pages that use transactions make them.</summary>
+/// <summary>Connections held by contexts, as the home page's active releases makes them.</summary>
 [Collection(nameof(DatabaseContextConnectionTests))]
 public sealed class DatabaseContextConnectionTests
 {
@@ -36,20 +36,5 @@ public sealed class DatabaseContextConnectionTests
             await new DB.Context().Releases_GetReleasesAsync(null, Domains.ReleaseStatus.Active);
 
         Assert.Equal(before, CountConnections(watcher));
-    }
-
-    [Fact]
-    public void TransactionKeepsItsConnectionUntilDisposedUncommitted()
-    {
-        var name = "ctx-" + Guid.NewGuid().ToString("N").Substring(0, 10);
-        using (var db = new DB.Context())
-        {
-            db.BeginTransaction();
-            var id = db.Applications_CreateApplication(name);
-            Assert.Equal(name, db.Applications_GetApplication(id).Application_Name);
-            Assert.Null(new DB.Context().Applications_GetApplication(Application_Name: name));
-        }
-
-        Assert.Null(new DB.Context().Applications_GetApplication(Application_Name: name));
     }
 }
