@@ -158,6 +158,9 @@ public sealed class ExecutionDispatcher : TaskRunner
             case "P":
                 return await StageDeployment.RunCompletionAsync(execution, log, cancellationToken).ConfigureAwait(false);
 
+            case "D":
+                return await RunChangeScriptsAsync(execution, log, cancellationToken).ConfigureAwait(false);
+
             case "R":
                 return await RetentionPolicyExecution.ExecuteAsync(execution.RetentionPolicy_Id, execution.Simulation_Indicator == YNIndicator.Yes, log, cancellationToken).ConfigureAwait(false);
 
@@ -220,6 +223,29 @@ public sealed class ExecutionDispatcher : TaskRunner
         }
 
         // The job's own log says how it went: an error it logged fails the execution.
+        var highest = DB.Executions_GetExecutionLogScopes(execution.Execution_Id).Max(s => s.HighestLogEntry_Level) ?? 0;
+        return highest >= (int)MessageLevel.Error ? "E" : highest >= (int)MessageLevel.Warning ? "W" : "S";
+    }
+
+    /// <summary>
+    /// Runs the change script a deploy from the change script pages queued (DatabaseChangeScripts_CreateExecution)
+    /// on its connection's server; the connection skips scripts its database has recorded, and sets the database up first.
+    /// </summary>
+    private static async Task<string> RunChangeScriptsAsync(Executions_Extended execution, ScopedExecutionLog log, CancellationToken cancellationToken)
+    {
+        var queued = DB.DatabaseChangeScripts_GetExecution(execution.Execution_Id);
+        var connection = DB.DatabaseConnections_GetConnection(queued.Provider_Id);
+        var script = DB.DatabaseChangeScripts_GetChangeScript(queued.Script_Id);
+        var job = new DatabaseConnections.ExecuteChangeScriptsJob
+        {
+            Provider = Persistence.DeserializeFromPersistedObjectXml<Privobex.Extensibility.DatabaseConnections.DatabaseConnection>(connection.DatabaseConnection_Configuration, true),
+            InitializeDatabase = true,
+            ChangeScripts = [new() { Script_Id = script.Script_Id, Script_Name = script.Script_Name, Script_Text = script.Script_Text, Numeric_Release_Number = script.Numeric_Release_Number, Script_Guid = script.Script_Guid }]
+        };
+        job.MessageLogged += (s, e) => log.Log(e);
+        using var agent = Extensibility.Agents.BuildMasterAgent.Create(connection.ExecuteOn_Server_Id.Value);
+        await (await agent.GetServiceAsync<Privobex.Agents.IRemoteJobExecuter>().ConfigureAwait(false)).ExecuteJobAsync(job, cancellationToken).ConfigureAwait(false);
+
         var highest = DB.Executions_GetExecutionLogScopes(execution.Execution_Id).Max(s => s.HighestLogEntry_Level) ?? 0;
         return highest >= (int)MessageLevel.Error ? "E" : highest >= (int)MessageLevel.Warning ? "W" : "S";
     }
