@@ -21,7 +21,7 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 
 /// <summary>
 /// Runs the executions queued for this node (builds, deployments, event listener and trigger plans, manual and
-/// general executions): each one begins, runs its plan through the plan engine (or its execution object),
+/// general executions, change script deploys): each one begins, runs its plan through the plan engine (or its execution object),
 /// writes its log, and ends with the status the run reached (a deployment target's end raises Execution Completed,
 /// and Execution Failed when it failed). A running execution that is canceled is stopped.
 /// </summary>
@@ -229,7 +229,7 @@ public sealed class ExecutionDispatcher : TaskRunner
 
     /// <summary>
     /// Runs the change script a deploy from the change script pages queued (DatabaseChangeScripts_CreateExecution)
-    /// on its connection's server; the connection skips scripts its database has recorded, and sets the database up first.
+    /// on its connection's server; the job sets the database up first and skips a script the database has recorded.
     /// </summary>
     private static async Task<string> RunChangeScriptsAsync(Executions_Extended execution, ScopedExecutionLog log, CancellationToken cancellationToken)
     {
