@@ -7,7 +7,8 @@ namespace Privobex.Web.Handlers.Api
 {
     /// <summary>
     /// An API endpoint: errors become plain-text replies (a <see cref="HttpException"/> or
-    /// <see cref="HandlerException"/> with its own status code, anything else 500 and logged).
+    /// <see cref="HandlerException"/> with its own status code, a denied privilege (<see cref="System.Security.SecurityException"/>)
+    /// 403, anything else 500 and logged).
     /// </summary>
     public abstract class StandardApiHandler : HttpTaskAsyncHandler
     {
@@ -28,6 +29,10 @@ namespace Privobex.Web.Handlers.Api
             catch (HttpException ex)
             {
                 WriteError(context, ex.GetHttpCode(), ex.Message);
+            }
+            catch (System.Security.SecurityException ex)
+            {
+                WriteError(context, (int)HttpStatusCode.Forbidden, ex.Message);
             }
             catch (Exception ex)
             {

@@ -8,8 +8,8 @@ using Privobex.Diagnostics;
 namespace Privobex.Common.WebApplication.SimpleHandlers.Api
 {
     /// <summary>
-    /// Base for API handlers: HandlerException turns into its status code and message as plain
-    /// text, and any other exception into a logged 500.
+    /// Base for API handlers: an HttpException (HandlerException among them) turns into its status code and
+    /// message as plain text, a denied privilege into 403, and any other exception into a logged 500.
     /// </summary>
     internal abstract class SharedApiHandler : HttpTaskAsyncHandler
     {
@@ -26,9 +26,13 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api
                 // Rethrown as is so that a request abort is never reported as a 500.
                 throw;
             }
-            catch (HandlerException ex)
+            catch (HttpException ex)
             {
-                WriteError(context, ex.StatusCode, ex.Message);
+                WriteError(context, ex.GetHttpCode(), ex.Message);
+            }
+            catch (System.Security.SecurityException ex)
+            {
+                WriteError(context, 403, ex.Message);
             }
             catch (Exception ex)
             {

@@ -848,6 +848,8 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
             // key that lacks the permission.
             if (apiKey.Key == null || !apiKey.Key.AllowVariablesManagementApi)
                 throw new HandlerException(403, "The specified API key does not permit access to the Variables API.");
+            // The request runs as the key's impersonated user (or the API key user), whose privileges the scoped writes check.
+            Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.BuildMasterApiKeySecuredHandler.HandleUserImpersonation(context, apiKey.Key);
 
             string httpMethod = context.Request.HttpMethod;
             // The content type is set before routing, so raw single-value responses are also
