@@ -11,7 +11,7 @@ namespace BuildMasterExtensions.Tests;
 /// <summary>
 /// The older model's PostgreSQL provider (stubs/Postgres) as the example extension's recipe (017, loaded from the
 /// extensions folder) uses it: its editor sets both new databases up, the recipe stores the providers and runs release
-/// 1.0's change scripts on both through them (it then stops at the first older action type, which the tree lacks).
+/// 1.0's change scripts on both through them, and goes on to its plans and release 1.1's build.
 /// </summary>
 public sealed class PostgresDatabaseProviderTests : IClassFixture<ExtensionsFixture>
 {
@@ -38,7 +38,7 @@ public sealed class PostgresDatabaseProviderTests : IClassFixture<ExtensionsFixt
         foreach (var (name, value) in new (string, object)[] { ("ApplicationId", appId), ("WorkflowId", workflowId), ("WorkflowSteps", environments),
             ("DatabaseProviderType", typeof(PostgresDatabaseProvider)), ("ConnectionString1", databases[0]), ("ConnectionString2", databases[1]) })
             recipeType.GetProperty(name).SetValue(recipe, value);
-        Assert.Throws<TypeLoadException>(recipe.Execute);
+        recipe.Execute();
 
         // the providers it stored, recreated from their rows, ran release 1.0's scripts on both databases
         foreach (var database in databases)

@@ -9,8 +9,7 @@ namespace Privobex.BuildMaster.Data.Tests;
 /// <summary>
 /// The example extension's recipe (017) run on a new application and two-step workflow, through the older
 /// calls it makes: the releases of the workflow, the providers, the change scripts (run on both databases), the
-/// build pushed through both environments and its note, and the first plan. Its first action names an action
-/// type the first commit does not hold, where the run stops.
+/// build pushed through both environments and its note, its four plans with their older actions (014), and release 1.1's build.
 /// </summary>
 public sealed class ExampleRecipeRunTests
 {
@@ -29,7 +28,7 @@ public sealed class ExampleRecipeRunTests
     }
 
     [Fact]
-    public void RecipeCreatesReleasesScriptsBuildAndFirstPlanOfTheWorkflow()
+    public void RecipeCreatesReleasesScriptsBuildsAndPlansOfTheWorkflow()
     {
         string NewName() => "recipe-" + Guid.NewGuid().ToString("N").Substring(0, 10);
         var appId = DB.Applications_CreateApplication(NewName()).Value;
@@ -44,8 +43,7 @@ public sealed class ExampleRecipeRunTests
             ApplicationId = appId, WorkflowId = workflowId, WorkflowSteps = environments, DatabaseProviderType = typeof(RecordingDatabaseProvider),
             ConnectionString1 = connection1, ConnectionString2 = NewName()
         };
-        var error = Assert.Throws<TypeLoadException>(recipe.Execute);
-        Assert.Contains("ExecuteDatabaseChangeScriptsAction", error.Message);
+        recipe.Execute();
 
         var release = StoredProcs.Releases_GetRelease(appId, "1.0").Execute().Releases_Extended.Single();
         Assert.Equal(workflowId, release.Workflow_Id);
@@ -61,6 +59,12 @@ public sealed class ExampleRecipeRunTests
         var buildId = (int)StoredProcs.Builds_GetBuild(appId, "1.0", "1").ExecuteDataRow()["Build_Id"];
         Assert.Equal(["Completed", "Completed"], StoredProcs.Builds_GetPromotions(buildId).Execute().Select(p => p.PromotionStatus_Name));
         Assert.Contains("older", Assert.Single(StoredProcs.Releases_GetReleaseNotes(release.Release_Id, null).Execute()).Notes_Text);
-        Assert.Equal("Execute Change Scripts", Assert.Single(StoredProcs.Plans_GetPlansInApplications(appId, environments[0], null).Execute()).ActionGroup_Name);
+        Assert.Equal(["Execute Change Scripts/Execute Database Change Scripts", "Save All Change Scripts/Download Change Scripts", "Save All Change Scripts/Create Build Artifact",
+            "Save Current Change Scripts/Download Change Scripts", "Save Current Change Scripts/Create Build Artifact"],
+            StoredProcs.Plans_GetPlansInApplications(appId, environments[0], null).Execute().Select(p => p.ActionGroup_Name + "/" + p.ActionType_Name));
+        var providerId = StoredProcs.DatabaseChangeScripts_GetDatabaseProviders(appId, environments[1]).ExecuteDataRow()["Provider_Id"];
+        var secondPlan = Assert.Single(StoredProcs.Plans_GetPlansInApplications(appId, environments[1], null).Execute());
+        Assert.Equal(("Execute Change Scripts", "Execute the release's change scripts through database provider " + providerId + "."), (secondPlan.ActionGroup_Name, secondPlan.Action_Description));
+        Assert.Equal("1.1", StoredProcs.Builds_GetBuild(appId, "1.1", "1").ExecuteDataRow()["Release_Number"]);
     }
 }
