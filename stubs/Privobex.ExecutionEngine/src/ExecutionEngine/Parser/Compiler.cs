@@ -25,8 +25,9 @@ namespace Privobex.ExecutionEngine.Parser
     /// module Name&lt;$in, $opt = x, out $result&gt; { ... }      call Name(in: v, result => $r);
     /// await;  warn;  error;  fail;  throw;
     /// </code>
-    /// Values are bare words or double-quoted text (a grave accent ` keeps the next character, so `"
-    /// is a quote); their $variable and $Function(...) expansions are read when the plan runs.
+    /// Values are bare words, double-quoted text (a grave accent ` keeps the next character, so `"
+    /// is a quote) or swim strings (&gt;&gt; text, which may span lines &gt;&gt;); their $variable and
+    /// $Function(...) expansions are read when the plan runs.
     /// </summary>
     public static class Compiler
     {

@@ -415,6 +415,8 @@ namespace Privobex.ExecutionEngine.Parser
                 throw this.Error("Expected a value.");
             if (this.Current == '"')
                 return this.ReadQuoted();
+            if (this.Current == '>' && this.Peek() == '>')
+                return this.ReadSwim();
             var value = this.ReadBare(kind);
             if (value.Length == 0)
                 throw this.Error(this.Current == ';' || this.Current == ',' || this.Current == ')' || this.Current == '{' ? "Expected a value." : $"Unexpected \"{this.Current}\".");
@@ -442,6 +444,28 @@ namespace Privobex.ExecutionEngine.Parser
                     return value.ToString();
                 value.Append(c);
             }
+        }
+
+        /// <summary>
+        /// Reads a swim string, "&gt;&gt; text &gt;&gt;": the text between the markers, as a quoted value's, but for the line
+        /// break (and white space) that follows the opening marker and the one that precedes the closing marker.
+        /// </summary>
+        private string ReadSwim()
+        {
+            int line = this.LineNumber;
+            this.position += 2;
+            int start = this.position;
+            while (!this.AtEnd && !(this.Current == '>' && this.Peek() == '>'))
+                this.position += this.Current == '`' ? 2 : 1;
+            if (this.AtEnd)
+                throw new SyntaxException(line, "Unclosed swim string.");
+            var value = this.text.Substring(start, this.position - start);
+            this.position += 2;
+            int first = value.IndexOf('\n');
+            if (first >= 0 && value.Substring(0, first).Trim().Length == 0)
+                value = value.Substring(first + 1);
+            int last = value.LastIndexOf('\n');
+            return last >= 0 && value.Substring(last).Trim().Length == 0 ? value.Substring(0, last) : value;
         }
 
         private string ReadBare(ValueKind kind)
