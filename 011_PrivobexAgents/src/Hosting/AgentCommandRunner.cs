@@ -15,9 +15,10 @@ internal static class AgentCommandRunner
     public static Func<Func<int, Stream, Task>, Task> Receive(int messageTypeCode, Stream data)
     {
         var id = Guid.Empty;
+        AgentCommand command = null;
         try
         {
-            var command = AgentCommand.Create(messageTypeCode);
+            command = AgentCommand.Create(messageTypeCode);
             if (command == null)
             {
                 // The id is still read, so the sender's request fails rather than waits.
@@ -34,7 +35,8 @@ internal static class AgentCommandRunner
         }
         catch (Exception ex)
         {
-            var error = Error(id, ex);
+            // a command whose body fails after its id was read still answers under that id
+            var error = Error(command?.Id ?? id, ex);
             return send => send(0, error);
         }
     }

@@ -1,0 +1,33 @@
+using Xunit;
+
+namespace Privobex.Agents.Tests;
+
+/// <summary>Faults found running plans through the agent program from the service.</summary>
+public sealed class AgentSweepTests : IClassFixture<RunningAgent>
+{
+    private readonly RunningAgent agent;
+
+    public AgentSweepTests(RunningAgent agent) => this.agent = agent;
+
+    [Fact]
+    public async Task AJobTheAgentCannotReadFailsInsteadOfWaiting()
+    {
+        // The job's type is in this assembly only, so the agent fails reading the command after
+        // its id; its error must come back under that id, or the caller waits forever.
+        using var client = new PrivobexAgentClient(AgentType.Standard, new AgentEndpoint("127.0.0.1", this.agent.Port, AgentEndpoint.ParseEncryptionKey(RunningAgent.Key)));
+        await client.ConnectAsync();
+
+        var job = client.ExecuteJobAsync(new UnknownToAgentJob(), CancellationToken.None);
+        Assert.Same(job, await Task.WhenAny(job, Task.Delay(TimeSpan.FromSeconds(30))));
+        await Assert.ThrowsAnyAsync<Exception>(() => job);
+    }
+
+    private sealed class UnknownToAgentJob : RemoteJob
+    {
+        public override Task<object> ExecuteAsync(CancellationToken cancellationToken) => Task.FromResult<object>(null);
+        public override void Serialize(Stream stream) { }
+        public override void Deserialize(Stream stream) { }
+        public override void SerializeResponse(Stream stream, object result) { }
+        public override object DeserializeResponse(Stream stream) => null;
+    }
+}
