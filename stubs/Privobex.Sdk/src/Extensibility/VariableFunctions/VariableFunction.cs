@@ -26,24 +26,24 @@ public abstract class VariableFunction
         return new ValueTask<RuntimeValue>(this.Evaluate(context));
     }
 
-    /// <summary>Binds the arguments by position; a missing required one throws <see cref="VariableFunctionArgumentMissingException"/>.</summary>
+    /// <summary>Binds the arguments by position, in the order of the parameters' indexes (most count from 0, some from 1); a missing required one throws <see cref="VariableFunctionArgumentMissingException"/>.</summary>
     public void Initialize(IList<RuntimeValue> arguments)
     {
         arguments ??= [];
         var parameters = GetParameters(this.GetType());
-        int required = parameters.Where(p => !p.Attribute.Optional).Select(p => p.Attribute.Index + 1).DefaultIfEmpty(0).Max();
-        if (arguments.Count > (parameters.Count == 0 ? 0 : parameters.Max(p => p.Attribute.Index) + 1))
+        if (arguments.Count > parameters.Count)
             throw new VariableFunctionException("Too many arguments: " + this.GetType().Name + " takes at most " + parameters.Count + ".");
 
-        foreach (var p in parameters)
+        for (int i = 0; i < parameters.Count; i++)
         {
-            if (p.Attribute.Index >= arguments.Count)
+            var p = parameters[i];
+            if (i >= arguments.Count)
             {
                 if (!p.Attribute.Optional)
                     throw new VariableFunctionArgumentMissingException(p.Property.Name);
                 continue;
             }
-            p.Property.SetValue(this, ConvertArgument(arguments[p.Attribute.Index], p.Property));
+            p.Property.SetValue(this, ConvertArgument(arguments[i], p.Property));
         }
     }
 

@@ -1,0 +1,59 @@
+using Privobex.BuildMaster;
+using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Data.TableTypes;
+using Privobex.BuildMaster.DataModels;
+using Privobex.BuildMaster.Execution;
+using Privobex.BuildMaster.Pipelines;
+using Privobex.BuildMaster.Rafts;
+using Privobex.BuildMaster.Windows.ServiceApplication;
+using Privobex.Data;
+using Privobex.ExecutionEngine.Executer;
+using Privobex.ExecutionEngine.Parser;
+using Privobex.Extensibility.RaftRepositories;
+using Xunit;
+
+namespace BuildMasterExtensions.Tests;
+
+/// <summary>
+/// Faults found by running the plan operations and functions a deployment plan commonly uses, each run in a plan
+/// as the service's plan host runs it in a build's stage deployment.
+/// </summary>
+public sealed class OperationSweepTests : IClassFixture<ExtensionsFixture>
+{
+    public OperationSweepTests() => BuildMasterSdkConfig.Initialize();
+
+    [Fact]
+    public async Task FunctionWhoseParametersCountFromOneBindsItsFirstArgument()
+    {
+        var (buildId, execution) = NewStageDeployment();
+
+        var (status, log) = await RunPlanAsync(execution, "Log-Information \"id: $BuildMasterId(build)\";");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Contains("id: " + buildId, log);
+    }
+
+    /// <summary>A build of a new application's release, promoted to its pipeline's Build stage, and that stage's deployment execution.</summary>
+    private static (int BuildId, Privobex.BuildMaster.Data.Tables.Executions_Extended Execution) NewStageDeployment()
+    {
+        var appId = DB.Applications_CreateApplication("ops-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+        RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Build" }] }.ToJson());
+        API.Releases.CreateRelease(appId, "Release", "1.0", null);
+        var build = BuildModel.CreateBuild(appId, "1.0", null, null, null, null);
+        var executionId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(build.PromoteBuild("Build"), null, [], null, null).Value;
+        return (build.BuildId, DB.Executions_GetExecution(executionId));
+    }
+
+    /// <summary>Runs the plan in the execution and returns its status and log.</summary>
+    private static async Task<(ExecutionStatus Status, List<string> Log)> RunPlanAsync(Privobex.BuildMaster.Data.Tables.Executions_Extended execution, string plan)
+    {
+        var compiled = Compiler.CompileText(plan);
+        Assert.Empty(compiled.Errors);
+        ExecutionStatus status;
+        using (var log = ScopedExecutionLog.Create(execution.Execution_Id, "Plan"))
+        using (var host = new PlanExecutionHost(execution, log))
+            status = await host.RunAsync(compiled.Script, CancellationToken.None);
+
+        return (status, DB.Executions_GetLogEntries(execution.Execution_Id, null, null, YNIndicator.No).Select(e => PrivobexLib.UTF8Encoding.GetString(e.LogEntry_Text)).ToList());
+    }
+}
