@@ -301,8 +301,14 @@ $$;
 CREATE FUNCTION "Executions_GetExecution"("Execution_Id" integer) RETURNS SETOF "Executions_Extended"
 LANGUAGE sql STABLE AS $$ SELECT * FROM "Executions_Extended" X WHERE X."Execution_Id" = $1 $$;
 
+-- The execution, its stage deployment (or itself when it is one) and that deployment's target executions
 CREATE FUNCTION "Executions_GetExecutionAndRelated"("Execution_Id" integer) RETURNS SETOF "Executions_Related"
-LANGUAGE sql STABLE AS $$ SELECT * FROM "Executions_Related" X WHERE X."Execution_Id" = $1 $$;
+LANGUAGE sql STABLE AS $$
+    SELECT * FROM "Executions_Related" X
+     WHERE X."Execution_Id" = $1
+        OR (SELECT COALESCE(E."PipelineStageDeploymentExecution_Id", E."Execution_Id") FROM "Executions" E WHERE E."Execution_Id" = $1)
+           IN (X."Execution_Id", X."PipelineStageDeploymentExecution_Id")
+$$;
 
 CREATE FUNCTION "Executions_GetExecutions"("Execution_Count" integer, "ExecutionRunState_Code" char, "ExecutionStatus_Code" char) RETURNS SETOF "Executions_Extended"
 LANGUAGE sql STABLE AS $$

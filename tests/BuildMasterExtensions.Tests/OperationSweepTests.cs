@@ -33,6 +33,17 @@ public sealed class OperationSweepTests : IClassFixture<ExtensionsFixture>
         Assert.Contains("id: " + buildId, log);
     }
 
+    [Fact]
+    public void StageDeploymentAndItsTargetExecutionAreRelated()
+    {
+        var (_, stage) = NewStageDeployment();
+        var target = DB.Builds_InitiateBuildExecution(stage.Promotion_Id, "Deploy", null, null, 0, stage.Execution_Id).Value;
+
+        // the execution pages' tabs and the in-progress page list the stage and its targets from either one
+        Assert.Equal([stage.Execution_Id, target], DB.Executions_GetExecutionAndRelated(target).Select(e => e.Execution_Id).OrderBy(i => i));
+        Assert.Equal([stage.Execution_Id, target], DB.Executions_GetExecutionAndRelated(stage.Execution_Id).Select(e => e.Execution_Id).OrderBy(i => i));
+    }
+
     /// <summary>A build of a new application's release, promoted to its pipeline's Build stage, and that stage's deployment execution.</summary>
     private static (int BuildId, Privobex.BuildMaster.Data.Tables.Executions_Extended Execution) NewStageDeployment()
     {
