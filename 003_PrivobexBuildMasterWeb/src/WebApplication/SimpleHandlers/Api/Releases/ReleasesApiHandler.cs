@@ -137,7 +137,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Releases
             if (stage == null)
                 throw new HttpException(400, input.ToStage == null ? "The build has no next stage to deploy to." : "Pipeline \"" + pipeline.Name + "\" has no stage \"" + input.ToStage + "\".");
 
-            WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.PromoteBuild, applicationId: build.Application_Id);
+            // As the deploy page: the privilege in each environment the stage's targets name, else for the application.
+            foreach (var environmentId in stage.Targets.Join(DB.Environments_GetEnvironments(), t => t.EnvironmentName, e => e.Environment_Name, (t, e) => (int?)e.Environment_Id, StringComparer.OrdinalIgnoreCase).DefaultIfEmpty(null))
+                WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.PromoteBuild, applicationId: build.Application_Id, environmentId: environmentId);
             if (input.Force)
                 WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.ForceBuild, applicationId: build.Application_Id);
             else if (await model.CanPromoteAsync(stage.Name) is { Success: false } refused)
