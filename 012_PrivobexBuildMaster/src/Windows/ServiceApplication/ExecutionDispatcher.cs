@@ -223,8 +223,7 @@ public sealed class ExecutionDispatcher : TaskRunner
         }
 
         // The job's own log says how it went: an error it logged fails the execution.
-        var highest = DB.Executions_GetExecutionLogScopes(execution.Execution_Id).Max(s => s.HighestLogEntry_Level) ?? 0;
-        return highest >= (int)MessageLevel.Error ? "E" : highest >= (int)MessageLevel.Warning ? "W" : "S";
+        return StatusFromLog(execution.Execution_Id);
     }
 
     /// <summary>
@@ -246,7 +245,13 @@ public sealed class ExecutionDispatcher : TaskRunner
         using var agent = Extensibility.Agents.BuildMasterAgent.Create(connection.ExecuteOn_Server_Id.Value);
         await (await agent.GetServiceAsync<Privobex.Agents.IRemoteJobExecuter>().ConfigureAwait(false)).ExecuteJobAsync(job, cancellationToken).ConfigureAwait(false);
 
-        var highest = DB.Executions_GetExecutionLogScopes(execution.Execution_Id).Max(s => s.HighestLogEntry_Level) ?? 0;
+        return StatusFromLog(execution.Execution_Id);
+    }
+
+    /// <summary>The status the execution's log gives it: an error fails it, a warning warns.</summary>
+    private static string StatusFromLog(int executionId)
+    {
+        var highest = DB.Executions_GetExecutionLogScopes(executionId).Max(s => s.HighestLogEntry_Level) ?? 0;
         return highest >= (int)MessageLevel.Error ? "E" : highest >= (int)MessageLevel.Warning ? "W" : "S";
     }
 
