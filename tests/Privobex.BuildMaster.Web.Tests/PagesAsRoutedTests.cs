@@ -118,6 +118,37 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.NotEmpty(DB.Users_GetUser(name).Users);
         }
 
+        /// <summary>
+        /// Create Release, which gives its application as IScopedByApplication, is checked against that application: a user
+        /// granted its task for one application passes the module's check there and is refused it for another.
+        /// </summary>
+        [Fact]
+        public void CreateReleasePage_ForAUserGrantedOneApplication_IsAllowedThereOnly()
+        {
+            var name = "dora-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var otherId = DB.Applications_CreateApplication(name + "-other").Value;
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetOrAddAnonymousRole(((int)Privobex.Security.BuildMasterSecuredTask.ManageReleases).ToString()).Value, null, appId, null, "G");
+
+            Exception Check(int applicationId)
+            {
+                Exception refused = null;
+                PageHost.Run(null, "GET", "/releases/edit?ApplicationId=" + applicationId, null, ctx =>
+                {
+                    WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                    ctx.Handler = Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+                    Privobex.Web.HttpArgs.HttpArgumentProvider.InitializeArguments(ctx.Handler, ctx);
+                    refused = Record.Exception(() => ValidateSecurityTasks(ctx));
+                    return new DelegatingHttpHandler(c => { });
+                });
+                return refused;
+            }
+
+            Assert.Null(Check(appId));
+            Assert.IsAssignableFrom<SecurityException>(Check(otherId)?.InnerException);
+        }
+
         /// <summary>A variable's name on its application's variable list opens that variable's editor.</summary>
         [Fact]
         public void ApplicationVariablesPage_LinksEachVariableToItsEditor()

@@ -517,6 +517,10 @@ namespace Privobex.BuildMaster.Web.WebApplication
                     {
                         applicationId = securedByApplication.ApplicationId ?? 0;
                     }
+                    else if (handler is IScopedByApplication scopedByApplication)
+                    {
+                        applicationId = scopedByApplication.ApplicationId ?? 0;
+                    }
                     else if (handler is IApplicationHandler appHandler)
                     {
                         applicationId = appHandler.ApplicationId.Id;
@@ -527,6 +531,10 @@ namespace Privobex.BuildMaster.Web.WebApplication
                     if (securedByEnvironment != null)
                     {
                         environmentId = securedByEnvironment.EnvironmentId ?? 0;
+                    }
+                    else if (handler is IScopedByEnvironment scopedByEnvironment)
+                    {
+                        environmentId = scopedByEnvironment.EnvironmentId ?? 0;
                     }
 
                     foreach (var privilege in handler.GetType().GetCustomAttributes<SecuredTaskRequiredAttribute>().Select(a => (BuildMasterSecuredTask)a.Task))
