@@ -158,6 +158,7 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         var deployId = DB.Builds_InitiateBuildExecution(DB.Builds_PromoteBuild(buildId, null, YNIndicator.Yes, "Production"), "Deploy", null, null, null, null).Value;
         using (var deployLog = ScopedExecutionLog.Create(deployId, "Deploy"))
             Privobex.Diagnostics.LogSink.LogInformation(deployLog, "deployed");
+        DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], null, null, null);
         var directory = Path.Combine(Path.GetTempPath(), "bm-export-" + Guid.NewGuid().ToString("N"));
         var executionId = DB.Executions_CreateManualExecution("Export", null).Value;
 
@@ -177,6 +178,7 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal(("Testing", "host=db"), (version.Instance_Name, PrivobexLib.UTF8Encoding.GetString(version.File_Bytes)));
         var execution = Assert.Single(DB.Builds_GetBuildExecutions(copy.Application_Id, "1.0", null, null));
         Assert.Contains(DB.Executions_GetLogEntries(execution.Execution_Id, null, null, YNIndicator.No), e => PrivobexLib.UTF8Encoding.GetString(e.LogEntry_Text) == "deployed");
+        Assert.Equal(["2", "1"], DB.Builds_GetBuilds(copy.Application_Id).Select(b => b.Build_Number));
     }
 
     [Fact]

@@ -134,7 +134,8 @@ public sealed class ExportApplicationExecution : GeneralExecution
         ExportedArtifact[] artifacts = [];
         if (this.IncludeHistory)
         {
-            builds = DB.Builds_GetBuilds(applicationId).Select(b => new ExportedBuild { Release = b.Release_Number, BuildNumber = b.Build_Number, BuildSequence = b.Build_Sequence ?? 0, BuildStatus = b.BuildStatus_Name, FurthestStage = b.Furthest_PipelineStage_Name, RejectionNote = b.Rejection_Notes, RejectedBy = b.RejectedBy_User_Name, RejectedOn = b.Rejected_Date?.GetDateTimeOffset(), CreatedBy = b.CreatedBy_User_Name, CreatedOn = b.CreatedOn_Date?.GetDateTimeOffset(), Variables = DB.Variables_GetBuildVariables(b.Build_Id).Select(v => new ExportedVariable(v)).ToArray() }).ToArray();
+            // Builds oldest first, as the import creates them, so the restored builds list keeps the original's order.
+            builds = DB.Builds_GetBuilds(applicationId).OrderBy(b => b.Build_Id).Select(b => new ExportedBuild { Release = b.Release_Number, BuildNumber = b.Build_Number, BuildSequence = b.Build_Sequence ?? 0, BuildStatus = b.BuildStatus_Name, FurthestStage = b.Furthest_PipelineStage_Name, RejectionNote = b.Rejection_Notes, RejectedBy = b.RejectedBy_User_Name, RejectedOn = b.Rejected_Date?.GetDateTimeOffset(), CreatedBy = b.CreatedBy_User_Name, CreatedOn = b.CreatedOn_Date?.GetDateTimeOffset(), Variables = DB.Variables_GetBuildVariables(b.Build_Id).Select(v => new ExportedVariable(v)).ToArray() }).ToArray();
             promotions = DB.Builds_ExportPromotions(applicationId).Select(p => new ExportedPromotion(p)).ToArray();
             // Only executions of a promotion are imported (as the executions of that promotion), oldest first: a stage
             // deployment before its targets, which the import puts under it.
