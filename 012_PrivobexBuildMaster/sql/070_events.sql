@@ -8,6 +8,7 @@ CREATE TABLE "Events" (
 );
 INSERT INTO "Events" VALUES
     ('BLDNEW', 'Build Created', 'Build_Number,Release_Number'),
+    ('BLDAPR', 'Build Approval Added', 'Approval_Id'),
     ('EXCCMP', 'Execution Completed', 'Execution_Id'),
     ('EXCFAL', 'Execution Failed', 'Execution_Id'),
     ('RELDPL', 'Release Deployed', 'Release_Number'),

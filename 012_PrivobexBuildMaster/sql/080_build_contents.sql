@@ -176,12 +176,18 @@ $$;
 -- Approvals and scheduled promotions
 CREATE FUNCTION "Promotions_AddApproval"("Build_Id" integer, "PipelineStage_Name" varchar, "Requirement_Id" integer, "RequirementType_Code" char,
     "User_Name" varchar, "Requirement_Description" varchar, "Comments_Text" varchar, INOUT "Approval_Id" integer)
-LANGUAGE sql AS $$
+LANGUAGE plpgsql AS $$
+#variable_conflict use_column
+DECLARE
+    application_id integer;
+BEGIN
     INSERT INTO "BuildApprovalsReceived" ("Build_Id", "PipelineStage_Name", "Original_Requirement_Id", "RequirementType_Code", "User_Name",
         "Requirement_Description", "Comments_Text")
     VALUES ($1, $2, $3, $4, COALESCE($5, "Session_GetUserName"()), $6, $7)
-    RETURNING "Approval_Id"
-$$;
+    RETURNING "Approval_Id" INTO "Approval_Id";
+    SELECT B."Application_Id" INTO application_id FROM "Builds" B WHERE B."Build_Id" = $1;
+    CALL "Events_RaiseEvent"('BLDAPR', application_id, "Approval_Id"::text, NULL, NULL, NULL, NULL);
+END $$;
 
 CREATE PROCEDURE "Promotions_DeleteApproval"("Approval_Id" integer)
 LANGUAGE sql AS $$ DELETE FROM "BuildApprovalsReceived" A WHERE A."Approval_Id" = $1 $$;

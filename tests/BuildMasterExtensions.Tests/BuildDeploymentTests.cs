@@ -85,7 +85,7 @@ public sealed class BuildDeploymentTests : IClassFixture<ExtensionsFixture>
     public async Task ApprovalRequiredListenerMailsWhileTheNextStagesApprovalIsOutstanding()
     {
         var next = new PipelineStage { Name = "Production", Gate = new PipelineStageGate { UserApprovals = [new UserApproval { Name = "Admin" }] } };
-        var (_, stageExecution) = NewStageDeployment(new PipelineStage { Name = "Testing" }, next);
+        var (buildId, stageExecution) = NewStageDeployment(new PipelineStage { Name = "Testing" }, next);
         var target = DB.Builds_InitiateBuildExecution(stageExecution.Promotion_Id, "Deploy", null, null, 0, stageExecution.Execution_Id).Value;
         using var smtp = new SmtpSink();
         var listener = new ApprovalRequiredEventListener { Behavior = ApprovalRequiredEventListener.EmailBehavior.SpecifiedUsers, EmailAddresses = ["approver@test.local"] };
@@ -96,6 +96,8 @@ public sealed class BuildDeploymentTests : IClassFixture<ExtensionsFixture>
         var mail = Assert.Single(smtp.Messages);
         Assert.Contains("RCPT TO:<approver@test.local>", mail);
         Assert.Contains("Approval Required for Production", mail);
+        // the build's link is the build page's (by the build's id); the body is quoted-printable
+        Assert.Contains($"/applications/{stageExecution.Application_Id}/builds/build?buildId={buildId}\"", mail.Replace("=" + Environment.NewLine, "").Replace("=3D", "="));
     }
 
     [Fact]

@@ -16,6 +16,7 @@ using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.Agents.Local;
 using Privobex.BuildMaster.Extensibility.Agents.Ssh;
 using Privobex.BuildMaster.Extensibility.EventListeners;
+using Privobex.BuildMaster.Extensibility.EventListeners.Approvals;
 using Privobex.BuildMaster.Extensibility.EventListeners.General;
 using Privobex.BuildMaster.Extensibility.PromotionRequirements;
 using Privobex.BuildMaster.Extensibility.ResourceMonitors;
@@ -729,6 +730,29 @@ public sealed class ServiceTests
         Assert.True(received.Wait(TimeSpan.FromSeconds(10)), "no mail was sent");
         smtp.Stop();
         Assert.Contains("release 4.2 has been deployed to Production", received.Result);
+    }
+
+    /// <summary>An approval added to a build (as the build page's manual approvals add it) raises the event the approval received listener mails on.</summary>
+    [Fact]
+    public async Task ApprovalAddedToABuildIsMailedByTheApprovalReceivedListener()
+    {
+        var (suffix, appId) = CreateDeployableApplication("Log-Information \"Deployed\";");
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
+        var listener = new ApprovalReceivedEventListener { EmailAddresses = ["ops@test.local"] };
+        DB.EventListeners_CreateOrUpdateEventListener("Approval received", Persistence.SerializeToPersistedObjectXml(listener), "Admin", YNIndicator.Yes, string.Join(",", listener.GetEventTypes()), appId.ToString(), "", "", "|||");
+        var smtp = new TcpListener(IPAddress.Loopback, 0);
+        smtp.Start();
+        BuildMasterConfig.Smtp.Host = "127.0.0.1";
+        BuildMasterConfig.Smtp.Port = ((IPEndPoint)smtp.LocalEndpoint).Port;
+        BuildMasterConfig.Smtp.FromAddress = "buildmaster@test.local";
+        var received = ReceiveOneAsync(smtp);
+
+        DB.Promotions_AddApproval(buildId, "Production", 0, "MW", "Admin", "sign-off", null);
+        await new EventListenerDispatcher(TimeSpan.FromSeconds(1)).RunAsync(CancellationToken.None);
+
+        Assert.True(received.Wait(TimeSpan.FromSeconds(10)), "no mail was sent");
+        smtp.Stop();
+        Assert.Contains($"Subject: Approval Received for Production - dep-{suffix} Release 3.0, Build 1", received.Result);
     }
 
     private static async Task<string> ReceiveOneAsync(TcpListener smtp)

@@ -8,6 +8,7 @@ public sealed partial class BuildApprovalsReceived_Extended
     public int? Application_Id { get; set; }
     public string Application_Name { get; set; }
     public int Approval_Id { get; set; }
+    public int Build_Id { get; set; }
     public string Build_Number { get; set; }
     public string Comments_Text { get; set; }
     public int Original_Requirement_Id { get; set; }

@@ -44,8 +44,7 @@ public sealed class ApprovalReceivedEventListener : EmailEventListenerBase<Build
             return Task.CompletedTask;
         }
 
-        // Release and build numbers are escaped because they are placed in query string values.
-        var url = $"{BuildMasterConfig.System.BaseUrl}/applications/{approval.Application_Id}/builds/build?releaseNumber={Uri.EscapeDataString(approval.Release_Number)}&buildNumber={Uri.EscapeDataString(approval.Build_Number)}";
+        var url = $"{BuildMasterConfig.System.BaseUrl}/applications/{approval.Application_Id}/builds/build?buildId={approval.Build_Id}";
 
         string subject = $"Approval Received for {approval.PipelineStage_Name} - {approval.Application_Name} Release {approval.Release_Name}, Build {approval.Build_Number}";
 

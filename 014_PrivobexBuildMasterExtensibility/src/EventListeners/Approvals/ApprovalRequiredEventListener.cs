@@ -107,10 +107,8 @@ public sealed class ApprovalRequiredEventListener : EmailEventListenerBase<Execu
             return;
         }
 
-        const string ApprovalUrlFormat = "{0}/applications/{1}/builds/build?releaseNumber={2}&buildNumber={3}";
-        // Unlike the approval received listener, release and build numbers are inserted here
-        // without URL escaping.
-        var url = string.Format(ApprovalUrlFormat, BuildMasterConfig.System.BaseUrl, buildExec.Application_Id, buildExec.Release_Number, buildExec.Build_Number);
+        const string ApprovalUrlFormat = "{0}/applications/{1}/builds/build?buildId={2}";
+        var url = string.Format(ApprovalUrlFormat, BuildMasterConfig.System.BaseUrl, buildExec.Application_Id, buildExec.Build_Id);
 
         const string SubjectFormat = "Approval Required for {0} - {1} Release {2}, Build {3}";
         var subject = string.Format(SubjectFormat, nextStage.Name, buildExec.Application_Name, buildExec.Release_Name, buildExec.Build_Number);
