@@ -378,6 +378,17 @@ namespace Privobex.BuildMaster.Web.Tests
             }
         }
 
+        /// <summary>The operations reference at its .zip URL is a zip of its items' pages, not a redirect to the listing.</summary>
+        [Fact]
+        public void OperationsReference_AtItsZipUrl_IsAZipOfTheItemsPages()
+        {
+            var body = AsAdmin("GET", "/reference/operations.zip", null, out int status);
+
+            Assert.Equal(200, status);
+            Assert.StartsWith("PK", body);
+            Assert.Contains("general/sleep.htm", body);
+        }
+
         private static string AsAdmin(string verb, string url, NameValueCollection form, out int status, PageFreeHandler pages = null)
             => PageHost.Run(null, verb, url, form, ctx =>
             {

@@ -14,7 +14,7 @@ using Privobex.Web.PageFree;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Reference.Functions
 {
     [CanonicalUrl("/reference/functions")]
-    [AlternateUrl("/reference/functions.zip")]
+    [AlternateUrl("/reference/functions.zip", RedirectType = RedirectType.Alternate)]
     [PageTitle("Built-in Functions & Variables")]
     internal sealed class FunctionsListingPage : ExtensibleReferencePageBase
     {

@@ -18,7 +18,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Reference.Operations
     /// Also reachable as a .zip URL, handled by the base page.
     /// </summary>
     [CanonicalUrl("/reference/operations")]
-    [AlternateUrl("/reference/operations.zip")]
+    [AlternateUrl("/reference/operations.zip", RedirectType = RedirectType.Alternate)]
     [PageTitle("Built-in Operations")]
     internal sealed class OperationsListingPage : ExtensibleReferencePageBase
     {
