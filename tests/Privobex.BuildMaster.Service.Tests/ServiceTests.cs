@@ -78,6 +78,20 @@ public sealed class ServiceTests
     }
 
     [Fact]
+    public async Task PlanCallsAModuleOfItsApplication()
+    {
+        var executionId = QueueBuild("call Greet(Who: world);");
+        var raftId = DB.Rafts_GetRafts().Single(r => r.Raft_Name == "Default").Raft_Id;
+        var module = "module Greet<$Who>\n{\n    Log-Information \"hello $Who\";\n}\n";
+        DB.Rafts_CreateOrUpdateRaftItem(raftId, (int)RaftItemType.Module, "Greet", null, null, PrivobexLib.UTF8Encoding.GetBytes(module), DB.Executions_GetExecution(executionId).Application_Id);
+
+        var execution = await RunServiceUntilCompleteAsync(executionId);
+
+        Assert.True(execution.ExecutionStatus_Code == "S", string.Join("\n", LogTexts(executionId)));
+        Assert.Equal(["hello world"], LogTexts(executionId));
+    }
+
+    [Fact]
     public async Task DeploymentQueuedThroughTheApiRunsItsStageOnTheLocalAgentAndPromotesToTheNext()
     {
         var (suffix, buildId, promotionId, executionId) = QueueDeployment("Log-Information \"Deployed to $EnvironmentName from $ApplicationDirectory\";");

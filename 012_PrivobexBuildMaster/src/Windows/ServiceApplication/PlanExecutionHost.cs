@@ -10,8 +10,10 @@ using Privobex.BuildMaster.Variables;
 using Privobex.Diagnostics;
 using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Executer;
+using Privobex.ExecutionEngine.Parser;
 using Privobex.Extensibility.Agents;
 using Privobex.Extensibility.Operations;
+using Privobex.Extensibility.RaftRepositories;
 using Privobex.Extensibility.VariableFunctions;
 
 namespace Privobex.BuildMaster.Windows.ServiceApplication;
@@ -98,6 +100,14 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
     }
 
     public override void Log(IExecuterContext context, LogLevel level, string message) => this.GetLog(context?.CurrentScope).Log(new LogMessageEventArgs(ToMessageLevel(level), message));
+
+    /// <summary>A module the plan calls and does not define: "name" in the execution's application, or "scope::name" (global::name for a global one).</summary>
+    public override NamedTemplate TryGetTemplate(QualifiedName templateName)
+    {
+        var id = RaftItemId.TryParse(RaftItemType.Module, this.Execution.Application_Id, templateName.FullName);
+        var module = id == null ? null : RaftItems.GetItem(id);
+        return module?.Exists == true && Compiler.CompileText(module.Item.ReadAllText()).Script?.Templates.TryGetValue(templateName.Name, out var template) == true ? template : null;
+    }
 
     public override async ValueTask<RuntimeValue?> TryEvaluateFunctionAsync(RuntimeVariableName functionName, IList<RuntimeValue> arguments, IExecuterContext context)
     {
