@@ -56,7 +56,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
             // alone give a read-only list.
             bool canManage = WebUserContext.CanPerformTask(BuildMasterSecuredTask.Plans_ManageDefinition);
             // The query is deferred, so each Any() call and the table binding may run it again.
-            var modules = DB.Plans_GetPlans(null, PlanTypes.Module).OrderBy(p => p.Plan_Name);
+            var modules = RaftItems.GetItems(ApplicationId.Global, RaftItemType.Module).OrderBy(p => p.Name);
             var infoBox = new InfoBox(InfoBoxType.Information, "No Global Modules have been configured. Modules are reusable plans that can be called " +
                 "from a deployment plan or other modules, as if it were an operation. " +
                 "Find out more about Modules in our ",
@@ -68,10 +68,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                 new StyledTableHeaderRow("Module Name", "Version", "Last Modified", ""),
                 from p in modules
                 select new StyledTableRow(
-                    new PopupHyperlink(PlanEditorPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.Module, p.Plan_Name)), p.Plan_Name),
-                    new A(PlanVersionsPage.BuildUrl(p.Plan_Id), p.PlanVersion_Id.ToString()),
-                    WUtil.FormatFriendlyUserActionTime(p.ModifiedBy_User_Name, p.ModifiedOn_Date),
-                    new ActionButtonContainer(new SmallDeleteButton { Href = DeletePlanPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.Module, p.Plan_Name)) })
+                    new PopupHyperlink(PlanEditorPage.BuildUrl(p.RaftItemId), p.Name),
+                    new A(Rafts.ListRaftItemVersionsPage.BuildUrl(p.RaftItemId), p.ItemVersion),
+                    WUtil.FormatFriendlyUserActionTime(p.ModifiedByUser, p.LastWriteTime.UtcDateTime),
+                    new ActionButtonContainer(new SmallDeleteButton { Href = DeletePlanPage.BuildUrl(p.RaftItemId) })
                     {
                         // Hides the delete action for users without manage rights; the delete page
                         // has its own security attribute.
@@ -87,7 +87,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
                     new GlobalAssetsTabs(GlobalAssetsTabs.SelectedTab.Modules),
                     infoBox,
                     list,
-                    new ActionButtonContainer(new OpenModalButtonLink(CreatePlanPage.BuildUrl(PlanTypes.Module), "Create Module"))
+                    new ActionButtonContainer(new OpenModalButtonLink(Scripts.CreateScriptPage.BuildUrl(RaftItemType.Module), "Create Module"))
                     {
                         Visible = canManage
                     }
