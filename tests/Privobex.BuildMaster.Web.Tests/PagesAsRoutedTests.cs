@@ -349,6 +349,21 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains(">AddTable</a></td><td>Database</td>", AsAdmin("GET", "/applications/" + appId + "/change-scripts?Deployable=Database", null, out _));
         }
 
+        /// <summary>A PowerShell script created on its create page is listed among the global PowerShell scripts.</summary>
+        [Fact]
+        public void CreatePowerShellScriptPage_Save_ListsTheScriptAmongTheGlobalOnes()
+        {
+            var name = "ps-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var page = AsAdmin("GET", "/scripts/create-powershell", null, out _);
+
+            AsAdmin("POST", "/scripts/create-powershell", PostBack(page, "Save", new NameValueCollection
+            {
+                [Regex.Match(page, "type=\"text\"[^>]* name=\"([^\"]+)\"").Groups[1].Value] = name
+            }), out _);
+
+            Assert.Contains(">" + name + "</a>", AsAdmin("GET", "/administration/scripts/powershell", null, out _));
+        }
+
         /// <summary>The form of a page posted back by its button of the text given: the page's hidden fields and the values given.</summary>
         private static NameValueCollection PostBack(string page, string button, NameValueCollection form)
         {

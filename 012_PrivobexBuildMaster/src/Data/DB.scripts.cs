@@ -14,7 +14,7 @@ namespace Privobex.BuildMaster.Data
         public static IList<Tables.ScriptAssets> ScriptAssets_GetScripts(int? Application_Id = null) => Context.Default.ScriptAssets_GetScripts(Application_Id).ToList();
         public static Tables.ScriptAssets ScriptAssets_GetScript(int? ScriptAsset_Id) => Context.Default.ScriptAssets_GetScript(ScriptAsset_Id);
         public static Tables.ScriptAssets ScriptAssets_GetScriptByName(string ScriptAsset_Name, int? Application_Id) => Context.Default.ScriptAssets_GetScriptByName(ScriptAsset_Name, Application_Id);
-        public static int? ScriptAssets_CreateOrUpdateScript(string ScriptAsset_Name, int? Application_Id, byte[] Script_Text, string Description_Text, string ScriptType_Code, int? ScriptAsset_Id)
+        public static int? ScriptAssets_CreateOrUpdateScript(string ScriptAsset_Name, int? Application_Id, byte[] Script_Text, string Description_Text = null, string ScriptType_Code = null, int? ScriptAsset_Id = null)
             => Context.Default.ScriptAssets_CreateOrUpdateScript(ScriptAsset_Name, Application_Id, Script_Text, Description_Text, ScriptType_Code, ScriptAsset_Id);
         public static IList<Tables.TextTemplates> TextTemplates_GetTemplates(int? Application_Id) => Context.Default.TextTemplates_GetTemplates(Application_Id).ToList();
         public static Tables.TextTemplates TextTemplates_GetTemplate(int? TextTemplate_Id) => Context.Default.TextTemplates_GetTemplate(TextTemplate_Id);

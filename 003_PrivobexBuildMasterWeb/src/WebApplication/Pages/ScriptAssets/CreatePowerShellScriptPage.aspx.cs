@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using Privobex.BuildMaster.Data;
-using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Web.Security;
-using Privobex.Extensibility.RaftRepositories;
 using Privobex.Security;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
@@ -67,7 +65,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
                 }
 
                 // ensure this is a unique name
-                if (RaftItems.GetItem(new RaftItemId(RaftId.DefaultRaftId, this.ApplicationId, RaftItemType.Script, name)).Exists)
+                if (DB.ScriptAssets_GetScriptByName(name, this.ApplicationId) != null)
                 {
                     e.IsValid = false;
                     return;
@@ -91,7 +89,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ScriptAssets
 
                     // A null ApplicationId stores the script at system scope; it starts with empty
                     // content.
-                    RaftItems.WriteItem(new RaftItemId(RaftId.DefaultRaftId, this.ApplicationId, RaftItemType.Script, name), string.Empty);
+                    DB.ScriptAssets_CreateOrUpdateScript(name, this.ApplicationId, []);
 
                     this.CloseModalWindow();
                 }
