@@ -8,7 +8,7 @@ namespace Privobex.Web.Controls.Layout
 {
     /// <summary>
     /// Filter fields over a list: each named control, when changed, reloads the page with its value in the query
-    /// string under the name.
+    /// string under the name; a list shows the value the query string holds under its name.
     /// </summary>
     public class SimpleFilter : Div, IEnumerable
     {
@@ -34,6 +34,8 @@ namespace Privobex.Web.Controls.Layout
             base.Initialize();
             foreach (var field in this.fields)
             {
+                if (field.Value is Select select && HttpContext.Current?.Request.QueryString[field.Key] is string value)
+                    select.SelectedValue = value;
                 var span = new Span(field.Value) { Class = "filter-field" };
                 span.Attributes["data-filter-name"] = field.Key;
                 this.Controls.Add(span);
