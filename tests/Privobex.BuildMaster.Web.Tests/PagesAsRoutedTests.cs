@@ -393,6 +393,19 @@ namespace Privobex.BuildMaster.Web.Tests
             }
         }
 
+        /// <summary>A global module is listed on the Global Modules page, and its delete link deletes it.</summary>
+        [Fact]
+        public void GlobalModulesPage_ListsAModuleItsDeleteLinkDeletes()
+        {
+            var id = new RaftItemId(RaftId.DefaultRaftId, null, RaftItemType.Module, "mod-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            RaftItems.WriteItem(id, "module " + id.ItemName + " { }");
+            var delete = HttpUtility.HtmlDecode(Regex.Match(AsAdmin("GET", "/modules", null, out _), "href=\"(/plans/delete[^\"]*" + id.ItemName + ")\"").Groups[1].Value);
+
+            AsAdmin("POST", delete, PostBack(AsAdmin("GET", delete, null, out _), "Delete Plan", new NameValueCollection()), out _);
+
+            Assert.False(RaftItems.GetItem(id).Exists);
+        }
+
         /// <summary>The operations reference at its .zip URL is a zip of its items' pages, not a redirect to the listing.</summary>
         [Fact]
         public void OperationsReference_AtItsZipUrl_IsAZipOfTheItemsPages()

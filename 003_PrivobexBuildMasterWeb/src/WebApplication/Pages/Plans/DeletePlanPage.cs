@@ -32,7 +32,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
             );
         }
 
-        [RaftItemIdQueryStringArgument(ItemType = RaftItemType.Plan)]
+        [RaftItemIdQueryStringArgument]
         public RaftItemId PlanId { get; set; }
 
         /// <summary>
