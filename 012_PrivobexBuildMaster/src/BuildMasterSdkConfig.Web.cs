@@ -19,6 +19,8 @@ public static partial class BuildMasterSdkConfig
 
         // A hybrid user directory finds the directories it combines by their stored ids.
         Privobex.Extensions.UserDirectories.HybridUserDirectory.DirectoryResolver = Factory.CreateUserDirectory;
+        // The user context's current directory is the one users sign in with.
+        PrivobexSdkConfig.CurrentUserDirectoryResolver = () => Web.Security.WebUserContext.CurrentUserDirectory;
         // The directory picker (hybrid directories) lists the stored directories.
         Privobex.Extensions.UserDirectories.UserDirectoryListEditor.UserDirectoryPicker.DirectoryLister
             = () => Data.DB.UserDirectories_GetDirectories().Select(d => new KeyValuePair<int, string>(d.UserDirectory_Id, d.UserDirectory_Name));

@@ -118,6 +118,18 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.NotEmpty(DB.Users_GetUser(name).Users);
         }
 
+        /// <summary>
+        /// The home page's getting-started list counts "Add other users" done only once a user other than the built-in
+        /// Admin exists in the directory users sign in with (the built-in one here).
+        /// </summary>
+        [Fact]
+        public void HomePage_AddOtherUsersStep_IsDoneOnlyWithAnotherUser()
+        {
+            var done = AsAdmin("GET", "/", null, out _).Contains("✓ Add other users to BuildMaster");
+
+            Assert.True(!done || DB.Users_GetUsers().Any(u => !u.User_Name.Equals("Admin", StringComparison.OrdinalIgnoreCase)));
+        }
+
         /// <summary>A variable's name on its application's variable list opens that variable's editor.</summary>
         [Fact]
         public void ApplicationVariablesPage_LinksEachVariableToItsEditor()

@@ -23,11 +23,14 @@ public abstract class PrivobexSdkConfig
     public static PrivobexSdkConfig Current => current ?? throw new InvalidOperationException("The SDK has not been initialized by the product.");
     public static bool IsInitialized => current != null;
 
-    /// <summary>Also tells the user context how to find the current user and make the task checker.</summary>
+    /// <summary>The host's way to find the directory users sign in with (the user context's current directory).</summary>
+    public static Func<UserDirectory> CurrentUserDirectoryResolver { get; set; }
+
+    /// <summary>Also tells the user context how to find the current user and directory and make the task checker.</summary>
     public static void Initialize(PrivobexSdkConfig config)
     {
         current = config ?? throw new ArgumentNullException(nameof(config));
-        Privobex.Security.UserContext.Initialize(config.GetCurrentUser, config.GetCurrentTaskChecker);
+        Privobex.Security.UserContext.Initialize(config.GetCurrentUser, config.GetCurrentTaskChecker, () => CurrentUserDirectoryResolver?.Invoke());
     }
 
     public abstract string BaseUrl { get; }
