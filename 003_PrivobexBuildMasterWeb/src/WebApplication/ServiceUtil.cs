@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication
             {
                 return Messenger.SendMessageWithResponse(new GetExecuterStatusMessage()) as TaskRunnerStatus[] ?? [];
             }
-            catch (OperationCanceledException)
+            catch (Exception ex) when (ex is OperationCanceledException || ex.InnerException is OperationCanceledException) // the queue's wait for replies ends canceled (wrapped by Task.Result)
             {
                 return [];
             }
@@ -107,7 +107,7 @@ namespace Privobex.BuildMaster.Web.WebApplication
                     else
                         current = Messenger.SendMessageWithResponse(new GetExecuterStatusMessage()) != null ? ExtendedServiceStatus.Running : ExtendedServiceStatus.Stopped;
                 }
-                catch (OperationCanceledException)
+                catch (Exception ex) when (ex is OperationCanceledException || ex.InnerException is OperationCanceledException)
                 {
                     current = ExtendedServiceStatus.Stopped;
                 }
