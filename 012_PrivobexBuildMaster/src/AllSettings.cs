@@ -39,7 +39,7 @@ public static class AllSettings
         public object? DefaultValue => this.Property.GetCustomAttribute<DefaultValueAttribute>()?.Value;
         public bool Undisclosed => this.Property.IsDefined(typeof(UndisclosedAttribute));
 
-        /// <summary>The current value; a value set is converted to the setting's type (text, numbers and Booleans as given).</summary>
+        /// <summary>The current value; a value set is converted to the setting's type (text, numbers and Booleans as given, time spans as shown).</summary>
         public object? Value
         {
             get => this.Property.GetValue(null);
@@ -69,6 +69,8 @@ public static class AllSettings
                 return Enum.Parse(target, value.ToString(), true);
             if (target == typeof(string[]))
                 return value.ToString().Split(',').Select(v => v.Trim()).Where(v => v.Length > 0).ToArray();
+            if (target == typeof(TimeSpan))
+                return TimeSpan.Parse(value.ToString(), CultureInfo.InvariantCulture);
             return System.Convert.ChangeType(value.ToString(), target, CultureInfo.InvariantCulture);
         }
     }

@@ -268,6 +268,21 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.True(up);
         }
 
+        /// <summary>The advanced settings page saves a time span setting as the page shows it (its script posts the text).</summary>
+        [Fact]
+        public async Task AdvancedSettingsPage_SavesATimeSpanSettingAsItShowsIt()
+        {
+            var (client, _) = this.host.CreateClient();
+            await LogInAsync(client, "Admin", "Admin");
+            var page = await client.GetStringAsync("/administration/all-settings");
+
+            var response = await client.PostAsync(Regex.Match(page, "\"SaveSettingUrl\":\"([^\"]+)\"").Groups[1].Value,
+                new StringContent("{\"name\":\"Web.FormsAuthenticationTimeout\",\"newValue\":\"00:30:00\"}", System.Text.Encoding.UTF8, "application/json"));
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal("30", DB.Configuration_GetConfiguration().Single(c => c.Key_Name == "Web.FormsAuthenticationTimeout").Value_Text);
+        }
+
         /// <summary>Posts the log-in form back the way its button does (WebForms postback of the page's own fields).</summary>
         private static async Task<HttpResponseMessage> LogInAsync(HttpClient client, string userName, string password)
         {
