@@ -120,7 +120,7 @@ namespace Privobex.BuildMaster.Web.Tests
 
         /// <summary>
         /// Create Release, which gives its application as IScopedByApplication, is checked against that application: a user
-        /// granted its task for one application passes the module's check there and is refused it for another.
+        /// granted the Administer role for one application passes the module's check there and is refused it for another.
         /// </summary>
         [Fact]
         public void CreateReleasePage_ForAUserGrantedOneApplication_IsAllowedThereOnly()
@@ -129,7 +129,8 @@ namespace Privobex.BuildMaster.Web.Tests
             var appId = DB.Applications_CreateApplication(name).Value;
             var otherId = DB.Applications_CreateApplication(name + "-other").Value;
             DB.Users_CreateOrUpdateUser(name, name, null, null);
-            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetOrAddAnonymousRole(((int)Privobex.Security.BuildMasterSecuredTask.ManageReleases).ToString()).Value, null, appId, null, "G");
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetRoles().Single(r => r.Role_Name == "Administer").Role_Id, null, appId, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
 
             Exception Check(int applicationId)
             {
