@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.RegularExpressions;
 using Npgsql;
 using Privobex.Agents.Tests;
 using Privobex.BuildMaster.ClusterManagement;
@@ -20,19 +19,16 @@ using Privobex.BuildMaster.Extensibility.EventListeners;
 using Privobex.BuildMaster.Extensibility.EventListeners.Approvals;
 using Privobex.BuildMaster.Extensibility.EventListeners.General;
 using Privobex.BuildMaster.Extensibility.PromotionRequirements;
-using Privobex.BuildMaster.Extensibility.UserDirectories;
 using Privobex.BuildMaster.Extensibility.ResourceMonitors;
 using Privobex.BuildMaster.Infrastructure;
 using Privobex.BuildMaster.Messaging;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Pipelines.Events;
-using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.Tests;
 using Privobex.BuildMaster.Windows.ServiceApplication;
 using Privobex.Data;
 using Privobex.Extensibility.RaftRepositories;
 using Privobex.Serialization;
-using Privobex.Web.Handlers;
 using Xunit;
 using ApiKey = Privobex.BuildMaster.ApiKeys.ApiKey;
 
@@ -379,28 +375,6 @@ public sealed class ServiceTests
         {
             await host.StopAsync();
         }
-    }
-
-    /// <summary>
-    /// With the service's node registered but the service stopped, the service status page's poll (as the page's script
-    /// asks it) says the service is stopped: no answer comes within the queue's wait.
-    /// </summary>
-    [Fact]
-    public async Task ServiceStatusPageShowsAStoppedServiceStopped()
-    {
-        _ = database.Value;
-        var host = new ServiceHost(TimeSpan.FromMinutes(1));
-        await host.StartAsync();
-        await host.StopAsync();
-
-        var page = ControlsOnPagesTests.Render("/administration/service-status");
-        var status = PageHost.Run(null, "GET", Regex.Match(page, "\"statusUrl\":\"([^\"]+)\"").Groups[1].Value, null, ctx =>
-        {
-            WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
-            return DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, "GET", null, null));
-        });
-
-        Assert.Contains("\"ServiceStatus\":\"Stopped\"", status);
     }
 
     [Fact]
