@@ -731,12 +731,7 @@ public sealed class ServiceTests
         DB.Builds_PromoteBuild(buildId, "deployed", YNIndicator.No, "Production");
         var listener = new ReleaseDeployedEventListener { EmailAddresses = ["ops@test.local"] };
         DB.EventListeners_CreateOrUpdateEventListener("Release deployed", Persistence.SerializeToPersistedObjectXml(listener), "Admin", YNIndicator.Yes, string.Join(",", listener.GetEventTypes()), appId.ToString(), "", "", "|||");
-        var smtp = new TcpListener(IPAddress.Loopback, 0);
-        smtp.Start();
-        BuildMasterConfig.Smtp.Host = "127.0.0.1";
-        BuildMasterConfig.Smtp.Port = ((IPEndPoint)smtp.LocalEndpoint).Port;
-        BuildMasterConfig.Smtp.FromAddress = "buildmaster@test.local";
-        var received = ReceiveOneAsync(smtp);
+        var received = ReceiveOneMail(out var smtp);
 
         DB.Events_RaiseEvent(ReleaseDeployedEvent.EventCode, appId, "4.2");
         await new EventListenerDispatcher(TimeSpan.FromSeconds(1)).RunAsync(CancellationToken.None);
@@ -754,12 +749,7 @@ public sealed class ServiceTests
         var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
         var listener = new ApprovalReceivedEventListener { EmailAddresses = ["ops@test.local"] };
         DB.EventListeners_CreateOrUpdateEventListener("Approval received", Persistence.SerializeToPersistedObjectXml(listener), "Admin", YNIndicator.Yes, string.Join(",", listener.GetEventTypes()), appId.ToString(), "", "", "|||");
-        var smtp = new TcpListener(IPAddress.Loopback, 0);
-        smtp.Start();
-        BuildMasterConfig.Smtp.Host = "127.0.0.1";
-        BuildMasterConfig.Smtp.Port = ((IPEndPoint)smtp.LocalEndpoint).Port;
-        BuildMasterConfig.Smtp.FromAddress = "buildmaster@test.local";
-        var received = ReceiveOneAsync(smtp);
+        var received = ReceiveOneMail(out var smtp);
 
         DB.Promotions_AddApproval(buildId, "Production", 0, "MW", "Admin", "sign-off", null);
         await new EventListenerDispatcher(TimeSpan.FromSeconds(1)).RunAsync(CancellationToken.None);
@@ -767,6 +757,17 @@ public sealed class ServiceTests
         Assert.True(received.Wait(TimeSpan.FromSeconds(10)), "no mail was sent");
         smtp.Stop();
         Assert.Contains($"Subject: Approval Received for Production - dep-{suffix} Release 3.0, Build 1", received.Result);
+    }
+
+    /// <summary>The SMTP settings pointed at a listener of the test's own, and the first mail it receives.</summary>
+    private static Task<string> ReceiveOneMail(out TcpListener smtp)
+    {
+        smtp = new TcpListener(IPAddress.Loopback, 0);
+        smtp.Start();
+        BuildMasterConfig.Smtp.Host = "127.0.0.1";
+        BuildMasterConfig.Smtp.Port = ((IPEndPoint)smtp.LocalEndpoint).Port;
+        BuildMasterConfig.Smtp.FromAddress = "buildmaster@test.local";
+        return ReceiveOneAsync(smtp);
     }
 
     private static async Task<string> ReceiveOneAsync(TcpListener smtp)
