@@ -75,5 +75,12 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("CredentialAliasFilter=PrivobexProduct%2cUsernamePassword", href);
             Get(href);
         }
+
+        /// <summary>The system variables page's filter shows the scope the query string asks for (its list is already filtered by it).</summary>
+        [Fact]
+        public void SystemVariablesPage_ScopeFilterShowsTheScopeAskedFor()
+        {
+            Assert.Contains("<option value=\"Environment\" selected", Get("/administration/variables?Scope=Environment"));
+        }
     }
 }

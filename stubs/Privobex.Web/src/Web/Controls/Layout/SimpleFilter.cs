@@ -7,8 +7,8 @@ using Privobex.Web.Controls.SimpleHtml;
 namespace Privobex.Web.Controls.Layout
 {
     /// <summary>
-    /// Filter fields over a list: each named control, when changed, reloads the page with its value in the query
-    /// string under the name.
+    /// Filter fields over a list: each named control shows the value the query string gives under its name and, when
+    /// changed, reloads the page with its new value there.
     /// </summary>
     public class SimpleFilter : Div, IEnumerable
     {
@@ -34,6 +34,11 @@ namespace Privobex.Web.Controls.Layout
             base.Initialize();
             foreach (var field in this.fields)
             {
+                var current = HttpContext.Current?.Request.QueryString[field.Key];
+                if (current != null && field.Value is Select select)
+                    select.SelectedValue = current;
+                else if (current != null && field.Value is SimpleInput input)
+                    input.Value = current;
                 var span = new Span(field.Value) { Class = "filter-field" };
                 span.Attributes["data-filter-name"] = field.Key;
                 this.Controls.Add(span);
