@@ -196,6 +196,25 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public async Task TemplateExportedFromAnApplicationBringsItsReleaseTemplateWhenApplied()
+    {
+        var (name, appId) = NewApplicationWithPipeline();
+        RaftItems.WriteItem(RaftItemType.ReleaseTemplate, appId, "Standard", "{\"Name\":\"Standard\",\"Pipeline\":\"Release\"}");
+        var targetId = DB.Applications_CreateApplication(name + "-target").Value;
+        var directory = Path.Combine(Path.GetTempPath(), "bm-template-" + Guid.NewGuid().ToString("N"));
+        var executionId = DB.Executions_CreateManualExecution("Export", null).Value;
+
+        using (var log = ScopedExecutionLog.Create(executionId, "Export"))
+        {
+            var context = new GeneralExecutionContext(executionId, log, CancellationToken.None);
+            await new Privobex.BuildMaster.Applications.ImportExport.ExportApplicationExecution { ApplicationIds = [appId], OutputDirectory = directory, PackageVersion = "1.5.0", ExportAsTemplate = true }.ExecuteAsync(context);
+            await new Privobex.BuildMaster.Applications.ImportExport.ApplyTemplateExecution { ApplicationId = targetId, FileName = Path.Combine(directory, name + "-1.5.0.upack") }.ExecuteAsync(context);
+        }
+
+        Assert.Contains("\"Pipeline\":\"Release\"", RaftItems.GetItem(RaftItemType.ReleaseTemplate, targetId, "Standard").Item.ReadAllText());
+    }
+
+    [Fact]
     public async Task BackupToAPackageSourceUploadsThePackageToItsFeed()
     {
         BuildMasterSdkConfig.Initialize(); // as the service's start does

@@ -106,6 +106,7 @@ public sealed class ExportApplicationExecution : GeneralExecution
         var textTemplates = items.Where(i => i.ItemType == RaftItemType.TextTemplate).Select(i => new ExportedTextTemplate(i)).ToArray();
         var scripts = items.Where(i => i.ItemType == RaftItemType.Script).Select(i => new ExportedScriptAsset(i)).ToArray();
         var buildFiles = items.Where(i => i.ItemType == RaftItemType.BuildFile).Select(i => new ExportedBuildFile { Name = i.ItemName, Script = i.ReadAllText() }).ToArray();
+        var releaseTemplates = RaftItems.GetItems(applicationId, RaftItemType.ReleaseTemplate).Select(ReleaseTemplate.LoadFromRaftItem).Where(t => t.Valid).Select(t => new ExportedReleaseTemplate(t)).ToArray();
         var secureResources = DB.SecureResources_GetSecureResources(applicationId).Where(r => r.Application_Id == applicationId).Select(r => new ExportedSecureResource(r)).ToArray();
         var environments = DB.Environments_GetEnvironments().ToDictionary(e => e.Environment_Id, e => e.Environment_Name);
         var credentials = DB.Credentials_GetCredentials().Where(c => c.Application_Id == applicationId).Select(c => new ExportedCredentials { Name = c.Credential_Name, Environment = c.Environment_Name, Type = c.LegacyResourceCredentialType_Name, Config = c.Configuration_Xml, AllowFunctionAccess = c.AllowFunctionAccess_Indicator }).ToArray();
@@ -176,6 +177,7 @@ public sealed class ExportApplicationExecution : GeneralExecution
                 Variables = variables.Where(v => v.Application_Id == applicationId).Select(v => new ExportedVariable(v)).ToArray()
             });
             WriteJson(zip, "package/pipelines.json", pipelines);
+            WriteJson(zip, "package/release-templates.json", releaseTemplates);
             WriteJson(zip, "package/plans.json", plans);
             WriteJson(zip, "package/text-templates.json", textTemplates);
             WriteJson(zip, "package/scripts.json", scripts);
