@@ -601,6 +601,30 @@ public sealed class ServiceTests
         Assert.NotNull(DB.RepositoryMonitors_GetRepositoryMonitors(YNIndicator.Yes).Single(m => m.RepositoryMonitor_Name == "job-" + suffix).LastRun_Date);
     }
 
+    [Fact]
+    public async Task ScheduledJobRunsNowWhenTheTriggerPagesAskForIt()
+    {
+        var (suffix, appId) = CreateDeployableApplication("Log-Information unused;");
+        // Not due before 2099: only the pages' "run now" (RunRepositoryMonitorExecuter's message) runs it.
+        var jobId = await new DB.Context().RepositoryMonitors_CreateOrUpdateRepositoryMonitorAsync("now-" + suffix, appId, null, Persistence.SerializeToPersistedObjectXml(new ScheduledJobMonitor()), "0 0 0 1 1 ? 2099", true, null, null, null, null);
+
+        var host = new ServiceHost(null);
+        await host.StartAsync();
+        try
+        {
+            await host.HandleMessageAsync(new Privobex.BuildMaster.Messaging.RunExecuterMessage(TaskRunnerNames.ScmTriggerDispatcher, jobId.Value));
+            var timeout = Stopwatch.StartNew();
+            while (DB.Builds_GetBuilds(appId).Count == 0 && timeout.Elapsed < TimeSpan.FromSeconds(30))
+                await Task.Delay(500);
+        }
+        finally
+        {
+            await host.StopAsync();
+        }
+
+        Assert.Equal("3.0", Assert.Single(DB.Builds_GetBuilds(appId)).Release_Number);
+    }
+
     /// <summary>
     /// A build of an application whose pipeline deploys the plan to Integration and then, promoting
     /// automatically, to Production (each on a local agent server), promoted to Integration and its

@@ -11,18 +11,29 @@ namespace Privobex.BuildMaster.Windows.ServiceApplication;
 /// <summary>
 /// Runs the scheduled jobs among the automatic build triggers (a repository monitor whose monitor is the
 /// Scheduled Job resource monitor, which watches nothing): when its cron expression falls due since its last
-/// run (or since the service's previous pass), its plan runs as a build trigger execution for each application in its scope, or with no plan a build
+/// run (or since the service's previous pass), or when it is asked to run now, its plan runs as a build trigger execution for each application in its scope, or with no plan a build
 /// is created in the latest active release of each of them (its application, its group's, or every one).
 /// </summary>
 public sealed class ResourceMonitorDispatcher(TimeSpan throttle) : TaskRunner(TaskRunnerNames.ResourceMonitor, throttle)
 {
     private DateTimeOffset lastPass = DateTimeOffset.UtcNow;
+    private readonly System.Collections.Concurrent.ConcurrentQueue<int> forced = new();
+
+    /// <summary>Runs the job on the next pass whatever its schedule (the trigger pages' "run now").</summary>
+    public void RunNow(int repositoryMonitorId)
+    {
+        this.forced.Enqueue(repositoryMonitorId);
+        this.Trigger();
+    }
 
     public override async Task RunAsync(CancellationToken cancellationToken)
     {
         var now = DateTimeOffset.UtcNow;
         var since = this.lastPass;
         this.lastPass = now;
+        var forced = new HashSet<int>();
+        while (this.forced.TryDequeue(out var id))
+            forced.Add(id);
         foreach (var job in DB.RepositoryMonitors_GetRepositoryMonitors(YNIndicator.No))
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -30,7 +41,7 @@ public sealed class ResourceMonitorDispatcher(TimeSpan throttle) : TaskRunner(Ta
             {
                 var lastRun = job.LastRun_Date is DateTime last ? new DateTimeOffset(DateTime.SpecifyKind(last, DateTimeKind.Utc)) : since;
                 if (!Persistence.TryDeserializeFromPersistedObjectXml<ResourceMonitor>(job.RepositoryMonitor_Configuration, out _)
-                    || !(new CronExpression(job.CronExpression_Text).GetNextValidTimeAfter(lastRun > since ? lastRun : since) <= now))
+                    || !forced.Contains(job.RepositoryMonitor_Id) && !(new CronExpression(job.CronExpression_Text).GetNextValidTimeAfter(lastRun > since ? lastRun : since) <= now))
                     continue;
 
                 DB.RepositoryMonitors_RecordRun(job.RepositoryMonitor_Id);

@@ -83,6 +83,9 @@ public sealed class ServiceHost
     /// <summary>Runs the named runner now (its throttle wait ends); an unknown name does nothing.</summary>
     public void RunExecuter(string name, object arguments)
     {
+        // The trigger pages name a repository monitor to run now; the scheduled jobs' dispatcher runs it.
+        if (name == TaskRunnerNames.ScmTriggerDispatcher && arguments is int repositoryMonitorId)
+            this.Runners.OfType<ResourceMonitorDispatcher>().FirstOrDefault()?.RunNow(repositoryMonitorId);
         foreach (var runner in this.Runners.Where(r => string.Equals(r.TaskRunnerName, name, StringComparison.OrdinalIgnoreCase)))
             runner.Trigger();
     }
