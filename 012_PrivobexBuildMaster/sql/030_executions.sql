@@ -365,9 +365,9 @@ $$;
 CREATE FUNCTION "Builds_GetStageExecutions"("Build_Id" integer) RETURNS SETOF "PipelineStageDeploymentExecutions_Extended"
 LANGUAGE sql STABLE AS $$ SELECT * FROM "PipelineStageDeploymentExecutions_Extended" X WHERE X."Build_Id" = $1 ORDER BY X."Execution_Id" $$;
 
-CREATE FUNCTION "Builds_GetExecutionsInProgress"("Application_Id" integer) RETURNS SETOF "BuildExecutions_Extended"
+CREATE FUNCTION "Builds_GetExecutionsInProgress"("Application_Id" integer) RETURNS SETOF "PipelineStageTargetExecutions_Extended"
 LANGUAGE sql STABLE AS $$
-    SELECT * FROM "BuildExecutions_Extended" X WHERE X."ExecutionRunState_Code" <> 'C' AND ($1 IS NULL OR X."Application_Id" = $1) ORDER BY X."Execution_Id"
+    SELECT * FROM "PipelineStageTargetExecutions_Extended" X WHERE X."ExecutionRunState_Code" <> 'C' AND ($1 IS NULL OR X."Application_Id" = $1) ORDER BY X."Execution_Id"
 $$;
 
 CREATE FUNCTION "Builds_GetRecentDeployments"("Execution_Count" integer) RETURNS SETOF "PipelineStageTargetExecutions_Extended"

@@ -175,6 +175,20 @@ public sealed class ReleaseAndPipelineTests
     }
 
     [Fact]
+    public void DeploymentsInProgressAreTheStagesTargetExecutions()
+    {
+        var appId = NewApplication("inprog", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] });
+        API.Releases.CreateRelease(appId, "Release", "1.0");
+        var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+        var promotionId = DB.Builds_PromoteBuild(buildId, null, YNIndicator.No, "Production");
+        var stageId = DB.Executions_CreatePipelineStageDeploymentExecution<DeploymentVariableEntry>(promotionId, null, [], null, null);
+
+        var targetId = DB.Builds_InitiateBuildExecution(promotionId, "Deploy", null, null, 0, stageId);
+
+        Assert.Equal([targetId], DB.Builds_GetExecutionsInProgress(appId).Select(e => (int?)e.Execution_Id));
+    }
+
+    [Fact]
     public void PipelineRenamedInTheApplicationsActiveReleasesAndBuildsOnly()
     {
         var appId = NewApplication("ren", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Production" }] });
