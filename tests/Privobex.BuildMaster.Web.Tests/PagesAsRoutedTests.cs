@@ -170,6 +170,32 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("href=\"/variables/edit?VariableId=" + variableId + "\"", html);
         }
 
+        /// <summary>A user's time zone preference is the time zone the pages give that user's dates in.</summary>
+        [Fact]
+        public void ReleaseOverviewPage_ForAUserWithATimeZone_GivesTheDatesInIt()
+        {
+            var name = "tz-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release" }.ToJson());
+            API.Releases.CreateRelease(appId, "Release", "1.0");
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetRoles().Single(r => r.Role_Name == "Administer").Role_Id, null, appId, null, "G");
+            DB.UserConfiguration_SetValue(name, "TimeZone", "Asia/Tokyo");
+            Privobex.Security.UserContext.InvalidateCache();
+            var release = DB.Releases_GetReleaseSlim(appId, "1.0");
+
+            var web = Assembly.Load("Privobex.BuildMaster.Web");
+            var applicationPages = (PageFreeHandler)Activator.CreateInstance(web.GetType("Privobex.BuildMaster.Web.WebApplication.PageFree.BuildMasterPageFreeHandler"), web);
+            var html = PageHost.Run(null, "GET", "/applications/" + appId + "/releases/release?ReleaseId=" + release.Release_Id, null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                return applicationPages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            });
+
+            var created = TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(release.CreatedOn_Date.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById("Asia/Tokyo"));
+            Assert.Contains(" on " + created.ToString("G"), html);
+        }
+
         /// <summary>The configuration file list's data method gives each file's instances and versions, and offers Deploy.</summary>
         [Fact]
         public void ConfigurationFileList_GivesEachFilesInstancesAndVersions()

@@ -7,18 +7,19 @@ namespace Privobex.BuildMaster.Web
 {
     /// <summary>
     /// Formatting and URL helpers the web pages and the descriptions they show share: dates stored
-    /// in UTC written in the server's local time, encoded text, local-URL checks.
+    /// in UTC written in the user's time zone, encoded text, local-URL checks.
     /// </summary>
     public static partial class WUtil
     {
-        /// <summary>The date, stored in UTC, in the server's local time; null gives null.</summary>
+        /// <summary>The date, stored in UTC, in the user's time zone (their preference, else the server's); null gives null.</summary>
         public static string FormatUtcDateTime(this DateTime? utcDate, DateTimeFormat format = DateTimeFormat.Full)
         {
             if (utcDate == null)
                 return null;
 
             var date = utcDate.Value;
-            var local = date.Kind == DateTimeKind.Local ? date : DateTime.SpecifyKind(date, DateTimeKind.Utc).ToLocalTime();
+            var zone = Users.UserConfig.TimeZone ?? TimeZoneInfo.Local;
+            var local = TimeZoneInfo.ConvertTime(date.Kind == DateTimeKind.Local ? date : DateTime.SpecifyKind(date, DateTimeKind.Utc), zone);
             var culture = CultureInfo.CurrentCulture;
             switch (format)
             {
@@ -48,7 +49,7 @@ namespace Privobex.BuildMaster.Web
                 case DateTimeFormat.Friendly:
                 case DateTimeFormat.AppendSuffix:
                     // today's times show the time alone; other days the date as well
-                    return local.Date == DateTime.Now.Date ? local.ToString("t", culture) : local.ToString("g", culture);
+                    return local.Date == TimeZoneInfo.ConvertTime(DateTime.UtcNow, zone).Date ? local.ToString("t", culture) : local.ToString("g", culture);
                 default:
                     return local.ToString("G", culture);
             }
