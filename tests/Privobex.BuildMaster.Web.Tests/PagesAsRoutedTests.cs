@@ -150,6 +150,39 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.IsAssignableFrom<SecurityException>(Check(otherId)?.InnerException);
         }
 
+        /// <summary>
+        /// The PowerShell script editor, which names its task by Privobex.Security's [SecuredTaskRequired], is checked against
+        /// the script's application: a user granted the Administer role for one application is refused another's script.
+        /// </summary>
+        [Fact]
+        public void EditPowerShellScriptPage_ForAUserGrantedOneApplication_IsAllowedThereOnly()
+        {
+            var name = "erin-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var otherId = DB.Applications_CreateApplication(name + "-other").Value;
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetRoles().Single(r => r.Role_Name == "Administer").Role_Id, null, appId, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+
+            Exception Check(int applicationId)
+            {
+                var scriptId = DB.ScriptAssets_CreateOrUpdateScript("check.ps1", applicationId, [], null, null, null).Value;
+                Exception refused = null;
+                PageHost.Run(null, "GET", "/scripts/edit-powershell?ScriptAssetId=" + scriptId, null, ctx =>
+                {
+                    WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                    ctx.Handler = Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+                    Privobex.Web.HttpArgs.HttpArgumentProvider.InitializeArguments(ctx.Handler, ctx);
+                    refused = Record.Exception(() => ValidateSecurityTasks(ctx));
+                    return new DelegatingHttpHandler(c => { });
+                });
+                return refused;
+            }
+
+            Assert.Null(Check(appId));
+            Assert.IsAssignableFrom<SecurityException>(Check(otherId)?.InnerException);
+        }
+
         /// <summary>A variable's name on its application's variable list opens that variable's editor.</summary>
         [Fact]
         public void ApplicationVariablesPage_LinksEachVariableToItsEditor()

@@ -479,6 +479,11 @@ namespace Privobex.BuildMaster.Web.WebApplication
                 app.Context.Handler = new RedirectHandler(LicensingOverviewPage.BuildUrl(), usesAppRoot: false).GetHttpHandler(new GetHandlerParams(app.Context, null, null, null));
             }
         }
+        // A page, handler or method names its task by either attribute: this web assembly's or Privobex.Security's.
+        private static System.Collections.Generic.IEnumerable<SecuredTask> GetSecuredTasks(MemberInfo member) =>
+            member.GetCustomAttributes<SecuredTaskRequiredAttribute>().Select(a => a.Task)
+                .Concat(member.GetCustomAttributes<Privobex.Security.SecuredTaskRequiredAttribute>().Select(a => (SecuredTask)a.Task));
+
         private static void ValidateSecurityTasks(HttpApplication app)
         {
             var handler = app.Context.Handler;
@@ -497,13 +502,13 @@ namespace Privobex.BuildMaster.Web.WebApplication
                     var methodInfo = delegating.Method;
                     if (methodInfo.GetCustomAttribute<ForceManualTaskValidationAttribute>() == null)
                     {
-                        var taskSecuredAttributes = methodInfo.GetCustomAttributes<SecuredTaskRequiredAttribute>();
-                        if (!taskSecuredAttributes.Any())
-                            taskSecuredAttributes = methodInfo.DeclaringType.GetCustomAttributes<SecuredTaskRequiredAttribute>();
+                        var securedTasks = GetSecuredTasks(methodInfo);
+                        if (!securedTasks.Any())
+                            securedTasks = GetSecuredTasks(methodInfo.DeclaringType);
 
-                        foreach (var sattr in taskSecuredAttributes)
+                        foreach (var task in securedTasks)
                             user.ValidatePrivileges(
-                                sattr.Task,
+                                task,
                                 applicationId: AH.ParseInt(app.Context.Request.QueryString["applicationId"]),
                                 environmentId: AH.ParseInt(app.Context.Request.QueryString["environmentId"])
                             );
@@ -537,7 +542,7 @@ namespace Privobex.BuildMaster.Web.WebApplication
                         environmentId = scopedByEnvironment.EnvironmentId ?? 0;
                     }
 
-                    foreach (var privilege in handler.GetType().GetCustomAttributes<SecuredTaskRequiredAttribute>().Select(a => (BuildMasterSecuredTask)a.Task))
+                    foreach (var privilege in GetSecuredTasks(handler.GetType()).Select(t => (BuildMasterSecuredTask)t))
                     {
                         user.ValidatePrivileges(
                             privilege,
