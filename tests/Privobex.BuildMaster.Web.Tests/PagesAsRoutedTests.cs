@@ -444,6 +444,15 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("general/sleep.htm", body);
         }
 
+        /// <summary>An operation's script usage on the operations reference keeps its last argument's "]" and loses the trailing comma.</summary>
+        [Fact]
+        public void OperationsReference_ScriptUsage_EndsWithTheLastArgument()
+        {
+            var body = AsAdmin("GET", "/reference/operations", null, out _);
+
+            Assert.Contains("[FailIfCannotCreate: &lt;true/false&gt;]" + Environment.NewLine + ");", body);
+        }
+
         private static string AsAdmin(string verb, string url, NameValueCollection form, out int status, PageFreeHandler pages = null)
             => PageHost.Run(null, verb, url, form, ctx =>
             {

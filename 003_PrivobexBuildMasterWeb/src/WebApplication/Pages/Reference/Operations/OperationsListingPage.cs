@@ -301,10 +301,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Reference.Operations
                         sb.AppendLine(HttpUtility.HtmlEncode("\t" + bracketLeft + prop.ScriptAlias + ": <" + prop.TypeName + ">" + bracketRight + ","));
                     }
 
-                    // Deletes the trailing comma of the last line: AppendLine adds "\r\n", so the
-                    // comma sits three characters from the end. This depends on the newline being
-                    // "\r\n".
-                    sb.Remove(sb.Length - ",\r\n".Length, 1);
+                    // Deletes the trailing comma of the last line, which sits just before the
+                    // newline AppendLine adds.
+                    sb.Remove(sb.Length - ("," + Environment.NewLine).Length, 1);
                     sb.AppendLine(");");
                     sb.AppendLine();
                 }
