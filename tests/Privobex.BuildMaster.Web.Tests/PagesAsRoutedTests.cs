@@ -433,6 +433,20 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.False(RaftItems.GetItem(id).Exists);
         }
 
+        /// <summary>A module created from an application's Modules tab is the application's raft module, listed there linked to its editor.</summary>
+        [Fact]
+        public void ApplicationModulesTab_CreateModule_ListsTheApplicationsRaftModule()
+        {
+            var name = "mod-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var tab = "/applications/" + DB.Applications_CreateApplication("app" + name).Value + "/modules";
+            var create = HttpUtility.HtmlDecode(Regex.Match(AsAdmin("GET", tab, null, out _), "href=\"([^\"]+)\"[^>]*>Create Module<").Groups[1].Value);
+            var page = AsAdmin("GET", create, null, out _);
+
+            AsAdmin("POST", create, PostBack(page, "Create +Module", new NameValueCollection { [Regex.Match(page, "type=\"text\"[^>]* name=\"([^\"]+)\"").Groups[1].Value] = name }), out _);
+
+            Assert.Matches("href=\"/plans/editor[^\"]*Module%3a%3a" + name + "\"", AsAdmin("GET", tab, null, out _));
+        }
+
         /// <summary>The operations reference at its .zip URL is a zip of its items' pages, not a redirect to the listing.</summary>
         [Fact]
         public void OperationsReference_AtItsZipUrl_IsAZipOfTheItemsPages()

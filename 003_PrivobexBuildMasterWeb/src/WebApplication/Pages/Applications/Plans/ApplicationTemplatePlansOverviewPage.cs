@@ -36,24 +36,20 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             string name = DB.Applications_GetApplication(this.ApplicationId).Application_Name;
             this.Title = name + " Modules";
 
-            // Rows without an application id are filtered out, so only plans owned by this
-            // application are listed, sorted by name.
-            var plans = from p in DB.Plans_GetPlans(this.ApplicationId, PlanTypes.Module)
-                        where p.Application_Id != null
-                        orderby p.Plan_Name
-                        select p;
+            // Only the application's own modules are listed, sorted by name.
+            var plans = RaftItems.GetItems(this.ApplicationId, RaftItemType.Module).OrderBy(p => p.Name);
             // The query is deferred, so the rows and the Any() check each enumerate it again.
             var table = new StyledTable(
                 new StyledTableHeaderRow("Module Name", "Version", "Last Modified", ""),
                 from p in plans
                 select new StyledTableRow(
-                    new PopupHyperlink(PlanEditorPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.Plan, p.Plan_Name)), p.Plan_Name),
-                    new A(PlanVersionsPage.BuildUrl(p.Plan_Id), p.PlanVersion_Id.ToString()),
-                    WUtil.FormatFriendlyUserActionTime(p.ModifiedBy_User_Name, p.ModifiedOn_Date),
+                    new PopupHyperlink(PlanEditorPage.BuildUrl(p.RaftItemId), p.Name),
+                    new A(Pages.Rafts.ListRaftItemVersionsPage.BuildUrl(p.RaftItemId), p.ItemVersion),
+                    WUtil.FormatFriendlyUserActionTime(p.ModifiedByUser, p.LastWriteTime.UtcDateTime),
                     new ActionButtonContainer(
                         new SmallDeleteButton()
                         {
-                            Href = DeletePlanPage.BuildUrl(new RaftItemId(RaftId.DefaultRaftId, p.Application_Id, RaftItemType.Plan, p.Plan_Name))
+                            Href = DeletePlanPage.BuildUrl(p.RaftItemId)
                         }
                     )
                 ),
@@ -69,7 +65,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                     ),
                     table,
                     new ActionButtonContainer(
-                        new OpenModalButtonLink(CreatePlanPage.BuildUrl(PlanTypes.Module, this.ApplicationId), "Create Module")
+                        new OpenModalButtonLink(Pages.Scripts.CreateScriptPage.BuildUrl(RaftItemType.Module, this.ApplicationId), "Create Module")
                     ) { Visible = WebUserContext.CanPerformTask(BuildMasterSecuredTask.Plan_Edit, null, this.ApplicationId, null, null) }
 
                 )
