@@ -765,14 +765,15 @@ public sealed class ServiceTests
         Assert.Contains("release 4.2 has been deployed to Production", received.Result);
     }
 
-    /// <summary>An approval added to a build (as the build page's manual approvals add it) raises the event the approval received listener mails on.</summary>
+    /// <summary>An approval added to a build (as the build page's manual approvals add it) raises the event the approval received listener
+    /// filtered to the approval's stage mails on.</summary>
     [Fact]
-    public async Task ApprovalAddedToABuildIsMailedByTheApprovalReceivedListener()
+    public async Task ApprovalAddedToABuildIsMailedByTheApprovalReceivedListenerOfItsStage()
     {
         var (suffix, appId) = CreateDeployableApplication("Log-Information \"Deployed\";");
         var buildId = DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "3.0").Release_Id, null, [], "Deploy", null, null).Value;
         var listener = new ApprovalReceivedEventListener { EmailAddresses = ["ops@test.local"] };
-        DB.EventListeners_CreateOrUpdateEventListener("Approval received", Persistence.SerializeToPersistedObjectXml(listener), "Admin", YNIndicator.Yes, string.Join(",", listener.GetEventTypes()), appId.ToString(), "", "", "|||");
+        DB.EventListeners_CreateOrUpdateEventListener("Approval received", Persistence.SerializeToPersistedObjectXml(listener), "Admin", YNIndicator.Yes, string.Join(",", listener.GetEventTypes()), appId.ToString(), "", "Production", "|||");
         var received = ReceiveOneMail(out var smtp);
 
         DB.Promotions_AddApproval(buildId, "Production", 0, "MW", "Admin", "sign-off", null);

@@ -28,7 +28,8 @@ public sealed class EventListenerDispatcher(TimeSpan throttle) : TaskRunner(Task
             var details = DB.Events_GetEventOccurrence(occurrence.EventOccurence_Id).EventOccurenceDetails
                 .ToDictionary(d => d.Detail_Name, d => d.Detail_Name.EndsWith("_Id") && int.TryParse(d.Detail_Value, out var id) ? id : (object)d.Detail_Value);
             var stageName = details.TryGetValue("PipelineStage_Name", out var stage) ? (string)stage
-                : details.TryGetValue("Execution_Id", out var executionId) ? DB.Executions_GetExecution((int)executionId)?.PipelineStage_Name : null;
+                : details.TryGetValue("Execution_Id", out var executionId) ? DB.Executions_GetExecution((int)executionId)?.PipelineStage_Name
+                : details.TryGetValue("Approval_Id", out var approvalId) ? DB.Promotions_GetApprovalsReceived(null, null, (int)approvalId).FirstOrDefault()?.PipelineStage_Name : null;
             var groupId = occurrence.Application_Id is int appId ? ApplicationCache.GetApplication(appId)?.ApplicationGroup_Id : null;
 
             foreach (var listener in listeners.EventListeners.Where(l => l.Active_Indicator == YNIndicator.Yes))
