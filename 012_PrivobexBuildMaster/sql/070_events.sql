@@ -74,7 +74,7 @@ SELECT O.*, E."Event_Description", A."Application_Name"
 CREATE VIEW "EventListeners_Extended" AS SELECT L.* FROM "EventListeners" L;
 
 -- An event listener's execution with the application of its event occurrence, and the release and build its details name
--- (by number, or as those of the execution its Execution_Id names).
+-- (by number, or as those of the execution its Execution_Id names; 080_build_contents.sql adds those of the approval its Approval_Id names).
 CREATE VIEW "EventListenerExecutions_Extended" AS
 SELECT X."Execution_Id", O."Event_Code", O."Application_Id",
        COALESCE(R."Release_Id", XB."Release_Id") AS "Release_Id", COALESCE(B."Build_Id", XB."Build_Id") AS "Build_Id"

@@ -87,6 +87,23 @@ SELECT S.*, B."Build_Number", B."Application_Id", R."Release_Number"
        JOIN "Builds" B ON B."Build_Id" = S."Build_Id"
        LEFT JOIN "Releases" R ON R."Release_Id" = B."Release_Id";
 
+-- An event listener's execution (070_events.sql) also takes the release and build of the approval its occurrence's Approval_Id names.
+CREATE OR REPLACE VIEW "EventListenerExecutions_Extended" AS
+SELECT X."Execution_Id", O."Event_Code", O."Application_Id",
+       COALESCE(R."Release_Id", XB."Release_Id") AS "Release_Id", COALESCE(B."Build_Id", XB."Build_Id") AS "Build_Id"
+  FROM "Executions" X
+       LEFT JOIN "EventOccurences" O ON O."EventOccurence_Id" = X."EventOccurrence_Id"
+       LEFT JOIN "EventOccurenceDetails" XN ON XN."EventOccurence_Id" = O."EventOccurence_Id" AND XN."Detail_Name" = 'Execution_Id'
+       LEFT JOIN "Executions" OX ON OX."Execution_Id" = XN."Detail_Value"::integer
+       LEFT JOIN "EventOccurenceDetails" AN ON AN."EventOccurence_Id" = O."EventOccurence_Id" AND AN."Detail_Name" = 'Approval_Id'
+       LEFT JOIN "BuildApprovalsReceived" BA ON BA."Approval_Id" = AN."Detail_Value"::integer
+       LEFT JOIN "Builds" XB ON XB."Build_Id" = COALESCE(OX."Build_Id", BA."Build_Id")
+       LEFT JOIN "EventOccurenceDetails" RN ON RN."EventOccurence_Id" = O."EventOccurence_Id" AND RN."Detail_Name" = 'Release_Number'
+       LEFT JOIN "Releases" R ON R."Application_Id" = O."Application_Id" AND R."Release_Number" = RN."Detail_Value"
+       LEFT JOIN "EventOccurenceDetails" BN ON BN."EventOccurence_Id" = O."EventOccurence_Id" AND BN."Detail_Name" = 'Build_Number'
+       LEFT JOIN "Builds" B ON B."Release_Id" = R."Release_Id" AND B."Build_Number" = BN."Detail_Value"
+ WHERE X."ExecutionMode_Code" = 'E';
+
 -- Artifacts
 CREATE PROCEDURE "Artifacts_CreateOrReplaceArtifact"("Build_Id" integer, "Artifact_Name" varchar, "Execution_Id" integer, "Artifact_Path" varchar)
 LANGUAGE sql AS $$

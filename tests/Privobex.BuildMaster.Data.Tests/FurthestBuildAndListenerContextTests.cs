@@ -13,7 +13,7 @@ namespace Privobex.BuildMaster.Data.Tests;
 /// <summary>
 /// The release's furthest build as builds are promoted through its pipeline (BuildModel.PromoteBuild, as the
 /// promote page and the API call it), read by the release lists; and the release and build an event listener's
-/// execution runs in when its occurrence names an execution, on the database tests/run sets up.
+/// execution runs in when its occurrence names an execution or an approval, on the database tests/run sets up.
 /// </summary>
 public sealed class FurthestBuildAndListenerContextTests
 {
@@ -68,6 +68,22 @@ public sealed class FurthestBuildAndListenerContextTests
         var execution = DB.Executions_GetExecutions(100, null, null).First(x => x.PlanText_Bytes != null && PrivobexLib.UTF8Encoding.GetString(x.PlanText_Bytes).Contains($"of [{appId}]"));
         var context = DB.Executions_GetEventListenerExecution(execution.Execution_Id);
         Assert.Equal((appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, builds[0]), (context.Application_Id, context.Release_Id, context.Build_Id));
+    }
+
+    /// <summary>Build Approval Added names the approval only; the listener's plan runs in the approved build's release and build.</summary>
+    [Fact]
+    public async Task ListenerOnApprovalAddedRunsInTheApprovedBuildsReleaseAndBuild()
+    {
+        var (appId, builds) = NewRelease(2);
+        var approvalId = DB.Promotions_AddApproval(builds[1], "Production", 0, "MW", "Admin", null, null);
+        var occurrence = DB.Events_GetEventOccurrences(appId, null, null).First(o => o.Event_Code == BuildApprovalAddedEvent.EventCode);
+
+        await new OtterScriptEventListener { PlanText = $"Log-Information \"approved in [{appId}]\";" }.EventOccurredAsync(BuildMasterEventFactory.CreateEventWithDetails(
+            occurrence.Event_Code, appId, new Dictionary<string, object> { ["Approval_Id"] = approvalId }, occurrence.EventOccurence_Id));
+
+        var execution = DB.Executions_GetExecutions(100, null, null).First(x => x.PlanText_Bytes != null && PrivobexLib.UTF8Encoding.GetString(x.PlanText_Bytes).Contains($"in [{appId}]"));
+        var context = DB.Executions_GetEventListenerExecution(execution.Execution_Id);
+        Assert.Equal((DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, builds[1]), (context.Release_Id, context.Build_Id));
     }
 
     private static (int ApplicationId, List<int> BuildIds) NewRelease(int buildCount)
