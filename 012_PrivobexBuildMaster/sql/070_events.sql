@@ -73,22 +73,6 @@ SELECT O.*, E."Event_Description", A."Application_Name"
 
 CREATE VIEW "EventListeners_Extended" AS SELECT L.* FROM "EventListeners" L;
 
--- An event listener's execution with the application of its event occurrence, and the release and build its details name
--- (by number, or as those of the execution its Execution_Id names; 080_build_contents.sql adds those of the approval its Approval_Id names).
-CREATE VIEW "EventListenerExecutions_Extended" AS
-SELECT X."Execution_Id", O."Event_Code", O."Application_Id",
-       COALESCE(R."Release_Id", XB."Release_Id") AS "Release_Id", COALESCE(B."Build_Id", XB."Build_Id") AS "Build_Id"
-  FROM "Executions" X
-       LEFT JOIN "EventOccurences" O ON O."EventOccurence_Id" = X."EventOccurrence_Id"
-       LEFT JOIN "EventOccurenceDetails" XN ON XN."EventOccurence_Id" = O."EventOccurence_Id" AND XN."Detail_Name" = 'Execution_Id'
-       LEFT JOIN "Executions" OX ON OX."Execution_Id" = XN."Detail_Value"::integer
-       LEFT JOIN "Builds" XB ON XB."Build_Id" = OX."Build_Id"
-       LEFT JOIN "EventOccurenceDetails" RN ON RN."EventOccurence_Id" = O."EventOccurence_Id" AND RN."Detail_Name" = 'Release_Number'
-       LEFT JOIN "Releases" R ON R."Application_Id" = O."Application_Id" AND R."Release_Number" = RN."Detail_Value"
-       LEFT JOIN "EventOccurenceDetails" BN ON BN."EventOccurence_Id" = O."EventOccurence_Id" AND BN."Detail_Name" = 'Build_Number'
-       LEFT JOIN "Builds" B ON B."Release_Id" = R."Release_Id" AND B."Build_Number" = BN."Detail_Value"
- WHERE X."ExecutionMode_Code" = 'E';
-
 -- The details come as text (PostgresDatabaseContext passes DbType.Object so); each is stored under its event's name for it.
 CREATE PROCEDURE "Events_RaiseEvent"("Event_Code" varchar, "Application_Id" integer, "detail1" text, "detail2" text, "detail3" text,
     "detail4" text, "detail5" text)
@@ -119,9 +103,6 @@ LANGUAGE sql STABLE AS $$
      WHERE ($1 IS NULL OR O."Application_Id" = $1) AND ($3 IS NULL OR O."EventOccurence_Id" > $3)
      ORDER BY O."EventOccurence_Id" DESC LIMIT $2
 $$;
-
-CREATE FUNCTION "Executions_GetEventListenerExecution"("Execution_Id" integer) RETURNS SETOF "EventListenerExecutions_Extended"
-LANGUAGE sql STABLE AS $$ SELECT * FROM "EventListenerExecutions_Extended" X WHERE X."Execution_Id" = $1 $$;
 
 -- The lists are comma separated (stage names by PipelineStageName_Delimeter); each replaces the listener's list.
 CREATE FUNCTION "EventListeners_CreateOrUpdateEventListener"("EventListener_Description" text, "EventListener_Configuration" xml, "Owner_User_Name" varchar,

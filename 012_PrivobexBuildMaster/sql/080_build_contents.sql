@@ -87,8 +87,9 @@ SELECT S.*, B."Build_Number", B."Application_Id", R."Release_Number"
        JOIN "Builds" B ON B."Build_Id" = S."Build_Id"
        LEFT JOIN "Releases" R ON R."Release_Id" = B."Release_Id";
 
--- An event listener's execution (070_events.sql) also takes the release and build of the approval its occurrence's Approval_Id names.
-CREATE OR REPLACE VIEW "EventListenerExecutions_Extended" AS
+-- An event listener's execution (070_events.sql) with the application of its event occurrence, and the release and build its details
+-- name (by number, or as those of the execution its Execution_Id names or of the approval its Approval_Id names).
+CREATE VIEW "EventListenerExecutions_Extended" AS
 SELECT X."Execution_Id", O."Event_Code", O."Application_Id",
        COALESCE(R."Release_Id", XB."Release_Id") AS "Release_Id", COALESCE(B."Build_Id", XB."Build_Id") AS "Build_Id"
   FROM "Executions" X
@@ -103,6 +104,9 @@ SELECT X."Execution_Id", O."Event_Code", O."Application_Id",
        LEFT JOIN "EventOccurenceDetails" BN ON BN."EventOccurence_Id" = O."EventOccurence_Id" AND BN."Detail_Name" = 'Build_Number'
        LEFT JOIN "Builds" B ON B."Release_Id" = R."Release_Id" AND B."Build_Number" = BN."Detail_Value"
  WHERE X."ExecutionMode_Code" = 'E';
+
+CREATE FUNCTION "Executions_GetEventListenerExecution"("Execution_Id" integer) RETURNS SETOF "EventListenerExecutions_Extended"
+LANGUAGE sql STABLE AS $$ SELECT * FROM "EventListenerExecutions_Extended" X WHERE X."Execution_Id" = $1 $$;
 
 -- Artifacts
 CREATE PROCEDURE "Artifacts_CreateOrReplaceArtifact"("Build_Id" integer, "Artifact_Name" varchar, "Execution_Id" integer, "Artifact_Path" varchar)
