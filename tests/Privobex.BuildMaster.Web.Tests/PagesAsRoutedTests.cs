@@ -196,6 +196,35 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains(" on " + created.ToString("G"), html);
         }
 
+        /// <summary>The preferences page's time zone box offers the zones the page takes (its list), and one picked from them is saved.</summary>
+        [Fact]
+        public void UserPreferencesPage_TimeZonePickedFromItsSuggestions_IsSaved()
+        {
+            var name = "tzpick-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            Func<HttpContext, IHttpHandler> route = ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            };
+            var page = PageHost.Run(null, "GET", "/users/preferences", null, route);
+
+            var box = Regex.Match(page, "<input[^>]* list=\"([^\"]+)\"[^>]* name=\"([^\"]+)\"");
+            var offered = Regex.Match(page, "<datalist id=\"" + Regex.Escape(box.Groups[1].Value) + "\">(.*?)</datalist>").Groups[1].Value;
+            var tokyo = TimeZoneInfo.FindSystemTimeZoneById("Asia/Tokyo").DisplayName;
+            Assert.Contains("<option value=\"" + tokyo + "\">", offered);
+
+            var form = new NameValueCollection
+            {
+                ["__EVENTTARGET"] = Regex.Match(HttpUtility.HtmlDecode(page), @"__doPostBack\('([^']+)'").Groups[1].Value,
+                ["__EVENTARGUMENT"] = string.Empty,
+                [box.Groups[2].Value] = tokyo
+            };
+            PageHost.Run(null, "POST", "/users/preferences", form, route);
+            var saved = DB.UserConfiguration_GetUserConfiguration(name).Single(c => c.Key_Name == "TimeZone").Value_Text;
+            Assert.Equal(tokyo, TimeZoneInfo.FindSystemTimeZoneById(saved).DisplayName);
+        }
+
         /// <summary>The configuration file list's data method gives each file's instances and versions, and offers Deploy.</summary>
         [Fact]
         public void ConfigurationFileList_GivesEachFilesInstancesAndVersions()

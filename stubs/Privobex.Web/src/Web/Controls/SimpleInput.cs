@@ -108,6 +108,7 @@ namespace Privobex.Web.Controls
             this.Attributes["maxlength"] = this.MaxLength > 0 ? this.MaxLength.ToString(System.Globalization.CultureInfo.InvariantCulture) : null;
             this.Attributes["pattern"] = string.IsNullOrEmpty(this.Pattern) ? null : this.Pattern;
             this.Attributes["readonly"] = this.ReadOnly ? "readonly" : null;
+            this.Attributes["list"] = this.AutoCompleteValues == null ? null : name + "-suggestions";
             var lookup = this.GetAutoCompleteValues;
             var lookupWithContext = this.GetAutoCompleteValuesWithContext;
             this.Attributes["data-autocomplete-url"] = lookup == null && lookupWithContext == null ? null : Handlers.DynamicHttpHandling.GetProcessRequestDelegateUrl((Handlers.ProcessRequestDelegate)(context =>
@@ -123,6 +124,7 @@ namespace Privobex.Web.Controls
         {
             this.SetInputAttributes();
             base.Render(writer);
+            WriteSuggestions(writer, this.Attributes["list"], this.AutoCompleteValues);
             this.WriteMessage(writer);
         }
 
@@ -132,7 +134,19 @@ namespace Privobex.Web.Controls
                 return;
             this.SetInputAttributes();
             base.WriteHtml(writer);
+            WriteSuggestions(writer, this.Attributes["list"], this.AutoCompleteValues);
             this.WriteMessage(writer);
+        }
+
+        /// <summary>Writes the suggestions as the &lt;datalist&gt; an input names in its list attribute; nothing when there are none.</summary>
+        internal static void WriteSuggestions(System.IO.TextWriter writer, string id, IEnumerable<string> values)
+        {
+            if (values == null)
+                return;
+            writer.Write("<datalist id=\"" + System.Web.HttpUtility.HtmlAttributeEncode(id) + "\">");
+            foreach (var value in values.Distinct())
+                writer.Write("<option value=\"" + System.Web.HttpUtility.HtmlAttributeEncode(value) + "\"></option>");
+            writer.Write("</datalist>");
         }
 
         private void WriteMessage(System.IO.TextWriter writer)

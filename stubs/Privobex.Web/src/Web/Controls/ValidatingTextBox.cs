@@ -142,6 +142,8 @@ namespace Privobex.Web.Controls
                 writer.AddAttribute("required", "required");
             if (!this.AllowBrowserAutoComplete)
                 writer.AddAttribute("autocomplete", "off");
+            if (this.AutoCompleteValues != null)
+                writer.AddAttribute("list", this.UniqueID + "-suggestions");
             base.AddAttributesToRender(writer);
         }
 
@@ -157,6 +159,7 @@ namespace Privobex.Web.Controls
                 base.Render(writer);
                 this.RenderValidatorText(writer);
             }
+            SimpleInput.WriteSuggestions(writer, this.UniqueID + "-suggestions", this.AutoCompleteValues);
             using (var slim = new SlimHtmlTextWriter(writer, writer.Indent))
                 this.PostRender(slim);
         }
@@ -191,6 +194,8 @@ namespace Privobex.Web.Controls
                 writer.WriteAttribute("class", this.CssClass, true);
             if (!string.IsNullOrEmpty(this.DefaultText))
                 writer.WriteAttribute("placeholder", this.DefaultText, true);
+            if (this.AutoCompleteValues != null)
+                writer.WriteAttribute("list", this.UniqueID + "-suggestions", true);
             if (multiline)
             {
                 writer.Write('>');
