@@ -87,8 +87,8 @@ namespace Privobex.BuildMaster.Web.Tests
         public void OperationEditor_OffersStoredCredentialsOfTheOperationsType()
         {
             var suffix = System.Guid.NewGuid().ToString("N").Substring(0, 8);
-            DB.Credentials_CreateOrUpdateCredential("up-" + suffix, null, null, "UsernamePassword", "<x/>", null);
-            DB.Credentials_CreateOrUpdateCredential("key-" + suffix, null, null, "PrivateKey", "<x/>", null);
+            DB.Credentials_CreateOrUpdateCredential("up-" + suffix, null, null, "UsernamePassword", Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new UsernamePasswordCredentials()), null);
+            DB.Credentials_CreateOrUpdateCredential("key-" + suffix, null, null, "PrivateKey", Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new PrivateKeyCredentials()), null);
             var statement = new ActionStatement("Connect", new Dictionary<string, string> { ["Host"] = "h" }, null, new Dictionary<string, RuntimeVariableName> { ["Status"] = RuntimeVariableName.Parse("$s") });
 
             var context = OperationEditor.FromOperationType(typeof(ConnectOperation), new PlanContext()).CreateDpContextInvocation(statement);
