@@ -88,6 +88,27 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.True((await model.CanPromoteAsync("Production")).Success);
         }
 
+        /// <summary>
+        /// The promote page's "Do not deploy (advance to next stage only)" completes the build's promotion to the stage
+        /// without a deployment, so the build can then be deployed to the next stage.
+        /// </summary>
+        [Fact]
+        public async System.Threading.Tasks.Task PromotePage_AdvanceOnly_LetsTheBuildGoOnToTheNextStage()
+        {
+            var appId = DB.Applications_CreateApplication("advance-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }, new PipelineStage { Name = "Testing" }] }.ToJson());
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+            var url = $"/builds/promote?ApplicationId={appId}&ReleaseNumber=1.0&BuildNumber={DB.Builds_GetBuildById(buildId).Build_Number}&PipelineStage=Integration";
+            var page = AsAdmin("GET", url, null, out _);
+
+            var mode = Regex.Match(page, "<select id=\"([^\"]+)\"[^>]*>\\s*<option value=\"now\"").Groups[1].Value;
+            AsAdmin("POST", url, PostBack(page, "Deploy Build", new NameValueCollection { [mode] = "never" }), out int status);
+
+            Assert.Equal(200, status);
+            Assert.True((await new DataModels.BuildModel(buildId).CanPromoteAsync("Testing")).Success);
+        }
+
         /// <summary>The repository monitor editor's help text links the cron format's documentation (its HTML written as HTML).</summary>
         [Fact]
         public void RepositoryMonitorEditor_HelpText_LinksTheCronDocumentation()

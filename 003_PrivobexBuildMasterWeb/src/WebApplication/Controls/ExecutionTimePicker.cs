@@ -48,6 +48,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             get { return ddlMode.SelectedValue == "now"; }
         }
         /// <summary>
+        /// True for "never": the build advances to the stage without a deployment.
+        /// </summary>
+        public bool DoNotExecute => ddlMode.SelectedValue == "never";
+        /// <summary>
         /// "now" gives the current UTC time; "later" without a date, and "never", give null.
         /// </summary>
         public DateTime? SelectedExecutionStartTime

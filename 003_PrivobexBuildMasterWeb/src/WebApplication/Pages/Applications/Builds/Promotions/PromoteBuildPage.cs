@@ -133,6 +133,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
                 else
                 {
                     executionIds = new int[0];
+                    // Advanced without a deployment: the stage counts as completed, so the build can go on to the next.
+                    if (ctlExecutionTimePicker.DoNotExecute)
+                        DB.Builds_CompletePromotion(promotionId, Domains.PromotionStatus.Completed, null);
                 }
 
                 // The requirement verifier runs after every promotion, with or without executions,
