@@ -66,6 +66,13 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Matches("(?s)<td[^>]*>Security_ManageUsers</td>.*" + user, Get("/administration/security/tasks"));
         }
 
+        /// <summary>With no severity in the address, the error log's severity list shows the page's default (Warning, its option of the empty value).</summary>
+        [Fact]
+        public void ErrorLogPage_WithNoSeverityGiven_ShowsWarningChosen()
+        {
+            Assert.Contains("<option value=\"\" selected=\"selected\">Warning</option>", Get("/administration/error-log"));
+        }
+
         /// <summary>The package source page's "create..." link carries its credential types (a string array argument) to a page that opens.</summary>
         [Fact]
         public void EditPackageSourcePage_CreateCredentialLinkOpens()

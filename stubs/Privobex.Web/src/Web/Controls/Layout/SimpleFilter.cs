@@ -7,8 +7,9 @@ using Privobex.Web.Controls.SimpleHtml;
 namespace Privobex.Web.Controls.Layout
 {
     /// <summary>
-    /// Filter fields over a list: each named control shows the value the query string gives under its name and, when
-    /// changed, reloads the page with its new value there.
+    /// Filter fields over a list: each named control shows the value the query string gives under its name (a list with
+    /// no value there, its option of the empty value, which the page reads as its default) and, when changed, reloads
+    /// the page with its new value there.
     /// </summary>
     public class SimpleFilter : Div, IEnumerable
     {
@@ -35,8 +36,8 @@ namespace Privobex.Web.Controls.Layout
             foreach (var field in this.fields)
             {
                 var current = HttpContext.Current?.Request.QueryString[field.Key];
-                if (current != null && field.Value is Select select)
-                    select.SelectedValue = current;
+                if (field.Value is Select select && (current != null || select.Items.Any(o => o.Value == string.Empty)))
+                    select.SelectedValue = current ?? string.Empty;
                 else if (current != null && field.Value is SimpleInput input)
                     input.Value = current;
                 var span = new Span(field.Value) { Class = "filter-field" };
