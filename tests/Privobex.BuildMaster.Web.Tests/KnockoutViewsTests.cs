@@ -115,6 +115,18 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("\"hiddenFieldName\":\"ctlJsonResult\",\"hideScope\":false,\"appContext\":true", html);
         }
 
+        /// <summary>A list variable opens with its @ prefix, from which the save takes its type (without it, saving made it a text one).</summary>
+        [Fact]
+        public void CreateOrEditVariablePage_OpensAListVariableWithItsPrefix()
+        {
+            var appId = DB.Applications_CreateApplication("knockout-list-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            var id = DB.Variables_CreateOrUpdateVariable("Hosts", "V", PrivobexLib.UTF8Encoding.GetBytes("@(a, b)"), Application_Id: appId).Value;
+
+            var html = Get("/variables/edit?VariableId=" + id);
+
+            Assert.Contains("\"name\":\"@Hosts\"", html);
+        }
+
         /// <summary>The editors' fields are named after their place in the page, the same on the postback that reads them.</summary>
         [Fact]
         public void EditReleaseTemplatePage_StartsTheVariableEditorsAndTheDeployablesPickerOnTheirOwnFields()

@@ -295,7 +295,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
             {
                 this.sensitive = variable.Sensitive;
                 this.evaluateVariables = variable.EvaluateVariables;
-                this.name = variable.Name.Name;
+                this.name = variable.Name.ToString();
                 this.environmentId = variable.EnvironmentId;
                 this.roleId = variable.ServerRoleId;
                 this.serverId = variable.ServerId;
