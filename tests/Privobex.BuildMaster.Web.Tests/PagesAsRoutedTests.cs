@@ -183,6 +183,38 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.IsAssignableFrom<SecurityException>(Check(otherId)?.InnerException);
         }
 
+        /// <summary>
+        /// The build page links its deploy to a stage for a user granted the promote task only in the stage's
+        /// environment, as the promote page it opens allows; not to a stage in another environment.
+        /// </summary>
+        [Fact]
+        public void BuildPage_ForAUserGrantedDeployInOneEnvironment_LinksTheDeployThere()
+        {
+            var name = "gene-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var envId = DB.Environments_CreateOrUpdateEnvironment(name).Value;
+            DB.Environments_CreateOrUpdateEnvironment(name + "-other");
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            var roleId = DB.Security_CreateOrUpdateRole(null, name, null, ((int)Privobex.Security.BuildMasterSecuredTask.PromoteBuild).ToString()).Value;
+            DB.Security_AddPrivilege(null, null, name, "U", roleId, null, null, envId, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+
+            string Page(string environmentName)
+            {
+                var stage = new PipelineStage { Name = "Integration", Targets = [new PipelineStageTarget { EnvironmentName = environmentName }] };
+                RaftItems.WriteItem(RaftItemType.Pipeline, appId, environmentName, new Pipeline { Name = environmentName, Stages = [stage] }.ToJson());
+                var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, null, null, [], environmentName, null, null).Value;
+                return PageHost.Run(null, "GET", "/builds/build?BuildId=" + buildId, null, ctx =>
+                {
+                    WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                    return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+                });
+            }
+
+            Assert.Contains("PipelineStage=Integration\"", Page(name));
+            Assert.DoesNotContain("PipelineStage=Integration\"", Page(name + "-other"));
+        }
+
         /// <summary>A variable's name on its application's variable list opens that variable's editor.</summary>
         [Fact]
         public void ApplicationVariablesPage_LinksEachVariableToItsEditor()

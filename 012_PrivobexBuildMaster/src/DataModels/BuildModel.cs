@@ -155,20 +155,22 @@ public sealed class BuildModel
     }
 
     /// <summary>
-    /// Whether the current user may deploy the build to the stage: promote builds of the application, in each
-    /// environment the stage's targets deploy to.
+    /// Whether the current user may deploy the build to the stage, as the promote page checks: promote builds of
+    /// the application in each environment the stage's targets deploy to, or in the application when they name none.
     /// </summary>
     public bool CanPerformDeploy(string stageName)
     {
         var stage = this.Pipeline?.TryGetStage(stageName);
-        if (stage == null || !WebUserContext.CanPerformTask(BuildMasterSecuredTask.PromoteBuild, applicationId: this.Build.Application_Id))
+        if (stage == null)
             return false;
 
         var environments = this.overview.Value.Environments_Extended;
-        return stage.Targets
-            .Where(t => !string.IsNullOrEmpty(t.EnvironmentName))
+        var environmentIds = stage.Targets
             .Select(t => environments.FirstOrDefault(e => string.Equals(e.Environment_Name, t.EnvironmentName, StringComparison.OrdinalIgnoreCase))?.Environment_Id)
-            .All(id => id == null || WebUserContext.CanPerformTask(BuildMasterSecuredTask.PromoteBuild, applicationId: this.Build.Application_Id, environmentId: id));
+            .OfType<int>().ToList();
+        return environmentIds.Count == 0
+            ? WebUserContext.CanPerformTask(BuildMasterSecuredTask.PromoteBuild, applicationId: this.Build.Application_Id)
+            : environmentIds.All(id => WebUserContext.CanPerformTask(BuildMasterSecuredTask.PromoteBuild, applicationId: this.Build.Application_Id, environmentId: id));
     }
 
     /// <summary>Whether the current user may deploy the build to the stage without its approvals.</summary>
