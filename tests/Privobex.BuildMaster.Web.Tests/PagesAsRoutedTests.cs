@@ -215,6 +215,40 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.DoesNotContain("PipelineStage=Integration\"", Page(name + "-other"));
         }
 
+        /// <summary>
+        /// The variable editor, for a user granted the Administer role for one application, opens for that application's
+        /// variables and is refused for an environment's or an application group's, which the grant does not reach.
+        /// </summary>
+        [Fact]
+        public void VariableEditor_ForAUserGrantedOneApplication_IsRefusedAnEnvironmentOrGroup()
+        {
+            var name = "hank-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var envId = DB.Environments_CreateOrUpdateEnvironment(name).Value;
+            var groupId = DB.Context.Default.ApplicationGroups_GetOrCreateApplicationGroup(name).Value;
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetRoles().Single(r => r.Role_Name == "Administer").Role_Id, null, appId, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+
+            Exception Check(string query)
+            {
+                Exception refused = null;
+                PageHost.Run(null, "GET", "/variables/edit?" + query, null, ctx =>
+                {
+                    WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                    ctx.Handler = Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+                    Privobex.Web.HttpArgs.HttpArgumentProvider.InitializeArguments(ctx.Handler, ctx);
+                    refused = Record.Exception(() => ValidateSecurityTasks(ctx));
+                    return new DelegatingHttpHandler(c => { });
+                });
+                return refused;
+            }
+
+            Assert.Null(Check("ApplicationId=" + appId));
+            Assert.IsAssignableFrom<SecurityException>(Check("EnvironmentId=" + envId)?.InnerException);
+            Assert.IsAssignableFrom<SecurityException>(Check("ApplicationGroupId=" + groupId)?.InnerException);
+        }
+
         /// <summary>A variable's name on its application's variable list opens that variable's editor.</summary>
         [Fact]
         public void ApplicationVariablesPage_LinksEachVariableToItsEditor()

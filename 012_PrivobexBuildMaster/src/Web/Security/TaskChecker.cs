@@ -386,10 +386,9 @@ namespace Privobex.BuildMaster.Web.Security
             {
                 foreach (var p in this.privileges)
                 {
-                    // An environment check alone would also accept an unscoped-environment rule
-                    // that is app-scoped. The OR adds fully unscoped rules explicitly, but the
-                    // first test already admits any EnvironmentId 0 rule.
-                    if (environmentChecker.PrivilegeApplies(p, environmentId) || (p.ApplicationGroupId | p.ApplicationId | p.EnvironmentId) == 0)
+                    // A rule scoped to this environment (or an ancestor), or a fully unscoped rule:
+                    // an application-scoped rule with no environment does not reach an environment.
+                    if ((p.EnvironmentId != 0 && environmentChecker.PrivilegeApplies(p, environmentId)) || (p.ApplicationGroupId | p.ApplicationId | p.EnvironmentId) == 0)
                         return p.Id;
                 }
 
@@ -399,7 +398,8 @@ namespace Privobex.BuildMaster.Web.Security
             {
                 foreach (var p in this.privileges)
                 {
-                    if (appGroupChecker.PrivilegeApplies(p, applicationGroupId) || (p.ApplicationGroupId | p.ApplicationId | p.EnvironmentId) == 0)
+                    // A rule scoped to this group (or an ancestor), or a fully unscoped rule.
+                    if ((p.ApplicationGroupId != 0 && appGroupChecker.PrivilegeApplies(p, applicationGroupId)) || (p.ApplicationGroupId | p.ApplicationId | p.EnvironmentId) == 0)
                         return p.Id;
                 }
 
