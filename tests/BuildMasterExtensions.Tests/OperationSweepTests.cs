@@ -3,6 +3,7 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.TableTypes;
 using Privobex.BuildMaster.DataModels;
 using Privobex.BuildMaster.Execution;
+using Privobex.BuildMaster.Extensibility.Agents.Local;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Rafts;
 using Privobex.BuildMaster.Windows.ServiceApplication;
@@ -10,6 +11,7 @@ using Privobex.Data;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Parser;
 using Privobex.Extensibility.RaftRepositories;
+using Privobex.Serialization;
 using Xunit;
 
 namespace BuildMasterExtensions.Tests;
@@ -42,6 +44,21 @@ public sealed class OperationSweepTests : IClassFixture<ExtensionsFixture>
         // the execution pages' tabs and the in-progress page list the stage and its targets from either one
         Assert.Equal([stage.Execution_Id, target], DB.Executions_GetExecutionAndRelated(target).Select(e => e.Execution_Id).OrderBy(i => i));
         Assert.Equal([stage.Execution_Id, target], DB.Executions_GetExecutionAndRelated(stage.Execution_Id).Select(e => e.Execution_Id).OrderBy(i => i));
+    }
+
+    [Fact]
+    public async Task ReleaseNotesFileIsWrittenFromItsTemplate()
+    {
+        var (_, stage) = NewStageDeployment();
+        var target = DB.Executions_GetExecution(DB.Builds_InitiateBuildExecution(stage.Promotion_Id, "Deploy", null, null, 0, stage.Execution_Id).Value);
+        var server = "local-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Servers_CreateOrUpdateServer(server, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        var file = Path.Combine(Path.GetTempPath(), "bm-notes-" + Guid.NewGuid().ToString("N") + ".html");
+
+        var (status, log) = await RunPlanAsync(target, $"for server {server}\n{{\n    Generate-ReleaseNotes (Name: {file});\n}}");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Contains("<h1>", File.ReadAllText(file));
     }
 
     /// <summary>A build of a new application's release, promoted to its pipeline's Build stage, and that stage's deployment execution.</summary>
