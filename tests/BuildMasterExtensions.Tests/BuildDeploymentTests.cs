@@ -139,6 +139,18 @@ public sealed class BuildDeploymentTests : IClassFixture<ExtensionsFixture>
         Assert.Contains("It starts now.", mail);
     }
 
+    [Fact]
+    public async Task EmailOfOnlyASubjectIsSent()
+    {
+        var (_, stageExecution) = NewStageDeployment(new PipelineStage { Name = "Production" });
+        using var smtp = new SmtpSink();
+
+        var (status, log) = await RunPlanAsync(stageExecution, "Send-Email (To: ops@test.local, Subject: Nightly done);");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Contains("Subject: Nightly done", Assert.Single(smtp.Messages));
+    }
+
     /// <summary>A build of a release whose pipeline has the stages, promoted to the first, and its stage deployment execution.</summary>
     private static (int BuildId, Privobex.BuildMaster.Data.Tables.Executions_Extended StageExecution) NewStageDeployment(params PipelineStage[] stages)
     {

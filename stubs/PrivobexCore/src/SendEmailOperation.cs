@@ -35,7 +35,7 @@ public sealed class SendEmailOperation : ExecuteOperation
         using var message = BuildMasterSmtpClient.CreateMailMessage([]);
         message.To.Add(this.To);
         message.Subject = this.Subject;
-        message.Body = this.Body;
+        message.Body = this.Body ?? string.Empty;
         await client.SendMailAsync(message);
     }
 }
