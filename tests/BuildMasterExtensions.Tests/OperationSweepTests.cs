@@ -61,6 +61,19 @@ public sealed class OperationSweepTests : IClassFixture<ExtensionsFixture>
         Assert.Contains("<h1>", File.ReadAllText(file));
     }
 
+    [Fact]
+    public async Task InvokeScriptRunsAPlanOfThePlansPage()
+    {
+        var (_, execution) = NewStageDeployment();
+        var name = "helper-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        RaftItems.WriteItem(RaftItemType.Plan, execution.Application_Id.Value, name, "Log-Information \"helper ran\";");
+
+        var (status, log) = await RunPlanAsync(execution, $"Invoke-Script {name};");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Contains("helper ran", log);
+    }
+
     /// <summary>A build of a new application's release, promoted to its pipeline's Build stage, and that stage's deployment execution.</summary>
     private static (int BuildId, Privobex.BuildMaster.Data.Tables.Executions_Extended Execution) NewStageDeployment()
     {

@@ -220,7 +220,7 @@ public abstract class InvokeScriptOperationBase : ExecuteOperation
 
     protected Task<byte[]?> GetPlanAsync(string planName, IOperationExecutionContext context)
     {
-        return this.GetPlanAsync(planName, context, RaftItemType.Script);
+        return this.GetPlanAsync(planName, context, RaftItemType.DeploymentPlan);
     }
     protected Task<byte[]?> GetModuleAsync(string planName, IOperationExecutionContext context)
     {
