@@ -74,6 +74,16 @@ public sealed class OperationSweepTests : IClassFixture<ExtensionsFixture>
         Assert.Contains("helper ran", log);
     }
 
+    [Fact]
+    public async Task FailingFunctionOutsideAnOperationIsCaught()
+    {
+        var (_, execution) = NewStageDeployment();
+
+        var (_, log) = await RunPlanAsync(execution, "try\n{\n    foreach $App in @ApplicationsInGroup(no-such-group) { }\n}\ncatch\n{\n    Log-Information caught;\n}");
+
+        Assert.Contains("caught", log);
+    }
+
     /// <summary>A build of a new application's release, promoted to its pipeline's Build stage, and that stage's deployment execution.</summary>
     private static (int BuildId, Privobex.BuildMaster.Data.Tables.Executions_Extended Execution) NewStageDeployment()
     {

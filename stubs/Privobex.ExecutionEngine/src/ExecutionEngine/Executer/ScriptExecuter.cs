@@ -457,7 +457,7 @@ namespace Privobex.ExecutionEngine.Executer
             {
                 throw this.Fail(scope, ExecutionStatus.Error, ex.Message);
             }
-            catch (ExecutionFailureException ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException && scope.CancellationToken.IsCancellationRequested))
             {
                 throw this.Fail(scope, ex);
             }
