@@ -414,7 +414,7 @@ CREATE FUNCTION "Builds_GetBuilds"("Application_Id" integer, "Release_Number" va
 RETURNS SETOF "Builds_Extended"
 LANGUAGE sql STABLE AS $$
     SELECT * FROM "Builds_Extended" B
-     WHERE ($1 IS NULL OR B."Application_Id" = $1) AND ($2 IS NULL OR B."Release_Number" = $2) AND ($3 IS NULL OR B."BuildStatus_Name" = $3)
+     WHERE ($1 IS NULL OR B."Application_Id" = $1) AND ($2 IS NULL OR B."Release_Number" = $2) AND ($3 IS NULL OR lower(B."BuildStatus_Name") = lower($3))
      ORDER BY B."Build_Id" DESC
      LIMIT $4
 $$;

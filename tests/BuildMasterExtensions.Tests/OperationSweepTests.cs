@@ -84,6 +84,16 @@ public sealed class OperationSweepTests : IClassFixture<ExtensionsFixture>
         Assert.Contains("caught", log);
     }
 
+    [Fact]
+    public async Task BuildsInReleaseFiltersByTheStatusAsItsHelpWritesIt()
+    {
+        var (_, execution) = NewStageDeployment();
+
+        var (_, log) = await RunPlanAsync(execution, "foreach $B in @BuildsInRelease(1.0, $ApplicationName, active)\n{\n    Log-Information \"build $B\";\n}");
+
+        Assert.Contains("build 1", log);
+    }
+
     /// <summary>A build of a new application's release, promoted to its pipeline's Build stage, and that stage's deployment execution.</summary>
     private static (int BuildId, Privobex.BuildMaster.Data.Tables.Executions_Extended Execution) NewStageDeployment()
     {
