@@ -34,6 +34,24 @@ namespace Privobex.BuildMaster.Web.Tests
                 Assert.Contains(JArray.Parse(body), a => (string)a["Application_Name"] == "json-app-" + suffix);
             }
         }
+
+        /// <summary>A binary argument (a variable's value) is given in base64, as the API's byte[] arguments are.</summary>
+        [Fact]
+        public async Task JsonApi_TakesABinaryArgumentInBase64()
+        {
+            var suffix = System.Guid.NewGuid().ToString("N").Substring(0, 10);
+            DB.ApiKeys_CreateOrUpdateApiKey("json-" + suffix, null, Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowNativeApi = true }));
+            var appId = DB.Applications_CreateApplication("json-app-" + suffix);
+
+            using (var host = new PipelineTests.WebHost(typeof(JsonApiWebModule)))
+            {
+                var form = new System.Collections.Generic.Dictionary<string, string> { ["Variable_Name"] = "Bin", ["ValueType_Code"] = "S", ["Variable_Value"] = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("v1")), ["Application_Id"] = appId.ToString() };
+                var (status, body) = await host.SendAsync(HttpMethod.Post, "api/json/Variables_CreateOrUpdateVariable", header: ("X-ApiKey", "json-" + suffix), form: form);
+
+                Assert.True(status == HttpStatusCode.OK, body);
+                Assert.Contains(DB.Variables_GetVariablesForScope(null, null, null, null, appId), v => v.Variable_Name == "Bin" && System.Text.Encoding.UTF8.GetString(v.Variable_Value) == "v1");
+            }
+        }
     }
 
     /// <summary>What the web application's module does on its first request for the API: the key-secured handlers'

@@ -93,7 +93,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api
                         val = null; // they may want to see an error (SQL or otherwise)
                 }
 
-                vals[i] = val;
+                vals[i] = val is byte[] bytes && param.ParameterType == typeof(Privobex.Data.VarBinaryInput) ? (Privobex.Data.VarBinaryInput)bytes : val;
             }
             return vals;
         }

@@ -9,7 +9,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api
         public ApiMethodParameterInfo(ParameterInfo p, bool isOut = false)
         {
             this.Name = p.Name;
-            this.Type = p.ParameterType;
+            this.Type = p.ParameterType == typeof(VarBinaryInput) ? typeof(byte[]) : p.ParameterType; // binary arguments come as base64, as byte[]
             this.HasDefaultValue = p.HasDefaultValue;
             if (p.HasDefaultValue)
                 this.DefaultValue = p.DefaultValue;
