@@ -94,6 +94,20 @@ public sealed class OperationSweepTests : IClassFixture<ExtensionsFixture>
         Assert.Contains("build 1", log);
     }
 
+    [Fact]
+    public async Task ServerVariableResolvesInABlockOnItsServer()
+    {
+        var (_, execution) = NewStageDeployment();
+        var server = "var-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        var serverId = DB.Servers_CreateOrUpdateServer(server, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        DB.Variables_CreateOrUpdateVariable("SrvVar", "S", PrivobexLib.UTF8Encoding.GetBytes("on server"), Server_Id: serverId);
+
+        var (status, log) = await RunPlanAsync(execution, $"for server {server}\n{{\n    Log-Information \"srv $SrvVar\";\n}}");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Contains("srv on server", log);
+    }
+
     /// <summary>A build of a new application's release, promoted to its pipeline's Build stage, and that stage's deployment execution.</summary>
     private static (int BuildId, Privobex.BuildMaster.Data.Tables.Executions_Extended Execution) NewStageDeployment()
     {

@@ -27,6 +27,7 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
 {
     private readonly ConcurrentDictionary<string, Task<BuildMasterAgent>> agents = new(StringComparer.OrdinalIgnoreCase);
     private readonly Lazy<BuildMasterVariableEvaluationContext> variables;
+    private readonly ConcurrentDictionary<string, BuildMasterVariableEvaluationContext> serverVariables = new(StringComparer.OrdinalIgnoreCase);
     private readonly Lazy<int?> applicationGroupId;
     private volatile RunningOperation currentOperation;
 
@@ -90,8 +91,14 @@ public sealed class PlanExecutionHost : ExecutionHost, IBuildMasterContext, IDis
         );
     }
 
-    /// <summary>Build, release and configuration variables in the execution's scope.</summary>
-    public override RuntimeValue? TryGetVariableValue(RuntimeVariableName variableName, IExecuterContext context) => this.variables.Value.TryGetVariableValue(variableName);
+    /// <summary>Build, release and configuration variables in the execution's scope; on a server (the block's, else the execution's), that server's too.</summary>
+    public override RuntimeValue? TryGetVariableValue(RuntimeVariableName variableName, IExecuterContext context)
+    {
+        var server = context?.GetContextValue("server") ?? this.DefaultServerName;
+        return (string.IsNullOrEmpty(server) ? this.variables.Value : this.serverVariables.GetOrAdd(server, n => new BuildMasterVariableEvaluationContext(new SimpleBuildMasterContext(
+            this.ApplicationGroupId, this.ApplicationId, executionId: this.ExecutionId, environmentId: this.EnvironmentId, serverId: DB.Servers_GetServerByName(n)?.Server_Id ?? this.ServerId,
+            promotionId: this.PromotionId, releaseId: this.ReleaseId, buildId: this.BuildId, pipelineStageName: this.PipelineStageName)))).TryGetVariableValue(variableName);
+    }
 
     public override IExecutableOperation TryGetOperation(QualifiedName operationName)
     {
