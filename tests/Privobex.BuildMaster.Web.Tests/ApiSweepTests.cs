@@ -40,6 +40,25 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal("v1", Encoding.UTF8.GetString(variable.Variable_Value));
         }
 
+        /// <summary>
+        /// The scoped variables are listed under the names their write reads, so a group's variable listed by
+        /// GET scoped/all keeps its group when the list is posted back.
+        /// </summary>
+        [Fact]
+        public async Task VariablesApi_ScopedAll_ListsAGroupsVariableUnderTheNameItsWriteReads()
+        {
+            var name = "api-sweep-" + Guid.NewGuid().ToString("N");
+            DB.ApiKeys_CreateOrUpdateApiKey(name, null, Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowVariablesManagementApi = true }));
+            var groupId = DB.ApplicationGroups_CreateOrUpdateApplicationGroup(null, name, null).Value;
+            DB.Variables_CreateOrUpdateVariable("GroupVar", "S", Encoding.UTF8.GetBytes("g1"), ApplicationGroup_Id: groupId);
+            var (client, _) = this.host.CreateClient();
+            client.DefaultRequestHeaders.Add("X-ApiKey", name);
+
+            var listed = await client.GetStringAsync("/api/variables/scoped/all");
+
+            Assert.Contains("\"application-group\":\"" + name + "\"", listed);
+        }
+
         /// <summary>The scope resolver's refusal of an unknown environment is answered with its own status (400).</summary>
         [Fact]
         public async Task VariablesApi_ScopedSingle_WithAnUnknownEnvironment_Answers400()

@@ -268,7 +268,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                                 jsonWriter.WritePropertyName("application");
                                 jsonWriter.WriteValue(application);
 
-                                jsonWriter.WritePropertyName("applicationGroup");
+                                jsonWriter.WritePropertyName("application-group");
                                 jsonWriter.WriteValue(applicationGroup);
 
                                 jsonWriter.WriteEndObject();
