@@ -139,6 +139,21 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.NotEmpty(DB.Users_GetUser(name).Users);
         }
 
+        /// <summary>The request module's task check of the page at the URL for the user; null when it passes.</summary>
+        private static Exception CheckAs(string name, string url)
+        {
+            Exception refused = null;
+            PageHost.Run(null, "GET", url, null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                ctx.Handler = Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+                Privobex.Web.HttpArgs.HttpArgumentProvider.InitializeArguments(ctx.Handler, ctx);
+                refused = Record.Exception(() => ValidateSecurityTasks(ctx));
+                return new DelegatingHttpHandler(c => { });
+            });
+            return refused;
+        }
+
         /// <summary>
         /// Create Release, which gives its application as IScopedByApplication, is checked against that application: a user
         /// granted the Administer role for one application passes the module's check there and is refused it for another.
@@ -153,19 +168,7 @@ namespace Privobex.BuildMaster.Web.Tests
             DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetRoles().Single(r => r.Role_Name == "Administer").Role_Id, null, appId, null, "G");
             Privobex.Security.UserContext.InvalidateCache();
 
-            Exception Check(int applicationId)
-            {
-                Exception refused = null;
-                PageHost.Run(null, "GET", "/releases/edit?ApplicationId=" + applicationId, null, ctx =>
-                {
-                    WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
-                    ctx.Handler = Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
-                    Privobex.Web.HttpArgs.HttpArgumentProvider.InitializeArguments(ctx.Handler, ctx);
-                    refused = Record.Exception(() => ValidateSecurityTasks(ctx));
-                    return new DelegatingHttpHandler(c => { });
-                });
-                return refused;
-            }
+            Exception Check(int applicationId) => CheckAs(name, "/releases/edit?ApplicationId=" + applicationId);
 
             Assert.Null(Check(appId));
             Assert.IsAssignableFrom<SecurityException>(Check(otherId)?.InnerException);
@@ -185,20 +188,7 @@ namespace Privobex.BuildMaster.Web.Tests
             DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetRoles().Single(r => r.Role_Name == "Administer").Role_Id, null, appId, null, "G");
             Privobex.Security.UserContext.InvalidateCache();
 
-            Exception Check(int applicationId)
-            {
-                var scriptId = DB.ScriptAssets_CreateOrUpdateScript("check.ps1", applicationId, [], null, null, null).Value;
-                Exception refused = null;
-                PageHost.Run(null, "GET", "/scripts/edit-powershell?ScriptAssetId=" + scriptId, null, ctx =>
-                {
-                    WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
-                    ctx.Handler = Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
-                    Privobex.Web.HttpArgs.HttpArgumentProvider.InitializeArguments(ctx.Handler, ctx);
-                    refused = Record.Exception(() => ValidateSecurityTasks(ctx));
-                    return new DelegatingHttpHandler(c => { });
-                });
-                return refused;
-            }
+            Exception Check(int applicationId) => CheckAs(name, "/scripts/edit-powershell?ScriptAssetId=" + DB.ScriptAssets_CreateOrUpdateScript("check.ps1", applicationId, [], null, null, null).Value);
 
             Assert.Null(Check(appId));
             Assert.IsAssignableFrom<SecurityException>(Check(otherId)?.InnerException);
@@ -251,19 +241,7 @@ namespace Privobex.BuildMaster.Web.Tests
             DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetRoles().Single(r => r.Role_Name == "Administer").Role_Id, null, appId, null, "G");
             Privobex.Security.UserContext.InvalidateCache();
 
-            Exception Check(string query)
-            {
-                Exception refused = null;
-                PageHost.Run(null, "GET", "/variables/edit?" + query, null, ctx =>
-                {
-                    WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
-                    ctx.Handler = Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
-                    Privobex.Web.HttpArgs.HttpArgumentProvider.InitializeArguments(ctx.Handler, ctx);
-                    refused = Record.Exception(() => ValidateSecurityTasks(ctx));
-                    return new DelegatingHttpHandler(c => { });
-                });
-                return refused;
-            }
+            Exception Check(string query) => CheckAs(name, "/variables/edit?" + query);
 
             Assert.Null(Check("ApplicationId=" + appId));
             Assert.IsAssignableFrom<SecurityException>(Check("EnvironmentId=" + envId)?.InnerException);
