@@ -165,8 +165,8 @@ namespace Privobex.BuildMaster.Web.Controls
         [System.Obsolete("Use ValidLevel")]
         public bool IsValid
         {
-            get { return (this.ValidLevel == ActionEditorValidLevels.Error); }
-            set { this.ValidLevel = ActionEditorValidLevels.Error; }
+            get { return (this.ValidLevel != ActionEditorValidLevels.Error); }
+            set { this.ValidLevel = value ? ActionEditorValidLevels.Valid : ActionEditorValidLevels.Error; }
         }
         [System.Obsolete("Use ValidLevel")]
         public bool IssueWarning
