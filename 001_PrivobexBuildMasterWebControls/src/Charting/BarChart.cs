@@ -47,9 +47,12 @@ namespace Privobex.BuildMaster.Web.Controls.Charting
                 foreach (object item in series.DataX ?? new object[0])
                 {
                     if (writeDelimeter2) { writer.Write(','); }
-                    // Strings are quoted and encoded; any other item is written as its text form,
-                    // unquoted.
-                    if (item is string) { writer.Write("\"{0}\"", HttpUtility.JavaScriptStringEncode((string)item)); } else { writer.Write(item); }
+                    // Strings are quoted and encoded, dates become script Date objects and booleans
+                    // script literals; any other item is written as its text form, unquoted.
+                    if (item is string) { writer.Write("\"{0}\"", HttpUtility.JavaScriptStringEncode((string)item)); }
+                    else if (item is DateTime) { var d = (DateTime)item; writer.Write("new Date({0},{1},{2},{3},{4},{5},{6})", d.Year, d.Month - 1, d.Day, d.Hour, d.Minute, d.Second, d.Millisecond); }
+                    else if (item is bool) { writer.Write((bool)item ? "true" : "false"); }
+                    else { writer.Write(item); }
 
                     writeDelimeter2 = true;
                 }
