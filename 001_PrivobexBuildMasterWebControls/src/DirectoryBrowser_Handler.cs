@@ -36,7 +36,7 @@ namespace Privobex.BuildMaster.Web.Controls
             // Browsing
             DirectoryProviderBase provider = (DirectoryProviderBase)Util.Providers.CreateProviderFromId( providerId );
             StringBuilder result = new StringBuilder();
-            if( displayMode == DirectoryBrowser.DisplayModes.Users )
+            if( displayMode != DirectoryBrowser.DisplayModes.Groups )
             {
                 // First list users
                 UserInfo[] users = provider.GetAllUsers();
@@ -71,7 +71,7 @@ namespace Privobex.BuildMaster.Web.Controls
                     }
                 }
             }
-            if( displayMode == DirectoryBrowser.DisplayModes.Groups )
+            if( displayMode != DirectoryBrowser.DisplayModes.Users )
             {
                 string[] groupNames = provider.GetAllGroupNames();
                 foreach( string g in groupNames )
