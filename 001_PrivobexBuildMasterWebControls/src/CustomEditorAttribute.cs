@@ -4,7 +4,8 @@ namespace Privobex.BuildMaster.Web.Controls
 {
     /// <summary>
     /// Names the control that edits the marked extension, operation or property in place of the
-    /// editor built from its properties; the editor is created through its parameterless constructor.
+    /// editor built from its properties; an extension's or operation's editor is created through its
+    /// parameterless constructor, a property's through its constructor that takes the PropertyInfo.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property, Inherited = true, AllowMultiple = false)]
     public class CustomEditorAttribute : Attribute

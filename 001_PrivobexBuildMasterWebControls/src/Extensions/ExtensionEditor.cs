@@ -91,9 +91,8 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
             var editorType = propertyInfo.GetCustomAttribute<CustomEditorAttribute>()?.EditorType;
             if (editorType != null)
             {
-                // The custom editor type must have a public parameterless constructor. It is not
-                // given the PropertyInfo.
-                return (PropertyEditor)Activator.CreateInstance(editorType);
+                // The custom editor type must have a public constructor that takes the PropertyInfo.
+                return (PropertyEditor)Activator.CreateInstance(editorType, propertyInfo);
             }
             else if (propertyInfo.Name == "CredentialName" && propertyInfo.DeclaringType.ImplementsInterface(typeof(IHasCredentials)))
             {
