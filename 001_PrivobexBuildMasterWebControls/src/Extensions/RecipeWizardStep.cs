@@ -19,16 +19,16 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
 
         /// <summary>
         /// Steps compare by Title alone, so two separate step controls with the same title are
-        /// equal. A null left side is never equal, even to null.
+        /// equal. A null step is equal only to null.
         /// </summary>
         public static bool operator ==(RecipeWizardStep lhs, RecipeWizardStep rhs)
         {
-            return (object)lhs != null && lhs.Equals(rhs);
+            return (object)lhs == null ? (object)rhs == null : lhs.Equals(rhs);
         }
 
         public static bool operator !=(RecipeWizardStep lhs, RecipeWizardStep rhs)
         {
-            // Because of the null handling in ==, "null != null" is true.
+            // Because of the null handling in ==, "null != null" is false.
             return !(lhs == rhs);
         }
 
