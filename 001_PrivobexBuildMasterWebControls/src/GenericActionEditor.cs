@@ -107,12 +107,20 @@ namespace Privobex.BuildMaster.Web.Controls
                 if( persistentAttrib != null )
                 {
                     TextBox tb = FindControl( pi.Name ) as TextBox;
-                    if( tb != null )
-                        pi.SetValue( action, Convert.ChangeType( tb.Text, pi.PropertyType ), null );
+                    if( tb != null && !( tb.Text.Length == 0 && pi.PropertyType.IsValueType ) )
+                        pi.SetValue( action, ConvertText( tb.Text, pi.PropertyType ), null );
                 }
             }
 
             return action;
+        }
+
+        private static object ConvertText( string text, Type propertyType )
+        {
+            Type t = Nullable.GetUnderlyingType( propertyType ) ?? propertyType;
+            if( t.IsEnum )
+                return Enum.Parse( t, text, true );
+            return Convert.ChangeType( text, t );
         }
     }
 }
