@@ -87,6 +87,7 @@ namespace Privobex.BuildMaster.Web.Controls.Legacy
             if (!string.IsNullOrEmpty(this.ValidationExpression))
             {
                 var vrgx = new StyledRegularExpressionValidator();
+                vrgx.ValidationExpression = this.ValidationExpression;
                 vrgx.ID = "vrgx_" + ID;
                 Controls.Add(vrgx);
             }
