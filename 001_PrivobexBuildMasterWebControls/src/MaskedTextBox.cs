@@ -37,7 +37,7 @@ namespace Privobex.BuildMaster.Web.Controls
             writer.RenderBeginTag(HtmlTextWriterTag.Script);
             // The call runs at document ready, after the input exists in the DOM.
             writer.WriteLine("$(function(){$('#" + this.ClientID + "').wijinputmask({");
-            writer.WriteLine("mask:'{0}'", JavaScript.JsonEncode( this.Mask ));
+            writer.WriteLine("mask:'{0}'", JavaScript.JsonEncode( this.Mask, true ));
             writer.WriteLine("});});");
             writer.RenderEndTag();
         }
