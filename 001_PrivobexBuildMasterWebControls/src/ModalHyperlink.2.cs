@@ -147,7 +147,7 @@ namespace Privobex.BuildMaster.Web.Controls
             builder.AppendLine("      overlayCloseOnClick: false,");
             builder.AppendLine("      " + string.Format("width: {0},", width));
             builder.AppendLine("      " + string.Format("height: {0},", height));
-            builder.AppendLine("      " + string.Format("opacity: {0}", 0.5));
+            builder.AppendLine("      " + string.Format(System.Globalization.CultureInfo.InvariantCulture, "opacity: {0}", 0.5));
             builder.AppendLine("    });");
             if (createOnLoad)
                 builder.AppendLine("  });");
