@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using System.Web;
 using System.Web.UI;
@@ -15,7 +16,12 @@ namespace Privobex.BuildMaster.Web.Controls
         public ProtoTip()
         {
             ImageUrl = "/Resources/Images/Icons/info.png";
-            ID = "a";
+        }
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            EnsureID();
         }
 
         /// <summary>
