@@ -224,6 +224,9 @@ namespace Privobex.BuildMaster.Web.Controls
 
             //always add the "(new item)" tab at the end
             this.Tabs.Insert(this.Tabs.Count, this.NewItemTab);
+
+            if (_SelectedIndex >= this.Tabs.Count)
+                _SelectedIndex = -1;
         }
 
 

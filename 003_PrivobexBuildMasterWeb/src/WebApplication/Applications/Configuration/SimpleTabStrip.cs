@@ -276,6 +276,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             // Inserting at Count is the same as appending, so the new-item tab always ends up
             // after the bound tabs.
             this.Tabs.Insert(Tabs.Count, NewItemTab);
+
+            if (_SelectedIndex >= this.Tabs.Count)
+                _SelectedIndex = -1;
         }
 
         #endregion
