@@ -61,11 +61,11 @@ namespace Privobex.BuildMaster.Web.Controls
             bool ampm = m.Groups["t"].Success;
             bool pm = ampm && string.Equals(m.Groups["t"].Value, "PM", StringComparison.OrdinalIgnoreCase);
 
-            // Hour 0 is rejected even in 24-hour form, so "0:30" is invalid; with AM/PM, hours 13
+            // Hour 0 is accepted in 24-hour form; with AM/PM, hour 0 and hours 13
             // to 23 are rejected.
             if (h > 23 || min > 59 || sec > 59)
                 return null;
-            else if (h == 0 || (h > 12 && ampm == true))
+            else if (ampm == true && (h == 0 || h > 12))
                 return null;
             else if (ampm)
             {
