@@ -106,9 +106,8 @@ namespace Privobex.BuildMaster.Web.Controls
         }
 
         /// <summary>
-        /// Every add or remove goes through Ensure_vcst, which always builds a new validator. A
-        /// second subscription therefore lands on a fresh validator and drops the earlier one, and
-        /// a remove acts on a validator that holds no handler.
+        /// Every add or remove goes through Ensure_vcst, which builds the validator only once, so
+        /// all handlers attach to and detach from the same validator.
         /// </summary>
         public event ServerValidateEventHandler ServerValidate
         {
@@ -161,6 +160,9 @@ namespace Privobex.BuildMaster.Web.Controls
 
         private void Ensure_vcst()
         {
+            if( vcst != null )
+                return;
+
             this.vcst = new StyledCustomValidator();
             this.Controls.Add( this.vcst );
         }
