@@ -129,7 +129,7 @@ namespace Privobex.BuildMaster.Web.Controls
 
                 CUtil.Add( this, new object[]{ 
              
-                    new LiteralControl( String.Format( "<tr><td><label>{0}</label></td>", r["Variable_Name"] ) ),
+                    new LiteralControl( String.Format( "<tr><td><label>{0}</label></td>", HttpUtility.HtmlEncode( name ) ) ),
                     new LiteralControl( "<td>" ),
                     _Setters[name], 
                     vcst_variable, 
