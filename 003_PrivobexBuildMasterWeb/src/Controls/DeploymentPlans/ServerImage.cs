@@ -25,7 +25,7 @@ namespace Privobex.BuildMaster.Web.Controls.DeploymentPlans
                 return;
 
             // The literal goes before the image, so the name reads ahead of the icon.
-            this.Controls.Add(new System.Web.UI.LiteralControl(img.Alt + " "), img);
+            this.Controls.Add(new System.Web.UI.LiteralControl(System.Web.HttpUtility.HtmlEncode(img.Alt) + " "), img);
         }
 
         private static Img GetServerImage(Plans_InApplications plan)
