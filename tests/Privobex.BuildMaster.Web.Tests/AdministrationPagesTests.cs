@@ -46,6 +46,27 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.DoesNotContain(DB.Applications_GetApplications(null), a => a.Application_Name == "Standard Application");
         }
 
+        /// <summary>A configurer of this test only, so no other test stores profiles of it.</summary>
+        public sealed class ProfileConfigurer : Privobex.BuildMaster.Extensibility.Configurers.Extension.ExtensionConfigurerBase
+        {
+            [Persistent]
+            public string Server { get; set; }
+        }
+
+        /// <summary>A new configuration profile is offered as the default only while its configurer has none.</summary>
+        [Fact]
+        public void EditConfigurationProfilePage_OffersANewProfileAsDefaultOnlyWhenThereIsNone()
+        {
+            var configurer = typeof(ProfileConfigurer).FullName + "," + typeof(ProfileConfigurer).Assembly.GetName().Name;
+            var url = "/administration/extensions/edit-configuration-profile?ConfigurerType=" + Uri.EscapeDataString(configurer);
+            const string checkedBox = "type=\"checkbox\"[^>]*checked=\"checked\"";
+
+            Assert.Matches(checkedBox, Get(url));
+
+            DB.ExtensionConfiguration_SaveConfiguration(null, configurer, "main", Persistence.SerializeToPersistedObjectXml(new ProfileConfigurer()), true);
+            Assert.DoesNotMatch(checkedBox, Get(url));
+        }
+
         /// <summary>The task and role editors list the seeded tasks under the headings their names carry ("Admin_..." under Administration).</summary>
         [Theory]
         [InlineData("/administration/security/customize-tasks/edit")]

@@ -90,7 +90,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
             this.chkSetAsDefault = new CheckBox
             {
                 Text = "Set this profile as default",
-                Checked = this.IsDefaultProfile ?? setDefaultParam
+                Checked = this.IsDefaultProfile ?? !setDefaultParam
             };
 
             this.ctlSetAsDefault = new SlimFormField("Default:", this.chkSetAsDefault)
