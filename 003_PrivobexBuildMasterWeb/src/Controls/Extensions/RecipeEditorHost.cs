@@ -27,10 +27,10 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
         private RecipeEditorContext editorContext;
         /// <summary>
         /// Multicast delegate filled in CreateChildControls and run by SaveExtension before the
-        /// recipe executes. Handlers run in the order they are added: source control provider, new
-        /// application, new workflow, then the selected application, release and build. The
-        /// workflow handler reads ApplicationId from the recipe, so any handler that sets it must
-        /// be added before that one.
+        /// recipe executes. The selected application, release and build handler is placed first;
+        /// the others run in the order they are added: source control provider, new application,
+        /// new workflow. The workflow handler reads ApplicationId from the recipe, so any handler
+        /// that sets it must run before that one.
         /// </summary>
         private Action<RecipeBase> actionsToExecute;
 
@@ -327,7 +327,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                                     $('#" + divWorkflow.ClientID + @" select').each(function () {
                                         var $select = $(this);
                                         $.each(envs, function (idx, env) {
-                                            $select.append('<option value=\'' + env.id + '\'>' + env.nm + '</option>');
+                                            $select.append($('<option></option>').attr('value', env.id).text(env.nm));
                                         });
                                     });
 
@@ -445,8 +445,9 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                 // because postback data is not yet loaded into controls during Init. The
                 // ddlWorkflow Init handler reads applicationId, so this handler must run first,
                 // which depends on the picker sitting earlier in the control tree. On a first
-                // request the form has no entry.
-                ctlApplicationPicker.Init += (s, e) => applicationId = Int.ParseN(this.Context.Request.Form[ctlApplicationPicker.UniqueID]);
+                // request the form has no entry, so the context's application, which the picker
+                // shows, is used.
+                ctlApplicationPicker.Init += (s, e) => applicationId = Int.ParseN(this.Context.Request.Form[ctlApplicationPicker.UniqueID]) ?? editorContext.ApplicationId;
                 
 
                 var txtReleaseNumber = new ValidatingTextBox { Required = true, Text = editorContext.ReleaseNumber ?? "" };
@@ -486,14 +487,14 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                     )
                 );
 
-                this.actionsToExecute += recipe =>
+                this.actionsToExecute = (Action<RecipeBase>)(recipe =>
                 {
                     ((IApplicationRecipe)recipe).ApplicationId = ctlApplicationPicker.SelectedApplicationId.Value;
                     if (this.Is<IReleaseRecipe>())
                         ((IReleaseRecipe)recipe).ReleaseNumber = txtReleaseNumber.Text;
                     if (this.Is<IBuildRecipe>())
                         ((IBuildRecipe)recipe).BuildNumber = int.Parse(txtBuildNumber.Text);
-                };
+                }) + this.actionsToExecute;
             }
             #endregion
 
