@@ -20,8 +20,8 @@ namespace Privobex.BuildMaster.Web.Controls
                 {
                     var type = g.ComponentType;
                     // The type is named as "FullName,AssemblyName" so the editor can load it; zone
-                    // and dashboardId are passed on from the current query string unencoded.
-                    return "EditGadget.aspx?gadgetType=" + HttpUtility.UrlEncode(type.FullName + ',' + type.Assembly.GetName().Name) + "&zone=" + this.Context.Request.QueryString["zone"] + "&dashboardId=" + this.Context.Request.QueryString["dashboardId"];
+                    // and dashboardId are passed on from the current query string, URL-encoded.
+                    return "EditGadget.aspx?gadgetType=" + HttpUtility.UrlEncode(type.FullName + ',' + type.Assembly.GetName().Name) + "&zone=" + HttpUtility.UrlEncode(this.Context.Request.QueryString["zone"]) + "&dashboardId=" + HttpUtility.UrlEncode(this.Context.Request.QueryString["dashboardId"]);
                 };
             this.GetItemIconUrl = g =>
                 {
