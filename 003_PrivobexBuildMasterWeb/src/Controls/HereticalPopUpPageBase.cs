@@ -80,8 +80,8 @@ namespace Privobex.BuildMaster.Web.Controls
             else if (!string.IsNullOrEmpty(functionName))
             {
                 string argList = null;
-                // Each argument travels URL-encoded and is decoded by unescape on the client; "+"
-                // becomes "%20" because unescape does not turn "+" into a space.
+                // Each argument travels URL-encoded and is decoded by decodeURIComponent on the client; "+"
+                // becomes "%20" because decodeURIComponent does not turn "+" into a space.
                 foreach (string arg in args)
                 {
                     if (!string.IsNullOrEmpty(argList))
@@ -90,7 +90,7 @@ namespace Privobex.BuildMaster.Web.Controls
                     if (arg == null)
                         argList += "null";//if no arg is passed in, the javascript null
                     else
-                        argList += "unescape('" + HttpUtility.UrlEncode(arg).Replace("+", "%20") + "')";
+                        argList += "decodeURIComponent('" + HttpUtility.UrlEncode(arg).Replace("+", "%20") + "')";
                 }
 
                 // The function name is written into the script as given, so it must be a valid
