@@ -70,7 +70,7 @@ namespace Privobex.BuildMaster.Web.Controls
             {
                 // The split is limited to 3 parts so that '|' characters in the value stay intact.
                 var parsed = filter.Split(new[] { '|' }, 3);
-                yield return new SlimFilterSelectedItem(parsed[0], parsed[1], parsed[2]);
+                yield return new SlimFilterSelectedItem(HttpUtility.UrlDecode(parsed[0]), HttpUtility.UrlDecode(parsed[1]), parsed[2]);
             }
         }
 
