@@ -134,7 +134,7 @@ namespace Privobex.BuildMaster.Web.Controls
                     w.Write(
                         "$('#{0}').inedobm_sortableex('{1}',{{{2}}});",
                         ClientID,
-                        this.ResolveUrl(this.MakeSortableDelegate.GetProcessRequestDelegateUrl()) + this.Context.Request.Url.Query,
+                        HttpUtility.JavaScriptStringEncode(this.ResolveUrl(this.MakeSortableDelegate.GetProcessRequestDelegateUrl()) + this.Context.Request.Url.Query),
                         initArgs
                     );
                 }
