@@ -41,7 +41,7 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets.Application
             foreach (var evt in events)
             {
                 table.AddRow()
-                    .AddCell(new Element("strong", evt.Event_Description), new LiteralControl(" by " + evt.User_Name))
+                    .AddCell(new Element("strong", evt.Event_Description), new LiteralControl(" by " + System.Web.HttpUtility.HtmlEncode(evt.User_Name)))
                     .AddCell(new SecuredModalHyperLink { InnerText = evt.Occurence_Date?.ToLocalTime().ToShortDateString(), Href = Web.WebApplication.Pages.Administration.Events.EventDetailsPage.BuildUrl(evt.EventOccurence_Id), Tasks = new[] { (Privobex.Security.BuildMasterSecuredTask)SecuredTask.AuditLogView } });
             }
 
