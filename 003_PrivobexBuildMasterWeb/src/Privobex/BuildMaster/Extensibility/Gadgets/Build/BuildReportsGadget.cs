@@ -16,7 +16,7 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets.Build
     /// <summary>
     /// Shows the reports produced by the build's current execution.
     /// </summary>
-    [GadgetProperties("Build Reports", "Details the promotions that have occurred.", GadgetScope.Release)]
+    [GadgetProperties("Build Reports", "Details the promotions that have occurred.", GadgetScope.Build)]
     public sealed class BuildReportsGadget : GadgetBase
     {
         public override Control CreateFullSizeGadgetControl(GadgetContext context)
