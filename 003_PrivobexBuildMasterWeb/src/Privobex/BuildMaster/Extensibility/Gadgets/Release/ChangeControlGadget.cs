@@ -82,7 +82,7 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets.Release
                         (cc.PrincipalType_Code == "G" && WebUserContext.UserInfo.IsMemberOfGroup(cc.Principal_Name));
 
                     ccPerfTable.AddRow().AddCell(
-                        new ChangeControlPerformance(ccp, userCanPerform, context.ApplicationId.Value)
+                        new ChangeControlPerformance(ccp, userCanPerform, context.ApplicationId ?? cc.Application_Id)
                     );
                     // LastCell is the cell just added, so the borders apply to each performance
                     // row's cell.
