@@ -11,6 +11,7 @@ using Privobex.BuildMaster.Web.Controls;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracking;
 using Privobex.Data;
+using Privobex.Serialization;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.ButtonLinks;
 using Privobex.Web.Controls.SimpleHtml;
@@ -20,7 +21,9 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets.Release
     [GadgetProperties("Issue Summary", "Displays an issue tracking summary for the release.", GadgetScope.Release | GadgetScope.Build)]
     public sealed class IssueSummaryGadget : GadgetBase
     {
-        public bool IncludeDescriptions { get; set; }
+        // Persisted so the editor's choice holds; a gadget saved before it was persisted shows descriptions, as it did.
+        [Persistent]
+        public bool IncludeDescriptions { get; set; } = true;
 
         public override Control CreateFullSizeGadgetControl(GadgetContext context)
         {
@@ -118,7 +121,7 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets.Release
             );
         }
 
-        private static StyledTable CreateTable(string heading, GadgetContext context, bool canClose, bool canEdit, IEnumerable<Issues_Extended> issues)
+        private StyledTable CreateTable(string heading, GadgetContext context, bool canClose, bool canEdit, IEnumerable<Issues_Extended> issues)
         {
             var outerTable = new StyledTable();
             outerTable.Rows.Add(new StyledTableHeaderRow(heading));
@@ -152,7 +155,7 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets.Release
                                     }
                                 ) { Class = "issue-admin" }
                             ) { Class = "issue-heading" },
-                            new Pre(iss.Description_Text ?? "") { Class = "issue-description", Visible = !string.IsNullOrEmpty(iss.Description_Text) },
+                            new Pre(iss.Description_Text ?? "") { Class = "issue-description", Visible = this.IncludeDescriptions && !string.IsNullOrEmpty(iss.Description_Text) },
                             new Div(
                                 new B(Util.CoalesceStr(iss.IssueTracker_IssueId_Text, iss.Issue_Id)) { Class = "id" }, " - [",
                                 new I(status), "]"
@@ -177,6 +180,9 @@ namespace Privobex.BuildMaster.Extensibility.Gadgets.Release
         {
             var issue = StoredProcs.Issues_GetIssue(applicationId, issueId).Execute();
             if (issue == null)
+                return;
+
+            if (!WebUserContext.CanPerformTask(issue.Closed_Indicator ? SecuredTask.Issue_Edit : SecuredTask.Issue_Close, applicationId: applicationId))
                 return;
 
             if (issue.Closed_Indicator)
