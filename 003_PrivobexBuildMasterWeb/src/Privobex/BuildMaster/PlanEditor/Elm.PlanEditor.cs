@@ -237,7 +237,7 @@ namespace Privobex.BuildMaster.PlanEditor
             {
                 builder.Model.Script = builder.OriginalScriptText;
                 if (raftItemType == RaftItemType.Module)
-                    builder.Model.TemplateName = builder.CompilerOutput?.Script?.Templates?.SingleOrDefault().Value?.Name;
+                    builder.Model.TemplateName = builder.CompilerOutput?.Script?.Templates?.Count == 1 ? builder.CompilerOutput.Script.Templates.Single().Value?.Name : null;
                 return true; //success, more or less; we've ensured that the script is fine
             }
             // An empty script is reported as success with no statements, and no template
@@ -536,7 +536,7 @@ namespace Privobex.BuildMaster.PlanEditor
             else if (preds.Count == 1)
                 return new NotPredicate(preds[0].ToPredicate());
             else
-                return new AndPredicate(preds.Select(k => k.ToPredicate()));
+                return new NotPredicate(new AndPredicate(preds.Select(k => k.ToPredicate())));
         }
         private static TsPredicate FromNotPredicate(NotPredicate predicate)
         {
