@@ -437,13 +437,18 @@ namespace Privobex.BuildMaster.WebApplication.Pages.Executions
                             // scope throws InvalidOperationException, so every
                             // Parent_Scope_Sequence is assumed to name a scope of this same
                             // execution.
+                            if (forcedExpandedScopes.Contains(currentId.Value))
+                                break;
                             var current = scopes.First(s => s.Scope_Sequence == currentId);
                             // The root scope's entries were already loaded in full above, so only
                             // non-root ancestors are fetched here. A scope reached from several
-                            // warning descendants is fetched once per descendant, so entries can
-                            // be added more than once.
+                            // warning descendants is fetched only once, replacing any of its
+                            // entries that were already loaded.
                             if (current.Parent_Scope_Sequence != null)
+                            {
+                                entries.RemoveAll(e => e.Scope_Sequence == currentId);
                                 entries.AddRange(db.Executions_GetLogEntries(this.ExecutionId, currentId, null, (YNIndicator)this.ExecutionInfo.CanViewDebugLogs));
+                            }
 
                             // Marks every ancestor, root included, as forced open. Only ancestors
                             // are marked, so the warning scope itself keeps its own collapsed
