@@ -248,6 +248,30 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.IsAssignableFrom<SecurityException>(Check("ApplicationGroupId=" + groupId)?.InnerException);
         }
 
+        /// <summary>
+        /// A user granted the Administer role for one application, whom the page's check lets follow a triggered build of
+        /// it, sees the page and its log (the progress it polls is checked the same way).
+        /// </summary>
+        [Fact]
+        public void ExecutionInProgressPage_ForAUserGrantedTheApplication_FollowsItsTriggeredBuild()
+        {
+            var name = "ivan-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetRoles().Single(r => r.Role_Name == "Administer").Role_Id, null, appId, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+            var url = "/executions/execution-in-progress?ExecutionId=" + DB.Executions_CreateBuildTriggerExecution("Build", appId).Value;
+
+            Assert.Null(CheckAs(name, url));
+            var html = PageHost.Run(null, "GET", url, null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            }, out int status);
+            Assert.True(status == 200, status + ": " + html);
+            Assert.Contains("ExecutionInProgressPage.Init(", html);
+        }
+
         /// <summary>A variable's name on its application's variable list opens that variable's editor.</summary>
         [Fact]
         public void ApplicationVariablesPage_LinksEachVariableToItsEditor()

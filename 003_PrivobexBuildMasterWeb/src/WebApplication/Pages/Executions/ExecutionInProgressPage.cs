@@ -71,6 +71,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
             if (execution == null)
                 return;
 
+            ValidateExecutionPrivileges(execution);
+        }
+
+        /// <summary>
+        /// The privileges to follow an execution, by its mode; the page and its progress poll both check them.
+        /// </summary>
+        private static void ValidateExecutionPrivileges(Tables.Executions_Related execution)
+        {
             if (execution.ExecutionMode_Code == ExecutionMode.PipelineStageTarget || execution.ExecutionMode_Code == ExecutionMode.BuildTrigger || execution.ExecutionMode_Code == ExecutionMode.PipelineStage)
             {
                 WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.TriggerBuilds, applicationId: execution.Application_Id, environmentId: execution.Environment_Id);
@@ -328,18 +336,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
             var executionModels = await ExecutionModel.GetModelsAsync(executionId, nextLogSequence, showDebug);
             var exec = executionModels.First(e => e.Id == executionId);
 
-            if (exec.Mode == ExecutionMode.PipelineStageTarget || exec.Mode == ExecutionMode.PipelineStage)
-            {
-                WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.TriggerBuilds, applicationId: exec.Execution.Application_Id, environmentId: exec.Execution.Environment_Id);
-            }
-            else if (exec.Mode == ExecutionMode.DatabaseChangeScript)
-            {
-                WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.ChangeScriptsManage, applicationId: exec.Execution.Application_Id, environmentId: exec.Execution.Environment_Id);
-            }
-            else
-            {
-                WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.GlobalExecutions);
-            }
+            ValidateExecutionPrivileges(exec.Execution);
 
             return new PageUpdateData
             {

@@ -245,8 +245,26 @@ namespace Privobex.BuildMaster.WebApplication.Pages.Executions
             {
                 var execution = await db.Executions_GetExecutionAsync(executionId);
 
-                // Any mode other than Build is checked against the database log privilege.
-                WebUserContext.ValidatePrivileges(execution.ExecutionMode_Code == ExecutionMode.Build ? BuildMasterSecuredTask.ExecutionViewLog : BuildMasterSecuredTask.DatabaseViewLog, applicationId: execution.Application_Id, environmentId: execution.Environment_Id);
+                // Privileges follow the same per-mode rules as the page itself.
+                if (execution.ExecutionMode_Code == ExecutionMode.Manual)
+                {
+                    var manualInfo = await db.Executions_GetManualExecutionAsync(execution.Execution_Id);
+                    var manConfig = manualInfo == null ? null : (ManualExecution)Persistence.DeserializeFromPersistedObjectXml(manualInfo.Execution_Configuration);
+                    if (manConfig is CloneApplicationExecution)
+                        WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.ApplicationManage);
+                    else if (manConfig is IssueSourceExecution ise)
+                        WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.IssuesManageLocal, applicationId: ise.ApplicationId);
+                    else
+                        WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.Global_ManageGlobalAppsUsers);
+                }
+                else if (execution.ExecutionMode_Code == ExecutionMode.Build || execution.ExecutionMode_Code == ExecutionMode.BuildTrigger || execution.ExecutionMode_Code == ExecutionMode.DatabaseChangeScript)
+                {
+                    WebUserContext.ValidatePrivileges(execution.ExecutionMode_Code == ExecutionMode.DatabaseChangeScript ? BuildMasterSecuredTask.DatabaseViewLog : BuildMasterSecuredTask.ExecutionViewLog, applicationId: execution.Application_Id, environmentId: execution.Environment_Id);
+                }
+                else
+                {
+                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.Global_ManageGlobalAppsUsers);
+                }
 
                 // A client asking for debug entries without the debug privilege silently gets the
                 // normal log rather than an error.
