@@ -64,9 +64,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
                 this.runTime = FormatTimeSpan((execution.EndDate ?? DateTime.UtcNow) - execution.StartDate);
                 this.relativeRunTime = AH.RelativeDate(execution.StartDate, DateTime.UtcNow);
                 this.status = GetConflatedStatus(execution.RunStateCode, execution.StatusCode);
-                // True for a pending run whose start is more than one second away from now, in
-                // either direction.
-                this.futureExecution = execution.RunStateCode == ExecutionRunState.Pending && execution.StartDate.Subtract(DateTime.UtcNow).Duration() > TimeSpan.FromSeconds(1);
+                // True for a pending run whose start is more than one second after now.
+                this.futureExecution = execution.RunStateCode == ExecutionRunState.Pending && execution.StartDate.Subtract(DateTime.UtcNow) > TimeSpan.FromSeconds(1);
                 // A run still pending 20 seconds after its start time is flagged as possibly
                 // stuck.
                 this.possiblyFrozenExecution = execution.RunStateCode == ExecutionRunState.Pending && execution.StartDate.AddSeconds(20) < DateTime.UtcNow;

@@ -144,9 +144,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                 // A completed run shows its result status; any other run shows its run state.
                 this.status = GetConflatedStatus(execution.ExecutionRunState_Code, execution.ExecutionStatus_Code);
 
-                // A pending run whose start time is more than a second away from now, in either
-                // direction, is flagged as a future execution.
-                this.futureExecution = execution.ExecutionRunState_Code == ExecutionRunState.Pending && execution.Start_Date.Subtract(DateTime.UtcNow).Duration() > TimeSpan.FromSeconds(1);
+                // A pending run whose start time is more than a second after now is flagged as a
+                // future execution.
+                this.futureExecution = execution.ExecutionRunState_Code == ExecutionRunState.Pending && execution.Start_Date.Subtract(DateTime.UtcNow) > TimeSpan.FromSeconds(1);
                 // A run still pending 20 seconds after its start time is flagged as possibly
                 // frozen.
                 this.possiblyFrozenExecution = execution.ExecutionRunState_Code == ExecutionRunState.Pending && execution.Start_Date.AddSeconds(20) < DateTime.UtcNow;

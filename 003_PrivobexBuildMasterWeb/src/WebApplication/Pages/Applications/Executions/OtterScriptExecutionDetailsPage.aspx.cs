@@ -189,9 +189,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                 this.relativeRunTime = AH.RelativeDate(execution.ExecutionStart_Date, DateTime.UtcNow);
                 // Any warning log entry replaces the stored status name with "Warning".
                 this.status = execution.WarningLogEntry_Indicator == YN.Yes ? "Warning" : execution.ExecutionStatus_Name;
-                // True only for a pending run whose start time differs from now by more than one
-                // second, in either direction, since Duration() drops the sign.
-                this.futureExecution = execution.ExecutionStatus_Name == ExecutionStatus.Pending && (execution.ExecutionStart_Date.Subtract(DateTime.UtcNow).Duration() > TimeSpan.FromSeconds(1));
+                // True only for a pending run whose start time is more than one second after now.
+                this.futureExecution = execution.ExecutionStatus_Name == ExecutionStatus.Pending && (execution.ExecutionStart_Date.Subtract(DateTime.UtcNow) > TimeSpan.FromSeconds(1));
                 // A pending run whose start time is over 20 seconds in the past is flagged, e.g. a
                 // start at 12:00:00 checked at 12:00:25.
                 this.possiblyFrozenExecution = execution.ExecutionStatus_Name == ExecutionStatus.Pending && execution.ExecutionStart_Date.AddSeconds(20) < DateTime.UtcNow;

@@ -61,9 +61,9 @@ namespace Privobex.BuildMaster.WebApplication.Pages.Executions
                 this.runTime = FormatTimeSpan((execution.EndDate ?? DateTime.UtcNow) - execution.StartDate);
                 this.relativeRunTime = AH.RelativeDate(execution.StartDate, DateTime.UtcNow);
                 this.status = GetConflatedStatus(execution.RunStateCode, execution.StatusCode);
-                // A pending execution counts as future when its start differs from now by more
-                // than a second in either direction, since Duration() is absolute.
-                this.futureExecution = (execution.RunStateCode == ExecutionRunState.Pending) && ((execution.StartDate.Subtract(DateTime.UtcNow)).Duration() > TimeSpan.FromSeconds(1));
+                // A pending execution counts as future when its start is more than a second
+                // after now.
+                this.futureExecution = (execution.RunStateCode == ExecutionRunState.Pending) && (execution.StartDate.Subtract(DateTime.UtcNow) > TimeSpan.FromSeconds(1));
                 // A pending execution whose start is over 20 seconds in the past is flagged as
                 // possibly frozen.
                 this.possiblyFrozenExecution = (execution.RunStateCode == ExecutionRunState.Pending) && (execution.StartDate.AddSeconds(20) < DateTime.UtcNow);
