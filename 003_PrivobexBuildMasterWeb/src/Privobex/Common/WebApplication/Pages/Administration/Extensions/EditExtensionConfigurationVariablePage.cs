@@ -119,6 +119,10 @@ namespace Privobex.Common.WebApplication.Pages.Administration.Extensions
             // absent from its items.
             if (ExpandScopes)
             {
+                ddlEnvironment.Items.AddRange(
+                                    DB.Environments_GetEnvironments().Select(e => new SelectListItem(e.Environment_Name, e.Environment_Id.ToString()))
+                                );
+
                 ddlServerRole.Items.AddRange(
                                     DB.ServerRoles_GetServerRoles().Select(r => new SelectListItem(r.ServerRole_Name, r.ServerRole_Id.ToString()))
                                 );
