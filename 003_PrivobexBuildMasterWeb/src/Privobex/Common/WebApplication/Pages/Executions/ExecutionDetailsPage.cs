@@ -253,10 +253,13 @@ namespace Privobex.Common.WebApplication.Pages.Executions
                             // First throws if a parent sequence has no matching scope, so the
                             // scope list must hold every ancestor.
                             var current = scopeLogs.First(s => s.Scope_Sequence == currentId);
-                            // A scope shared by several flagged descendants is loaded once per
-                            // descendant, so its entries can repeat in the lookup.
-                            logs.AddRange(context.Executions_GetLogEntries(this.ExecutionId, currentId, null, this.ExecutionInfo.CanViewDebugLogs == true));
-                            forcedExpandedScopes.Add(currentId.Value);
+                            // A scope shared by several flagged descendants is loaded only once,
+                            // and the root scope is already loaded in full.
+                            if (forcedExpandedScopes.Add(currentId.Value) && currentId != rootScope.Scope_Sequence)
+                            {
+                                logs.RemoveAll(e => e.Scope_Sequence == currentId);
+                                logs.AddRange(context.Executions_GetLogEntries(this.ExecutionId, currentId, null, this.ExecutionInfo.CanViewDebugLogs == true));
+                            }
                             currentId = current.Parent_Scope_Sequence;
                         }
                     }
