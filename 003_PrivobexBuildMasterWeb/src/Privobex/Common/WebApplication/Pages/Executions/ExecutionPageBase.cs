@@ -49,7 +49,7 @@ namespace Privobex.Common.WebApplication.Pages.Executions
                 this.relativeRunTime = AH.RelativeDate(execution.StartDate.UtcDateTime, DateTime.UtcNow);
 
                 this.status = GetConflatedStatus(execution.RunStateCode, execution.StatusCode);
-                this.futureExecution = execution.RunStateCode == ExecutionRunState.Pending && (execution.StartDate.Subtract(DateTime.UtcNow).Duration() > TimeSpan.FromSeconds(1));
+                this.futureExecution = execution.RunStateCode == ExecutionRunState.Pending && (execution.StartDate.Subtract(DateTime.UtcNow) > TimeSpan.FromSeconds(1));
                 this.possiblyFrozenExecution = execution.RunStateCode == ExecutionRunState.Pending && execution.StartDate.AddSeconds(20) < DateTime.UtcNow;
                 this.createdBy = string.IsNullOrEmpty(execution.CreatedByUserName) ? null : FormatFriendlyUserActionTime(execution.CreatedByUserName, execution.CreatedOnDate, DateTimeFormat.Default);
                 this.driftDetected = execution.DriftDetected;
