@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Privobex.BuildMaster.Data;
 using Privobex.Web.Handlers.Api;
 
@@ -10,7 +11,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api
 {
     internal sealed class ApiMethodInfo
     {
-        private static Lazy<ReadOnlyDictionary<string, ApiMethodInfo>> allMethods = new Lazy<ReadOnlyDictionary<string, ApiMethodInfo>>(GetApiMethods);
+        private static Lazy<ReadOnlyDictionary<string, ApiMethodInfo>> allMethods = new Lazy<ReadOnlyDictionary<string, ApiMethodInfo>>(GetApiMethods, LazyThreadSafetyMode.PublicationOnly);
         private static Lazy<ReadOnlyDictionary<string, MethodInfo>> allDbMethods = new Lazy<ReadOnlyDictionary<string, MethodInfo>>(GetDbMethods);
 
         private ApiMethodInfo(StoredProcInfo info)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Privobex.BuildMaster.Data;
 using Privobex.Data;
 using static Privobex.BuildMaster.Data.DB;
@@ -30,7 +31,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api
         /// <summary>
         /// Both tables are built on first use and then kept for the life of the process.
         /// </summary>
-        private static Lazy<ReadOnlyDictionary<string, ApiMethodInfo>> allMethods = new Lazy<ReadOnlyDictionary<string,ApiMethodInfo>>(GetApiMethods);
+        private static Lazy<ReadOnlyDictionary<string, ApiMethodInfo>> allMethods = new Lazy<ReadOnlyDictionary<string,ApiMethodInfo>>(GetApiMethods, LazyThreadSafetyMode.PublicationOnly);
         private static Lazy<ReadOnlyDictionary<string, MethodInfo>> allDbMethods = new Lazy<ReadOnlyDictionary<string, MethodInfo>>(GetDbMethods);
 
         private ApiMethodInfo(StoredProcInfo info)
