@@ -259,6 +259,8 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Infrastructure
                         throw new HandlerException(422, string.Format("Environment {0} does not exist.", this.Name));
 
                     var jmodel = (EnvironmentJsonModel)this.Data;
+                    // Variables are written against jmodel.Id, so it is the stored entry's.
+                    jmodel.Id = environment.Id;
 
                     EnvironmentJsonModel parentEnvironment = null;
                     if (!string.IsNullOrEmpty(jmodel.ParentEnvironmentName))
@@ -279,7 +281,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Infrastructure
                     if (jmodel.ParentEnvironmentSet)
                         parentEnvironmentId = parentEnvironment?.Id;
                     else
-                        parentEnvironmentId = this.Infrastructure.Environments.FirstOrDefault(e => string.Equals(e.Name, jmodel.ParentEnvironmentName, StringComparison.OrdinalIgnoreCase))?.Id;
+                        parentEnvironmentId = this.Infrastructure.Environments.FirstOrDefault(e => string.Equals(e.Name, environment.ParentEnvironmentName, StringComparison.OrdinalIgnoreCase))?.Id;
 
                     // Renaming is not possible here. The URL name is written back together with
                     // the existing ID.
@@ -329,7 +331,9 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Infrastructure
 
                     var jmodel = (RoleJsonModel)this.Data;
 
-                    await this.db.ServerRoles_CreateOrUpdateServerRoleAsync(this.Name).ConfigureAwait(false);
+                    jmodel.Id = (await this.db.ServerRoles_CreateOrUpdateServerRoleAsync(this.Name).ConfigureAwait(false)).Value;
+
+                    await this.SetVariablesAsync().ConfigureAwait(false);
                 }
                 public async override Task UpdateAsync()
                 {
@@ -338,6 +342,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Infrastructure
                         throw new HandlerException(422, string.Format("Role {0} does not exist.", this.Name));
 
                     var jmodel = (RoleJsonModel)this.Data;
+                    jmodel.Id = role.Id;
 
                     await this.db.ServerRoles_CreateOrUpdateServerRoleAsync(this.Name, serverRoleId: role.Id).ConfigureAwait(false);
 
@@ -399,6 +404,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Infrastructure
                         throw new HandlerException(422, string.Format("Server {0} does not exist.", this.Name));
 
                     var jmodel = (ServerJsonModel)this.Data;
+                    jmodel.Id = server.Id;
                     // Agent settings missing from the body are filled in from the stored server
                     // before the agent XML is built.
                     jmodel.SetDefaultAgentConfig(server);
