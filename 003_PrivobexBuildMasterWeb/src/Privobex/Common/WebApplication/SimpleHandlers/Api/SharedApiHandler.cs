@@ -36,8 +36,8 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api
             }
             catch (Exception ex)
             {
-                // The exception message is sent to the client as the response body.
-                WriteError(context, 500, ex.Message);
+                // Only a generic message is sent to the client; the details go to the log.
+                WriteError(context, 500, "An internal error occurred.");
                 Logger.Log(MessageLevel.Error, "Unhandled exception processing " + context.Request.RawUrl, null, ex.ToString());
             }
         }
