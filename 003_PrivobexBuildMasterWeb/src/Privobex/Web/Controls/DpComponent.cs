@@ -65,7 +65,7 @@ namespace Privobex.Web.Controls
         /// Convert this resource to a string.
         /// </summary>
         /// <param name="value">DpParameter to convert to a string.</param>
-        public static implicit operator string(DpComponentParam<T> value) => (string)value == null ? null : value.bindingExpression;
+        public static implicit operator string(DpComponentParam<T> value) => value.bindingExpression;
         /// <summary>
         /// Converts a binding expression to a DpComponentParam{T}
         /// </summary>
