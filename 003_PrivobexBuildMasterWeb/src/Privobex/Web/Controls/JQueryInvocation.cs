@@ -56,7 +56,7 @@ namespace Privobex.Web.Controls
                     var arg = this.arguments[i];
                     // Each argument is serialized as JSON, so strings, numbers, null and objects
                     // become script literals; two arguments give something like "('a',1)".
-                    writer.Write(JsonConvert.SerializeObject(arg));
+                    writer.Write(JsonConvert.SerializeObject(arg, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeHtml }));
                 }
             }
             writer.WriteLine(");});");
