@@ -69,8 +69,8 @@ namespace Privobex.Web.DP
                 }, false);
             }
 
-            // Both stores match by Regex.IsMatch with an unanchored pattern, so a template also
-            // matches any URL that contains it anywhere.
+            // Both stores match by Regex.IsMatch with a pattern anchored to the whole URL, so a
+            // template matches only a URL it covers entirely.
             MethodInfo handlerMethod =
                 this.canonicalMethodUrls.Search(args.Url, httpMethod)
                 ?? this.regexMethodUrls.Search(args.Url, httpMethod);
@@ -238,19 +238,21 @@ namespace Privobex.Web.DP
 
             public MethodInfo Search(string url, ApiHttpMethod httpMethod)
             {
-                // AsParallel with FirstOrDefault keeps source order, so the first matching key in
-                // dictionary order wins and later keys are never checked.
-                var methods = this.dict.AsParallel().FirstOrDefault(kvp => Regex.IsMatch(url, kvp.Key)).Value;
-                if (methods == null)
-                    return null;
-
-                foreach (var supportedHttpMethod in methods)
+                // Keys are tried in dictionary order; a matching key whose entries lack the request
+                // verb falls through to the next matching key.
+                foreach (var kvp in this.dict)
                 {
-                    // Selects an entry whose allowed-verb flags are all contained in the request
-                    // verb's flags.
-                    if ((supportedHttpMethod.Item1 | httpMethod) == httpMethod)
+                    if (!Regex.IsMatch(url, "^(?:" + kvp.Key + ")$"))
+                        continue;
+
+                    foreach (var supportedHttpMethod in kvp.Value)
                     {
-                        return supportedHttpMethod.Item2;
+                        // Selects an entry whose allowed-verb flags contain the request verb, or
+                        // that names no verb at all.
+                        if (supportedHttpMethod.Item1 == 0 || (supportedHttpMethod.Item1 & httpMethod) == httpMethod)
+                        {
+                            return supportedHttpMethod.Item2;
+                        }
                     }
                 }
 
