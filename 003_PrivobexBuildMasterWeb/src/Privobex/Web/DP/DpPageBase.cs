@@ -281,9 +281,10 @@ namespace Privobex.Web.DP
                             throw new InvalidOperationException("Bad attribute on x-inedodp-vprop for type:" + validateRequest);
                         }
 
-                        // The read fails if data is null or is not an instance of the type that
-                        // declares the property.
-                        var validateData = validateProperty.GetValue(data, null);
+                        // The value is read by name from the posted data; a missing body or
+                        // property gives null.
+                        var dataProperty = typeof(TDataIn).GetProperty(validateRequest);
+                        var validateData = data != null && dataProperty != null ? dataProperty.GetValue(data, null) : null;
 
                         // get validator type, convert
                         var isValid = ((IDpServerValidator)Activator.CreateInstance(serverValidator.ServerValidatorType)).Validate(validateRequest, validateData, data);
