@@ -125,7 +125,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers
             writer.AddAttribute(HtmlTextWriterAttribute.Rel, entry.Path);
             writer.AddAttribute(HtmlTextWriterAttribute.Href, "#");
             writer.RenderBeginTag(HtmlTextWriterTag.A);
-            writer.Write(entry.Name);
+            writer.WriteEncodedText(entry.Name);
             writer.RenderEndTag();
         }
     }

@@ -481,7 +481,7 @@ $(function(){{
                     writer.AddAttribute(HtmlTextWriterAttribute.Rel, entry.Path);
                     writer.AddAttribute(HtmlTextWriterAttribute.Href, "#");
                     writer.RenderBeginTag(HtmlTextWriterTag.A);
-                    writer.Write(entry.Name);
+                    writer.WriteEncodedText(entry.Name);
                     writer.RenderEndTag();
                 }
             }
