@@ -155,13 +155,20 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                 this.CloseWindow(Pages.Executions.ExecutionInProgressPage.BuildUrl(initiation.Execution_Id.Value));
             };
 
-            // This error box is never made visible here; it is placed in the layout above the info
-            // box.
+            // This error box is shown only when there is no previous execution to resume from; it
+            // is placed in the layout above the info box.
             var ctlErrorBox = new InfoBox 
             {
                 BoxType = InfoBox.InfoBoxTypes.Error,
                 Visible = false
             };
+
+            if (execution == null)
+            {
+                ctlErrorBox.Controls.Add(new LiteralControl("There is no previous execution to re-execute from the last failed action."));
+                ctlErrorBox.Visible = true;
+                btnRedeploy.Enabled = false;
+            }
 
             var cancelButtonLink = new Privobex.Web.Controls.ButtonLinks.CloseModalButtonLink();
 
