@@ -394,7 +394,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 
         protected override SecuredTask[] TasksPerformed
         {
-            get { return new[] { SecuredTask.ConvertDeployables }; }
+            get { return new[] { SecuredTask.View }; }
         }
 
         protected void btnOverridePromotionStatus_Click(object sender, EventArgs e)
