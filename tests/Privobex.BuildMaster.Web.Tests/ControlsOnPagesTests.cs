@@ -128,6 +128,46 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("p.$.inedojq_frameddialog_close(options);", closing);
         }
 
+        /// <summary>
+        /// The older recurring build page saves "monthly on the second Tuesday, every 45 minutes" as chosen: the week
+        /// type, and a minute interval from the list its script builds in the browser (not the hour list served).
+        /// </summary>
+        [Fact]
+        public void OlderRecurringBuildPage_SavesTheWeekTypeAndAMinuteInterval()
+        {
+            var name = "older-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            BuildMasterSdkConfig.Initialize();
+            string Run(NameValueCollection form) => PageHost.Run(null, form == null ? "GET" : "POST", "/Applications/Builds/RecurringBuild.aspx?applicationId=" + appId, form, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return new WebApplication.Applications.Builds.RecurringBuild();
+            }, out _);
+            var page = Run(null);
+            string Match(string pattern) => HttpUtility.HtmlDecode(Regex.Match(page, pattern).Groups[1].Value);
+
+            Run(new NameValueCollection
+            {
+                ["__VIEWSTATE"] = Match("id=\"__VIEWSTATE\" value=\"([^\"]*)\""),
+                ["__EVENTVALIDATION"] = Match("id=\"__EVENTVALIDATION\" value=\"([^\"]*)\""),
+                [Match("<input type=\"submit\" name=\"([^\"]+)\" value=\"Save Automatic Build\"")] = "Save Automatic Build",
+                [Match("maxlength=\"100\" name=\"([^\"]+)\"")] = name,
+                ["ddlFrequency"] = "Monthly",
+                ["MonthlyGroup"] = Match("name=\"MonthlyGroup\" value=\"([^\"]+)\" /><label[^>]*>the </label>"),
+                [Match("<label[^>]*>the </label><select name=\"([^\"]+)\"")] = "Second",
+                [Match("<label[^>]*>the </label><select name=\"[^\"]+\">[\\s\\S]*?</select><select name=\"([^\"]+)\"")] = "2",
+                ["chkDailyFrequency"] = "chkDailyFrequency_Recur",
+                ["ddlDailyFrequency_Recur_DayInterval"] = "45",
+                ["ddlDailyFrequency_Recur_DayInterval_Units"] = "Minutes",
+                [Match("between <input type=\"text\" name=\"([^\"]+)\"")] = "8:00 AM",
+                [Match(" and <input type=\"text\" name=\"([^\"]+)\"")] = "5:00 PM"
+            });
+
+            var schedule = Assert.Single(DB.Context.Default.BuildSchedules_GetBuildSchedules(appId, null));
+            Assert.Equal(("Monthly", "Second", (int?)2, (int?)45), (schedule.Recurrence_Type, schedule.RecurrenceMonthlyRelativityWeek_Type, (int?)schedule.RecurrenceMonthlyRelativityWeekDay_Value, (int?)schedule.DailyInterval_Minutes));
+        }
+
         /// <summary>The server page's script finds its server type list by the list's ID: the list has one, which its markup and its postback share.</summary>
         [Fact]
         public void ServerPage_ScriptFindsTheServerTypeListByItsId()

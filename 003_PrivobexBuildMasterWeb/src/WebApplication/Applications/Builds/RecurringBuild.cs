@@ -242,6 +242,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                     return null;
                 }
 
+                // The client script may have rebuilt the interval list, so the server list is
+                // rebuilt for the posted units and the posted interval is selected again.
+                UpdateDailyFrequencyUnits();
+                this.ddlDailyFrequency_Recur_DayInterval.SelectedValue = this.Request.Form[this.ddlDailyFrequency_Recur_DayInterval.UniqueID];
+
                 // The interval is always stored in minutes. For example, 3 with "Hours" is saved
                 // as 180, and 15 with "Minutes" is saved as 15.
                 dailyFrequency_Recur_Interval_Minutes = (this.ddlDailyFrequency_Recur_DayInterval_Units.SelectedValue == "Hours") ? (this.ddlDailyFrequency_Recur_DayInterval.SelectedValue.ParseN() * 60) : this.ddlDailyFrequency_Recur_DayInterval.SelectedValue.ParseN();
@@ -270,7 +275,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                 recurrence_MonthlyDay_Value,
                 null,
                 recurrence_Type_MonthlyRelativity_Day_Type,
-                null,
+                recurrence_Type_MonthlyRelativity_Week_Type,
                 recurrence_MonthlyRelativity_WeekDay_Value,
                 this.ddlReleaseFilter.SelectedValue,
                 ddlReleaseWorkflows.SelectedValue.ParseN(),
@@ -576,6 +581,16 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                     };
                     $('#" + this.ddlFrequency.ClientID + @"').change(freqChange);
                     freqChange();";
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            // Both unit lists can be built in the browser, so every value of both is accepted on postback.
+            for (int i = 1; i <= 23; i++)
+                this.Page.ClientScript.RegisterForEventValidation(this.ddlDailyFrequency_Recur_DayInterval.UniqueID, i.ToString());
+            for (int i = 1; i <= 11; i++)
+                this.Page.ClientScript.RegisterForEventValidation(this.ddlDailyFrequency_Recur_DayInterval.UniqueID, (i * 5).ToString());
+            base.Render(writer);
         }
 
         /// <summary>
