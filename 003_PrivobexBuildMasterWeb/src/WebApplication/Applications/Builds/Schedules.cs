@@ -222,7 +222,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             {
                 this.Controls.AddLiteral(
                     "<div>SCM Path to Monitor: <span>{0}</span></div>" +
-                    "<div>SCM Provider: <span>", scheduleRow["SourceControl_Path_Name"]);
+                    "<div>SCM Provider: <span>", HttpUtility.HtmlEncode(scheduleRow["SourceControl_Path_Name"].ToString()));
                 this.Controls.Add(
                     new ModalHyperLink
                     {
@@ -254,9 +254,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
                     "<div>Status: <span>",
                     Privobex.BuildMaster.Util.CoalesceStr(CoreExConfig.BuildMaster_BaseUrl, "http://" + System.Environment.MachineName),
                     Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.UrlTriggeredBuildHandler.BuildUrl((int)scheduleRow["Schedule_Id"]),
-                    Privobex.BuildMaster.Util.CoalesceStr(scheduleRow["Url_AllowedIP_CSV"].ToString().Replace(",", ", "), "<i>(no restriction)</i>"),
-                    Privobex.BuildMaster.Util.CoalesceStr(scheduleRow["Url_Username_Text"], "<i>none</i>"),
-                    Privobex.BuildMaster.Util.CoalesceStr(scheduleRow["Url_Password_Text"], "<i>none</i>")
+                    Privobex.BuildMaster.Util.CoalesceStr(HttpUtility.HtmlEncode(scheduleRow["Url_AllowedIP_CSV"].ToString().Replace(",", ", ")), "<i>(no restriction)</i>"),
+                    Privobex.BuildMaster.Util.CoalesceStr(HttpUtility.HtmlEncode(scheduleRow["Url_Username_Text"].ToString()), "<i>none</i>"),
+                    string.IsNullOrEmpty(scheduleRow["Url_Password_Text"].ToString()) ? "<i>none</i>" : "********"
                 );
                 this.Controls.Add(GetStatusImage());
                 this.Controls.AddLiteral("</span></div>");
