@@ -236,9 +236,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeControls
                 }
             }
 
-            // Environments are loaded for the current application context, not ApplicationId,
+            // Environments are loaded for ApplicationId,
             // which when editing comes from the change control's record.
-            using (var environmentsTable = StoredProcs.Environments_GetEnvironments(ApplicationContext.ApplicationId).ExecuteDataTable())
+            using (var environmentsTable = StoredProcs.Environments_GetEnvironments(this.ApplicationId).ExecuteDataTable())
             {
                 foreach (DataRow row in environmentsTable.Rows)
                 {
