@@ -98,7 +98,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
             btnSaveChanges.Click += saveChanges;
 
             if (Request.QueryString["autoCreate"] == "Y")
+            {
+                this.Validate();
                 saveChanges(null, null);
+            }
 
             this.MainContent.Add(
                 new PageHeading { Description = "An Action Group is a set of actions to execute in order as part of a deployment plan." },
