@@ -301,10 +301,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                 Text = "Delete Action Group",
                 Enabled = controlsAreEnabled && deleteButtonEnabled
             };
-            // The handler deletes without checking permissions again. It relies on the button's
-            // Enabled state, which is worked out when the page is built.
+            // The handler checks again the same conditions that decide the button's Enabled
+            // state before deleting.
             deleteButton.Click += (s, e) =>
             {
+                if (!(controlsAreEnabled && deleteButtonEnabled))
+                    throw new System.Security.SecurityException();
                 StoredProcs.Plans_DeletePlanActionGroup(this.PlanActionGroupId).ExecuteNonQuery();
                 // The environment id is read before the redirect from planRow, which was loaded in
                 // PreInit, so it stays available after the group is deleted.
@@ -369,6 +371,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                 // The group id comes from the request; Id and SwappedId are the two action
                 // sequences to exchange. A missing or non-numeric value makes Int32.Parse throw,
                 // and the catch below wraps that as well.
+                var planRow = StoredProcs.Plans_GetPlanActionGroup(Int32.Parse(ctx.Request["planActionGroupId"])).ExecuteDataRow();
+                if (!WebUserContext.Current.IsAuthorizedForTask(SecuredTask.ExecutePlans, (int)planRow["Environment_Id"]))
+                    throw new System.Security.SecurityException();
                 StoredProcs.Plans_ResequenceAction(
                     Int32.Parse(ctx.Request["planActionGroupId"]),
                     Int32.Parse(args.Id),
