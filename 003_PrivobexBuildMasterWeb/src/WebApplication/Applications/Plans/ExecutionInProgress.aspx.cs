@@ -151,7 +151,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                     DataRow dr = this.actionsInProgress.Rows[i];
                     this.executionId = (int)dr["Execution_Id"];
                     this.executionStatus = (string)dr["BuildExecutionStatus_Name"];
-                    if (this.executionStatus.Equals("Executing"))
+                    string actionStatus = (string)dr["ExecutionStatus_Name"];
+                    if (actionStatus.Equals("Executing"))
                     {
                         this.ctlCurrentAction.InnerText = "Current: " + (string)dr["Action_Description"];
                         this.ctlCurrentAction_Detail.InnerText = dr["Latest_LogEntry_Text"].ToString();
@@ -163,11 +164,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
                             this.ctlNextAction.InnerText = "Next: " + (string)this.actionsInProgress.Rows[i + 1]["Action_Description"];
                         break;
                     }
-                    if (this.executionStatus.Equals("Pending"))
+                    if (actionStatus.Equals("Pending"))
                     {
                         this.ctlNextAction.InnerText = "Next: " + (string)dr["Action_Description"];
                         break;
                     }
+                    if (i < this.actionsInProgress.Rows.Count - 1)
+                        continue;
                     //Else, just find the last action executed
                     bool foundLast = false;
                     for (int j = this.actionsInProgress.Rows.Count - 1; j >= 0; j--)
