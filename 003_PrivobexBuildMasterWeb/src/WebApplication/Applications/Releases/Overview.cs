@@ -56,7 +56,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Releases
                 cntrlContainer = new System.Web.UI.HtmlControls.HtmlGenericControl("div");
                 cntrlContainer.Controls.Add(new HyperLink
                 {
-                    Text = FormatReleaseName(release.Release_Number, release.Release_Name),
+                    Text = System.Web.HttpUtility.HtmlEncode(FormatReleaseName(release.Release_Number, release.Release_Name)),
                     NavigateUrl = "Release.aspx?releaseNumber=" + release.Release_Number
                 });
                 this.MainContent.Add(cntrlContainer);
