@@ -54,7 +54,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Workflows
             {
                 int seq = int.Parse(this.Request.QueryString["seq"]);
 
-                switch (actionType)
+                switch (this.Request.QueryString["tok"] == this.GetActionToken() ? actionType : null)
                 {
                     case "move":
                         string dir = this.Request.QueryString["dir"];
@@ -126,21 +126,21 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Workflows
 
             builder.AppendFormat(
                 "<td{2}><a href=\"{0}\"><img src=\"{1}\" style=\"border: 0px;\" /></a></td>",
-                this.Request.Url.PathAndQuery + "&seq=" + approvalRequirementRow["Approval_Sequence"].ToString() + "&act=move&dir=U",
+                this.Request.Url.PathAndQuery + "&seq=" + approvalRequirementRow["Approval_Sequence"].ToString() + "&act=move&dir=U&tok=" + this.GetActionToken(),
                 this.ResolveUrl("~/Resources/Images/Icons/arrow-up.png"),
                 orIndicator
             );
 
             builder.AppendFormat(
                 "<td{2}><a href=\"{0}\"><img src=\"{1}\" style=\"border: 0px;\" /></a></td>",
-                this.Request.Url.PathAndQuery + "&seq=" + approvalRequirementRow["Approval_Sequence"].ToString() + "&act=move&dir=D",
+                this.Request.Url.PathAndQuery + "&seq=" + approvalRequirementRow["Approval_Sequence"].ToString() + "&act=move&dir=D&tok=" + this.GetActionToken(),
                 this.ResolveUrl("~/Resources/Images/Icons/arrow-down.png"),
                 orIndicator
             );
 
             builder.AppendFormat(
                 "<td{2}><a href=\"{0}\"><img src=\"{1}\" style=\"border: 0px;\" /></a></td>",
-                this.Request.Url.PathAndQuery + "&seq=" + approvalRequirementRow["Approval_Sequence"].ToString() + "&act=del",
+                this.Request.Url.PathAndQuery + "&seq=" + approvalRequirementRow["Approval_Sequence"].ToString() + "&act=del&tok=" + this.GetActionToken(),
                 this.ResolveUrl("~/Resources/Images/Icons/delete.png"),
                 orIndicator
             );
@@ -150,6 +150,26 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Workflows
             this.alternatingRow = !this.alternatingRow;
 
             return builder.ToString();
+        }
+
+        private string actionToken;
+
+        /// <summary>
+        /// The token the action links carry, kept in a cookie of this browser (the pages hold no session state); a
+        /// link made elsewhere cannot know it.
+        /// </summary>
+        private string GetActionToken()
+        {
+            if (this.actionToken == null)
+            {
+                this.actionToken = this.Request.Cookies["EditApprovals_ActionToken"]?.Value;
+                if (string.IsNullOrEmpty(this.actionToken))
+                {
+                    this.actionToken = Guid.NewGuid().ToString("N");
+                    this.Response.Cookies.Add(new HttpCookie("EditApprovals_ActionToken", this.actionToken) { HttpOnly = true });
+                }
+            }
+            return this.actionToken;
         }
 
         protected void btnAddUserApproval_Click(object sender, EventArgs e)
