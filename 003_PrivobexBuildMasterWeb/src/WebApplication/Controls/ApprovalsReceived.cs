@@ -92,6 +92,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             var userApproval = status.UserApprovals.FirstOrDefault(a => a.StageIndex == requirementId);
             if (userApproval != null)
             {
+                if (!string.Equals(((IUserDirectoryPrincipal)WebUserContext.UserInfo).Name, userApproval.Approval.Name, StringComparison.OrdinalIgnoreCase))
+                    throw new InvalidOperationException("Current user cannot approve requirement ID " + requirementId);
                 Privobex.BuildMaster.API.Approvals.AddUserApproval(applicationId, releaseNumber, buildNumber, pipelineStage, userApproval.Approval, comment);
             }
             else
@@ -99,6 +101,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 var groupApproval = status.GroupApprovals.FirstOrDefault(g => g.StageIndex == requirementId);
                 if (groupApproval != null)
                 {
+                    if (!TaskChecker.IsMemberOfGroup(WebUserContext.UserInfo, groupApproval.Approval.Name))
+                        throw new InvalidOperationException("Current user cannot approve requirement ID " + requirementId);
                     Privobex.BuildMaster.API.Approvals.AddGroupApproval(applicationId, releaseNumber, buildNumber, pipelineStage, groupApproval.Approval, ((IUserDirectoryPrincipal)WebUserContext.UserInfo).Name, comment);
                 }
                 else
