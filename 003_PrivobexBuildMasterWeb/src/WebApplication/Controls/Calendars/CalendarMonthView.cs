@@ -16,7 +16,7 @@ using Calendar = Privobex.BuildMaster.Calendars.Calendar;
 namespace Privobex.BuildMaster.Web.WebApplication.Controls.Calendars
 {
     /// <summary>
-    /// Contains 5 weeks (one month) worth of entries.
+    /// Contains 4 to 6 weeks (one month) worth of entries.
     /// </summary>
     internal sealed class CalendarMonthView : Div
     {
@@ -124,8 +124,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Calendars
         }
 
         /// <summary>
-        /// Builds a fixed grid of 5 weeks by 7 days starting on the culture's first day of week, so
-        /// a month spilling into a sixth week is cut short.
+        /// Builds a grid of as many weeks as the month spans by 7 days starting on the culture's
+        /// first day of week.
         /// </summary>
         private List<DateEntryInfo> GetDateInfo()
         {
@@ -134,7 +134,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Calendars
             // Wednesday (3) with Sunday (0) first gives 3, so the grid starts three days earlier.
             int firstWeekOffset = ((int)this.Range.Start.DayOfWeek - (int)FirstDayOfWeek + DaysInWeek) % DaysInWeek;
 
-            return Enumerable.Range(0, 5)
+            return Enumerable.Range(0, (firstWeekOffset + DateTime.DaysInMonth(range.Start.Year, range.Start.Month) + DaysInWeek - 1) / DaysInWeek)
                 .SelectMany(week => Enumerable.Range(0, 7), (week, day) => new { week, day })
                 .Select(a => new { a, index = a.week * 7 + a.day })
                 .Select(a => new { a, date = range.Start.Date.AddDays(-1 * firstWeekOffset + a.index) })
