@@ -6,10 +6,16 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Calendars
     internal struct MonthInfo
     {
         /// <summary>
-        /// Captured once when the type is first initialized, so it stays the month the process
-        /// started in and never advances.
+        /// Read from the clock on each access, so it always reflects the current UTC month.
         /// </summary>
-        public static MonthInfo Current = new MonthInfo(DateTime.UtcNow.Year, DateTime.UtcNow.Month);
+        public static MonthInfo Current
+        {
+            get
+            {
+                var now = DateTime.UtcNow;
+                return new MonthInfo(now.Year, now.Month);
+            }
+        }
 
         public MonthInfo( int year, int month )
         {
