@@ -27,7 +27,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             // in.
             if (!(context.User is AnonymousPrincipal) && !string.IsNullOrEmpty(name))
             {
-                writer.Write("Logged in as: " + name);
+                writer.Write("Logged in as: " + System.Web.HttpUtility.HtmlEncode(name));
             }
             else
             {
