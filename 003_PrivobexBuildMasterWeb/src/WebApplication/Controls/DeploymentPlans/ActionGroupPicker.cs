@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Privobex.BuildMaster.Data;
@@ -91,6 +92,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans
         [ForceManualTaskValidation]
         private static object GetPlan(int id)
         {
+            var planApplications = DB.Plans_GetDeploymentPlans(Domains.YN.Yes).ApplicationDeploymentPlans.Where(p => p.DeploymentPlan_Id == id).ToList();
+            if (planApplications.Count > 0 && !planApplications.Any(p => WebUserContext.CanPerformTask(BuildMasterSecuredTask.DeployPlan, applicationId: p.Application_Id)))
+                throw new SecurityException("Access denied.");
             return from g in DB.Plans_GetDeploymentPlan(id).DeploymentPlanActionGroups_Extended
                    orderby g.DeploymentPlanActionGroup_Sequence
                    select new { id = g.DeploymentPlanActionGroup_Id, name = g.ActionGroup_Name };
@@ -99,6 +103,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans
         [ForceManualTaskValidation]
         private static object GetEnvironments(int id)
         {
+            if (!WebUserContext.CanPerformTask(BuildMasterSecuredTask.DeployPlan, applicationId: id))
+                throw new SecurityException("Access denied.");
             var environments = DB.Environments_GetEnvironments()
                 .Concat(
                     new[]
