@@ -83,7 +83,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans
 
             var targetGroup = Plans_GetDeploymentPlanActionGroup(targetGroupId);
 
-            ValidateTask(null, null, sourceGroup.ApplicationDeploymentPlans, true);
+            ValidateTask(null, null, sourceGroup.ApplicationDeploymentPlans, copy);
             ValidateTask(null, null, targetGroup.ApplicationDeploymentPlans, false);
 
             if (!copy)
@@ -124,10 +124,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans
             var plan = Plans_GetDeploymentPlanActionGroup(planActionGroupId);
             var dpag = plan.DeploymentPlanActionGroups_Extended.First();
 
-            ValidateTask(null, null, plan.ApplicationDeploymentPlans, true);
+            ValidateTask(null, null, plan.ApplicationDeploymentPlans, false);
 
             if(newPlanId == null)
                 throw new NotImplementedException();
+
+            ValidateTask(null, null, Plans_GetDeploymentPlan(newPlanId).ApplicationDeploymentPlans, false);
 
             Plans_ChangeActionGroupDeploymentPlan(
                 planActionGroupId,
@@ -299,8 +301,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans
                 }
                 catch
                 {
-                    this.name = action.Short_Description;
-                    this.desc = action.Long_Description;
+                    this.name = HttpUtility.HtmlEncode(action.Short_Description);
+                    this.desc = HttpUtility.HtmlEncode(action.Long_Description);
                 }
 
                 this.seq = action.Action_Sequence;
