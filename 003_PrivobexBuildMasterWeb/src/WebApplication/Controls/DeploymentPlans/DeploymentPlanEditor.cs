@@ -80,7 +80,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.DeploymentPlans
                                 .Concat(ScriptActions.GetAllScriptActions().Select(a => new { text = a.Action.Name, url = HttpArgumentProvider.BuildUrl<AddScriptActionPage>(AddScriptActionPage.Arg("ScriptTypeCode", a.ScriptTypeCode)) })),
                             groupActions = new[] { new { text = "Copy to...", url = HttpArgumentProvider.BuildUrl<CopyActionGroupPage>() } },
                             editable = canEdit,
-                            logsViewable = WebUserContext.CanPerformTask(BuildMasterSecuredTask.DeploymentPlans_Edit)
+                            logsViewable = WebUserContext.CanPerformTask(BuildMasterSecuredTask.DeploymentPlans_ViewLogs)
                         }
                     );
                     w.Write(");"); // BmGlobalDeploymentPlanEditor()
