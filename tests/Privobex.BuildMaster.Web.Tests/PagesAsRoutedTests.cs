@@ -109,6 +109,28 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.True((await new DataModels.BuildModel(buildId).CanPromoteAsync("Testing")).Success);
         }
 
+        /// <summary>
+        /// The promote page's "Deploy at a specific time..." with a date but no time records the promotion without a
+        /// deployment, as it does with no date, rather than failing.
+        /// </summary>
+        [Fact]
+        public void PromotePage_LaterWithADateButNoTime_RecordsThePromotionWithoutADeployment()
+        {
+            var appId = DB.Applications_CreateApplication("later-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }] }.ToJson());
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+            var url = $"/builds/promote?ApplicationId={appId}&ReleaseNumber=1.0&BuildNumber={DB.Builds_GetBuildById(buildId).Build_Number}&PipelineStage=Integration";
+            var page = AsAdmin("GET", url, null, out _);
+
+            var mode = Regex.Match(page, "<select id=\"([^\"]+)\"[^>]*>\\s*<option value=\"now\"").Groups[1].Value;
+            var date = Regex.Match(page, "<input type=\"text\" name=\"([^\"]+)\"[^>]*class=\"date\"").Groups[1].Value;
+            AsAdmin("POST", url, PostBack(page, "Deploy Build", new NameValueCollection { [mode] = "later", [date] = "2030-12-24" }), out int status);
+
+            Assert.Equal(200, status);
+            Assert.Single(DB.Builds_GetPromotions(buildId));
+        }
+
         /// <summary>The repository monitor editor's help text links the cron format's documentation (its HTML written as HTML).</summary>
         [Fact]
         public void RepositoryMonitorEditor_HelpText_LinksTheCronDocumentation()

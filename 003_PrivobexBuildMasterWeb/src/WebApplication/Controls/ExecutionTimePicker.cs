@@ -52,7 +52,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         /// </summary>
         public bool DoNotExecute => ddlMode.SelectedValue == "never";
         /// <summary>
-        /// "now" gives the current UTC time; "later" without a date, and "never", give null.
+        /// "now" gives the current UTC time; "later" without a date or time, and "never", give null.
         /// </summary>
         public DateTime? SelectedExecutionStartTime
         {
@@ -64,7 +64,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                         return DateTime.UtcNow;
                     case "later":
                         var date = txtDatePicker.Value;
-                        if (date == null)
+                        if (date == null || txtTimePicker.TimeFromMidnight == null)
                             return null;
 
                         // Date plus time-of-day is taken as local time and converted to UTC.
