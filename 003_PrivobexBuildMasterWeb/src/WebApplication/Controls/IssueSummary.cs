@@ -35,7 +35,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
 
         private Div GetControl()
         {
-            var canView = WebUserContext.CanPerformTask( SecuredTask.Applications_ManageConfiguration, applicationId: this.ApplicationId );
+            var canView = WebUserContext.CanPerformTask( SecuredTask.Applications_ViewApplication, applicationId: this.ApplicationId );
             var allowIssueCreation = WebUserContext.CanPerformTask( SecuredTask.Operations_CreateOrEditIssue, applicationId: this.ApplicationId )
                 && (bool)DB.Applications_GetApplication( ApplicationId ).Applications_Extended.First().IssueTracking_AllowBuildMasterIssues_Indicator;
             var allowIssueSync = WebUserContext.CanPerformTask( SecuredTask.Operations_CreateOrEditIssue, applicationId: this.ApplicationId );
