@@ -51,6 +51,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 foreach (var a in group.Applications)
                 {
                     writer.AddAttribute("value", a.Application_Id.ToString());
+                    var item = this.Items.FindByValue(a.Application_Id.ToString());
+                    if (item != null && item.Selected)
+                        writer.AddAttribute(HtmlTextWriterAttribute.Selected, "selected");
                     writer.RenderBeginTag(HtmlTextWriterTag.Option);
                     writer.WriteEncodedText(a.Application_Name);
                     writer.RenderEndTag();
