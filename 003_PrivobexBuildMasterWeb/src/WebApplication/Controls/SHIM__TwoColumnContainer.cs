@@ -23,6 +23,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             {
                 throw new InvalidOperationException("You can only add controls to the LeftContent and RightContent containers");
             }
+            base.AddedControl(control, index);
         }
 
         public SHIM__TwoColumnContainer(object leftContent, object rightContent)
