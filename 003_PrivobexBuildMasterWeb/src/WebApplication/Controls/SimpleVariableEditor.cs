@@ -94,6 +94,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
         {
             var ctx = VariableContext.Parse(context.Request);
 
+            Variables.ValidateManagePermissions(ctx);
+
             var defs = Legacy.DB.Variables_GetVariableDefinitions(ctx.EnvironmentId, ctx.ServerRoleId, ctx.ServerId, ctx.ApplicationGroupId, ctx.ApplicationId, ctx.DeployableId);
 
             context.Response.ContentType = "application/json";
