@@ -92,6 +92,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables
         private static void GetVariables(HttpContext context)
         {
             var vc = VariableContext.Parse(context.Request);
+
+            Util.Variables.ValidateManagePermissions(vc);
+
             var definitions = DB.Variables_GetVariableDefinitions(vc.EnvironmentId, vc.ServerRoleId, vc.ServerId, vc.ApplicationGroupId, vc.ApplicationId, vc.DeployableId);
 
             context.Response.ContentType = "application/json";
