@@ -131,6 +131,23 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Single(DB.Builds_GetPromotions(buildId));
         }
 
+        /// <summary>The promote page's deploy variables offer a stage's own value of a variable, not the pipeline-wide one.</summary>
+        [Fact]
+        public void PromotePage_DeployVariable_OffersTheStagesValue()
+        {
+            var appId = DB.Applications_CreateApplication("stagevar-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }] }.ToJson());
+            RaftItems.WriteItem(RaftItemType.ReleaseTemplate, appId, "Default", "{\"Name\":\"Default\",\"Pipeline\":\"Release\",\"DeploymentVariables\":["
+                + "{\"Name\":\"Target\",\"InitialValue\":\"everywhere\"},{\"Name\":\"Target\",\"InitialValue\":\"integration-only\",\"PipelineStageNames\":[\"Integration\"]}]}");
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+
+            var page = AsAdmin("GET", $"/builds/promote?ApplicationId={appId}&ReleaseNumber=1.0&BuildNumber={DB.Builds_GetBuildById(buildId).Build_Number}&PipelineStage=Integration", null, out _);
+
+            Assert.Contains("integration-only", page);
+            Assert.DoesNotContain("everywhere", page);
+        }
+
         /// <summary>The repository monitor editor's help text links the cron format's documentation (its HTML written as HTML).</summary>
         [Fact]
         public void RepositoryMonitorEditor_HelpText_LinksTheCronDocumentation()

@@ -28,7 +28,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables
             this.variables = variables
                 .Where(v => v.PipelineStageNames.Count == 0 || v.PipelineStageNames.Contains(valueContext.PipelineStageName, StringComparer.OrdinalIgnoreCase))
                 .GroupBy(v => v.Name)
-                .Select(g => g.OrderBy(v => v.PipelineStageNames.Count != 0).First())
+                .Select(g => g.OrderByDescending(v => v.PipelineStageNames.Count != 0).First())
                 .Select(v => VariableJsonData.Create(v, valueContext))
                 .ToList()
                 .AsReadOnly();
