@@ -81,7 +81,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
                         },
                         new Div(
                             this.CreateBuildMasterServiceContainer(),
-                            new RecentErrors(),
+                            new RecentErrors { Visible = WebUserContext.CanPerformTask(SecuredTask.Admin) },
                             this.CreateRecentEventsContainer()
                         )
                         {
