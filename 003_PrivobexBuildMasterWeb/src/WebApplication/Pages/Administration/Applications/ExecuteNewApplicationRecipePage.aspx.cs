@@ -38,7 +38,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
         {
             return BuildBaseUrl<ExecuteNewApplicationRecipePage>(
                 Arg("RecipeType", RecipeType.FullName + "," + RecipeType.Assembly.GetName().Name),
-                Arg("RecipePropertyInfo", Properties.SerializeToQueryStringValue())
+                Arg("Properties", Properties.SerializeToQueryStringValue())
             );
         }
 
