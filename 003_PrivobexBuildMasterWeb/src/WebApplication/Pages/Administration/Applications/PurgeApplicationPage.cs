@@ -78,6 +78,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
         {
             private static Task updateTask;
             private static List<(int, string, InfoBlockType, string)> purgingStatus;
+            private static readonly object syncLock = new object();
 
             internal static void Purge(ApplicationId[] selectedApplicationIds)
             {
@@ -96,12 +97,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
                             using (var db = new DB.Context { Timeout = 1000 })
                             {
                                 await db.Applications_PurgeApplicationDataAsync(appId);
-                                purgingStatus[i] = (appId, appName, InfoBlockType.Success, null);
+                                lock (syncLock) purgingStatus[i] = (appId, appName, InfoBlockType.Success, null);
                             }
                         }
                         catch (Exception exp)
                         {
-                            purgingStatus[i] = (appId, appName, InfoBlockType.Error, exp.Message);
+                            lock (syncLock) purgingStatus[i] = (appId, appName, InfoBlockType.Error, exp.Message);
                         }
                     }
                     ApplicationCache.Invalidate();
@@ -118,9 +119,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
             {
                 var statusHtml = new SimpleVirtualCompositeControl(new H2("Purging applications..."));
 
-                if (purgingStatus != null)
+                List<(int, string, InfoBlockType, string)> snapshot;
+                lock (syncLock) snapshot = purgingStatus?.ToList();
+                if (snapshot != null)
                 {
-                    foreach (var info in purgingStatus)
+                    foreach (var info in snapshot)
                     {
                         var msg = info.Item3 == InfoBlockType.Information
                             ? $"Purging {info.Item2}..."
