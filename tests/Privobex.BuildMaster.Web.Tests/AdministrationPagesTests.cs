@@ -35,6 +35,19 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("<option value=\"" + name + "\"", Get("/administration/container-sources/edit"));
         }
 
+        /// <summary>The legacy credential editor opens a credential of a deactivated application (no environments listed for it).</summary>
+        [Fact]
+        public void EditCredentialPage_CredentialOfADeactivatedApplication_Opens()
+        {
+            var name = "old-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            DB.Environments_CreateOrUpdateEnvironment(name);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            DB.Applications_DeactivateApplication(appId);
+            var id = DB.Credentials_CreateOrUpdateCredential(name, null, appId, "PrivobexProduct", Persistence.SerializeToPersistedObjectXml(new Privobex.Extensibility.Credentials.PrivobexProductCredentials { Host = "h" }), null).Value;
+
+            Assert.Contains("Edit " + name, Get("/administration/credentials/edit?CredentialId=" + id));
+        }
+
         /// <summary>A new-application recipe's page asks for the application (name, group, environments) and creates none until it is run.</summary>
         [Fact]
         public void ExecuteNewApplicationRecipePage_AsksBeforeCreating()

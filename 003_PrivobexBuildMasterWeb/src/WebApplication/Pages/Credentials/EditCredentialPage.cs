@@ -131,9 +131,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
             // naming an environment.
             if (WebUserContext.CanPerformTask(BuildMasterSecuredTask.CredentialCreateEdit, applicationId: credential?.Application_Id ?? this.ApplicationId))
                 ctlEnvironment.Items.Add(new SelectListItem("(any)", string.Empty));
+            // An application missing from the map (e.g. a deactivated one) lists no environments.
+            permissions.TryGetValue(credential?.Application_Id ?? this.ApplicationId ?? 0, out var permittedEnvironmentIds);
             ctlEnvironment.Items.AddRange(
                 from e in new DB.Context(false).Environments_GetEnvironments()
-                where permissions[credential?.Application_Id ?? this.ApplicationId ?? 0].Contains(e.Environment_Id)
+                where permittedEnvironmentIds != null && permittedEnvironmentIds.Contains(e.Environment_Id)
                 select new SelectListItem(e.Environment_Name, e.Environment_Id.ToString(), credential?.Environment_Id == e.Environment_Id)
             );
             // A null id formats as the empty string, which selects the "(any)" item when it
@@ -175,6 +177,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
                     // applications. Everyone else keeps the stored application, or the one from
                     // the query string.
                     var applicationId = WebUserContext.CanPerformTask(BuildMasterSecuredTask.CredentialCreateEdit) ? AH.ParseInt(ddlApplication.SelectedValue) : (credential?.Application_Id ?? this.ApplicationId);
+                    // The scope saved must be one the user may create or edit credentials in.
+                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.CredentialCreateEdit, applicationId: applicationId, environmentId: environmentId);
                     // The persisted type name is the type's script alias, which
                     // ResourceCredentials.Create later uses to rebuild the instance.
                     var typeName = type.GetCustomAttribute<ScriptAliasAttribute>().Alias;

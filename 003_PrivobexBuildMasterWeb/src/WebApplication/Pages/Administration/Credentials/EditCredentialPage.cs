@@ -116,10 +116,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentia
             }
             // The lookup key falls back to 0 when no application is known, so it hits the system
             // entry added in GetApplicationEnvironmentPermissions. An application id that is
-            // missing from the dictionary makes the indexer throw.
+            // missing from the dictionary lists no environments.
+            permissions.TryGetValue(credential?.Application_Id ?? this.ApplicationId.GetValueOrDefault(), out var permittedEnvironmentIds);
             ctlEnvironment.Items.AddRange(
                 from e in new DB.Context(false).Environments_GetEnvironments(null)
-                where permissions[credential?.Application_Id ?? this.ApplicationId.GetValueOrDefault()].Contains(e.Environment_Id)
+                where permittedEnvironmentIds != null && permittedEnvironmentIds.Contains(e.Environment_Id)
                 select new SelectListItem(
                     e.Environment_Name,
                     e.Environment_Id.ToString(),
@@ -182,6 +183,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentia
                     {
                         appId = AH.ParseInt(ddlApplication.SelectedValue);
                     }
+
+                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.ManageCredential, null, appId, environmentId);
 
                     // The type must carry a ScriptAliasAttribute. Without it this line throws a
                     // NullReferenceException during save.

@@ -67,9 +67,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentia
 
             // The empty value means "any environment"; it parses to no environment id on continue.
             var ddlEnvironments = new SelectList(new SelectListItem("(any)", string.Empty));
-            // The indexer throws if permissions has no entry for the current id, including 0 when
-            // no application is selected.
-            ddlEnvironments.Items.AddRange(new DB.Context(false).Environments_GetEnvironments().Where(e => permissions[this.ApplicationId ?? 0].Contains(e.Environment_Id)).Select(e => new SelectListItem(e.Environment_Name, e.Environment_Id.ToString(), false)));
+            // An id with no entry in permissions (e.g. a deactivated application) lists no
+            // environments.
+            permissions.TryGetValue(this.ApplicationId ?? 0, out var permittedEnvironmentIds);
+            ddlEnvironments.Items.AddRange(new DB.Context(false).Environments_GetEnvironments().Where(e => permittedEnvironmentIds != null && permittedEnvironmentIds.Contains(e.Environment_Id)).Select(e => new SelectListItem(e.Environment_Name, e.Environment_Id.ToString(), false)));
 
             // Both selections go to the credential type step as ids, with an empty selection
             // parsed to no id.
