@@ -58,9 +58,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
                               where typeof(ResourceCredentials).IsAssignableFrom(c.ComponentType)
                               select new
                               {
-                                  // EnvironmentId is not passed on to the editor; only the
-                                  // application and return URL travel with the link.
-                                  Url = EditCredentialPage.BuildUrl(type: c.ComponentType, applicationId: this.ApplicationId, returnUrl: this.ReturnUrl),
+                                  // The application, environment and return URL travel with
+                                  // the link.
+                                  Url = EditCredentialPage.BuildUrl(type: c.ComponentType, applicationId: this.ApplicationId, environmentId: this.EnvironmentId, returnUrl: this.ReturnUrl),
                                   Title = c.Name,
                                   c.Description,
                                   Alias = c.ComponentType.GetCustomAttribute<ScriptAliasAttribute>().Alias

@@ -50,7 +50,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentia
                 .Where(c => c.ComponentType != typeof(PrivateKeyCredentials))
                 .Select(c => new
                 {
-                    Url = EditCredentialPage.BuildUrl(null, c.ComponentType, this.ApplicationId, null, this.ReturnUrl),
+                    Url = EditCredentialPage.BuildUrl(null, c.ComponentType, this.ApplicationId, this.EnvironmentId, this.ReturnUrl),
                     Title = c.Name,
                     Description = c.Description,
                     Alias = c.ComponentType.GetCustomAttribute<ScriptAliasAttribute>().Alias
