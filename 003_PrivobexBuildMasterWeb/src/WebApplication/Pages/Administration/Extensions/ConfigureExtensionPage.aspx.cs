@@ -161,7 +161,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
                     .ColSpanLastCell(3);
             }
 
-            var groupTypes = this.Extension.AllComponents.GroupBy(c => c.ComponentBaseType, c => new { Name = c.Name, Description = c.Description });
+            var groupTypes = new[] { this.Extension }.Where(e => e != null).SelectMany(e => e.AllComponents).GroupBy(c => c.ComponentBaseType, c => new { Name = c.Name, Description = c.Description });
 
             // A trailing "Base" is trimmed from the base type name, so FooBase is shown as Foo.
             // Components with an empty name are dropped, and both groups and components are sorted
