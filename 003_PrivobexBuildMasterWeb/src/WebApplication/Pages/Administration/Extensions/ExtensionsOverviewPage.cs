@@ -93,11 +93,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
                 // get warnings
                 var warnings = GetExtensionsWarnings(installedExtensions).ToArray();
 
-                // Gallery entries whose title matches an installed name are dropped, ignoring
+                // Gallery entries whose name matches an installed name are dropped, ignoring
                 // spaces and case. "Privobex Core" and "inedocore" therefore count as the same
                 // extension.
                 var availableExtensionJsonData = availablePrivobexExtensions.Values
-                        .Where(e => !installedExtensions.Contains(e.Title))
+                        .Where(e => !installedExtensions.Contains(e.Name))
                         .OrderBy(e => e.Title)
                         .Select(e => new ExtensionJsonData(e, null));
 
