@@ -35,6 +35,15 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("<option value=\"" + name + "\"", Get("/administration/container-sources/edit"));
         }
 
+        /// <summary>A new package source has "(anonymous)" chosen, not the first credential listed.</summary>
+        [Fact]
+        public void EditPackageSourcePage_NewSource_HasAnonymousChosen()
+        {
+            DB.Credentials_CreateOrUpdateCredential("feed-" + Guid.NewGuid().ToString("N").Substring(0, 8), null, null, "UsernamePassword", Persistence.SerializeToPersistedObjectXml(new UsernamePasswordCredentials { UserName = "bob" }), null);
+
+            Assert.Contains("<option value=\"\" selected=\"selected\">(anonymous)</option>", Get("/administration/package-sources/edit"));
+        }
+
         /// <summary>The legacy credential editor opens a credential of a deactivated application (no environments listed for it).</summary>
         [Fact]
         public void EditCredentialPage_CredentialOfADeactivatedApplication_Opens()

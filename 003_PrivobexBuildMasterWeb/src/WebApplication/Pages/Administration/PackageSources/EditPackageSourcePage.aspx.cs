@@ -89,6 +89,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.PackageSo
             // The empty value means anonymous access; it is added last and is selected only when
             // no credential matched the source.
             ddlCredentials.Items.Add(new SelectListItem("(anonymous)", ""));
+            if (!ddlCredentials.Items.Any(i => i.Selected))
+                ddlCredentials.SelectedValue = "";
 
             var b = new PostBackButtonLink(
                 "Save Package Source",
