@@ -77,7 +77,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
                 EntryPoint = "AddPrivilegePage.Init",
                 GetInputArguments = c => new
                 {
-                    allRolesById = allRoles.ToDictionary(r => r.Role_Id.ToString(), r => Tuple.Create(r.Role_Name, false, ((bool?)r.Application_Scopeable_Indicator ?? false), ((bool?)r.Environment_Scopeable_Indicator ?? false))),
+                    allRolesById = allRoles.ToDictionary(r => r.Role_Id.ToString(), r => Tuple.Create(r.Role_Name, ((bool?)r.Application_Scopeable_Indicator ?? false), ((bool?)r.Environment_Scopeable_Indicator ?? false), false)),
                     allTasksById = allTasks.ToDictionary(t => t.Task_Id.ToString(), t => Tuple.Create(t.Task_Name, (bool)t.Application_Scopeable_Indicator, (bool)t.Environment_Scopeable_Indicator, false)),
                     finalTaskId = ctlTasks.ClientID,
                     finalAppScopeId = ctlApplicationScope.ClientID,
