@@ -43,7 +43,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
         protected void CreateChildControls(Data.Tables.Users user, IEnumerable<UserGroups> userGroups)
         {
             var txtUsername = new ValidatingTextBox { Required = true, MaxLength = 250 };
-            var txtPassword = new PasswordTextBox { Required = true };
+            var txtPassword = new PasswordTextBox { Required = user == null };
             var txtDisplayName = new ValidatingTextBox { Required = true, MaxLength = 250 };
             var txtEmailAddress = new ValidatingTextBox { MaxLength = 250 };
             var chkUserMustChangePassword = new System.Web.UI.WebControls.CheckBox { Text = "User must change password on next login" };
