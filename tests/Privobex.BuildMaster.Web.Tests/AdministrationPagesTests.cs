@@ -57,6 +57,13 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("Edit " + name, Get("/administration/credentials/edit?CredentialId=" + id));
         }
 
+        /// <summary>The role editor lists the tasks whose names have no underscore too (under their own names).</summary>
+        [Fact]
+        public void EditRolePage_Opens()
+        {
+            Assert.Contains("Create Role", Get("/administration/security/edit-role"));
+        }
+
         /// <summary>A new-application recipe's page asks for the application (name, group, environments) and creates none until it is run.</summary>
         [Fact]
         public void ExecuteNewApplicationRecipePage_AsksBeforeCreating()

@@ -192,11 +192,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
             public TaskInfo(SecuredTask task)
             {
                 // An enum name such as Admin_ManageRoles splits at the first underscore into
-                // heading and task name; a name without an underscore makes split[1] throw.
+                // heading and task name; a name without an underscore serves as both.
                 var split = task.ToString().Split(new[] { '_' }, 2);
 
                 this.Heading = FormatPascalCaseWithReplacements(split[0]);
-                this.Name = FormatPascalCaseWithReplacements(split[1]);
+                this.Name = FormatPascalCaseWithReplacements(split.Length > 1 ? split[1] : split[0]);
                 this.Id = (int)task;
             }
 

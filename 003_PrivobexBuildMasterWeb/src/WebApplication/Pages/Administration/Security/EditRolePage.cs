@@ -174,11 +174,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
             public TaskInfo(SecuredTask task)
             {
                 // The name is split at the first underscore only, into the area prefix and the
-                // remainder. An enum name with no underscore leaves pieces[1] out of range and
-                // throws.
+                // remainder. An enum name with no underscore serves as both.
                 var pieces = task.ToString().Split(new[] { '_' }, 2);
                 Heading = FormatHeading(pieces[0]);
-                Name = FormatPascalCaseWithReplacements(pieces[1]);
+                Name = FormatPascalCaseWithReplacements(pieces.Length > 1 ? pieces[1] : pieces[0]);
                 Id = (int)task;
             }
 
