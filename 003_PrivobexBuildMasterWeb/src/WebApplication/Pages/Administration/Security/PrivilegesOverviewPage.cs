@@ -49,7 +49,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
                         EntryPoint = "BmPrivilegesOverviewPage.Init",
                         InputArguments = new
                         {
-                            initialData = GetData(CoreExConfig.UserDirectoryId),
+                            initialData = GetData(this.ProviderId ?? CoreExConfig.UserDirectoryId),
                             activeDirectoryId = this.ProviderId ?? CoreExConfig.UserDirectoryId,
                             pageDataMethod = DynamicHttpHandling.GetJavascriptDataUrl(new Func<int, object>(GetData)),
                             addPrivilegeUrl = AddPrivilegePage.BuildUrl(),

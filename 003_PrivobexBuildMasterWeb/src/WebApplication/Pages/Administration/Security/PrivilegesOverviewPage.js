@@ -18,7 +18,7 @@ var BmPrivilegesOverviewPage = {
         };
         vm.directoryId.subscribe(vm.load);
         ko.applyBindings(vm, $('.privileges-overview')[0]);
-        // initialData is the default directory's; the page may have been asked for another one
+        // the list is read once more from the server, as after a change of directory
         vm.load();
     }
 };
