@@ -79,7 +79,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Service
                     Description = "Configures the status of the BuildMaster service and allows for the web application to be restarted."
                 },
                 ctlServiceError,
-                ctlServiceInfo
+                ctlServiceInfo,
+                new ActionButtonContainer(btnRestart)
             );
 
             // Returning false from OnClientClick suppresses the postback. The action happens only
