@@ -148,6 +148,30 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.DoesNotContain("everywhere", page);
         }
 
+        /// <summary>A webhook created from an application's page (its picker hidden) is saved for that application.</summary>
+        [Fact]
+        public void EditWebhookPage_CreatedForAnApplication_IsSavedForIt()
+        {
+            var name = "hook-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var url = "/administration/webhooks/edit?WebhookType=" + HttpUtility.UrlEncode(typeof(TestWebhook).FullName + "," + typeof(TestWebhook).Assembly.GetName().Name) + "&ApplicationId=" + appId;
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Save", new NameValueCollection
+            {
+                [InputAfter(page, "Name:")] = name,
+                [InputAfter(page, "Plan:")] = "Deploy",
+                [InputAfter(page, "Secret token:")] = "token"
+            }), out _);
+
+            Assert.Equal(appId, System.Linq.Enumerable.Single(DB.Webhooks_GetWebhooks(Privobex.Data.YNIndicator.Yes), h => h.Webhook_Name == name).Application_Id);
+        }
+
+        public sealed class TestWebhook : Privobex.BuildMaster.Webhooks.Webhook
+        {
+            public override System.Threading.Tasks.Task ProcessRequestAsync(Privobex.Web.AhHttpContext context, Data.Tables.Webhooks_Extended webhookData) => System.Threading.Tasks.Task.CompletedTask;
+        }
+
         /// <summary>The repository monitor editor's help text links the cron format's documentation (its HTML written as HTML).</summary>
         [Fact]
         public void RepositoryMonitorEditor_HelpText_LinksTheCronDocumentation()

@@ -79,6 +79,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Webhooks
             // The "(any)" entry has an empty value, which maps to no application, meaning a
             // system-level hook.
             ddlApplication.Items.Insert( 0, new SelectListItem( "(any)", string.Empty, true ) );
+            if ( this.ApplicationId.HasValue )
+                ddlApplication.SelectedApplicationId = this.ApplicationId;
             
             var txtPlan = new SimpleInput
             {
