@@ -172,6 +172,28 @@ namespace Privobex.BuildMaster.Web.Tests
             public override System.Threading.Tasks.Task ProcessRequestAsync(Privobex.Web.AhHttpContext context, Data.Tables.Webhooks_Extended webhookData) => System.Threading.Tasks.Task.CompletedTask;
         }
 
+        /// <summary>An application's credentials list, refreshed as a dialog closes, holds that application's credentials only.</summary>
+        [Fact]
+        public void ApplicationCredentialsPage_Refreshed_ListsOnlyItsOwnCredentials()
+        {
+            var name = "own-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var xml = Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new Privobex.Extensibility.Credentials.PrivobexProductCredentials { Host = "h" });
+            DB.Credentials_CreateOrUpdateCredential(name, null, appId, "PrivobexProduct", xml, null);
+            DB.Credentials_CreateOrUpdateCredential("other-" + name, null, DB.Applications_CreateApplication("other-" + name).Value, "PrivobexProduct", xml, null);
+            var web = Assembly.Load("Privobex.BuildMaster.Web");
+            var applicationPages = (PageFreeHandler)Activator.CreateInstance(web.GetType("Privobex.BuildMaster.Web.WebApplication.PageFree.BuildMasterPageFreeHandler"), web);
+
+            var html = PageHost.Run(null, "GET", "/applications/" + appId + "/credentials", null, new NameValueCollection { ["inedojq-partialrender"] = "tblCredentials" }, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return applicationPages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            }, out _);
+
+            Assert.Contains(">" + name + "<", html);
+            Assert.DoesNotContain("other-" + name, html);
+        }
+
         /// <summary>The repository monitor editor's help text links the cron format's documentation (its HTML written as HTML).</summary>
         [Fact]
         public void RepositoryMonitorEditor_HelpText_LinksTheCronDocumentation()

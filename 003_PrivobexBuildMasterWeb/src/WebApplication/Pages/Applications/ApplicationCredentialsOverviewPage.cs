@@ -116,7 +116,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
         protected override void PartialRender(SlimHtmlTextWriter writer, string data)
         {
             // Renders only the table; the info box and buttons are built in CreateChildControls.
-            this.BuildTable(DB.Credentials_GetCredentials()).WriteHtml(writer);
+            this.BuildTable(DB.Credentials_GetCredentials().Where(c => c.Application_Id == this.ApplicationId).ToList()).WriteHtml(writer);
         }
 
         protected override void CreateChildControls()
