@@ -766,14 +766,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
                     string reason = null;
                     string nextReason = null;
                     // A stage is offered for deployment only when it has no promotion yet, the
-                    // pipeline enforces stage order, it is the first stage or the previous stage's
-                    // promotion completed, and the model allows it. Because && short-circuits,
+                    // pipeline does not enforce stage order or it is the first stage or the previous
+                    // stage's promotion completed, and the model allows it. Because && short-circuits,
                     // reason stays null whenever an earlier condition fails.
-                    bool canPromote = sp.promotion == null && pipeline.EnforceStageSequence && (i == 0 || sp.prevPromotion?.PromotionStatus_Name == PromotionStatus.Completed) && this.model.CanPromote(sp.stage.Name, out reason);
+                    bool canPromote = sp.promotion == null && (!pipeline.EnforceStageSequence || i == 0 || sp.prevPromotion?.PromotionStatus_Name == PromotionStatus.Completed) && this.model.CanPromote(sp.stage.Name, out reason);
                     // The next stage counts as promotable only when this stage completed, the next
                     // one has no promotion, and a next stage exists. The last stage always yields
                     // false here.
-                    bool canPromoteNext = sp.nextPromotion == null && pipeline.EnforceStageSequence && sp.promotion?.PromotionStatus_Name == PromotionStatus.Completed && sp.nextStage?.Name != null && this.model.CanPromote(sp.nextStage.Name, out nextReason);
+                    bool canPromoteNext = sp.nextPromotion == null && sp.promotion?.PromotionStatus_Name == PromotionStatus.Completed && sp.nextStage?.Name != null && this.model.CanPromote(sp.nextStage.Name, out nextReason);
 
                     return (sp.stage, sp.nextStage, sp.prevStage, sp.promotion, sp.prevPromotion, sp.nextPromotion, sp.scheduled, sp.nextScheduled, canPromote, reason, canPromoteNext, nextReason);
                 }).ToList();
