@@ -94,10 +94,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 
                 var importerHost = new BuildImporterEditorHost();
 
-                // The picker's default release is only used for display; the pipeline lookup goes
-                // by the ReleaseNumber query argument, so without it release is null and the
-                // no-pipeline message is shown.
-                var release = releases.FirstOrDefault(r => r.Release_Number == this.ReleaseNumber);
+                // The pipeline lookup goes by the picker's selected release, which is the
+                // ReleaseNumber query argument when given and the default release otherwise.
+                var release = releases.FirstOrDefault(r => r.Release_Number == txtReleaseNumber.SelectedReleaseNumber);
                 if (release?.Pipeline_Id == null)
                 {
                     this.MainContent.Add(
