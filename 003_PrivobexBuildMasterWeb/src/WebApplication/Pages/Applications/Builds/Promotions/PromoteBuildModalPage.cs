@@ -188,9 +188,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
                     var selectedDateTime = selectedDate != null && selectedTime != null
                                                ? selectedDate.Value + selectedTime.Value
                                                : (DateTime?)null;
-                    // No date picked gives null, the same as not executing. A date with no time
-                    // reaches .Value on a null here.
-                    execTime = selectedDate == null ? (DateTime?)null : selectedDateTime.Value.ToUniversalTime();
+                    // No date or no time picked gives null, the same as not executing.
+                    execTime = selectedDateTime == null ? (DateTime?)null : selectedDateTime.Value.ToUniversalTime();
                 }
 
                 // Environment sequence is never overridden from this page; only the force flag
