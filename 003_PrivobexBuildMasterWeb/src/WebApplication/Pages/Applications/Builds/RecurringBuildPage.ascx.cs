@@ -72,6 +72,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 
         protected override void OnInit(EventArgs e)
         {
+            base.OnInit(e);
+
             // The form is only pre-filled when editing an existing schedule. New schedules keep
             // the control defaults.
             if (ScheduleId == null)

@@ -43,6 +43,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 
         protected override void OnInit(EventArgs e)
         {
+            base.OnInit(e);
+
             // A new schedule has nothing to load. Existing values are copied in only after
             // EnsureChildControls has created the text boxes.
             if (this.ScheduleId == null)
