@@ -61,6 +61,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
 
         protected override void OnInit(EventArgs e)
         {
+            base.OnInit(e);
+
             // New triggers have no schedule to load; the form starts empty.
             if (this.ScheduleId == null)
                 return;
