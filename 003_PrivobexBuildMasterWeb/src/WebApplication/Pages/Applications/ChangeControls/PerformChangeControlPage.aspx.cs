@@ -61,18 +61,17 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeContr
             bool permissionFromResponsible = (cc.PrincipalType_Code == "U" && cc.Principal_Name == WebUserContext.UserInfo.Name)
                 || (cc.PrincipalType_Code == "G" && WebUserContext.UserInfo.IsMemberOfGroup(cc.Principal_Name));
 
-            // Anyone else needs edit rights; this check is not limited to one application.
-            if (!permissionFromResponsible && !WebUserContext.CanPerformTask(BuildMasterSecuredTask.EditChangeControls))
+            // Anyone else needs edit rights in the change control's application.
+            if (!permissionFromResponsible && !WebUserContext.CanPerformTask(BuildMasterSecuredTask.EditChangeControls, applicationId: cc.Application_Id))
                 throw new SecurityException("User is not authorized to perform this change control.");
 
-            // EnvironmentId is optional in the URL, but env is used without a null check on the
-            // next lines.
+            // EnvironmentId is optional in the URL, so env may be null on the next lines.
             var env = DB.Environments_GetEnvironment(this.EnvironmentId).Environments_Extended.FirstOrDefault();
-            this.Title = "Perform " + cc.ChangeControl_Name + " Change Control in " + env.Environment_Name;
+            this.Title = "Perform " + cc.ChangeControl_Name + " Change Control" + (env != null ? " in " + env.Environment_Name : "");
 
             var txtNotes = new ValidatingTextBox { DefaultText = "Unspecified", TextMode = TextBoxMode.MultiLine, Rows = 5 };
 
-            var btnPerform = new PostBackButtonLink { InnerText = "Perform in " + env.Environment_Name };
+            var btnPerform = new PostBackButtonLink { InnerText = "Perform" + (env != null ? " in " + env.Environment_Name : "") };
             // Records a performance in the chosen environment with the entered notes, then closes
             // the modal and refreshes the caller.
             btnPerform.Click += (s, e) =>
