@@ -45,12 +45,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
         {
             // Without this privilege the page shows only the banner and a notice, and returns
             // before any scripts are loaded.
-            if (!WebUserContext.CanPerformTask(BuildMasterSecuredTask.SqlScripts_ViewContents, null, this.ApplicationId, null, null))
+            if (!WebUserContext.CanPerformTask(BuildMasterSecuredTask.SqlScripts_View, null, this.ApplicationId, null, null))
             {
                 this.MainContent.Add(
                     new ApplicationNavigationBanner(this.ApplicationId, this.Title),
                     new ContentContainer(
-                        InfoBox.Info(new P("You do not have the SqlScripts_ViewContents privilege for this application."))
+                        InfoBox.Info(new P("You do not have the SqlScripts_View privilege for this application."))
                     )
                 );
                 return;
@@ -173,8 +173,7 @@ bindTable();
         }
 
         /// <summary>
-        /// This checks SqlScripts_View, a different task from the SqlScripts_ViewContents check the
-        /// page makes first.
+        /// This checks SqlScripts_View, the same task the page checks first.
         /// </summary>
         private static TitledContainer GetChangeScriptsTable(int appId, string releaseNumber, string state, int? count, string deployable)
         {
