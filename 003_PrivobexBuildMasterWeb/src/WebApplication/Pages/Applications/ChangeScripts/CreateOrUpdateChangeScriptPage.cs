@@ -121,7 +121,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
 
                 // Uniqueness is checked only within the release currently chosen in the picker, so
                 // the same name may exist under another release.
-                var changeScripts = DB.DatabaseChangeScripts_GetChangeScripts(this.ApplicationId, ddlReleaseNumber.SelectedReleaseNumber, YNIndicator.Yes);
+                var changeScripts = DB.DatabaseChangeScripts_GetChangeScripts(this.RealApplicationId, ddlReleaseNumber.SelectedReleaseNumber, YNIndicator.Yes);
 
                 e.IsValid = !changeScripts.Any(scr => string.Equals(scr.Script_Name, txtName.Text, StringComparison.OrdinalIgnoreCase));
             };
