@@ -89,8 +89,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
                 Visible = (ddlProvider.Items.Count > 0)
             };
 
-            // Server-side path, kept for when the client script does not run; it alone carries the
-            // deployable id.
+            // Server-side path, kept for when the client script does not run; it carries the same
+            // parameters as the client URL.
             btnDownloadPackage.Click += (s, e) =>
                 {
                     if (this.Page.IsValid)
@@ -115,9 +115,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
                             w.WriteLine("  var provider = $('#{0}').val();", ddlProvider.ClientID);
 
                         w.WriteLine("  if(!relno || !provider) { alert('You must select a release number and a database.'); return false; }");
-                        // The client URL has no deployableId, so the deployable selection only
-                        // reaches the server-side redirect.
+                        // The client URL carries the deployable selection, empty meaning all, as the
+                        // server-side redirect does.
+                        w.WriteLine("  var deployable = $('#{0}').val() || '';", ddlDeployable.ClientID);
                         w.Write("  window.location.href = '{0}?applicationId={1}", "/download-changescripter", ApplicationId);
+                        w.Write("&deployableId=' + encodeURIComponent(deployable) + '");
                         w.Write("&releaseNumber=' + encodeURIComponent(relno) + '");
                         w.Write("&providerType=' + encodeURIComponent(provider);");
                         w.WriteLine();
