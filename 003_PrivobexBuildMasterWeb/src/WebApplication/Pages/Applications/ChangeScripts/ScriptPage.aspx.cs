@@ -136,7 +136,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
         private static void DeleteChangeScript(HttpContext ctx)
         {
             WebUserContext.ValidatePrivileges(SecuredTask.DatabasesUpdate);
-            StoredProcs.DatabaseChangeScripts_DeleteChangeScript(int.Parse(ctx.Request.QueryString["scriptId"])).ExecuteNonQuery();
+            int scriptId = int.Parse(ctx.Request.QueryString["scriptId"]);
+            var scriptInfo = StoredProcs.DatabaseChangeScripts_GetChangeScript(ApplicationContext.ApplicationId, scriptId).Execute();
+            if (scriptInfo == null || !WebUserContext.CanPerformTask(SecuredTask.DatabasesUpdate, null, scriptInfo.Application_Id))
+                throw new HttpException(403, "Access denied.");
+            StoredProcs.DatabaseChangeScripts_DeleteChangeScript(scriptId).ExecuteNonQuery();
             ctx.Response.Redirect(ChangeScriptsOverviewPage.BuildUrl(ApplicationContext.ApplicationId));
         }
     }
