@@ -84,7 +84,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Databases
                         c.DatabaseConnection_Description  ?? (object)new I("(none)"),
                         c.Environment_Name,
                         restrictionBlock,
-                        new ActionButtonContainer(new ModalHyperLink(DeleteDatabaseProviderPage.BuildUrl(base.ApplicationId, c.DatabaseConnection_Id), "delete") 
+                        new ActionButtonContainer(new ModalHyperLink(DeleteDatabaseProviderPage.BuildUrl(c.DatabaseConnection_Id), "delete") 
                         {
                             Visible = panelVisible,
                             UpdateOnClose = databaseTable
