@@ -48,6 +48,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables
             // First() throws when no deployable matches the id, so an unknown id fails before any
             // button is shown.
             var deployableInfo = StoredProcs.Applications_GetDeployable(DeployableId).Execute().First();
+            if (deployableInfo.Application_Id != this.ApplicationId)
+                throw new System.Web.HttpException(404, "Deployable not found.");
             this.Title = "Delete " + deployableInfo.Deployable_Name + " Deployable";
 
             var deleteButton = new PostBackButtonLink
