@@ -98,7 +98,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Deployables
             this.chkDependencies = new CheckBoxList();
             // Leaves out the deployable being edited so it cannot be listed as depending on
             // itself.
-            foreach (var dep in DB.Applications_GetDeployables(this.ApplicationId).Where(dep => dep.Deployable_Id != this.DeployableId))
+            foreach (var dep in DB.Applications_GetDeployables(deployable?.Application_Id ?? this.ApplicationId).Where(dep => dep.Deployable_Id != this.DeployableId))
                 this.chkDependencies.Items.Add(new ListItem(dep.Deployable_Name, dep.Deployable_Id.ToString()));
 
             var txtNoDependencies = new Div
