@@ -126,17 +126,18 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
             // earlier, so the filter never carries an empty build list.
             if (!string.IsNullOrEmpty(this.ReleaseNumber)) filter.Add("BuildNumber", buildsDropdown);
 
-            // The environment filter is always passed as null, so the EnvironmentId query value is
-            // not used for the lookup.
+            // The lookup takes no environment (its fourth argument is a build id), so the
+            // EnvironmentId query value, when present, filters the rows before the count is applied.
+            var count = this.Count == "all" ? (int?)null : AH.ParseInt(this.Count) ?? 25;
             var executions = DB.Builds_GetStageTargetExecutions(
                 this.ApplicationId,
                 this.ReleaseNumber,
                 this.BuildNumber,
                 null,
                 this.StageName,
-                this.Count == "all" ? (int?)null : AH.ParseInt(this.Count) ?? 25,
+                this.EnvironmentId == null ? count : null,
                 this.Status
-            );
+            ).Where(x => this.EnvironmentId == null || x.Environment_Id == this.EnvironmentId).Take(count ?? int.MaxValue);
 
             foreach (var execution in executions)
             {
