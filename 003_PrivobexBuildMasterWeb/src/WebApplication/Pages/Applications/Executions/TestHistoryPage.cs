@@ -111,9 +111,17 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
 
         private static StyledTable GetHistoryTable(string testName, string groupName, int? applicationId, string statusCode, string count)
         {
+            // Only results of applications (inactive ones too) whose executions the user may
+            // configure are listed.
+            var allowedApps = ApplicationCache.GetApplications(true)
+                .Where(a => WebUserContext.CanPerformTask(BuildMasterSecuredTask.Application_ConfigureExecutions, applicationId: a.Application_Id))
+                .Select(a => a.Application_Name)
+                .ToList();
             // A count of "all" passes null so no limit is applied; a missing or unparseable count
             // falls back to 25, matching the smallest option in the count list.
-            var results = DB.BuildTestResults_GetTestHistory(testName, groupName, applicationId, statusCode, count == "all" ? default(int?) : (AH.ParseInt(count) ?? 25));
+            var results = DB.BuildTestResults_GetTestHistory(testName, groupName, applicationId, statusCode, count == "all" ? default(int?) : (AH.ParseInt(count) ?? 25))
+                .Where(r => allowedApps.Contains(r.Application_Name))
+                .ToList();
             var table = new StyledTable(new StyledTableHeaderRow("Application", "Test Group", "Date", "Result")) { ID = "tblHistory" };
             foreach (var r in results)
             {
