@@ -140,10 +140,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Executions
                         );
                     }
                 }
-                // A new StyledTable is taken here to hold one row before any tests are added, so a
-                // count of one means no test rows were added; the placeholder spans the three data
+                // A new StyledTable holds no rows before any tests are added, so a count of zero
+                // means no test rows were added; the placeholder spans the three data
                 // columns.
-                if (groupTable.Rows.Count == 1)
+                if (groupTable.Rows.Count == 0)
                     groupTable.Rows.Add(new StyledTableRow(new StyledTableCell("No unit tests to display.") { ColumnSpan = 3 }));
             }
 
