@@ -70,9 +70,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracki
             var btnEdit = new PostBackButtonLink { InnerText = "Save Issue" };
             btnEdit.Click += (s, e) =>
             {
-                // Only the two build picker values come from the form; every other optional
-                // argument is passed as null.
-                DB.Issues_UpdateIssue(issue.Application_Id, issue.Issue_Id, issue.Release_Number, null, null, null, null, null, null, null, ddlOpenedInBuild.BuildNumber, ddlClosedInBuild.BuildNumber);
+                // Only the release and the two build picker values come from the form; every other
+                // optional argument is passed as null. The picker's posted value is its
+                // SelectedValue; "(unassigned)" posts an empty one, passed as null, which keeps the
+                // stored release.
+                DB.Issues_UpdateIssue(issue.Application_Id, issue.Issue_Id, AH.NullIf(ddlReleases.SelectedValue, string.Empty), null, null, null, null, null, null, null, ddlOpenedInBuild.BuildNumber, ddlClosedInBuild.BuildNumber);
                 this.CloseModalWindow(true);
             };
 
