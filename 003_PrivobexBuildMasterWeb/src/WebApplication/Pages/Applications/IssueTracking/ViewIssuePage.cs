@@ -81,7 +81,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracki
                     new W.StyledTableRow("Opened In Package", issue.OpenedOn_Original_Build_Number ?? "") { Visible = issue.OpenedOn_Original_Build_Number != null },
                     new W.StyledTableRow("Closed In Package", issue.ClosedOn_Original_Build_Number ?? "") { Visible = issue.ClosedOn_Original_Build_Number != null },
                     new W.StyledTableRow(new W.StyledTableCell(new W.SimpleHtml.B("Description")) { ColumnSpan = 2, Visible = issue.Description_Text != null }),
-                    new W.StyledTableRow(new W.StyledTableCell(new LiteralControl(issue.Description_Text ?? "")) { ColumnSpan = 2, Visible = issue.Description_Text != null }),
+                    new W.StyledTableRow(new W.StyledTableCell(new LiteralControl(System.Web.HttpUtility.HtmlEncode(issue.Description_Text ?? ""))) { ColumnSpan = 2, Visible = issue.Description_Text != null }),
                     new W.StyledTableRow(new W.StyledTableCell(new W.SimpleHtml.B("Operations")) { ColumnSpan = 2}) { Visible = issue.BuildMasterIssue_Indicator && (hasManagePermissions || hasCreatePermissions) },
                     new W.StyledTableRow(new W.StyledTableCell(new W.Layout.ActionButtonContainer(closeButton, " ", editButton)) { ColumnSpan = 2 }) { Visible = issue.BuildMasterIssue_Indicator }
                 )
