@@ -67,8 +67,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                 InnerText = "Import"
             };
             // Runs in two passes. The first click validates; if only warnings show, the box stays
-            // visible, so the second click skips validation and imports. If errors show, every
-            // later click stops at the check above.
+            // visible, so the second click validates again and imports unless errors show. If
+            // errors show, every later click stops at the check above.
             ctlImport.Click += (s, e) =>
                 {
                     if (!IsValid || (ctlValidationBox.Visible && ctlValidationBox.BoxType == InfoBox.InfoBoxTypes.Error))
@@ -81,9 +81,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                         // again.
                         var ms = new MemoryStream(ctlFile.FileBytes, false);
 
-                        // The validation box is only hidden before the first attempt, so this
-                        // branch only runs when nothing has been reported yet.
-                        if (!ctlValidationBox.Visible)
+                        // Every click validates the uploaded file; warnings only stop the click
+                        // when nothing has been reported yet.
+                        var warningShown = ctlValidationBox.Visible;
                         {
                             var validationMessages = Plans.ValidateXml(this.ApplicationId, this.EnvironmentId, ms).ToList();
                             if (validationMessages.Any(m => m.Level == Plans.ValidationLevel.Error))
@@ -102,7 +102,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                                 // so the guard at the top rejects later clicks.
                                 return;
                             }
-                            else if (validationMessages.Any(m => m.Level == Plans.ValidationLevel.Warning))
+                            else if (!warningShown && validationMessages.Any(m => m.Level == Plans.ValidationLevel.Warning))
                             {
                                 ctlValidationBox.BoxType = InfoBox.InfoBoxTypes.Warning;
                                 ctlValidationBox.Visible = true;
@@ -115,8 +115,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
                                         .Select(m => new Li() { InnerText = m.Message }))
                                 );
                                 // Warnings do not block the import. Returning here makes the user
-                                // confirm, and the still-visible warning box sends the next click
-                                // straight to the import.
+                                // confirm, and the still-visible warning box lets the next click
+                                // go on to the import when validation finds no errors.
                                 return;
                             }
 
