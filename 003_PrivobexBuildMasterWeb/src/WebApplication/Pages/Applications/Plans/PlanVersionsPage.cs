@@ -52,9 +52,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
             var table = new StyledTable(new StyledTableHeaderRow("Version", "Modified", ""));
             bool hasData = false;
 
-            // Count is free text from the query string, and anything ParseInt cannot read,
-            // including "all" from the filter, falls back to 25.
-            foreach (var version in new DB.Context(false).Plans_GetPlanVersions(this.PlanId, AH.ParseInt(this.Count) ?? 25))
+            // Count is free text from the query string; "all" from the filter lists every version,
+            // and anything else ParseInt cannot read falls back to 25.
+            foreach (var version in new DB.Context(false).Plans_GetPlanVersions(this.PlanId, string.Equals(this.Count, "all", StringComparison.OrdinalIgnoreCase) ? int.MaxValue : (AH.ParseInt(this.Count) ?? 25)))
             {
                 hasData = true;
 
