@@ -103,10 +103,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                 chkResequence
             );
 
-            // Resequencing is offered only when status and pipeline are both unfiltered. The
+            // Resequencing is offered only when status, pipeline and deployable are all unfiltered. The
             // reversed-id mapping in ResequenceRelease assumes the list covers every release of
             // the application in sequence order.
-            bool showResequence = me1 && statusDropDown.SelectedValue == "" && workflowDropDown.SelectedValue == "";
+            bool showResequence = me1 && statusDropDown.SelectedValue == "" && workflowDropDown.SelectedValue == "" && deployableDropDown.SelectedValue == "";
             chkResequence.Visible = showResequence;
 
             Action<HttpContext> makeSortableDelegate = null;
