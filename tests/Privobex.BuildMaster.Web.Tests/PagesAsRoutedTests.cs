@@ -280,6 +280,32 @@ namespace Privobex.BuildMaster.Web.Tests
         }
 
         /// <summary>
+        /// The cancel-release page, which changes the release's status, is refused to a user whose role for the
+        /// application only views releases, and opens for one whose role may manage the release (as its Cancel button).
+        /// </summary>
+        [Fact]
+        public void CancelReleasePage_ForAUserWhoOnlyViewsReleases_IsRefused()
+        {
+            var name = "ivy-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var url = "/releases/cancel-release?ReleaseId=" + DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id;
+            string Granted(Privobex.Security.BuildMasterSecuredTask task)
+            {
+                var user = name + "-" + (int)task;
+                DB.Users_CreateOrUpdateUser(user, user, null, null);
+                DB.Security_AddPrivilege(null, null, user, "U", DB.Security_CreateOrUpdateRole(null, user, null, ((int)task).ToString()).Value, null, appId, null, "G");
+                return user;
+            }
+            var viewer = Granted(Privobex.Security.BuildMasterSecuredTask.Releases_ViewReleases);
+            var manager = Granted(Privobex.Security.BuildMasterSecuredTask.ManageRelease);
+            Privobex.Security.UserContext.InvalidateCache();
+
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(viewer, url)?.InnerException);
+            Assert.Null(CheckAs(manager, url));
+        }
+
+        /// <summary>
         /// The build page links its deploy to a stage for a user granted the promote task only in the stage's
         /// environment, as the promote page it opens allows; not to a stage in another environment.
         /// </summary>

@@ -38,11 +38,14 @@ namespace Privobex.BuildMaster.Web.Security
                 .ToDictionary(s => s.Key, s => s.ToArray())
             );
 
+            // The privileges are read before the roles, so every role a privilege names is among
+            // the roles read after them (a role is saved before a privilege can name it).
+            var privileges = DB.Security_GetPrivileges();
+
             // cache roles and associated tasks
             var roles = Privobex.BuildMaster.Data.DB.Security_GetRoles();
             var roleTasks = Privobex.BuildMaster.Data.DB.Security_GetRoleTasks();
-            // The dictionary is keyed by role id. A privilege whose Role_Id is missing here makes
-            // the constructor throw.
+            // The dictionary is keyed by role id.
             var allRoles = roles.GroupJoin(roleTasks, r => r.Role_Id, t => t.Role_Id, (r, tasks) => new Role(r, tasks)).ToDictionary(r => r.Id);
 
             // cache task scoping rules for quick lookup
@@ -53,7 +56,7 @@ namespace Privobex.BuildMaster.Web.Security
             this.environmentChecker = new EnvironmentPrivilegeChecker(DB.Context.Default.Environments_GetEnvironments().Where(e => e.Parent_Environment_Id != null).ToDictionary(e => e.Environment_Id, e => e.Parent_Environment_Id.Value));
 
             // cache all privileges
-            this.allPrivileges = DB.Security_GetPrivileges()
+            this.allPrivileges = privileges
                 .Select(p => new Privilege(p, allRoles[p.Role_Id], appGroupChecker, environmentChecker))
                 .ToArray();
         }

@@ -83,7 +83,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
     /// </summary>
     [ModalPage]
     [CanonicalUrl("/releases/cancel-release")]
-    [SecuredTaskRequired(BuildMasterSecuredTask.Releases_ViewReleases)]
+    [SecuredTaskRequired(BuildMasterSecuredTask.ManageRelease)]
     internal sealed class CancelReleasePage : ReleasePage
     {
         public static string BuildUrl(int releaseId)
@@ -133,8 +133,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
                 new ActionButtonContainer(
                     new LeftAlignedButtonContainer(new ButtonLink(PurgeReleasePage.BuildUrl(release.Release_Id), "Purge Release...") { Class = "button solid red" })
                     {
-                        // Purging is offered only to users allowed to delete releases; viewing
-                        // alone is enough to cancel.
+                        // Purging is offered only to users allowed to delete releases; cancelling
+                        // needs the right to manage the release, as the overview's Cancel button.
                         Visible = WebUserContext.CanPerformTask(BuildMasterSecuredTask.Releases_DeleteReleases)
                     },
                     btnCancel,
@@ -264,7 +264,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Releases
 
     [ModalPage]
     [CanonicalUrl("/releases/restore-release")]
-    [SecuredTaskRequired(BuildMasterSecuredTask.Releases_ViewReleases)]
+    [SecuredTaskRequired(BuildMasterSecuredTask.ManageReleases)]
     internal sealed class RestoreReleasePage : ReleasePage
     {
         public static string BuildUrl(int releaseId)

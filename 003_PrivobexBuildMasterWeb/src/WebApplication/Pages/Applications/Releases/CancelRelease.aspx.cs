@@ -19,7 +19,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
     [ModalPage]
     [Tag("releases")]
     [ApplicationCanonicalUrl("/releases/cancel-release")]
-    [SecuredTaskRequired(BuildMasterSecuredTask.ViewReleases)]
+    [SecuredTaskRequired(BuildMasterSecuredTask.ReleaseManage)]
     internal sealed class CancelReleasePage : ReleasePageBase
     {
         public static string BuildUrl(int applicationId, string releaseNumber)
