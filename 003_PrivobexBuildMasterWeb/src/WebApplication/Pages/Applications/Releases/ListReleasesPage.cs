@@ -172,9 +172,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                         }
                     )
                     { 
-                        // The Create Release button shows only on the global page and only when
+                        // The Create Release button shows only on an application's page and only when
                         // the user can manage releases for this.ApplicationId.
-                        Visible = contextApp.IsGlobal && WebUserContext.CanPerformTask(BuildMasterSecuredTask.ManageReleases, null, (int?)this.ApplicationId, null, null)
+                        Visible = !contextApp.IsGlobal && WebUserContext.CanPerformTask(BuildMasterSecuredTask.ManageReleases, null, (int?)this.ApplicationId, null, null)
                     }
                 )
             );
