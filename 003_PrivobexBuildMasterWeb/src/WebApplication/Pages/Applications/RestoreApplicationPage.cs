@@ -63,9 +63,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
             {
                 Visible = false
             };
+            var ctlMissingSourceError = new InfoBox(InfoBoxType.Error, new P("A valid package source must be selected."))
+            {
+                Visible = false
+            };
 
             this.MainContent.Add(
                 ctlAppAlreadyExistsError,
+                ctlMissingSourceError,
                 new Div(
                     new SlimFormField(
                         "Package source:",
@@ -99,9 +104,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                                 try
                                 {
                                     // Resolves the picked source among the configured ones; if
-                                    // none matches, source is null and reading its id below
-                                    // throws.
+                                    // none matches, an error is shown and nothing is queued.
                                     var source = SDK.GetPackageSources().FirstOrDefault(s => s.ResourceInfo.Id == ddlPackageSource.PackageSourceId);
+                                    if (source == null)
+                                    {
+                                        ctlMissingSourceError.Visible = true;
+                                        return;
+                                    }
 
                                     var executionData = new ImportApplicationExecution
                                     {
