@@ -402,7 +402,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                 {
                     nameControl = optional ? (ISimpleControl)new I(settingName) : new InfoBlock(settingName) { BlockType = InfoBlockType.Warning, Solid = false };
                     configurationSummaryControl = "$" + variableName + " " + (optional ? "can" : "must") + " be created" + settingPurpose + ".";
-                    configExists = true;
+                    configExists = false;
                 }
                 else
                 {
