@@ -66,7 +66,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Settings
                 new ApplicationNavigationBanner(this.ApplicationId, this.Title),
                 new ContentContainer(
                     new ApplicationSettingsTabs(ApplicationSettingsTabs.SelectedTab.Variables, this.ApplicationId),
-                    new Div(await VariableSummary62.CreateAsync(this.ApplicationId, renderer))
+                    new Div(await VariableSummary62.CreateAsync(this.ApplicationId, renderer)),
+                    rendererList
                 )
             );
         }
