@@ -517,8 +517,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
             {
                 // The Ajax call runs outside the page's using block, so it creates its own
                 // Context.
-                var control = await CreateActiveReleasesContents(new Context());
-                control.WriteHtml(new SlimHtmlTextWriter(context.Response.Output));
+                using (var db = new Context())
+                {
+                    var control = await CreateActiveReleasesContents(db);
+                    control.WriteHtml(new SlimHtmlTextWriter(context.Response.Output));
+                }
             }
             catch (Exception ex)
             {
