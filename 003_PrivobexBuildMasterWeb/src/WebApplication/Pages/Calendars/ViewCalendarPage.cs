@@ -73,10 +73,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Calendars
                 )
             );
 
-            // Offers 2010 through 2024 (15 years); a Year outside that range still drives the view
-            // but no option is marked selected.
+            // Offers 2010 through 2024 (15 years), or through the current year if later; a Year
+            // outside that range still drives the view but no option is marked selected.
             var ddlYear = new Select(
-                from i in Enumerable.Range(2010, 15)
+                from i in Enumerable.Range(2010, Math.Max(15, MonthInfo.Current.Year - 2009))
                 select new Option(
                     i.ToString(),
                     i.ToString(),
