@@ -56,7 +56,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
 
             return new
             {
-                totalCount = data.ConfigurationFiles_Extended.Count(c => c.Active_Indicator == false),
+                totalCount = data.ConfigurationFiles_Extended.Count(),
                 configurationFiles = from c in data.ConfigurationFiles_Extended
                                      where includeInactive || c.Active_Indicator
                                      join fileInstances in data.ConfigurationFileInstances_Extended on c.ConfigurationFile_Id equals fileInstances.ConfigurationFile_Id into instanceGroup
