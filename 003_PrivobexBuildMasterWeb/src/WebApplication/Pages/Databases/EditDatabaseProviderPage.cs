@@ -27,7 +27,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Databases
     /// </summary>
     [CanonicalUrl("/databases/edit-provider")]
     [ModalPage]
-    [SecuredTaskRequired(BuildMasterSecuredTask.ViewDatabaseProvider)]
+    [SecuredTaskRequired(BuildMasterSecuredTask.ManageDatabaseProviders)]
     internal sealed class EditDatabaseProviderPage : BuildMasterSimplePage, ISecuredByApplication
     {
         /// <summary>
