@@ -155,7 +155,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.EventListeners
 
                                     var emailListener = newListener as EmailEventListenerBase;
                                     if (emailListener != null)
-                                        emailListener.EmailAddresses = txtEmailAddresses.Text.Split('\n');
+                                        emailListener.EmailAddresses = txtEmailAddresses.Text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
                                     DB.EventListeners_CreateOrUpdateEventListener(
                                         AhReflection.GetCustomAttribute<DescriptionAttribute>(listener.GetType()).Description,
