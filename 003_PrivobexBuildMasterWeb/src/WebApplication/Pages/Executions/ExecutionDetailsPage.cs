@@ -277,10 +277,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
                             var current = logScopes.First(s => s.Scope_Sequence == currentId);
                             // Only non-root ancestors load their full entries here, because the
                             // root's entries are already in the list. An ancestor shared by
-                            // several warning scopes is fetched once per such scope, so its
-                            // entries can appear more than once.
-                            if (current.Parent_Scope_Sequence != null)
+                            // several warning scopes is fetched only once, and its preloaded
+                            // warnings are replaced by the full list.
+                            if (current.Parent_Scope_Sequence != null && !forcedExpandedScopes.Contains(currentId.Value))
                             {
+                                entries.RemoveAll(e => e.Scope_Sequence == currentId);
                                 entries.AddRange(context.Executions_GetLogEntries(this.ExecutionId, currentId, canViewDebugLogs: this.ExecutionInfo.CanViewDebugLogs));
                             }
 
