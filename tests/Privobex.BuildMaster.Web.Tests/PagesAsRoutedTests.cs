@@ -194,6 +194,29 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.DoesNotContain("other-" + name, html);
         }
 
+        /// <summary>A stage's user approval changed to a group on its edit dialog is saved as that group's approval.</summary>
+        [Fact]
+        public void ManualApprovalDialog_UserApprovalChangedToAGroup_SavesTheGroupApproval()
+        {
+            var name = "appr-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            // The pipeline has the test's own name: the dialog saves a working copy in the web temp path, a file named by the
+            // application's id and the pipeline's name, which a "Release" pipeline of another run's application of that id shares.
+            var id = Uri.EscapeDataString(new RaftItemId(RaftId.DefaultRaftId, appId, RaftItemType.Pipeline, name).ToString());
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, name, "{\"Name\":\"" + name + "\",\"Stages\":[{\"Name\":\"Integration\",\"Gate\":{\"UserApprovals\":[{\"Name\":\"Admin\"}]}}]}");
+            var url = "/pipelines/edit-manual-approval?PipelineId=" + id + "&StageName=Integration&Index=0&Group=false";
+            var page = AsAdmin("GET", url, null, out _);
+            var group = Regex.Matches(page, "<input id=\"([^\"]+)\" type=\"hidden\" name=\"\\1\"")[1].Groups[1].Value; // the user's, then the group's picker
+
+            AsAdmin("POST", url, PostBack(page, "Save", new NameValueCollection { ["ddlType"] = "group", [group] = "Administrators" }), out int status);
+
+            Assert.Equal(200, status);
+            var json = WebUtility.HtmlDecode(AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _));
+            Assert.Contains("\"UserApprovals\": []", json);
+            Assert.Contains("\"Name\": \"Administrators\"", json);
+        }
+
         /// <summary>The repository monitor editor's help text links the cron format's documentation (its HTML written as HTML).</summary>
         [Fact]
         public void RepositoryMonitorEditor_HelpText_LinksTheCronDocumentation()

@@ -120,11 +120,11 @@ $('#ddlType').change(function(){ $('#divUsers').toggle($(this).val() == 'user');
                 new ActionButtonContainer(btnSave, new CloseModalButtonLink())
             );
 
-            // With an Index the item at that position is replaced, otherwise it is appended; Index
-            // is always relative to the list being written.
-            void addItem<T>(IList<T> list, T newItem)
+            // With an Index the item at that position is replaced when the list being written is the
+            // one Index points into, otherwise it is appended.
+            void addItem<T>(bool isGroup, IList<T> list, T newItem)
             {
-                if (this.Index != null)
+                if (this.Index != null && isGroup == this.Group)
                 {
                     list[this.Index.Value] = newItem;
                 }
@@ -140,18 +140,26 @@ $('#ddlType').change(function(){ $('#divUsers').toggle($(this).val() == 'user');
                 // captured during page building.
                 var currentStage = this.WorkingPipeline.Stages.TryGetStage(this.StageName);
 
+                if (this.Index != null && (ddlType.SelectedValue != "user") != this.Group)
+                {
+                    if (this.Group)
+                        currentStage.Gate.GroupApprovals.RemoveAt(this.Index.Value);
+                    else
+                        currentStage.Gate.UserApprovals.RemoveAt(this.Index.Value);
+                }
+
                 if (ddlType.SelectedValue == "any")
                 {
-                    addItem(currentStage.Gate.GroupApprovals, new GroupApproval
+                    addItem(true, currentStage.Gate.GroupApprovals, new GroupApproval
                     {
                         Name = UserDirectory.EveryoneGroup.Name,
                         Description = AH.CoalesceString(txtDescription.Text, "Build must be approved by " + txtUsers.SelectedPrincipal + " before it is promoted."),
                         Count = 1
                     });
                 }
-                else if (this.Group || ddlType.SelectedValue == "group")
+                else if (ddlType.SelectedValue == "group")
                 {
-                    addItem(currentStage.Gate.GroupApprovals, new GroupApproval
+                    addItem(true, currentStage.Gate.GroupApprovals, new GroupApproval
                     {
                         Name = txtGroups.SelectedPrincipal,
                         Description = AH.CoalesceString(txtDescription.Text, "Build must be approved by " + txtGroups.SelectedPrincipal + " before it is promoted."),
@@ -160,7 +168,7 @@ $('#ddlType').change(function(){ $('#divUsers').toggle($(this).val() == 'user');
                 }
                 else
                 {
-                    addItem(currentStage.Gate.UserApprovals, new UserApproval
+                    addItem(false, currentStage.Gate.UserApprovals, new UserApproval
                     {
                         Name = txtUsers.SelectedPrincipal,
                         Description = AH.CoalesceString(txtDescription.Text, "Build must be approved by " + txtUsers.SelectedPrincipal + " before it is promoted.")
