@@ -226,6 +226,28 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("See the <a target=\"_blank\" href=", page);
         }
 
+        /// <summary>A new stage saved with "Multiple active builds: Yes" allows multiple active builds.</summary>
+        [Fact]
+        public void EditStageDialog_NewStageWithMultipleActiveBuilds_SavesTheChoice()
+        {
+            var name = "stage-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            // The pipeline has the test's own name, as its working copy's file is named by it (see the approval dialog's test).
+            var id = Uri.EscapeDataString(new RaftItemId(RaftId.DefaultRaftId, appId, RaftItemType.Pipeline, name).ToString());
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, name, "{\"Name\":\"" + name + "\",\"Stages\":[{\"Name\":\"Integration\"}]}");
+            var url = "/pipelines/edit-stage?PipelineId=" + id;
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Save Stage", new NameValueCollection
+            {
+                [Regex.Match(page, "type=\"text\" name=\"([^\"]+)\" required=\"required\"").Groups[1].Value] = "Staging",
+                [Regex.Match(page, "<select id=\"[^\"]+\" name=\"([^\"]+)\">\\s*<option value=\"false\"").Groups[1].Value] = "true"
+            }), out _);
+
+            Assert.Matches(new Regex("\"Name\": \"Staging\",.*\"AllowMultipleActiveBuilds\": true", RegexOptions.Singleline), WebUtility.HtmlDecode(AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _)));
+        }
+
         /// <summary>The users page's delete link, asked for by a user holding no task, is refused by the page's own [SecuredTaskRequired].</summary>
         [Fact]
         public void UsersPageDeleteLink_ForAUserWithoutPrivileges_IsRefused()

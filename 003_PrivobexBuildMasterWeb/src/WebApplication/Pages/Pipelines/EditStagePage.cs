@@ -119,13 +119,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                 int newPosition;
                 if (!index.HasValue)
                 {
-                    // A new stage takes no value from the multiple-active-builds list; that list
-                    // is applied only when editing.
+                    // A new stage takes its value from the multiple-active-builds list, as when
+                    // editing.
                     stage = new PipelineStage
                     {
                         Name = txtName.Value,
                         Description = txtDescription.Text,
                         AutoPromote = chkAutoPromote.Checked,
+                        AllowMultipleActiveBuilds = bool.TryParse(ddlAllowMultipleActiveBuilds.SelectedValue, out bool t) ? t : (bool?)null,
                         TargetExecutionMode = mode
 
                     };
