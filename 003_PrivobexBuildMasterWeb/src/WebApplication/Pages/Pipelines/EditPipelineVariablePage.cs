@@ -44,8 +44,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             }
 
             // An empty StageName selects the pipeline's own variables; any other value goes
-            // through TryGetStage, so it should name an existing stage.
-            var variables = string.IsNullOrEmpty(this.StageName) ? this.WorkingPipeline.Variables : this.WorkingPipeline.Stages.TryGetStage(this.StageName).Variables;
+            // through TryGetStage, and a stage that does not exist closes the modal.
+            var variables = string.IsNullOrEmpty(this.StageName) ? this.WorkingPipeline.Variables : this.WorkingPipeline.Stages.TryGetStage(this.StageName)?.Variables;
+            if (variables == null)
+            {
+                this.CloseModalWindow();
+                return;
+            }
             // A null VariableName is checked as an empty key, which keeps ContainsKey from being
             // called with null and makes the page a create form.
             var exists = variables.ContainsKey(this.VariableName ?? "");

@@ -51,6 +51,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             this.Title = (this.Index == null ? "Create" : "Edit") + (this.Pre ? " Pre" : " Post") + "-Deployment Step";
 
             var stage = this.WorkingPipeline.Stages.TryGetStage(this.Stage);
+            if (stage == null)
+            {
+                this.CloseModalWindow();
+                return;
+            }
             // runOnFail is only known for existing post-deployment steps; it is null for pre-steps
             // and for new steps.
             var (prePostStep, runOnFail) = GetStep(stage, this.Pre, this.Index);

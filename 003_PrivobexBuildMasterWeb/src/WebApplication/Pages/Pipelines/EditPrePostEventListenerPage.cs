@@ -47,7 +47,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
 
             this.Title = "Edit Post Event Listener Steps";
 
-            var stage = this.WorkingPipeline.Stages.TryGetStage(this.Stage);
+            var stage = this.WorkingPipeline?.Stages.TryGetStage(this.Stage);
+            if (stage == null)
+            {
+                this.CloseModalWindow();
+                return;
+            }
             var listener = GetEventListener(stage, this.EventIndex);
 
             // Only email-based listeners carry recipients; a null recipient list shows as an empty

@@ -50,6 +50,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             }
 
             var stage = this.WorkingPipeline.Stages.TryGetStage(this.Stage);
+            if (stage == null)
+            {
+                this.CloseModalWindow();
+                return;
+            }
             // A null target means "add". Every target?. below then leaves the field empty.
             var target = this.Index != null ? stage.Targets[(int)this.Index] : null;
 
