@@ -67,7 +67,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                     {
                         // If even the raw file cannot be read, there is nothing to show, so the
                         // user is redirected to the list.
-                        this.Context.Response.RedirectPermanentAndCompleteRequest(ListPipelinesPage.BuildUrl(this.ApplicationId, false));
+                        this.Context.Response.RedirectAndCompleteRequest(ListPipelinesPage.BuildUrl(this.ApplicationId, false));
                         return;
                     }
 
