@@ -484,9 +484,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                                 )
                                 {
                                     // The environment column appears for every row only when at
-                                    // least one target has no environment name. Inside it, each
+                                    // least one target has an environment name. Inside it, each
                                     // badge is hidden for targets whose name is empty.
-                                    Visible = stage.Targets.Any(t => string.IsNullOrEmpty(t.EnvironmentName))
+                                    Visible = stage.Targets.Any(t => !string.IsNullOrEmpty(t.EnvironmentName))
                                 },
                                 new StyledTableCell(
                                     new Span((stage.TargetExecutionMode == TargetExecutionMode.Sequential ? i + 1 + " " : null))
