@@ -62,7 +62,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
         /// <summary>
         /// Checks DeploymentPlanDesigner for every scope that uses the plan: globally once if any
         /// using pipeline has no application, then once per distinct application. If no pipeline
-        /// uses the plan, no check is made here.
+        /// uses the plan, it is checked in the plan's own application, or globally when it has none.
         /// </summary>
         public void ValidatePrivileges()
         {
@@ -85,6 +85,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
             if (globalPlanUsed)
             {
                 WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.DeploymentPlanDesigner, null, null, null, null);
+            }
+            else if (applicationIds.Count == 0)
+            {
+                var ownApplicationId = DB.Plans_GetDeploymentPlans(true).ApplicationDeploymentPlans.FirstOrDefault(a => a.DeploymentPlan_Id == this.DeploymentPlanId)?.Application_Id;
+                WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.DeploymentPlanDesigner, null, ownApplicationId, null, null);
             }
             foreach (var applicationId in applicationIds)
             {
