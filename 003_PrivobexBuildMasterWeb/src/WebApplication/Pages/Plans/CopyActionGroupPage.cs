@@ -130,6 +130,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
         [Privobex.Security.ForceManualTaskValidation]
         private static object GetApplicationDeploymentPlans(int applicationId)
         {
+            if (!WebUserContext.CanPerformTask(Privobex.Security.BuildMasterSecuredTask.PerformManualDeployment, null, applicationId))
+            {
+                throw new SecurityException();
+            }
+
             var allData = DB.Plans_GetDeploymentPlans(YN.Yes);
 
             var plans = allData.ApplicationDeploymentPlans.Where(a => applicationId == a.Application_Id).ToList();
