@@ -98,7 +98,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
             bool canView = WebUserContext.CanPerformTask(BuildMasterSecuredTask.ViewPlan, null, this.ApplicationId, this.EnvironmentId);
             bool canManage = WebUserContext.CanPerformTask(manageTask, null, this.ApplicationId, this.EnvironmentId);
 
-            if (canView || canManage) return;
+            if (canView && canManage) return;
 
             if (!canView)
             {
