@@ -727,6 +727,18 @@ namespace Privobex.BuildMaster.Web.Tests
             }
         }
 
+        /// <summary>The raw raft item editor, opened for an item that does not exist, says so.</summary>
+        [Fact]
+        public void EditRaftItemPage_ForAMissingItem_SaysItDoesNotExist()
+        {
+            var id = new RaftItemId(RaftId.DefaultRaftId, ApplicationId.Global, RaftItemType.Plan, "missing-" + Guid.NewGuid().ToString("N").Substring(0, 10));
+
+            var page = AsAdmin("GET", "/rafts/items/edit?RaftItemId=" + Uri.EscapeDataString(id.ToString()), null, out int status);
+
+            Assert.Equal(200, status);
+            Assert.Contains("The raft item does not exist.", page);
+        }
+
         /// <summary>A global module is listed on the Global Modules page, and its delete link deletes it.</summary>
         [Fact]
         public void GlobalModulesPage_ListsAModuleItsDeleteLinkDeletes()

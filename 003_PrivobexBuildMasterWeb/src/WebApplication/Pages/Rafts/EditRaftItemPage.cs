@@ -46,6 +46,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Rafts
                 var versionsEnumerable = await raft.GetRaftItemVersionsAsync(this.ItemType, this.ItemName);
                 var versions = versionsEnumerable.Take(10).ToList();
 
+                if (versions.Count == 0)
+                {
+                    this.MainContent.Add(new InfoBox(InfoBoxType.Warning, new P("The raft item does not exist.")));
+                    return;
+                }
+
                 var firstVersion = versions.First();
 
                 var txtContents = new ValidatingTextBox()
