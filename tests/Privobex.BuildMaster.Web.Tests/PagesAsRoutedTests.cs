@@ -269,6 +269,18 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.NotEmpty(DB.Users_GetUser(name).Users);
         }
 
+        /// <summary>The raft download link of the rafts page, asked for by a user holding no task, is refused.</summary>
+        [Fact]
+        public void RaftDownload_ForAUserWithoutPrivileges_IsRefused()
+        {
+            var name = "hank-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            Privobex.Security.UserContext.InvalidateCache();
+            var link = WebUtility.HtmlDecode(Regex.Match(AsAdmin("GET", "/rafts", null, out _), "href=\"(/handlers/download-raft[^\"]*)\"").Groups[1].Value);
+
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, link)?.InnerException);
+        }
+
         /// <summary>The request module's task check of the page at the URL for the user; null when it passes.</summary>
         private static Exception CheckAs(string name, string url)
         {

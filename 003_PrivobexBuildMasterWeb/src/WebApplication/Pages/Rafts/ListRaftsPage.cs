@@ -106,6 +106,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Rafts
         }
 
         [CanonicalUrl("/handlers/download-raft")]
+        [SecuredTaskRequired(BuildMasterSecuredTask.ManageRafts)]
         private sealed class DownloadRaftHandler : SimpleAsyncHandler
         {
             [IdQueryStringArgument]
