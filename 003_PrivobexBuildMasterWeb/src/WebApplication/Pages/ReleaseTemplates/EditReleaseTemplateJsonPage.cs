@@ -52,10 +52,25 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates
                 Width = System.Web.UI.WebControls.Unit.Percentage(100),
                 Height = 400
             };
+            var ctlError = new System.Web.UI.WebControls.Label { Visible = false };
             var saveButtonLink = new PostBackButtonLink(
                 "Save Release Template",
                 () => {
-                    var settings = JsonConvert.DeserializeObject<Privobex.BuildMaster.Applications.ReleaseTemplate>(ctlJsonEditor.Text);
+                    Privobex.BuildMaster.Applications.ReleaseTemplate settings;
+                    try
+                    {
+                        settings = JsonConvert.DeserializeObject<Privobex.BuildMaster.Applications.ReleaseTemplate>(ctlJsonEditor.Text);
+                    }
+                    catch (JsonException)
+                    {
+                        settings = null;
+                    }
+                    if (settings == null)
+                    {
+                        ctlError.Text = "The JSON is not a valid release template.";
+                        ctlError.Visible = true;
+                        return;
+                    }
                     settings.Name = ReleaseTemplateId.ItemName; // name is determined by id
 
                     RaftItems.WriteItem(ReleaseTemplateId, JsonConvert.SerializeObject(settings));
@@ -71,6 +86,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ReleaseTemplates
                 ) { { "Release Templates", ReleaseTemplatesOverviewPage.BuildUrl(ReleaseTemplateId.ApplicationId, false) } },
                 new ContentContainer(
                     new EditReleaseTemplateTabs(EditReleaseTemplateTabs.SelectedTab.Json, ReleaseTemplateId, this.ApplicationId),
+                    ctlError,
                     ctlJsonEditor,
                     new ActionButtonContainer(
                         saveButtonLink
