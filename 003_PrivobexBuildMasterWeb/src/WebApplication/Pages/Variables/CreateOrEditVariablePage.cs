@@ -112,7 +112,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
                             pageData.applicationId,
                             pageData.deployableId,
                             (YNIndicator)pageData.sensitive,
-                            (YNIndicator)false,
+                            (YNIndicator)pageData.evaluateVariables,
                             this.VariableId
                         );
                         // The modal closes only when every step above succeeded; any exception
