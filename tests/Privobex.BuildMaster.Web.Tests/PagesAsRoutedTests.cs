@@ -440,6 +440,20 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("ExecutionInProgressPage.Init(", html);
         }
 
+        /// <summary>The JSON variables editor of a deployable is checked in the deployable's application: a user granted it may open it.</summary>
+        [Fact]
+        public void JsonVariablesPageOfADeployable_ForAUserGrantedItsApplication_IsAllowed()
+        {
+            var name = "jude-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var deployableId = StoredProcs.Applications_CreateOrUpdateDeployable(null, appId, "Web", null).Execute();
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetRoles().Single(r => r.Role_Name == "Administer").Role_Id, null, appId, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+
+            Assert.Null(CheckAs(name, "/variables/edit-json?DeployableId=" + deployableId));
+        }
+
         /// <summary>A variable's name on its application's variable list opens that variable's editor.</summary>
         [Fact]
         public void ApplicationVariablesPage_LinksEachVariableToItsEditor()

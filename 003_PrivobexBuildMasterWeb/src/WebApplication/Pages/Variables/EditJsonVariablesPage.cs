@@ -172,7 +172,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
             {
                 int? appId = this.ApplicationId;
                 if (appId == null && this.DeployableId != null)
-                    appId = DB.Applications_GetDeployable(this.DeployableId).FirstOrDefault()?.Deployable_Id;
+                    appId = DB.Applications_GetDeployable(this.DeployableId).FirstOrDefault()?.Application_Id;
 
                 if (!WebUserContext.CanPerformTask(BuildMasterSecuredTask.Variables_ManageApplication, applicationGroupId: this.ApplicationGroupId, applicationId: appId))
                     throw new HttpException(403, "Access denied.");
