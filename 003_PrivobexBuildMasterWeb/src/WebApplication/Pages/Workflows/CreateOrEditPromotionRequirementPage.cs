@@ -20,7 +20,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
     [CanonicalUrl("/workflows/promotion-requirements/edit")]
     internal sealed class CreateOrEditPromotionRequirementPage : WorkflowsPageBase
     {
-        [QueryStringArgument]
+        [QueryStringArgument(IsOptional = true)]
         public int EnvironmentId { get; set; }
         [QueryStringArgument(IsOptional = true)]
         public int? RequirementId { get; set; }
