@@ -724,6 +724,26 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains(">" + name + "</a>", AsAdmin("GET", "/administration/scripts/powershell", null, out _));
         }
 
+        /// <summary>A global workflow saved unchanged on its edit page keeps its "Allow local changes" option.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void WorkflowEditPage_SavedUnchanged_KeepsTheLocalChangesOption(bool allowLocalChanges)
+        {
+            var name = "wf-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var workflowId = StoredProcs.Workflows_CreateOrUpdateWorkflow(null, null, name, Privobex.Data.YNIndicator.Yes, Privobex.Data.YNIndicator.No, null, (Privobex.Data.YNIndicator)allowLocalChanges).Execute().Value;
+            StoredProcs.Workflows_MakeGlobal(workflowId).ExecuteNonQuery();
+            var url = "/workflows/edit?WorkflowId=" + workflowId;
+            var page = AsAdmin("GET", url, null, out _);
+            var form = new NameValueCollection();
+            foreach (Match box in Regex.Matches(page, "<input id=\"[^\"]*\" type=\"checkbox\" name=\"([^\"]+)\" checked=\"checked\""))
+                form[box.Groups[1].Value] = "on";
+
+            AsAdmin("POST", url, PostBack(page, "Save Workflow", form), out _);
+
+            Assert.Equal(allowLocalChanges, StoredProcs.Workflows_GetWorkflow(workflowId).Execute().Workflows_Extended.Single().AllowLocalChanges_Indicator);
+        }
+
         /// <summary>The form of a page posted back by its button of the text given: the page's hidden fields and the values given.</summary>
         private static NameValueCollection PostBack(string page, string button, NameValueCollection form)
         {

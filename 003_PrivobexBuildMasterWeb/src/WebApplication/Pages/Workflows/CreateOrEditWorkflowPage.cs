@@ -96,6 +96,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Workflows
                 // The local-edit option is shown only for global workflows. The same visibility is
                 // copied to its form field below.
                 chkAllowLocalEdit.Visible = (bool)(YNIndicator)workflow.Global_Indicator;
+                chkAllowLocalEdit.Checked = workflow.AllowLocalChanges_Indicator;
                 if (!string.IsNullOrEmpty(workflow.Color_Code))
                     txtColor.Text = '#' + workflow.Color_Code;
             }
