@@ -304,11 +304,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Infrastruct
                     }
 
                     // When ParentEnvironmentSet is true, the validated parent (or null, to clear
-                    // it) is used. Otherwise the name is looked up again, giving null if it is
-                    // empty or unknown.
+                    // it) is used. Otherwise the stored parent name is looked up, so the current
+                    // parent is kept.
                     var parentId = data.ParentEnvironmentSet
                         ? parentEnv?.Id
-                        : this.Infrastructure.Environments.FirstOrDefault(e => string.Equals(e.Name, data.ParentEnvironmentName, StringComparison.OrdinalIgnoreCase))?.Id;
+                        : this.Infrastructure.Environments.FirstOrDefault(e => string.Equals(e.Name, existing.ParentEnvironmentName, StringComparison.OrdinalIgnoreCase))?.Id;
 
                     await this.db.Environments_CreateOrUpdateEnvironmentAsync(
                        this.Name,
