@@ -35,6 +35,23 @@ namespace Privobex.BuildMaster.Web.Tests
             }
         }
 
+        /// <summary>An indicator argument in a JSON body may be the string "Y", as in a query string.</summary>
+        [Fact]
+        public async Task JsonApi_TakesAnIndicatorGivenAsAJsonString()
+        {
+            var suffix = System.Guid.NewGuid().ToString("N").Substring(0, 10);
+            DB.ApiKeys_CreateOrUpdateApiKey("json-" + suffix, null, Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowNativeApi = true }));
+            DB.Applications_CreateApplication("json-app-" + suffix);
+
+            using (var host = new PipelineTests.WebHost(typeof(JsonApiWebModule)))
+            {
+                var (status, body) = await host.SendAsync(HttpMethod.Post, "api/json/Applications_GetApplications", header: ("X-ApiKey", "json-" + suffix), body: ("{\"IncludeInactive_Indicator\":\"Y\"}", "application/json"));
+
+                Assert.True(status == HttpStatusCode.OK, body);
+                Assert.Contains(JArray.Parse(body), a => (string)a["Application_Name"] == "json-app-" + suffix);
+            }
+        }
+
         /// <summary>A binary argument (a variable's value) is given in base64, as the API's byte[] arguments are.</summary>
         [Fact]
         public async Task JsonApi_TakesABinaryArgumentInBase64()

@@ -375,6 +375,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api
             {
                 // A JSON boolean converts directly. Otherwise the token must be a string accepted
                 // by YNIndicator.TryParse.
+                if (value.Type == JTokenType.String)
+                    return CoerceString(underlyingType, (string)value);
+
                 var boolValue = (bool?)value;
                 if (boolValue != null)
                     return new YNIndicator(boolValue.Value);
