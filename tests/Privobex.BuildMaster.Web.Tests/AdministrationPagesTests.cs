@@ -35,6 +35,35 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("<option value=\"" + name + "\"", Get("/administration/container-sources/edit"));
         }
 
+        /// <summary>A new package source has "(anonymous)" chosen, not the first credential listed.</summary>
+        [Fact]
+        public void EditPackageSourcePage_NewSource_HasAnonymousChosen()
+        {
+            DB.Credentials_CreateOrUpdateCredential("feed-" + Guid.NewGuid().ToString("N").Substring(0, 8), null, null, "UsernamePassword", Persistence.SerializeToPersistedObjectXml(new UsernamePasswordCredentials { UserName = "bob" }), null);
+
+            Assert.Contains("<option value=\"\" selected=\"selected\">(anonymous)</option>", Get("/administration/package-sources/edit"));
+        }
+
+        /// <summary>The legacy credential editor opens a credential of a deactivated application (no environments listed for it).</summary>
+        [Fact]
+        public void EditCredentialPage_CredentialOfADeactivatedApplication_Opens()
+        {
+            var name = "old-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            DB.Environments_CreateOrUpdateEnvironment(name);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            DB.Applications_DeactivateApplication(appId);
+            var id = DB.Credentials_CreateOrUpdateCredential(name, null, appId, "PrivobexProduct", Persistence.SerializeToPersistedObjectXml(new Privobex.Extensibility.Credentials.PrivobexProductCredentials { Host = "h" }), null).Value;
+
+            Assert.Contains("Edit " + name, Get("/administration/credentials/edit?CredentialId=" + id));
+        }
+
+        /// <summary>The role editor lists the tasks whose names have no underscore too (under their own names).</summary>
+        [Fact]
+        public void EditRolePage_Opens()
+        {
+            Assert.Contains("Create Role", Get("/administration/security/edit-role"));
+        }
+
         /// <summary>A new-application recipe's page asks for the application (name, group, environments) and creates none until it is run.</summary>
         [Fact]
         public void ExecuteNewApplicationRecipePage_AsksBeforeCreating()
@@ -44,6 +73,27 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("Application Name:", html);
             Assert.Contains("Environment Sequence:", html);
             Assert.DoesNotContain(DB.Applications_GetApplications(null), a => a.Application_Name == "Standard Application");
+        }
+
+        /// <summary>A configurer of this test only, so no other test stores profiles of it.</summary>
+        public sealed class ProfileConfigurer : Privobex.BuildMaster.Extensibility.Configurers.Extension.ExtensionConfigurerBase
+        {
+            [Persistent]
+            public string Server { get; set; }
+        }
+
+        /// <summary>A new configuration profile is offered as the default only while its configurer has none.</summary>
+        [Fact]
+        public void EditConfigurationProfilePage_OffersANewProfileAsDefaultOnlyWhenThereIsNone()
+        {
+            var configurer = typeof(ProfileConfigurer).FullName + "," + typeof(ProfileConfigurer).Assembly.GetName().Name;
+            var url = "/administration/extensions/edit-configuration-profile?ConfigurerType=" + Uri.EscapeDataString(configurer);
+            const string checkedBox = "type=\"checkbox\"[^>]*checked=\"checked\"";
+
+            Assert.Matches(checkedBox, Get(url));
+
+            DB.ExtensionConfiguration_SaveConfiguration(null, configurer, "main", Persistence.SerializeToPersistedObjectXml(new ProfileConfigurer()), true);
+            Assert.DoesNotMatch(checkedBox, Get(url));
         }
 
         /// <summary>The task and role editors list the seeded tasks under the headings their names carry ("Admin_..." under Administration).</summary>

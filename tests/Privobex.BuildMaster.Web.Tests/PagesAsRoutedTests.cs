@@ -109,6 +109,114 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.True((await new DataModels.BuildModel(buildId).CanPromoteAsync("Testing")).Success);
         }
 
+        /// <summary>
+        /// The promote page's "Deploy at a specific time..." with a date but no time records the promotion without a
+        /// deployment, as it does with no date, rather than failing.
+        /// </summary>
+        [Fact]
+        public void PromotePage_LaterWithADateButNoTime_RecordsThePromotionWithoutADeployment()
+        {
+            var appId = DB.Applications_CreateApplication("later-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }] }.ToJson());
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+            var url = $"/builds/promote?ApplicationId={appId}&ReleaseNumber=1.0&BuildNumber={DB.Builds_GetBuildById(buildId).Build_Number}&PipelineStage=Integration";
+            var page = AsAdmin("GET", url, null, out _);
+
+            var mode = Regex.Match(page, "<select id=\"([^\"]+)\"[^>]*>\\s*<option value=\"now\"").Groups[1].Value;
+            var date = Regex.Match(page, "<input type=\"text\" name=\"([^\"]+)\"[^>]*class=\"date\"").Groups[1].Value;
+            AsAdmin("POST", url, PostBack(page, "Deploy Build", new NameValueCollection { [mode] = "later", [date] = "2030-12-24" }), out int status);
+
+            Assert.Equal(200, status);
+            Assert.Single(DB.Builds_GetPromotions(buildId));
+        }
+
+        /// <summary>The promote page's deploy variables offer a stage's own value of a variable, not the pipeline-wide one.</summary>
+        [Fact]
+        public void PromotePage_DeployVariable_OffersTheStagesValue()
+        {
+            var appId = DB.Applications_CreateApplication("stagevar-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }] }.ToJson());
+            RaftItems.WriteItem(RaftItemType.ReleaseTemplate, appId, "Default", "{\"Name\":\"Default\",\"Pipeline\":\"Release\",\"DeploymentVariables\":["
+                + "{\"Name\":\"Target\",\"InitialValue\":\"everywhere\"},{\"Name\":\"Target\",\"InitialValue\":\"integration-only\",\"PipelineStageNames\":[\"Integration\"]}]}");
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+
+            var page = AsAdmin("GET", $"/builds/promote?ApplicationId={appId}&ReleaseNumber=1.0&BuildNumber={DB.Builds_GetBuildById(buildId).Build_Number}&PipelineStage=Integration", null, out _);
+
+            Assert.Contains("integration-only", page);
+            Assert.DoesNotContain("everywhere", page);
+        }
+
+        /// <summary>A webhook created from an application's page (its picker hidden) is saved for that application.</summary>
+        [Fact]
+        public void EditWebhookPage_CreatedForAnApplication_IsSavedForIt()
+        {
+            var name = "hook-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var url = "/administration/webhooks/edit?WebhookType=" + HttpUtility.UrlEncode(typeof(TestWebhook).FullName + "," + typeof(TestWebhook).Assembly.GetName().Name) + "&ApplicationId=" + appId;
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Save", new NameValueCollection
+            {
+                [InputAfter(page, "Name:")] = name,
+                [InputAfter(page, "Plan:")] = "Deploy",
+                [InputAfter(page, "Secret token:")] = "token"
+            }), out _);
+
+            Assert.Equal(appId, System.Linq.Enumerable.Single(DB.Webhooks_GetWebhooks(Privobex.Data.YNIndicator.Yes), h => h.Webhook_Name == name).Application_Id);
+        }
+
+        public sealed class TestWebhook : Privobex.BuildMaster.Webhooks.Webhook
+        {
+            public override System.Threading.Tasks.Task ProcessRequestAsync(Privobex.Web.AhHttpContext context, Data.Tables.Webhooks_Extended webhookData) => System.Threading.Tasks.Task.CompletedTask;
+        }
+
+        /// <summary>An application's credentials list, refreshed as a dialog closes, holds that application's credentials only.</summary>
+        [Fact]
+        public void ApplicationCredentialsPage_Refreshed_ListsOnlyItsOwnCredentials()
+        {
+            var name = "own-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var xml = Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new Privobex.Extensibility.Credentials.PrivobexProductCredentials { Host = "h" });
+            DB.Credentials_CreateOrUpdateCredential(name, null, appId, "PrivobexProduct", xml, null);
+            DB.Credentials_CreateOrUpdateCredential("other-" + name, null, DB.Applications_CreateApplication("other-" + name).Value, "PrivobexProduct", xml, null);
+            var web = Assembly.Load("Privobex.BuildMaster.Web");
+            var applicationPages = (PageFreeHandler)Activator.CreateInstance(web.GetType("Privobex.BuildMaster.Web.WebApplication.PageFree.BuildMasterPageFreeHandler"), web);
+
+            var html = PageHost.Run(null, "GET", "/applications/" + appId + "/credentials", null, new NameValueCollection { ["inedojq-partialrender"] = "tblCredentials" }, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return applicationPages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            }, out _);
+
+            Assert.Contains(">" + name + "<", html);
+            Assert.DoesNotContain("other-" + name, html);
+        }
+
+        /// <summary>A stage's user approval changed to a group on its edit dialog is saved as that group's approval.</summary>
+        [Fact]
+        public void ManualApprovalDialog_UserApprovalChangedToAGroup_SavesTheGroupApproval()
+        {
+            var name = "appr-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            // The pipeline has the test's own name: the dialog saves a working copy in the web temp path, a file named by the
+            // application's id and the pipeline's name, which a "Release" pipeline of another run's application of that id shares.
+            var id = Uri.EscapeDataString(new RaftItemId(RaftId.DefaultRaftId, appId, RaftItemType.Pipeline, name).ToString());
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, name, "{\"Name\":\"" + name + "\",\"Stages\":[{\"Name\":\"Integration\",\"Gate\":{\"UserApprovals\":[{\"Name\":\"Admin\"}]}}]}");
+            var url = "/pipelines/edit-manual-approval?PipelineId=" + id + "&StageName=Integration&Index=0&Group=false";
+            var page = AsAdmin("GET", url, null, out _);
+            var group = Regex.Matches(page, "<input id=\"([^\"]+)\" type=\"hidden\" name=\"\\1\"")[1].Groups[1].Value; // the user's, then the group's picker
+
+            AsAdmin("POST", url, PostBack(page, "Save", new NameValueCollection { ["ddlType"] = "group", [group] = "Administrators" }), out int status);
+
+            Assert.Equal(200, status);
+            var json = WebUtility.HtmlDecode(AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _));
+            Assert.Contains("\"UserApprovals\": []", json);
+            Assert.Contains("\"Name\": \"Administrators\"", json);
+        }
+
         /// <summary>The repository monitor editor's help text links the cron format's documentation (its HTML written as HTML).</summary>
         [Fact]
         public void RepositoryMonitorEditor_HelpText_LinksTheCronDocumentation()
@@ -116,6 +224,28 @@ namespace Privobex.BuildMaster.Web.Tests
             var page = AsAdmin("GET", "/administration/repository-monitors/edit?RepositoryMonitorType=Privobex.BuildMaster.Extensibility.ResourceMonitors.ScheduledJobMonitor%2cBuildMasterExtensions", null, out _);
 
             Assert.Contains("See the <a target=\"_blank\" href=", page);
+        }
+
+        /// <summary>A new stage saved with "Multiple active builds: Yes" allows multiple active builds.</summary>
+        [Fact]
+        public void EditStageDialog_NewStageWithMultipleActiveBuilds_SavesTheChoice()
+        {
+            var name = "stage-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            // The pipeline has the test's own name, as its working copy's file is named by it (see the approval dialog's test).
+            var id = Uri.EscapeDataString(new RaftItemId(RaftId.DefaultRaftId, appId, RaftItemType.Pipeline, name).ToString());
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, name, "{\"Name\":\"" + name + "\",\"Stages\":[{\"Name\":\"Integration\"}]}");
+            var url = "/pipelines/edit-stage?PipelineId=" + id;
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Save Stage", new NameValueCollection
+            {
+                [Regex.Match(page, "type=\"text\" name=\"([^\"]+)\" required=\"required\"").Groups[1].Value] = "Staging",
+                [Regex.Match(page, "<select id=\"[^\"]+\" name=\"([^\"]+)\">\\s*<option value=\"false\"").Groups[1].Value] = "true"
+            }), out _);
+
+            Assert.Matches(new Regex("\"Name\": \"Staging\",.*\"AllowMultipleActiveBuilds\": true", RegexOptions.Singleline), WebUtility.HtmlDecode(AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _)));
         }
 
         /// <summary>The users page's delete link, asked for by a user holding no task, is refused by the page's own [SecuredTaskRequired].</summary>
@@ -137,6 +267,18 @@ namespace Privobex.BuildMaster.Web.Tests
 
             Assert.IsAssignableFrom<SecurityException>(refused?.InnerException);
             Assert.NotEmpty(DB.Users_GetUser(name).Users);
+        }
+
+        /// <summary>The raft download link of the rafts page, asked for by a user holding no task, is refused.</summary>
+        [Fact]
+        public void RaftDownload_ForAUserWithoutPrivileges_IsRefused()
+        {
+            var name = "hank-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            Privobex.Security.UserContext.InvalidateCache();
+            var link = WebUtility.HtmlDecode(Regex.Match(AsAdmin("GET", "/rafts", null, out _), "href=\"(/handlers/download-raft[^\"]*)\"").Groups[1].Value);
+
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, link)?.InnerException);
         }
 
         /// <summary>The request module's task check of the page at the URL for the user; null when it passes.</summary>
@@ -195,6 +337,32 @@ namespace Privobex.BuildMaster.Web.Tests
         }
 
         /// <summary>
+        /// The cancel-release page, which changes the release's status, is refused to a user whose role for the
+        /// application only views releases, and opens for one whose role may manage the release (as its Cancel button).
+        /// </summary>
+        [Fact]
+        public void CancelReleasePage_ForAUserWhoOnlyViewsReleases_IsRefused()
+        {
+            var name = "ivy-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var url = "/releases/cancel-release?ReleaseId=" + DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id;
+            string Granted(Privobex.Security.BuildMasterSecuredTask task)
+            {
+                var user = name + "-" + (int)task;
+                DB.Users_CreateOrUpdateUser(user, user, null, null);
+                DB.Security_AddPrivilege(null, null, user, "U", DB.Security_CreateOrUpdateRole(null, user, null, ((int)task).ToString()).Value, null, appId, null, "G");
+                return user;
+            }
+            var viewer = Granted(Privobex.Security.BuildMasterSecuredTask.Releases_ViewReleases);
+            var manager = Granted(Privobex.Security.BuildMasterSecuredTask.ManageRelease);
+            Privobex.Security.UserContext.InvalidateCache();
+
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(viewer, url)?.InnerException);
+            Assert.Null(CheckAs(manager, url));
+        }
+
+        /// <summary>
         /// The build page links its deploy to a stage for a user granted the promote task only in the stage's
         /// environment, as the promote page it opens allows; not to a stage in another environment.
         /// </summary>
@@ -246,6 +414,44 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Null(Check("ApplicationId=" + appId));
             Assert.IsAssignableFrom<SecurityException>(Check("EnvironmentId=" + envId)?.InnerException);
             Assert.IsAssignableFrom<SecurityException>(Check("ApplicationGroupId=" + groupId)?.InnerException);
+        }
+
+        /// <summary>
+        /// A user granted the Administer role for one application, whom the page's check lets follow a triggered build of
+        /// it, sees the page and its log (the progress it polls is checked the same way).
+        /// </summary>
+        [Fact]
+        public void ExecutionInProgressPage_ForAUserGrantedTheApplication_FollowsItsTriggeredBuild()
+        {
+            var name = "ivan-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetRoles().Single(r => r.Role_Name == "Administer").Role_Id, null, appId, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+            var url = "/executions/execution-in-progress?ExecutionId=" + DB.Executions_CreateBuildTriggerExecution("Build", appId).Value;
+
+            Assert.Null(CheckAs(name, url));
+            var html = PageHost.Run(null, "GET", url, null, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            }, out int status);
+            Assert.True(status == 200, status + ": " + html);
+            Assert.Contains("ExecutionInProgressPage.Init(", html);
+        }
+
+        /// <summary>The JSON variables editor of a deployable is checked in the deployable's application: a user granted it may open it.</summary>
+        [Fact]
+        public void JsonVariablesPageOfADeployable_ForAUserGrantedItsApplication_IsAllowed()
+        {
+            var name = "jude-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var deployableId = StoredProcs.Applications_CreateOrUpdateDeployable(null, appId, "Web", null).Execute();
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_GetRoles().Single(r => r.Role_Name == "Administer").Role_Id, null, appId, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+
+            Assert.Null(CheckAs(name, "/variables/edit-json?DeployableId=" + deployableId));
         }
 
         /// <summary>A variable's name on its application's variable list opens that variable's editor.</summary>
@@ -518,6 +724,26 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains(">" + name + "</a>", AsAdmin("GET", "/administration/scripts/powershell", null, out _));
         }
 
+        /// <summary>A global workflow saved unchanged on its edit page keeps its "Allow local changes" option.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void WorkflowEditPage_SavedUnchanged_KeepsTheLocalChangesOption(bool allowLocalChanges)
+        {
+            var name = "wf-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var workflowId = StoredProcs.Workflows_CreateOrUpdateWorkflow(null, null, name, Privobex.Data.YNIndicator.Yes, Privobex.Data.YNIndicator.No, null, (Privobex.Data.YNIndicator)allowLocalChanges).Execute().Value;
+            StoredProcs.Workflows_MakeGlobal(workflowId).ExecuteNonQuery();
+            var url = "/workflows/edit?WorkflowId=" + workflowId;
+            var page = AsAdmin("GET", url, null, out _);
+            var form = new NameValueCollection();
+            foreach (Match box in Regex.Matches(page, "<input id=\"[^\"]*\" type=\"checkbox\" name=\"([^\"]+)\" checked=\"checked\""))
+                form[box.Groups[1].Value] = "on";
+
+            AsAdmin("POST", url, PostBack(page, "Save Workflow", form), out _);
+
+            Assert.Equal(allowLocalChanges, StoredProcs.Workflows_GetWorkflow(workflowId).Execute().Workflows_Extended.Single().AllowLocalChanges_Indicator);
+        }
+
         /// <summary>The form of a page posted back by its button of the text given: the page's hidden fields and the values given.</summary>
         private static NameValueCollection PostBack(string page, string button, NameValueCollection form)
         {
@@ -545,6 +771,18 @@ namespace Privobex.BuildMaster.Web.Tests
             {
                 DB.Rafts_DeleteRaft(raftId);
             }
+        }
+
+        /// <summary>The raw raft item editor, opened for an item that does not exist, says so.</summary>
+        [Fact]
+        public void EditRaftItemPage_ForAMissingItem_SaysItDoesNotExist()
+        {
+            var id = new RaftItemId(RaftId.DefaultRaftId, ApplicationId.Global, RaftItemType.Plan, "missing-" + Guid.NewGuid().ToString("N").Substring(0, 10));
+
+            var page = AsAdmin("GET", "/rafts/items/edit?RaftItemId=" + Uri.EscapeDataString(id.ToString()), null, out int status);
+
+            Assert.Equal(200, status);
+            Assert.Contains("The raft item does not exist.", page);
         }
 
         /// <summary>A global module is listed on the Global Modules page, and its delete link deletes it.</summary>
