@@ -59,6 +59,23 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("\"application-group\":\"" + name + "\"", listed);
         }
 
+        /// <summary>A variable scoped to an application group alone is written through scoped/single.</summary>
+        [Fact]
+        public async Task VariablesApi_ScopedSingle_WritesAVariableScopedToAnApplicationGroupAlone()
+        {
+            var name = "api-sweep-" + Guid.NewGuid().ToString("N");
+            DB.ApiKeys_CreateOrUpdateApiKey(name, null, Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowVariablesManagementApi = true }));
+            var groupId = DB.ApplicationGroups_CreateOrUpdateApplicationGroup(null, name, null).Value;
+            var (client, _) = this.host.CreateClient();
+            client.DefaultRequestHeaders.Add("X-ApiKey", name);
+
+            var response = await client.PostAsync("/api/variables/scoped/single", new StringContent("{\"name\":\"GroupVar\",\"value\":\"g1\",\"application-group\":\"" + name + "\"}", Encoding.UTF8, "application/json"));
+
+            Assert.True(response.StatusCode == HttpStatusCode.OK, await response.Content.ReadAsStringAsync());
+            var variable = DB.Variables_GetVariablesForScope(null, null, null, groupId, null).Single(v => v.Variable_Name == "GroupVar");
+            Assert.Equal("g1", Encoding.UTF8.GetString(variable.Variable_Value));
+        }
+
         /// <summary>The scope resolver's refusal of an unknown environment is answered with its own status (400).</summary>
         [Fact]
         public async Task VariablesApi_ScopedSingle_WithAnUnknownEnvironment_Answers400()

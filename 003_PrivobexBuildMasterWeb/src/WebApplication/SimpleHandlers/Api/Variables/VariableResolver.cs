@@ -153,11 +153,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.Variables
             if( !string.IsNullOrEmpty( variable.ApplicationGroup ) && applicationGroupId == null )
                 throw new HttpException( 400, "Invalid application group \"" + variable.ApplicationGroup + "\" on " + variable.Name + " variable." );
 
-            // A variable scoped only to an application or application group, with no server, role
-            // or environment, is rejected here. That makes the global-privilege case reachable
-            // only when both an application-level and an environment-level part are given.
-            if( serverId == null && roleId == null && environmentId == null )
-                throw new HttpException( 400, "Variable " + variable.Name + " is missing server, role, and environment properties." );
+            // A variable with no server, role, environment, application or application group is
+            // rejected here. That makes the global-privilege case reachable only when both an
+            // application-level and an environment-level part are given.
+            if( serverId == null && roleId == null && environmentId == null && applicationId == null && applicationGroupId == null )
+                throw new HttpException( 400, "Variable " + variable.Name + " is missing server, role, environment, application, and application group properties." );
 
             return new ResolvedVariable(
                 variable.Name,

@@ -298,11 +298,10 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
             if (!String.IsNullOrEmpty(variable.ApplicationGroup) && !applicationGroupId.HasValue)
                 throw new HandlerException(400, $"Invalid application group \"{variable.ApplicationGroup}\" on {variable.Name} variable.");
 
-            // At least one of server, role or environment must resolve. Application and
-            // application group alone do not count, so a variable with only "application" set is
-            // rejected here even though that name is valid.
-            if (!(serverId ?? roleId ?? environmentId).HasValue)
-                throw new HandlerException(400, $"Variable {variable.Name} is missing server, role, and environment properties.");
+            // At least one of server, role, environment, application or application group must
+            // resolve.
+            if (!(serverId ?? roleId ?? environmentId ?? applicationId ?? applicationGroupId).HasValue)
+                throw new HandlerException(400, $"Variable {variable.Name} is missing server, role, environment, application, and application group properties.");
 
             return new ResolvedVariable(
                 variable.Name, 
