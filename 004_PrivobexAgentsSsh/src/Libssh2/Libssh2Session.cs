@@ -245,7 +245,11 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
         var marshaledPassword = Marshal.SecureStringToGlobalAllocAnsi(credentials.Password);
         try
         {
-            await this.InvokeAsync(() => NativeMethods.libssh2_userauth_password_ex(this.session, marshaledUserName.Pointer, marshaledUserName.Length, marshaledPassword, (uint)credentials.Password.Length, IntPtr.Zero), cancellationToken, 0).ConfigureAwait(false);
+            uint passwordLength = 0;
+            while (Marshal.ReadByte(marshaledPassword, (int)passwordLength) != 0)
+                passwordLength++;
+
+            await this.InvokeAsync(() => NativeMethods.libssh2_userauth_password_ex(this.session, marshaledUserName.Pointer, marshaledUserName.Length, marshaledPassword, passwordLength, IntPtr.Zero), cancellationToken, 0).ConfigureAwait(false);
         }
         finally
         {

@@ -198,13 +198,17 @@ namespace Privobex.Ssh.Libssh2
                 var marshaledPassword = Marshal.SecureStringToGlobalAllocAnsi(credentials.Password);
                 try
                 {
+                    uint passwordLength = 0;
+                    while (Marshal.ReadByte(marshaledPassword, (int)passwordLength) != 0)
+                        passwordLength++;
+
                     await this.InvokeAsync(
                         () => libssh2_userauth_password_ex(
                             this.session,
                             marshaledUserName.Pointer,
                             marshaledUserName.Length,
                             marshaledPassword,
-                            (uint)credentials.Password.Length,
+                            passwordLength,
                             IntPtr.Zero
                         ),
                         cancellationToken
