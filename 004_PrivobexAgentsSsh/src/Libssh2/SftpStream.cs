@@ -277,6 +277,18 @@ internal sealed class SftpStream(nint handle, Libssh2.NativeMethods.SftpFxf fxf,
 
         // Only the Size flag is set, so SetStat changes just the file size and leaves the other
         // attributes alone.
+        if (OperatingSystem.IsLinux())
+        {
+            Libssh2.NativeMethods.SFTP_ATTRIBUTES_LINUX linuxAttrs = new()
+            {
+                flags = (uint)Libssh2.NativeMethods.FileFlag.Size,
+                filesize = value
+            };
+            var linuxAttrsPtr = (nint)(&linuxAttrs);
+            this.Session.Invoke(() => Libssh2.NativeMethods.libssh2_sftp_fstat_ex(this.handle, linuxAttrsPtr, Libssh2.NativeMethods.FsStat.SetStat), this.disposer.Token, this.Sftp);
+            return;
+        }
+
         Libssh2.NativeMethods.SFTP_ATTRIBUTES attrs = new()
         {
             flags = (uint)Libssh2.NativeMethods.FileFlag.Size,
