@@ -336,7 +336,7 @@ namespace Privobex.Agents.Ssh
             ArgumentException.ThrowIfNullOrEmpty(targetFileName);
 
             // The glob skips hidden files at the top; -y stores symbolic links as links.
-            var command = $"cd {QuoteArgument(sourcePath)}; zip -ry {QuoteArgument(targetFileName)} *";
+            var command = $"cd {QuoteArgument(sourcePath)} && zip -ry {QuoteArgument(targetFileName)} *";
 
             var result = await this.session.ExecuteCommandAsync(command).ConfigureAwait(false);
             if (result.ExitCode != 0)
@@ -347,8 +347,8 @@ namespace Privobex.Agents.Ssh
             ArgumentException.ThrowIfNullOrEmpty(sourceFileName);
             ArgumentException.ThrowIfNullOrEmpty(targetPath);
 
-            // -o always overwrites; the overwrite flag is ignored here.
-            var command = $"unzip -o {QuoteArgument(sourceFileName)} -d {QuoteArgument(targetPath)}";
+            // -o overwrites existing files; -n keeps them.
+            var command = $"unzip {(overwrite ? "-o" : "-n")} {QuoteArgument(sourceFileName)} -d {QuoteArgument(targetPath)}";
 
             var result = await this.session.ExecuteCommandAsync(command).ConfigureAwait(false);
             if (result.ExitCode != 0)
