@@ -485,7 +485,7 @@ public sealed partial class GitRepository : IDisposable
             if (cancellationToken.IsCancellationRequested)
                 return;
 
-            Parallel.ForEach(packFile.GetAllObjectIds(), (id, loopState) =>
+            var loopResult = Parallel.ForEach(packFile.GetAllObjectIds(), (id, loopState) =>
             {
                 if (cancellationToken.IsCancellationRequested)
                 {
@@ -499,10 +499,13 @@ public sealed partial class GitRepository : IDisposable
                     {
                         using (entry.buffer)
                         {
-                            // Returning here ends only this iteration. The loop keeps running, and
-                            // this object is not counted in progress.
+                            // Declining to continue stops the loop, and this object is not counted
+                            // in progress.
                             if (!failure(new PackVerificationFailure(name, in id, "Object not found.")))
+                            {
+                                loopState.Stop();
                                 return;
+                            }
                         }
                     }
                     else
@@ -513,15 +516,17 @@ public sealed partial class GitRepository : IDisposable
                             if (id != calculatedId)
                             {
                                 if (!failure(new PackVerificationFailure(name, in id, $"Content hash does not match. Actual: {calculatedId}")))
+                                {
+                                    loopState.Stop();
                                     return;
+                                }
                             }
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    // This is the only path that stops the whole loop when the callback declines
-                    // to continue.
+                    // The whole loop stops when the callback declines to continue.
                     if (!failure(new PackVerificationFailure(name, in id, $"Unhandled exception: {ex}")))
                         loopState.Stop();
                 }
@@ -530,6 +535,9 @@ public sealed partial class GitRepository : IDisposable
                 var count = Interlocked.Increment(ref current);
                 progress?.Invoke(name, count, total);
             });
+
+            if (!loopResult.IsCompleted)
+                return;
 
             packfileCompleted?.Invoke(name, total);
         }
