@@ -336,7 +336,7 @@ namespace Privobex.BuildMaster.Extensibility
         /// </summary>
         private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            var extensionAssembly = GetExtensionAssembly(args.Name);
+            var extensionAssembly = initializationCompleted2 ? GetExtensionAssembly(args.Name) : null;
             if (extensionAssembly != null)
                 return extensionAssembly;
 
