@@ -177,7 +177,7 @@ namespace Privobex.BuildMaster.Setup
                 new InstallBuildMasterServiceSubtask
                 {
                     FileName = Path.Combine(this.Options.ServicePath, "bmservice.exe"),
-                    Arguments = $"Install /User=\"{this.Options.ServiceUserAccount}\" /Password=\"{this.Options.ServiceUserAccountPassword}\"",
+                    Arguments = $"Install /User=\"{this.Options.ServiceUserAccount}\" /Password=\"{InstallBuildMasterServiceSubtask.EscapeArgument(this.Options.ServiceUserAccountPassword)}\"",
                     LogArguments = false
                 }
             );
@@ -204,7 +204,7 @@ namespace Privobex.BuildMaster.Setup
                     new InstallBuildMasterServiceSubtask
                     {
                         FileName = Path.Combine(this.Options.ServicePath, "bmservice.exe"),
-                        Arguments = $"InstallWeb /User=\"{this.Options.WebAppUserAccount}\" /Password=\"{this.Options.WebAppUserAccountPassword}\"",
+                        Arguments = $"InstallWeb /User=\"{this.Options.WebAppUserAccount}\" /Password=\"{InstallBuildMasterServiceSubtask.EscapeArgument(this.Options.WebAppUserAccountPassword)}\"",
                         LogArguments = false
                     }
                 );

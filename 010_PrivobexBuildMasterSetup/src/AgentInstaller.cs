@@ -296,16 +296,16 @@ namespace Privobex.BuildMaster.Setup
                         Arguments = string.Format(
                             "Install \"/User={0}\" \"/Password={1}\"",
                             this.Options.UserAccount,
-                            this.Options.Password
+                            InstallBuildMasterServiceSubtask.EscapeArgument(this.Options.Password)
                         )
                     }
                 );
                 this.LogDebug("Agent service installed.");
 
                 this.LogInformation("Starting agent service...");
-                // Starts the service by a fixed name, not by Options.ServiceName, so a custom
-                // ServiceName is only written to the settings file.
-                this.RunSubtask(new StartServiceSubtask { ServiceName = "INEDOBMAGT" });
+                // Starts the service by Options.ServiceName, the same name written to the
+                // settings file.
+                this.RunSubtask(new StartServiceSubtask { ServiceName = this.Options.ServiceName });
             }
             else
             {

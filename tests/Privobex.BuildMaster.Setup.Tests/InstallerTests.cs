@@ -39,6 +39,24 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
+    public void AgentServiceInstallGetsThePasswordWholeAndTheServiceStartsByItsName()
+    {
+        this.Payload(@"Agents/TCP/agent.dll");
+        // A stand-in for the agent's service install (bmtcpagent.exe) that adds the arguments it got to a file, one a line.
+        var argsFile = Path.Combine(this.dir, "args.txt");
+        var stand = Path.Combine(this.dir, "Agents", "TCP", "bmtcpagent.exe");
+        File.WriteAllText(stand, $"#!/bin/sh\nprintf '%s\\n' \"$@\" >> '{argsFile}'\n");
+        System.Diagnostics.Process.Start("chmod", $"+x \"{stand}\"").WaitForExit();
+        var target = Path.Combine(this.dir, "target");
+
+        // The Windows service cannot be started here: the install fails there.
+        var log = Logged(() => Assert.Equal(1, App.Main(new[] { "/TargetPath=" + target, "/ServiceName=BuildMasterAgent", "/Password=pa\"ss\\" })));
+
+        Assert.Equal(new[] { "Install", "/User=LocalSystem", "/Password=pa\"ss\\" }, File.ReadAllLines(argsFile).Take(3));
+        Assert.Contains("Starting service BuildMasterAgent...", log);
+    }
+
+    [Fact]
     public async Task IisAgentInstallRegistersTheServerWithDefaultCredentialsAfterTheLogInRedirect()
     {
         this.Payload(@"Agents/IIS/web.config");
