@@ -514,8 +514,8 @@ public static class FileOperationsExecuter
     }
 
     /// <summary>
-    /// Lines are enumerable many times. Each enumeration rewinds the stream to 0, which assumes the
-    /// reader holds nothing buffered from an earlier pass. Two enumerations at the same time would
+    /// Lines are enumerable many times. Each enumeration rewinds the stream to 0 and discards
+    /// anything the reader buffered from an earlier pass. Two enumerations at the same time would
     /// share one reader.
     /// </summary>
     private sealed class LineBuffer(StreamReader reader) : IEnumerable<string>
@@ -523,6 +523,7 @@ public static class FileOperationsExecuter
         public IEnumerator<string> GetEnumerator()
         {
             reader.BaseStream.Position = 0;
+            reader.DiscardBufferedData();
             string line = reader.ReadLine();
             while (line != null)
             {
