@@ -22,6 +22,27 @@ public sealed class AgentSweepTests : IClassFixture<RunningAgent>
         await Assert.ThrowsAnyAsync<Exception>(() => job);
     }
 
+    [Fact]
+    public void AHostedAgentWhoseInputEndsExits()
+    {
+        // A hosted agent reads its host's messages from standard input; when that input ends (the
+        // host is gone), the agent must exit instead of reading on.
+        var startInfo = new System.Diagnostics.ProcessStartInfo("mono", $"\"{AgentProgram.Exe}\" --messenger=CONSOLE --tempPath=\"{this.agent.Folder}\"")
+        {
+            UseShellExecute = false,
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true
+        };
+        using var process = System.Diagnostics.Process.Start(startInfo);
+        process.StandardInput.Close();
+
+        var exited = process.WaitForExit(30000);
+        if (!exited)
+            process.Kill();
+        Assert.True(exited, "The hosted agent did not exit.");
+        Assert.Equal(0, process.ExitCode);
+    }
+
     private sealed class UnknownToAgentJob : RemoteJob
     {
         public override Task<object> ExecuteAsync(CancellationToken cancellationToken) => Task.FromResult<object>(null);

@@ -105,6 +105,8 @@ internal sealed class ConsoleMessenger : IAgentMessenger
         while (totalRead < magicSize)
         {
             var read = this.Read(buffer.AsSpan(totalRead, magicSize - totalRead));
+            if (read == 0)
+                return null;
             totalRead += read;
         }
         var messageLength = BinaryPrimitives.ReadInt32LittleEndian(buffer);
@@ -124,6 +126,8 @@ internal sealed class ConsoleMessenger : IAgentMessenger
         do
         {
             var read = this.Read(buffer.AsSpan(0, Math.Min(buffer.Length, messageLength - totalRead)));
+            if (read == 0)
+                return null;
 
             totalRead += read;
             ms.Write(buffer, 0, read);
