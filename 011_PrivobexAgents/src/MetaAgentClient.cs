@@ -58,7 +58,7 @@ public sealed partial class MetaAgentClient : PrivobexAgentClientBase
     {
         List<UpdateAgentCommand.UpdateFile> assemblies = [];
 
-        foreach (var assemblyFileName in assemblyFileNames.Concat(assemblyFileNames))
+        foreach (var assemblyFileName in assemblyFileNames)
         {
             using var sourceFileStream = File.OpenRead(assemblyFileName);
 
