@@ -56,6 +56,7 @@ namespace Privobex.Agents
         public void SetLength(long length)
         {
             this.fileStream.SetLength(length);
+            this.position = this.fileStream.Position;
         }
 
         public void Dispose()
