@@ -91,7 +91,15 @@ public abstract class PrivobexAgentClientBase : IDisposable
 
             // Runs outside the lock so derived setup can issue commands without blocking other
             // callers on connectLock.
-            await this.OnConnectAsync().ConfigureAwait(false);
+            try
+            {
+                await this.OnConnectAsync().ConfigureAwait(false);
+            }
+            catch
+            {
+                this.IsConnected = false;
+                throw;
+            }
         }
         catch (Exception ex) when (ex.Message?.EndsWith(" agent is not available on this server.") ?? false)
         {
