@@ -30,7 +30,7 @@ namespace Privobex.BuildMaster
             // Left null when nothing is scheduled. An empty window list makes both checks true: no
             // windows means no restriction.
             if (scheduledPromotion != null)
-                ScheduledPromotionInWindow = windows.Count == 0 || windows.Any(w => w.Start <= scheduledPromotion.Value.ToLocalTime() && scheduledPromotion.Value.ToLocalTime() <= w.End && (w.Days == null || w.Days.Length == 0 || w.Days.Contains(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetDayName(testDate.DayOfWeek), StringComparer.CurrentCultureIgnoreCase)));
+                ScheduledPromotionInWindow = windows.Count == 0 || windows.Any(w => w.Start <= scheduledPromotion.Value.ToLocalTime() && scheduledPromotion.Value.ToLocalTime() <= w.End && (w.Days == null || w.Days.Length == 0 || w.Days.Contains(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetDayName(scheduledPromotion.Value.ToLocalTime().DayOfWeek), StringComparer.CurrentCultureIgnoreCase)));
             // Bounds here are exclusive, so a testDate exactly at Start or End is not eligible. A
             // window with null or empty Days applies on every day.
             this.IsEligible = windows.Count == 0 || windows.Any(w => w.Start < testDate && testDate < w.End && (w.Days == null || w.Days.Length == 0 || w.Days.Contains(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetDayName(testDate.DayOfWeek), StringComparer.CurrentCultureIgnoreCase)));
