@@ -45,6 +45,19 @@ public sealed class ApplicationImportTests
         Assert.NotNull(DB.Applications_GetApplication(null, name + "1"));
     }
 
+    [Fact]
+    public async Task AFailedMergeLeavesTheExistingApplicationAndItsPipelines()
+    {
+        var name = "mrg-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        await RunImportAsync(new ImportApplicationExecution { FileName = WritePackage(name) });
+
+        await RunImportAsync(new ImportApplicationExecution { FileName = WritePackage(name, pipelines: "[{\"Config\":"), OverwriteBehavior = OverwriteBehavior.Merge });
+
+        var app = DB.Applications_GetApplication(null, name);
+        Assert.NotNull(app);
+        Assert.NotNull(Pipeline.LoadFromRaft(app.Application_Id, "Release").Pipeline);
+    }
+
     private static async Task RunImportAsync(ImportApplicationExecution import)
     {
         var executionId = new DB.Context().Executions_CreateManualExecution("ImportApplication", null).Value;
@@ -52,9 +65,9 @@ public sealed class ApplicationImportTests
         await import.ExecuteAsync(new GeneralExecutionContext(executionId, log, CancellationToken.None));
     }
 
-    private static string WritePackage(string applicationName)
+    private static string WritePackage(string applicationName, string pipelines = null, string globalPipelines = null)
     {
-        var path = Path.Combine(Path.GetTempPath(), applicationName + ".upack");
+        var path = Path.Combine(Path.GetTempPath(), applicationName + "-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".upack");
         using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
         void Add(string entry, string text)
         {
@@ -63,7 +76,9 @@ public sealed class ApplicationImportTests
         }
         Add("upack.json", "{\"name\":\"" + applicationName + "\",\"version\":\"1.0.0\"}");
         Add("package/app.json", "{\"Description\":\"imported\",\"ReleaseNumberScheme\":\"MajorMinor\",\"Variables\":[{\"Name\":\"Region\",\"Type\":\"S\",\"Value\":\"eu\"}]}");
-        Add("package/pipelines.json", "[{\"Config\":" + new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Testing" }, new PipelineStage { Name = "Production" }] }.ToJson() + "}]");
+        Add("package/pipelines.json", pipelines ?? "[{\"Config\":" + new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Testing" }, new PipelineStage { Name = "Production" }] }.ToJson() + "}]");
+        if (globalPipelines != null)
+            Add("package/global/pipelines.json", globalPipelines);
         return path;
     }
 }

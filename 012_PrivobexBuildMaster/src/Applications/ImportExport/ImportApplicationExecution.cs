@@ -18,6 +18,7 @@ namespace Privobex.BuildMaster.Applications.ImportExport;
 public sealed class ImportApplicationExecution : ImportApplicationExecutionBase
 {
     private int applicationId;
+    private bool applicationCreated;
     private EnvironmentList environments;
     private SortedList<string, int> releases;
     private SortedList<ReleaseBuild, int> builds;
@@ -161,10 +162,9 @@ public sealed class ImportApplicationExecution : ImportApplicationExecutionBase
             }
             catch(Exception)
             {
-                // Cleanup runs only if ImportApplication got far enough to set an application id.
-                // Note that when the application already existed and was being merged, this purges
-                // that existing application's data as well.
-                if (this.applicationId != 0)
+                // Cleanup runs only if ImportApplication created a new application. An existing
+                // application that was being merged is left as it is.
+                if (this.applicationId != 0 && this.applicationCreated)
                 {
                     LogSink.LogDebug(context.Log, "Deleting partially imported application...");
 
@@ -805,6 +805,7 @@ public sealed class ImportApplicationExecution : ImportApplicationExecutionBase
                 exportedApp.Description,
                 exportedApp.AdvancedConfiguration.SerializeToPersistedObjectXml()
             )).Value;
+            this.applicationCreated = true;
 
             // The raft name is applied only to newly created applications. The merge path passes
             // raftName null.
