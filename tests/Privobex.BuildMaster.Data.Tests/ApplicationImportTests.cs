@@ -58,6 +58,17 @@ public sealed class ApplicationImportTests
         Assert.NotNull(Pipeline.LoadFromRaft(app.Application_Id, "Release").Pipeline);
     }
 
+    [Fact]
+    public async Task GlobalPipelinesOfThePackageAreRestoredGlobally()
+    {
+        var name = "glb-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        var shared = "Shared-" + name;
+        await RunImportAsync(new ImportApplicationExecution { FileName = WritePackage(name, globalPipelines: "[{\"Config\":" + new Pipeline { Name = shared, Stages = [new PipelineStage { Name = "Testing" }] }.ToJson() + "}]") });
+
+        PipelineCache.InvalidateGlobals();
+        Assert.Contains(shared, PipelineCache.GetGlobalPipelines().Select(p => p.Name));
+    }
+
     private static async Task RunImportAsync(ImportApplicationExecution import)
     {
         var executionId = new DB.Context().Executions_CreateManualExecution("ImportApplication", null).Value;

@@ -201,8 +201,8 @@ public abstract class ImportApplicationExecutionBase : GeneralExecution
             await raft.WriteRaftItemAsync(RaftItemType.Pipeline, pipeline.Config.Name, pipeline.Config.ToJson(), this.GetModifiedOn(pipeline.ModifiedOn), this.GetModifiedBy(pipeline.ModifiedBy));
         }
 
-        // globalRaft is opened and disposed here, but RestorePipelineGlobally writes to the
-        // application raft.
+        // globalRaft is opened and disposed here; RestorePipelineGlobally writes to it, and its
+        // writes are committed on their own, apart from the application raft.
         using var globalRaft = await Factory.CreateRaftAsync(RaftId.DefaultRaftId);
         // Names are compared case-insensitively. Adding each restored name to the set keeps
         // duplicates later in the file from being written twice.
@@ -216,10 +216,11 @@ public abstract class ImportApplicationExecutionBase : GeneralExecution
                 globalPipelines.Add(pipeline.Config.Name);
             }
         }
+        await globalRaft.CommitAsync(this.CreatedByUser);
 
         Task RestorePipelineGlobally(string name, string content, DateTimeOffset? modifiedOn, string modifiedBy)
         {
-            return raft.WriteRaftItemAsync(RaftItemType.Pipeline, name, content, this.GetModifiedOn(modifiedOn), this.GetModifiedBy(modifiedBy));
+            return globalRaft.WriteRaftItemAsync(RaftItemType.Pipeline, name, content, this.GetModifiedOn(modifiedOn), this.GetModifiedBy(modifiedBy));
         }
     }
     protected async Task ImportResourceMonitors(ScopedExecutionLog log, DB.Context db, ZipArchive zip)
