@@ -8,7 +8,7 @@ internal static class InternalExtensions
     /// Treats the value as UTC whatever its Kind, then converts it to the server's local offset.
     /// </summary>
     public static DateTimeOffset GetDateTimeOffset(this DateTime dateTime)
-        => new DateTimeOffset(dateTime, TimeSpan.Zero).ToLocalTime();
+        => new DateTimeOffset(DateTime.SpecifyKind(dateTime, DateTimeKind.Unspecified), TimeSpan.Zero).ToLocalTime();
 }
 
 /// <summary>
