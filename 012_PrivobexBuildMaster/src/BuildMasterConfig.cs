@@ -148,12 +148,11 @@ public static partial class BuildMasterConfig
 
                 List<string> list = [.. value.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0)];
 
-                // The contains check ignores case, but List.Remove uses the default ordinal
-                // comparison. If the stored casing differs from serverName, nothing is removed and
-                // the unchanged list is written back.
+                // The contains check and the removal both ignore case, so an entry stored with
+                // different casing from serverName is still removed.
                 if (list.Contains(serverName, StringComparer.OrdinalIgnoreCase))
                 {
-                    list.Remove(serverName);
+                    list.RemoveAll(s => string.Equals(s, serverName, StringComparison.OrdinalIgnoreCase));
                     list.Sort();
                     DB.Configuration_SetValue("Agents.UpgradeAdvisoryServers", string.Join(", ", list));
                 }
