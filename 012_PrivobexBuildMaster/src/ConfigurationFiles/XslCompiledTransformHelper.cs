@@ -14,10 +14,10 @@ namespace Privobex.BuildMaster.ConfigurationFiles
         {
             // The whole template is loaded before the instance is parsed, so a malformed template
             // fails without reading the instance.
-            var transform = new XslTransform();
+            var transform = new XslCompiledTransform();
             using (var templateStream = new MemoryStream(template, false))
             using (var templateReader = new XmlTextReader(templateStream) { XmlResolver = null })
-                transform.Load(templateReader);
+                transform.Load(templateReader, XsltSettings.Default, null);
 
             using (var instanceStream = new MemoryStream(instance, false))
             {
@@ -28,8 +28,9 @@ namespace Privobex.BuildMaster.ConfigurationFiles
                 using (var stringWriter = new Utf8StringWriter())
                 {
                     // No argument list is passed, so template parameters keep their declared
-                    // defaults.
-                    transform.Transform(instanceDocument, null, stringWriter);
+                    // defaults. The document goes in through a reader, so the template's
+                    // xsl:strip-space can still apply to it.
+                    transform.Transform(new XmlNodeReader(instanceDocument), null, stringWriter);
                     return stringWriter.ToString();
                 }
             }
