@@ -53,6 +53,11 @@ namespace Privobex.BuildMaster.Data
                 // Passing null for the release makes the lookup ignore the release number, so the
                 // most recent template is used when forceMostRecentTemplate is set.
                 var template = StoredProcs.ConfigurationFiles_GetConfigurationFileVersion(configFile.ConfigurationFile_Id, configFile.Template_Instance_Name, null, forceMostRecentTemplate ? null : releaseNumber).Execute().FirstOrDefault();
+                if (template == null)
+                {
+                    logMessage2("Template instance \"" + configFile.Template_Instance_Name + "\" has no stored version for the requested release.");
+                    throw new InvalidOperationException("Template instance \"" + configFile.Template_Instance_Name + "\" has no stored version for the requested release.");
+                }
                 ParseTemplateVariables(replacements, configFile, template);
                 // When an instance is named, the stored file bytes act as key=value entries and
                 // the template's bytes become the content that is processed.
