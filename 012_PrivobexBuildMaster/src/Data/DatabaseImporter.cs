@@ -229,6 +229,11 @@ public static class DatabaseImporter
                 transaction.Dispose();
             }
         }
+        catch (Exception ex)
+        {
+            Log($"Import failed: {ex}");
+            throw;
+        }
         finally
         {         
             archive.Dispose();
@@ -400,9 +405,10 @@ public static class DatabaseImporter
 
             public override void Copy(ref Utf8JsonStreamReader reader, NpgsqlBinaryImporter importer)
             {
-                // Every timestamp is tagged as UTC without conversion. Npgsql requires UTC kind
-                // when writing timestamptz.
-                importer.Write(reader.GetDateTime().SetKind(DateTimeKind.Utc));
+                // Timestamps read as local time are converted to UTC; all others are tagged as UTC
+                // without conversion. Npgsql requires UTC kind when writing timestamptz.
+                var value = reader.GetDateTime();
+                importer.Write(value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : value.SetKind(DateTimeKind.Utc));
             }
         }
         private sealed class DecimalColumnInfo(string name) : ColumnInfo(name)
@@ -514,7 +520,7 @@ public static class DatabaseImporter
                 yield return (reader.GetString(0), reader.GetString(1));
         }
 
-        void SetNextValue(string table, string column, int next)
+        void SetNextValue(string table, string column, long next)
         {
             using var cmd = new NpgsqlCommand(
                 $"""
@@ -528,7 +534,7 @@ public static class DatabaseImporter
             cmd.ExecuteNonQuery();
         }
 
-        int? GetMax(string table, string column)
+        long? GetMax(string table, string column)
         {
             using var cmd = new NpgsqlCommand(
                 $"""""
@@ -538,9 +544,9 @@ public static class DatabaseImporter
                 transaction
             );
             // MAX over an empty table returns DBNull, which becomes null here, so the identity of
-            // that table is left as TRUNCATE ... RESTART IDENTITY set it. A bigint identity also
-            // returns null from the "as int?" cast and is skipped.
-            return cmd.ExecuteScalar() as int?;
+            // that table is left as TRUNCATE ... RESTART IDENTITY set it.
+            var result = cmd.ExecuteScalar();
+            return result is null or DBNull ? null : Convert.ToInt64(result);
         }
     }
 }
