@@ -18,10 +18,10 @@ public sealed class DeploymentWindowInfo
 		if (scheduledPromotion is not null)
 		{
 			// Bounds here are inclusive and compare local time, while IsEligible below uses
-			// exclusive bounds; the day-of-week check uses testDate, not the scheduled date.
+			// exclusive bounds; the day-of-week check uses the scheduled date in local time.
 			this.ScheduledPromotionInWindow = windows.Count == 0 || windows.Any(w => (w.Start <= scheduledPromotion.Value.ToLocalTime())
 				&& (w.End == null || scheduledPromotion.Value.ToLocalTime() <= w.End)
-				&& (w.Days == null || w.Days.Length == 0 || w.Days.Contains(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetDayName(testDate.DayOfWeek), StringComparer.CurrentCultureIgnoreCase)));
+				&& (w.Days == null || w.Days.Length == 0 || w.Days.Contains(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetDayName(scheduledPromotion.Value.ToLocalTime().DayOfWeek), StringComparer.CurrentCultureIgnoreCase)));
 		}
 
 		// A null End means the window is open-ended; null or empty Days allows every day, matched
