@@ -352,6 +352,7 @@ namespace Privobex.BuildMaster.DatabaseConnections
             {
                 // Subscribing before any work lets errors logged during initialization and script
                 // execution set errorMessageReceived.
+                this.errorMessageReceived = false;
                 connection.MessageLogged += this.Connection_MessageLogged;
 
                 ChangeScriptState state = await connection.GetStateAsync(this.CancellationToken);
