@@ -164,8 +164,7 @@ namespace Privobex.BuildMaster.Execution.PriorityManager
             }
 
             // Called outside the lock, so a higher execution may finish before the waiter is
-            // queued; such a waiter is only released by a later SetPriority or a later level
-            // emptying.
+            // queued; queuing re-checks the current highest priority to cover that case.
             return WaitForPriorityAsync(priority, logger, cancellationToken);
         }
 
@@ -204,6 +203,8 @@ namespace Privobex.BuildMaster.Execution.PriorityManager
                             logger.LogDebug($"Priority {priorityEntry.Key}: #{string.Join(", #", priorityEntry.Value)}");
                     }
                 }
+
+                this.ResumeExecutions();
             }
 
             // Cancellation faults the await with a cancelled task but leaves the source in the
