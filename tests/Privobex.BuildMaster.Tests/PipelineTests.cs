@@ -1,4 +1,5 @@
 using System.Linq;
+using Privobex.BuildMaster.Extensibility.PromotionRequirements;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Pipelines.Events;
 using Privobex.BuildMaster.Rafts;
@@ -58,5 +59,17 @@ public class PipelineTests
         saved.Variables.Remove("PipeVar");
         saved.Stages[0].Variables.Remove("StageVar");
         Assert.Empty(Pipeline.CreateFromJson(Id, saved.ToJson()).TemplateVariables);
+    }
+
+    /// <summary>A stage's older day/time gate, from 09:00 to 17:00, is read as a deployment window with those bounds.</summary>
+    [Fact]
+    public void DayTimeGateIsReadAsADeploymentWindowFromItsStartToItsEnd()
+    {
+        var pipeline = Pipeline.CreateFromJson(Id, "{\"Name\":\"Release\",\"Stages\":[{\"Name\":\"Production\"}]}");
+        pipeline.Stages[0].Gate.AutomaticApprovals.Add(new TimeBasedPromotionRequirement { OccurAfterMinutes = 9 * 60, OccurBeforeMinutes = 17 * 60 });
+
+        var window = Assert.Single(Pipeline.CreateFromJson(Id, pipeline.ToJson()).Stages[0].Gate.DeploymentWindows);
+
+        Assert.Equal((TimeSpan.FromHours(9), TimeSpan.FromHours(17)), (window.Start?.TimeOfDay, window.End?.TimeOfDay));
     }
 }

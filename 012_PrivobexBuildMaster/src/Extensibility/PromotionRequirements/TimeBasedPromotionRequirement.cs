@@ -55,7 +55,7 @@ namespace Privobex.BuildMaster.Extensibility.PromotionRequirements
                 window.StartTime = (DateTime.Now.Date + TimeSpan.FromMinutes(this.OccurAfterMinutes)).ToShortTimeString();
 
             if (this.OccurBeforeMinutes > 0)
-                window.StartTime = (DateTime.Now.Date + TimeSpan.FromMinutes(this.OccurBeforeMinutes)).ToShortTimeString();
+                window.EndTime = (DateTime.Now.Date + TimeSpan.FromMinutes(this.OccurBeforeMinutes)).ToShortTimeString();
 
             return window;
         }
