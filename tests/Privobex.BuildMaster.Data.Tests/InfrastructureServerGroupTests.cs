@@ -30,4 +30,13 @@ public sealed class InfrastructureServerGroupTests
 
         Assert.Equal(new[] { "srv-" + suffix }, infrastructure.Servers.Select(s => s.Name));
     }
+
+    /// <summary>An environment named as its own parent, in other letter case, is refused as the import page validates it.</summary>
+    [Fact]
+    public void Import_OfAnEnvironmentParentedOnItselfInOtherCase_IsRefused()
+    {
+        var infrastructure = Newtonsoft.Json.JsonConvert.DeserializeObject<Privobex.BuildMaster.Infrastructure.AllInfrastructureJsonModel>("{\"environments\":[{\"name\":\"Prod\",\"parentName\":\"prod\"}]}");
+
+        Assert.Throws<InvalidOperationException>(infrastructure.ValidateForImport);
+    }
 }

@@ -76,9 +76,9 @@ namespace Privobex.BuildMaster.Infrastructure
             {
                 if (!RuntimeVariableName.IsLegalVariableName(this.ParentEnvironmentName))
                     throw new InvalidOperationException("Invalid characters in parent environment name: " + this.ParentEnvironmentName);
-                // This check is ordinal, so a parent whose name differs only in case is not caught
+                // This check ignores case, so a parent whose name differs only in case is also caught
                 // here.
-                if (string.Equals(this.Name, this.ParentEnvironmentName, StringComparison.Ordinal))
+                if (string.Equals(this.Name, this.ParentEnvironmentName, StringComparison.OrdinalIgnoreCase))
                     throw new InvalidOperationException("Environment " + this.Name + " cannot be its own parent.");
             }
             else
