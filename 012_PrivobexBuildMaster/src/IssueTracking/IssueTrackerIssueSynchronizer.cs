@@ -308,7 +308,7 @@ namespace Privobex.BuildMaster.IssueTracking
             // only in case or not at all, the first one wins and the others are left untouched.
             return new Context(false).Issues_GetIssues(applicationId, releaseNumber, null)
                 .Where(i => !string.IsNullOrEmpty(i.IssueTracker_IssueId_Text))
-                .GroupBy(i => i.IssueTracker_IssueId_Text)
+                .GroupBy(i => i.IssueTracker_IssueId_Text, StringComparer.OrdinalIgnoreCase)
                 .ToDictionary(i => i.Key, i => i.First(), StringComparer.OrdinalIgnoreCase);
         }
 
