@@ -378,6 +378,23 @@ public sealed class ServiceTests
     }
 
     [Fact]
+    public async Task AMessageWhoseHandlerFailsLeavesTheQueueAnsweringTheNextRequest()
+    {
+        _ = database.Value;
+        var suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+        var serviceId = DB.ClusterNodes_CreateOrUpdate("queue-service-" + suffix, "S", null).Value;
+        var webId = DB.ClusterNodes_CreateOrUpdate("queue-web-" + suffix, "W", null).Value;
+        using var service = new DatabaseMessageQueue(serviceId, m => "fail".Equals(m) ? Task.FromException<object>(new InvalidOperationException("handler failed")) : Task.FromResult<object>(m));
+        service.StartListening();
+        await Task.Delay(2500);
+        using var web = new DatabaseMessageQueue(webId, m => Task.FromResult<object>(null));
+        web.StartListening();
+
+        await web.SendMessageAsync("fail", serviceId);
+        Assert.Equal("ping", await web.SendMessageWithResponseAsync("ping", serviceId));
+    }
+
+    [Fact]
     public async Task RecurringScheduleCreatesABuildOfTheActiveReleaseWhenDueAndDeploysItToTheFirstStage()
     {
         var (_, appId) = CreateDeployableApplication("Log-Information \"Deployed to $EnvironmentName\";");

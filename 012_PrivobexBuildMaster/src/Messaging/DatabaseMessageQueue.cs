@@ -76,13 +76,21 @@ public sealed class DatabaseMessageQueue : IDisposable
         }
 
         var tasks = tcsList.Select(t => t.Task).ToList();
-        while (tasks.Count > 0)
+        try
         {
-            // Replies are yielded in the order they arrive, not in the order the messages were
-            // created.
-            var completed = await Task.WhenAny(tasks).ConfigureAwait(false);
-            tasks.Remove(completed);
-            yield return completed.Result;
+            while (tasks.Count > 0)
+            {
+                // Replies are yielded in the order they arrive, not in the order the messages were
+                // created.
+                var completed = await Task.WhenAny(tasks).ConfigureAwait(false);
+                tasks.Remove(completed);
+                yield return completed.Result;
+            }
+        }
+        finally
+        {
+            foreach (var msg in messages)
+                this.pendingResponses.TryRemove(msg.NodeMessage_Id, out var pending);
         }
     }
 
@@ -149,7 +157,15 @@ public sealed class DatabaseMessageQueue : IDisposable
                     if (message.ResponseTo_NodeMessage_Id == null && DateTime.UtcNow.Subtract(message.Created_Date) >= TimeSpan.FromMinutes(1))
                         continue;
 
-                    var messageObject = SlimBinaryFormatter.DeserializeFromByteArray(message.Message_Bytes);
+                    object messageObject;
+                    try
+                    {
+                        messageObject = SlimBinaryFormatter.DeserializeFromByteArray(message.Message_Bytes);
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
 
                     if (message.ResponseTo_NodeMessage_Id != null)
                     {
@@ -162,7 +178,15 @@ public sealed class DatabaseMessageQueue : IDisposable
                     {
                         // Requests are handled one at a time; a slow handler delays every later
                         // message, and replies too.
-                        var response = await this.handleMessage(messageObject).ConfigureAwait(false);
+                        object response;
+                        try
+                        {
+                            response = await this.handleMessage(messageObject).ConfigureAwait(false);
+                        }
+                        catch (Exception) when (!stopToken.IsCancellationRequested)
+                        {
+                            continue;
+                        }
                         if ((bool)message.ResponseExpected_Indicator)
                         {
                             await DB.NodeMessages_CreateMessageAsync(
