@@ -98,7 +98,7 @@ public sealed class DecrepitProGetClient
         };
 
         // When a credential name is set but resolves to neither token nor user/password
-        // credentials, no branch assigns UpackFeed and it stays null.
+        // credentials, the feed is contacted anonymously.
         if (sourceInfo.Credential_Name != null)
         {
             var credentials = SecureCredentials.TryCreate(sourceInfo.Credential_Name, context);
@@ -126,6 +126,10 @@ public sealed class DecrepitProGetClient
                     ),
                     transport
                 );
+            }
+            else
+            {
+                this.UpackFeed = new UniversalFeedClient(new UniversalFeedEndpoint(uni.ApiEndpointUrl), transport);
             }
         }
         else
