@@ -50,8 +50,10 @@ public sealed partial class PackageVariable
                     this.Value = Convert(vt);
 
                 this.Description = dt?.ToObject<string>();
-                // Required and Sensitive default to false when absent; a type token is detected
-                // but never assigned, so Type keeps its default.
+                // Required and Sensitive default to false when absent; Type keeps its default
+                // when no type token is given.
+                if (tt != null && tt.Type != JTokenType.Null)
+                    this.Type = tt.ToObject<PackageVariableType>();
                 this.Required = rt?.ToObject<bool>() ?? false;
                 this.Sensitive = st?.ToObject<bool>() ?? false;
                 return;
