@@ -69,6 +69,8 @@ namespace Privobex.BuildMaster.Packages
                     this.UpackFeed = new UniversalFeedClient(new UniversalFeedEndpoint(new Uri(sourceInfo.FeedUrl), upc.UserName, upc.Password));
                     return;
                 }
+                // A credential that cannot be resolved or used falls back to anonymous access.
+                this.UpackFeed = new UniversalFeedClient(sourceInfo.FeedUrl);
             }
             else
             {
