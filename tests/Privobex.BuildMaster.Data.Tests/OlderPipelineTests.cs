@@ -36,6 +36,23 @@ public sealed class OlderPipelineTests
     }
 
     [Fact]
+    public void StageUserApprovalIsReadBack()
+    {
+        const string stage = "Privobex.BuildMaster.Pipelines.PipelineStage";
+        const string gate = "Privobex.BuildMaster.Pipelines.PipelineStageGate";
+        const string approval = "Privobex.BuildMaster.Pipelines.UserApproval";
+        var pipelineId = NewPipeline(
+            "<Privobex.BuildMaster.Pipelines.Pipeline><Properties Name=\"Older\"><Stages>"
+            + $"<{stage}><Properties Name=\"Production\"><Gate><{gate}><Properties><UserApprovals>"
+            + $"<{approval}><Properties Name=\"ann\" Description=\"Signs off\" /></{approval}>"
+            + $"</UserApprovals></Properties></{gate}></Gate></Properties></{stage}>"
+            + "</Stages></Properties></Privobex.BuildMaster.Pipelines.Pipeline>");
+
+        var userApproval = Assert.Single(Pipeline.CreateFromId(pipelineId)!.Stages.Single().Gate.UserApprovals);
+        Assert.Equal(("ann", "Signs off"), (userApproval.Name, userApproval.Description));
+    }
+
+    [Fact]
     public void BuildImporterTemplateReplacesFirstStageTargetsAndIsReadBack()
     {
         const string stage = "Privobex.BuildMaster.Pipelines.PipelineStage";

@@ -282,9 +282,8 @@ internal sealed class XmlPipeline : XmlPipelineElement
     {
         public XmlUserApproval(XElement el) : base(el)
         {
-            // The expected element name differs in pattern from its siblings, so saved XML must
-            // use exactly this name.
-            this.ValName("Privobex.BuildMaster.Pipelines.XmlUserApproval");
+            // The expected element name follows the model type name, like its siblings.
+            this.ValName("Privobex.BuildMaster.Pipelines.UserApproval");
         }
 
         public string? Name => this.PropVal();
