@@ -66,7 +66,8 @@ namespace Privobex.BuildMaster
 
                 // A server context is added only when the action names a server different from its
                 // group's, since the group statement already sets the group's server.
-                if (actionConfig.Server_Id != null && (actionConfig.Server_Id != group.Server_Id))
+                if ((actionConfig.Server_Id != null && (actionConfig.Server_Id != group.Server_Id))
+                    || (actionConfig.Server_Id == null && !string.IsNullOrEmpty(actionConfig.Server_Variable_Name) && actionConfig.Server_Variable_Name != group.Server_Variable_Name))
                 {
                     stmt = Statement.SetContext("server", PrivobexLib.Util.CoalesceStr(actionConfig.Server_Name, actionConfig.Server_Variable_Name), new ScopedStatementBlock(stmt));
                 }

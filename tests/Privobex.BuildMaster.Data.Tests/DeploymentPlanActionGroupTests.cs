@@ -52,6 +52,19 @@ public sealed class DeploymentPlanActionGroupTests
     }
 
     [Fact]
+    public void ActionOnItsOwnVariableServerRunsThereWhenThePlanIsConverted()
+    {
+        var planId = DB.Plans_CreateOrUpdateDeploymentPlan("Converted");
+        var groupId = DB.Plans_CreateDeploymentPlanActionGroup(planId, null, "Deploy", null, null, "BuildServer", Domains.YN.Yes, null, null, null, null, null);
+        var actionGroupId = DB.Plans_GetDeploymentPlanActionGroup(groupId).DeploymentPlanActionGroups_Extended.Single().ActionGroup_Id;
+        DB.Plans_CreateOrUpdateAction(actionGroupId, null, null, "Target", "Copies the files", false, "<config/>", "Copy", true, null, false, null, null, null);
+
+        var group = Assert.IsType<Privobex.ExecutionEngine.SetContextStatement>(Assert.Single(PlanImporter.ImportPlan(planId!.Value).Statements));
+        var action = Assert.IsType<Privobex.ExecutionEngine.SetContextStatement>(Assert.Single(group.Body.Statements));
+        Assert.Equal(("BuildServer", "server", "Target"), (group.ContextValue, action.ContextType, action.ContextValue));
+    }
+
+    [Fact]
     public void ExportedPlanIsImportedIntoAnotherPlan()
     {
         var sourcePlanId = DB.Plans_CreateOrUpdateDeploymentPlan("Exported");
