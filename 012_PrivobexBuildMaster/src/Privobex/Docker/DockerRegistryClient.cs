@@ -53,7 +53,7 @@ public sealed class DockerRegistryClient
         // ... but ProGet version 5.3.14 and onward can return extra metadata (like Label schema)
         // by including a special HTTP header. This should be harmless for other registries to include.
 
-        using var request = new HttpRequestMessage(HttpMethod.Get, Uri.EscapeUriString(repositoryName) + "/tags/list");
+        using var request = new HttpRequestMessage(HttpMethod.Get, "v2/" + Uri.EscapeUriString(repositoryName) + "/tags/list");
         // Registries that return extended metadata send "tags" as an object keyed by tag name
         // rather than as an array of strings.
         request.Headers.Add("X-ProGet-ExtendedDockerApi", "true");
