@@ -49,14 +49,23 @@ public static class ProcessExtensions
     /// </summary>
     internal static async Task ReadStreamAsync(TextReader input, Action<string> handler, CancellationToken cancellationToken)
     {
-        // Any failure, including cancellation, ends reading quietly; lines already passed to the
-        // handler stay delivered.
+        // A read failure, including cancellation, ends reading quietly; a handler failure skips only
+        // that line, and lines already passed to the handler stay delivered.
         try
         {
             string? line;
 
             while ((line = await input.ReadLineAsync(cancellationToken).ConfigureAwait(false)) != null)
-                handler(line);
+            {
+                try
+                {
+                    handler(line);
+                }
+                catch
+                {
+                    // keep draining the stream so the child process never blocks on a full pipe
+                }
+            }
         }
         catch
         {
