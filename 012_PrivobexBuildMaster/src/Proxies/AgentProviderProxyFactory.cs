@@ -105,7 +105,14 @@ namespace Privobex.BuildMaster.Proxies
             {
                 // The local entry is removed before the remote release, so a failing release
                 // leaves no entry behind.
-                agent.Agent.GetService<IRemoteMethodExecuter>().InvokeAction(new Action<Guid>(Proxies.ProviderProxyManager.AgentImplementation.Release), handle);
+                try
+                {
+                    agent.Agent.GetService<IRemoteMethodExecuter>().InvokeAction(new Action<Guid>(Proxies.ProviderProxyManager.AgentImplementation.Release), handle);
+                }
+                finally
+                {
+                    agent.Agent.Dispose();
+                }
             }
             else
             {
