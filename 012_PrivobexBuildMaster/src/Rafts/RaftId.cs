@@ -26,7 +26,7 @@ public readonly struct RaftId
         this.name = name;
     }
     public static implicit operator int?(RaftId id) => AH.NullIf(id.Id, 0);
-    public static implicit operator string?(RaftId id) => id.name;
+    public static implicit operator string?(RaftId id) => id.Name;
 
     /// <summary>
     /// A positive id wins; otherwise the name is resolved, and 0 means unknown.
