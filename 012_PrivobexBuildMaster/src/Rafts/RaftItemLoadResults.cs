@@ -98,7 +98,7 @@ public sealed class RaftItemLoadResults
         // Items in the default raft show only the item name; others are prefixed, e.g.
         // "Shared::build.ps1".
         var path = (id?.RaftId.IsDefault != false ? string.Empty : $"{id.RaftId.Name}::") + id?.ItemName;
-        if (string.IsNullOrWhiteSpace(path) || (itemType != RaftItemType.Script && itemType != RaftItemType.OtterScriptModule && itemType != RaftItemType.Pipeline))
+        if (string.IsNullOrWhiteSpace(path) || (itemType != RaftItemType.Script && itemType != RaftItemType.OtterScriptModule && itemType != RaftItemType.OtterScript && itemType != RaftItemType.Pipeline))
             return null;
 
         // File extension takes precedence over item type when naming the language.
