@@ -65,7 +65,7 @@ namespace Privobex.BuildMaster.Rafts
                 throw new NotSupportedException("cannot modify this raft");
 
             var item = await this.raft.GetRaftItemAsync(type, name, version);
-            return item.OpenRead();
+            return item?.OpenRead();
         }
         public override Task<IReadOnlyDictionary<RuntimeVariableName, string>> GetVariablesAsync() => this.raft.GetVariablesAsync();
         public override Task SetVariableAsync(RuntimeVariableName name, string value) => throw new NotSupportedException("cannot modify this raft");
