@@ -192,9 +192,8 @@ public static partial class SharedConfig
         }
 
         var allowInvalid = Environment.GetEnvironmentVariable("SSL_ALLOW_INVALID");
-        // AllowInvalid is read only when SSL_PASSWORD is set, so without a password this variable
-        // has no effect.
-        if (!string.IsNullOrWhiteSpace(passwordEnv))
+        // AllowInvalid is read only when SSL_ALLOW_INVALID is set.
+        if (!string.IsNullOrWhiteSpace(allowInvalid))
             config.AllowInvalid = bool.TryParse(allowInvalid, out var p) && p;
 
         // Key file, password and flags alone are not enough; without a certificate file the shared
