@@ -112,10 +112,11 @@ namespace Privobex.BuildMaster.Web.Controls
                     writer.AddAttribute(
                         HtmlTextWriterAttribute.Href,
                         string.Format(
-                            "{0}?{1}={2}",
+                            "{0}?{1}={2}&a={3}",
                             this.ResolveUrl(DynamicHttpHandling.GetProcessRequestDelegateUrl(BuildMaster.Web.Controls.AsynchBlock.OutputCachedIFrame)),
                             this.RemoveOnRead ? "r" : "k",
-                            HttpUtility.UrlEncode(this.CacheKey)
+                            HttpUtility.UrlEncode(this.CacheKey),
+                            HttpUtility.UrlEncode(HttpContext.Current.Request.RawUrl)
                         )
                     );
                     writer.AddAttribute(HtmlTextWriterAttribute.Target, "_blank");
