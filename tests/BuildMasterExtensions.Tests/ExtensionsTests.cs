@@ -196,6 +196,22 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public async Task ImportedRoleHoldsAUsersPermissionEverywhereAndItsPermissionInOneEnvironment()
+    {
+        var name = "priv-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name);
+        var json = "{\"tasks\":[{\"name\":\"" + name + "\",\"attributes\":[\"ViewApplication\"],\"permissions\":["
+            + "{\"principalName\":\"" + name + "\",\"isUser\":true},"
+            + "{\"principalName\":\"" + name + "\",\"isUser\":true,\"environmentName\":\"" + name + "\"}]}]}";
+        var executionId = DB.Executions_CreateManualExecution("Import Privileges", null).Value;
+
+        using (var log = ScopedExecutionLog.Create(executionId, "Import Privileges"))
+            await new Privobex.BuildMaster.Extensibility.ManualExecutions.Security.ImportPrivilegesExecution { PrivilegesJson = PrivobexLib.UTF8Encoding.GetBytes(json) }.ExecuteAsync(new GeneralExecutionContext(executionId, log, CancellationToken.None));
+
+        Assert.Equal([null, name], DB.Security_GetPrivileges().Where(p => p.Principal_Name == name).Select(p => p.Environment_Name).OrderBy(n => n));
+    }
+
+    [Fact]
     public async Task TemplateExportedFromAnApplicationBringsItsReleaseTemplateWhenApplied()
     {
         var (name, appId) = NewApplicationWithPipeline();

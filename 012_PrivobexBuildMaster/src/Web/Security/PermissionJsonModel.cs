@@ -66,11 +66,11 @@ public sealed class PermissionJsonModel : IEquatable<PermissionJsonModel>
             return false;
         if (privilege1.Restrict != privilege2.Restrict)
             return false;
-        if (!privilege1.EnvironmentName?.Equals(privilege2.EnvironmentName, StringComparison.InvariantCultureIgnoreCase) ?? false)
+        if (!string.Equals(privilege1.EnvironmentName, privilege2.EnvironmentName, StringComparison.InvariantCultureIgnoreCase))
             return false;
-        if (!privilege1.ApplicationName?.Equals(privilege2.ApplicationName, StringComparison.InvariantCultureIgnoreCase) ?? false)
+        if (!string.Equals(privilege1.ApplicationName, privilege2.ApplicationName, StringComparison.InvariantCultureIgnoreCase))
             return false;
-        if (!privilege1.ApplicationGroupName?.Equals(privilege2.ApplicationGroupName, StringComparison.InvariantCultureIgnoreCase) ?? false)
+        if (!string.Equals(privilege1.ApplicationGroupName, privilege2.ApplicationGroupName, StringComparison.InvariantCultureIgnoreCase))
             return false;
         return true;
     }
