@@ -241,7 +241,7 @@ namespace Privobex.BuildMaster.Web.Security
                     if (p.Role.Tasks.Contains(task))
                     {
                         // if the privilege is scoped, we need to make sure it is actually scopable (e.g. deploy approve task does not allow env scoping)
-                        return !p.Deny || MatchesScopingRules(p, effectiveScoping);
+                        return MatchesScopingRules(p, effectiveScoping);
                     }
                 }
 
