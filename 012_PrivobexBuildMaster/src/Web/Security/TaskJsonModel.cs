@@ -44,6 +44,7 @@ namespace Privobex.BuildMaster.Web.Security
         public static bool Equals(TaskJsonModel role1, TaskJsonModel role2)
         {
             if (!InternalEquals(role1, role2)) return false;
+            if (object.ReferenceEquals(role1, role2)) return true;
             if (role1.Name != role2.Name) return false;
 
             int attLength = role1.Attributes?.Length ?? 0;

@@ -50,6 +50,7 @@ namespace Privobex.BuildMaster.Web.Security
 
         public static bool Equals(UserJsonModel user1, UserJsonModel user2)
         {
+            if (object.ReferenceEquals(user1, user2)) return true;
             if (!InternalEquals(user1, user2)) return false;
             if (user1.UserName != user2.UserName) return false;
             // Byte arrays are compared by reference, so two separately deserialized users with
