@@ -14,17 +14,25 @@ namespace Privobex.BuildMaster.Web.Security
         public static bool CanPerformTask(this UserContext context, BuildMasterSecuredTask securedTask, int? applicationGroupId = null, int? applicationId = null, int? environmentId = null, int? serverId = null)
         {
             // With a server, the task must be allowed in every environment that server belongs to.
-            // A server in no environments passes.
+            // A server in no environments is checked as if no server were given.
             if (serverId.HasValue)
             {
                 var server = DB.Servers_GetServer(serverId.Value);
+                var checkedAny = false;
                 foreach (var env in server.Environments_Extended)
                 {
+                    checkedAny = true;
                     var scope = new ScopedTask(securedTask, applicationId, applicationGroupId, env.Environment_Id);
                     if (!context.CanPerformTask(ref scope))
                     {
                         return false;
                     }
+                }
+
+                if (!checkedAny)
+                {
+                    var scope = new ScopedTask(securedTask, applicationId, applicationGroupId, environmentId);
+                    return context.CanPerformTask(ref scope);
                 }
 
                 return true;
