@@ -176,7 +176,9 @@ public sealed class LdapDirectory : LdapDirectoryBase
         using (var searcher = this.CreateGroupSearcher(filter))
         {
             if (!string.IsNullOrEmpty(this.SearchRootPath))
-                searcher.SearchRoot = new DirectoryEntry(this.SearchRootPath);
+                searcher.SearchRoot = string.IsNullOrEmpty(this.SearchRootUserName) || string.IsNullOrEmpty(this.SearchRootPassword)
+                    ? new DirectoryEntry(this.SearchRootPath)
+                    : new DirectoryEntry(this.SearchRootPath, this.SearchRootUserName, this.SearchRootPassword);
             searcher.Filter = filter;
             var sr = searcher.FindOne();
             // A matching entry without the user-name attribute is treated as not found.
