@@ -90,14 +90,15 @@ public abstract class LdapDirectoryBase : UserDirectory
             foreach (var list in splitGroup)
             {
                 string[] keyValue;
-                // Only the upper-case "CN" key is matched, and a value holding '=' keeps just the
-                // part before it.
+                // Only a "CN" key in the first component is matched, whatever its case, and a value
+                // holding '=' keeps just the part before it.
                 keyValue = list.Split('=');
-                if (keyValue[0] == "CN")
+                if (string.Equals(keyValue[0], "CN", StringComparison.OrdinalIgnoreCase))
                 {
                     var truncatedValue = Unescape(keyValue[1]);
                     _ = groups.Add(truncatedValue);
                 }
+                break;
             }
         }
 
