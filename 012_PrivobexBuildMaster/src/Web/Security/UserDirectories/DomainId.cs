@@ -101,6 +101,6 @@ public sealed class DomainId : IEquatable<DomainId>
     /// <summary>
     /// Both parts are hashed case-insensitively so that the hash agrees with Equals.
     /// </summary>
-    public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode(this.Domain) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(this.Id);
+    public override int GetHashCode() => (this.Domain == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.Domain)) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(this.Id);
     public override string ToString() => this.Id + '@' + this.Domain;
 }

@@ -114,7 +114,7 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectory
         public override int GetHashCode()
         {
             // Hash uses the same case-insensitive comparer as Equals, so equal ids hash the same.
-            return StringComparer.OrdinalIgnoreCase.GetHashCode(this.Domain) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(this.Id);
+            return (this.Domain == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.Domain)) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(this.Id);
         }
         public override string ToString()
         {
