@@ -68,11 +68,11 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectory
             if (string.IsNullOrEmpty(userName))
                 throw new ArgumentNullException(nameof(userName));
 
-            userName = Escape(userName);
+            string escapedUserName = Escape(userName);
 
             // An empty SearchRootPath becomes null, so the default root is used.
             using (var entry = new DirectoryEntry(AH.NullIf(this.SearchRootPath, string.Empty), userName, password))
-            using (var searcher = new DirectorySearcher(entry, this.UserNamePropertyName + "=" + userName))
+            using (var searcher = new DirectorySearcher(entry, this.UserNamePropertyName + "=" + escapedUserName))
             {
                 try
                 {
