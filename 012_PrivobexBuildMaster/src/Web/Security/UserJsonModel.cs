@@ -53,10 +53,10 @@ namespace Privobex.BuildMaster.Web.Security
             if (object.ReferenceEquals(user1, user2)) return true;
             if (!InternalEquals(user1, user2)) return false;
             if (user1.UserName != user2.UserName) return false;
-            // Byte arrays are compared by reference, so two separately deserialized users with
-            // identical hashes are not equal.
-            if (user1.PasswordBytes != user2.PasswordBytes) return false;
-            if (user1.SaltBytes != user2.SaltBytes) return false;
+            // Byte arrays are compared by content, so two separately deserialized users with
+            // identical hashes are equal.
+            if (!BytesEqual(user1.PasswordBytes, user2.PasswordBytes)) return false;
+            if (!BytesEqual(user1.SaltBytes, user2.SaltBytes)) return false;
             if (user1.DisplayName != user2.DisplayName) return false;
             if (user1.EmailAddress != user2.EmailAddress) return false;
             
@@ -68,6 +68,7 @@ namespace Privobex.BuildMaster.Web.Security
             
             return true;
         }
+        private static bool BytesEqual(byte[] a, byte[] b) => a == null || b == null ? a == b : a.SequenceEqual(b);
         public bool Equals(UserJsonModel other) => UserJsonModel.Equals(this, other);
         public override bool Equals(object obj) => this.Equals(obj as UserJsonModel);
         /// <summary>
