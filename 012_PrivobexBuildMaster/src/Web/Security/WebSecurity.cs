@@ -44,6 +44,9 @@ public static class WebSecurity
 
         // Signed-in users are cached under the "inedobm_userinfo:" prefix by LoadCachedUser, so
         // only those entries are removed. Other cache entries stay.
+        if (AhHttpContext.Current?.Cache == null)
+            return;
+
         foreach (var item in AhHttpContext.Current?.Cache)
         {
             var key = item.Key;
