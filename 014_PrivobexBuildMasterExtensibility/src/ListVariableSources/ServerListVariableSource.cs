@@ -28,7 +28,7 @@ namespace Privobex.BuildMaster.Extensibility.ListVariableSources;
 public sealed class ServerListVariableSource : BuildMasterDynamicListVariableType
 {
     /// <summary>
-    /// Compared as one whole name, case-insensitively; a comma-separated list is not split, and
+    /// Each comma-separated name is compared case-insensitively, and
     /// null or empty means every environment.
     /// </summary>
     [Persistent]
@@ -65,7 +65,7 @@ public sealed class ServerListVariableSource : BuildMasterDynamicListVariableTyp
         return new RichDescription("Servers in all environments.");
     }
 
-    private bool Matches(EnvironmentServers_Extended es) => string.IsNullOrEmpty(this.EnvironmentsFilter) || string.Equals(this.EnvironmentsFilter, es.Environment_Name, StringComparison.OrdinalIgnoreCase);
+    private bool Matches(EnvironmentServers_Extended es) => string.IsNullOrEmpty(this.EnvironmentsFilter) || this.EnvironmentsFilter.Split(',').Any(f => string.Equals(f.Trim(), es.Environment_Name, StringComparison.OrdinalIgnoreCase));
 
     /// <summary>
     /// Suggestions list every environment name, whether or not any server is assigned to it.
