@@ -251,7 +251,7 @@ public sealed class ImportInfrastructureExecution : GeneralExecution
                 if (!this.DryRun)
                 {
                     var id = (await db.Environments_CreateOrUpdateEnvironmentAsync(importedEnv.Name, null, null).ConfigureAwait(false))!.Value;
-                    currentLookup[importedEnv.Name] = new() { Id = id, Name = importedEnv.Name, ParentEnvironmentName = importedEnv.ParentEnvironmentName };
+                    currentLookup[importedEnv.Name] = new() { Id = id, Name = importedEnv.Name, ParentEnvironmentName = null };
                 }
                 else
                 {
