@@ -237,6 +237,11 @@ public sealed class UpgradeAgentExecution : GeneralExecution
                     if (downloadedPublicKey == null || !AH.Equals(executingPublicKey, downloadedPublicKey))
                         throw new ExecutionFailureException("The agent executable in the downloaded file has an invalid public key.");
 
+                    // The agent library is held to the same public key check as the executable.
+                    var downloadedDllPublicKey = AssemblyName.GetAssemblyName(Path.Combine(tempPath, agentDll.name)).GetPublicKey();
+                    if (downloadedDllPublicKey == null || !AH.Equals(executingPublicKey, downloadedDllPublicKey))
+                        throw new ExecutionFailureException("The agent library in the downloaded file has an invalid public key.");
+
                     log.LogInformation("Download and verification complete.");
                     return tempPath;
                 }
