@@ -127,6 +127,25 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public async Task DeployArtifactThatKeepsTheTargetReplacesADirectoryWhereTheArtifactHasAFile()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "bm-deploy-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(root, "src"));
+        File.WriteAllText(Path.Combine(root, "src", "app.txt"), "built");
+        Directory.CreateDirectory(Path.Combine(root, "target", "app.txt"));
+        File.WriteAllText(Path.Combine(root, "target", "keep.txt"), "kept");
+        BuildMasterConfig.Artifacts.BasePath = Path.Combine(root, "artifacts");
+        var server = "local-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Servers_CreateOrUpdateServer(server, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+
+        var (status, log, _) = await RunPlanAsync($"for server {server}\n{{\n    Create-Artifact App (From: {Path.Combine(root, "src")});\n    Deploy-Artifact App (To: {Path.Combine(root, "target")}, DoNotClearTarget: true, OptimizedFileTransfer: true);\n}}");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Equal("built", File.ReadAllText(Path.Combine(root, "target", "app.txt")));
+        Assert.Equal("kept", File.ReadAllText(Path.Combine(root, "target", "keep.txt")));
+    }
+
+    [Fact]
     public async Task DeployConfigFileWritesTheInstanceWithItsVariablesReplacedOnTheLocalAgent()
     {
         var root = Path.Combine(Path.GetTempPath(), "bm-config-" + Guid.NewGuid().ToString("N"));

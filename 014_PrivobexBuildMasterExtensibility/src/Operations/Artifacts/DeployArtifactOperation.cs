@@ -345,10 +345,10 @@ namespace Privobex.BuildMaster.Extensibility.Operations.Artifacts
                         // file/directory conflicts are gone when extraction writes the new items.
                         // Entries from deleteFiles and deleteDirectories are merged with the
                         // unrelated items and made distinct, so no path is deleted twice.
-                        if (!this.DoNotClearTargetDirectory)
+                        if (!this.DoNotClearTargetDirectory || deleteFiles.Count > 0 || deleteDirectories.Count > 0)
                         {
                             var delete = targetItemMap.Values
-                                .Where(IsntRelatedToDeployment)
+                                .Where(f => !this.DoNotClearTargetDirectory && IsntRelatedToDeployment(f))
                                 .ToArray();
 
                             string[] files = delete.OfType<SlimFileInfo>()
