@@ -62,6 +62,22 @@ public sealed class OperationSweepTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public async Task ReleaseNotesHeadingShowsTheReleaseNameAsText()
+    {
+        var (_, stage) = NewStageDeployment();
+        DB.Releases_CreateOrUpdateRelease(stage.Application_Id, "1.0", null, "R&D <beta>");
+        var target = DB.Executions_GetExecution(DB.Builds_InitiateBuildExecution(stage.Promotion_Id, "Deploy", null, null, 0, stage.Execution_Id).Value);
+        var server = "local-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Servers_CreateOrUpdateServer(server, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        var file = Path.Combine(Path.GetTempPath(), "bm-notes-" + Guid.NewGuid().ToString("N") + ".html");
+
+        var (status, log) = await RunPlanAsync(target, $"for server {server}\n{{\n    Generate-ReleaseNotes (Name: {file});\n}}");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Contains("R&amp;D &lt;beta&gt;</h1>", File.ReadAllText(file));
+    }
+
+    [Fact]
     public async Task InvokeScriptRunsAPlanOfThePlansPage()
     {
         var (_, execution) = NewStageDeployment();

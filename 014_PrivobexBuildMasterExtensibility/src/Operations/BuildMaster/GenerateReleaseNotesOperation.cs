@@ -155,7 +155,7 @@ Generate-ReleaseNotes(
                 }
 
                 writer.WriteStartTag("h1");
-                writer.Write(release.Application_Name + " " + release.Release_Name);
+                writer.WriteEncodedText(release.Application_Name + " " + release.Release_Name);
                 writer.WriteEndTag();
                 writer.WriteStartTag("table");
                 writer.WriteAttribute("class", "styled-table");
