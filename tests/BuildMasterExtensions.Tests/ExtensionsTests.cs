@@ -451,6 +451,15 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal([name + "-a"], servers);
     }
 
+    [Fact]
+    public async Task SetBuildNumberChangesTheNumberOfABuildWithoutARelease()
+    {
+        var (status, log, buildId) = await RunPlanAsync("Set-BuildNumber 42;");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Equal("42", DB.Builds_GetBuildById(buildId).Build_Number);
+    }
+
     /// <summary>An application whose raft holds a one-stage pipeline named Release.</summary>
     private static (string Name, int Id) NewApplicationWithPipeline()
     {

@@ -70,10 +70,10 @@ Set-BuildNumber $ExtractProjectVersion.$BuildNumber;
             using (var db = new Context())
             {
                 // With a release in context, builds are scoped to that release; otherwise only
-                // builds of the context application whose Application_Id is null are considered.
+                // builds of the context application that have no release are considered.
                 var builds = bmContext.ReleaseId is int rid
                     ? await db.Builds_GetBuildsForReleaseAsync(bmContext.ReleaseId, null, null)
-                    : (await db.Builds_GetBuildsAsync(bmContext.ApplicationId, null, null, null)).Where(b => b.Application_Id == null);
+                    : (await db.Builds_GetBuildsAsync(bmContext.ApplicationId, null, null, null)).Where(b => b.Release_Id == null);
 
                 // Null if the current build is not in the scoped list, in which case the
                 // comparison below throws.
