@@ -87,7 +87,7 @@ public sealed class ExecuteEventListenerOperation : ExecuteOperation
         try
         {
             var eventListener = Persistence
-                .DeserializeFromPersistedObjectXml<EventListenerBase>(PersistedConfigurationXml, true);
+                .DeserializeFromPersistedObjectXml<EventListenerBase>(config[nameof(PersistedConfigurationXml)].ToString(), true);
 
             return new ExtendedRichDescription(eventListener.GetCustomDescription());
         }
