@@ -90,6 +90,8 @@ namespace Privobex.BuildMaster.Extensibility.Operations.ProGet
             // filled in when blank.
             if (string.IsNullOrWhiteSpace(this.ProGetUrl))
                 this.ProGetUrl = service.ServiceUrl;
+            else
+                service.ServiceUrl = this.ProGetUrl;
             // Key precedence is the APIKey first, then the password when the user name is "api",
             // then "user:password"; with none of these, ApiKey stays empty.
             if (string.IsNullOrWhiteSpace(this.ApiKey))
@@ -106,6 +108,10 @@ namespace Privobex.BuildMaster.Extensibility.Operations.ProGet
                 {
                     this.ApiKey = service.UserName + ":" + service.Password;
                 }
+            }
+            else
+            {
+                service.APIKey = this.ApiKey;
             }
 
             if (string.IsNullOrEmpty(this.ProjectName))
@@ -128,8 +134,8 @@ namespace Privobex.BuildMaster.Extensibility.Operations.ProGet
                 this.LogError("Project name and Release were not specified, and there is no build in the current context.");
                 return;
             }
-            // The client comes from the credential object; ProGetUrl and ApiKey resolved above are
-            // not passed to it here.
+            // The client comes from the credential object, which carries any explicit ProGetUrl and
+            // ApiKey set above.
             var client = service.GetClient();
             var build = await client.GetBuildAsync(this.ProjectName, this.ProjectVersion, context.CancellationToken);
             // A missing build is only a warning, so archiving a build that is not on the server
