@@ -460,6 +460,63 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal("42", DB.Builds_GetBuildById(buildId).Build_Number);
     }
 
+    [Fact]
+    public async Task PromoteProjectBuildUsesTheUrlAndKeyItIsGivenOverThoseOfItsConnection()
+    {
+        BuildMasterSdkConfig.Initialize(); // as the service's start does
+        var name = "pg-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Credentials_CreateOrUpdateCredential(name, null, null, null, Persistence.SerializeToPersistedObjectXml(new Privobex.Extensions.Credentials.ProGetServiceCredentials { ServiceUrl = FreeLocalUrl(), APIKey = "connection-key" }), null);
+        var (server, url, requests) = StartPackageServer("{\"project\":\"app\",\"version\":\"1.0.3\",\"url\":\"http://ci/3\"}");
+        using (server)
+        {
+            var (status, log, _) = await RunPlanAsync($"ProGet::Promote-ProjectBuild (To: {name}, ProGetUrl: \"{url}\", ApiKey: given-key, ProjectName: app, Release: 1.0.3, Stage: Production);");
+
+            Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        }
+        var update = Assert.Single(requests, r => r.Method == "POST");
+        Assert.Equal(("/api/sca/builds", "given-key"), (update.Path, update.ApiKey));
+        Assert.Contains("\"stage\":\"Production\"", update.Body);
+    }
+
+    /// <summary>A URL on a local port that nothing listens on.</summary>
+    private static string FreeLocalUrl()
+    {
+        var tcp = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        tcp.Start();
+        var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)tcp.LocalEndpoint).Port}/";
+        tcp.Stop();
+        return url;
+    }
+
+    /// <summary>A package server on a local port that answers every request with <paramref name="body"/> and keeps each one's method, path, API key and body.</summary>
+    private static (System.Net.HttpListener Server, string Url, System.Collections.Concurrent.ConcurrentQueue<(string Method, string Path, string ApiKey, string Body)> Requests) StartPackageServer(string body)
+    {
+        var url = FreeLocalUrl();
+        var server = new System.Net.HttpListener { Prefixes = { url } };
+        server.Start();
+        var requests = new System.Collections.Concurrent.ConcurrentQueue<(string Method, string Path, string ApiKey, string Body)>();
+        _ = Task.Run(async () =>
+        {
+            try
+            {
+                while (server.IsListening)
+                {
+                    var context = await server.GetContextAsync();
+                    using (var reader = new StreamReader(context.Request.InputStream))
+                        requests.Enqueue((context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.Headers["X-ApiKey"], reader.ReadToEnd()));
+                    var bytes = PrivobexLib.UTF8Encoding.GetBytes(body);
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (Exception) when (!server.IsListening)
+            {
+            }
+        });
+        return (server, url, requests);
+    }
+
     /// <summary>An application whose raft holds a one-stage pipeline named Release.</summary>
     private static (string Name, int Id) NewApplicationWithPipeline()
     {

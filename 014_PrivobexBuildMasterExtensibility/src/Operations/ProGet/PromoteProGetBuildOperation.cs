@@ -100,6 +100,8 @@ namespace Privobex.BuildMaster.Extensibility.Operations.ProGet
             // only blank settings are filled in.
             if (string.IsNullOrWhiteSpace(this.ProGetUrl))
                 this.ProGetUrl = service.ServiceUrl;
+            else
+                service.ServiceUrl = this.ProGetUrl;
 
             if (string.IsNullOrWhiteSpace(this.ApiKey))
             {
@@ -113,6 +115,8 @@ namespace Privobex.BuildMaster.Extensibility.Operations.ProGet
                 else if (!string.IsNullOrEmpty(service.Password))
                     this.ApiKey = service.UserName + ":" + service.Password;
             }
+            else
+                service.APIKey = this.ApiKey;
 
             // get project and build from context if not specified
             if (string.IsNullOrEmpty(this.ProjectName))
