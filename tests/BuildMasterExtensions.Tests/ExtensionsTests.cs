@@ -478,6 +478,29 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Contains("\"stage\":\"Production\"", update.Body);
     }
 
+    [Fact]
+    public async Task ScanPublishesToTheUrlAndKeyItIsGivenOverThoseOfItsConnectionWithItsProjectType()
+    {
+        BuildMasterSdkConfig.Initialize(); // as the service's start does
+        var name = "pg-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Credentials_CreateOrUpdateCredential(name, null, null, null, Persistence.SerializeToPersistedObjectXml(new Privobex.Extensions.Credentials.ProGetServiceCredentials { ServiceUrl = FreeLocalUrl(), APIKey = "connection-key" }), null);
+        var project = Path.Combine(Path.GetTempPath(), "bm-scan-" + Guid.NewGuid().ToString("N"), "App.csproj");
+        Directory.CreateDirectory(Path.GetDirectoryName(project));
+        File.WriteAllText(project, "<Project><ItemGroup><PackageReference Include=\"Newtonsoft.Json\" Version=\"13.0.3\" /></ItemGroup></Project>");
+        var server = "local-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Servers_CreateOrUpdateServer(server, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        var (proget, url, requests) = StartPackageServer("");
+        using (proget)
+        {
+            var (status, log, _) = await RunPlanAsync($"for server {server}\n{{\n    ProGet::Scan (Project: {project}, To: {name}, ProGetUrl: \"{url}\", ApiKey: given-key, ProjectName: app, Release: 1.0.3, ProjectType: framework);\n}}");
+
+            Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        }
+        var import = Assert.Single(requests);
+        Assert.Equal(("/api/sca/import", "given-key"), (import.Path, import.ApiKey));
+        Assert.Contains("\"component\":{\"type\":\"framework\"", import.Body);
+    }
+
     /// <summary>A URL on a local port that nothing listens on.</summary>
     private static string FreeLocalUrl()
     {

@@ -125,6 +125,8 @@ public sealed class PublishDependenciesOperation : ExecuteOperation
         {
             if (string.IsNullOrWhiteSpace(this.ProGetUrl))
                 this.ProGetUrl = service.ServiceUrl;
+            else
+                service.ServiceUrl = this.ProGetUrl;
 
             if (string.IsNullOrWhiteSpace(this.ApiKey))
             {
@@ -140,6 +142,10 @@ public sealed class PublishDependenciesOperation : ExecuteOperation
                 {
                     this.ApiKey = service.UserName + ":" + service.Password;
                 }
+            }
+            else
+            {
+                service.APIKey = this.ApiKey;
             }
         }
 
@@ -230,7 +236,7 @@ public sealed class PublishDependenciesOperation : ExecuteOperation
                     Name = this.ProjectName,
                     Version = this.ProjectVersion
                 },
-                "application",
+                AH.CoalesceString(this.ProjectType, "application"),
                 scanner.Type.ToString().ToLowerInvariant()
                 );
 
