@@ -501,6 +501,35 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Contains("\"component\":{\"type\":\"framework\"", import.Body);
     }
 
+    [Fact]
+    public async Task SetCommitStatusAutoSendsTheStatusOfTheRun()
+    {
+        BuildMasterSdkConfig.Initialize(); // as the service's start does
+        var name = "repo-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        var resourceId = DB.SecureResources_CreateOrUpdateSecureResource(name, null, null, "R", Persistence.SerializeToPersistedObjectXml(new RecordingGitRepository { RemoteRepositoryUrl = "https://git.test/" + name }), null);
+
+        // The resource's type is this test's own, which other test projects on the same database can't load.
+        var (status, log, _) = await RunPlanAsync($"Git::Set-CommitStatus (From: {name}, Commit: {name}, Status: auto, Description: running, NormalDescription: done, WarningDescription: warned, ErrorDescription: failed);");
+        DB.SecureResources_DeleteSecureResource(resourceId);
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Equal([("success", "done")], RecordingGitRepository.Statuses.Where(s => s.Commit == name).Select(s => (s.Status, s.Description)));
+    }
+
+    /// <summary>A git repository connection that keeps the commit statuses it is asked to set.</summary>
+    public sealed class RecordingGitRepository : Privobex.Extensibility.Git.GitServiceRepository
+    {
+        public static readonly System.Collections.Concurrent.ConcurrentQueue<(string Commit, string Status, string Description)> Statuses = new();
+
+        public override Task<string> CreatePullRequestAsync(IOperationExecutionContext context, string sourceBranch, string targetBranch, string title, string description, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public override Task MergePullRequestAsync(IOperationExecutionContext context, string id, string headCommit, string commitMessage, string method, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public override Task SetCommitStatusAsync(IOperationExecutionContext context, string commit, string status, string description, string statusContext, CancellationToken cancellationToken = default)
+        {
+            Statuses.Enqueue((commit, status, description));
+            return Task.CompletedTask;
+        }
+    }
+
     /// <summary>A URL on a local port that nothing listens on.</summary>
     private static string FreeLocalUrl()
     {

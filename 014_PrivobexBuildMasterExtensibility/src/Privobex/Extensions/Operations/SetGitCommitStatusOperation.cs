@@ -29,8 +29,8 @@ namespace Privobex.Extensions.Operations
         [DefaultValue("$Commit")]
         public string? Commit { get; set; }
         /// <summary>
-        /// A blank status means automatic; only null, empty or whitespace triggers it, so the
-        /// suggested value "auto" is passed through as given.
+        /// A blank status or the suggested value "auto" means the status is determined
+        /// automatically from the run.
         /// </summary>
         [ScriptAlias("Status")]
         [PlaceholderText("Automatically determine status")]
@@ -73,7 +73,7 @@ namespace Privobex.Extensions.Operations
             if (!context.TryGetSecureResource(SecureResourceType.GitRepository, this.ResourceName, out var resource) || resource is not GitServiceRepository repository)
                 throw new ExecutionFailureException("Missing or invalid git repository connection.");
 
-            (var commitStatus, var description) = string.IsNullOrWhiteSpace(this.Status)
+            (var commitStatus, var description) = string.IsNullOrWhiteSpace(this.Status) || string.Equals(this.Status, "auto", StringComparison.OrdinalIgnoreCase)
                 ? context.ExecutionStatus switch
                 {
                     ExecutionStatus.Normal => ("success", this.NormalDescription),
