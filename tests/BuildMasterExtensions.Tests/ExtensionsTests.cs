@@ -502,6 +502,19 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public async Task FileInArtifactRequirementDoesNotApplyToABuildWithoutTheArtifact()
+    {
+        var (_, appId) = NewApplicationWithPipeline();
+        API.Releases.CreateRelease(appId, "Release", "1.0");
+        DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, "7", [], "Release", null, null);
+
+        var status = await new Privobex.BuildMaster.Extensibility.PromotionRequirements.ArtifactInspectionPromotionRequirement { ArtifactName = "App", FileName = "web.config" }
+            .GetStatusAsync(new Privobex.Extensibility.PromotionRequirements.PromotionContext(appId, "1.0", "7", null, null));
+
+        Assert.Equal(Privobex.Extensibility.PromotionRequirements.PromotionRequirementState.NotApplicable, status.State);
+    }
+
+    [Fact]
     public async Task SetCommitStatusAutoSendsTheStatusOfTheRun()
     {
         BuildMasterSdkConfig.Initialize(); // as the service's start does

@@ -37,14 +37,15 @@ namespace Privobex.BuildMaster.Extensibility.PromotionRequirements
         public bool RequireOnlyIfArtifactExists { get; set; } = true;
         public override async Task<PromotionRequirementStatus> GetStatusAsync(PromotionContext context)
         {
-            // BuildId is nullable; .Value throws when the context carries no build.
-            int? buildId = new SimpleBuildMasterContext(context).BuildId;
+            // The build is found by the promotion's release and build numbers; .Value throws when
+            // there is no such build.
+            int? buildId = (await BuildMaster.Data.DB.Builds_GetBuildAsync(context.ApplicationId, AH.NullIf(context.ReleaseNumber, string.Empty), context.BuildNumber))?.Build_Id;
 
             var artifact = await Artifact.GetArtifactAsync(buildId.Value, this.ArtifactName);
-            // A missing artifact is Fatal when RequireOnlyIfArtifactExists is set and Waiting
-            // otherwise.
+            // A missing artifact is NotApplicable when RequireOnlyIfArtifactExists is set and
+            // Waiting otherwise.
             if (artifact == null)
-                return new PromotionRequirementStatus(this.RequireOnlyIfArtifactExists ? PromotionRequirementState.Fatal : PromotionRequirementState.Waiting, new RichDescription(new Hilite(ArtifactName), " artifact does not exist."));
+                return new PromotionRequirementStatus(this.RequireOnlyIfArtifactExists ? PromotionRequirementState.NotApplicable : PromotionRequirementState.Waiting, new RichDescription(new Hilite(ArtifactName), " artifact does not exist."));
             using (var zip = await artifact.OpenZipAsync())
             {
                 // The entry is looked up by its exact path inside the zip, so FileName has to
