@@ -56,8 +56,10 @@ namespace Privobex.BuildMaster.Extensibility.PromotionRequirements
                     return new PromotionRequirementStatus(PromotionRequirementState.Waiting, new RichDescription("There is no latest release for the application ", new Hilite(this.ApplicationName), "."));
 
                 // Only the release's furthest build is checked, not every build in the release.
-                // The result is used without a null check.
+                // A missing build gives Waiting.
                 var build = await db.Builds_GetBuildAsync(appId, latestRelease.Release_Number, latestRelease.Furthest_Build_Number).ConfigureAwait(false);
+                if (build == null)
+                    return new PromotionRequirementStatus(PromotionRequirementState.Waiting, new RichDescription(new Hilite(this.ApplicationName), " release ", new Hilite(latestRelease.Release_Number), " has no builds yet."));
                 // The pipeline name must match exactly, while the stage name is matched without
                 // regard to case. When several promotions match, the first one returned is used.
                 var promotion  = (await db.Builds_GetPromotionsAsync(build.Build_Id).ConfigureAwait(false)).FirstOrDefault(p => p.Pipeline_Name == pipeline.Name && p.PipelineStage_Name.Equals(this.PipelineStageName, StringComparison.OrdinalIgnoreCase));
