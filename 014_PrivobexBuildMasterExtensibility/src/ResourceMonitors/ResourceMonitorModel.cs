@@ -117,8 +117,8 @@ namespace Privobex.BuildMaster.Extensibility.ResourceMonitors
         /// </summary>
         public static ResourceMonitorModel TryCreate(ResourceMonitors_Extended monitorInfo, IEnumerable<ResourceMonitorStates> stateInfos, ILogSink log)
         {
-            if (!Persistence.TryDeserializeFromPersistedObjectXml<ResourceMonitor>(monitorInfo.ResourceMonitor_Configuration, out var monitor, throwOnError: true)
-                || !Persistence.TryDeserializeFromPersistedObjectXml<ResourceMonitorTrigger>(monitorInfo.Trigger_Configuration, out var trigger, throwOnError: true))
+            if (!Persistence.TryDeserializeFromPersistedObjectXml<ResourceMonitor>(monitorInfo.ResourceMonitor_Configuration, out var monitor, throwOnError: false)
+                || !Persistence.TryDeserializeFromPersistedObjectXml<ResourceMonitorTrigger>(monitorInfo.Trigger_Configuration, out var trigger, throwOnError: false))
             {
                 log.LogInformation($"Error deserializing monitor (ID=\"{monitorInfo.ResourceMonitor_Id}\").");
                 return null;
@@ -146,7 +146,7 @@ namespace Privobex.BuildMaster.Extensibility.ResourceMonitors
                 if (info.ResourceMonitor_Id == monitorInfo.ResourceMonitor_Id)
                 {
                     // One unreadable state is skipped so the rest of the monitor still loads.
-                    if (!Persistence.TryDeserializeFromPersistedObjectXml<ResourceMonitorState>(info.ResourceMonitorState_Configuration, out var state, throwOnError: true))
+                    if (!Persistence.TryDeserializeFromPersistedObjectXml<ResourceMonitorState>(info.ResourceMonitorState_Configuration, out var state, throwOnError: false))
                     {
                         log.LogInformation($"Error deserializing monitor state ({monitorInfo.ResourceMonitor_Id}/\"{info.Scope_Name}\").");
                         continue;
