@@ -36,7 +36,7 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Release
             // before matching.
             var releaseNumber = AH.CoalesceString(this.ReleaseNumber, DB.Releases_GetReleaseSlimById(bmContext.ReleaseId)?.Release_Number);
 
-            var versionComponents = VersionComponentRegex.Match(releaseNumber);
+            var versionComponents = VersionComponentRegex.Match(releaseNumber ?? string.Empty);
             if (!versionComponents.Success)
                 return string.Empty;
 
