@@ -529,6 +529,15 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal([("success", "done")], RecordingGitRepository.Statuses.Where(s => s.Commit == name).Select(s => (s.Status, s.Description)));
     }
 
+    [Fact]
+    public async Task CompareReleaseSequenceComparesTheGivenNumbersOutsideARelease()
+    {
+        var (status, log, _) = await RunPlanAsync("Log-Information \"same $CompareReleaseSequence(==, 1.0, 1.0)\";");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Equal(["same true"], log);
+    }
+
     /// <summary>A git repository connection that keeps the commit statuses it is asked to set.</summary>
     public sealed class RecordingGitRepository : Privobex.Extensibility.Git.GitServiceRepository
     {

@@ -32,7 +32,7 @@ public sealed class CompareReleaseSequenceVariableFunction : ScalarVariableFunct
             throw new NotSupportedException("An instance of IBuildMasterContext is required for this variable function");
 
         // The second release number defaults to the release in context.
-        var currentReleaseNumber = AH.CoalesceString(this.ReleaseNumber2, DB.Releases_GetReleaseSlimById(bmContext.ReleaseId).Release_Number);
+        var currentReleaseNumber = AH.CoalesceString(this.ReleaseNumber2, DB.Releases_GetReleaseSlimById(bmContext.ReleaseId)?.Release_Number);
 
         // Equality operators compare the release number text without regard to case and never
         // touch the sequence.
