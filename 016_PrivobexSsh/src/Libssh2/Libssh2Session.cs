@@ -151,6 +151,9 @@ namespace Privobex.Ssh.Libssh2
 
                     await Task.WhenAll(copyOut, copyErr).ConfigureAwait(false);
 
+                    _ = await this.InvokeAsync(() => libssh2_channel_close(channel), combined.Token).ConfigureAwait(false);
+                    _ = await this.InvokeAsync(() => libssh2_channel_wait_closed(channel), combined.Token).ConfigureAwait(false);
+
                     return libssh2_channel_get_exit_status(channel);
                 }
             }
