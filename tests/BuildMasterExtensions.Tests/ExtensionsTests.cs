@@ -127,6 +127,25 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public async Task DeployArtifactThatKeepsTheTargetReplacesADirectoryWhereTheArtifactHasAFile()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "bm-deploy-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(root, "src"));
+        File.WriteAllText(Path.Combine(root, "src", "app.txt"), "built");
+        Directory.CreateDirectory(Path.Combine(root, "target", "app.txt"));
+        File.WriteAllText(Path.Combine(root, "target", "keep.txt"), "kept");
+        BuildMasterConfig.Artifacts.BasePath = Path.Combine(root, "artifacts");
+        var server = "local-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Servers_CreateOrUpdateServer(server, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+
+        var (status, log, _) = await RunPlanAsync($"for server {server}\n{{\n    Create-Artifact App (From: {Path.Combine(root, "src")});\n    Deploy-Artifact App (To: {Path.Combine(root, "target")}, DoNotClearTarget: true, OptimizedFileTransfer: true);\n}}");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Equal("built", File.ReadAllText(Path.Combine(root, "target", "app.txt")));
+        Assert.Equal("kept", File.ReadAllText(Path.Combine(root, "target", "keep.txt")));
+    }
+
+    [Fact]
     public async Task DeployConfigFileWritesTheInstanceWithItsVariablesReplacedOnTheLocalAgent()
     {
         var root = Path.Combine(Path.GetTempPath(), "bm-config-" + Guid.NewGuid().ToString("N"));
@@ -193,6 +212,22 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
 
         var clone = DB.Applications_GetApplication(null, name + "-clone");
         Assert.Equal("Log-Information cloned;", RaftItems.GetItem(RaftItemType.Plan, clone.Application_Id, "Deploy").Item.ReadAllText());
+    }
+
+    [Fact]
+    public async Task ImportedRoleHoldsAUsersPermissionEverywhereAndItsPermissionInOneEnvironment()
+    {
+        var name = "priv-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name);
+        var json = "{\"tasks\":[{\"name\":\"" + name + "\",\"attributes\":[\"ViewApplication\"],\"permissions\":["
+            + "{\"principalName\":\"" + name + "\",\"isUser\":true},"
+            + "{\"principalName\":\"" + name + "\",\"isUser\":true,\"environmentName\":\"" + name + "\"}]}]}";
+        var executionId = DB.Executions_CreateManualExecution("Import Privileges", null).Value;
+
+        using (var log = ScopedExecutionLog.Create(executionId, "Import Privileges"))
+            await new Privobex.BuildMaster.Extensibility.ManualExecutions.Security.ImportPrivilegesExecution { PrivilegesJson = PrivobexLib.UTF8Encoding.GetBytes(json) }.ExecuteAsync(new GeneralExecutionContext(executionId, log, CancellationToken.None));
+
+        Assert.Equal([null, name], DB.Security_GetPrivileges().Where(p => p.Principal_Name == name).Select(p => p.Environment_Name).OrderBy(n => n));
     }
 
     [Fact]
@@ -414,6 +449,146 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
             servers.Add(server);
 
         Assert.Equal([name + "-a"], servers);
+    }
+
+    [Fact]
+    public async Task SetBuildNumberChangesTheNumberOfABuildWithoutARelease()
+    {
+        var (status, log, buildId) = await RunPlanAsync("Set-BuildNumber 42;");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Equal("42", DB.Builds_GetBuildById(buildId).Build_Number);
+    }
+
+    [Fact]
+    public async Task PromoteProjectBuildUsesTheUrlAndKeyItIsGivenOverThoseOfItsConnection()
+    {
+        BuildMasterSdkConfig.Initialize(); // as the service's start does
+        var name = "pg-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Credentials_CreateOrUpdateCredential(name, null, null, null, Persistence.SerializeToPersistedObjectXml(new Privobex.Extensions.Credentials.ProGetServiceCredentials { ServiceUrl = FreeLocalUrl(), APIKey = "connection-key" }), null);
+        var (server, url, requests) = StartPackageServer("{\"project\":\"app\",\"version\":\"1.0.3\",\"url\":\"http://ci/3\"}");
+        using (server)
+        {
+            var (status, log, _) = await RunPlanAsync($"ProGet::Promote-ProjectBuild (To: {name}, ProGetUrl: \"{url}\", ApiKey: given-key, ProjectName: app, Release: 1.0.3, Stage: Production);");
+
+            Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        }
+        var update = Assert.Single(requests, r => r.Method == "POST");
+        Assert.Equal(("/api/sca/builds", "given-key"), (update.Path, update.ApiKey));
+        Assert.Contains("\"stage\":\"Production\"", update.Body);
+    }
+
+    [Fact]
+    public async Task ScanPublishesToTheUrlAndKeyItIsGivenOverThoseOfItsConnectionWithItsProjectType()
+    {
+        BuildMasterSdkConfig.Initialize(); // as the service's start does
+        var name = "pg-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Credentials_CreateOrUpdateCredential(name, null, null, null, Persistence.SerializeToPersistedObjectXml(new Privobex.Extensions.Credentials.ProGetServiceCredentials { ServiceUrl = FreeLocalUrl(), APIKey = "connection-key" }), null);
+        var project = Path.Combine(Path.GetTempPath(), "bm-scan-" + Guid.NewGuid().ToString("N"), "App.csproj");
+        Directory.CreateDirectory(Path.GetDirectoryName(project));
+        File.WriteAllText(project, "<Project><ItemGroup><PackageReference Include=\"Newtonsoft.Json\" Version=\"13.0.3\" /></ItemGroup></Project>");
+        var server = "local-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        DB.Servers_CreateOrUpdateServer(server, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
+        var (proget, url, requests) = StartPackageServer("");
+        using (proget)
+        {
+            var (status, log, _) = await RunPlanAsync($"for server {server}\n{{\n    ProGet::Scan (Project: {project}, To: {name}, ProGetUrl: \"{url}\", ApiKey: given-key, ProjectName: app, Release: 1.0.3, ProjectType: framework);\n}}");
+
+            Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        }
+        var import = Assert.Single(requests);
+        Assert.Equal(("/api/sca/import", "given-key"), (import.Path, import.ApiKey));
+        Assert.Contains("\"component\":{\"type\":\"framework\"", import.Body);
+    }
+
+    [Fact]
+    public async Task FileInArtifactRequirementDoesNotApplyToABuildWithoutTheArtifact()
+    {
+        var (_, appId) = NewApplicationWithPipeline();
+        API.Releases.CreateRelease(appId, "Release", "1.0");
+        DB.Builds_CreateBuild<DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, "7", [], "Release", null, null);
+
+        var status = await new Privobex.BuildMaster.Extensibility.PromotionRequirements.ArtifactInspectionPromotionRequirement { ArtifactName = "App", FileName = "web.config" }
+            .GetStatusAsync(new Privobex.Extensibility.PromotionRequirements.PromotionContext(appId, "1.0", "7", null, null));
+
+        Assert.Equal(Privobex.Extensibility.PromotionRequirements.PromotionRequirementState.NotApplicable, status.State);
+    }
+
+    [Fact]
+    public async Task SetCommitStatusAutoSendsTheStatusOfTheRun()
+    {
+        BuildMasterSdkConfig.Initialize(); // as the service's start does
+        var name = "repo-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        var resourceId = DB.SecureResources_CreateOrUpdateSecureResource(name, null, null, "R", Persistence.SerializeToPersistedObjectXml(new RecordingGitRepository { RemoteRepositoryUrl = "https://git.test/" + name }), null);
+
+        // The resource's type is this test's own, which other test projects on the same database can't load.
+        var (status, log, _) = await RunPlanAsync($"Git::Set-CommitStatus (From: {name}, Commit: {name}, Status: auto, Description: running, NormalDescription: done, WarningDescription: warned, ErrorDescription: failed);");
+        DB.SecureResources_DeleteSecureResource(resourceId);
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Equal([("success", "done")], RecordingGitRepository.Statuses.Where(s => s.Commit == name).Select(s => (s.Status, s.Description)));
+    }
+
+    [Fact]
+    public async Task CompareReleaseSequenceComparesTheGivenNumbersOutsideARelease()
+    {
+        var (status, log, _) = await RunPlanAsync("Log-Information \"same $CompareReleaseSequence(==, 1.0, 1.0)\";");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Equal(["same true"], log);
+    }
+
+    /// <summary>A git repository connection that keeps the commit statuses it is asked to set.</summary>
+    public sealed class RecordingGitRepository : Privobex.Extensibility.Git.GitServiceRepository
+    {
+        public static readonly System.Collections.Concurrent.ConcurrentQueue<(string Commit, string Status, string Description)> Statuses = new();
+
+        public override Task<string> CreatePullRequestAsync(IOperationExecutionContext context, string sourceBranch, string targetBranch, string title, string description, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public override Task MergePullRequestAsync(IOperationExecutionContext context, string id, string headCommit, string commitMessage, string method, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public override Task SetCommitStatusAsync(IOperationExecutionContext context, string commit, string status, string description, string statusContext, CancellationToken cancellationToken = default)
+        {
+            Statuses.Enqueue((commit, status, description));
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>A URL on a local port that nothing listens on.</summary>
+    private static string FreeLocalUrl()
+    {
+        var tcp = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        tcp.Start();
+        var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)tcp.LocalEndpoint).Port}/";
+        tcp.Stop();
+        return url;
+    }
+
+    /// <summary>A package server on a local port that answers every request with <paramref name="body"/> and keeps each one's method, path, API key and body.</summary>
+    private static (System.Net.HttpListener Server, string Url, System.Collections.Concurrent.ConcurrentQueue<(string Method, string Path, string ApiKey, string Body)> Requests) StartPackageServer(string body)
+    {
+        var url = FreeLocalUrl();
+        var server = new System.Net.HttpListener { Prefixes = { url } };
+        server.Start();
+        var requests = new System.Collections.Concurrent.ConcurrentQueue<(string Method, string Path, string ApiKey, string Body)>();
+        _ = Task.Run(async () =>
+        {
+            try
+            {
+                while (server.IsListening)
+                {
+                    var context = await server.GetContextAsync();
+                    using (var reader = new StreamReader(context.Request.InputStream))
+                        requests.Enqueue((context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.Headers["X-ApiKey"], reader.ReadToEnd()));
+                    var bytes = PrivobexLib.UTF8Encoding.GetBytes(body);
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (Exception) when (!server.IsListening)
+            {
+            }
+        });
+        return (server, url, requests);
     }
 
     /// <summary>An application whose raft holds a one-stage pipeline named Release.</summary>

@@ -151,6 +151,9 @@ namespace Privobex.Ssh.Libssh2
 
                     await Task.WhenAll(copyOut, copyErr).ConfigureAwait(false);
 
+                    _ = await this.InvokeAsync(() => libssh2_channel_close(channel), combined.Token).ConfigureAwait(false);
+                    _ = await this.InvokeAsync(() => libssh2_channel_wait_closed(channel), combined.Token).ConfigureAwait(false);
+
                     return libssh2_channel_get_exit_status(channel);
                 }
             }
@@ -198,13 +201,17 @@ namespace Privobex.Ssh.Libssh2
                 var marshaledPassword = Marshal.SecureStringToGlobalAllocAnsi(credentials.Password);
                 try
                 {
+                    uint passwordLength = 0;
+                    while (Marshal.ReadByte(marshaledPassword, (int)passwordLength) != 0)
+                        passwordLength++;
+
                     await this.InvokeAsync(
                         () => libssh2_userauth_password_ex(
                             this.session,
                             marshaledUserName.Pointer,
                             marshaledUserName.Length,
                             marshaledPassword,
-                            (uint)credentials.Password.Length,
+                            passwordLength,
                             IntPtr.Zero
                         ),
                         cancellationToken
