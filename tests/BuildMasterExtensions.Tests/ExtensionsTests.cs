@@ -254,10 +254,7 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     {
         BuildMasterSdkConfig.Initialize(); // as the service's start does
         var (name, appId) = NewApplicationWithPipeline();
-        var tcp = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        tcp.Start();
-        var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)tcp.LocalEndpoint).Port}/upack/backups/";
-        tcp.Stop();
+        var url = FreeLocalUrl() + "upack/backups/";
         using var feed = new System.Net.HttpListener { Prefixes = { url } };
         feed.Start();
         var upload = Task.Run(async () =>
