@@ -18,7 +18,7 @@ namespace Privobex.BuildMaster.Data
         /// </summary>
         public sealed partial class Context : BuildMasterDatabaseContext
         {
-            // private Context(bool) is declared once, in DB.7.cs.
+            // Context(bool) is declared once, in DB.VariablesAndContextConstructors.cs.
 
             /// <summary>
             /// Deleting an id that has no row affects nothing and raises no error from the
