@@ -29,7 +29,7 @@ namespace Privobex.BuildMaster.Data
             private static partial class ArgFactory
             {
                 public static GenericDbParameter[] Build(int? Build_Id)
-                    => [new GenericDbParameter("@Build_Id", DbType.Int32, -1, ParameterDirection.Input, (object)Build_Id)];
+                    => [new GenericDbParameter("@Build_Id", DbType.Int32, -1, ParameterDirection.Input, Build_Id)];
             }
         }
     }

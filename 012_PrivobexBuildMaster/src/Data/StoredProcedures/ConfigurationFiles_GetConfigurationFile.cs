@@ -9,6 +9,6 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class ConfigurationFiles_GetConfigurationFile(int? ConfigurationFile_Id, YNIndicator? IncludeInactiveInstances_Indicator)
 {
     public DB.Outputs.ConfigurationFiles_GetConfigurationFile Execute() => DB.ConfigurationFiles_GetConfigurationFile(ConfigurationFile_Id, IncludeInactiveInstances_Indicator);
-    public DataRow ExecuteDataRow() => ResultForms.Row((object)this.Execute());
+    public DataRow ExecuteDataRow() => ResultForms.Row(this.Execute());
     public DataSet ExecuteDataSet(params string[] tableNames) => ResultForms.Set(this.Execute(), tableNames);
 }

@@ -8,6 +8,6 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Environments_GetEnvironment(int? Environment_Id)
 {
     public DB.Outputs.Environments_GetEnvironment Execute() => DB.Environments_GetEnvironment(Environment_Id);
-    public DataRow ExecuteDataRow() => ResultForms.Row((object)this.Execute());
+    public DataRow ExecuteDataRow() => ResultForms.Row(this.Execute());
     public DataSet ExecuteDataSet(params string[] tableNames) => ResultForms.Set(this.Execute(), tableNames);
 }

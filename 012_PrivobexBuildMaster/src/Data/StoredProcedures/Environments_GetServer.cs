@@ -8,6 +8,6 @@ namespace Privobex.BuildMaster.Data.StoredProcedures;
 public sealed class Environments_GetServer(int? Server_Id)
 {
     public DB.Outputs.Servers_GetServer Execute() => DB.Servers_GetServer(Server_Id);
-    public DataRow ExecuteDataRow() => ResultForms.Row((object)this.Execute());
+    public DataRow ExecuteDataRow() => ResultForms.Row(this.Execute());
     public DataSet ExecuteDataSet(params string[] tableNames) => ResultForms.Set(this.Execute(), tableNames);
 }
