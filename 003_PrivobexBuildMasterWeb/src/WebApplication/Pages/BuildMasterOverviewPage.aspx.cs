@@ -87,14 +87,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
         /// </summary>
         private async Task<ISimpleControl> CreateOoobControls(Context db)
         {
-            var topthreeApps = ApplicationCache.GetApplications(false);
+            var applications = ApplicationCache.GetApplications(false);
 
             // The tutorial app is found by the configured name, ignoring case. If that setting is
             // cleared, no application matches, so the step shows as not done.
-            var tutorialApplicationId = topthreeApps.FirstOrDefault(a => a.Application_Name.Equals(BuildMasterConfig.Onboarding.TutorialApplicationName, StringComparison.OrdinalIgnoreCase))?.Application_Id;
+            var tutorialApplicationId = applications.FirstOrDefault(a => a.Application_Name.Equals(BuildMasterConfig.Onboarding.TutorialApplicationName, StringComparison.OrdinalIgnoreCase))?.Application_Id;
             // This is the first application whose name differs from the tutorial name, or null if
             // none exists. When the tutorial name is unset, any application counts here.
-            var otherApplicationId = topthreeApps.FirstOrDefault(a => !a.Application_Name.Equals(BuildMasterConfig.Onboarding.TutorialApplicationName, StringComparison.OrdinalIgnoreCase))?.Application_Id;
+            var otherApplicationId = applications.FirstOrDefault(a => !a.Application_Name.Equals(BuildMasterConfig.Onboarding.TutorialApplicationName, StringComparison.OrdinalIgnoreCase))?.Application_Id;
 
             var users = await db.Users_GetUsersAsync();
             // All() is true on an empty list. With no users at all, and the built-in directory in
@@ -130,7 +130,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
             	&& !onlyBuiltInAdmin
             	&& !anonymousHasAdminAccess
             	&& !serversNotConfigured
-            	&& topthreeApps.Count > 2)
+            	&& applications.Count > 2)
             {
                 // Completion needs two passes. This pass only sets OnboardingComplete and still
                 // renders the checklist, so the final state is seen once. The next pass hides the
@@ -269,12 +269,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
                     new ActionButtonContainer(
                         new ButtonLink(AllApplicationsPage.BuildUrl(), "View Applications")
                     )
-                ) { Visible = !serversNotConfigured && topthreeApps.Count <= 2 },
+                ) { Visible = !serversNotConfigured && applications.Count <= 2 },
 
                 new InfoBox(InfoBoxType.Success, // done: create apps
                     new H2("✓ Create More Applications",
                         new ActionButtonContainer(new ButtonLink(AllApplicationsPage.BuildUrl(), "View Applications")) { Style = "float: right;margin-top:-6px;" }
-                )) { Visible = topthreeApps.Count >= 3 },
+                )) { Visible = applications.Count >= 3 },
 
                 new P(new I("These getting started steps will automatically be hidden once you've completed the last of six steps, or you can go to ", new A(Administration.AllSettingsPage.BuildUrl() + "#Onboarding.HideGettingStartedOnHomePage", "Admin > All Settings"), " to show or hide this guide completely. You can also ", new ActionHyperLink(ActionHandlerDirective.Create(ResetOnboarding), "reset the checkboxes") { RefreshOnClose = true }, " on some of the steps you've completed if you'd like."))
             );

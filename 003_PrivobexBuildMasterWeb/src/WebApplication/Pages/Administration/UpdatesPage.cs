@@ -120,7 +120,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
                 }
             };
 
-            var info2 = new InfoBox
+            var upToDate = new InfoBox
             {
                 BoxType = InfoBoxType.Success,
                 Visible = updatesSummary.GalleryAvailable && !updatesSummary.NewerVersionAvailable,
@@ -136,7 +136,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
                 new Privobex.Web.Controls.Layout.ContentContainer(
                     info,
                     updateAvailable,
-                    info2,
+                    upToDate,
                     new Div(div)
                 )
             );

@@ -70,9 +70,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
                 1,
                 from data in DB.SetupTemplates_GetSetupTemplates()
                 where (bool)data.Active_Indicator
-                select new { data, temp = SetupTemplate.TryCreate(data) } into a
-                where a.temp != null
-                select new SelectListItem(a.temp.Title ?? a.data.SetupTemplate_Name, a.data.SetupTemplate_Name, a.data.SetupTemplate_Name.Equals(appConfig.QuickSettingsTemplateName, System.StringComparison.OrdinalIgnoreCase))
+                select new { data, template = SetupTemplate.TryCreate(data) } into a
+                where a.template != null
+                select new SelectListItem(a.template.Title ?? a.data.SetupTemplate_Name, a.data.SetupTemplate_Name, a.data.SetupTemplate_Name.Equals(appConfig.QuickSettingsTemplateName, System.StringComparison.OrdinalIgnoreCase))
             );
 
             var btnSaveSettings = new PostBackButtonLink

@@ -21,14 +21,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
         private static readonly Regex defaultBranchRegex = new Regex("^(master|default)$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         private readonly int branchCount;
-        private readonly RepositoryMonitors_Extended m;
+        private readonly RepositoryMonitors_Extended monitor;
         private readonly RepositoryMonitorStates[] states;
 
-        public BranchSummary(RepositoryMonitors_Extended m, IList<RepositoryMonitorStates> states, int? branchCount)
+        public BranchSummary(RepositoryMonitors_Extended monitor, IList<RepositoryMonitorStates> states, int? branchCount)
         {
             // A null cap means every branch is shown.
             this.branchCount = branchCount ?? int.MaxValue;
-            this.m = m;
+            this.monitor = monitor;
             // Master or default sorts ahead of all other branches, the rest by name. One extra
             // state beyond the cap is kept so Initialize can tell that more exist, e.g. a cap of 5
             // keeps 6.
@@ -68,7 +68,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications
             // actually hidden.
             if (this.states.Length > this.branchCount)
                 table.Rows.Add(new StyledTableRow(
-                    new StyledTableCell(new SecuredModalHyperLink() { InnerText = "view all", Href = RepositoryMonitorStatesPage.BuildUrl(this.m.RepositoryMonitor_Id) })
+                    new StyledTableCell(new SecuredModalHyperLink() { InnerText = "view all", Href = RepositoryMonitorStatesPage.BuildUrl(this.monitor.RepositoryMonitor_Id) })
                     {
                         ColumnSpan = 2,
                         Style = "text-align:right;"

@@ -113,23 +113,23 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Calendars
     /// </summary>
     internal sealed class CalendarScopeDescription
     {
-        private Scope s;
+        private Scope scope;
 
-        public CalendarScopeDescription(Scope s)
+        public CalendarScopeDescription(Scope scope)
         {
-            this.s = s;
+            this.scope = scope;
         }
 
         /// <summary>
         /// An application id that cannot be found also shows as "all".
         /// </summary>
-        public string Application => ApplicationCache.GetApplication(this.s.ApplicationId)?.Application_Name ?? "all";
-        public string Pipeline => string.IsNullOrEmpty(this.s.PipelineName) ? "all" : this.s.PipelineName;
-        public string Stage => string.IsNullOrEmpty(this.s.PipelineStageName) ? "all" : this.s.PipelineStageName;
+        public string Application => ApplicationCache.GetApplication(this.scope.ApplicationId)?.Application_Name ?? "all";
+        public string Pipeline => string.IsNullOrEmpty(this.scope.PipelineName) ? "all" : this.scope.PipelineName;
+        public string Stage => string.IsNullOrEmpty(this.scope.PipelineStageName) ? "all" : this.scope.PipelineStageName;
         /// <summary>
         /// Runs one database query per view row; no matching environment shows as "all".
         /// </summary>
-        public string Environment => DB.Environments_GetEnvironment(this.s.EnvironmentId).Environments_Extended.FirstOrDefault()?.Environment_Name ?? "all";
+        public string Environment => DB.Environments_GetEnvironment(this.scope.EnvironmentId).Environments_Extended.FirstOrDefault()?.Environment_Name ?? "all";
     }
 
     internal sealed class CalendarViewBlock : SimpleVirtualCompositeControl

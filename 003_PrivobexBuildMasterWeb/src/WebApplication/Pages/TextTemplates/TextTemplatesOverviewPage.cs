@@ -83,18 +83,18 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.TextTemplates
                 );
             }
 
-            var count1 = new Select(
+            var countSelect = new Select(
                 from n in new[] { 50, 100, 250, 500, 1000 }
                 select new Option(n.ToString()),
                 new Option("all", "all")
             );
 
             var sf = new SimpleFilter(itemTable) { 
-                { "Count", count1 }
+                { "Count", countSelect }
             };
             this.HeadContent.Add(sf);
             this.MainContent.Add(new ContentContainer(
-                new BuildMasterBanner(this.ApplicationId, Title, new BannerSection("Count:", count1)),
+                new BuildMasterBanner(this.ApplicationId, Title, new BannerSection("Count:", countSelect)),
                 new SolidTabs(new Tab("Application", BuildUrl(this.ApplicationId), !this.Global), new Tab("Global (Shared)", BuildUrl(this.ApplicationId, true), this.Global)) { Visible = !this.ApplicationId.IsGlobal }, 
                 new TitledContainer(new TitledContainerHeading("Text Templates", new ActionButtonContainer(new ModalHyperLink(CreateTextTemplatePage.BuildUrl(appIdInContext), "create") { Visible = canManageScripts })), itemTable),
                 new ActionButtonContainer(

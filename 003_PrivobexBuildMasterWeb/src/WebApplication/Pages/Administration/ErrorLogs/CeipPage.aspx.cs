@@ -96,29 +96,29 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ErrorLogs
         private static InfoBox CreateInfoBox()
         {
             InfoBoxType boxType;
-            object[] p1;
+            object[] enrollmentText;
 
             // The three branches mirror the dropdown values; anything other than 1 or -1 falls
             // into the default "notice shown" wording.
             if (BuildMasterConfig.Diagnostics.CeipEnabled == 1)
             {
                 boxType = InfoBoxType.Success;
-                p1 = new object[] { "This installation of ", SDK.ProductName, " is enrolled in the ", buildLink(), "." };
+                enrollmentText = new object[] { "This installation of ", SDK.ProductName, " is enrolled in the ", buildLink(), "." };
             }
             else if (BuildMasterConfig.Diagnostics.CeipEnabled == -1)
             {
                 boxType = InfoBoxType.Warning;
-                p1 = new object[] { "This installation of ", SDK.ProductName, " is ", new B("not"), " enrolled in the ", buildLink(), "." };
+                enrollmentText = new object[] { "This installation of ", SDK.ProductName, " is ", new B("not"), " enrolled in the ", buildLink(), "." };
             }
             else
             {
                 boxType = InfoBoxType.Note;
-                p1 = new object[] { "This installation of ", SDK.ProductName, " is ", new B("not"), " enrolled in the ", buildLink(), " and a message will be shown on the ", SDK.ProductName, " home page." };
+                enrollmentText = new object[] { "This installation of ", SDK.ProductName, " is ", new B("not"), " enrolled in the ", buildLink(), " and a message will be shown on the ", SDK.ProductName, " home page." };
             }
 
             var box = new InfoBox
             (
-                new P(p1, " You can change this setting below."),
+                new P(enrollmentText, " You can change this setting below."),
                 new P("For more information on what data is collected, how it is handled, and other frequently asked questions, visit the documentation on the Privobex website: ", buildLink("https://docs.example/support/documentation/various/ceip/overview")),
                 new P(new B("Note: "), "If this setting is changed, the web site and Windows service must be restarted in order to take effect.")
                 

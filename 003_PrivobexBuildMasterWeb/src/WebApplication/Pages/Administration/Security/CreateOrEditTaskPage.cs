@@ -213,12 +213,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
             /// </summary>
             public void SelectTasks(IEnumerable<int> taskIds)
             {
-                foreach (var p1 in this.taskCheckBoxes)
+                foreach (var entry in this.taskCheckBoxes)
                 {
-                    foreach (var p2 in taskIds)
+                    foreach (var taskId in taskIds)
                     {
-                        if (p1.Value.Id == p2)
-                            p1.Key.Checked = true;
+                        if (entry.Value.Id == taskId)
+                            entry.Key.Checked = true;
                     }
                 }
             }

@@ -420,13 +420,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds
             };
 
             this.ddlMonthlyRelativity_Day = new DropDownList { Width = 125 };
-            int i1 = 0;
+            int dayNumber = 0;
             // Each item's value is the numeric DayOfWeek, 0 for Sunday through 6 for Saturday.
             // That number is what is saved and read back as the relativity weekday.
             foreach (DayOfWeek enumValue in Enum.GetValues(typeof(DayOfWeek)))
             {
-                this.ddlMonthlyRelativity_Day.Items.Add(new ListItem(Enum.GetName(typeof(DayOfWeek), enumValue), i1.ToString()));
-                i1++;
+                this.ddlMonthlyRelativity_Day.Items.Add(new ListItem(Enum.GetName(typeof(DayOfWeek), enumValue), dayNumber.ToString()));
+                dayNumber++;
             }
 
             this.chkMonthlyRelativity_LastDay = new RadioButton { Text = "the last day of the month", GroupName = "MonthlyGroup" };

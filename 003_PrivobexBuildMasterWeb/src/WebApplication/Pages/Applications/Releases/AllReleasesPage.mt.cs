@@ -81,7 +81,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                 select new ListItem(d.Deployable_Name, d.Deployable_Id.ToString())).ToArray()
             );
 
-            bool me1 = WebUserContext.CanPerformTask(SecuredTask.ManageReleases_Level1, applicationId: this.ApplicationId);
+            bool canManageReleases = WebUserContext.CanPerformTask(SecuredTask.ManageReleases_Level1, applicationId: this.ApplicationId);
 
             var chkResequence = new SlimFilterCheckBox(filter)
             {
@@ -106,7 +106,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
             // Resequencing is offered only when status, pipeline and deployable are all unfiltered. The
             // reversed-id mapping in ResequenceRelease assumes the list covers every release of
             // the application in sequence order.
-            bool showResequence = me1 && statusDropDown.SelectedValue == "" && workflowDropDown.SelectedValue == "" && deployableDropDown.SelectedValue == "";
+            bool showResequence = canManageReleases && statusDropDown.SelectedValue == "" && workflowDropDown.SelectedValue == "" && deployableDropDown.SelectedValue == "";
             chkResequence.Visible = showResequence;
 
             Action<HttpContext> makeSortableDelegate = null;
@@ -118,9 +118,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                 makeSortableDelegate = ResequenceRelease;
             }
 
-            bool me2 = WebUserContext.CanPerformTask(SecuredTask.ManageReleases_Level1, applicationId: this.ApplicationId);
+            bool canCreateRelease = WebUserContext.CanPerformTask(SecuredTask.ManageReleases_Level1, applicationId: this.ApplicationId);
             // disable the create button if there are active releases and we don't allow multiple active releases
-            me2 = me2 && (!(DB.Releases_GetReleasesSlim(this.ApplicationId, ReleaseStatus.Active, 1)).Any() || this.AllowMultipleActiveReleases);
+            canCreateRelease = canCreateRelease && (!(DB.Releases_GetReleasesSlim(this.ApplicationId, ReleaseStatus.Active, 1)).Any() || this.AllowMultipleActiveReleases);
 
             this.MainContent.Add(
                 new SHIM__Breadcrumb
@@ -151,7 +151,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                             {
                                 InnerText = "Create Release",
                                 Href = CreateOrEditReleasePage.BuildUrl(this.ApplicationId),
-                                Visible = me2
+                                Visible = canCreateRelease
                             }
                         )
                     ),
@@ -169,7 +169,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
                     {
                         InnerText = "Create Release",
                         Href = CreateOrEditReleasePage.BuildUrl(this.ApplicationId),
-                        Visible = me2
+                        Visible = canCreateRelease
                     })
                 )
             );
