@@ -47,7 +47,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
 
         public static string BuildUrl(string extensionName, bool? updatesAvailable)
         {
-            return HttpArgumentProvider.BuildUrl<ConfigureExtensionPage>(PrivobexPageBase.Arg("ExtensionName", (object)extensionName), PrivobexPageBase.Arg("UpdatesAvailable", (object)updatesAvailable));
+            return HttpArgumentProvider.BuildUrl<ConfigureExtensionPage>(PrivobexPageBase.Arg("ExtensionName", extensionName), PrivobexPageBase.Arg("UpdatesAvailable", updatesAvailable));
         }
 
         [QueryStringArgument]
