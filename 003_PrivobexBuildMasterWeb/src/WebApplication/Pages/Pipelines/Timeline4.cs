@@ -46,7 +46,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
             {
                 this.divCurrentRow.Class = "row _" + (itemCount);
             }
-            else if (itemCount % 5 == 1 || itemCount == 7)
+            else if (itemCount % itemsPerRow == 1 || itemCount == 7)
             {
                 Control controlToMove = null;
                 if (itemCount == 7)

@@ -80,7 +80,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                     this.MainContent.Add(
                         InfoBox.Error(
                             new P("There was an error deserializing this user directory. This is likely because its containing extension is not loaded, or it is misconfigured. ",
-                            "User directories and the default Admin account can be reset by running: bmservice.exe resetadminpassword"),
+                            "User directories and the default Admin account can be reset by running: " + ChangeUserDirectoryPage.ResetCommand),
                             new P("The underlying error was: ", ex.Message)
                         ),
                         new ActionButtonContainer(new CloseModalButtonLink())
