@@ -239,7 +239,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Builds
 
             async Task createBuild()
             {
-                // Bug #23220: Ensure that the Build is created within a transaction. This way, either all of
+                // Ensure that the Build is created within a transaction. This way, either all of
                 // the database operations are successful (including associating the Build with the Pipeline),
                 // or nothing gets committed (i.e. the operation is rolled back).
                 using var context = new DB.Context();

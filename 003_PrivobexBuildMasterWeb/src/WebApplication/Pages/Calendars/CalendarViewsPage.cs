@@ -16,7 +16,7 @@ using Privobex.Web.PageFree;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
 using StyledTable = Privobex.Web.Controls.StyledTable;
-using Breadcrumb = Privobex.BuildMaster.Web.WebApplication.Controls.Breadcrumb; // mended: the web application's breadcrumb
+using Breadcrumb = Privobex.BuildMaster.Web.WebApplication.Controls.Breadcrumb; // the web application's breadcrumb
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Calendars
 {

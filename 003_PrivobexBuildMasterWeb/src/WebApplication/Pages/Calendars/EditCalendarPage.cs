@@ -10,7 +10,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using PrincipalPicker = Privobex.BuildMaster.Web.Controls.PrincipalPicker; // mended: 001's picker
+using PrincipalPicker = Privobex.BuildMaster.Web.Controls.PrincipalPicker; // 001's picker
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Calendars
 {
@@ -82,7 +82,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Calendars
             var txtUser = new PrincipalPicker()
             {
                 SelectedPrincipal = existing?.Data.Principal_Name ?? WebUserContext.UserInfo.Name,
-                PrincipalTypeFilter = Privobex.BuildMaster.Web.Controls.PrincipalPickerFilter.User // mended: 001's filter
+                PrincipalTypeFilter = Privobex.BuildMaster.Web.Controls.PrincipalPickerFilter.User
             };
             var txtGroup = new PrincipalPicker()
             {

@@ -156,7 +156,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Calendars
         {
             private System.Collections.Generic.Dictionary<BuildMaster.Calendars.Filters.ViewItemType, SimpleCheckBox> items = new System.Collections.Generic.Dictionary<BuildMaster.Calendars.Filters.ViewItemType, SimpleCheckBox>
             {
-                { BuildMaster.Calendars.Filters.ViewItemType.Deployments, new SimpleCheckBox { Text = "Past deployments" } }, // mended: the view item types as the calendar's filters name them
+                { BuildMaster.Calendars.Filters.ViewItemType.Deployments, new SimpleCheckBox { Text = "Past deployments" } },
                 { BuildMaster.Calendars.Filters.ViewItemType.ScheduledDeployments, new SimpleCheckBox { Text = "Scheduled deployments" } },
                 { BuildMaster.Calendars.Filters.ViewItemType.DeploymentWindows, new SimpleCheckBox { Text = "Gate deployment windows" } },
                 { BuildMaster.Calendars.Filters.ViewItemType.ReleaseTargetDates, new SimpleCheckBox { Text = "Release target dates" } }

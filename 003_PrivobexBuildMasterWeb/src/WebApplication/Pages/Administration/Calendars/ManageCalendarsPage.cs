@@ -36,7 +36,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Calendars
                 new ContentContainer(
                     new CalendarList(CalendarType.Personal, manageableLookup[CalendarType.Personal], uc),
                     new CalendarList(CalendarType.Global, manageableLookup[CalendarType.Global], uc),
-                    new CalendarList(CalendarType.Team, manageableLookup[CalendarType.Team], uc) // mended: the calendar types here are personal, team and global
+                    new CalendarList(CalendarType.Team, manageableLookup[CalendarType.Team], uc)
                 )
             );
         }

@@ -83,7 +83,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
                 // The suggestion provider is created through its parameterless constructor, so a
                 // provider type without one fails here when the page loads.
                 var provider = (ISuggestionProvider)Activator.CreateInstance(configuration.SuggestionProvider);
-                autocompleteSuggestions = await provider.GetSuggestionsAsync(new Config(), default).ToListAsync(); // mended: the provider yields its suggestions asynchronously
+                autocompleteSuggestions = await provider.GetSuggestionsAsync(new Config(), default).ToListAsync();
             }
 
             // The empty value of each "any" item is what ParseInt turns into a null id on save,
@@ -184,7 +184,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
                     // insert or update
                     DB.Variables_CreateOrUpdateVariable(
                         Variable_Name: this.VariableName,
-                        ValueType_Code: VariableValueType.Scalar, // mended: the current wrapper's names
+                        ValueType_Code: VariableValueType.Scalar,
                         Variable_Value: PrivobexLib.UTF8Encoding.GetBytes(txtValue.Text),
                         Environment_Id: AH.ParseInt(ddlEnvironment.SelectedValue),
                         ServerRole_Id: AH.ParseInt(ddlServerRole.SelectedValue),
@@ -193,7 +193,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
                         Application_Id: AH.ParseInt(ddlApplication.SelectedValue),
                         Deployable_Id: AH.ParseInt(ddlDeployable.SelectedValue),
                         Sensitive_Indicator: false,
-                        EvaluateVariables_Indicator: false, // mended: the schema has no masked-value flag; the value is plain text
+                        EvaluateVariables_Indicator: false, // the schema has no masked-value flag; the value is plain text
                         Variable_Id: variable?.Variable_Id
                     );
                 }

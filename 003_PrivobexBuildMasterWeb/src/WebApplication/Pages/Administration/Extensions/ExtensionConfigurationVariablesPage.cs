@@ -156,7 +156,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Extension
 
 				var deployableData = DB.Applications_GetDeployable(v.Deployable_Id).First();
 
-				yield return new A(DeployablesOverviewPage.BuildUrl(deployableData.Application_Id), "Dep: " + ApplicationCache.GetApplication(deployableData.Application_Id).Application_Name); // mended: a deployable row names its application by id
+				yield return new A(DeployablesOverviewPage.BuildUrl(deployableData.Application_Id), "Dep: " + ApplicationCache.GetApplication(deployableData.Application_Id).Application_Name);
 			}
 
 			if (global)

@@ -15,7 +15,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using CredentialName = Privobex.BuildMaster.Extensibility.Credentials.CredentialName; // mended: the product's credential names
+using CredentialName = Privobex.BuildMaster.Extensibility.Credentials.CredentialName;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Infrastructure
 {

@@ -43,7 +43,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Providers
             if (provider == null)
                 throw new InvalidOperationException("Invalid provider.");
 
-            this.Title = "Delete " + provider.Provider_Name + " " + ProviderTypes.GetName(provider.ProviderType_Code) + " Provider"; // mended: the domain class itself
+            this.Title = "Delete " + provider.Provider_Name + " " + ProviderTypes.GetName(provider.ProviderType_Code) + " Provider";
 
             var deleteButton = new PostBackButtonLink
             {

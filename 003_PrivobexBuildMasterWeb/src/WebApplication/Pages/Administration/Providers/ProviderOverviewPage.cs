@@ -56,8 +56,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Providers
         {
             // Validate runs before the code is used in the title, the query or the add-provider
             // link, so every later step sees a code from the ProviderTypes domain.
-            ProviderTypes.Validate(this.ProviderTypeCode); // mended: the domain class itself
-            this.Title = ProviderTypes.GetName(this.ProviderTypeCode) + " Providers"; // mended: the domain class itself
+            ProviderTypes.Validate(this.ProviderTypeCode);
+            this.Title = ProviderTypes.GetName(this.ProviderTypeCode) + " Providers";
 
             var providerType = this.ProviderTypeCode;
             var providers = DB.Providers_GetProviders(providerType, null, null).ToList();
@@ -76,7 +76,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Providers
             var openModalAddProvider = new Privobex.Web.Controls.ButtonLinks.OpenModalButtonLink
             {
                 Href = SelectNewProviderTypePage.BuildUrl(this.ProviderTypeCode),
-                InnerText = "Create New " + ProviderTypes.GetName(this.ProviderTypeCode) + " Provider", // mended: the domain class itself
+                InnerText = "Create New " + ProviderTypes.GetName(this.ProviderTypeCode) + " Provider",
                 UpdateOnClose = tblProviders,
                 ModalWidth = 750,
                 ModalHeight = 600

@@ -48,7 +48,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Providers
         {
             // The code is not validated here, so it goes straight to GetName and to the filter
             // below as given.
-            var providerTypeName = ProviderTypes.GetName(this.ProviderTypeCode); // mended: the domain class itself
+            var providerTypeName = ProviderTypes.GetName(this.ProviderTypeCode);
 
             this.Title = "Create New " + providerTypeName + " Provider";
 

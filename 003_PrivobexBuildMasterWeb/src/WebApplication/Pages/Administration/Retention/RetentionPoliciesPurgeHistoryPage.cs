@@ -15,7 +15,7 @@ using Privobex.Web.PageFree;
 
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
-using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable; // mended: the table whose shims this page uses
+using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable; // the table whose shims this page uses
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Retention
 {
     [Tag(Tags.Configuration)]
@@ -37,7 +37,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Retention
                 // A null log counts as empty. Only "\r\n" splits lines, and blank lines are
                 // dropped so they don't count toward the three-line limit.
                 var purgeLogSplit = Encoding.UTF8.GetString(retentionPolicy.LogText_Bytes ?? new byte[0]).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                table.AddRow().AddCell(retentionPolicy.Original_RetentionPolicy_Name).AddCell(WUtil.FormatUtcDateTime(retentionPolicy.Start_Date)).WidthLastCell(135); // mended: the name as text
+                table.AddRow().AddCell(retentionPolicy.Original_RetentionPolicy_Name).AddCell(WUtil.FormatUtcDateTime(retentionPolicy.Start_Date)).WidthLastCell(135);
 
                 // A run without an end date shows "-" for its duration.
                 if (retentionPolicy.End_Date != null)

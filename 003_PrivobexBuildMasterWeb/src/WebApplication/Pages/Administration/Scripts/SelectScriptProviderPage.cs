@@ -41,7 +41,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
             this.MainContent.Add(
                 new P("Select the source control provider to import the script from."),
                 ItemPickList.Create(
-                    DB.Providers_GetProviders(ProviderTypes.SourceControl, null, null), // mended: the current wrapper
+                    DB.Providers_GetProviders(ProviderTypes.SourceControl, null, null),
                     p => p.Provider_Name,
                     null,
                     p => ImportScriptPage.BuildUrl(this.ScriptTypeCode, null, p.Provider_Id)

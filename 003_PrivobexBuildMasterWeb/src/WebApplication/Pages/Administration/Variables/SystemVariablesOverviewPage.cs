@@ -64,7 +64,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
                 new Option("Server Role", BuildMasterVariableScope.ServerRole.ToString()),
                 new Option("Server", BuildMasterVariableScope.Server.ToString()),
                 new Option("Application/Group", "App"),
-                new Option("Deployable", "Deployable"){ Visible = BuildMasterConfig.Legacy.Deployables || string.Equals(this.Scope, "Deployable", StringComparison.OrdinalIgnoreCase) }, // mended: the current scopes have no deployable
+                new Option("Deployable", "Deployable"){ Visible = BuildMasterConfig.Legacy.Deployables || string.Equals(this.Scope, "Deployable", StringComparison.OrdinalIgnoreCase) }, // the current scopes have no deployable
                 new Option("Any", "any")
             );
             var ddlCount = new Select(
@@ -146,7 +146,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
                         {
                             Href =
                                     ExtensionConfigurationVariable.IsDefined(v.Variable_Name)
-                                    ? EditExtensionConfigurationVariablePage.BuildUrl(v.Variable_Name, v.Variable_Id, expandScopes: true) // mended: the page shows the variable's scopes
+                                    ? EditExtensionConfigurationVariablePage.BuildUrl(v.Variable_Name, v.Variable_Id, expandScopes: true)
                                     : CreateOrEditVariablePage.BuildUrl(v.Variable_Id),
                             InnerText = PrefixedVariableName(v),
                             UpdateOnClose = tblVariables
@@ -273,7 +273,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Variables
             {
                 global = false;
                 var d = DB.Applications_GetDeployable(v.Deployable_Id).First();
-                yield return new A(DeployablesOverviewPage.BuildUrl(d.Application_Id), "Dep: " + ApplicationCache.GetApplication(d.Application_Id).Application_Name + "::" + d.Deployable_Name); // mended: a deployable row names its application by id
+                yield return new A(DeployablesOverviewPage.BuildUrl(d.Application_Id), "Dep: " + ApplicationCache.GetApplication(d.Application_Id).Application_Name + "::" + d.Deployable_Name);
             }
 
             // "Global" is shown only when no scope id is set, matching the System filter above.

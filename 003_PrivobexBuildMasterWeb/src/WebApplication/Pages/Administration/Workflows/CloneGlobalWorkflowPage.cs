@@ -47,7 +47,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Workflows
                         w.Workflow_Name,
                         w.Workflow_Id.ToString()
                     )
-                ).ToArray() // mended: AddRange takes an array
+                ).ToArray()
             );
 
             // Required makes the new name mandatory, so the clone request never carries an empty

@@ -212,7 +212,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers
                 this.ddlEncryptionType = new SelectList(
                     new SelectListItem("None", "enc-none"),
                     new SelectListItem("AES", "enc-aes", tcpAgent?.EncryptionKey != null),
-                    new SelectListItem("SSL", "enc-ssl", tcpAgent?.SslRequired == true) // mended: the current agent says SSL by SslRequired (a key by EncryptionKey)
+                    new SelectListItem("SSL", "enc-ssl", tcpAgent?.SslRequired == true)
                 );
                 this.chkRequireSsl = new SimpleCheckBox { Text = "Only connect using SSL", Checked = tcpAgent?.SslRequired ?? false };
                 this.txtEncryptionKey = new SimpleInput {
@@ -377,7 +377,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Infrastructure.Servers
                             Port = AH.ParseInt(this.txtPort.Value) ?? PrivobexDefaultPort,
                             EncryptionKey = ddlEncryptionType.SelectedValue == "enc-aes" ? AgentEndpoint.ParseEncryptionKey(txtEncryptionKey.Value) : null,
                             SslRequired = ddlEncryptionType.SelectedValue == "enc-ssl" ? chkRequireSsl.Checked : false,
-                            // EncryptionType = ddlEncryptionType.SelectedValue, // mended: the current agent keeps the choice as EncryptionKey and SslRequired (above)
+                            // EncryptionType = ddlEncryptionType.SelectedValue, // the current agent keeps the choice as EncryptionKey and SslRequired (above)
                             LegacyConfiguration = this.legacyConfiguration,
                             InstanceId = AH.NullIf(this.txtInstanceId.Value?.Trim(), string.Empty)
                         };

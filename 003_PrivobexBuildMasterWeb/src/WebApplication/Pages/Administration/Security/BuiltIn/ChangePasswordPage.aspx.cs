@@ -32,7 +32,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
             {
                 if (WebUserContext.CurrentUserDirectory is BuiltInDirectory)
                     valid = true;
-                else if (WebUserContext.UserInfo is BuiltInDirectory.BuiltInUser) // mended: a hybrid directory hands on the built-in directory's own users
+                else if (WebUserContext.UserInfo is BuiltInDirectory.BuiltInUser) // a hybrid directory hands on the built-in directory's own users
                     valid = true;
             }
             if (!valid)
@@ -53,7 +53,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                 TextMode = TextBoxMode.Password,
                 ValidatorText = "invalid current password"
             };
-            txtCurrentPassword.ServerValidate += (s, e) => e.IsValid = WebUserContext.CurrentUserDirectory.TryGetAndValidateUser(userName, e.Value) != null; // mended: the directory users sign in with
+            txtCurrentPassword.ServerValidate += (s, e) => e.IsValid = WebUserContext.CurrentUserDirectory.TryGetAndValidateUser(userName, e.Value) != null; // the directory users sign in with
 
             var txtNewPassword = new ValidatingTextBox
             {

@@ -51,7 +51,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
 
             // Changes made on this page only touch this deserialized copy until Save writes it
             // back.
-            var userDirectory = (Privobex.Extensibility.UserDirectories.UserDirectory)Persistence.DeserializeFromPersistedObjectXml(directory.UserDirectory_Configuration); // mended: the current directory base
+            var userDirectory = (Privobex.Extensibility.UserDirectories.UserDirectory)Persistence.DeserializeFromPersistedObjectXml(directory.UserDirectory_Configuration);
 
             // Only [Persistent] properties become fields. Sorting by name keeps the text boxes in
             // the same order on every request, so posted values map back to the same properties.
@@ -90,7 +90,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                     foreach (var prop in properties)
                         prop.Info.SetValue(userDirectory, Convert.ChangeType(prop.TextBox.Text, prop.Info.PropertyType), null);
 
-                    var results = userDirectory.FindPrincipalsAsync(txtSearch.Text).ToListAsync().GetAwaiter().GetResult(); // mended: the directory searches asynchronously
+                    var results = userDirectory.FindPrincipalsAsync(txtSearch.Text).ToListAsync().GetAwaiter().GetResult();
                     if (results.Count == 0)
                         ctlTestSearchResults.Text = "No users or groups found.";
                     else
@@ -164,7 +164,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                     prop.Info.SetValue(userDirectory, Convert.ChangeType(prop.TextBox.Text, prop.Info.PropertyType), null);
 
                 // Passing DirectoryId updates the existing directory instead of adding a new one.
-                DB.UserDirectories_CreateOrUpdateDirectory(userDirectory.GetDescription().ToString(), Persistence.SerializeToPersistedObjectXml(userDirectory), UserDirectory_Id: this.DirectoryId); // mended: the name as text, the id by name
+                DB.UserDirectories_CreateOrUpdateDirectory(userDirectory.GetDescription().ToString(), Persistence.SerializeToPersistedObjectXml(userDirectory), UserDirectory_Id: this.DirectoryId);
                 this.CloseModalWindow();
             };
 

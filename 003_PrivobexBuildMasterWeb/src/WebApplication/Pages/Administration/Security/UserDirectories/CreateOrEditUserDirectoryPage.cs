@@ -20,7 +20,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
-using ExtensionEditor = Privobex.BuildMaster.Web.Controls.Extensions.ExtensionEditor; // mended: 001's editors, not the library's
+using ExtensionEditor = Privobex.BuildMaster.Web.Controls.Extensions.ExtensionEditor; // 001's editors, not the library's
 using UserDirectoryEditor = Privobex.BuildMaster.Web.Controls.Extensions.UserDirectoryEditor;
 using InfoBox = Privobex.Web.Controls.InfoBox;
 using Tables = Privobex.BuildMaster.Data.Tables;
@@ -138,7 +138,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                 // Messages the directory logs during the test are gathered here and shown under
                 // the results.
                 var output = new StringBuilder();
-                void OutputWrite(object sender, Privobex.Diagnostics.LogMessageEventArgs e) // mended: the library's log messages
+                void OutputWrite(object sender, Privobex.Diagnostics.LogMessageEventArgs e)
                 {
                     output.AppendLine($"[{e.Level}] {e.Message}");
                 }
@@ -155,7 +155,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
                     // captures only what the search itself logs.
                     userDirectory.MessageLogged += OutputWrite;
 
-                    var results = userDirectory.FindPrincipalsAsync(txtTestSearch.Value).ToListAsync().GetAwaiter().GetResult(); // mended: the directory searches asynchronously
+                    var results = userDirectory.FindPrincipalsAsync(txtTestSearch.Value).ToListAsync().GetAwaiter().GetResult();
                     if (results.Count == 0)
                     {
                         divSearchResults.Controls.Add(
@@ -213,7 +213,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security.
             var btnTestUser = new PostBackButtonLink("Test", () =>
             {
                 var output = new StringBuilder();
-                void OutputWrite(object sender, Privobex.Diagnostics.LogMessageEventArgs e) // mended: the library's log messages
+                void OutputWrite(object sender, Privobex.Diagnostics.LogMessageEventArgs e)
                 {
                     output.AppendLine($"[{e.Level}] {e.Message}");
                 }
