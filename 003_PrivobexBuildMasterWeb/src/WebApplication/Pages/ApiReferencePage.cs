@@ -43,7 +43,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
                 if (methodInfo == null)
                     continue;
 
-                var x = new
+                var procedure = new
                 {
                     StoredProc_Name = row["StoredProc_Name"].ToString(),
                     ReturnType_Name = row["ReturnType_Name"].ToString(),
@@ -58,9 +58,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
                 table.Rows.Add(
                     new StyledTableRow(
                         new StyledTableCell(
-                            new LiteralHtml($"<a name=\"{x.StoredProc_Name}\"></a>"),
-                            new B(x.StoredProc_Name),
-                            new LiteralHtml("<br />" + x.Description_Text)
+                            new LiteralHtml($"<a name=\"{procedure.StoredProc_Name}\"></a>"),
+                            new B(procedure.StoredProc_Name),
+                            new LiteralHtml("<br />" + procedure.Description_Text)
                         )
                         {
                             ColumnSpan = 3
@@ -74,18 +74,18 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages
                     new StyledTableRow(
                         " ",
                         new StyledTableCell(
-                            new LiteralHtml(string.Join("<br />", x.InputParameters.Select(p => $"{p.Name} ({p.Type.Name})").DefaultIfEmpty("<em>none</em>").ToArray()))
+                            new LiteralHtml(string.Join("<br />", procedure.InputParameters.Select(p => $"{p.Name} ({p.Type.Name})").DefaultIfEmpty("<em>none</em>").ToArray()))
                         ),
                         new StyledTableCell(
                             new LiteralHtml(
-                                x.OutputPropertyNames.Length > 0 ?
-                                string.Join("<br />", x.OutputPropertyNames)
-                                : x.ReturnType_Name == "DataRow" ?
-                                    "DataRow (" + x.DataTableNames.FirstOrDefault() + ")"
-                                    : x.ReturnType_Name == "DataTable" ?
-                                        "DataTable (" + x.DataTableNames.FirstOrDefault() + ")"
-                                        : x.ReturnType_Name == "DataSet" ?
-                                            "DataSet (" + string.Join(", ", x.DataTableNames) + ")"
+                                procedure.OutputPropertyNames.Length > 0 ?
+                                string.Join("<br />", procedure.OutputPropertyNames)
+                                : procedure.ReturnType_Name == "DataRow" ?
+                                    "DataRow (" + procedure.DataTableNames.FirstOrDefault() + ")"
+                                    : procedure.ReturnType_Name == "DataTable" ?
+                                        "DataTable (" + procedure.DataTableNames.FirstOrDefault() + ")"
+                                        : procedure.ReturnType_Name == "DataSet" ?
+                                            "DataSet (" + string.Join(", ", procedure.DataTableNames) + ")"
                                             : "<em>none</em>"
                             )
                         )

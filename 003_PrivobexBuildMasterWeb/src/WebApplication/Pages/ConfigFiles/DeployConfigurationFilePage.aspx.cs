@@ -121,14 +121,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.ConfigFiles
 
                     // Posted values are not limited to the rendered options, so the instance is
                     // matched against the allowed list, ignoring case. An unknown name throws.
-                    var i = instances.FirstOrDefault(j => j.Instance_Name.Equals(ddlInstance.SelectedValue, StringComparison.OrdinalIgnoreCase));
-                    if (i == null)
+                    var instance = instances.FirstOrDefault(j => j.Instance_Name.Equals(ddlInstance.SelectedValue, StringComparison.OrdinalIgnoreCase));
+                    if (instance == null)
                         throw new InvalidOperationException("Instance not found.");
 
                     // Both checks run again on postback because a client can post any server id or
                     // instance name. Either check failing stops the job from being queued.
                     WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.ConfigFiles_Manage, null, null, null, server.Server_Id);
-                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.ConfigFiles_Manage, null, i.Application_Id, i.Environment_Id, null);
+                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.ConfigFiles_Manage, null, instance.Application_Id, instance.Environment_Id, null);
 
                     var execution = new DeployConfigFileExecution
                     {

@@ -23,17 +23,17 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Events
             var results = Events_GetEventOccurrence(EventOccurenceId);
             // First throws if no occurrence matches the query-string id, so an unknown id makes
             // the page fail instead of showing a message.
-            var x = results.EventOccurences_Extended.First();
+            var occurrence = results.EventOccurences_Extended.First();
 
-            this.Title = "Event " + WUtil.FormatUtcDateTime(x.Occurence_Date) + " (" + x.Event_Code + ")";
+            this.Title = "Event " + WUtil.FormatUtcDateTime(occurrence.Occurence_Date) + " (" + occurrence.Event_Code + ")";
 
             var ctlEventInformation = new StyledTable
             (
                 new StyledTableHeaderRow(new StyledTableHeaderCell("Event Details") { ColumnSpan = 2 }),
-                new StyledTableRow("Event", x.Event_Description + " (" + x.Event_Code + ")"),
-                new StyledTableRow("Date", WUtil.FormatUtcDateTime(x.Occurence_Date)),
-                new StyledTableRow("User", x.User_Name),
-                new StyledTableRow("Application", x.Application_Name ?? "not applicable")
+                new StyledTableRow("Event", occurrence.Event_Description + " (" + occurrence.Event_Code + ")"),
+                new StyledTableRow("Date", WUtil.FormatUtcDateTime(occurrence.Occurence_Date)),
+                new StyledTableRow("User", occurrence.User_Name),
+                new StyledTableRow("Application", occurrence.Application_Name ?? "not applicable")
             );
 
             var ctlEventData = new StyledTable
