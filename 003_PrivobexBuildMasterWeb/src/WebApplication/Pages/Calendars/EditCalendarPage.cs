@@ -10,7 +10,7 @@ using Privobex.Web.Controls.Layout;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
-using PrincipalPicker = Privobex.BuildMaster.Web.Controls.PrincipalPicker; // 001's picker
+using PrincipalPicker = Privobex.BuildMaster.Web.Controls.PrincipalPicker;
 
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Calendars
 {

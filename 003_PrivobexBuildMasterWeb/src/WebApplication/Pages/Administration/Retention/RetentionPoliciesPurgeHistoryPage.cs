@@ -15,7 +15,7 @@ using Privobex.Web.PageFree;
 
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 using ModalHyperLink = Privobex.Web.Controls.ModalHyperLink;
-using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable; // the table whose shims this page uses
+using StyledTable = Privobex.BuildMaster.Web.Controls.StyledTable;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Retention
 {
     [Tag(Tags.Configuration)]

@@ -20,7 +20,7 @@ using Privobex.Web.HttpArgs;
 using Privobex.Web.PageFree;
 
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
-using ExtensionEditor = Privobex.BuildMaster.Web.Controls.Extensions.ExtensionEditor; // 001's editors, not the library's
+using ExtensionEditor = Privobex.BuildMaster.Web.Controls.Extensions.ExtensionEditor; // not the library's ExtensionEditor
 using UserDirectoryEditor = Privobex.BuildMaster.Web.Controls.Extensions.UserDirectoryEditor;
 using InfoBox = Privobex.Web.Controls.InfoBox;
 using Tables = Privobex.BuildMaster.Data.Tables;
