@@ -3,7 +3,7 @@ using Privobex.Diagnostics;
 using System.Xml.Serialization;
 using Privobex.ComponentModel;
 using Privobex.Web.Controls.SimpleHtml;
-using Privobex.BuildMaster.Extensibility.Variables; // mended: the namespace is Privobex.BuildMaster.Extensibility.Variables in this version
+using Privobex.BuildMaster.Extensibility.Variables;
 
 namespace Privobex.BuildMaster.PlanEditor
 {

@@ -66,14 +66,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Providers
             if (providerType == null)
             {
                 ctlProviderEditorHost.Initialize(providerId, providerType);
-                this.Title = string.Format("Edit {0} {1} Provider", this.ctlProviderEditorHost.ProviderName, ProviderTypes.GetName(this.ctlProviderEditorHost.ProviderTypeCode)); // mended: the domain class itself
+                this.Title = string.Format("Edit {0} {1} Provider", this.ctlProviderEditorHost.ProviderName, ProviderTypes.GetName(this.ctlProviderEditorHost.ProviderTypeCode));
             }
             else
             {
                 ctlProviderEditorHost.Initialize(providerId, providerType);
                 // In create mode the type must carry ExtensionPropertiesAttribute, because its
                 // Name is read here without a null check.
-                this.Title = string.Format("Create New {0} {1} Provider", providerType.GetCustomAttribute<Privobex.BuildMaster.Extensibility.ExtensionPropertiesAttribute>().Name, ProviderTypes.GetName(this.ctlProviderEditorHost.ProviderTypeCode)); // mended: the domain class itself
+                this.Title = string.Format("Create New {0} {1} Provider", providerType.GetCustomAttribute<Privobex.BuildMaster.Extensibility.ExtensionPropertiesAttribute>().Name, ProviderTypes.GetName(this.ctlProviderEditorHost.ProviderTypeCode));
             }
 
             // The handler is attached after Initialize; it closes the pop-up and refreshes the

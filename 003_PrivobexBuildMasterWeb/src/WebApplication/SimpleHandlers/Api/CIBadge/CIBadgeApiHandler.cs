@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
 using Privobex.BuildMaster.ApiKeys;
-// mended: using Privobex.BuildMaster.ExtensionImpl; (no such namespace)
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
