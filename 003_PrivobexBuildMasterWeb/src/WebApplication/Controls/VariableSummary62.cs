@@ -88,8 +88,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 unusedPromptedVariables.RemoveWhere(t => variable.Name.Equals(t.VariableName));
 
                 //a variable defined on the variables page
-                var result2 = await GetRenderResultAsync(variable, allContext, renderers);
-                tblVariables.Rows.Add(CreateRow(variable, result, isManager, result2.Control, result2.HelpText));
+                var renderResult = await GetRenderResultAsync(variable, allContext, renderers);
+                tblVariables.Rows.Add(CreateRow(variable, result, isManager, renderResult.Control, renderResult.HelpText));
             }
 
             foreach (var unusedPromptedVariable in unusedPromptedVariables)
@@ -199,10 +199,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
 
         private sealed partial class PromptedVariableInfo
         {
-            private readonly ReleaseTemplateLoadResults templatelr;
-            public PromptedVariableInfo(ReleaseTemplateLoadResults tlr, TemplateVariable v)
+            private readonly ReleaseTemplateLoadResults template;
+            public PromptedVariableInfo(ReleaseTemplateLoadResults template, TemplateVariable v)
             {
-                this.templatelr = tlr;
+                this.template = template;
                 // Names without a leading @, % or $ get "$", so "Foo" becomes "$Foo" and matches
                 // the name form used by defined variables.
                 this.PrefixedVariableName = EnsurePrefix(v.Name);
@@ -211,8 +211,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
 
             public string PrefixedVariableName { get; }
             public RuntimeVariableName VariableName { get; }
-            public string TemplateName => this.templatelr.Name;
-            public RaftItemId TemplateId => this.templatelr.ReleaseTemplateId;
+            public string TemplateName => this.template.Name;
+            public RaftItemId TemplateId => this.template.ReleaseTemplateId;
 
             private static string EnsurePrefix(string v)
             {

@@ -90,22 +90,22 @@ namespace Privobex.Web.Controls
 
         protected override Dictionary<string, string> GetParameters()
         {
-            var params2 = new Dictionary<string,string>();
+            var parameters = new Dictionary<string,string>();
             // Booleans are written as bare JavaScript literals; strings below are already quoted.
-            params2.Add("AllowTagCreation",this.AllowTagCreation ? "true" : "false");
+            parameters.Add("AllowTagCreation",this.AllowTagCreation ? "true" : "false");
 
             if (!String.IsNullOrEmpty(this.DefaultText))
-                params2.Add("DefaultText", HttpUtility.JavaScriptStringEncode(this.DefaultText, true));
+                parameters.Add("DefaultText", HttpUtility.JavaScriptStringEncode(this.DefaultText, true));
 
             var fromTags = this.TagsValue;
             if (!String.IsNullOrEmpty(fromTags))
-                params2.Add("Tags", fromTags);
+                parameters.Add("Tags", fromTags);
 
             var fromSel = this.SelectedTagsValue;
             if (!String.IsNullOrEmpty(fromSel))
-                params2.Add("SelectedTagsValue", fromSel);
+                parameters.Add("SelectedTagsValue", fromSel);
 
-            return params2;
+            return parameters;
         }
     }
 }

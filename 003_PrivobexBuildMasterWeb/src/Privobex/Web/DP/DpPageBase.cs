@@ -359,7 +359,7 @@ namespace Privobex.Web.DP
         /// Keys are the prefix plus the property name; only top-level properties are scanned, and a
         /// duplicate key would throw.
         /// </summary>
-        private Dictionary<string, object> getComputeds(Type type, string declaryingTypeName = "", Dictionary<string, object> list = null)
+        private Dictionary<string, object> getComputeds(Type type, string declaringTypeName = "", Dictionary<string, object> list = null)
         {
             list = list ?? new Dictionary<string, object>();
 
@@ -369,7 +369,7 @@ namespace Privobex.Web.DP
                 if (computed != null)
                 {
                     list.Add(
-                        declaryingTypeName + property.Name,
+                        declaringTypeName + property.Name,
                         JavaScript.Literal("function(){" + computed.Expression + "}")
                     );
                 }
@@ -377,7 +377,7 @@ namespace Privobex.Web.DP
             return list;
         }
 
-        private Dictionary<string, object> getValidators(Type type, string declaryingTypeName = "", Dictionary<string, object> list = null)
+        private Dictionary<string, object> getValidators(Type type, string declaringTypeName = "", Dictionary<string, object> list = null)
         {
             list = list ?? new Dictionary<string, object>();
 
@@ -388,7 +388,7 @@ namespace Privobex.Web.DP
                 var d = DpUtil.GetJsonDpValidatorProps(property.GetCustomAttribute<DpValidateAttribute>(), property.PropertyType);
                 if (d.Any())
                 {
-                    list.Add(declaryingTypeName + property.Name, d);
+                    list.Add(declaringTypeName + property.Name, d);
                 }
             }
             return list;

@@ -120,7 +120,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.CIBadge
                 form.Remove("$ReleaseNumber");
                 form.Remove("$BuildNumber");
 
-                Data.Tables.Builds_Slim build2 = null;
+                Data.Tables.Builds_Slim selectedBuild = null;
                 if (form.Count > 0)
                 {
                     // Builds are tried newest first, so the most recent build meeting every
@@ -129,7 +129,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.CIBadge
                     {
                         if (await IsBuildMatchAsync(b, form))
                         {
-                            build2 = b;
+                            selectedBuild = b;
                             break;
                         }
                     }
@@ -138,20 +138,20 @@ namespace Privobex.BuildMaster.Web.WebApplication.SimpleHandlers.Api.CIBadge
                 {
                     // Without conditions the newest build by creation date is taken; builds is
                     // non-empty here, so Aggregate cannot throw.
-                    build2 = builds.Aggregate((b1, b2) => b1.CreatedOn_Date > b2.CreatedOn_Date ? b1 : b2);
+                    selectedBuild = builds.Aggregate((b1, b2) => b1.CreatedOn_Date > b2.CreatedOn_Date ? b1 : b2);
                 }
 
-                if (build2 == null)
+                if (selectedBuild == null)
                     return null;
 
-                var pipeline = PipelineCache.GetPipeline(build2.Application_Id, build2.Pipeline_Name);
+                var pipeline = PipelineCache.GetPipeline(selectedBuild.Application_Id, selectedBuild.Pipeline_Name);
                 // Badge status comes from the pipeline's first stage; a pipeline with no stages
                 // yields no execution.
                 var firstStageName = pipeline.Pipeline.Stages.FirstOrDefault()?.Name;
                 if (firstStageName == null)
                     return null;
 
-                var executions = await db.Builds_GetStageTargetExecutionsAsync(null, null, null, build2.Build_Id, firstStageName);
+                var executions = await db.Builds_GetStageTargetExecutionsAsync(null, null, null, selectedBuild.Build_Id, firstStageName);
 
                 if (executions.Count == 0)
                     return null;

@@ -307,11 +307,11 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
                     // Duplicate detection and the later keep-or-delete test both depend on
                     // ResolvedVariable equality. Two entries in the body that resolve to the same
                     // name and scope fail the whole request with 400.
-                    var inclusedVars = new HashSet<ResolvedVariable>();
+                    var includedVars = new HashSet<ResolvedVariable>();
                     foreach (var variable in vars)
                     {
                         var resolved = resolver.ResolveScopedVariable(variable);
-                        if (!inclusedVars.Add(resolved))
+                        if (!includedVars.Add(resolved))
                             throw new HandlerException(400, string.Format("Variable {0} was specified more than once for the same scope.", variable.Name));
 
                         // Each value is written as soon as it is resolved. A later duplicate or
@@ -331,7 +331,7 @@ namespace Privobex.Common.WebApplication.SimpleHandlers.Api.Variables
 
                         // A ResolvedVariable is built from the stored row so that it can be
                         // compared with the entries sent in the body.
-                        if (!inclusedVars.Contains(new ResolvedVariable(variable)))
+                        if (!includedVars.Contains(new ResolvedVariable(variable)))
                             varsToDelete.Add(variable.Variable_Id);
                     }
 
