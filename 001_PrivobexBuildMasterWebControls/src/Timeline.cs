@@ -57,7 +57,7 @@ namespace Privobex.BuildMaster.Web.Controls
         #region Fields
 
         private ClueTip _Item;
-        private ImageTextHyperLink _Item2;
+        private ImageTextHyperLink _ItemLink;
         private PlaceHolder _Description;
 
         /// <summary>
@@ -87,8 +87,8 @@ namespace Privobex.BuildMaster.Web.Controls
             {
                 // The copied link is a child control, so the previous one is removed before a new
                 // one is added, which keeps exactly one copy in Controls.
-                if (this._Item2 != null)
-                    this.Controls.Remove(this._Item2);
+                if (this._ItemLink != null)
+                    this.Controls.Remove(this._ItemLink);
 
                 this._Item = value;
 
@@ -96,14 +96,14 @@ namespace Privobex.BuildMaster.Web.Controls
                 {
                     // Text, Title and the tooltip script are not carried over, so the default
                     // rendering shows the bare icon link.
-                    this._Item2 = new ImageTextHyperLink()
+                    this._ItemLink = new ImageTextHyperLink()
                     {
                         ID = this._Item.ID,
                         NavigateUrl = this._Item.NavigateUrl,
                         ImageUrl = this._Item.ImageUrl,
                     };
 
-                    this.Controls.Add(this._Item2);
+                    this.Controls.Add(this._ItemLink);
                 }
             }
         }
@@ -173,7 +173,7 @@ namespace Privobex.BuildMaster.Web.Controls
             if (this.DisplayOldStyleClueTip)
                 this.Item.RenderControl(writer);
             else
-                this._Item2.RenderControl(writer);
+                this._ItemLink.RenderControl(writer);
 
             writer.Indent--;
             writer.Write("</div>");

@@ -175,13 +175,13 @@ namespace Privobex.BuildMaster.Web.Controls
             // first.
             if( this.Type == ValidationDataType.Integer || this.Type == ValidationDataType.Double )
             {
-                var myJan21 =
+                var keyPressScript =
                     this.Attributes[ "onkeypress" ] +
                     "var c = event.which || event.keyCode; return " +
                     ( ( this.Type == ValidationDataType.Integer ) ? "c <= 31 || (c >= 48 && c <= 57)" : "c <= 31 || c == 46 || (c >= 48 && c <= 57)" ) +
                     ";";
 
-                this.Attributes[ "onkeypress" ] = myJan21;
+                this.Attributes[ "onkeypress" ] = keyPressScript;
             }
 
             base.AddAttributesToRender( writer );

@@ -29,10 +29,10 @@ namespace Privobex.BuildMaster.Web.Controls.Charting
         {
             // A comma goes before every series but the first, so the script array never gets a
             // trailing comma.
-            bool writeDelimeter = false;
+            bool writeSeriesDelimiter = false;
             foreach (var series in this.SeriesList)
             {
-                if (writeDelimeter) { writer.Write(','); }
+                if (writeSeriesDelimiter) { writer.Write(','); }
 
                 writer.WriteLine("{");
                 // The label is encoded so quotes or line breaks in it cannot end the script string
@@ -42,11 +42,11 @@ namespace Privobex.BuildMaster.Web.Controls.Charting
                 writer.WriteLine("data: {");
 
                 writer.Write("  x: [");
-                bool writeDelimeter2 = false;
+                bool writeItemDelimiter = false;
                 // A null data sequence is written as an empty array.
                 foreach (object item in series.DataX ?? new object[0])
                 {
-                    if (writeDelimeter2) { writer.Write(','); }
+                    if (writeItemDelimiter) { writer.Write(','); }
                     // Strings are quoted and encoded, dates become script Date objects and booleans
                     // script literals; any other item is written as its text form, unquoted.
                     if (item is string) { writer.Write("\"{0}\"", HttpUtility.JavaScriptStringEncode((string)item)); }
@@ -54,18 +54,18 @@ namespace Privobex.BuildMaster.Web.Controls.Charting
                     else if (item is bool) { writer.Write((bool)item ? "true" : "false"); }
                     else { writer.Write(item); }
 
-                    writeDelimeter2 = true;
+                    writeItemDelimiter = true;
                 }
                 writer.WriteLine("],");
 
                 writer.Write("  y: [");
-                writeDelimeter2 = false;
+                writeItemDelimiter = false;
                 foreach (object item in series.DataY ?? new object[0])
                 {
-                    if (writeDelimeter2) { writer.Write(','); }
+                    if (writeItemDelimiter) { writer.Write(','); }
                     if (item is string) { writer.Write("\"{0}\"", HttpUtility.JavaScriptStringEncode((string)item)); } else { writer.Write(item); }
 
-                    writeDelimeter2 = true;
+                    writeItemDelimiter = true;
                 }
                 writer.WriteLine("]");
 
@@ -73,7 +73,7 @@ namespace Privobex.BuildMaster.Web.Controls.Charting
                 // braces are written literally.
                 writer.WriteLine("}}");
 
-                writeDelimeter = true;
+                writeSeriesDelimiter = true;
             }
         }
         /// <summary>

@@ -24,7 +24,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
         /// <summary>
         /// Set only by the base getter of DisplayLogCommandLineArgumentsCheckBox.
         /// </summary>
-        private bool uninclused;
+        private bool baseGetterRead;
 
         /// <summary>
         /// Gets a value indicating whether the "Log Full Command Line/Arguments" checkbox should be shown, which defaults
@@ -32,20 +32,20 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
         /// </summary>
         public virtual bool DisplayLogCommandLineArgumentsCheckBox
         {
-            get { this.uninclused = true; return true; }
+            get { this.baseGetterRead = true; return true; }
         }
 
         public bool? DisplayLogCommandLineArgumentsCheckBox2
         {
             get
             {
-                // The getter is read for its side effect on uninclused; the value itself is not
+                // The getter is read for its side effect on baseGetterRead; the value itself is not
                 // used.
                 var x = this.DisplayLogCommandLineArgumentsCheckBox;
 
                 // An override that never calls the base getter leaves the flag unset and gives
                 // false; otherwise the result is null.
-                if (!this.uninclused)
+                if (!this.baseGetterRead)
                     return false;
                 else
                     return (bool?)null;

@@ -6,12 +6,12 @@ namespace Privobex.BuildMaster.Web.Controls.Plans
 {
     public sealed class FilePathArgumentEditor : OperationArgumentEditor
     {
-        private readonly bool incluseFiles;
+        private readonly bool includeFiles;
         public FilePathArgumentEditor(PropertyInfo prop)
             : base(prop)
         {
             // Read once at construction. Without the attribute, only folders are browsed.
-            this.incluseFiles = prop.GetCustomAttribute<FilePathEditorAttribute>()?.IncludeFiles ?? false;
+            this.includeFiles = prop.GetCustomAttribute<FilePathEditorAttribute>()?.IncludeFiles ?? false;
         }
 
         protected override ISimpleControl BuildEditorHtml()
@@ -21,7 +21,7 @@ namespace Privobex.BuildMaster.Web.Controls.Plans
                 Attributes =
                 {
                     { "type", "text" },
-                    { "data-bind", string.Format("planargvalue: {0}, filebrowser: {{ files: {1} }}", this.Property.Name, this.incluseFiles ? "true" : "false") }
+                    { "data-bind", string.Format("planargvalue: {0}, filebrowser: {{ files: {1} }}", this.Property.Name, this.includeFiles ? "true" : "false") }
                 }
             };
         }

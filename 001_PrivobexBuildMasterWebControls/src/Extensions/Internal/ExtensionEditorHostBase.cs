@@ -43,7 +43,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
         /// <summary>
         /// Decides whether OnLoad fills in default values or binds an existing instance.
         /// </summary>
-        private bool initializednew;
+        private bool initializedNew;
         private InfoBox ctlInfoBox;
 
         public event EventHandler<ExtensionSavedEventArgs<T>> ExtensionSaved;
@@ -101,7 +101,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
 
             // Must be set before Initialize, which fixes the button text and runs the create
             // check.
-            this.initializednew = true;
+            this.initializedNew = true;
 
             this.Initialize(default(T), null, extensionType);
             // A type with no persisted properties, no custom editor, and not a variable, event
@@ -129,7 +129,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
             if (string.IsNullOrEmpty(extensionXml))
                 throw new ArgumentNullException("extensionXml");
 
-            this.initializednew = false;
+            this.initializedNew = false;
             this.Initialize(default(T), extensionXml, null);
         }
         /// <summary>
@@ -142,7 +142,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
             if (extension == null)
                 throw new ArgumentNullException("extension");
 
-            this.initializednew = false;
+            this.initializedNew = false;
             this.Initialize(extension, null, null);
         }
 
@@ -217,7 +217,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
             // posted form.
             if (!this.Page.IsPostBack)
             {
-                if (this.initializednew)
+                if (this.initializedNew)
                     this.ExtensionEditor.InitializeDefaultValues();
                 else
                     this.ExtensionEditor.BindToForm(this.Extension);
@@ -348,14 +348,14 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
             this.EnsureChildControls();
 
             // This check runs on every request. Its message is shown, but it does not stop saving.
-            var valargs2 = this.ExtensionEditor.DoValidateBeforeCreate(this.ExtensionType);
-            if (valargs2.ValidLevel == ValidationLevel.Error)
+            var createValidation = this.ExtensionEditor.DoValidateBeforeCreate(this.ExtensionType);
+            if (createValidation.ValidLevel == ValidationLevel.Error)
             {
-                this.SetInfoBoxMessage(InfoBoxType.Error, "<p>An error occurred.</p><p>" + HttpUtility.HtmlEncode(valargs2.Message) + "</p><p>This must be corrected before continuing.</p>");
+                this.SetInfoBoxMessage(InfoBoxType.Error, "<p>An error occurred.</p><p>" + HttpUtility.HtmlEncode(createValidation.Message) + "</p><p>This must be corrected before continuing.</p>");
             }
-            else if (valargs2.ValidLevel == ValidationLevel.Warning)
+            else if (createValidation.ValidLevel == ValidationLevel.Warning)
             {
-                this.SetInfoBoxMessage(InfoBoxType.Warning, "<p>" +  HttpUtility.HtmlEncode(valargs2.Message) + "</p><p>This may result in errors.</p>");
+                this.SetInfoBoxMessage(InfoBoxType.Warning, "<p>" +  HttpUtility.HtmlEncode(createValidation.Message) + "</p><p>This may result in errors.</p>");
             }
         }
         /// <summary>
