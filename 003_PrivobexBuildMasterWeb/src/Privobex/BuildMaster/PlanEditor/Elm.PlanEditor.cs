@@ -351,7 +351,7 @@ namespace Privobex.BuildMaster.PlanEditor
 
                 yield return new TsLibraryStatement()
                 {
-                    StatementType = "ActionStatement",
+                    StatementType = TsStatementType.ActionStatement,
                     ActionName = qname.ToString(),
                     Tags = component.Tags,
                     ShortDescription = component.Name,
@@ -450,27 +450,27 @@ namespace Privobex.BuildMaster.PlanEditor
             Predicate predicate = null;
             // PredicateType must be one of the exact, case-sensitive names that the From methods
             // write; anything else throws.
-            if (PredicateType == "AndPredicate")
+            if (PredicateType == TsPredicateType.AndPredicate)
             {
                 predicate = this.ToAndPredicate();
             }
-            else if (PredicateType == "EqualityPredicate")
+            else if (PredicateType == TsPredicateType.EqualityPredicate)
             {
                 predicate = this.ToEqualityPredicate();
             }
-            else if (PredicateType == "InequalityPredicate")
+            else if (PredicateType == TsPredicateType.InequalityPredicate)
             {
                 predicate = this.ToInequalityPredicate();
             }
-            else if (PredicateType == "NotPredicate")
+            else if (PredicateType == TsPredicateType.NotPredicate)
             {
                 predicate = this.ToNotPredicate();
             }
-            else if (PredicateType == "OrPredicate")
+            else if (PredicateType == TsPredicateType.OrPredicate)
             {
                 predicate = this.ToOrPredicate();
             }
-            else if (PredicateType == "TruePredicate")
+            else if (PredicateType == TsPredicateType.TruePredicate)
             {
                 predicate = this.ToTruePredicate();
             }
@@ -498,7 +498,7 @@ namespace Privobex.BuildMaster.PlanEditor
         {
             return new TsPredicate()
             {
-                PredicateType = "AndPredicate",
+                PredicateType = TsPredicateType.AndPredicate,
                 Predicates = TsPredicate.GetValues(predicate.Values)
             };
         }
@@ -510,7 +510,7 @@ namespace Privobex.BuildMaster.PlanEditor
         {
             return new TsPredicate()
             {
-                PredicateType = "EqualityPredicate",
+                PredicateType = TsPredicateType.EqualityPredicate,
                 Value1 = predicate.Value1,
                 Value2 = predicate.Value2
             };
@@ -523,7 +523,7 @@ namespace Privobex.BuildMaster.PlanEditor
         {
             return new TsPredicate()
             {
-                PredicateType = "InequalityPredicate",
+                PredicateType = TsPredicateType.InequalityPredicate,
                 Value1 = predicate.Value1,
                 Value2 = predicate.Value2
             };
@@ -541,7 +541,7 @@ namespace Privobex.BuildMaster.PlanEditor
         private static TsPredicate FromNotPredicate(NotPredicate predicate)
         {
             // A Not node is always sent to the client as a one-element Predicates list.
-            return new TsPredicate() { PredicateType = "NotPredicate", Predicates = new[] { TsPredicate.FromPredicate(predicate.Value) } };
+            return new TsPredicate() { PredicateType = TsPredicateType.NotPredicate, Predicates = new[] { TsPredicate.FromPredicate(predicate.Value) } };
         }
         private Predicate ToOrPredicate()
         {
@@ -559,7 +559,7 @@ namespace Privobex.BuildMaster.PlanEditor
         {
             return new TsPredicate()
             {
-                PredicateType = "OrPredicate",
+                PredicateType = TsPredicateType.OrPredicate,
                 Predicates = TsPredicate.GetValues(predicate.Values)
             };
         }
@@ -571,7 +571,7 @@ namespace Privobex.BuildMaster.PlanEditor
         {
             return new TsPredicate()
             {
-                PredicateType = "TruePredicate",
+                PredicateType = TsPredicateType.TruePredicate,
                 Value1 = predicate.Value
             };
         }
