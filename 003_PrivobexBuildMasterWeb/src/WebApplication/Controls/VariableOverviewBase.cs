@@ -227,8 +227,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
             {
                 // A text box is required only when the declaration has no default, so an empty
                 // entry can fall back to that default.
-                var textSetter = new Privobex.Web.Controls.ValidatingTextBox { Required = string.IsNullOrEmpty(defaultValue), Text = value, DefaultText = defaultValue, Width = 225 };
-                return textSetter;
+                return new Privobex.Web.Controls.ValidatingTextBox { Required = string.IsNullOrEmpty(defaultValue), Text = value, DefaultText = defaultValue, Width = 225 };
             }
         }
         private static void BindToSetter<TVariable>(TVariable variable, IVariableSetter<TVariable> setter, string value, string defaultValue) where TVariable : VariableBase
