@@ -48,7 +48,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                 if (!this.baseGetterRead)
                     return false;
                 else
-                    return (bool?)null;
+                    return null;
             }
         }
 
