@@ -26,11 +26,11 @@ namespace Privobex.BuildMaster.Web.WebApplication
         {
             get
             {
-                bool temp;
+                bool parsed;
                 // A missing or unparsable value reads as false.
-                if (!bool.TryParse(i.ReadValue("IntegratedAuthenticationEnabled"), out temp))
+                if (!bool.TryParse(i.ReadValue("IntegratedAuthenticationEnabled"), out parsed))
                     return false;
-                return temp;
+                return parsed;
             }
             set { i.WriteValue("IntegratedAuthenticationEnabled", value.ToString()); }
         }
@@ -60,10 +60,10 @@ namespace Privobex.BuildMaster.Web.WebApplication
         {
             get
             {
-                bool temp;
-                // When TryParse fails it leaves temp false, so bad or missing text reads as false.
-                bool.TryParse(i.ReadValue("IgnoreServiceWarning"), out temp);
-                return temp;
+                bool parsed;
+                // When TryParse fails it leaves parsed false, so bad or missing text reads as false.
+                bool.TryParse(i.ReadValue("IgnoreServiceWarning"), out parsed);
+                return parsed;
             }
             set { i.WriteValue("IgnoreServiceWarning", value.ToString()); }
         }
@@ -72,9 +72,9 @@ namespace Privobex.BuildMaster.Web.WebApplication
         {
             get
             {
-                bool temp;
-                bool.TryParse(i.ReadValue("HasLoggedIn"), out temp);
-                return temp;
+                bool parsed;
+                bool.TryParse(i.ReadValue("HasLoggedIn"), out parsed);
+                return parsed;
             }
             set { i.WriteValue("HasLoggedIn", value.ToString()); }
         }
@@ -83,9 +83,9 @@ namespace Privobex.BuildMaster.Web.WebApplication
         {
             get
             {
-                bool temp;
-                bool.TryParse(i.ReadValue("ReleaseNumberValidation"), out temp);
-                return temp;
+                bool parsed;
+                bool.TryParse(i.ReadValue("ReleaseNumberValidation"), out parsed);
+                return parsed;
             }
             set { i.WriteValue("ReleaseNumberValidation", value.ToString()); }
         }

@@ -416,9 +416,9 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                     var envNums = new List<int>();
                     foreach (string step in steps)
                     {
-                        int num;
-                        if (int.TryParse(step, out num))
-                            envNums.Add(num);
+                        int envNum;
+                        if (int.TryParse(step, out envNum))
+                            envNums.Add(envNum);
                     }
 
                     recipeWorkflow.WorkflowSteps = envNums.ToArray();

@@ -65,14 +65,14 @@ internal sealed class RegisterServerHandler : SimpleHandler
                 serverName = serverName.Substring(0, 45);
 
             var nameRegex = new Regex("^" + Regex.Escape(serverName) + " \\((?<1>[0-9]+)\\)$", RegexOptions.CultureInvariant | RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase);
-            int num = servers
+            int nextNumber = servers
                 .Select(s => nameRegex.Match(s.Server_Name))
                 .Where(m => m.Success)
                 .Select(m => int.Parse(m.Groups[1].Value))
                 .Concat(new[] { 1 })
                 .Max() + 1;
 
-            serverName = serverName + " (" + num + ")";
+            serverName = serverName + " (" + nextNumber + ")";
         }
 
         Privobex.BuildMaster.Extensibility.Agents.BuildMasterAgent agent;
