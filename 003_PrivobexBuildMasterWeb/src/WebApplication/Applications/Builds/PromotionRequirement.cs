@@ -37,7 +37,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
             this.build = StoredProcs.Builds_GetBuild(this.ApplicationId, this.ReleaseNumber, this.BuildNumber).ExecuteDataRow();
             // The requirement is looked up through the build's workflow, so the build row must
             // exist; a missing build fails here.
-            this.promotionRequirement = StoredProcs.PromotionRequirements_GetPromotionRequirement((int)this.build["Workflow_Id"], this.EnvironmentId, (int)this.PromotionRequirementSeq).ExecuteDataRow();
+            this.promotionRequirement = StoredProcs.PromotionRequirements_GetPromotionRequirement((int)this.build["Workflow_Id"], this.EnvironmentId, this.PromotionRequirementSeq).ExecuteDataRow();
 
             this.Title = this.promotionRequirement["PromotionRequirement_Name"].ToString();
 

@@ -216,7 +216,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
             btnInherit.Click += (s, e) =>
             {
                 StoredProcs.Plans_UpdatePlanActionGroup(
-                    (int)this.PlanActionGroupId,
+                    this.PlanActionGroupId,
                     YN.No,
                     null,
                     null,
