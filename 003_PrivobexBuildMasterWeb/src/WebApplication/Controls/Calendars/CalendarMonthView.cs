@@ -135,8 +135,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Calendars
             int firstWeekOffset = ((int)this.Range.Start.DayOfWeek - (int)FirstDayOfWeek + DaysInWeek) % DaysInWeek;
 
             return Enumerable.Range(0, (firstWeekOffset + DateTime.DaysInMonth(range.Start.Year, range.Start.Month) + DaysInWeek - 1) / DaysInWeek)
-                .SelectMany(week => Enumerable.Range(0, 7), (week, day) => new { week, day })
-                .Select(a => new { a, index = a.week * 7 + a.day })
+                .SelectMany(week => Enumerable.Range(0, DaysInWeek), (week, day) => new { week, day })
+                .Select(a => new { a, index = a.week * DaysInWeek + a.day })
                 .Select(a => new { a, date = range.Start.Date.AddDays(-1 * firstWeekOffset + a.index) })
                 .Select(a => new DateEntryInfo(a.a.a.week, a.a.a.day, a.date))
                 .ToList();
