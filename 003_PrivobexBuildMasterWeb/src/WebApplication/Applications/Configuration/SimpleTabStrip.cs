@@ -283,7 +283,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 
         #endregion
 
-        #region Downrag
+        #region Rendering
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
