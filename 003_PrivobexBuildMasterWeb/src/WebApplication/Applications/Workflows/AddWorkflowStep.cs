@@ -70,11 +70,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Workflows
                     usedEnvironmentIds.Add((int)step["Environment_Id"]);
                 }
 
-                foreach (DataRow e1 in StoredProcs.Environments_GetEnvironments(null).ExecuteDataTable().Rows)
+                foreach (DataRow environment in StoredProcs.Environments_GetEnvironments(null).ExecuteDataTable().Rows)
                 {
-                    if (!usedEnvironmentIds.Contains((int)e1["Environment_Id"]))
+                    if (!usedEnvironmentIds.Contains((int)environment["Environment_Id"]))
                     {
-                        ddlEnvironments.Items.Add(new ListItem((string)e1["Environment_Name"], e1["Environment_Id"].ToString()));
+                        ddlEnvironments.Items.Add(new ListItem((string)environment["Environment_Name"], environment["Environment_Id"].ToString()));
                     }
                 }
 
