@@ -25,15 +25,15 @@ public sealed class CreateReleaseEventListener : PipelineEventListener
         var long1 = new RichDescription();
         if (string.IsNullOrEmpty(this.NewReleaseNumberPattern))
         {
-            long1.AppendContent((object)"based on current release");
+            long1.AppendContent("based on current release");
         }
         else
         {
             if (!string.IsNullOrEmpty(this.ApplicationName))
-                long1.AppendContent((object)"in application  ", (object)new ApplicationHilite(this.ApplicationName));
-            long1.AppendContent((object)" using pipeline ", (object)new Hilite(this.NewReleasePipeline), (object)" based on pattern ", (object)new Hilite(this.NewReleaseNumberPattern));
+                long1.AppendContent("in application  ", new ApplicationHilite(this.ApplicationName));
+            long1.AppendContent(" using pipeline ", new Hilite(this.NewReleasePipeline), " based on pattern ", new Hilite(this.NewReleaseNumberPattern));
         }
-        return new ExtendedRichDescription(new RichDescription((object)"Create New Release"), long1);
+        return new ExtendedRichDescription(new RichDescription("Create New Release"), long1);
     }
 
     public override async Task EventOccurredAsync(PipelineEventInfo info)

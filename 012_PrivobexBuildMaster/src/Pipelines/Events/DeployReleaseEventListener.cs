@@ -15,7 +15,7 @@ public sealed class DeployReleaseEventListener : PipelineEventListener
 
     public string? Comments { get; set; }
 
-    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription((object)"Set status to ", (object)new Hilite(this.Reject ? "Rejected" : "Deployed")), new RichDescription((object)("Marks this build " + (this.Reject ? "as rejected." : "and release as deployed."))));
+    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription("Set status to ", new Hilite(this.Reject ? "Rejected" : "Deployed")), new RichDescription("Marks this build " + (this.Reject ? "as rejected." : "and release as deployed.")));
 
     /// <summary>
     /// Deploying marks the build and its release as deployed, as the description says. Rejecting

@@ -22,5 +22,5 @@ public sealed class GitTagEventListener : RunStatementEventListener
         [nameof (Tag)] = AH.CoalesceString(this.Tag, "$ReleaseNumber")
     });
 
-    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription((object)"Tag Release in Git"));
+    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription("Tag Release in Git"));
 }

@@ -14,7 +14,7 @@ public abstract class IssueTrackerProjectEventListener : PipelineEventListener
 {
     public string? ResourceName { get; set; }
 
-    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription((object)("Close Version on " + this.ResourceName)));
+    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription("Close Version on " + this.ResourceName));
 
     public sealed override Task EventOccurredAsync(PipelineEventInfo info)
     {

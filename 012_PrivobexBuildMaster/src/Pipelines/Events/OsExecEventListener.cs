@@ -26,5 +26,5 @@ public sealed class OsExecEventListener : RunStatementEventListener
     /// <summary>
     /// The full script is shown after the prefix, so long scripts make long descriptions.
     /// </summary>
-    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription((object)"Execute OtterScript starting with: ", (object)this.OtterScript));
+    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription("Execute OtterScript starting with: ", this.OtterScript));
 }

@@ -23,13 +23,13 @@ namespace Privobex.BuildMaster.Pipelines.Events
     /// </summary>
     public IList<string> PipelineStageNames
     {
-      get => (IList<string>) this.pipelineStageNames;
+      get => this.pipelineStageNames;
       set
       {
         this.pipelineStageNames.Clear();
         if (value == null || value.Count == 0 || value.Count == 1 && string.IsNullOrEmpty(value[0]))
           return;
-        this.pipelineStageNames.AddRange((IEnumerable<string>) value);
+        this.pipelineStageNames.AddRange(value);
       }
     }
 
@@ -60,7 +60,7 @@ namespace Privobex.BuildMaster.Pipelines.Events
         JsonSerializer serializer)
       {
         if (reader.TokenType != JsonToken.StartObject)
-          return (PipelineEventListener) null;
+          return null;
         JObject jobject = JObject.Load(reader);
         string typeName = jobject.Property("Type").Value.ToString();
         // Looks up the type by name in this assembly's event namespace. An unknown name throws; a
@@ -68,7 +68,7 @@ namespace Privobex.BuildMaster.Pipelines.Events
         PipelineEventListener instance = (PipelineEventListener) Activator.CreateInstance(typeof (PipelineEventListener).Assembly.GetType("Privobex.BuildMaster.Pipelines.Events." + typeName) ?? throw new InvalidOperationException("Unknown type: " + typeName));
         // Fills the instance from the same JSON, so the properties are bound onto the concrete
         // type.
-        serializer.Populate(jobject.CreateReader(), (object) instance);
+        serializer.Populate(jobject.CreateReader(), instance);
         return instance;
       }
 

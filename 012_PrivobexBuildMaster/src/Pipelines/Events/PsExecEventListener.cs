@@ -16,7 +16,7 @@ namespace Privobex.BuildMaster.Pipelines.Events
     /// <summary>
     /// The stored script goes in as the Text argument. FromOtterScript reads the same key back.
     /// </summary>
-    public override Statement ToStatement() => (Statement) new ActionStatement(new QualifiedName("PsExec"), (IReadOnlyDictionary<string, string>) new Dictionary<string, string>()
+    public override Statement ToStatement() => new ActionStatement(new QualifiedName("PsExec"), new Dictionary<string, string>()
     {
       {
         "Text",
@@ -24,6 +24,6 @@ namespace Privobex.BuildMaster.Pipelines.Events
       }
     });
 
-    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription((object)"Execute PowerShell starting with: ", (object)this.PsScript));
+    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription("Execute PowerShell starting with: ", this.PsScript));
   }
 }

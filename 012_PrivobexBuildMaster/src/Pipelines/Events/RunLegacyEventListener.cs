@@ -15,7 +15,7 @@ namespace Privobex.BuildMaster.Pipelines.Events
   {
     public string PersistedConfigurationXml { [return: NotNull] get; set; }
 
-    public override Statement ToStatement() => (Statement) new ActionStatement(new QualifiedName("Execute-BuildMasterEventListener", "BuildMaster"), (IReadOnlyDictionary<string, string>) new Dictionary<string, string>()
+    public override Statement ToStatement() => new ActionStatement(new QualifiedName("Execute-BuildMasterEventListener", "BuildMaster"), new Dictionary<string, string>()
     {
       {
         nameof (PersistedConfigurationXml),

@@ -39,5 +39,5 @@ public sealed class SendEmailEventListener : RunStatementEventListener
         }
     });
 
-    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription((object)"Send Email"), new RichDescription((object)"to ", (object)new Hilite(this.To), (object)" with subject ", (object)new Hilite(this.Subject)));
+    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription("Send Email"), new RichDescription("to ", new Hilite(this.To), " with subject ", new Hilite(this.Subject)));
 }

@@ -42,5 +42,5 @@ public sealed class SetVariableEventListener : RunStatementEventListener
     /// <summary>
     /// Shown with a $ prefix whichever mode is chosen.
     /// </summary>
-    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription((object)"Set $", (object)new Hilite(this.Name), (object)"=", (object)new Hilite(this.Value)));
+    public override ExtendedRichDescription GetDescription() => new ExtendedRichDescription(new RichDescription("Set $", new Hilite(this.Name), "=", new Hilite(this.Value)));
 }

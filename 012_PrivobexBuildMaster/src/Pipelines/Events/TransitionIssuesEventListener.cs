@@ -3,8 +3,6 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Data.Tables;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.Documentation;
-using Privobex.ExecutionEngine.Variables;
-using Privobex.Extensibility.Credentials;
 using Privobex.Extensibility.IssueTrackers;
 
 namespace Privobex.BuildMaster.Pipelines.Events;
@@ -40,7 +38,7 @@ public sealed class TransitionIssuesEventListener : IssueTrackerProjectEventList
         // resolve against those.
         BuildMasterVariableEvaluationContext variableContext = new(new Privobex.BuildMaster.Extensibility.SimpleBuildMasterContext(null, info.BuildInfo.Application_Id, null, null, null, null, null, info.BuildInfo.Release_Id, info.BuildInfo.Build_Id));
         IssuesEnumerationContext context = new IssuesEnumerationContext(
-          await issueTracker.CreateQueryFilterAsync((IVariableEvaluationContext) variableContext).ConfigureAwait(false), (ICredentialResolutionContext) variableContext);
-        await issueTracker.TransitionIssuesAsync(this.FromStatus, this.ToStatus, this.Comment, (IIssuesEnumerationContext) context);
+          await issueTracker.CreateQueryFilterAsync(variableContext).ConfigureAwait(false), variableContext);
+        await issueTracker.TransitionIssuesAsync(this.FromStatus, this.ToStatus, this.Comment, context);
     }
 }
