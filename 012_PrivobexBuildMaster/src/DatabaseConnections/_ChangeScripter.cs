@@ -274,9 +274,9 @@ namespace Privobex.BuildMaster.DatabaseConnections
 
             // Startup.Run is NoInlining so the JIT does not compile Main together with code that
             // needs embedded assemblies before LoadAssemblies has run.
-            var runMethod2 = runType.DefineMethod("Run", MethodAttributes.Static | MethodAttributes.Public, CallingConventions.Standard, typeof(int), new Type[] { typeof(string[]) });
-            runMethod2.SetImplementationFlags(MethodImplAttributes.NoInlining);
-            il = runMethod2.GetILGenerator();
+            var startupRunMethod = runType.DefineMethod("Run", MethodAttributes.Static | MethodAttributes.Public, CallingConventions.Standard, typeof(int), new Type[] { typeof(string[]) });
+            startupRunMethod.SetImplementationFlags(MethodImplAttributes.NoInlining);
+            il = startupRunMethod.GetILGenerator();
             il.Emit(OpCodes.Ldarg_0);
             il.Emit(OpCodes.Call, runMethod);
             il.Emit(OpCodes.Ret);
@@ -286,7 +286,7 @@ namespace Privobex.BuildMaster.DatabaseConnections
             // Main must load the embedded assemblies first; Program's base type lives in them.
             il.Emit(OpCodes.Call, loadAssembliesMethod);
             il.Emit(OpCodes.Ldarg_0);
-            il.Emit(OpCodes.Call, runMethod2);
+            il.Emit(OpCodes.Call, startupRunMethod);
             il.Emit(OpCodes.Ret);
 
             // The resource name ChangeScripts must match what the updater program reads at run

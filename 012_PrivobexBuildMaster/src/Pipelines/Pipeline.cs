@@ -476,21 +476,21 @@ public sealed partial class Pipeline
                     // Any listener that is not an ExecutionCompletedEventListener gets a success
                     // copy. An ExecutionCompletedEventListener gets one only when its
                     // NotifyOnSuccess property reads true. Every listener always gets the failure
-                    // copy at line 424, so one legacy listener can become two.
+                    // copy below, so one legacy listener can become two.
                     if (elType.Name != "ExecutionCompletedEventListener" || (elType.GetProperty("NotifyOnSuccess")?.GetValue(el) as bool?) == true)
                     {
-                        var transferEventListener = new RunLegacyEventListener();
-                        transferEventListener.PipelineStageNames.Add(stage.Name);
-                        transferEventListener.Event = PipelineEvent.AfterSuccessfulExecution;
-                        transferEventListener.PersistedConfigurationXml = Persistence.SerializeToPersistedObjectXml(el);
-                        this.EventListeners.Add(transferEventListener);
+                        var successListener = new RunLegacyEventListener();
+                        successListener.PipelineStageNames.Add(stage.Name);
+                        successListener.Event = PipelineEvent.AfterSuccessfulExecution;
+                        successListener.PersistedConfigurationXml = Persistence.SerializeToPersistedObjectXml(el);
+                        this.EventListeners.Add(successListener);
                     }
 
-                    var transferEventListener2 = new RunLegacyEventListener();
-                    transferEventListener2.PipelineStageNames.Add(stage.Name);
-                    transferEventListener2.Event = PipelineEvent.AfterFailedExecution;
-                    transferEventListener2.PersistedConfigurationXml = Persistence.SerializeToPersistedObjectXml(el);
-                    this.EventListeners.Add(transferEventListener2);
+                    var failureListener = new RunLegacyEventListener();
+                    failureListener.PipelineStageNames.Add(stage.Name);
+                    failureListener.Event = PipelineEvent.AfterFailedExecution;
+                    failureListener.PersistedConfigurationXml = Persistence.SerializeToPersistedObjectXml(el);
+                    this.EventListeners.Add(failureListener);
                 }
             }
             stage.PostDeploymentEventListeners = [];

@@ -22,18 +22,18 @@ public sealed class CreateReleaseEventListener : PipelineEventListener
 
     public override ExtendedRichDescription GetDescription()
     {
-        var long1 = new RichDescription();
+        var longDescription = new RichDescription();
         if (string.IsNullOrEmpty(this.NewReleaseNumberPattern))
         {
-            long1.AppendContent("based on current release");
+            longDescription.AppendContent("based on current release");
         }
         else
         {
             if (!string.IsNullOrEmpty(this.ApplicationName))
-                long1.AppendContent("in application  ", new ApplicationHilite(this.ApplicationName));
-            long1.AppendContent(" using pipeline ", new Hilite(this.NewReleasePipeline), " based on pattern ", new Hilite(this.NewReleaseNumberPattern));
+                longDescription.AppendContent("in application  ", new ApplicationHilite(this.ApplicationName));
+            longDescription.AppendContent(" using pipeline ", new Hilite(this.NewReleasePipeline), " based on pattern ", new Hilite(this.NewReleaseNumberPattern));
         }
-        return new ExtendedRichDescription(new RichDescription("Create New Release"), long1);
+        return new ExtendedRichDescription(new RichDescription("Create New Release"), longDescription);
     }
 
     public override async Task EventOccurredAsync(PipelineEventInfo info)

@@ -24,9 +24,9 @@ public sealed class TransitionIssuesEventListener : IssueTrackerProjectEventList
     {
         // Both fragments are empty when unset, so the text reads like "Change Issue Status  to
         // Closed." with no source status.
-        var str1 = string.IsNullOrEmpty(this.ResourceName) ? "" : " on " + this.ResourceName + " ";
-        var str2 = string.IsNullOrEmpty(this.FromStatus) ? "" : " from " + this.FromStatus + " ";
-        return new ExtendedRichDescription(new RichDescription($"Change Issue Status {str2} to {this.ToStatus}{str1}."));
+        var onResource = string.IsNullOrEmpty(this.ResourceName) ? "" : " on " + this.ResourceName + " ";
+        var fromStatus = string.IsNullOrEmpty(this.FromStatus) ? "" : " from " + this.FromStatus + " ";
+        return new ExtendedRichDescription(new RichDescription($"Change Issue Status {fromStatus} to {this.ToStatus}{onResource}."));
     }
 
     public async override Task EventOccurredAsync(
