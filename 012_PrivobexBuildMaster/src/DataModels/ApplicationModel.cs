@@ -122,7 +122,7 @@ public sealed partial class ApplicationModel
         // stored procedure as they are; only the extension configuration XML carries the new
         // values.
         this.Db.Applications_EditApplication(
-            // mended: this data layer's procedure names its parameters after the columns and has no template, branch or variables columns
+            // this data layer's procedure names its parameters after the columns and has no template, branch or variables columns
             Application_Id: this.Application.Application_Id,
             Application_Name: this.Application.Application_Name,
             Application_Description: this.Application.Application_Description,

@@ -33,7 +33,7 @@ public sealed class AutomatedChecks
     /// True when any check is set: a test requirement other than None, closed issues, at least one
     /// status, non-empty variables, or either package flag.
     /// </summary>
-    public bool HasAutomatedChecks => this.Tests != UnitTestRequirements.NotRequired || this.Issues.Closed || this.Issues.Statuses.Count > 0 || !string.IsNullOrEmpty(this.Variables) || this.PackageOpenIssues || this.PackageUnstable; // mended: this version names no requirement None
+    public bool HasAutomatedChecks => this.Tests != UnitTestRequirements.NotRequired || this.Issues.Closed || this.Issues.Statuses.Count > 0 || !string.IsNullOrEmpty(this.Variables) || this.PackageOpenIssues || this.PackageUnstable; // this version names no requirement None
 
     public bool PackageOpenIssues { get; set; } = false;
 

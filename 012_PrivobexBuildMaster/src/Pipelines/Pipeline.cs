@@ -400,7 +400,7 @@ public sealed partial class Pipeline
                 {
                     // If any of the gates treats inconclusive as failure, the stricter
                     // Inconclusive setting wins for the whole stage.
-                    stage.Gate.AutomatedChecks.Tests = unitTestGates.Any(u => u.InconclusiveIsFailure) ? UnitTestRequirements.AllPassing : UnitTestRequirements.AllPassingOrInclusive; // mended: this version's names of the strict and inconclusive-allowing requirements
+                    stage.Gate.AutomatedChecks.Tests = unitTestGates.Any(u => u.InconclusiveIsFailure) ? UnitTestRequirements.AllPassing : UnitTestRequirements.AllPassingOrInclusive; // this version's names of the strict and inconclusive-allowing requirements
                 }
                 else
                 {

@@ -11,7 +11,7 @@ using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Collections;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Variables;
-using Privobex.ExecutionEngine.Mapping; // mended: these types now live in the SDK's and the engine's namespaces
+using Privobex.ExecutionEngine.Mapping; // these types now live in the SDK's and the engine's namespaces
 using Privobex.Extensibility;
 using Privobex.Extensibility.Credentials;
 

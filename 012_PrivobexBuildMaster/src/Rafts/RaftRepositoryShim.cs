@@ -47,16 +47,16 @@ namespace Privobex.BuildMaster.Rafts
         public override Task DeleteRaftItemAsync(RaftItemType type, string name) => throw new NotSupportedException("cannot modify this raft");
         public override Task<bool> DeleteVariableAsync(RuntimeVariableName name) => throw new NotSupportedException("cannot modify this raft");
         public override RichDescription GetDescription() => this.raft.GetDescription();
-        public override async Task<IEnumerable<string>> GetProjectsAsync(bool recursive) => await this.raft.GetProjectsAsync(recursive).ToListAsync(); // mended: the present raft enumerates asynchronously
+        public override async Task<IEnumerable<string>> GetProjectsAsync(bool recursive) => await this.raft.GetProjectsAsync(recursive).ToListAsync(); // the present raft enumerates asynchronously
         public override async Task<RaftRepository> GetProjectScopedRaftRepositoryAsync(string project) => Wrap(await this.raft.GetProjectScopedRaftRepositoryAsync(project));
         public override async Task<RaftItem> GetRaftItemAsync(RaftItemType type, string name, string version) => WrapItem(await this.raft.GetRaftItemAsync(type, name, version));
         /// <summary>
         /// Select is lazy, so items are converted only as the caller enumerates them. Null items
         /// become null.
         /// </summary>
-        public override async Task<IEnumerable<RaftItem>> GetRaftItemsAsync() => (await this.raft.GetRaftItemsAsync().ToListAsync()).Select(WrapItem); // mended: as above
-        public override async Task<IEnumerable<RaftItem>> GetRaftItemsAsync(RaftItemType type) => (await this.raft.GetRaftItemsAsync(type).ToListAsync()).Select(WrapItem); // mended: as above
-        public override async Task<IEnumerable<RaftItemVersion>> GetRaftItemVersionsAsync(RaftItemType type, string name) => (await this.raft.GetRaftItemVersionsAsync(type, name).ToListAsync()).Select(WrapVersion); // mended: as above
+        public override async Task<IEnumerable<RaftItem>> GetRaftItemsAsync() => (await this.raft.GetRaftItemsAsync().ToListAsync()).Select(WrapItem); // as above
+        public override async Task<IEnumerable<RaftItem>> GetRaftItemsAsync(RaftItemType type) => (await this.raft.GetRaftItemsAsync(type).ToListAsync()).Select(WrapItem); // as above
+        public override async Task<IEnumerable<RaftItemVersion>> GetRaftItemVersionsAsync(RaftItemType type, string name) => (await this.raft.GetRaftItemVersionsAsync(type, name).ToListAsync()).Select(WrapVersion); // as above
         public override async Task<Stream> OpenRaftItemAsync(RaftItemType type, string name, FileMode fileMode, FileAccess fileAccess, string version)
         {
             // This also catches ReadWrite. The fileMode is ignored because only reading is ever

@@ -5,7 +5,7 @@ using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.BuildMaster.Extensibility.VariableFunctions;
 using Privobex.BuildMaster.Extensibility.Variables;
-using Privobex.Extensibility; // mended: the older context's interface is ILegacyVariableEvaluationContext now, and functions are the SDK's
+using Privobex.Extensibility; // the older context's interface is ILegacyVariableEvaluationContext now, and functions are the SDK's
 using Privobex.Extensibility.VariableFunctions;
 using Privobex.SlimController;
 using IVariableEvaluationContext = Privobex.BuildMaster.Extensibility.VariableFunctions.ILegacyVariableEvaluationContext;

@@ -4,7 +4,7 @@ using Privobex.BuildMaster.Extensibility.Variables;
 using Privobex.BuildMaster.Data;
 using Privobex.BuildMaster.Extensibility;
 using Privobex.Diagnostics;
-using IVariableEvaluationContext = Privobex.BuildMaster.Extensibility.VariableFunctions.ILegacyVariableEvaluationContext; // mended: the older context's interface under its present name
+using IVariableEvaluationContext = Privobex.BuildMaster.Extensibility.VariableFunctions.ILegacyVariableEvaluationContext; // the older context's interface under its present name
 
 namespace Privobex.BuildMaster.Variables
 {

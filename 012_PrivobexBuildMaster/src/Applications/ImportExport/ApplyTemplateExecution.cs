@@ -125,7 +125,7 @@ namespace Privobex.BuildMaster.Applications.ImportExport
 
                 try
                 {
-                    raft = await Factory.CreateApplicationRaftAsync(this.ApplicationId); // mended: Factory is a static class here
+                    raft = await Factory.CreateApplicationRaftAsync(this.ApplicationId); // Factory is a static class here
 
                     bool commitRaft = true;
                     // A database-backed raft is bound to the shared context and not committed

@@ -40,7 +40,7 @@ namespace Privobex.BuildMaster.Extensibility.PromotionRequirements
 
             using (var db = new Context())
             {
-                var executions = await db.Builds_GetStageTargetExecutionsAsync(context.ApplicationId, context.ReleaseNumber, context.BuildNumber, null); // mended: this data layer also takes a build id
+                var executions = await db.Builds_GetStageTargetExecutionsAsync(context.ApplicationId, context.ReleaseNumber, context.BuildNumber, null); // this data layer also takes a build id
                 if (executions.Count == 0)
                     return new PromotionRequirementStatus(PromotionRequirementState.Pending, "There was no previous execution.");
 

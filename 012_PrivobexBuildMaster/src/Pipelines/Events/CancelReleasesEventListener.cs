@@ -19,13 +19,13 @@ public sealed class CancelReleasesEventListener : PipelineEventListener
         if (!info.BuildInfo.Release_Id.HasValue) return;
 
         // get all lower-sequenced active releases and set them to canceled
-        var activeReleases = (await info.Db.Releases_GetReleasesSlimAsync(info.BuildInfo.Application_Id, ReleaseStatus_Name: "Active") // mended: this data layer names the parameter after its column
+        var activeReleases = (await info.Db.Releases_GetReleasesSlimAsync(info.BuildInfo.Application_Id, ReleaseStatus_Name: "Active") // this data layer names the parameter after its column
                 .ConfigureAwait(false))
                 .Where(r => r.Release_Sequence < info.BuildInfo.Release_Sequence);
 
         foreach (var release in activeReleases)
         {
-            await info.Db.Releases_CancelReleaseAsync(release.Application_Id, release.Release_Number, null).ConfigureAwait(false); // mended: this data layer also takes a reason
+            await info.Db.Releases_CancelReleaseAsync(release.Application_Id, release.Release_Number, null).ConfigureAwait(false); // this data layer also takes a reason
         }
     }
 }

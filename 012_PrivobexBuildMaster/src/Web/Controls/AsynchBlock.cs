@@ -137,7 +137,7 @@ namespace Privobex.BuildMaster.Web.Controls
             writer.Write("$('#{0}')", this.ClientID);
             writer.Write(
                 ".html('<img src=\"{0}\" /> Loading...')",
-                this.ResolveUrl("~" + "/Resources/Images/Icons/status-pending.svg") // mended: 001's StatusImage (built on this assembly, obsolete there) gave this URL
+                this.ResolveUrl("~" + "/Resources/Images/Icons/status-pending.svg") // 001's StatusImage (built on this assembly, obsolete there) gave this URL
             );
             writer.Write(
                 ".load('{0}?{1}={2}')",
@@ -296,7 +296,7 @@ namespace Privobex.BuildMaster.Web.Controls
                     ctx.Response.Write(
                         string.Format(
                             "<body><img src=\"{0}\" /> Loading...</body>",
-                            ctx.Request.ApplicationPath.TrimEnd('/') + "/Resources/Images/Icons/status-pending.svg" // mended: as above
+                            ctx.Request.ApplicationPath.TrimEnd('/') + "/Resources/Images/Icons/status-pending.svg" // as above
                         )
                     );
                     ctx.Response.Write("</html>");
