@@ -51,14 +51,14 @@ namespace Privobex.BuildMaster
 
                 // An action is wrapped only when it retries or has failure handling; with neither,
                 // a failure propagates unchanged.
-                if ((YNIndicator)(actionConfig.Retry_Count > 0) || (YNIndicator)actionConfig.LogFailureAsWarning_Indicator || (YNIndicator)actionConfig.ResumeNextOnFailure_Indicator)
+                if ((YNIndicator)(actionConfig.Retry_Count > 0) || actionConfig.LogFailureAsWarning_Indicator || actionConfig.ResumeNextOnFailure_Indicator)
                 {
                     // When both flags are set, logging as a warning takes precedence over silently
                     // resuming; with only a retry count, the handler stays null.
                     ScopedStatementBlock onFailure = null;
-                    if ((YNIndicator)actionConfig.LogFailureAsWarning_Indicator)
+                    if (actionConfig.LogFailureAsWarning_Indicator)
                         onFailure = new ScopedStatementBlock(Statement.Warn());
-                    else if ((YNIndicator)actionConfig.ResumeNextOnFailure_Indicator)
+                    else if (actionConfig.ResumeNextOnFailure_Indicator)
                         onFailure = new ScopedStatementBlock();
 
                     stmt = Statement.Block(new ScopedStatementBlock(stmt), onFailure, actionConfig.Retry_Count);
@@ -72,7 +72,7 @@ namespace Privobex.BuildMaster
                     stmt = Statement.SetContext("server", PrivobexLib.Util.CoalesceStr(actionConfig.Server_Name, actionConfig.Server_Variable_Name), new ScopedStatementBlock(stmt));
                 }
 
-                if (!(YNIndicator)actionConfig.Active_Indicator)
+                if (!actionConfig.Active_Indicator)
                 {
                     // A predicate that is always false keeps the disabled action in the tree but
                     // never executes it.
@@ -100,7 +100,7 @@ namespace Privobex.BuildMaster
                 groupStmt = Statement.SetContext("deployable", group.Deployable_Name, groupStmt != null ? new ScopedStatementBlock(groupStmt) : groupContents);
             }
 
-            if ((YNIndicator)group.Active_Indicator)
+            if (group.Active_Indicator)
             {
                 // An active group with no context still needs a statement to carry the
                 // description.

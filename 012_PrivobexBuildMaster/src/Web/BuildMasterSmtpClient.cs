@@ -19,7 +19,7 @@ public sealed class BuildMasterSmtpClient : SmtpClient
         this.EnableSsl = enableSSL;
         this.UseDefaultCredentials = false;
         if (!string.IsNullOrEmpty(username))
-            this.Credentials = (ICredentialsByHost)new NetworkCredential(username, password);
+            this.Credentials = new NetworkCredential(username, password);
     }
 
     public static MailMessage CreateMailMessage(string toEmailAddress) => CreateMailMessage([toEmailAddress]);

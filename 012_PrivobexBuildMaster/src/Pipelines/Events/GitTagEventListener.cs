@@ -15,7 +15,7 @@ public sealed class GitTagEventListener : RunStatementEventListener
 {
     public string? Tag { [return: NotNull] get; set; }
 
-    public override Statement ToStatement() => (Statement)new ActionStatement(new QualifiedName("Ensure-Tag", "Git"), (IReadOnlyDictionary<string, string>)new Dictionary<string, string>()
+    public override Statement ToStatement() => new ActionStatement(new QualifiedName("Ensure-Tag", "Git"), new Dictionary<string, string>()
     {
         // An empty or null Tag falls back to the text $ReleaseNumber, which is then evaluated when
         // the statement runs.

@@ -20,7 +20,7 @@ public abstract class IssueTrackerProjectEventListener : PipelineEventListener
     {
         // Keeps only the application's resources with type code "I" whose resource is an
         // IssueTrackerProject.
-        List<SecureResources> list = DB.SecureResources_GetSecureResources(info.BuildInfo.Application_Id).Where<SecureResources>((Func<SecureResources, bool>)(r => r.ResourceType_Code == "I")).Where<SecureResources>((Func<SecureResources, bool>)(r => r.Resource is IssueTrackerProject)).ToList<SecureResources>();
+        List<SecureResources> list = DB.SecureResources_GetSecureResources(info.BuildInfo.Application_Id).Where(r => r.ResourceType_Code == "I").Where(r => r.Resource is IssueTrackerProject).ToList();
         SecureResources issueTracker;
         // Without a ResourceName there must be exactly one candidate. Zero or several throw, so
         // the target is never picked at random.

@@ -26,7 +26,7 @@ public sealed class SetVariableEventListener : RunStatementEventListener
     /// When false, the name must parse as a runtime variable name, and the value overrides any
     /// existing value.
     /// </summary>
-    public override Statement ToStatement() => !this.BuildVariable ? (Statement) new AssignVariableStatement(RuntimeVariableName.Parse(this.Name), this.Value, VariableAssignmentMode.Override) : (Statement) new ActionStatement(new QualifiedName("Set-BuildVariable"),
+    public override Statement ToStatement() => !this.BuildVariable ? new AssignVariableStatement(RuntimeVariableName.Parse(this.Name), this.Value, VariableAssignmentMode.Override) : new ActionStatement(new QualifiedName("Set-BuildVariable"),
         new Dictionary<string, string>()
         {
             {
