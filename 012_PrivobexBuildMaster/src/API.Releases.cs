@@ -271,7 +271,7 @@ public static partial class API
             var v1 = r1.Split('.');
             var v2 = r2.Split('.');
 
-            for (int i = 0, loopTo = Math.Min(v1.Length, v2.Length); i < loopTo; i++)
+            for (int i = 0, commonLength = Math.Min(v1.Length, v2.Length); i < commonLength; i++)
             {
                 if (!string.Equals(v1[i], v2[i], StringComparison.OrdinalIgnoreCase))
                 {

@@ -88,12 +88,12 @@ namespace Privobex.BuildMaster.Data
             }
             else
             {
-                return this.GetIEnumerableWhenColable(recordEnumerator);
+                return this.ContinueFromCurrent(recordEnumerator);
             }
         }
 
         // we don't want null if we're going to return we need the helper method
-        private IEnumerable<SqlDataRecord> GetIEnumerableWhenColable(IEnumerator<SqlDataRecord> wrapped)
+        private IEnumerable<SqlDataRecord> ContinueFromCurrent(IEnumerator<SqlDataRecord> wrapped)
         {
             try
             {

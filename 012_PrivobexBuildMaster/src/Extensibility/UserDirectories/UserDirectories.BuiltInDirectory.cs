@@ -157,7 +157,7 @@ namespace Privobex.BuildMaster.Extensibility.UserDirectories
                     user => new
                     {
                         user,
-                        groups = userGroups.Where(grup => user.User_Name == grup.User_Name)
+                        groups = userGroups.Where(userGroup => user.User_Name == userGroup.User_Name)
                     }
                 )
                 .Where(a => a.groups.Any(g => string.Equals(g.Group_Name, groupName, StringComparison.OrdinalIgnoreCase)))
