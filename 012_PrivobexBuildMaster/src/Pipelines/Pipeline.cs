@@ -405,7 +405,7 @@ public sealed partial class Pipeline
                 else
                 {
                     // This clears only the local list. Unit test gates that name a test group are
-                    // therefore left out of the removal at line 374 and stay in AutomaticApprovals
+                    // therefore left out of the removal below and stay in AutomaticApprovals
                     // unchanged.
                     unitTestGates.Clear();
                 }
