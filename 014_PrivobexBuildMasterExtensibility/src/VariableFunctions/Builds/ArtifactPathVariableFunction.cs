@@ -52,16 +52,16 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
         /// </summary>
         protected override object EvaluateScalar(IVariableFunctionContext context)
         {
-            var context2 = context as IBuildMasterContext;
-            if (context2 == null)
+            var bmContext = context as IBuildMasterContext;
+            if (bmContext == null)
                 throw new NotSupportedException("An instance of IBuildMasterContext is required for this variable function");
 
             // An explicit build number wins; otherwise the context's build number is used, which
             // can still be null outside a build.
-            string buildNumber = AH.CoalesceString(this.BuildNumber, DB.Builds_GetBuildById(context2.BuildId)?.Build_Number);
-            string releaseNumber = AH.CoalesceString(this.ReleaseNumber, DB.Releases_GetReleaseSlimById(context2.ReleaseId)?.Release_Number);
+            string buildNumber = AH.CoalesceString(this.BuildNumber, DB.Builds_GetBuildById(bmContext.BuildId)?.Build_Number);
+            string releaseNumber = AH.CoalesceString(this.ReleaseNumber, DB.Releases_GetReleaseSlimById(bmContext.ReleaseId)?.Release_Number);
 
-            int? applicationId = context2.ApplicationId;
+            int? applicationId = bmContext.ApplicationId;
             if (!string.IsNullOrEmpty(this.ApplicationName))
                 applicationId = ApplicationCache.GetApplication(this.ApplicationName)?.Application_Id;
 

@@ -44,25 +44,25 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
         /// </summary>
         protected override IEnumerable EvaluateVector(IVariableFunctionContext context)
         {
-            var context2 = context as IBuildMasterContext;
-            if (context2 == null)
+            var bmContext = context as IBuildMasterContext;
+            if (bmContext == null)
                 throw new NotSupportedException("An instance of IBuildMasterContext is required for this variable function");
 
             // With no arguments the context's build is read directly by ID, skipping the
             // application and release lookups.
             if (string.IsNullOrEmpty(this.BuildNumber) && string.IsNullOrEmpty(this.ReleaseNumber) && string.IsNullOrEmpty(this.ApplicationName))
             {
-                return DB.Artifacts_GetArtifactsForBuild(context2.BuildId)
+                return DB.Artifacts_GetArtifactsForBuild(bmContext.BuildId)
                     .Select(a => a.Artifact_Name)
                     .ToList();
             }
 
             // Arguments that are given win; the rest come from the context, so a build number
             // alone pairs with the context's release.
-            string buildNumber = AH.CoalesceString(this.BuildNumber, DB.Builds_GetBuildById(context2.BuildId)?.Build_Number);
-            string releaseNumber = AH.CoalesceString(this.ReleaseNumber, DB.Releases_GetReleaseSlimById(context2.ReleaseId)?.Release_Number);
+            string buildNumber = AH.CoalesceString(this.BuildNumber, DB.Builds_GetBuildById(bmContext.BuildId)?.Build_Number);
+            string releaseNumber = AH.CoalesceString(this.ReleaseNumber, DB.Releases_GetReleaseSlimById(bmContext.ReleaseId)?.Release_Number);
 
-            int? applicationId = context2.ApplicationId;
+            int? applicationId = bmContext.ApplicationId;
             if (!string.IsNullOrEmpty(this.ApplicationName))
                 applicationId = ApplicationCache.GetApplication(this.ApplicationName)?.Application_Id;
 

@@ -28,14 +28,14 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
         /// </summary>
         protected override object EvaluateScalar(IVariableFunctionContext context)
         {
-            var context2 = context as IBuildMasterContext;
-            if (context2 == null)
+            var bmContext = context as IBuildMasterContext;
+            if (bmContext == null)
                 throw new NotSupportedException("An instance of IBuildMasterContext is required for this variable function");
 
             int? applicationId;
             if (string.IsNullOrWhiteSpace(this.ApplicationName))
             {
-                applicationId = context2.ApplicationId;
+                applicationId = bmContext.ApplicationId;
             }
             else
             {
@@ -55,9 +55,9 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
             }
             else
             {
-                if (context2.ReleaseId.HasValue)
+                if (bmContext.ReleaseId.HasValue)
                 {
-                    release = DB.Releases_GetReleaseSlimById(context2.ReleaseId);
+                    release = DB.Releases_GetReleaseSlimById(bmContext.ReleaseId);
                 }
             }
 
@@ -75,10 +75,10 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
             }
             else
             {
-                if (!context2.BuildId.HasValue)
+                if (!bmContext.BuildId.HasValue)
                     throw new VariableFunctionArgumentException("A build number must be specified if not running inside of a build.", nameof(BuildNumber));
 
-                build = DB.Builds_GetBuildById(context2.BuildId);
+                build = DB.Builds_GetBuildById(bmContext.BuildId);
             }
 
             // Reached only when the context's build ID no longer finds a build.

@@ -32,8 +32,8 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
 
         protected override object EvaluateScalar(IVariableFunctionContext context)
         {
-            var context2 = context as IBuildMasterContext;
-            if (context2 == null)
+            var bmContext = context as IBuildMasterContext;
+            if (bmContext == null)
                 throw new NotSupportedException("An instance of IBuildMasterContext is required for this variable function");
 
             if (string.IsNullOrWhiteSpace(this.Page))
@@ -43,7 +43,7 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
             int? applicationId;
             if (string.IsNullOrWhiteSpace(this.ApplicationName))
             {
-                applicationId = context2?.ApplicationId;
+                applicationId = bmContext?.ApplicationId;
             }
             else
             {
@@ -65,7 +65,7 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
             {
                 // Outside a release this stays null and throws even when only the application is
                 // wanted later.
-                releaseId = context2?.ReleaseId;
+                releaseId = bmContext?.ReleaseId;
             }
             else
             {
@@ -92,7 +92,7 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
                 {
                     // An empty build number takes the context's build, which is not checked
                     // against the resolved release.
-                    buildId = context2?.BuildId;
+                    buildId = bmContext?.BuildId;
                 }
                 else
                 {

@@ -31,8 +31,8 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
 
         protected override object EvaluateScalar(IVariableFunctionContext context)
         {
-            var context2 = context as IBuildMasterContext;
-            if (context2 == null)
+            var bmContext = context as IBuildMasterContext;
+            if (bmContext == null)
                 throw new NotSupportedException("An instance of IBuildMasterContext is required for this variable function");
 
             if (string.IsNullOrWhiteSpace(this.Page))
@@ -50,7 +50,7 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
             int? applicationId;
             if (string.IsNullOrWhiteSpace(this.ApplicationName))
             {
-                applicationId = context2?.ApplicationId;
+                applicationId = bmContext?.ApplicationId;
             }
             else
             {
@@ -74,7 +74,7 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
             int? releaseId;
             if (string.IsNullOrWhiteSpace(this.ReleaseNumber))
             {
-                releaseId = context2?.ReleaseId;
+                releaseId = bmContext?.ReleaseId;
             }
             else
             {
@@ -99,7 +99,7 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
                 int? buildId;
                 if (string.IsNullOrWhiteSpace(this.BuildNumber))
                 {
-                    buildId = context2?.BuildId;
+                    buildId = bmContext?.BuildId;
                 }
                 else
                 {

@@ -40,20 +40,20 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Builds
         /// </summary>
         protected override object EvaluateScalar(IVariableFunctionContext context)
         {
-            var context2 = context as IBuildMasterContext;
-            if (context2 == null)
+            var bmContext = context as IBuildMasterContext;
+            if (bmContext == null)
                 throw new NotSupportedException("An instance of IBuildMasterContext is required for this variable function");
 
             if (string.IsNullOrEmpty(this.ReleaseNumber))
             {
                 // Outside a build this returns empty rather than looking up any release.
-                if (context2.BuildId != null)
-                    return DB.Builds_GetBuildById(context2.BuildId).Build_Number;
+                if (bmContext.BuildId != null)
+                    return DB.Builds_GetBuildById(bmContext.BuildId).Build_Number;
 
                 return string.Empty;
             }
 
-            int? applicationId = context2.ApplicationId;
+            int? applicationId = bmContext.ApplicationId;
             if (!string.IsNullOrEmpty(this.ApplicationName))
                 applicationId = ApplicationCache.GetApplication(this.ApplicationName)?.Application_Id;
 

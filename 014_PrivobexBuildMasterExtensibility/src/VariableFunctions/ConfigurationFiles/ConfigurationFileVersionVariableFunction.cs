@@ -27,16 +27,16 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.ConfigurationFile
         /// </summary>
         protected override object EvaluateScalar(IVariableFunctionContext context)
         {
-            var context2 = context as IBuildMasterContext;
-            if (context2 == null)
+            var bmContext = context as IBuildMasterContext;
+            if (bmContext == null)
                 throw new NotSupportedException("An instance of IBuildMasterContext is required for this variable function");
 
             string configFileName = this.ConfigurationFileName;
             // Only null falls through here, so an empty ReleaseNumber is passed on as given rather
             // than replaced.
-            string releaseNum = this.ReleaseNumber ?? DB.Releases_GetReleaseSlimById(context2.ReleaseId)?.Release_Number;
+            string releaseNum = this.ReleaseNumber ?? DB.Releases_GetReleaseSlimById(bmContext.ReleaseId)?.Release_Number;
 
-            var configFile = this.TryFindConfigurationFile(context2, configFileName, releaseNum);
+            var configFile = this.TryFindConfigurationFile(bmContext, configFileName, releaseNum);
             if (configFile == null)
                 return null;
 
