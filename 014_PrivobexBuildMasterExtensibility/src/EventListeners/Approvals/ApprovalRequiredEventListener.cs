@@ -156,7 +156,7 @@ public sealed class ApprovalRequiredEventListener : EmailEventListenerBase<Execu
         return description;
     }
 
-    private static HashSet<string> GetAllApprovalUserEmails(DataModels.ApprovalStatus approvals) // mended: the build model's approval status, not the older one of the enclosing namespace
+    private static HashSet<string> GetAllApprovalUserEmails(DataModels.ApprovalStatus approvals) // the build model's approval status, not the older one of the enclosing namespace
     {
         // Only approvals not yet received count; a user missing from the directory gives null and
         // is filtered out later.

@@ -58,7 +58,7 @@ public sealed class DeployTargetOperation : ExecuteOperation
                 ParentExecution_Id: context.ExecutionId
             ))!.Value;
 
-            await Util.Variables.CreateDeploymentVariablesAsync(executionId, context.GetRuntimeVariables(), db); // mended: Util named, as the namespace Extensibility.Variables hides its Variables
+            await Util.Variables.CreateDeploymentVariablesAsync(executionId, context.GetRuntimeVariables(), db); // Util named, as the namespace Extensibility.Variables hides its Variables
 
             db.CommitTransaction();
         }

@@ -51,7 +51,7 @@ public sealed class PackagePropertyVariableFunction : ScalarVariableFunction, IA
             if (package == null)
                 return string.Empty;
 
-            var packageInfo = await DataModels.PackageInfo.CreateAsync(package, db); // mended: the build model's PackageInfo, not the older one of the enclosing namespace
+            var packageInfo = await DataModels.PackageInfo.CreateAsync(package, db); // the build model's PackageInfo, not the older one of the enclosing namespace
             // A property name that is not present yields an empty string, the same result as a
             // missing package, so a script cannot tell the two apart.
             if (!packageInfo.Package.AllProperties.TryGetValue(this.PackageProperty, out object value))
