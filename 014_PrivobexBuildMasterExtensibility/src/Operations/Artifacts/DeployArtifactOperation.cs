@@ -566,7 +566,7 @@ namespace Privobex.BuildMaster.Extensibility.Operations.Artifacts
             var applicationID = 0;
             var releaseNumber = (string?)null;
             var buildID = 0;
-            var context_ = (IBuildMasterContext)context;
+            var bmContext = (IBuildMasterContext)context;
 
             if (string.IsNullOrEmpty(this.ArtifactName))
             {
@@ -591,7 +591,7 @@ namespace Privobex.BuildMaster.Extensibility.Operations.Artifacts
             {
                 // With no application name, the context must supply an application ID; the cast
                 // throws if it is null.
-                applicationID = (int)context_.ApplicationId!;
+                applicationID = (int)bmContext.ApplicationId!;
 
                 this.LogDebug($"Inheriting source application (ID={applicationID}) from context.");
                 inheritApplication = true;
@@ -602,7 +602,7 @@ namespace Privobex.BuildMaster.Extensibility.Operations.Artifacts
             bool getVersion = true;
             if (inheritApplication && string.IsNullOrEmpty(this.ReleaseNumber))
             {
-                var release = DB.Releases_GetReleaseSlimById(context_.ReleaseId);
+                var release = DB.Releases_GetReleaseSlimById(bmContext.ReleaseId);
                 releaseNumber = release?.Release_Number ?? this.ReleaseNumber;
                 this.LogDebug("Inheriting source release number from context.");
             }
@@ -655,7 +655,7 @@ namespace Privobex.BuildMaster.Extensibility.Operations.Artifacts
 
             if (getVersion && string.IsNullOrEmpty(this.BuildNumber))
             {
-                var build = DB.Builds_GetBuildById(context_.BuildId);
+                var build = DB.Builds_GetBuildById(bmContext.BuildId);
                 sourceBuild = build.Build_Number;
                 buildID = build.Build_Id;
 

@@ -29,8 +29,8 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Database
         /// </summary>
         protected override IEnumerable EvaluateVector(IVariableFunctionContext context)
         {
-            var bmcontext = context as IBuildMasterContext;
-            if (bmcontext == null)
+            var bmContext = context as IBuildMasterContext;
+            if (bmContext == null)
                 throw new NotSupportedException("An instance of IBuildMasterContext is required for this variable function");
 
             // Defaults to the context environment; a non-empty name overrides it, and an unmatched
@@ -44,7 +44,7 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Database
             if (!environmentId.HasValue)
                 yield break;
 
-            foreach (var dbc in DB.DatabaseConnections_GetConnections(bmcontext.ApplicationId, environmentId))
+            foreach (var dbc in DB.DatabaseConnections_GetConnections(bmContext.ApplicationId, environmentId))
                 yield return dbc.DatabaseConnection_Name;
         }
     }
