@@ -242,12 +242,12 @@ public sealed class ImportInfrastructureExecution : GeneralExecution
         {
             if (!currentLookup.ContainsKey(importedEnv.Name))
             {
-                var w = log.CreateChildScope("Import " + importedEnv.Name);
+                var envScope = log.CreateChildScope("Import " + importedEnv.Name);
                 // The scope opened for a new environment is kept so pass 2 logs into the same
                 // scope and disposes it there; this is also how pass 2 knows not to log the
                 // environment as an update.
-                environmentProgress.Add(importedEnv.Name, w);
-                w.LogInformation("Creating environment " + importedEnv.Name + "...");
+                environmentProgress.Add(importedEnv.Name, envScope);
+                envScope.LogInformation("Creating environment " + importedEnv.Name + "...");
                 if (!this.DryRun)
                 {
                     var id = (await db.Environments_CreateOrUpdateEnvironmentAsync(importedEnv.Name, null, null).ConfigureAwait(false))!.Value;
@@ -265,13 +265,12 @@ public sealed class ImportInfrastructureExecution : GeneralExecution
         // Pass 2: create or update all environments, resolving parent references by imported name
         foreach (var importedEnv in this.imported.Environments)
         {
-            var w = environmentProgress.GetValueOrDefault(importedEnv.Name) ?? log.CreateChildScope("Import " + importedEnv.Name);
-            using var envScope = w;
+            using var envScope = environmentProgress.GetValueOrDefault(importedEnv.Name) ?? log.CreateChildScope("Import " + importedEnv.Name);
             var currentEnv = currentLookup.GetValueOrDefault(importedEnv.Name);
             if (!EnvironmentJsonModel.Equals(currentEnv, importedEnv))
             {
                 if (!environmentProgress.ContainsKey(importedEnv.Name))
-                    w.LogInformation($"Updating environment {importedEnv.Name} (id={currentEnv.Id})...");
+                    envScope.LogInformation($"Updating environment {importedEnv.Name} (id={currentEnv.Id})...");
 
                 EnvironmentJsonModel? parentEnv = null;
                 if (!String.IsNullOrEmpty(importedEnv.ParentEnvironmentName))
@@ -288,7 +287,7 @@ public sealed class ImportInfrastructureExecution : GeneralExecution
             }
             else
             {
-                w.LogDebug($"Environment {currentEnv.Name} (id={currentEnv.Id}) has not changed.");
+                envScope.LogDebug($"Environment {currentEnv.Name} (id={currentEnv.Id}) has not changed.");
                 importedEnv.Id = currentEnv.Id;
             }
 
@@ -308,7 +307,7 @@ public sealed class ImportInfrastructureExecution : GeneralExecution
                             Sensitive_Indicator: value.Sensitive,
                             Promotable_Indicator: false
                         ),
-                    w
+                    envScope
                 ).ConfigureAwait(false);
 
                 await DeleteVariablesAsync(db, currentEnv, importedEnv,
@@ -323,7 +322,7 @@ public sealed class ImportInfrastructureExecution : GeneralExecution
                         ).Where(v => string.Equals(v.Variable_Name, name, StringComparison.OrdinalIgnoreCase))
                         .Select(v => v.Variable_Id)
                         .FirstOrDefault(),
-                    w
+                    envScope
                 ).ConfigureAwait(false);
             }
         }
