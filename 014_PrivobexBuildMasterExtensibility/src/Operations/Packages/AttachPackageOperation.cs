@@ -85,7 +85,7 @@ public sealed class AttachPackageOperation : ExecuteOperation
 
         this.LogDebug($"Using package source: {source}");
 
-        var model = new BuildModel(((IBuildMasterContext)context).BuildId.Value);
+        var model = new BuildModel(buildContext.BuildId.Value);
         // The package is attached using the source's string form, and the returned id is then used
         // to read back the stored name and version for the log.
         var packageId = await model.AttachPackageAsync(source.ToString()!, this.Name, this.Version, context.ExecutionId);
