@@ -21,10 +21,10 @@ internal sealed class InstanceNameSuggestionProvider : ISuggestionProvider
 
         using var db = new DB.Context();
 
-        var exts = await db.ConfigurationFiles_GetConfigurationFilesAsync(((IResourceResolutionContext)config).ApplicationId).ConfigureAwait(false);
+        var configFiles = await db.ConfigurationFiles_GetConfigurationFilesAsync(((IResourceResolutionContext)config).ApplicationId).ConfigureAwait(false);
         // The match uses the same name-or-path fallback as the file name suggestions, ignoring
         // case, so any value offered there resolves here.
-        var configFile = exts.ConfigurationFiles_Extended.FirstOrDefault(cf => string.Equals(configFileName, cf.ConfigurationFile_Name ?? cf.FilePath_Text, StringComparison.OrdinalIgnoreCase));
+        var configFile = configFiles.ConfigurationFiles_Extended.FirstOrDefault(cf => string.Equals(configFileName, cf.ConfigurationFile_Name ?? cf.FilePath_Text, StringComparison.OrdinalIgnoreCase));
         if (configFile == null)
             yield break;
 
