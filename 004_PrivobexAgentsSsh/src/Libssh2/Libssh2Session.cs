@@ -186,8 +186,8 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
             }
 
             combined.Token.ThrowIfCancellationRequested();
-            using var command2 = new MarshaledString(command);
-            await this.InvokeAsync(() => NativeMethods.libssh2_channel_process_startup(channel, "exec", (uint)"exec".Length, command2.Pointer, command2.Length), combined.Token).ConfigureAwait(false);
+            using var marshaledCommand = new MarshaledString(command);
+            await this.InvokeAsync(() => NativeMethods.libssh2_channel_process_startup(channel, "exec", (uint)"exec".Length, marshaledCommand.Pointer, marshaledCommand.Length), combined.Token).ConfigureAwait(false);
             var outputStreamTask = this.CopyChannelStreamAsync(channel, 0, outputDataReceived, combined.Token);
             var errorStreamTask = this.CopyChannelStreamAsync(channel, 1, errorDataReceived, combined.Token);
             await Task.WhenAll(outputStreamTask, errorStreamTask).ConfigureAwait(false);
@@ -219,14 +219,14 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
         var intBuffer = Marshal.AllocHGlobal(8192);
         try
         {
-            int num = 0;
+            int bytesRead = 0;
             var decoder = new LineDecoder(dataReceived, System.Text.Encoding.UTF8);
             while (true)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                num = await this.InvokeAsync(() => NativeMethods.libssh2_channel_read_ex(channel, stream, intBuffer, new IntPtr(8192)), cancellationToken).ConfigureAwait(false);
-                decoder.Write(intBuffer, num);
-                if (num <= 0 && this.Invoke(() => NativeMethods.libssh2_channel_eof(channel), cancellationToken) != 0)
+                bytesRead = await this.InvokeAsync(() => NativeMethods.libssh2_channel_read_ex(channel, stream, intBuffer, new IntPtr(8192)), cancellationToken).ConfigureAwait(false);
+                decoder.Write(intBuffer, bytesRead);
+                if (bytesRead <= 0 && this.Invoke(() => NativeMethods.libssh2_channel_eof(channel), cancellationToken) != 0)
                 {
                     break;
                 }

@@ -46,14 +46,14 @@ internal sealed class Libssh2SftpChannel : SftpChannel
         var flags = Convert(fileAccess, fileMode);
         // This must stay alive until the awaited call finishes, because the lambda reads its
         // pointer. The using declaration disposes it only when the method returns.
-        using var fileName2 = new MarshaledString(fileName);
+        using var marshaledFileName = new MarshaledString(fileName);
 
         nint ptr = await this.session
             .InvokeHandleAsync(
                 () => NativeMethods.libssh2_sftp_open_ex(
                     this.sftp,
-                    fileName2.Pointer,
-                    fileName2.Length,
+                    marshaledFileName.Pointer,
+                    marshaledFileName.Length,
                     flags,
                     permissions.OctalValue,
                     0),
@@ -77,7 +77,7 @@ internal sealed class Libssh2SftpChannel : SftpChannel
         ArgumentException.ThrowIfNullOrEmpty(directoryName);
 
         var dirList = new List<SftpFileInfo>();
-        using var directoryName2 = new MarshaledString(directoryName);
+        using var marshaledDirectoryName = new MarshaledString(directoryName);
 
         nint ptr;
         try
@@ -86,8 +86,8 @@ internal sealed class Libssh2SftpChannel : SftpChannel
                 .InvokeHandleAsync(
                     () => NativeMethods.libssh2_sftp_open_ex(
                         this.sftp,
-                        directoryName2.Pointer,
-                        directoryName2.Length,
+                        marshaledDirectoryName.Pointer,
+                        marshaledDirectoryName.Length,
                         SftpFxf.Read,
                         0,
                         NativeMethods.LIBSSH2_SFTP_OPENDIR),
@@ -126,7 +126,7 @@ internal sealed class Libssh2SftpChannel : SftpChannel
                         var longentryHandle = GCHandle.Alloc(longentry, GCHandleType.Pinned);
                         try
                         {
-                            int num = await this.session
+                            int nameLength = await this.session
                                 .InvokeAsync(
                                     () => NativeMethods.libssh2_sftp_readdir_ex(
                                         ptr,
@@ -141,19 +141,19 @@ internal sealed class Libssh2SftpChannel : SftpChannel
 
                             // A count of zero or less ends the listing, and no entry is added for
                             // that read.
-                            if (num <= 0)
+                            if (nameLength <= 0)
                                 break;
 
                             // The count is the byte length of the entry name in the buffer, so
                             // only those bytes are decoded.
-                            string txt = Encoding.UTF8.GetString(buffer, 0, num);
+                            string entryName = Encoding.UTF8.GetString(buffer, 0, nameLength);
                             // The self and parent entries are skipped, so they never reach the
                             // result.
-                            if (txt != "." && txt != "..")
+                            if (entryName != "." && entryName != "..")
                             {
                                 // Full paths are built from the directory string exactly as the
                                 // caller passed it.
-                                string combined = CombinePath(directoryName, txt);
+                                string combined = CombinePath(directoryName, entryName);
                                 if (OperatingSystem.IsLinux())
                                 {
                                     unsafe
@@ -201,15 +201,15 @@ internal sealed class Libssh2SftpChannel : SftpChannel
     public override async Task DeleteFileAsync(string fileName)
     {
         ObjectDisposedException.ThrowIf(this.disposed, this);
-        using var fileName2 = new MarshaledString(fileName);
+        using var marshaledFileName = new MarshaledString(fileName);
         try
         {
             await this.session
                 .InvokeAsync(
                     () => NativeMethods.libssh2_sftp_unlink_ex(
                         this.sftp,
-                        fileName2.Pointer,
-                        fileName2.Length),
+                        marshaledFileName.Pointer,
+                        marshaledFileName.Length),
                     this.disposer.Token,
                     this.sftp)
                 .ConfigureAwait(false);
@@ -229,13 +229,13 @@ internal sealed class Libssh2SftpChannel : SftpChannel
         // (callers such as FileCopyBatchAsync create the same directory more than once).
         try { if ((await this.GetFileInfoAsync(path).ConfigureAwait(false)).IsDirectory) return; } catch (FileNotFoundException) { if (GetParentDirectory(path) is string parent) await this.CreateDirectoryAsync(parent, mode).ConfigureAwait(false); }
 
-        using var path2 = new MarshaledString(path);
+        using var marshaledPath = new MarshaledString(path);
         await this.session
             .InvokeAsync(
                 () => NativeMethods.libssh2_sftp_mkdir_ex(
                     this.sftp,
-                    path2.Pointer,
-                    path2.Length,
+                    marshaledPath.Pointer,
+                    marshaledPath.Length,
                     mode.OctalValue),
                 this.disposer.Token,
                 this.sftp)
@@ -247,15 +247,15 @@ internal sealed class Libssh2SftpChannel : SftpChannel
         ObjectDisposedException.ThrowIf(this.disposed, this);
         ArgumentException.ThrowIfNullOrEmpty(path);
 
-        using var path2 = new MarshaledString(path);
+        using var marshaledPath = new MarshaledString(path);
         try
         {
             await this.session
                 .InvokeAsync(
                     () => NativeMethods.libssh2_sftp_rmdir_ex(
                         this.sftp,
-                        path2.Pointer,
-                        path2.Length),
+                        marshaledPath.Pointer,
+                        marshaledPath.Length),
                     this.disposer.Token,
                     this.sftp)
                 .ConfigureAwait(false);
@@ -320,7 +320,7 @@ internal sealed class Libssh2SftpChannel : SftpChannel
             ? Marshal.SizeOf(typeof(SFTP_ATTRIBUTES_LINUX))
             : Marshal.SizeOf(typeof(SFTP_ATTRIBUTES))];
 
-        using var path2 = new MarshaledString(path);
+        using var marshaledPath = new MarshaledString(path);
         var attrsHandle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
         try
         {
@@ -328,8 +328,8 @@ internal sealed class Libssh2SftpChannel : SftpChannel
                 .InvokeAsync(
                     () => NativeMethods.libssh2_sftp_stat_ex(
                         this.sftp,
-                        path2.Pointer,
-                        path2.Length,
+                        marshaledPath.Pointer,
+                        marshaledPath.Length,
                         NativeMethods.LIBSSH2_SFTP_STAT,
                         attrsHandle.AddrOfPinnedObject()),
                     this.disposer.Token,
@@ -377,7 +377,7 @@ internal sealed class Libssh2SftpChannel : SftpChannel
             ? Marshal.SizeOf(typeof(SFTP_ATTRIBUTES_LINUX))
             : Marshal.SizeOf(typeof(SFTP_ATTRIBUTES))];
 
-        using var path2 = new MarshaledString(path);
+        using var marshaledPath = new MarshaledString(path);
         var attrsHandle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
         try
         {
@@ -425,8 +425,8 @@ internal sealed class Libssh2SftpChannel : SftpChannel
                     .InvokeAsync(
                         () => NativeMethods.libssh2_sftp_stat_ex(
                             this.sftp,
-                            path2.Pointer,
-                            path2.Length,
+                            marshaledPath.Pointer,
+                            marshaledPath.Length,
                             NativeMethods.LIBSSH2_SFTP_SETSTAT,
                             attrsHandle.AddrOfPinnedObject()),
                         this.disposer.Token,
