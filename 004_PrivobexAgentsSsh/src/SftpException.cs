@@ -1,3 +1,5 @@
+using Privobex.Agents.Ssh.Libssh2;
+
 namespace Privobex.Agents.Ssh
 {
     /// <summary>
@@ -8,7 +10,7 @@ namespace Privobex.Agents.Ssh
         /// <summary>
         /// Initializes an instance of the <see cref="SftpException"/> type.
         /// </summary>
-        public SftpException() : base(-31) // LIBSSH2_ERROR_SFTP_PROTOCOL
+        public SftpException() : base(NativeMethods.LIBSSH2_ERROR_SFTP_PROTOCOL)
         {
         }
 
@@ -16,7 +18,7 @@ namespace Privobex.Agents.Ssh
         /// Initializes an instance of the <see cref="SftpException"/> type.
         /// </summary>
         /// <param name="errorCode"></param>
-        public SftpException(int errorCode) : base(-31)
+        public SftpException(int errorCode) : base(NativeMethods.LIBSSH2_ERROR_SFTP_PROTOCOL)
         {
             // The base SSH code is always -31; the SFTP status code is kept separately here.
             this.SftpErrorCode = errorCode;
@@ -27,7 +29,7 @@ namespace Privobex.Agents.Ssh
         /// </summary>
         /// <param name="errorCode"></param>
         /// <param name="message"></param>
-        public SftpException(int errorCode, string message) : base(-31, message)
+        public SftpException(int errorCode, string message) : base(NativeMethods.LIBSSH2_ERROR_SFTP_PROTOCOL, message)
         {
             // The SshErrorCode stays -31 whatever SFTP status is passed.
             this.SftpErrorCode = errorCode;
@@ -37,7 +39,7 @@ namespace Privobex.Agents.Ssh
         /// Initializes an instance of the <see cref="SftpException"/> type.
         /// </summary>
         /// <param name="message"></param>
-        public SftpException(string message) : base(-31, message)
+        public SftpException(string message) : base(NativeMethods.LIBSSH2_ERROR_SFTP_PROTOCOL, message)
         {
         }
 

@@ -20,8 +20,8 @@ namespace Privobex.Agents.Ssh
             this.Mode = new PosixFileMode(perms & 0x1FF);
             // The file type sits in bits 0xF000; 0x4000 marks a directory and 0x8000 a regular
             // file, so links and devices are neither.
-            this.IsDirectory = (perms & 0xF000) == 0x4000;
-            this.IsRegularFile = (perms & 0xF000) == 0x8000;
+            this.IsDirectory = (perms & NativeMethods.LIBSSH2_SFTP_S_IFMT) == NativeMethods.LIBSSH2_SFTP_S_IFDIR;
+            this.IsRegularFile = (perms & NativeMethods.LIBSSH2_SFTP_S_IFMT) == NativeMethods.LIBSSH2_SFTP_S_IFREG;
             this.ModifiedTime = FromUnixTime((int)attrs.mtime);
         }
 

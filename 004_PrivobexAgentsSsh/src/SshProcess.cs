@@ -191,7 +191,7 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
 
         // Window size of 2 MiB and packet size of 32 KiB for the session channel.
         this.channel = await this.session.InvokeHandleAsync(
-            () => NativeMethods.libssh2_channel_open_ex(this.session.session, "session", (uint)"session".Length, 2 * 1024 * 1024, 32 * 1024, IntPtr.Zero, 0),
+            () => NativeMethods.libssh2_channel_open_ex(this.session.session, "session", (uint)"session".Length, NativeMethods.LIBSSH2_CHANNEL_WINDOW_DEFAULT, NativeMethods.LIBSSH2_CHANNEL_PACKET_DEFAULT, IntPtr.Zero, 0),
             combined.Token,
             default
         ).ConfigureAwait(false);

@@ -387,12 +387,12 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
 
             var checkRead = new List<Socket>(1);
             var checkWrite = new List<Socket>(1);
-            if ((blockDirections & 1) != 0)
+            if ((blockDirections & NativeMethods.SESSION_BLOCK_INBOUND) != 0)
             {
                 checkRead.Add(this.socket!);
             }
 
-            if ((blockDirections & 2) != 0)
+            if ((blockDirections & NativeMethods.SESSION_BLOCK_OUTBOUND) != 0)
             {
                 checkWrite.Add(this.socket!);
             }
@@ -454,10 +454,10 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
 
             var checkRead = new List<Socket>(1);
             var checkWrite = new List<Socket>(1);
-            if ((blockDirections & 1) != 0)
+            if ((blockDirections & NativeMethods.SESSION_BLOCK_INBOUND) != 0)
                 checkRead.Add(this.socket!);
 
-            if ((blockDirections & 2) != 0)
+            if ((blockDirections & NativeMethods.SESSION_BLOCK_OUTBOUND) != 0)
                 checkWrite.Add(this.socket!);
 
             // This prevents consuming too much CPU while waiting on the blocking direction
