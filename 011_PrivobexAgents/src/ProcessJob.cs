@@ -49,7 +49,7 @@ namespace Privobex.Agents
             process.Start();
             // Terminate may throw if the process already exited; that is ignored.
             cancellationToken.Register(() => { try { process.Terminate(); } catch { } });
-            await process.WaitAsync(CancellationToken.None).ConfigureAwait(false); // mended: a wait ended by the token could dispose the process before Terminate reached it
+            await process.WaitAsync(CancellationToken.None).ConfigureAwait(false); // waits without the token: a wait ended by it could dispose the process before Terminate reached it
             cancellationToken.ThrowIfCancellationRequested();
             // ExitCode is null if the wait ended by cancellation before exit, and
             // SerializeResponse casts the result to int.
