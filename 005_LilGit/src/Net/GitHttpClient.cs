@@ -92,7 +92,7 @@ internal sealed class GitHttpClient
         var responseStream = await response.Content.ReadAsStreamAsync(cancellationToken);
         // Without a file name, a temporary file is used and deleted when the returned stream is
         // closed. A given file name is kept after closing.
-        var temp = DownloadingStream.Create(
+        var packStream = DownloadingStream.Create(
             fileName ?? Path.GetTempFileName(),
             fileName is null ? FileOptions.DeleteOnClose : FileOptions.None);
 
@@ -116,7 +116,7 @@ internal sealed class GitHttpClient
                         // callback.
                         if (line.Line.Span[0] is 1)
                         {
-                            temp.AddData(line.Line.Slice(1).Span);
+                            packStream.AddData(line.Line.Slice(1).Span);
                         }
                         else
                         {
@@ -128,14 +128,14 @@ internal sealed class GitHttpClient
                 {
                     // Marking the stream complete in the finally block lets readers of the
                     // returned stream finish even when the read fails or is cancelled.
-                    temp.MarkComplete();
+                    packStream.MarkComplete();
                     responseStream.Dispose();
                     response.Dispose();
                 }
             },
             cancellationToken);
 
-        return temp;
+        return packStream;
 
         IEnumerable<string> FetchV2Lines()
         {
