@@ -148,8 +148,8 @@ internal sealed class GitHttpClient
                 "ofs-delta",
             ];
 
-            lines.AddRange(want.Select(i => (string)$"want {i}"));
-            lines.AddRange(have.Select(i => (string)$"have {i}"));
+            lines.AddRange(want.Select(i => $"want {i}"));
+            lines.AddRange(have.Select(i => $"have {i}"));
             lines.Add("done");
             // In version 2 a single flush ends the whole request. The empty string above is the
             // delimiter between the command section and its arguments.
@@ -206,13 +206,13 @@ internal sealed class GitHttpClient
             // when want is empty.
             List<string> lines =
             [
-                (string)$"want {wantList[0]} {string.Join(' ', caps)}",
+                $"want {wantList[0]} {string.Join(' ', caps)}",
             ];
 
-            lines.AddRange(wantList.Skip(1).Select(w => (string)$"want {w}"));
+            lines.AddRange(wantList.Skip(1).Select(w => $"want {w}"));
             // In version 0 a flush separates the want lines from the have lines.
             lines.Add(null);
-            lines.AddRange(have.Select(h => (string)$"have {h}"));
+            lines.AddRange(have.Select(h => $"have {h}"));
             lines.Add("done");
 
             return lines;
