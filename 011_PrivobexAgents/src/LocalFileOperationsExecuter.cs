@@ -137,10 +137,10 @@ namespace Privobex.Agents
         /// </summary>
         private static void AddDirectory(string fullPath, ZipArchive zip, int rootLength)
         {
-            var q = new Queue<SlimFileSystemInfo>(DirectoryEx.GetFileSystemInfos(fullPath, MaskingContext.Default));
+            var queue = new Queue<SlimFileSystemInfo>(DirectoryEx.GetFileSystemInfos(fullPath, MaskingContext.Default));
             // An empty directory still gets an entry ending in "/" so it survives extraction; the
             // root itself is skipped because its relative name would be empty.
-            if (q.Count == 0)
+            if (queue.Count == 0)
             {
                 if (fullPath.Length > rootLength)
                 {
@@ -151,9 +151,9 @@ namespace Privobex.Agents
                 return;
             }
 
-            while (q.Count > 0)
+            while (queue.Count > 0)
             {
-                var entry = q.Dequeue();
+                var entry = queue.Dequeue();
                 if (entry is SlimFileInfo file)
                 {
                     // FileShare.Delete lets other processes delete or rename the file while it is

@@ -61,14 +61,14 @@ internal sealed class Libssh2SftpChannel : SftpChannel
                 this.sftp)
             .ConfigureAwait(false);
 
-        var s = new SftpStream(ptr, flags, this);
+        var stream = new SftpStream(ptr, flags, this);
         // The stream is registered so that Dispose can close it if the caller has not.
         lock (this.streams)
         {
-            this.streams.Add(s);
+            this.streams.Add(stream);
         }
 
-        return s;
+        return stream;
     }
 
     public override async Task<IList<SftpFileInfo>> ListDirectoryAsync(string directoryName)

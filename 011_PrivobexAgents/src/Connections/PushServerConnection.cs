@@ -328,11 +328,11 @@ internal sealed class PushServerConnection : AgentConnection, IServerConnection,
 
             try
             {
-                using var s = this.messageFormatter.GetOutgoingMessageStream(message.AgentType, message.MessageTypeCode, message.MessageData);
+                using var outgoingStream = this.messageFormatter.GetOutgoingMessageStream(message.AgentType, message.MessageTypeCode, message.MessageData);
                 
                 cancellationToken.ThrowIfCancellationRequested();
-                await this.Stream.WriteInt32Async((int)s.Length).ConfigureAwait(false);
-                await s.CopyToAsync(this.Stream).ConfigureAwait(false);
+                await this.Stream.WriteInt32Async((int)outgoingStream.Length).ConfigureAwait(false);
+                await outgoingStream.CopyToAsync(this.Stream).ConfigureAwait(false);
                 await this.Stream.FlushAsync().ConfigureAwait(false);
             }
             finally

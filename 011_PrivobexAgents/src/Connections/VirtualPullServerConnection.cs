@@ -34,7 +34,7 @@ internal sealed class VirtualPullServerConnection : IServerConnection
         this.agentType = client.AgentType;
         if (client.AgentType != AgentType.NotSet)
         {
-            var s = await this.ExecuteCommandAsync(
+            var result = await this.ExecuteCommandAsync(
                 new CreateSessionCommand
                 {
                     Product = client.AgentType,
@@ -47,7 +47,7 @@ internal sealed class VirtualPullServerConnection : IServerConnection
                 cancellationToken
             ).ConfigureAwait(false);
 
-            this.sessionId = ((int?)s).GetValueOrDefault();
+            this.sessionId = ((int?)result).GetValueOrDefault();
             if (this.sessionId == 0)
                 throw new AgentConnectionException("Unable to establish session.");
         }
