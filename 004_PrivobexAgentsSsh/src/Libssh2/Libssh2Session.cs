@@ -216,7 +216,7 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
     }
     internal async Task CopyChannelStreamAsync(IntPtr channel, int stream, Action<string?> dataReceived, CancellationToken cancellationToken)
     {
-        var intBuffer = Marshal.AllocHGlobal(8192);
+        var buffer = Marshal.AllocHGlobal(8192);
         try
         {
             int bytesRead = 0;
@@ -224,8 +224,8 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
             while (true)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                bytesRead = await this.InvokeAsync(() => NativeMethods.libssh2_channel_read_ex(channel, stream, intBuffer, new IntPtr(8192)), cancellationToken).ConfigureAwait(false);
-                decoder.Write(intBuffer, bytesRead);
+                bytesRead = await this.InvokeAsync(() => NativeMethods.libssh2_channel_read_ex(channel, stream, buffer, new IntPtr(8192)), cancellationToken).ConfigureAwait(false);
+                decoder.Write(buffer, bytesRead);
                 if (bytesRead <= 0 && this.Invoke(() => NativeMethods.libssh2_channel_eof(channel), cancellationToken) != 0)
                 {
                     break;
@@ -236,7 +236,7 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
         }
         finally
         {
-            Marshal.FreeHGlobal(intBuffer);
+            Marshal.FreeHGlobal(buffer);
         }
     }
     internal async Task ValidateCredentialsAsync(SshPasswordCredentials credentials, CancellationToken cancellationToken)
