@@ -104,11 +104,11 @@ internal sealed class SftpStream(nint handle, Libssh2.NativeMethods.SftpFxf fxf,
         // Pin the array so the address handed to libssh2 stays fixed while the native call runs,
         // including across the await. The finally block always releases the pin, even when the
         // call is cancelled or throws.
-        var ptr = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+        var bufferHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
         try
         {
             var bytesRead = await this.Session.InvokeAsync(
-                () => Libssh2.NativeMethods.libssh2_sftp_read(this.handle, nint.Add(ptr.AddrOfPinnedObject(), offset), count),
+                () => Libssh2.NativeMethods.libssh2_sftp_read(this.handle, nint.Add(bufferHandle.AddrOfPinnedObject(), offset), count),
                 combinedTokenSource.Token,
                 this.Sftp
             ).ConfigureAwait(false);
@@ -117,7 +117,7 @@ internal sealed class SftpStream(nint handle, Libssh2.NativeMethods.SftpFxf fxf,
         }
         finally
         {
-            ptr.Free();
+            bufferHandle.Free();
         }
     }
 
@@ -132,7 +132,7 @@ internal sealed class SftpStream(nint handle, Libssh2.NativeMethods.SftpFxf fxf,
 
         using var combinedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, this.disposer.Token);
 
-        var ptr = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+        var bufferHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
         try
         {
             var bytesWritten = 0;
@@ -142,7 +142,7 @@ internal sealed class SftpStream(nint handle, Libssh2.NativeMethods.SftpFxf fxf,
             while (bytesWritten < count)
             {
                 var thisWriteCount = await this.Session.InvokeAsync(
-                    () => Libssh2.NativeMethods.libssh2_sftp_write(this.handle, nint.Add(ptr.AddrOfPinnedObject(), offset + bytesWritten), count - bytesWritten),
+                    () => Libssh2.NativeMethods.libssh2_sftp_write(this.handle, nint.Add(bufferHandle.AddrOfPinnedObject(), offset + bytesWritten), count - bytesWritten),
                     combinedTokenSource.Token,
                     this.Sftp
                 ).ConfigureAwait(false);
@@ -152,7 +152,7 @@ internal sealed class SftpStream(nint handle, Libssh2.NativeMethods.SftpFxf fxf,
         }
         finally
         {
-            ptr.Free();
+            bufferHandle.Free();
         }
     }
 
@@ -165,11 +165,11 @@ internal sealed class SftpStream(nint handle, Libssh2.NativeMethods.SftpFxf fxf,
         if (count == 0)
             return 0;
 
-        var ptr = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+        var bufferHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
         try
         {
             var bytesRead = this.Session.Invoke(
-                () => Libssh2.NativeMethods.libssh2_sftp_read(this.handle, nint.Add(ptr.AddrOfPinnedObject(), offset), count),
+                () => Libssh2.NativeMethods.libssh2_sftp_read(this.handle, nint.Add(bufferHandle.AddrOfPinnedObject(), offset), count),
                 this.disposer.Token,
                 this.Sftp
             );
@@ -178,7 +178,7 @@ internal sealed class SftpStream(nint handle, Libssh2.NativeMethods.SftpFxf fxf,
         }
         finally
         {
-            ptr.Free();
+            bufferHandle.Free();
         }
     }
 
@@ -208,14 +208,14 @@ internal sealed class SftpStream(nint handle, Libssh2.NativeMethods.SftpFxf fxf,
         if (count == 0)
             return;
 
-        var ptr = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+        var bufferHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
         try
         {
             var bytesWritten = 0;
             while (bytesWritten < count)
             {
                 var writeResult = this.Session.Invoke(
-                    () => Libssh2.NativeMethods.libssh2_sftp_write(this.handle, nint.Add(ptr.AddrOfPinnedObject(), offset + bytesWritten), count - bytesWritten),
+                    () => Libssh2.NativeMethods.libssh2_sftp_write(this.handle, nint.Add(bufferHandle.AddrOfPinnedObject(), offset + bytesWritten), count - bytesWritten),
                     this.disposer.Token,
                     this.Sftp
                 );
@@ -225,7 +225,7 @@ internal sealed class SftpStream(nint handle, Libssh2.NativeMethods.SftpFxf fxf,
         }
         finally
         {
-            ptr.Free();
+            bufferHandle.Free();
         }
     }
 
