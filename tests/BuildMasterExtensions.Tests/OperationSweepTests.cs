@@ -17,7 +17,7 @@ using Xunit;
 namespace BuildMasterExtensions.Tests;
 
 /// <summary>
-/// Faults found by running the plan operations and functions a deployment plan commonly uses, each run in a plan
+/// The plan operations and functions a deployment plan commonly uses, each run in a plan
 /// as the service's plan host runs it in a build's stage deployment.
 /// </summary>
 public sealed class OperationSweepTests : IClassFixture<ExtensionsFixture>

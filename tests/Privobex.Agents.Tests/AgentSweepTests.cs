@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Privobex.Agents.Tests;
 
-/// <summary>Faults found running plans through the agent program from the service.</summary>
+/// <summary>Plans run through the agent program from the service.</summary>
 public sealed class AgentSweepTests : IClassFixture<RunningAgent>
 {
     private readonly RunningAgent agent;

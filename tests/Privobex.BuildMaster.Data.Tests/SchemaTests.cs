@@ -8,7 +8,7 @@ namespace Privobex.BuildMaster.Data.Tests;
 /// <summary>
 /// The schema in 012_PrivobexBuildMaster/sql, applied by tests/run to a database of its own, called
 /// through the product's PostgresDatabaseContext with the procedure names and arguments the DB.*
-/// wrappers pass (their ArgFactory lists; DB.* itself does not compile yet).
+/// wrappers pass (their ArgFactory lists).
 /// </summary>
 public sealed class SchemaContext(string userName = null) : PostgresDatabaseContext(false)
 {
