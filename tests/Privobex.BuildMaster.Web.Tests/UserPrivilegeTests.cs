@@ -16,11 +16,11 @@ using ApiKey = Privobex.BuildMaster.ApiKeys.ApiKey;
 namespace Privobex.BuildMaster.Web.Tests
 {
     /// <summary>Users and their privileges as a user meets them, on the web application as it is started.</summary>
-    public sealed class SecuritySweepTests : IClassFixture<WebApplicationTests.WebAppHost>
+    public sealed class UserPrivilegeTests : IClassFixture<WebApplicationTests.WebAppHost>
     {
         private readonly WebApplicationTests.WebAppHost host;
 
-        public SecuritySweepTests(WebApplicationTests.WebAppHost host) => this.host = host;
+        public UserPrivilegeTests(WebApplicationTests.WebAppHost host) => this.host = host;
 
         /// <summary>
         /// A key impersonating a user who may deploy to one environment deploys a build to the stage targeting it,

@@ -14,11 +14,11 @@ namespace Privobex.BuildMaster.Web.Tests
     /// <summary>
     /// The HTTP APIs under /api as a user with an API key calls them, on the web application as it is started.
     /// </summary>
-    public sealed class ApiSweepTests : IClassFixture<WebApplicationTests.WebAppHost>
+    public sealed class HttpApiTests : IClassFixture<WebApplicationTests.WebAppHost>
     {
         private readonly WebApplicationTests.WebAppHost host;
 
-        public ApiSweepTests(WebApplicationTests.WebAppHost host) => this.host = host;
+        public HttpApiTests(WebApplicationTests.WebAppHost host) => this.host = host;
 
         /// <summary>
         /// A scoped variable set through the variables API is written as the key's user (the API key user here),

@@ -20,9 +20,9 @@ namespace BuildMasterExtensions.Tests;
 /// The plan operations and functions a deployment plan commonly uses, each run in a plan
 /// as the service's plan host runs it in a build's stage deployment.
 /// </summary>
-public sealed class OperationSweepTests : IClassFixture<ExtensionsFixture>
+public sealed class PlanOperationTests : IClassFixture<ExtensionsFixture>
 {
-    public OperationSweepTests() => BuildMasterSdkConfig.Initialize();
+    public PlanOperationTests() => BuildMasterSdkConfig.Initialize();
 
     [Fact]
     public async Task FunctionWhoseParametersCountFromOneBindsItsFirstArgument()

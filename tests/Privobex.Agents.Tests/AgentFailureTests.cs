@@ -3,11 +3,11 @@ using Xunit;
 namespace Privobex.Agents.Tests;
 
 /// <summary>Plans run through the agent program from the service.</summary>
-public sealed class AgentSweepTests : IClassFixture<RunningAgent>
+public sealed class AgentFailureTests : IClassFixture<RunningAgent>
 {
     private readonly RunningAgent agent;
 
-    public AgentSweepTests(RunningAgent agent) => this.agent = agent;
+    public AgentFailureTests(RunningAgent agent) => this.agent = agent;
 
     [Fact]
     public async Task AJobTheAgentCannotReadFailsInsteadOfWaiting()
