@@ -6,7 +6,7 @@ using Xunit;
 namespace Privobex.BuildMaster.Data.Tests;
 
 /// <summary>
-/// The schema in 012_PrivobexBuildMaster/sql, applied by tests/run to a database of its own, called
+/// The schema in Privobex.BuildMaster/sql, applied by tests/run to a database of its own, called
 /// through the product's PostgresDatabaseContext with the procedure names and arguments the DB.*
 /// wrappers pass (their ArgFactory lists).
 /// </summary>

@@ -74,7 +74,7 @@ public sealed class AgentWebServiceTests
             var repo = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(repo, "BuildMaster.slnx")))
                 repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
-            var source = Path.Combine(repo, "002_PrivobexBuildMaster", "web");
+            var source = Path.Combine(repo, "Privobex.BuildMaster.RemoteAgentWebApplication", "web");
 
             var temp = Path.Combine(Path.GetTempPath(), "remote-agent-test-" + Guid.NewGuid().ToString("N"));
             var root = Path.Combine(temp, "web");

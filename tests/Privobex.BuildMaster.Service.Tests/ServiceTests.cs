@@ -329,12 +329,12 @@ public sealed class ServiceTests
         var extensions = Path.Combine(Path.GetTempPath(), "bm-service-ext-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(extensions);
         using (var package = ZipFile.Open(Path.Combine(extensions, "Privobex.BuildMasterExtensions.Tutorials.upack"), ZipArchiveMode.Create))
-            package.CreateEntryFromFile(Path.Combine(root, "017_PrivobexBuildMasterExtensionsTut/bin/Debug/Privobex.BuildMasterExtensions.Tutorials.dll"), "package/Privobex.BuildMasterExtensions.Tutorials.dll");
+            package.CreateEntryFromFile(Path.Combine(root, "Privobex.BuildMasterExtensions.Tutorials/bin/Debug/Privobex.BuildMasterExtensions.Tutorials.dll"), "package/Privobex.BuildMasterExtensions.Tutorials.dll");
         DB.Configuration_SetValue("Extensions.ExtensionsPath", extensions);
         var name = "local-" + Guid.NewGuid().ToString("N").Substring(0, 12);
         DB.Servers_CreateOrUpdateServer(name, Persistence.SerializeToPersistedObjectXml(new LocalAgent()), YNIndicator.Yes);
 
-        using var service = Process.Start(new ProcessStartInfo("mono", $"\"{root}/012_PrivobexBuildMaster/service/bin/Debug/bmservice.exe\" run") { UseShellExecute = false });
+        using var service = Process.Start(new ProcessStartInfo("mono", $"\"{root}/Privobex.BuildMaster/service/bin/Debug/bmservice.exe\" run") { UseShellExecute = false });
         try
         {
             var timeout = Stopwatch.StartNew();
@@ -742,7 +742,7 @@ public sealed class ServiceTests
         var server = new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("BUILDMASTER_POSTGRES_CONNECTION_STRING")
             ?? throw new InvalidOperationException("BUILDMASTER_POSTGRES_CONNECTION_STRING is not set (tests/run sets it)."));
         var name = "buildmaster_service_" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../012_PrivobexBuildMaster/sql/create-database.sh"));
+        var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../Privobex.BuildMaster/sql/create-database.sh"));
         var start = new ProcessStartInfo("bash", $"\"{script}\" {name}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
         start.EnvironmentVariables["PGHOST"] = server.Host;
         start.EnvironmentVariables["PGPORT"] = server.Port.ToString();

@@ -323,7 +323,7 @@ namespace Privobex.BuildMaster.Web.Tests
                 var repo = AppDomain.CurrentDomain.BaseDirectory;
                 while (!File.Exists(Path.Combine(repo, "BuildMaster.slnx")))
                     repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
-                var source = Path.Combine(repo, "003_PrivobexBuildMasterWeb", "web");
+                var source = Path.Combine(repo, "Privobex.BuildMaster.Web", "web");
 
                 this.root = Path.Combine(Path.GetTempPath(), "web-app-test-" + Guid.NewGuid().ToString("N"));
                 foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
