@@ -149,7 +149,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration
                 table
             );
         }
-        [SecuredTaskRequired(SecuredTasks.ViewErrorLog)]
+        [SecuredTaskRequired(SecuredTasks.DeleteErrorLogs)]
         private static void ClearErrorLog(HttpContext context)
         {
             StoredProcs.LogMessages_DeleteMessages().ExecuteNonQuery();

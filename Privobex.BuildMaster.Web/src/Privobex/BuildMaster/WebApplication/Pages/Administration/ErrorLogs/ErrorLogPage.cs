@@ -165,11 +165,11 @@ namespace Privobex.BuildMaster.WebApplication.Pages.Administration.ErrorLogs
         }
 
         [AjaxMethod]
-        [SecuredTaskRequired(BuildMasterSecuredTask.DiagnosticsErrorLogViewEvents)]
+        [SecuredTaskRequired(Web.Security.SecuredTask.ManageServerConfiguration)]
         private static void DeleteLogMessage(int id) => DB.LogMessages_DeleteMessages(id);
 
         [AjaxMethod]
-        [SecuredTaskRequired(BuildMasterSecuredTask.DiagnosticsErrorLogViewEvents)]
+        [SecuredTaskRequired(Web.Security.SecuredTask.ManageServerConfiguration)]
         private static void DeleteAllMessages() => DB.LogMessages_DeleteMessages();
     }
 }

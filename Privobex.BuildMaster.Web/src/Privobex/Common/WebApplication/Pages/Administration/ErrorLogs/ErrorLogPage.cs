@@ -29,14 +29,14 @@ namespace Privobex.Common.WebApplication.Pages.Administration.ErrorLogs
         public int? MinimumSeverity { get; set; } = (int)MessageLevel.Warning;
 
         [AjaxMethod]
-        [SecuredTaskRequired(SecuredTasks.Administration_Read)]
+        [SecuredTaskRequired(SecuredTasks.Admin_ServerConfiguration)]
         private static void DeleteLogMessage(int id)
         {
             DB.LogMessages_DeleteMessages(id);
         }
 
         [AjaxMethod]
-        [SecuredTaskRequired(SecuredTasks.Administration_Read)]
+        [SecuredTaskRequired(SecuredTasks.Admin_ServerConfiguration)]
         private static void DeleteAllMessages()
         {
             DB.LogMessages_DeleteMessages(null);
