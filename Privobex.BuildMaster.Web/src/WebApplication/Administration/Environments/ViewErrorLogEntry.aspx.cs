@@ -25,7 +25,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Environments
         {
             get
             {
-                return new SecuredTask[] { SecuredTask.ViewTempFiles };
+                return new SecuredTask[] { SecuredTask.ManageServerConfiguration };
             }
         }
 
