@@ -36,7 +36,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Events
     {
         protected override SecuredTask[] TasksPerformed
         {
-            get { return new[] { SecuredTask.AuditLog_Manage }; }
+            get { return new[] { SecuredTask.NotifiersAndTriggers_Manage }; }
         }
 
         protected override void CreateChildControls()
