@@ -20,7 +20,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.AdminEdit
     [Tag("configuration")]
     [CanonicalUrl("/administration/edit/edit-change-script")]
     [PageTitle("Edit Change Script")]
-    [SecuredTaskRequired(SecuredTask.ConfigureAdmins)]
+    [SecuredTaskRequired(SecuredTask.Manage_GlobalAdministration)]
     internal sealed class EditChangeScriptPage: BuildMasterPage
     {
         [QueryStringArgument(IsOptional = true)]
