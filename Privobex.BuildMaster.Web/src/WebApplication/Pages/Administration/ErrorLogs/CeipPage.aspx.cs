@@ -22,7 +22,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.ErrorLogs
     /// </summary>
     [PageTitle("Customer Experience & Improvement Program")]
     [CanonicalUrl("/administration/ceip")]
-    [SecuredTaskRequired(BuildMasterSecuredTask.AdminEventHandlersEdit)]
+    [SecuredTaskRequired(Web.Security.SecuredTask.ManageServerConfiguration)]
     internal sealed class CeipPage : BuildMasterSimplePage
     {
         public static string BuildUrl()
