@@ -12,7 +12,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.LegacyFea
 {
     [CanonicalUrl("/administration/legacy/delete-extension-config")]
     [PageTitle("Delete Legacy Extension Configurations")]
-    [SecuredTaskRequired(BuildMasterSecuredTask.ManagePackageSources)]
+    [SecuredTaskRequired(BuildMasterSecuredTask.ManageSystemSettings)]
     [ModalPage]
     internal sealed class DeleteExtensionConfigurationsPage : BuildMasterSimplePage
     {
