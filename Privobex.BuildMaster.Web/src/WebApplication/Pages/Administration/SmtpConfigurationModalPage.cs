@@ -20,7 +20,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration
     [ModalPage]
     [PageTitle("SMTP Configuration")]
     [CanonicalUrl("/administration/smtp")]
-    [SecuredTaskRequired(SecuredTasks.AdminDownloads)]
+    [SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ManageSystemSettings)]
     internal sealed class SmtpConfigurationModalPage : CanonicalPageBase
     {
         /// <summary>
