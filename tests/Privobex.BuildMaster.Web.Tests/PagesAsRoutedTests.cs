@@ -363,6 +363,37 @@ namespace Privobex.BuildMaster.Web.Tests
         }
 
         /// <summary>
+        /// Administration pages that change server-wide data are refused to a user whose role holds only another
+        /// administration task, and open for one holding the task their sibling pages ask for.
+        /// </summary>
+        [Fact]
+        public void AdministrationPages_ForAUserHoldingAnotherTask_AreRefused()
+        {
+            var name = "iris-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string Granted(SecuredTask task)
+            {
+                var user = name + "-" + (int)task;
+                DB.Users_CreateOrUpdateUser(user, user, null, null);
+                DB.Security_AddPrivilege(null, null, user, "U", DB.Security_CreateOrUpdateRole(null, user, null, ((int)task).ToString()).Value, null, null, null, "G");
+                return user;
+            }
+            var pages = new[]
+            {
+                ("/administration/edit/edit-change-script", SecuredTask.ConfigureAdmins, SecuredTask.Manage_GlobalAdministration),
+                ("/administration/ceip", (SecuredTask)Privobex.Security.BuildMasterSecuredTask.AdminEventHandlersEdit, SecuredTask.ManageServerConfiguration),
+                ("/administration/legacy/delete-extension-config", (SecuredTask)Privobex.Security.BuildMasterSecuredTask.ManagePackageSources, (SecuredTask)Privobex.Security.BuildMasterSecuredTask.ManageSystemSettings),
+            };
+            foreach (var (url, other, needed) in pages)
+            {
+                var (refused, allowed) = (Granted(other), Granted(needed));
+                Privobex.Security.UserContext.InvalidateCache();
+
+                Assert.IsAssignableFrom<SecurityException>(CheckAs(refused, url)?.InnerException);
+                Assert.Null(CheckAs(allowed, url));
+            }
+        }
+
+        /// <summary>
         /// The build page links its deploy to a stage for a user granted the promote task only in the stage's
         /// environment, as the promote page it opens allows; not to a stage in another environment.
         /// </summary>
