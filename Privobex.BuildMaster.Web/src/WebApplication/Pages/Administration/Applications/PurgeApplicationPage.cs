@@ -22,7 +22,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Applicati
 {
     [ModalPage]
     [CanonicalUrl("/purge-application")]
-    [SecuredTaskRequired(BuildMasterSecuredTask.ManageApplicationsRead)]
+    [SecuredTaskRequired(BuildMasterSecuredTask.AdministrationManageApplications)]
     internal sealed class PurgeApplicationPage : BuildMasterSimplePage
     {
         [IdQueryStringArgument(IsOptional = true)]
