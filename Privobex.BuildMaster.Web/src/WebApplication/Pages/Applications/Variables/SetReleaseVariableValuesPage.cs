@@ -19,7 +19,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Variables
 {
     [CanonicalUrl("/variables/set-release-values")]
     [ModalPage]
-    [SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ReleaseView)]
+    [SecuredTaskRequired(Privobex.Security.BuildMasterSecuredTask.ReleaseManage)]
     [Tag("variables")]
     [PageTitle("Set Release Variable Values")]
     internal sealed class SetReleaseVariableValuesPage : BuildMasterPage, IScopedByApplication
