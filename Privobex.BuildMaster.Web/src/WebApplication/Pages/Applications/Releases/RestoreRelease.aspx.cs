@@ -17,7 +17,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Releases
     [ModalPage]
     [Tag("releases")]
     [ApplicationCanonicalUrl("/releases/restore-release")]
-    [SecuredTaskRequired(BuildMasterSecuredTask.ViewReleases)]
+    [SecuredTaskRequired(BuildMasterSecuredTask.ManageReleases)]
     internal sealed class RestoreReleasePage : ReleasePageBase
     {
         public static string BuildUrl(int applicationId, string releaseNumber)
