@@ -17,7 +17,7 @@ using Privobex.Web.PageFree;
 using ActionButtonContainer = Privobex.Web.Controls.Layout.ActionButtonContainer;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracking
 {
-    [SecuredTaskRequired(SecuredTask.IssueTracking_ManageIssues)]
+    [SecuredTaskRequired(SecuredTask.EditSettings)]
     [ApplicationCanonicalUrl("/issue-tracking/edit-provider")]
     [PageTitle("Edit Application Issue Tracker")]
     [ModalPage(MinimumWidth = 640, MinimumHeight = 300)]
