@@ -307,6 +307,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
 
         private static void SetInstanceActiveIndicator(HttpContext ctx)
         {
+            // The handler URL can be requested without the page, so the edit task is checked here
+            // in the instance's application and environment, as the page's links are.
+            var instance = StoredProcs.ConfigurationFiles_GetConfigurationFile(Int32.Parse(ctx.Request.QueryString["configurationFileId"]), YNIndicator.Yes).Execute()
+                .ConfigurationFileInstances_Extended.First(i => i.Instance_Name == ctx.Request.QueryString["instanceName"]);
+            if (!WebUserContext.Current.IsAuthorizedForTask(SecuredTask.ConfigurationFileInstance_Edit, instance.Application_Id, instance.Environment_Id.NullIf(0)))
+                throw new System.Security.SecurityException();
+
             StoredProcs.ConfigurationFiles_UpdateConfigurationFileInstance(
                 Int32.Parse(ctx.Request.QueryString["configurationFileId"]),
                 ctx.Request.QueryString["instanceName"],
