@@ -23,8 +23,9 @@ using Privobex.Web.Controls.SimpleHtml;
 namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
 {
     [ModalPage]
+    [SecuredTaskRequired(BuildMasterSecuredTask.ReleaseConfiguration_Variables_Manage)]
     [CanonicalUrl("/variables/edit-release-variable")]
-    internal sealed class CreateOrEditReleaseVariablePage : BuildMasterSimplePage
+    internal sealed class CreateOrEditReleaseVariablePage : BuildMasterSimplePage, ISecuredByApplication
     {
         Lazy<Releases_Extended> getRelease;
 
@@ -46,6 +47,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
 
         [QueryStringArgument(IsOptional = true)]
         public string VariableName { get; set; }
+
+        int? ISecuredByApplication.ApplicationId => this.getRelease.Value?.Application_Id;
 
         protected override void CreateChildControls()
         {
