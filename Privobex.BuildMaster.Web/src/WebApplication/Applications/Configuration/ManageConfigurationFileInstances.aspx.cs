@@ -317,10 +317,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Configuration
             StoredProcs.ConfigurationFiles_UpdateConfigurationFileInstance(
                 Int32.Parse(ctx.Request.QueryString["configurationFileId"]),
                 ctx.Request.QueryString["instanceName"],
-                null,
+                instance.Environment_Id.NullIf(0),
                 YNIndicator.TryParse(ctx.Request.QueryString["activeIndicator"]),
-                null,
-                null,
+                instance.Template_Instance_Name,
+                instance.TransformType_Code,
                 null)
             .ExecuteNonQuery();
             var returnUrl = ctx.Request.QueryString["returnUrl"];
