@@ -297,6 +297,40 @@ namespace Privobex.BuildMaster.Web.Tests
         }
 
         /// <summary>
+        /// The pages and handler that change an application (its issue tracker, its release variables, a configuration file
+        /// instance's state) or purge applications are refused to a user whose role only views releases, configuration files
+        /// and applications and manages issues; the handler deletes the instance for the administrator, keeping its environment.
+        /// </summary>
+        [Fact]
+        public void ApplicationChangePages_ForAUserWhoOnlyViewsOrManagesIssues_AreRefused()
+        {
+            var name = "otto-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var releaseId = DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id;
+            var fileId = DB.ConfigurationFiles_CreateConfigurationFile(appId, "settings.ini", null, null).Value;
+            var envId = DB.Environments_CreateOrUpdateEnvironment(name).Value;
+            DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Integration", envId, false, null, null, null);
+            var tasks = new[] { (int)Privobex.Security.BuildMasterSecuredTask.ReleaseView, (int)SecuredTask.ConfigurationFiles_View, (int)Privobex.Security.BuildMasterSecuredTask.ManageApplicationsRead, (int)SecuredTask.IssueTracking_ManageIssues };
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_CreateOrUpdateRole(null, name, null, string.Join(",", tasks)).Value, null, null, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+
+            foreach (var url in new[] { "/applications/" + appId + "/issue-tracking/edit-provider", "/variables/set-release-values?ApplicationId=" + appId + "&ReleaseId=" + releaseId, "/variables/edit-release-variable?ReleaseId=" + releaseId, "/purge-application" })
+                Assert.IsAssignableFrom<SecurityException>(CheckAs(name, url)?.InnerException);
+
+            var deleteInstance = "/0x44/Privobex.BuildMaster.Web/Privobex.BuildMaster.Web.WebApplication.Applications.Configuration.ManageConfigurationFileInstances/SetInstanceActiveIndicator?configurationFileId=" + fileId + "&instanceName=Integration&activeIndicator=N";
+            string DeleteInstanceAs(string user) => PageHost.Run(null, "GET", deleteInstance, null, ctx => { WebUserContext.SetUser(BuiltInDirectory.GetUser(user)); return DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, null, null, null)); });
+            Privobex.BuildMaster.Data.Tables.ConfigurationFileInstances_Extended Instance() => DB.ConfigurationFiles_GetConfigurationFile(fileId, Privobex.Data.YNIndicator.Yes).ConfigurationFileInstances_Extended.Single();
+
+            Record.Exception(() => DeleteInstanceAs(name));
+            Assert.Equal(Privobex.Data.YNIndicator.Yes, Instance().Active_Indicator);
+            DeleteInstanceAs("Admin");
+            var deleted = Instance();
+            Assert.Equal((Privobex.Data.YNIndicator.No, envId), (deleted.Active_Indicator, deleted.Environment_Id));
+        }
+
+        /// <summary>
         /// Create Release, which gives its application as IScopedByApplication, is checked against that application: a user
         /// granted the Administer role for one application passes the module's check there and is refused it for another.
         /// </summary>
