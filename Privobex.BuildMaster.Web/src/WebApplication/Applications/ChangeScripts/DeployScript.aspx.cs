@@ -71,7 +71,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeScripts
             { 
                 foreach ( DataRow row in StoredProcs.DatabaseChangeScripts_GetDatabaseProviders( this.ApplicationId, null).ExecuteDataTable().Rows)
                 {
-                    if ( WebUserContext.Current.IsAuthorizedForTask( BuiltInTasks.ViewChangeScripts, (int)row["Environment_Id"]))
+                    if ( WebUserContext.Current.IsAuthorizedForTask( SecuredTask.ChangeScript_Execute, (int)row["Environment_Id"]))
                         this.ddlDatabaseProvider.Items.Add( new ListItem( row["Provider_Name"].ToString(), row["Provider_Id"].ToString()));
                 }
             }
@@ -135,7 +135,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.ChangeScripts
         }
         protected override SecuredTask[] TasksPerformed
         {
-            get { return new SecuredTask[] { BuiltInTasks.ViewChangeScripts }; }
+            get { return new SecuredTask[] { SecuredTask.ChangeScript_Execute }; }
         }
     }
 }
