@@ -54,7 +54,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
         {
             get
             {
-                return new[] { SecuredTask.DeploymentPlanViewAccess };
+                return new[] { SecuredTask.EditPlanStructure };
             }
         }
 

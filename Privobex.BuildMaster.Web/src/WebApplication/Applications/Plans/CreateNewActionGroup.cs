@@ -40,7 +40,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
         }
         protected override SecuredTask[] TasksPerformed
         {
-            get { return new[] { SecuredTask.DeploymentPlanViewAccess }; }
+            get { return new[] { SecuredTask.EditPlanStructure }; }
         }
 
         protected override void CreateChildControls()
