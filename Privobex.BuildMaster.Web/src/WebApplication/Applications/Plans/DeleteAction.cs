@@ -24,7 +24,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Plans
         }
         protected override SecuredTask[] TasksPerformed
         {
-            get { return new[] { SecuredTask.DeploymentPlanViewAccess }; }
+            get { return new[] { SecuredTask.Plans_ManagePlans }; }
         }
         
         public int PlanActionGroupId
