@@ -153,7 +153,9 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
         [AjaxMethod]
         protected static void DeleteWorkingFile(string id)
         {
-            FileEx.Delete(GetWorkingFilePath(RaftItemId.Parse(id)));
+            var pipelineId = RaftItemId.Parse(id);
+            UserContext.Current.ValidatePrivileges(new ScopedTask(BuildMasterSecuredTask.ManagePipelines, pipelineId.ApplicationId));
+            FileEx.Delete(GetWorkingFilePath(pipelineId));
         }
     }
 }
