@@ -93,7 +93,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
 
         public override void ValidatePrivileges()
         {
-            BuildMasterSecuredTask manageTask = ApplicationId != null ? BuildMasterSecuredTask.ViewPlan : BuildMasterSecuredTask.ViewPlan;
+            BuildMasterSecuredTask manageTask = BuildMasterSecuredTask.Plans_ManagePlans;
 
             bool canView = WebUserContext.CanPerformTask(BuildMasterSecuredTask.ViewPlan, null, this.ApplicationId, this.EnvironmentId);
             bool canManage = WebUserContext.CanPerformTask(manageTask, null, this.ApplicationId, this.EnvironmentId);
