@@ -88,7 +88,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
             var btnSave = new PostBackButtonLink { InnerText = "Save" };
             btnSave.Click += (s, e) =>
             {
-                if (!this.IsValid)
+                if (!this.IsValid || ibWarn.Visible)
                     return;
 
                 DB.Plans_UpdateActionGroup(
@@ -123,6 +123,17 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Plans
             {
                 IsIdRequired = false
             };
+
+            // the group changes in every plan that shares it, so each of those plans must be one the user may manage
+            foreach (var u in usage)
+            {
+                var use = DB.Plans_GetDeploymentPlan(u.DeploymentPlan_Id).ApplicationDeploymentPlans.FirstOrDefault();
+                if (!WebUserContext.CanPerformTask(SecuredTask.Plans_ManagePlans, null, use?.Application_Id, use?.Environment_Id))
+                {
+                    ibWarn.Visible = true;
+                    form.Visible = false;
+                }
+            }
             this.MainContent.Add(ibWarn, form);
         }
     }

@@ -91,7 +91,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Plans
 
             btnSave.Click += (s, e) =>
             {
-                if (!this.IsValid) return;
+                if (!this.IsValid || ctlNoPrivileges.Visible) return;
 
                 StoredProcs.Plans_UpdateActionGroup(
                     this.PlanId,
