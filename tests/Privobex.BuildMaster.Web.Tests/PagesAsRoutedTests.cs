@@ -248,6 +248,47 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Matches(new Regex("\"Name\": \"Staging\",.*\"AllowMultipleActiveBuilds\": true", RegexOptions.Singleline), WebUtility.HtmlDecode(AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _)));
         }
 
+        /// <summary>
+        /// A user whose role for the application only views plans, pipelines and workflows is refused what changes them:
+        /// the action editor, the workflow's delete page, the pipeline editor's discard of its working copy, and the
+        /// shared action group's Save (its page shows why instead of the form).
+        /// </summary>
+        [Fact]
+        public void PlanPipelineAndWorkflowChanges_ForAUserWhoOnlyViewsThem_AreRefused()
+        {
+            var name = "vic-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_CreateOrUpdateRole(null, name, null, string.Join(",", (int)Privobex.Security.BuildMasterSecuredTask.ViewPlan, (int)Privobex.Security.BuildMasterSecuredTask.Pipelines_View, (int)SecuredTask.WorkflowBasicAccess)).Value, null, appId, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+            string AsViewer(string verb, string url, NameValueCollection form) => PageHost.Run(null, verb, url, form, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null)) ?? DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, verb, null, null));
+            });
+
+            var planActionGroupId = DB.Plans_CreateDeploymentPlanActionGroup(DB.Plans_CreateOrUpdateDeploymentPlan(name, Application_Id: appId), null, "Shared", null, null, null, null, null, null, null, null, null).Value;
+            var actionGroupId = DB.Plans_GetDeploymentPlanActionGroup(planActionGroupId).DeploymentPlanActionGroups_Extended.Single().ActionGroup_Id;
+            DB.Plans_CreateDeploymentPlanActionGroup(DB.Plans_CreateOrUpdateDeploymentPlan(name + "-b", Application_Id: appId), actionGroupId, null, null, null, null, null, null, null, null, null, null);
+            var workflowId = StoredProcs.Workflows_CreateOrUpdateWorkflow(null, appId, name, Privobex.Data.YNIndicator.Yes, null, null, null, null, null, null, null).Execute();
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/plans/edit-action?PlanActionGroupId=" + planActionGroupId + "&ActionSeq=1")?.InnerException);
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/workflows/delete?WorkflowId=" + workflowId + "&ApplicationId=" + appId)?.InnerException);
+
+            var sharedUrl = "/plans/edit-shared-action-group?PlanId=" + actionGroupId;
+            var shared = AsAdmin("GET", sharedUrl, null, out _);
+            Assert.Contains("privilege for all deployment plans", AsViewer("POST", sharedUrl, PostBack(shared, "Save", new NameValueCollection { [InputAfter(shared, "Name:")] = "Changed" })));
+            Assert.Equal("Shared", DB.Plans_GetActionGroup(actionGroupId).ActionGroups.Single().ActionGroup_Name);
+
+            var id = Uri.EscapeDataString(new RaftItemId(RaftId.DefaultRaftId, appId, RaftItemType.Pipeline, name).ToString());
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, name, "{\"Name\":\"" + name + "\",\"Stages\":[{\"Name\":\"Integration\"}]}");
+            var stage = AsAdmin("GET", "/pipelines/edit-stage?PipelineId=" + id, null, out _);
+            AsAdmin("POST", "/pipelines/edit-stage?PipelineId=" + id, PostBack(stage, "Save Stage", new NameValueCollection { [Regex.Match(stage, "type=\"text\" name=\"([^\"]+)\" required=\"required\"").Groups[1].Value] = "Staging" }), out _);
+            var undo = WebUtility.HtmlDecode(Regex.Match(AsAdmin("GET", "/pipelines/pipeline?PipelineId=" + id, null, out _), "class=\"button solid red\" href=\"(/0x44/[^\"]+)\"").Groups[1].Value);
+            Assert.IsAssignableFrom<SecurityException>(Record.Exception(() => AsViewer("GET", undo, null))?.InnerException);
+            Assert.Contains("Staging", AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _));
+        }
+
         /// <summary>The users page's delete link, asked for by a user holding no task, is refused by the page's own [SecuredTaskRequired].</summary>
         [Fact]
         public void UsersPageDeleteLink_ForAUserWithoutPrivileges_IsRefused()
