@@ -157,10 +157,10 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
         builder.Append(EscapeQuoted(this.startInfo.FileName));
         builder.Append("\" ");
 
-        // Arguments are appended without escaping, so a single quote in them ends the outer sh -c
-        // quoting.
+        // Arguments are shell words for the sh script; only their single quotes are escaped, so the
+        // script gets the text as written and cannot end the outer sh -c quoting.
         if (!string.IsNullOrEmpty(this.startInfo.Arguments))
-            builder.Append(this.startInfo.Arguments);
+            builder.Append(this.startInfo.Arguments.Replace("'", "'\\''"));
 
         builder.Append('\'');
 

@@ -42,6 +42,15 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
     }
 
     [Fact]
+    public async Task ArgumentsWithASingleQuoteReachTheProgramOverSsh()
+    {
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        var output = await client.CaptureOutputAsync(new RemoteProcessStartInfo { FileName = "/bin/echo", Arguments = "\"it's here\"" }, CancellationToken.None);
+        Assert.Equal(0, output.ExitCode);
+        Assert.Equal([new RemoteProcessOutputLine(false, "it's here")], output.Lines);
+    }
+
+    [Fact]
     public async Task HostedAgentRunsJobsOverSsh()
     {
         // The agent binaries are uploaded over SFTP, started through the SSH process service, and
