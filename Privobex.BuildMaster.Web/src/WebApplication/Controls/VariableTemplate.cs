@@ -215,7 +215,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls
                 using (var reader = new StreamReader(context.Request.InputStream))
                 {
                     var data = await reader.ReadToEndAsync();
-                    var source = (ListVariableSource)Persistence.DeserializeFromPersistedObjectXml(data);
+                    var source = Persistence.DeserializeFromPersistedObjectXml<ListVariableSource>(data);
                     var values = await source.EnumerateValuesAsync(FromNameValueCollection(context.Request.QueryString));
 
                     context.Response.ContentType = "application/json";

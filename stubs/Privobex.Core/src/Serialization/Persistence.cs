@@ -186,9 +186,15 @@ public static class Persistence
         return FromElement(XElement.Parse(xml), ignoreErrors);
     }
 
-    public static T DeserializeFromPersistedObjectXml<T>(string xml) => (T)DeserializeFromPersistedObjectXml(xml, false);
+    public static T DeserializeFromPersistedObjectXml<T>(string xml) => DeserializeFromPersistedObjectXml<T>(xml, false);
 
-    public static T DeserializeFromPersistedObjectXml<T>(string xml, bool ignoreErrors) => (T)DeserializeFromPersistedObjectXml(xml, ignoreErrors);
+    /// <summary>As <see cref="DeserializeFromPersistedObjectXml(string, bool)"/>, but XML naming a type that is not a T is refused before anything is created.</summary>
+    public static T DeserializeFromPersistedObjectXml<T>(string xml, bool ignoreErrors)
+    {
+        if (string.IsNullOrWhiteSpace(xml))
+            throw new ArgumentNullException(nameof(xml));
+        return (T)FromElement(XElement.Parse(xml), ignoreErrors, typeof(T));
+    }
 
     /// <summary>Same as <see cref="DeserializeFromPersistedObjectXml(string)"/>.</summary>
     public static object DeSerializeFromPersistedObjectXml(string xml) => DeserializeFromPersistedObjectXml(xml, false);
@@ -309,7 +315,8 @@ public static class Persistence
         return parts.Length == 1 || string.Equals(parts[1].Trim(), assemblyName, StringComparison.OrdinalIgnoreCase);
     }
 
-    private static object FromElement(XElement element, bool ignoreErrors)
+    /// <summary>A resolved type that is not an <paramref name="expectedType"/> is refused before an instance is created.</summary>
+    private static object FromElement(XElement element, bool ignoreErrors, Type expectedType = null)
     {
         var typeName = XmlConvert.DecodeName(element.Name.LocalName);
         var assemblyName = (string)element.Attribute(AssemblyAttribute);
@@ -323,6 +330,8 @@ public static class Persistence
                 ?? throw new PersistenceException($"Type {typeName},{assemblyName} was not found.");
             if (type.IsAbstract)
                 throw new PersistenceException($"Type {type.FullName} is abstract.");
+            if (expectedType != null && !expectedType.IsAssignableFrom(type))
+                throw new InvalidCastException($"Type {type.FullName} is not a {expectedType.FullName}.");
             instance = Activator.CreateInstance(type, true);
         }
 
@@ -393,7 +402,7 @@ public static class Persistence
                     if (itemElement.Name.LocalName == ItemElement && !itemElement.HasElements && (IsScalar(elementType) || elementType == typeof(object)))
                         items.Add(IsScalar(elementType) ? ParseScalar(itemElement.Value, elementType) : itemElement.Value);
                     else
-                        items.Add(FromElement(itemElement, ignoreErrors));
+                        items.Add(FromElement(itemElement, ignoreErrors, elementType));
                 }
                 catch (Exception ex) when (ignoreErrors && ex is not OutOfMemoryException)
                 {
@@ -416,7 +425,7 @@ public static class Persistence
 
         var nested = child.Elements().FirstOrDefault();
         if (nested != null && setter != null)
-            p.SetValue(instance, FromElement(nested, ignoreErrors), null);
+            p.SetValue(instance, FromElement(nested, ignoreErrors, propertyType), null);
     }
 
     private static object MakeList(Type propertyType, Type elementType, List<object> items)

@@ -185,7 +185,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables
                     // purpose string, so only list sources serialized by this page are
                     // deserialized.
                     var data = UnprotectListSource(await reader.ReadToEndAsync());
-                    var listSource = (ListVariableSource)Persistence.DeserializeFromPersistedObjectXml(data);
+                    var listSource = Persistence.DeserializeFromPersistedObjectXml<ListVariableSource>(data);
 
                     ValueEnumerationContext vcontext;
 

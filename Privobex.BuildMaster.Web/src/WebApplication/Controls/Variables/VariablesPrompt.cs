@@ -128,7 +128,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Controls.Variables
                 using (var reader = new System.IO.StreamReader(context.Request.InputStream))
                 {
                     var json = await reader.ReadToEndAsync();
-                    var listSource = (ListVariableSource)Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml(json);
+                    var listSource = Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml<ListVariableSource>(json);
 
                     ValueEnumerationContext vcontext;
                     using (var db = new Data.DB.Context(true))

@@ -77,7 +77,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
             }
             else
             {
-                instance = (ListVariableSource)Persistence.DeserializeFromPersistedObjectXml(this.Configuration);
+                instance = Persistence.DeserializeFromPersistedObjectXml<ListVariableSource>(this.Configuration);
                 editor = ListVariableSourceEditor.GetEditor(instance.GetType());
                 editor.BindToInstance(instance);
             }
