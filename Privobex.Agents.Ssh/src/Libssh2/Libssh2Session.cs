@@ -116,6 +116,16 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
             try
             {
                 await session.HandshakeAsync(socket, cancellationToken).ConfigureAwait(false);
+                if (host.HostKeyHash != null)
+                {
+                    // The expected hash's length names the digest: 16 bytes for MD5, 20 for SHA1.
+                    var hashPtr = NativeMethods.libssh2_hostkey_hash(session.session, host.HostKeyHash.Length == 16 ? NativeMethods.HostKeyHash.MD5 : NativeMethods.HostKeyHash.SHA1);
+                    var hostKeyHash = new byte[host.HostKeyHash.Length];
+                    if (hashPtr != IntPtr.Zero)
+                        Marshal.Copy(hashPtr, hostKeyHash, 0, hostKeyHash.Length);
+                    if (hashPtr == IntPtr.Zero || !hostKeyHash.SequenceEqual(host.HostKeyHash))
+                        throw new SshException($"The host key of {host} does not match the expected host key hash.");
+                }
                 await credentials.ValidateAsync(session, cancellationToken).ConfigureAwait(false);
                 return session;
             }

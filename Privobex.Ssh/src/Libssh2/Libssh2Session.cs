@@ -60,6 +60,13 @@ namespace Privobex.Ssh.Libssh2
                 try
                 {
                     await session.HandshakeAsync(socket, cancellationToken).ConfigureAwait(false);
+                    if (host.HostKeyHash != null)
+                    {
+                        // The expected hash's length names the digest: 16 bytes for MD5, 20 for SHA1.
+                        var hostKeyHash = await session.GetHostKeyHashAsync(host.HostKeyHash.Length == 16 ? HostKeyHash.MD5 : HostKeyHash.SHA1).ConfigureAwait(false);
+                        if (hostKeyHash == null || !hostKeyHash.SequenceEqual(host.HostKeyHash))
+                            throw new SshException($"The host key of {host} does not match the expected host key hash.");
+                    }
                     await credentials.ValidateAsync(session, cancellationToken).ConfigureAwait(false);
 
                     return session;
