@@ -250,7 +250,7 @@ namespace Privobex.BuildMaster.Web.Tests
 
         /// <summary>
         /// A user whose role for the application only views plans, pipelines and workflows is refused what changes them:
-        /// the action editor, the workflow's delete page, the pipeline editor's discard of its working copy, and the
+        /// the action editor, the workflow's delete and edit pages, the pipeline editor's discard of its working copy, and the
         /// shared action group's Save (its page shows why instead of the form).
         /// </summary>
         [Fact]
@@ -274,6 +274,7 @@ namespace Privobex.BuildMaster.Web.Tests
             var workflowId = StoredProcs.Workflows_CreateOrUpdateWorkflow(null, appId, name, Privobex.Data.YNIndicator.Yes, null, null, null, null, null, null, null).Execute();
             Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/plans/edit-action?PlanActionGroupId=" + planActionGroupId + "&ActionSeq=1")?.InnerException);
             Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/workflows/delete?WorkflowId=" + workflowId + "&ApplicationId=" + appId)?.InnerException);
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/workflows/edit?WorkflowId=" + workflowId)?.InnerException);
 
             var sharedUrl = "/plans/edit-shared-action-group?PlanId=" + actionGroupId;
             var shared = AsAdmin("GET", sharedUrl, null, out _);
@@ -457,6 +458,7 @@ namespace Privobex.BuildMaster.Web.Tests
                 ("/administration/edit/edit-change-script", SecuredTask.ConfigureAdmins, SecuredTask.Manage_GlobalAdministration),
                 ("/administration/ceip", (SecuredTask)Privobex.Security.BuildMasterSecuredTask.AdminEventHandlersEdit, SecuredTask.ManageServerConfiguration),
                 ("/administration/legacy/delete-extension-config", (SecuredTask)Privobex.Security.BuildMasterSecuredTask.ManagePackageSources, (SecuredTask)Privobex.Security.BuildMasterSecuredTask.ManageSystemSettings),
+                ("/administration/api-key", SecuredTask.AuditLogView, SecuredTask.ConfigureApiKey),
             };
             foreach (var (url, other, needed) in pages)
             {

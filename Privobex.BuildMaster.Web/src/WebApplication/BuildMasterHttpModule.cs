@@ -550,6 +550,14 @@ namespace Privobex.BuildMaster.Web.WebApplication
                             environmentId
                         );
                     }
+
+                    // The workflow pages' own checks and the older pages' TasksPerformed are made here too.
+                    (handler as IPrivilegesValidater)?.ValidatePrivileges();
+                    if (handler is Privobex.BuildMaster.Web.Controls.LegacyPageBase legacyPage)
+                    {
+                        foreach (var task in legacyPage.GetTasksPerformed())
+                            user.ValidatePrivileges((BuildMasterSecuredTask)task, applicationId, environmentId);
+                    }
                 }
             }
         }
