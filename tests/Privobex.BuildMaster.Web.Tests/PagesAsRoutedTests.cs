@@ -248,6 +248,48 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Matches(new Regex("\"Name\": \"Staging\",.*\"AllowMultipleActiveBuilds\": true", RegexOptions.Singleline), WebUtility.HtmlDecode(AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _)));
         }
 
+        /// <summary>
+        /// A user whose role for the application only views plans, pipelines and workflows is refused what changes them:
+        /// the action editor, the workflow's delete and edit pages, the pipeline editor's discard of its working copy, and the
+        /// shared action group's Save (its page shows why instead of the form).
+        /// </summary>
+        [Fact]
+        public void PlanPipelineAndWorkflowChanges_ForAUserWhoOnlyViewsThem_AreRefused()
+        {
+            var name = "vic-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_CreateOrUpdateRole(null, name, null, string.Join(",", (int)Privobex.Security.BuildMasterSecuredTask.ViewPlan, (int)Privobex.Security.BuildMasterSecuredTask.Pipelines_View, (int)SecuredTask.WorkflowBasicAccess)).Value, null, appId, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+            string AsViewer(string verb, string url, NameValueCollection form) => PageHost.Run(null, verb, url, form, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null)) ?? DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, verb, null, null));
+            });
+
+            var planActionGroupId = DB.Plans_CreateDeploymentPlanActionGroup(DB.Plans_CreateOrUpdateDeploymentPlan(name, Application_Id: appId), null, "Shared", null, null, null, null, null, null, null, null, null).Value;
+            var actionGroupId = DB.Plans_GetDeploymentPlanActionGroup(planActionGroupId).DeploymentPlanActionGroups_Extended.Single().ActionGroup_Id;
+            DB.Plans_CreateDeploymentPlanActionGroup(DB.Plans_CreateOrUpdateDeploymentPlan(name + "-b", Application_Id: appId), actionGroupId, null, null, null, null, null, null, null, null, null, null);
+            var workflowId = StoredProcs.Workflows_CreateOrUpdateWorkflow(null, appId, name, Privobex.Data.YNIndicator.Yes, null, null, null, null, null, null, null).Execute();
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/plans/edit-action?PlanActionGroupId=" + planActionGroupId + "&ActionSeq=1")?.InnerException);
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/workflows/delete?WorkflowId=" + workflowId + "&ApplicationId=" + appId)?.InnerException);
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/workflows/edit?WorkflowId=" + workflowId)?.InnerException);
+
+            var sharedUrl = "/plans/edit-shared-action-group?PlanId=" + actionGroupId;
+            var shared = AsAdmin("GET", sharedUrl, null, out _);
+            Assert.Contains("privilege for all deployment plans", AsViewer("POST", sharedUrl, PostBack(shared, "Save", new NameValueCollection { [InputAfter(shared, "Name:")] = "Changed" })));
+            Assert.Equal("Shared", DB.Plans_GetActionGroup(actionGroupId).ActionGroups.Single().ActionGroup_Name);
+
+            var id = Uri.EscapeDataString(new RaftItemId(RaftId.DefaultRaftId, appId, RaftItemType.Pipeline, name).ToString());
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, name, "{\"Name\":\"" + name + "\",\"Stages\":[{\"Name\":\"Integration\"}]}");
+            var stage = AsAdmin("GET", "/pipelines/edit-stage?PipelineId=" + id, null, out _);
+            AsAdmin("POST", "/pipelines/edit-stage?PipelineId=" + id, PostBack(stage, "Save Stage", new NameValueCollection { [Regex.Match(stage, "type=\"text\" name=\"([^\"]+)\" required=\"required\"").Groups[1].Value] = "Staging" }), out _);
+            var undo = WebUtility.HtmlDecode(Regex.Match(AsAdmin("GET", "/pipelines/pipeline?PipelineId=" + id, null, out _), "class=\"button solid red\" href=\"(/0x44/[^\"]+)\"").Groups[1].Value);
+            Assert.IsAssignableFrom<SecurityException>(Record.Exception(() => AsViewer("GET", undo, null))?.InnerException);
+            Assert.Contains("Staging", AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _));
+        }
+
         /// <summary>The users page's delete link, asked for by a user holding no task, is refused by the page's own [SecuredTaskRequired].</summary>
         [Fact]
         public void UsersPageDeleteLink_ForAUserWithoutPrivileges_IsRefused()
@@ -294,6 +336,40 @@ namespace Privobex.BuildMaster.Web.Tests
                 return new DelegatingHttpHandler(c => { });
             });
             return refused;
+        }
+
+        /// <summary>
+        /// The pages and handler that change an application (its issue tracker, its release variables, a configuration file
+        /// instance's state) or purge applications are refused to a user whose role only views releases, configuration files
+        /// and applications and manages issues; the handler deletes the instance for the administrator, keeping its environment.
+        /// </summary>
+        [Fact]
+        public void ApplicationChangePages_ForAUserWhoOnlyViewsOrManagesIssues_AreRefused()
+        {
+            var name = "otto-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var releaseId = DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id;
+            var fileId = DB.ConfigurationFiles_CreateConfigurationFile(appId, "settings.ini", null, null).Value;
+            var envId = DB.Environments_CreateOrUpdateEnvironment(name).Value;
+            DB.ConfigurationFiles_CreateConfigurationFileInstance(fileId, "Integration", envId, false, null, null, null);
+            var tasks = new[] { (int)Privobex.Security.BuildMasterSecuredTask.ReleaseView, (int)SecuredTask.ConfigurationFiles_View, (int)Privobex.Security.BuildMasterSecuredTask.ManageApplicationsRead, (int)SecuredTask.IssueTracking_ManageIssues };
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_CreateOrUpdateRole(null, name, null, string.Join(",", tasks)).Value, null, null, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+
+            foreach (var url in new[] { "/applications/" + appId + "/issue-tracking/edit-provider", "/variables/set-release-values?ApplicationId=" + appId + "&ReleaseId=" + releaseId, "/variables/edit-release-variable?ReleaseId=" + releaseId, "/purge-application" })
+                Assert.IsAssignableFrom<SecurityException>(CheckAs(name, url)?.InnerException);
+
+            var deleteInstance = "/0x44/Privobex.BuildMaster.Web/Privobex.BuildMaster.Web.WebApplication.Applications.Configuration.ManageConfigurationFileInstances/SetInstanceActiveIndicator?configurationFileId=" + fileId + "&instanceName=Integration&activeIndicator=N";
+            string DeleteInstanceAs(string user) => PageHost.Run(null, "GET", deleteInstance, null, ctx => { WebUserContext.SetUser(BuiltInDirectory.GetUser(user)); return DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, null, null, null)); });
+            Privobex.BuildMaster.Data.Tables.ConfigurationFileInstances_Extended Instance() => DB.ConfigurationFiles_GetConfigurationFile(fileId, Privobex.Data.YNIndicator.Yes).ConfigurationFileInstances_Extended.Single();
+
+            Record.Exception(() => DeleteInstanceAs(name));
+            Assert.Equal(Privobex.Data.YNIndicator.Yes, Instance().Active_Indicator);
+            DeleteInstanceAs("Admin");
+            var deleted = Instance();
+            Assert.Equal((Privobex.Data.YNIndicator.No, envId), (deleted.Active_Indicator, deleted.Environment_Id));
         }
 
         /// <summary>
@@ -360,6 +436,38 @@ namespace Privobex.BuildMaster.Web.Tests
 
             Assert.IsAssignableFrom<SecurityException>(CheckAs(viewer, url)?.InnerException);
             Assert.Null(CheckAs(manager, url));
+        }
+
+        /// <summary>
+        /// Administration pages that change server-wide data are refused to a user whose role holds only another
+        /// administration task, and open for one holding the task their sibling pages ask for.
+        /// </summary>
+        [Fact]
+        public void AdministrationPages_ForAUserHoldingAnotherTask_AreRefused()
+        {
+            var name = "iris-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string Granted(SecuredTask task)
+            {
+                var user = name + "-" + (int)task;
+                DB.Users_CreateOrUpdateUser(user, user, null, null);
+                DB.Security_AddPrivilege(null, null, user, "U", DB.Security_CreateOrUpdateRole(null, user, null, ((int)task).ToString()).Value, null, null, null, "G");
+                return user;
+            }
+            var pages = new[]
+            {
+                ("/administration/edit/edit-change-script", SecuredTask.ConfigureAdmins, SecuredTask.Manage_GlobalAdministration),
+                ("/administration/ceip", (SecuredTask)Privobex.Security.BuildMasterSecuredTask.AdminEventHandlersEdit, SecuredTask.ManageServerConfiguration),
+                ("/administration/legacy/delete-extension-config", (SecuredTask)Privobex.Security.BuildMasterSecuredTask.ManagePackageSources, (SecuredTask)Privobex.Security.BuildMasterSecuredTask.ManageSystemSettings),
+                ("/administration/api-key", SecuredTask.AuditLogView, SecuredTask.ConfigureApiKey),
+            };
+            foreach (var (url, other, needed) in pages)
+            {
+                var (refused, allowed) = (Granted(other), Granted(needed));
+                Privobex.Security.UserContext.InvalidateCache();
+
+                Assert.IsAssignableFrom<SecurityException>(CheckAs(refused, url)?.InnerException);
+                Assert.Null(CheckAs(allowed, url));
+            }
         }
 
         /// <summary>
