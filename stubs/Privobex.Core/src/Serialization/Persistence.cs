@@ -179,12 +179,7 @@ public static class Persistence
     /// Reads an object back from persisted-object XML. With <paramref name="ignoreErrors"/>, a
     /// property value that can't be read is left at its default instead of failing the call.
     /// </summary>
-    public static object DeserializeFromPersistedObjectXml(string xml, bool ignoreErrors)
-    {
-        if (string.IsNullOrWhiteSpace(xml))
-            throw new ArgumentNullException(nameof(xml));
-        return FromElement(XElement.Parse(xml), ignoreErrors);
-    }
+    public static object DeserializeFromPersistedObjectXml(string xml, bool ignoreErrors) => DeserializeFromPersistedObjectXml<object>(xml, ignoreErrors);
 
     public static T DeserializeFromPersistedObjectXml<T>(string xml) => DeserializeFromPersistedObjectXml<T>(xml, false);
 
