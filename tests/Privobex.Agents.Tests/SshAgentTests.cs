@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using Privobex.Agents.Hosting;
 using Privobex.Agents.Ssh;
+using Privobex.Agents.Ssh.Libssh2;
 using Privobex.Agents.UpgradeManagement;
 using Privobex.IO;
 using Xunit;
@@ -48,6 +49,16 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
         var output = await client.CaptureOutputAsync(new RemoteProcessStartInfo { FileName = "/bin/echo", Arguments = "\"it's here\"" }, CancellationToken.None);
         Assert.Equal(0, output.ExitCode);
         Assert.Equal([new RemoteProcessOutputLine(false, "it's here")], output.Lines);
+    }
+
+    [Fact]
+    public async Task CommandExitCodeIsKeptWhenItsOutputClosesFirst()
+    {
+        // The session's own command runner, which the file and environment calls use: the
+        // command closes its output, so end-of-file comes a second before its exit status.
+        using var session = await Libssh2Session.ConnectAsync(new SshHostAddress("127.0.0.1", this.sshd.Port), new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey), CancellationToken.None);
+        var result = await session.ExecuteCommandAsync("exec >&- 2>&-; sleep 1; exit 3");
+        Assert.Equal(3, result.ExitCode);
     }
 
     [Fact]
