@@ -144,8 +144,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.ChangeScrip
                 if (script != null)
                 {
                     // The edit call sends no script text, so an existing script's text stays as it
-                    // is.
+                    // is; a script without text gets the uploaded file's text, decoded as for a new one.
                     StoredProcs.DatabaseChangeScripts_EditChangeScript(script.Application_Id, script.Script_Id, ddlReleaseNumber.SelectedValue, int.Parse(ddlDeployable.SelectedValue), txtName.Text, chkActive.Checked ? YN.Yes : YN.No).ExecuteNonQuery();
+                    if (ctlSqlFile.Visible)
+                        DB.AdminEdit_EditChangeScript(script.Script_Id, GetScriptText(ctlSqlFile.FileBytes, ddlEncoding.SelectedEncoding));
                 }
                 else
                 {
