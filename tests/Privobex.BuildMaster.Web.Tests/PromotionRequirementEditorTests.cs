@@ -35,5 +35,23 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal((1, "Always Met", "Always met"), (saved.PromotionRequirement_Sequence, saved.PromotionRequirement_Name, saved.PromotionRequirement_Description));
             Assert.IsType<AlwaysMetRequirement>(Persistence.DeserializeFromPersistedObjectXml(saved.PromotionRequirement_Configuration));
         }
+
+        /// <summary>The page's saved handler, attached before the host is initialized, reads the requirement saved at once.</summary>
+        [Fact]
+        public void ANewRequirementWithNothingToEdit_IsGivenToTheSavedHandler()
+        {
+            var name = "preq " + System.Guid.NewGuid().ToString("N");
+            var appId = DB.Applications_CreateApplication(name);
+            var environmentId = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name);
+            var workflowId = StoredProcs.Workflows_CreateOrUpdateWorkflow(null, appId, "Standard", YNIndicator.Yes, null, null, null, null, null, null, null).Execute();
+            StoredProcs.Workflows_CreateOrUpdateWorkflowStep(workflowId, environmentId).ExecuteNonQuery();
+            PromotionRequirementBase handed = null;
+            var host = new PromotionRequirementEditorHost();
+            host.ExtensionSaved += (s, e) => handed = e.Extension;
+
+            host.Initialize(workflowId.Value, environmentId.Value, typeof(AlwaysMetRequirement));
+
+            Assert.IsType<AlwaysMetRequirement>(handed);
+        }
     }
 }

@@ -106,7 +106,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
             this.Initialize(default(T), null, extensionType);
             // A type with no persisted properties, no custom editor, and not a variable, event
             // listener or recipe (whose host asks for what its interfaces name) has nothing to
-            // edit. It is created and saved at once, and the saved event gets null arguments.
+            // edit. It is created and saved at once, and the saved event is raised with it.
             if (!Persistence.GetPersistentProperties(extensionType, true).Any() &&
                 extensionType.GetCustomAttribute<CustomEditorAttribute>() == null && 
                 !typeof(VariableBase).IsAssignableFrom(extensionType) &&
@@ -115,7 +115,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions.Internal
             {
                 this.Extension = this.CreateExtensionFromExtensionEditor();
                 this.SaveExtension();
-                this.OnExtensionSaved(null);
+                this.OnExtensionSaved(new ExtensionSavedEventArgs<T>(this.Extension));
             }
         }
         /// <summary>
