@@ -108,6 +108,15 @@ namespace Privobex.BuildMaster.Web.Tests
         }
 
         [Fact]
+        public void DpEndPoint_TemplatedUrl_ReachesItsMethodWithTheUrlArgument()
+        {
+            var endpoints = new Privobex.Web.DP.DpEndPointHandler(typeof(Privobex.Web.DP.DpEndPointHandler).Assembly);
+            var output = PageHost.Run(null, "GET", "/api/jalvoria/1000/42", null,
+                ctx => endpoints.GetHttpHandler(new GetHandlerParams(ctx, null, null, null)));
+            Assert.Equal("42", output);
+        }
+
+        [Fact]
         public void DelegateUrl_OfUnregisteredMethod_IsNotRouted()
         {
             var output = PageHost.Run(null, "GET", "/0x44/mscorlib/System.Environment/Exit", null,

@@ -69,11 +69,12 @@ namespace Privobex.Web.DP
                 }, false);
             }
 
-            // Both stores match by Regex.IsMatch with a pattern anchored to the whole URL, so a
+            // Both stores match by Regex.Match with a pattern anchored to the whole URL, so a
             // template matches only a URL it covers entirely.
+            Match urlMatch;
             MethodInfo handlerMethod =
-                this.canonicalMethodUrls.Search(args.Url, httpMethod)
-                ?? this.regexMethodUrls.Search(args.Url, httpMethod);
+                this.canonicalMethodUrls.Search(args.Url, httpMethod, out urlMatch)
+                ?? this.regexMethodUrls.Search(args.Url, httpMethod, out urlMatch);
             if (handlerMethod == null)
                 return null;
 
@@ -82,9 +83,15 @@ namespace Privobex.Web.DP
             var isLicensed = handlerMethod.GetCustomAttribute<LicenseNotRequiredAttribute>() == null;
 
             ParameterInfo[] parameters = handlerMethod.GetParameters();
-            // This array is allocated once per lookup, and nothing fills it from the URL, so every
-            // parameter reaches the method as null.
+            // This array is allocated once per lookup and filled from the URL's {arg} parts by
+            // parameter name; a parameter the URL does not name reaches the method as null.
             object[] methodArgs = new object[parameters.Length];
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                var urlArg = urlMatch.Groups[parameters[i].Name];
+                if (urlArg.Success)
+                    methodArgs[i] = Convert.ChangeType(urlArg.Value, parameters[i].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+            }
 
             return new DelegatingHttpHandler((ctx) =>
             {
@@ -173,8 +180,8 @@ namespace Privobex.Web.DP
                             for (var iArgMatch = 0; iArgMatch < booleenArgs.Count; ++iArgMatch)
                             {
                                 // An argument matches one path segment: any run of characters
-                                // other than '/'.
-                                regexPart += @"(?<arg>[^/]+)"; // @DP: match anything including dots if it's an argument that's not a literal in the URL (e.g. {file})
+                                // other than '/', captured under the argument's name.
+                                regexPart += "(?<" + booleenArgs[iArgMatch].Value + @">[^/]+)"; // @DP: match anything including dots if it's an argument that's not a literal in the URL (e.g. {file})
                                 // restStart skips the closing '}' so the literal text after this
                                 // argument can be escaped and appended.
                                 var restStart = booleenArgs[iArgMatch].Index + booleenArgs[iArgMatch].Length + 1;
@@ -236,13 +243,14 @@ namespace Privobex.Web.DP
                 methods.Add(Tuple.Create(httpMethods, method));
             }
 
-            public MethodInfo Search(string url, ApiHttpMethod httpMethod)
+            public MethodInfo Search(string url, ApiHttpMethod httpMethod, out Match match)
             {
                 // Keys are tried in dictionary order; a matching key whose entries lack the request
                 // verb falls through to the next matching key.
                 foreach (var kvp in this.dict)
                 {
-                    if (!Regex.IsMatch(url, "^(?:" + kvp.Key + ")$"))
+                    match = Regex.Match(url, "^(?:" + kvp.Key + ")$");
+                    if (!match.Success)
                         continue;
 
                     foreach (var supportedHttpMethod in kvp.Value)
@@ -256,6 +264,7 @@ namespace Privobex.Web.DP
                     }
                 }
 
+                match = null;
                 return null;
             }
         }
