@@ -940,6 +940,29 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("[FailIfCannotCreate: &lt;true/false&gt;]" + Environment.NewLine + ");", body);
         }
 
+        [Privobex.Extensibility.ScriptAlias("Ensure-KeyedThing")]
+        public sealed class KeyedOperation : Privobex.Extensibility.Operations.Operation
+        {
+            [Privobex.Extensibility.ScriptAlias("Size")]
+            public int Size { get; set; }
+            [Privobex.Extensibility.ScriptAlias("Name"), Privobex.Extensibility.Configurations.ConfigurationKey]
+            public string Name { get; set; }
+        }
+
+        /// <summary>An operation's argument marked as its configuration key is documented as the unique key, and listed first.</summary>
+        [Fact]
+        public void OperationsReference_ArgumentMarkedAsTheKey_IsShownFirstAsTheUniqueKey()
+        {
+            var docItem = Type.GetType("Privobex.BuildMaster.Web.WebApplication.Pages.Reference.Operations.OperationsListingPage+DocItem, Privobex.BuildMaster.Web");
+            var item = docItem.GetMethod("Create", BindingFlags.Static | BindingFlags.Public).Invoke(null, new object[] { typeof(KeyedOperation) });
+            var html = new System.IO.StringWriter();
+            using (var writer = new Privobex.Web.SlimHtmlTextWriter(html))
+                ((Privobex.Web.Controls.ISimpleControl)docItem.GetMethod("GetHtmRenderer").Invoke(item, new object[] { null })).WriteHtml(writer);
+
+            Assert.Matches("🔑 </span><span>Name</span>.*Size", Regex.Replace(html.ToString(), "\\s+", " "));
+            Assert.Contains("This argument is the unique key for this operation", html.ToString());
+        }
+
         private static string AsAdmin(string verb, string url, NameValueCollection form, out int status, PageFreeHandler pages = null)
             => PageHost.Run(null, verb, url, form, ctx =>
             {

@@ -6,6 +6,7 @@ using System.Text;
 using System.Web;
 using Privobex.Documentation;
 using Privobex.Extensibility;
+using Privobex.Extensibility.Configurations;
 using Privobex.Extensibility.Operations;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
@@ -69,6 +70,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Reference.Operations
                 
                 var attrs = this.Attributes;
                 this.PropertyName = this.Info.Name;
+                this.UniqueKey = attrs.OfType<ConfigurationKeyAttribute>().FirstOrDefault() != null;
                 this.DisableVariableExpansion = attrs.OfType<DisableVariableExpansionAttribute>().FirstOrDefault() != null;
                 this.TypeName = GetTypeName(this.Info.PropertyType);
             }
