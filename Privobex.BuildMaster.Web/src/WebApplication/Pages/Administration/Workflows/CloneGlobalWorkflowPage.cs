@@ -22,7 +22,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Workflows
     [ModalPage]
     [PageTitle("Duplicate Existing Workflow")]
     [CanonicalUrl("/administration/workflows/clone")]
-    [SecuredTaskRequired(SecuredTask.ViewProcessTemplates)]
+    [SecuredTaskRequired(SecuredTask.Workflows_Create)]
     [Tag("workflows")]
     internal sealed class CloneGlobalWorkflowPage : BuildMasterPage
     {

@@ -14,7 +14,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Workflows
 {
     [ApplicationNavigationCategory(PrimaryApplicationNavigationCategory.Workflows)]
     [ApplicationCanonicalUrl("/workflows")]
-    [Tag("workflows"), SecuredTaskRequired(SecuredTask.ManageApplicationTemplates)]
+    [Tag("workflows"), SecuredTaskRequired(SecuredTask.Workflows_Manage)]
     internal sealed class WorkflowsOverviewPage : ApplicationPageBase
     {
         public static string BuildUrl(int applicationId)
