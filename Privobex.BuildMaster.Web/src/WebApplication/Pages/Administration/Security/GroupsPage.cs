@@ -34,6 +34,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Security
         private static void DeleteGroup(string groupName)
         {
             DB.Users_DeleteGroup(groupName);
+            UserContext.InvalidateCache();
         }
 
         private static StyledTable CreateGroupsTable()
