@@ -99,7 +99,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Scripts
                 else if (s.ItemType == RaftItemType.Script)
                 {
                     this.CanManage = WebUserContext.CanPerformTask(BuildMasterSecuredTask.LibraryManageScripts, null, (int?)loadResults.ApplicationId);
-                    _ = WebUserContext.CanPerformTask(BuildMasterSecuredTask.AdminManageScripts, null, (int?)loadResults.ApplicationId);
+                    if (WebUserContext.CanPerformTask(BuildMasterSecuredTask.AdminManageScripts, null, (int?)loadResults.ApplicationId))
+                    {
+                        this.OpenerLink = new A(ScriptAssets.EditScriptPage.BuildUrl(loadResults.RaftItemId), loadResults.Name);
+                    }
+
+                    this.GetDeleteUrl = Ap.DeletePlanPage.BuildUrl;
                     this.VersionsControl = new Span("-");
                 }
             }
