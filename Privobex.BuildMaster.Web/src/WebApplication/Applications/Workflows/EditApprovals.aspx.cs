@@ -65,7 +65,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Workflows
                         break;
                 }
                 
-                this.Response.Redirect(string.Format("Approvals.aspx?workflowId={0}&environmentId={1}", this.workflowId.Value, this.environmentId.Value));
+                this.Response.Redirect(string.Format("EditApprovals.aspx?workflowId={0}&environmentId={1}", this.workflowId.Value, this.environmentId.Value));
             }
 
             DataRow workflowStepRow = StoredProcs.Workflows_GetWorkflowStep(this.workflowId, this.environmentId).ExecuteDataRow();
