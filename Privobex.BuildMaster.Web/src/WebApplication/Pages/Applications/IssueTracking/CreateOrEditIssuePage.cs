@@ -166,7 +166,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.IssueTracki
         void IPrivilegesValidator.ValidatePrivileges()
         {
             if (this.IssueId == null)
-                WebUserContext.ValidatePrivileges(SecuredTask.IssueTracking_EditIssue, applicationId: this.ApplicationId);
+                WebUserContext.ValidatePrivileges(SecuredTask.Issue_Create, applicationId: this.ApplicationId);
             else
                 WebUserContext.ValidatePrivileges(SecuredTask.IssueTracking_EditIssue, applicationId: this.ApplicationId);
         }
