@@ -311,6 +311,25 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.NotEmpty(DB.Users_GetUser(name).Users);
         }
 
+        /// <summary>
+        /// Deleting a group on the groups page takes its privileges from its members at once: a member who managed security
+        /// through the group is refused the page after the delete.
+        /// </summary>
+        [Fact]
+        public void GroupsPageDelete_TakesTheGroupsPrivilegesFromItsMembers()
+        {
+            var name = "gina-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            DB.Users_CreateOrUpdateUser(name, name, null, "<Groups><Group>" + name + "-group</Group></Groups>");
+            DB.Security_AddPrivilege(null, null, name + "-group", "G", DB.Security_CreateOrUpdateRole(null, name, null, ((int)Privobex.Security.BuildMasterSecuredTask.ManageSecurity).ToString()).Value, null, null, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+            Assert.Null(CheckAs(name, "/administration/security/groups"));
+
+            var link = WebUtility.HtmlDecode(Regex.Match(AsAdmin("GET", "/administration/security/groups", null, out _), "href=\"(/0x44/[^\"]*arg1=" + name + "-group)\"").Groups[1].Value);
+            PageHost.Run(null, "GET", link, null, ctx => { WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin")); return DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, "GET", null, null)); });
+
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/administration/security/groups")?.InnerException);
+        }
+
         /// <summary>The raft download link of the rafts page, asked for by a user holding no task, is refused.</summary>
         [Fact]
         public void RaftDownload_ForAUserWithoutPrivileges_IsRefused()
@@ -370,6 +389,24 @@ namespace Privobex.BuildMaster.Web.Tests
             DeleteInstanceAs("Admin");
             var deleted = Instance();
             Assert.Equal((Privobex.Data.YNIndicator.No, envId), (deleted.Active_Indicator, deleted.Environment_Id));
+        }
+
+        /// <summary>
+        /// Duplicating a global workflow and the application's workflow editor ask for the workflow tasks: they are refused
+        /// to a user who only views workflows and manages templates.
+        /// </summary>
+        [Fact]
+        public void WorkflowPages_ForAUserWhoOnlyViewsWorkflowsOrManagesTemplates_AreRefused()
+        {
+            var name = "walt-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var tasks = new[] { (int)SecuredTask.ViewProcessTemplates, (int)SecuredTask.ManageApplicationTemplates };
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_CreateOrUpdateRole(null, name, null, string.Join(",", tasks)).Value, null, null, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/administration/workflows/clone")?.InnerException);
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/applications/" + appId + "/workflows")?.InnerException);
         }
 
         /// <summary>
@@ -861,19 +898,25 @@ namespace Privobex.BuildMaster.Web.Tests
             return form;
         }
 
-        /// <summary>The script list shows a directory raft's items beside the others.</summary>
+        /// <summary>The script list shows a directory raft's items beside the others; a script opens in its editor and can be deleted.</summary>
         [Fact]
         public void ScriptsPage_ListsTheItemsOfADirectoryRaft()
         {
             var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "raft-" + Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(System.IO.Path.Combine(path, "Plans"));
             System.IO.File.WriteAllText(System.IO.Path.Combine(path, "Plans", "FromDirectory.otter"), "Log-Information hello;");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(path, "Scripts"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(path, "Scripts", "FromDirectory.ps1"), "Write-Host hello");
             var raftId = DB.Rafts_CreateOrUpdateRaft("dir-" + Guid.NewGuid().ToString("N").Substring(0, 8), null,
                 Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new Privobex.Extensions.RaftRepositories.DirectoryRaftRepository2 { RepositoryPath = path }));
             try
             {
-                Assert.Contains("FromDirectory.otter", AsAdmin("GET", "/scripts/all", null, out int status));
+                var page = AsAdmin("GET", "/scripts/all", null, out int status);
+                Assert.Contains("FromDirectory.otter", page);
                 Assert.Equal(200, status);
+                // a script opens in the script editor and has its delete link
+                Assert.Matches("href=\"/scripts/edit\\?ScriptId=[^\"]*FromDirectory.ps1\">FromDirectory.ps1</a>", page);
+                Assert.Matches("href=\"/plans/delete\\?PlanId=[^\"]*FromDirectory.ps1\"", page);
             }
             finally
             {
