@@ -56,6 +56,36 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("Password=\"secret\"", saved);
         }
 
+        /// <summary>An older credential of this test only, which converts into both a credential and a resource.</summary>
+        public sealed class FeedResourceCredentials : Privobex.Extensibility.Credentials.ResourceCredentials
+        {
+            [Privobex.Serialization.Persistent]
+            public string Url { get; set; }
+
+            public override Privobex.Documentation.RichDescription GetDescription() => new Privobex.Documentation.RichDescription(this.Url);
+            public override Privobex.Extensibility.Credentials.SecureCredentials ToSecureCredentials() => new Privobex.Extensions.Credentials.UsernamePasswordCredentials { UserName = "feed" };
+            public override Privobex.Extensibility.SecureResources.SecureResource ToSecureResource() => new Privobex.Extensions.SecureResources.UniversalPackageSource { ApiEndpointUrl = this.Url };
+        }
+
+        /// <summary>Converting an older credential under a new credential name gives the new resource that credential.</summary>
+        [Fact]
+        public void ConvertLegacyCredentialPage_NewCredentialName_IsTheResourcesCredential()
+        {
+            var name = "legacy-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var id = DB.Credentials_CreateOrUpdateCredential(name, null, null, null, Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new FeedResourceCredentials { Url = "http://feed" }), null).Value;
+            var url = "/secure-credentials/convert?CredentialId=" + id;
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Convert Legacy Resource Credential", new NameValueCollection
+            {
+                [InputAfter(page, "New credential name:")] = name + "-new",
+                [InputAfter(page, "New resource name:")] = name
+            }), out int status);
+
+            Assert.Equal(200, status);
+            Assert.Equal("global::" + name + "-new", DB.SecureResources_GetSecureResourceByName(name).Credential_Name);
+        }
+
         /// <summary>
         /// The build page's manual approval checklist, posted back as its script posts it (the requirement's index in
         /// its hidden input, the "add" event with the comments), records the approval, and the build can then be

@@ -117,7 +117,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
                                     Application_Id: data.Application_Id, 
                                     ResourceType_Code: Domains.SecureResourceTypeCode.FromType(newResource.GetType()),
                                     Configuration_Xml: Persistence.SerializeToPersistedObjectXml(newResource),
-                                    Credential_Name: !noCred ? (data.Application_Id == null ? "global::" + data.Credential_Name : data.Credential_Name) : null
+                                    Credential_Name: !noCred ? (data.Application_Id == null ? "global::" + txtCredentialName.Value : txtCredentialName.Value) : null
                                 );
                             }
 
