@@ -57,6 +57,7 @@ namespace Privobex.BuildMaster.Web.Tests
         }
 
         /// <summary>An older credential of this test only, which converts into both a credential and a resource.</summary>
+        [Privobex.Extensibility.ScriptAlias("FeedResource")]
         public sealed class FeedResourceCredentials : Privobex.Extensibility.Credentials.ResourceCredentials
         {
             [Privobex.Serialization.Persistent]
@@ -65,6 +66,37 @@ namespace Privobex.BuildMaster.Web.Tests
             public override Privobex.Documentation.RichDescription GetDescription() => new Privobex.Documentation.RichDescription(this.Url);
             public override Privobex.Extensibility.Credentials.SecureCredentials ToSecureCredentials() => new Privobex.Extensions.Credentials.UsernamePasswordCredentials { UserName = "feed" };
             public override Privobex.Extensibility.SecureResources.SecureResource ToSecureResource() => new Privobex.Extensions.SecureResources.UniversalPackageSource { ApiEndpointUrl = this.Url };
+        }
+
+        /// <summary>
+        /// The legacy credential editor, opened with no application by a user granted credentials in one environment only,
+        /// saves a new credential to the application picked in its application list.
+        /// </summary>
+        [Fact]
+        public void LegacyCredentialEditor_ForAUserGrantedOneEnvironment_SavesToTheApplicationPicked()
+        {
+            var name = "cora-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var envId = DB.Environments_CreateOrUpdateEnvironment(name).Value;
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_CreateOrUpdateRole(null, name, null, ((int)Privobex.Security.BuildMasterSecuredTask.CredentialCreateEdit).ToString()).Value, null, null, envId, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+            var url = "/administration/credentials/edit?Type=" + Uri.EscapeDataString(typeof(FeedResourceCredentials).FullName + "," + typeof(FeedResourceCredentials).Assembly.GetName().Name);
+            string AsGranted(string verb, NameValueCollection form) => PageHost.Run(null, verb, url, form, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            });
+            var page = AsGranted("GET", null);
+
+            AsGranted("POST", PostBack(page, "Save Credential", new NameValueCollection
+            {
+                [InputAfter(page, "Name:")] = name,
+                [InputAfter(page, "Environment:")] = envId.ToString(),
+                [InputAfter(page, "Application:")] = appId.ToString()
+            }));
+
+            Assert.Equal(appId, Assert.Single(DB.Credentials_GetCredentials(), c => c.Credential_Name == name).Application_Id);
         }
 
         /// <summary>Converting an older credential under a new credential name gives the new resource that credential.</summary>

@@ -175,8 +175,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Credentials
                     var environmentId = AH.ParseInt(ctlEnvironment.SelectedValue);
                     // Only users with the unscoped right may move a credential between
                     // applications. Everyone else keeps the stored application, or the one from
-                    // the query string.
-                    var applicationId = WebUserContext.CanPerformTask(BuildMasterSecuredTask.CredentialCreateEdit) ? AH.ParseInt(ddlApplication.SelectedValue) : (credential?.Application_Id ?? this.ApplicationId);
+                    // the query string; a new credential with neither takes the shown list's choice.
+                    var applicationId = WebUserContext.CanPerformTask(BuildMasterSecuredTask.CredentialCreateEdit) ? AH.ParseInt(ddlApplication.SelectedValue) : (credential != null ? credential.Application_Id : this.ApplicationId ?? AH.ParseInt(ddlApplication.SelectedValue));
                     // The scope saved must be one the user may create or edit credentials in.
                     WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.CredentialCreateEdit, applicationId: applicationId, environmentId: environmentId);
                     // The persisted type name is the type's script alias, which

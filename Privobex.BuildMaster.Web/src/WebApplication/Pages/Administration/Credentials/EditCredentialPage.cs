@@ -171,13 +171,12 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Credentia
                     var environmentId = AH.ParseInt(ctlEnvironment.SelectedValue);
                     int? appId;
 
-                    // A user without system-wide rights cannot pick the application, so the
-                    // credential's existing application, or the one from the query string, is
-                    // kept. That stops the hidden drop-down from being posted with a different
-                    // value.
+                    // A user without system-wide rights keeps the credential's existing
+                    // application, or the one from the query string; only a new credential with
+                    // neither takes the shown drop-down's choice, which the check below then tests.
                     if (!WebUserContext.CanPerformTask(BuildMasterSecuredTask.ManageCredential, null, null, null, null))
                     {
-                        appId = credential?.Application_Id ?? this.ApplicationId;
+                        appId = credential != null ? credential.Application_Id : this.ApplicationId ?? AH.ParseInt(ddlApplication.SelectedValue);
                     }
                     else
                     {
