@@ -90,14 +90,15 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
                 if (!this.IsValid)
                     return;
 
-                // A null id creates the group, otherwise that group is updated.
-                StoredProcs.ApplicationGroups_CreateOrUpdateApplicationGroup(
+                // A null id creates the group, otherwise that group is updated; either way the
+                // group's id comes back.
+                ctlVariables.ApplicationGroupId = StoredProcs.ApplicationGroups_CreateOrUpdateApplicationGroup(
                     ApplicationGroup_Id: groupId,
                     ApplicationGroup_Name: txtName.Text,
                     ApplicationGroup_Description: txtDescription.Text
-                ).ExecuteNonQuery();
-                // Variables are saved after the group row. In create mode the overview was built
-                // with a null group id.
+                ).Execute();
+                // Variables are saved after the group row, under the id it came back with, so a
+                // new group gets them too.
                 ctlVariables.UpdateVariables();
                 this.CloseWindow(true);
             };
