@@ -56,6 +56,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
                 Rows = 3
             };
 
+            int? parentGroupId = null;
             if (groupId != null)
             {
                 // Finds the group by scanning all groups. If the id matches none, the fields stay
@@ -66,6 +67,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
                     {
                         txtName.Text = row["ApplicationGroup_Name"].ToString();
                         txtDescription.Text = row["ApplicationGroup_Description"].ToString();
+                        parentGroupId = row["Parent_ApplicationGroup_Id"] as int?;
                         break;
                     }
                 }
@@ -90,12 +92,13 @@ namespace Privobex.BuildMaster.Web.WebApplication.Administration.Applications
                 if (!this.IsValid)
                     return;
 
-                // A null id creates the group, otherwise that group is updated; either way the
-                // group's id comes back.
+                // A null id creates the group, otherwise that group is updated, keeping its parent
+                // group; either way the group's id comes back.
                 ctlVariables.ApplicationGroupId = StoredProcs.ApplicationGroups_CreateOrUpdateApplicationGroup(
                     ApplicationGroup_Id: groupId,
                     ApplicationGroup_Name: txtName.Text,
-                    ApplicationGroup_Description: txtDescription.Text
+                    ApplicationGroup_Description: txtDescription.Text,
+                    Parent_ApplicationGroup_Id: parentGroupId
                 ).Execute();
                 // Variables are saved after the group row, under the id it came back with, so a
                 // new group gets them too.
