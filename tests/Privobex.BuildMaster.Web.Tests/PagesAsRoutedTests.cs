@@ -118,6 +118,27 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal("global::" + name + "-new", DB.SecureResources_GetSecureResourceByName(name).Credential_Name);
         }
 
+        /// <summary>The create-variable dialog opened for one application saves the variable to the application picked in its list.</summary>
+        [Fact]
+        public void CreateSystemVariablePage_SavesToTheApplicationPicked()
+        {
+            var name = "var-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var pickedId = DB.Applications_CreateApplication(name + "-picked").Value;
+            var url = "/variables/system/create?ApplicationId=" + appId;
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Create", new NameValueCollection
+            {
+                [InputAfter(page, "Application:")] = pickedId.ToString(),
+                [InputAfter(page, "Name:")] = name,
+                [InputAfter(page, "Value:")] = "v"
+            }), out int status);
+
+            Assert.Equal(200, status);
+            Assert.Equal(pickedId, Assert.Single(DB.Variables_GetVariableDefinitions(), v => v.Variable_Name == name).Application_Id);
+        }
+
         /// <summary>
         /// The build page's manual approval checklist, posted back as its script posts it (the requirement's index in
         /// its hidden input, the "add" event with the comments), records the approval, and the build can then be

@@ -69,6 +69,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
 
             var txtValue = new ValidatingTextBox();
             var selectScope = this.CreateSelectList(scope);
+            // The list starts on the item the query string names.
+            selectScope.SelectedValue = (this.ApplicationGroupId ?? this.ApplicationId ?? this.DeployableId ?? this.EnvironmentId ?? this.ServerId)?.ToString();
 
 
             var btnCreate = new PostBackButtonLink
@@ -76,18 +78,20 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Variables
                 InnerText = "Create"
             };
 
-            // Save writes the ids from the query string, not the scope list's selection, so the
-            // list's choice has no effect on where the variable goes. It is create-or-update, so
-            // an existing name at the same scope gets its value replaced.
+            // Save writes the item picked in the scope list in place of the query string's id of
+            // that scope, once the user is checked for it. It is create-or-update, so an existing
+            // name at the same scope gets its value replaced.
             btnCreate.Click += (s, e) =>
                 {
+                    int? Picked(string itemScope, int? queried) => scope == itemScope ? AH.ParseInt(selectScope.SelectedValue) : queried;
+                    WebUserContext.ValidatePrivileges(BuildMasterSecuredTask.ManageSystemVariables, applicationId: Picked(Domains.VariableScope.Application, this.ApplicationId), environmentId: Picked(Domains.VariableScope.Environment, this.EnvironmentId));
                     DB.Variables_CreateOrUpdateVariableDefinition(
                         txtName.Text,                
-                        environmentId: this.EnvironmentId,
-                        serverId: this.ServerId,
-                        applicationGroupId: this.ApplicationGroupId,
-                        applicationId: this.ApplicationId,
-                        deployableId: this.DeployableId,
+                        environmentId: Picked(Domains.VariableScope.Environment, this.EnvironmentId),
+                        serverId: Picked(Domains.VariableScope.Server, this.ServerId),
+                        applicationGroupId: Picked(Domains.VariableScope.ApplicationGroup, this.ApplicationGroupId),
+                        applicationId: Picked(Domains.VariableScope.Application, this.ApplicationId),
+                        deployableId: Picked(Domains.VariableScope.Deployable, this.DeployableId),
                         value: txtValue.Text,
                         convertExpressions: YNIndicator.No
                     );
