@@ -56,6 +56,89 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("Password=\"secret\"", saved);
         }
 
+        /// <summary>An older credential of this test only, which converts into both a credential and a resource.</summary>
+        [Privobex.Extensibility.ScriptAlias("FeedResource")]
+        public sealed class FeedResourceCredentials : Privobex.Extensibility.Credentials.ResourceCredentials
+        {
+            [Privobex.Serialization.Persistent]
+            public string Url { get; set; }
+
+            public override Privobex.Documentation.RichDescription GetDescription() => new Privobex.Documentation.RichDescription(this.Url);
+            public override Privobex.Extensibility.Credentials.SecureCredentials ToSecureCredentials() => new Privobex.Extensions.Credentials.UsernamePasswordCredentials { UserName = "feed" };
+            public override Privobex.Extensibility.SecureResources.SecureResource ToSecureResource() => new Privobex.Extensions.SecureResources.UniversalPackageSource { ApiEndpointUrl = this.Url };
+        }
+
+        /// <summary>
+        /// The legacy credential editor, opened with no application by a user granted credentials in one environment only,
+        /// saves a new credential to the application picked in its application list.
+        /// </summary>
+        [Fact]
+        public void LegacyCredentialEditor_ForAUserGrantedOneEnvironment_SavesToTheApplicationPicked()
+        {
+            var name = "cora-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var envId = DB.Environments_CreateOrUpdateEnvironment(name).Value;
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_CreateOrUpdateRole(null, name, null, ((int)Privobex.Security.BuildMasterSecuredTask.CredentialCreateEdit).ToString()).Value, null, null, envId, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+            var url = "/administration/credentials/edit?Type=" + Uri.EscapeDataString(typeof(FeedResourceCredentials).FullName + "," + typeof(FeedResourceCredentials).Assembly.GetName().Name);
+            string AsGranted(string verb, NameValueCollection form) => PageHost.Run(null, verb, url, form, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser(name));
+                return Pages.GetHttpHandler(new GetHandlerParams(ctx, null, null, null));
+            });
+            var page = AsGranted("GET", null);
+
+            AsGranted("POST", PostBack(page, "Save Credential", new NameValueCollection
+            {
+                [InputAfter(page, "Name:")] = name,
+                [InputAfter(page, "Environment:")] = envId.ToString(),
+                [InputAfter(page, "Application:")] = appId.ToString()
+            }));
+
+            Assert.Equal(appId, Assert.Single(DB.Credentials_GetCredentials(), c => c.Credential_Name == name).Application_Id);
+        }
+
+        /// <summary>Converting an older credential under a new credential name gives the new resource that credential.</summary>
+        [Fact]
+        public void ConvertLegacyCredentialPage_NewCredentialName_IsTheResourcesCredential()
+        {
+            var name = "legacy-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var id = DB.Credentials_CreateOrUpdateCredential(name, null, null, null, Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new FeedResourceCredentials { Url = "http://feed" }), null).Value;
+            var url = "/secure-credentials/convert?CredentialId=" + id;
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Convert Legacy Resource Credential", new NameValueCollection
+            {
+                [InputAfter(page, "New credential name:")] = name + "-new",
+                [InputAfter(page, "New resource name:")] = name
+            }), out int status);
+
+            Assert.Equal(200, status);
+            Assert.Equal("global::" + name + "-new", DB.SecureResources_GetSecureResourceByName(name).Credential_Name);
+        }
+
+        /// <summary>The create-variable dialog opened for one application saves the variable to the application picked in its list.</summary>
+        [Fact]
+        public void CreateSystemVariablePage_SavesToTheApplicationPicked()
+        {
+            var name = "var-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var pickedId = DB.Applications_CreateApplication(name + "-picked").Value;
+            var url = "/variables/system/create?ApplicationId=" + appId;
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Create", new NameValueCollection
+            {
+                [InputAfter(page, "Application:")] = pickedId.ToString(),
+                [InputAfter(page, "Name:")] = name,
+                [InputAfter(page, "Value:")] = "v"
+            }), out int status);
+
+            Assert.Equal(200, status);
+            Assert.Equal(pickedId, Assert.Single(DB.Variables_GetVariableDefinitions(), v => v.Variable_Name == name).Application_Id);
+        }
+
         /// <summary>
         /// The build page's manual approval checklist, posted back as its script posts it (the requirement's index in
         /// its hidden input, the "add" event with the comments), records the approval, and the build can then be
@@ -311,6 +394,25 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.NotEmpty(DB.Users_GetUser(name).Users);
         }
 
+        /// <summary>
+        /// Deleting a group on the groups page takes its privileges from its members at once: a member who managed security
+        /// through the group is refused the page after the delete.
+        /// </summary>
+        [Fact]
+        public void GroupsPageDelete_TakesTheGroupsPrivilegesFromItsMembers()
+        {
+            var name = "gina-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            DB.Users_CreateOrUpdateUser(name, name, null, "<Groups><Group>" + name + "-group</Group></Groups>");
+            DB.Security_AddPrivilege(null, null, name + "-group", "G", DB.Security_CreateOrUpdateRole(null, name, null, ((int)Privobex.Security.BuildMasterSecuredTask.ManageSecurity).ToString()).Value, null, null, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+            Assert.Null(CheckAs(name, "/administration/security/groups"));
+
+            var link = WebUtility.HtmlDecode(Regex.Match(AsAdmin("GET", "/administration/security/groups", null, out _), "href=\"(/0x44/[^\"]*arg1=" + name + "-group)\"").Groups[1].Value);
+            PageHost.Run(null, "GET", link, null, ctx => { WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin")); return DynamicHttpHandling.GetHttpHandler(new GetHandlerParams(ctx, "GET", null, null)); });
+
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/administration/security/groups")?.InnerException);
+        }
+
         /// <summary>The raft download link of the rafts page, asked for by a user holding no task, is refused.</summary>
         [Fact]
         public void RaftDownload_ForAUserWithoutPrivileges_IsRefused()
@@ -370,6 +472,24 @@ namespace Privobex.BuildMaster.Web.Tests
             DeleteInstanceAs("Admin");
             var deleted = Instance();
             Assert.Equal((Privobex.Data.YNIndicator.No, envId), (deleted.Active_Indicator, deleted.Environment_Id));
+        }
+
+        /// <summary>
+        /// Duplicating a global workflow and the application's workflow editor ask for the workflow tasks: they are refused
+        /// to a user who only views workflows and manages templates.
+        /// </summary>
+        [Fact]
+        public void WorkflowPages_ForAUserWhoOnlyViewsWorkflowsOrManagesTemplates_AreRefused()
+        {
+            var name = "walt-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var tasks = new[] { (int)SecuredTask.ViewProcessTemplates, (int)SecuredTask.ManageApplicationTemplates };
+            DB.Users_CreateOrUpdateUser(name, name, null, null);
+            DB.Security_AddPrivilege(null, null, name, "U", DB.Security_CreateOrUpdateRole(null, name, null, string.Join(",", tasks)).Value, null, null, null, "G");
+            Privobex.Security.UserContext.InvalidateCache();
+
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/administration/workflows/clone")?.InnerException);
+            Assert.IsAssignableFrom<SecurityException>(CheckAs(name, "/applications/" + appId + "/workflows")?.InnerException);
         }
 
         /// <summary>
@@ -861,19 +981,25 @@ namespace Privobex.BuildMaster.Web.Tests
             return form;
         }
 
-        /// <summary>The script list shows a directory raft's items beside the others.</summary>
+        /// <summary>The script list shows a directory raft's items beside the others; a script opens in its editor and can be deleted.</summary>
         [Fact]
         public void ScriptsPage_ListsTheItemsOfADirectoryRaft()
         {
             var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "raft-" + Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(System.IO.Path.Combine(path, "Plans"));
             System.IO.File.WriteAllText(System.IO.Path.Combine(path, "Plans", "FromDirectory.otter"), "Log-Information hello;");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(path, "Scripts"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(path, "Scripts", "FromDirectory.ps1"), "Write-Host hello");
             var raftId = DB.Rafts_CreateOrUpdateRaft("dir-" + Guid.NewGuid().ToString("N").Substring(0, 8), null,
                 Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new Privobex.Extensions.RaftRepositories.DirectoryRaftRepository2 { RepositoryPath = path }));
             try
             {
-                Assert.Contains("FromDirectory.otter", AsAdmin("GET", "/scripts/all", null, out int status));
+                var page = AsAdmin("GET", "/scripts/all", null, out int status);
+                Assert.Contains("FromDirectory.otter", page);
                 Assert.Equal(200, status);
+                // a script opens in the script editor and has its delete link
+                Assert.Matches("href=\"/scripts/edit\\?ScriptId=[^\"]*FromDirectory.ps1\">FromDirectory.ps1</a>", page);
+                Assert.Matches("href=\"/plans/delete\\?PlanId=[^\"]*FromDirectory.ps1\"", page);
             }
             finally
             {
@@ -938,6 +1064,29 @@ namespace Privobex.BuildMaster.Web.Tests
             var body = AsAdmin("GET", "/reference/operations", null, out _);
 
             Assert.Contains("[FailIfCannotCreate: &lt;true/false&gt;]" + Environment.NewLine + ");", body);
+        }
+
+        [Privobex.Extensibility.ScriptAlias("Ensure-KeyedThing")]
+        public sealed class KeyedOperation : Privobex.Extensibility.Operations.Operation
+        {
+            [Privobex.Extensibility.ScriptAlias("Size")]
+            public int Size { get; set; }
+            [Privobex.Extensibility.ScriptAlias("Name"), Privobex.Extensibility.Configurations.ConfigurationKey]
+            public string Name { get; set; }
+        }
+
+        /// <summary>An operation's argument marked as its configuration key is documented as the unique key, and listed first.</summary>
+        [Fact]
+        public void OperationsReference_ArgumentMarkedAsTheKey_IsShownFirstAsTheUniqueKey()
+        {
+            var docItem = Type.GetType("Privobex.BuildMaster.Web.WebApplication.Pages.Reference.Operations.OperationsListingPage+DocItem, Privobex.BuildMaster.Web");
+            var item = docItem.GetMethod("Create", BindingFlags.Static | BindingFlags.Public).Invoke(null, new object[] { typeof(KeyedOperation) });
+            var html = new System.IO.StringWriter();
+            using (var writer = new Privobex.Web.SlimHtmlTextWriter(html))
+                ((Privobex.Web.Controls.ISimpleControl)docItem.GetMethod("GetHtmRenderer").Invoke(item, new object[] { null })).WriteHtml(writer);
+
+            Assert.Matches("🔑 </span><span>Name</span>.*Size", Regex.Replace(html.ToString(), "\\s+", " "));
+            Assert.Contains("This argument is the unique key for this operation", html.ToString());
         }
 
         private static string AsAdmin(string verb, string url, NameValueCollection form, out int status, PageFreeHandler pages = null)
