@@ -20,6 +20,7 @@ namespace Privobex.BuildMaster.Web.Tests
             public override string ToString() => "Always met";
         }
 
+        /// <summary>The requirement is saved at once, and the page's saved handler, attached before the host is initialized, is given it.</summary>
         [Fact]
         public void ANewRequirementIsSavedLastInTheWorkflowStep()
         {
@@ -29,28 +30,15 @@ namespace Privobex.BuildMaster.Web.Tests
             var workflowId = StoredProcs.Workflows_CreateOrUpdateWorkflow(null, appId, "Standard", YNIndicator.Yes, null, null, null, null, null, null, null).Execute();
             StoredProcs.Workflows_CreateOrUpdateWorkflowStep(workflowId, environmentId).ExecuteNonQuery();
 
-            new PromotionRequirementEditorHost().Initialize(workflowId.Value, environmentId.Value, typeof(AlwaysMetRequirement));
-
-            var saved = Assert.Single(StoredProcs.PromotionRequirements_GetPromotionRequirements(workflowId, environmentId).Execute());
-            Assert.Equal((1, "Always Met", "Always met"), (saved.PromotionRequirement_Sequence, saved.PromotionRequirement_Name, saved.PromotionRequirement_Description));
-            Assert.IsType<AlwaysMetRequirement>(Persistence.DeserializeFromPersistedObjectXml(saved.PromotionRequirement_Configuration));
-        }
-
-        /// <summary>The page's saved handler, attached before the host is initialized, reads the requirement saved at once.</summary>
-        [Fact]
-        public void ANewRequirementWithNothingToEdit_IsGivenToTheSavedHandler()
-        {
-            var name = "preq " + System.Guid.NewGuid().ToString("N");
-            var appId = DB.Applications_CreateApplication(name);
-            var environmentId = DB.Environments_CreateOrUpdateEnvironment(Environment_Name: name);
-            var workflowId = StoredProcs.Workflows_CreateOrUpdateWorkflow(null, appId, "Standard", YNIndicator.Yes, null, null, null, null, null, null, null).Execute();
-            StoredProcs.Workflows_CreateOrUpdateWorkflowStep(workflowId, environmentId).ExecuteNonQuery();
             PromotionRequirementBase handed = null;
             var host = new PromotionRequirementEditorHost();
             host.ExtensionSaved += (s, e) => handed = e.Extension;
 
             host.Initialize(workflowId.Value, environmentId.Value, typeof(AlwaysMetRequirement));
 
+            var saved = Assert.Single(StoredProcs.PromotionRequirements_GetPromotionRequirements(workflowId, environmentId).Execute());
+            Assert.Equal((1, "Always Met", "Always met"), (saved.PromotionRequirement_Sequence, saved.PromotionRequirement_Name, saved.PromotionRequirement_Description));
+            Assert.IsType<AlwaysMetRequirement>(Persistence.DeserializeFromPersistedObjectXml(saved.PromotionRequirement_Configuration));
             Assert.IsType<AlwaysMetRequirement>(handed);
         }
     }
