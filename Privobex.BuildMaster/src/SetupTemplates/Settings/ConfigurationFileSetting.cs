@@ -3,13 +3,13 @@ using Privobex.Serialization;
 namespace Privobex.BuildMaster.SetupTemplates.Settings
 {
     /// <summary>
-    /// Identified in JSON by RequiresEdit, which comes before ConfigurationFileName here.
+    /// Identified in JSON by ConfigurationFileName, which comes before RequiresEdit here.
     /// </summary>
     public sealed class ConfigurationFileSetting : SetupTemplateSetting
     {
         [Persistent]
-        public bool RequiresEdit { get; set; }
-        [Persistent]
         public string ConfigurationFileName { get; set; } = "*";
+        [Persistent]
+        public bool RequiresEdit { get; set; }
     }
 }
