@@ -97,9 +97,10 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectories
             if (user == null || result == null)
                 return null;
 
-            // Binding with the found entry's path and the supplied password is the credential
-            // check; a bad password makes FindOne throw, which is caught below and yields null.
-            using (var entry = new DirectoryEntry(result.Path, user.UserName, password))
+            // Binding with the found entry's path, the supplied name (which carries its domain) and
+            // password is the credential check; a bad password makes FindOne throw, which is
+            // caught below and yields null.
+            using (var entry = new DirectoryEntry(result.Path, userName, password))
             using (var searcher = new DirectorySearcher(entry))
             {
                 try
