@@ -206,7 +206,7 @@ public sealed class LdapDirectory : LdapDirectoryBase
         var list = new List<LdapUser>();
         using (var searcher = this.CreateUserSearcher(filter))
         {
-            var results = searcher.FindAll();
+            using var results = searcher.FindAll();
 
             foreach (SearchResult sr in results)
             {
@@ -235,7 +235,7 @@ public sealed class LdapDirectory : LdapDirectoryBase
         var list = new List<BasicGroupInfo>();
         using (var searcher = this.CreateGroupSearcher(filter))
         {
-            var results = searcher.FindAll();
+            using var results = searcher.FindAll();
 
             foreach (SearchResult sr in results)
             {

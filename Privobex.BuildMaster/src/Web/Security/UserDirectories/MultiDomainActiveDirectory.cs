@@ -248,7 +248,8 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectories
                 using (var searcher = this.CreateSearcher(parsed.Domain))
                 {
                     searcher.Filter = filter;
-                    foreach (SearchResult result in searcher.FindAll())
+                    using (var results = searcher.FindAll())
+                    foreach (SearchResult result in results)
                     {
                         // Results that yield no DomainId are skipped and the next result is tried.
                         var id = DomainId.GetFromSearchResult(result);
@@ -336,7 +337,8 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectories
             using (var searcher = this.CreateSearcher(domain))
             {
                 searcher.Filter = filter;
-                foreach (SearchResult result in searcher.FindAll())
+                using (var results = searcher.FindAll())
+                foreach (SearchResult result in results)
                 {
                     var id = DomainId.GetFromSearchResultEx(result);
                     if (id != null)
@@ -388,6 +390,7 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectories
                         continue;
                     }
 
+                    using (results)
                     foreach (SearchResult result in results)
                     {
                         var id = DomainId.GetFromSearchResultEx(result);

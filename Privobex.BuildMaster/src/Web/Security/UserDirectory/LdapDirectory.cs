@@ -128,7 +128,8 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectory
             var results = new List<LdapUser>();
             using (var searcher = this.CreateUserSearcher(filter))
             {
-                foreach (SearchResult result in searcher.FindAll())
+                using (var found = searcher.FindAll())
+                foreach (SearchResult result in found)
                 {
                     var user = this.CreateUserFromSearchResult(result);
                     if (user != null)
@@ -152,7 +153,8 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectory
             var results = new List<BasicGroupInfo>();
             using (var searcher = this.CreateGroupSearcher(filter))
             {
-                foreach (SearchResult result in searcher.FindAll())
+                using (var found = searcher.FindAll())
+                foreach (SearchResult result in found)
                 {
                     if (result.Properties[this.UserNamePropertyName].Count > 0)
                         results.Add(new BasicGroupInfo(result.Properties[this.UserNamePropertyName][0].ToString()));
