@@ -504,7 +504,7 @@ namespace Privobex.BuildMaster.Extensibility
         /// Runs inside the verification domain. Files are checked in parallel, so the order of
         /// results is not fixed.
         /// </summary>
-        private ExtensionLoadResult[] GetAssemblyLoadResultsInternal(string path)
+        public ExtensionLoadResult[] GetAssemblyLoadResultsInternal(string path)
         {
             string shadowRoot = Path.Combine(CoreConfig.BaseWorkingDirectory, "ExtTemp");
             Directory.CreateDirectory(shadowRoot);
