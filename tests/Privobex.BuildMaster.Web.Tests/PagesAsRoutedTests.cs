@@ -981,6 +981,38 @@ namespace Privobex.BuildMaster.Web.Tests
             return form;
         }
 
+        /// <summary>
+        /// The older create-build page (no route reaches it; it runs as its own handler), opened for one release, rejects
+        /// the current build of the release picked in its list, not of the one it was opened for.
+        /// </summary>
+        [Fact]
+        public void OlderCreateBuildPage_AnotherReleasePicked_LeavesTheOpenedReleasesBuild()
+        {
+            var appId = DB.Applications_CreateApplication("older-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }] }.ToJson());
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            DB.Releases_CreateOrUpdateRelease(appId, "2.0", "Release", null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+            string Run(NameValueCollection form) => PageHost.Run(null, form == null ? "GET" : "POST", "/Applications/Builds/CreateNewBuild.aspx?applicationId=" + appId + "&releaseNumber=1.0", form, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return (IHttpHandler)Activator.CreateInstance(Type.GetType("Privobex.BuildMaster.Web.WebApplication.Applications.Builds.CreateNewBuild, Privobex.BuildMaster.Web"), true);
+            }, out _);
+            var page = Run(null);
+            string Match(string pattern) => HttpUtility.HtmlDecode(Regex.Match(page, pattern).Groups[1].Value);
+
+            Run(new NameValueCollection
+            {
+                ["__VIEWSTATE"] = Match("id=\"__VIEWSTATE\" value=\"([^\"]*)\""),
+                ["__EVENTVALIDATION"] = Match("id=\"__EVENTVALIDATION\" value=\"([^\"]*)\""),
+                [Match("<input type=\"submit\" name=\"([^\"]+)\" value=\"Create New Build\"")] = "Create New Build",
+                [Match("<select[^>]*name=\"([^\"]+)\"[^>]*>(?:(?!</select>)[\\s\\S])*value=\"2.0\"")] = "2.0"
+            });
+
+            Assert.Equal(Domains.BuildStatus.Active, DB.Builds_GetBuildById(buildId).BuildStatus_Name);
+            Assert.Single(DB.Builds_GetBuilds(appId, "2.0", null, null));
+        }
+
         /// <summary>The script list shows a directory raft's items beside the others; a script opens in its editor and can be deleted.</summary>
         [Fact]
         public void ScriptsPage_ListsTheItemsOfADirectoryRaft()

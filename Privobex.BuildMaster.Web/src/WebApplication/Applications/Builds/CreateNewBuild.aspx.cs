@@ -136,8 +136,8 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 
             var app = StoredProcs.Applications_GetApplication(ApplicationId).Execute().First();
 
-            // Read once while the controls are built; the click handler later uses this same
-            // result to decide which build to reject.
+            // Read once while the controls are built, for the reject option's enabled state; the
+            // click handler reads the active builds of the release picked.
             var activeBuilds = StoredProcs.Builds_GetBuilds(ApplicationId, release.Release_Number, "Active", null).Execute();
 
             this.txtReleaseNumber = new Privobex.BuildMaster.Web.Controls.ReleasePicker
@@ -182,11 +182,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Applications.Builds
 
                 if (chkRejectCurrentBuild.Checked)
                 {
-                    // Filters on promotion environment here, while the checkbox's enabled state
-                    // was computed from Current_Environment_Id.
-                    var currentBuilds = activeBuilds.Where(b => b.Current_Promotion_Environment_Id == release.First_Environment_Id);
+                    // The current build is the one of the release picked, where the new build
+                    // goes, which may not be the release the page was opened for. Filters on
+                    // promotion environment here, while the checkbox's enabled state was computed
+                    // from Current_Environment_Id.
+                    var pickedRelease = releases.First(r => r.Release_Number == this.txtReleaseNumber.SelectedValue);
+                    var currentBuilds = StoredProcs.Builds_GetBuilds(ApplicationId, pickedRelease.Release_Number, "Active", null).Execute().Where(b => b.Current_Promotion_Environment_Id == pickedRelease.First_Environment_Id);
                     if (currentBuilds.Count() == 1)
-                        StoredProcs.Builds_RejectBuild(ApplicationId, release.Release_Number, currentBuilds.First().Build_Number, "Superseded by new build").ExecuteNonQuery();
+                        StoredProcs.Builds_RejectBuild(ApplicationId, pickedRelease.Release_Number, currentBuilds.First().Build_Number, "Superseded by new build").ExecuteNonQuery();
                 }
 
                 // The same flag feeds both promotion arguments of Builds_CreateBuild.
