@@ -231,6 +231,24 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.DoesNotContain("everywhere", page);
         }
 
+        /// <summary>The promote page promotes a build again to a stage whose earlier deployment failed.</summary>
+        [Fact]
+        public void PromotePage_StageWhoseDeploymentFailed_PromotesAgain()
+        {
+            var appId = DB.Applications_CreateApplication("again-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }] }.ToJson());
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+            DB.Builds_CompletePromotion(new DataModels.BuildModel(buildId).PromoteBuild("Integration"), Domains.PromotionStatus.Failed, null);
+            var url = $"/builds/promote?ApplicationId={appId}&ReleaseNumber=1.0&BuildNumber={DB.Builds_GetBuildById(buildId).Build_Number}&PipelineStage=Integration";
+            var page = AsAdmin("GET", url, null, out _);
+
+            var mode = Regex.Match(page, "<select id=\"([^\"]+)\"[^>]*>\\s*<option value=\"now\"").Groups[1].Value;
+            AsAdmin("POST", url, PostBack(page, "Deploy Build", new NameValueCollection { [mode] = "never" }), out _);
+
+            Assert.Equal(2, DB.Builds_GetPromotions(buildId).Count);
+        }
+
         /// <summary>A webhook created from an application's page (its picker hidden) is saved for that application.</summary>
         [Fact]
         public void EditWebhookPage_CreatedForAnApplication_IsSavedForIt()

@@ -103,10 +103,11 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Applications.Builds.Prom
                 if (!this.IsValid)
                     return;
 
-                // If the build already has a promotion to this stage, for example from a double
-                // submit or another user, the dialog just closes, so no second promotion is
-                // created.
-                if (DB.Builds_GetPromotions(context.Build.Build_Id).Where(p => string.Equals(p.PipelineStage_Name, this.PipelineStage, StringComparison.OrdinalIgnoreCase)).FirstOrDefault() != null)
+                // If the build already has a promotion to this stage still awaiting or running its
+                // deployment, for example from a double submit or another user, the dialog just
+                // closes, so no second promotion is created. A failed or completed one is deployed
+                // again under a new promotion.
+                if (DB.Builds_GetPromotions(context.Build.Build_Id).Where(p => string.Equals(p.PipelineStage_Name, this.PipelineStage, StringComparison.OrdinalIgnoreCase) && (p.PromotionStatus_Name == Domains.PromotionStatus.AwaitingExecution || p.PromotionStatus_Name == Domains.PromotionStatus.Executing)).FirstOrDefault() != null)
                 {
                     this.CloseModalWindow();
                     return;
