@@ -349,6 +349,31 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Matches(new Regex("\"Name\": \"Staging\",.*\"AllowMultipleActiveBuilds\": true", RegexOptions.Singleline), WebUtility.HtmlDecode(AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _)));
         }
 
+        /// <summary>A stage's issue statuses are dropped when its automated checks are saved with no issue restriction.</summary>
+        [Fact]
+        public void EditAutomatedChecksDialog_NoIssueRestriction_DropsTheStatuses()
+        {
+            var name = "checks-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            // The pipeline has the test's own name, as its working copy's file is named by it (see the approval dialog's test).
+            var id = Uri.EscapeDataString(new RaftItemId(RaftId.DefaultRaftId, appId, RaftItemType.Pipeline, name).ToString());
+            var stage = new PipelineStage { Name = "Integration" };
+            stage.Gate.AutomatedChecks.Issues.Statuses = ["Resolved"];
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, name, new Pipeline { Name = name, Stages = [stage] }.ToJson());
+            var url = "/pipelines/edit-automated-checks?PipelineId=" + id + "&StageName=Integration";
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Save", new NameValueCollection
+            {
+                [InputAfter(page, "Tests:")] = "NotRequired",
+                [InputAfter(page, "Issues:")] = "0",
+                [Regex.Match(page, "<textarea[^>]*name=\"([^\"]+)\"[^>]*>\\s*Resolved").Groups[1].Value] = "Resolved"
+            }), out _);
+
+            Assert.DoesNotContain("Resolved", AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _));
+        }
+
         /// <summary>
         /// A user whose role for the application only views plans, pipelines and workflows is refused what changes them:
         /// the action editor, the workflow's delete and edit pages, the pipeline editor's discard of its working copy, and the

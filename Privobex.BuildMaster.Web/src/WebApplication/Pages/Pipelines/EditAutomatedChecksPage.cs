@@ -93,14 +93,14 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Pipelines
                 // the stage still exists.
                 var g = this.WorkingPipeline.Stages.TryGetStage(StageName).Gate;
                 // Option "2" is not stored directly; it is inferred from a non-empty Statuses
-                // list. Statuses are kept even when "0" or "1" is chosen, so option "1" with
-                // statuses typed in reloads as "2".
+                // list. Statuses are kept only when "2" is chosen, as the hidden box still posts
+                // its text under "0" or "1".
                 g.AutomatedChecks = new AutomatedChecks
                 {
                     Issues = new Privobex.BuildMaster.Pipelines.Issues
                     {
                         Closed = ddlIssues.SelectedValue == "1",
-                        Statuses = txtIssueStatuses.Text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                        Statuses = ddlIssues.SelectedValue == "2" ? txtIssueStatuses.Text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries) : null
                     },
                     Tests = (UnitTestRequirements)Enum.Parse(typeof(UnitTestRequirements), ddlTests.SelectedValue),
                     Variables = txtVariables.Text
