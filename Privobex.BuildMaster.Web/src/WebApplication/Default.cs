@@ -1,10 +1,13 @@
 using System.Data;
+using System.Linq;
 using System.Web;
 using System.Web.SessionState;
 using Privobex.BuildMaster.Data;
+using Privobex.BuildMaster.Web.Security;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Applications;
 using Privobex.BuildMaster.Web.WebApplication.Pages.Users;
 using Privobex.Data;
+using Privobex.Security;
 using Privobex.Web.PageFree;
 
 namespace Privobex.BuildMaster.Web.WebApplication
@@ -18,9 +21,11 @@ namespace Privobex.BuildMaster.Web.WebApplication
 
         private static string GetRedirectUrl(HttpContext context)
         {
-            DataTable dt = StoredProcs.Applications_GetApplications(UserId: 2).ExecuteDataTable();
-            if (dt.Rows.Count == 1)
-                return ApplicationOverviewPage.BuildUrl((int)dt.Rows[0]["Application_Id"]);
+            // The applications the requesting user may view.
+            var rows = StoredProcs.Applications_GetApplications(null).ExecuteDataTable().Rows.Cast<DataRow>()
+                .Where(r => WebUserContext.CanPerformTask(BuildMasterSecuredTask.ApplicationView, applicationId: (int)r["Application_Id"])).ToList();
+            if (rows.Count == 1)
+                return ApplicationOverviewPage.BuildUrl((int)rows[0]["Application_Id"]);
             return WUtil.RoutedUrl<AllApplications>();
         }
     }
