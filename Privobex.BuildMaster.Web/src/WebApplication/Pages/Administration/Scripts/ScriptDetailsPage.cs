@@ -41,9 +41,10 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Administration.Scripts
 		{
             var scriptInfo = DB.Scripts_GetScript(this.ScriptId);
             var script = scriptInfo.Scripts_Extended.First();
-            // This is the first registered script type overall, not one matched to this script's
-            // type code. If none are registered, the raw type code is shown.
-            var scriptTypeComponentName = ExtensionsManager.GetComponentsByBaseClass<ScriptTypeBase>().FirstOrDefault();
+            // The registered script type whose code is this script's type code. If none matches,
+            // the raw type code is shown.
+            var scriptTypeComponentName = ExtensionsManager.GetComponentsByBaseClass<ScriptTypeBase>()
+                .FirstOrDefault(s => s.ComponentType != null && string.Equals(ScriptTypeBase.GetScriptTypeCode(s.ComponentType), script.ScriptType_Code, StringComparison.OrdinalIgnoreCase));
 
 			this.Title = script.Script_Name + " Script";
 
