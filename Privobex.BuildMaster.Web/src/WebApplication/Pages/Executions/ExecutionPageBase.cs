@@ -57,6 +57,7 @@ namespace Privobex.BuildMaster.Web.WebApplication.Pages.Executions
 
             public ExecutionData(BuildMasterExecutionInfo execution)
             {
+                this.applicationName = execution.ApplicationName;
                 this.environmentName = execution.EnvironmentName;
                 this.startTime = WUtil.FormatUtcDateTime(execution.StartDate);
                 this.endTime = WUtil.FormatUtcDateTime(execution.EndDate);

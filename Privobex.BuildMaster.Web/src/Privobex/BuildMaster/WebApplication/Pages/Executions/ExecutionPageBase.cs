@@ -53,6 +53,7 @@ namespace Privobex.BuildMaster.WebApplication.Pages.Executions
         {
             public ExecutionData(ICombinedExecutionPageInfo execution)
             {
+                this.applicationName = execution.ApplicationName;
                 this.environmentName = execution.EnvironmentName;
                 this.startTime = WUtil.FormatUtcDateTime(execution.StartDate, DateTimeFormat.DayDate);
                 this.endTime = WUtil.FormatUtcDateTime(execution.EndDate, DateTimeFormat.DayDate);

@@ -40,6 +40,7 @@ namespace Privobex.Common.WebApplication.Pages.Executions
         {
             public ExecutionData(ICombinedExecutionPageInfo execution)
             {
+                this.applicationName = execution.ApplicationName;
                 this.environmentName = execution.EnvironmentName;
                 this.startTime = FormatUtcDateTime(execution.StartDate);
                 this.endTime = FormatUtcDateTime(execution.EndDate);
