@@ -231,6 +231,24 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.DoesNotContain("everywhere", page);
         }
 
+        /// <summary>The promote page promotes a build again to a stage whose earlier deployment failed.</summary>
+        [Fact]
+        public void PromotePage_StageWhoseDeploymentFailed_PromotesAgain()
+        {
+            var appId = DB.Applications_CreateApplication("again-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }] }.ToJson());
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+            DB.Builds_CompletePromotion(new DataModels.BuildModel(buildId).PromoteBuild("Integration"), Domains.PromotionStatus.Failed, null);
+            var url = $"/builds/promote?ApplicationId={appId}&ReleaseNumber=1.0&BuildNumber={DB.Builds_GetBuildById(buildId).Build_Number}&PipelineStage=Integration";
+            var page = AsAdmin("GET", url, null, out _);
+
+            var mode = Regex.Match(page, "<select id=\"([^\"]+)\"[^>]*>\\s*<option value=\"now\"").Groups[1].Value;
+            AsAdmin("POST", url, PostBack(page, "Deploy Build", new NameValueCollection { [mode] = "never" }), out _);
+
+            Assert.Equal(2, DB.Builds_GetPromotions(buildId).Count);
+        }
+
         /// <summary>A webhook created from an application's page (its picker hidden) is saved for that application.</summary>
         [Fact]
         public void EditWebhookPage_CreatedForAnApplication_IsSavedForIt()
@@ -329,6 +347,31 @@ namespace Privobex.BuildMaster.Web.Tests
             }), out _);
 
             Assert.Matches(new Regex("\"Name\": \"Staging\",.*\"AllowMultipleActiveBuilds\": true", RegexOptions.Singleline), WebUtility.HtmlDecode(AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _)));
+        }
+
+        /// <summary>A stage's issue statuses are dropped when its automated checks are saved with no issue restriction.</summary>
+        [Fact]
+        public void EditAutomatedChecksDialog_NoIssueRestriction_DropsTheStatuses()
+        {
+            var name = "checks-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            // The pipeline has the test's own name, as its working copy's file is named by it (see the approval dialog's test).
+            var id = Uri.EscapeDataString(new RaftItemId(RaftId.DefaultRaftId, appId, RaftItemType.Pipeline, name).ToString());
+            var stage = new PipelineStage { Name = "Integration" };
+            stage.Gate.AutomatedChecks.Issues.Statuses = ["Resolved"];
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, name, new Pipeline { Name = name, Stages = [stage] }.ToJson());
+            var url = "/pipelines/edit-automated-checks?PipelineId=" + id + "&StageName=Integration";
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Save", new NameValueCollection
+            {
+                [InputAfter(page, "Tests:")] = "NotRequired",
+                [InputAfter(page, "Issues:")] = "0",
+                [Regex.Match(page, "<textarea[^>]*name=\"([^\"]+)\"[^>]*>\\s*Resolved").Groups[1].Value] = "Resolved"
+            }), out _);
+
+            Assert.DoesNotContain("Resolved", AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _));
         }
 
         /// <summary>
@@ -979,6 +1022,38 @@ namespace Privobex.BuildMaster.Web.Tests
             foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
                 form[hidden.Groups[1].Value] ??= HttpUtility.HtmlDecode(hidden.Groups[2].Value);
             return form;
+        }
+
+        /// <summary>
+        /// The older create-build page (no route reaches it; it runs as its own handler), opened for one release, rejects
+        /// the current build of the release picked in its list, not of the one it was opened for.
+        /// </summary>
+        [Fact]
+        public void OlderCreateBuildPage_AnotherReleasePicked_LeavesTheOpenedReleasesBuild()
+        {
+            var appId = DB.Applications_CreateApplication("older-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }] }.ToJson());
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            DB.Releases_CreateOrUpdateRelease(appId, "2.0", "Release", null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+            string Run(NameValueCollection form) => PageHost.Run(null, form == null ? "GET" : "POST", "/Applications/Builds/CreateNewBuild.aspx?applicationId=" + appId + "&releaseNumber=1.0", form, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return (IHttpHandler)Activator.CreateInstance(Type.GetType("Privobex.BuildMaster.Web.WebApplication.Applications.Builds.CreateNewBuild, Privobex.BuildMaster.Web"), true);
+            }, out _);
+            var page = Run(null);
+            string Match(string pattern) => HttpUtility.HtmlDecode(Regex.Match(page, pattern).Groups[1].Value);
+
+            Run(new NameValueCollection
+            {
+                ["__VIEWSTATE"] = Match("id=\"__VIEWSTATE\" value=\"([^\"]*)\""),
+                ["__EVENTVALIDATION"] = Match("id=\"__EVENTVALIDATION\" value=\"([^\"]*)\""),
+                [Match("<input type=\"submit\" name=\"([^\"]+)\" value=\"Create New Build\"")] = "Create New Build",
+                [Match("<select[^>]*name=\"([^\"]+)\"[^>]*>(?:(?!</select>)[\\s\\S])*value=\"2.0\"")] = "2.0"
+            });
+
+            Assert.Equal(Domains.BuildStatus.Active, DB.Builds_GetBuildById(buildId).BuildStatus_Name);
+            Assert.Single(DB.Builds_GetBuilds(appId, "2.0", null, null));
         }
 
         /// <summary>The script list shows a directory raft's items beside the others; a script opens in its editor and can be deleted.</summary>
