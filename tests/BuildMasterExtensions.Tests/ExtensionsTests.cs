@@ -535,6 +535,18 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
         Assert.Equal(["same true"], log);
     }
 
+    [Fact]
+    public async Task SecureResourcePropertyReadsAPropertyOfTheResource()
+    {
+        var appId = DB.Applications_CreateApplication("res-" + Guid.NewGuid().ToString("N").Substring(0, 12)).Value;
+        DB.SecureResources_CreateOrUpdateSecureResource("feed", null, appId, "G", Persistence.SerializeToPersistedObjectXml(new Privobex.Extensions.SecureResources.UniversalPackageSource { ApiEndpointUrl = "https://feed.test/upack/f/" }), null);
+
+        var (status, log, _) = await RunPlanAsync("Log-Information \"url $SecureResourceProperty(feed, ApiEndpointUrl)\";", applicationId: appId);
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Equal(["url https://feed.test/upack/f/"], log);
+    }
+
     /// <summary>A git repository connection that keeps the commit statuses it is asked to set.</summary>
     public sealed class RecordingGitRepository : Privobex.Extensibility.Git.GitServiceRepository
     {

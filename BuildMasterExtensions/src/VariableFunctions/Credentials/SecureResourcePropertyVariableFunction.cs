@@ -84,12 +84,14 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Credentials
                     + "configuration, ensure a valid credential for the application in context is selected, and then save.");
             }
 
-            // Properties are read from the value in res and matched case-insensitively by name.
-            var prop = res.GetType().GetPersistentProperties().FirstOrDefault(p => string.Equals(p.Name, this.PropertyName, StringComparison.OrdinalIgnoreCase));
+            // Properties are read from the first matching row's resource and matched
+            // case-insensitively by name.
+            var resource = res.First().Resource;
+            var prop = resource?.GetType().GetPersistentProperties().FirstOrDefault(p => string.Equals(p.Name, this.PropertyName, StringComparison.OrdinalIgnoreCase));
             if (prop == null)
                 throw new ExecutionFailureException(true, $"The specified resource property \"{this.PropertyName}\" was not found.");
 
-            return prop.GetValue(res)?.ToString();
+            return prop.GetValue(resource)?.ToString();
         }
     }
 }
