@@ -536,6 +536,15 @@ public sealed class ExtensionsTests : IClassFixture<ExtensionsFixture>
     }
 
     [Fact]
+    public async Task ReleaseNumberPartReadsTwoPartNumbers()
+    {
+        var (status, log, _) = await RunPlanAsync("Log-Information \"$ReleaseNumberPart(major, 1.2) $ReleaseNumberPart(minor, 1.2) $ReleaseNumberPart(build, 1.2.3)\";");
+
+        Assert.True(status == ExecutionStatus.Normal, string.Join("\n", log));
+        Assert.Equal(["1 2 3"], log);
+    }
+
+    [Fact]
     public async Task SecureResourcePropertyReadsAPropertyOfTheResource()
     {
         var appId = DB.Applications_CreateApplication("res-" + Guid.NewGuid().ToString("N").Substring(0, 12)).Value;

@@ -15,10 +15,10 @@ namespace Privobex.BuildMaster.Extensibility.VariableFunctions.Release
     public sealed class ReleaseNumberPartVariableFunction : ScalarVariableFunction
     {
         /// <summary>
-        /// Accepts one part, or three or more dot-separated parts. "1.2" does not match, so it
-        /// yields an empty string. In "1.2.3.4.5" the revision group captures "4.5".
+        /// Accepts one or more dot-separated parts, so "1.2" gives major and minor. In "1.2.3.4.5"
+        /// the revision group captures "4.5".
         /// </summary>
-        internal static readonly LazyRegex VersionComponentRegex = new LazyRegex(@"^(?<1>[^\.]+)(\.(?<2>[^\.]+)\.(?<3>[^\.]+)(\.(?<4>.+))?)?$", RegexOptions.Compiled | RegexOptions.ExplicitCapture);
+        internal static readonly LazyRegex VersionComponentRegex = new LazyRegex(@"^(?<1>[^\.]+)(\.(?<2>[^\.]+)(\.(?<3>[^\.]+)(\.(?<4>.+))?)?)?$", RegexOptions.Compiled | RegexOptions.ExplicitCapture);
 
         [VariableFunctionParameter(0)]
         [Description("Must be \"major\" or \"1\", \"minor\" or \"2\", \"build\" or \"3\" , \"revision\" or \"4\"")]
