@@ -102,6 +102,22 @@ public sealed class CloneAndFetchTests : IDisposable
     }
 
     [Fact]
+    public async Task Clone_ConnectionLostInThePack_ThrowsThatError()
+    {
+        var work = Path.Combine(root, "work");
+        Git(root, "init", "-q", "-b", "main", work);
+        File.WriteAllText(Path.Combine(work, "big.txt"), string.Join("\n", Enumerable.Range(1, 2000)));
+        Git(work, "add", "-A");
+        Git(work, "commit", "-q", "-m", "first");
+        Git(root, "clone", "-q", "--bare", work, Path.Combine(root, "served", "repo.git"));
+        var connection = new GitRemoteConnectionInfo(server.BaseUrl + "repo.git", HttpClientFactory: () => new HttpClient(new HalfPackHandler()));
+
+        var error = await Assert.ThrowsAsync<IOException>(() => GitRepository.CloneAsync(new GitCloneOptions(connection, Path.Combine(root, "clone"))));
+
+        Assert.Equal("connection lost", error.Message);
+    }
+
+    [Fact]
     public async Task Example_CloneIntoFailedClonesFolder_PrintsErrorExitsOne()
     {
         // A failed clone leaves the folder skeleton; the example's second try into it is refused.
@@ -121,6 +137,28 @@ public sealed class CloneAndFetchTests : IDisposable
         }
 
         Assert.Contains("directory is not empty", error.ToString());
+    }
+
+    /// <summary>Passes on half of the answer to a fetch, then fails as a dropped connection does.</summary>
+    private sealed class HalfPackHandler() : DelegatingHandler(new HttpClientHandler())
+    {
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var response = await base.SendAsync(request, cancellationToken);
+            if (request.Content is not null && (await request.Content.ReadAsStringAsync(cancellationToken)).Contains("done"))
+            {
+                var body = await response.Content.ReadAsByteArrayAsync(cancellationToken);
+                response.Content = new StreamContent(new LostStream(body[..(body.Length / 2)]));
+            }
+
+            return response;
+        }
+    }
+
+    private sealed class LostStream(byte[] data) : MemoryStream(data)
+    {
+        public override ValueTask<int> ReadAsync(Memory<byte> buffer, CancellationToken cancellationToken = default) =>
+            Position < Length ? base.ReadAsync(buffer, cancellationToken) : throw new IOException("connection lost");
     }
 
     private static string Git(string directory, params string[] args)

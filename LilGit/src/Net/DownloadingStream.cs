@@ -1,8 +1,11 @@
+using System.Runtime.ExceptionServices;
+
 namespace LilGit.Net;
 
 /// <summary>
 /// A stream over a file that is still being written: the download adds data as it arrives, and
 /// reads past what has arrived wait until more is added or the download is marked complete.
+/// A download marked complete with an error throws that error to reads past what arrived.
 /// Length is the number of bytes received so far.
 /// </summary>
 internal sealed class DownloadingStream : Stream
@@ -12,6 +15,7 @@ internal sealed class DownloadingStream : Stream
     private long available;
     private long position;
     private bool complete;
+    private Exception error;
     private bool disposed;
 
     private DownloadingStream(FileStream file) => this.file = file;
@@ -38,13 +42,15 @@ internal sealed class DownloadingStream : Stream
     }
 
     /// <summary>
-    /// Marks the end of the download, so reads at the end return 0 instead of waiting.
+    /// Marks the end of the download, so reads at the end return 0 instead of waiting, or throw
+    /// the first error given when the download failed.
     /// </summary>
-    public void MarkComplete()
+    public void MarkComplete(Exception error = null)
     {
         lock (sync)
         {
             complete = true;
+            this.error ??= error;
             Monitor.PulseAll(sync);
         }
     }
@@ -88,6 +94,8 @@ internal sealed class DownloadingStream : Stream
                 Monitor.Wait(sync);
 
             ObjectDisposedException.ThrowIf(disposed, this);
+            if (position >= available && error is not null)
+                ExceptionDispatchInfo.Throw(error);
             if (position >= available)
                 return 0;
 

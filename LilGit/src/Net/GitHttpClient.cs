@@ -124,6 +124,11 @@ internal sealed class GitHttpClient
                         }
                     }
                 }
+                catch (Exception ex)
+                {
+                    // A failed or cancelled read reaches the reader of the returned stream.
+                    packStream.MarkComplete(ex);
+                }
                 finally
                 {
                     // Marking the stream complete in the finally block lets readers of the
@@ -132,8 +137,7 @@ internal sealed class GitHttpClient
                     responseStream.Dispose();
                     response.Dispose();
                 }
-            },
-            cancellationToken);
+            });
 
         return packStream;
 
