@@ -25,9 +25,10 @@ namespace Privobex.BuildMaster.Execution.ServerAcquisitions
     {
         private TaskCompletionSource<ServerInfo> tcs = new TaskCompletionSource<ServerInfo>();
 
-        public QueuedExecutionInfo(int executionId, CancellationToken cancellationToken)
+        public QueuedExecutionInfo(int executionId, string roleName, CancellationToken cancellationToken)
         {
             this.ExecutionId = executionId;
+            this.RoleName = roleName;
             // Cancellation only cancels the task; the entry stays in the queue until it is handed
             // a server or removed by ReleaseAllForExecution. The TrySet calls make whichever
             // completion comes second a no-op.
@@ -35,6 +36,8 @@ namespace Privobex.BuildMaster.Execution.ServerAcquisitions
         }
 
         public int ExecutionId { get; }
+        /// <summary>The role the execution waits for a server of.</summary>
+        public string RoleName { get; }
         public Task<ServerInfo> Task => this.tcs.Task;
 
         public void SetComplete(ServerInfo server)
@@ -139,7 +142,7 @@ namespace Privobex.BuildMaster.Execution.ServerAcquisitions
                 if (queuedItem != null)
                     return queuedItem.Task;
 
-                var newQueueItem = new QueuedExecutionInfo(context.ExecutionId.GetValueOrDefault(), context.CancellationToken);
+                var newQueueItem = new QueuedExecutionInfo(context.ExecutionId.GetValueOrDefault(), roleName, context.CancellationToken);
                 this.queued.Add(newQueueItem);
                 return newQueueItem.Task;
             }
@@ -246,11 +249,11 @@ namespace Privobex.BuildMaster.Execution.ServerAcquisitions
             }
 
             var notified = new List<QueuedExecutionInfo>();
-            // Waiters are served in the order they queued, and each gets at most one free server.
-            // Waiters left over when the free servers run out stay queued.
+            // Waiters are served in the order they queued, and each gets at most one free server of
+            // the role it waits for. Waiters left over when their role's free servers run out stay queued.
             foreach (var q in this.queued)
             {
-                foreach (var s in servers)
+                foreach (var s in GetServers(q.RoleName))
                 {
                     if (!this.acquired.ContainsKey(s))
                     {
