@@ -22,7 +22,7 @@ namespace Privobex.BuildMaster.Web.Controls
             PreRender +=
               delegate
               {
-                  ((IClientResourceManagerHost)Page).IncludeScript(ClientScripts.inedobm_frameddialog);
+                  ((IClientResourceManagerHost)Page).IncludeScript(PrivobexLibWebCR.inedojq_frameddialog);
                   EnsureID();
               };
 
@@ -43,19 +43,19 @@ namespace Privobex.BuildMaster.Web.Controls
             // written.
             this.Attributes.Remove("onclick");
             base.AddAttributesToRender(writer);
-            // Without UpdateOnClose the link renders as a plain hyperlink with no onclick.
-            if (UpdateOnClose == null)
-                return;
 
             // The values are escaped for JavaScript and then HTML-encoded, because they sit in a
-            // quoted script string inside an HTML attribute. "return false" stops normal
-            // navigation.
+            // quoted script string inside an HTML attribute. The part of the page to render again
+            // is named only when UpdateOnClose is set. "return false" stops normal navigation.
             writer.AddAttribute(
               HtmlTextWriterAttribute.Onclick,
               String.Format(
-                "$.inedobm_frameddialog(this.href,{{partialrender:{{selector:'{0}',headerArgs:'{1}'}}, width: {2}, height: {3} }});return false;",
-                HttpUtility.HtmlEncode(CUtil.JavaScript.Escape(UpdateOnClose.GetSelector())),
-                HttpUtility.HtmlEncode(CUtil.JavaScript.Escape(UpdateOnClose.Data)),
+                "$.inedojq_frameddialog(this.href,{{{0}width: {1}, height: {2} }});return false;",
+                UpdateOnClose == null ? "" : String.Format(
+                  "partialRender:{{selector:'{0}',headerArgs:'{1}'}}, ",
+                  HttpUtility.HtmlEncode(CUtil.JavaScript.Escape(UpdateOnClose.GetSelector())),
+                  HttpUtility.HtmlEncode(CUtil.JavaScript.Escape(UpdateOnClose.Data))
+                ),
                 this.ModalWidth, 
                 this.ModalHeight
               )
