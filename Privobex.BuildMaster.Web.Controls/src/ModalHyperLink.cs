@@ -46,18 +46,23 @@ namespace Privobex.BuildMaster.Web.Controls
 
             // The values are escaped for JavaScript and then HTML-encoded, because they sit in a
             // quoted script string inside an HTML attribute. The part of the page to render again
-            // is named only when UpdateOnClose is set. "return false" stops normal navigation.
+            // is named only when UpdateOnClose is set, the page to go to on close only when
+            // RedirectToOnClose is (a URL, only escaped: the writer encodes the attribute). "return
+            // false" stops normal navigation.
             writer.AddAttribute(
               HtmlTextWriterAttribute.Onclick,
               String.Format(
-                "$.inedojq_frameddialog(this.href,{{{0}width: {1}, height: {2} }});return false;",
+                "$.inedojq_frameddialog(this.href,{{{0}width: {1}, height: {2}, resizable: {3}, refreshOnClose: {4}{5} }});return false;",
                 UpdateOnClose == null ? "" : String.Format(
                   "partialRender:{{selector:'{0}',headerArgs:'{1}'}}, ",
                   HttpUtility.HtmlEncode(CUtil.JavaScript.Escape(UpdateOnClose.GetSelector())),
                   HttpUtility.HtmlEncode(CUtil.JavaScript.Escape(UpdateOnClose.Data))
                 ),
                 this.ModalWidth, 
-                this.ModalHeight
+                this.ModalHeight,
+                this.Resizable ? "true" : "false",
+                this.RefreshOnClose ? "true" : "false",
+                String.IsNullOrEmpty(this.RedirectToOnClose) ? "" : ", redirectOnClose: '" + CUtil.JavaScript.Escape(this.RedirectToOnClose) + "'"
               )
             );
         }

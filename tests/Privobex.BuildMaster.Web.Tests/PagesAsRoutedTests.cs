@@ -972,15 +972,17 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal(allowLocalChanges, StoredProcs.Workflows_GetWorkflow(workflowId).Execute().Workflows_Extended.Single().AllowLocalChanges_Indicator);
         }
 
-        /// <summary>The modal link test page's links open the page they link to in the framed dialog, with or without a part of the page to render again.</summary>
+        /// <summary>The modal link test page's links open the page they link to in the framed dialog, with or without a part of the page to render again, and with the links' close options.</summary>
         [Fact]
         public void ModalHyperLinkTestPage_LinksOpenTheFramedDialog()
         {
             var page = AsAdmin("GET", "/test/modalhyperlink", null, out _);
 
             Assert.Contains("src=\"/resources/PrivobexLib/jQuery/inedojq/inedojq_frameddialog.js", page);
-            Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{width: 600, height: 450 });return false;\">Default Options</a>", page);
-            Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{partialRender:{selector:&#39;#ctlTicks&#39;,headerArgs:&#39;&#39;}, width: 600, height: 450 });return false;\">UpdateOnClose", page);
+            Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{width: 600, height: 450, resizable: false, refreshOnClose: false });return false;\">Default Options</a>", page);
+            Assert.Contains("{width: 600, height: 450, resizable: false, refreshOnClose: true });return false;\">RefreshOnClose", page);
+            Assert.Contains("{width: 600, height: 450, resizable: false, refreshOnClose: false, redirectOnClose: &#39;/test/simple&#39; });return false;\">RedirectToOnClose", page);
+            Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{partialRender:{selector:&#39;#ctlTicks&#39;,headerArgs:&#39;&#39;}, width: 600, height: 450, resizable: false, refreshOnClose: false });return false;\">UpdateOnClose", page);
         }
 
         /// <summary>The form of a page posted back by its button of the text given: the page's hidden fields and the values given.</summary>
