@@ -985,6 +985,34 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{partialRender:{selector:&#39;#ctlTicks&#39;,headerArgs:&#39;&#39;}, width: 600, height: 450, resizable: false, refreshOnClose: false });return false;\">UpdateOnClose", page);
         }
 
+        /// <summary>A recipe of this test only that works on an application, which it keeps when it runs.</summary>
+        [Privobex.BuildMaster.Extensibility.Recipes.RecipeProperties("Application Recipe", "Works on an application.", Privobex.BuildMaster.Extensibility.Recipes.RecipeScopes.None)]
+        public sealed class ApplicationRecipe : Privobex.BuildMaster.Extensibility.Recipes.RecipeBase, Privobex.BuildMaster.Extensibility.Recipes.IApplicationRecipe
+        {
+            public static int LastApplicationId;
+            public int ApplicationId { get; set; }
+            public override void Execute() => LastApplicationId = this.ApplicationId;
+        }
+
+        /// <summary>The recipe page of a recipe that works on an application (its application required) opens, and runs the recipe on the application picked.</summary>
+        [Fact]
+        public void RecipePage_ForAnApplicationRecipe_RunsItOnThePickedApplication()
+        {
+            var appId = DB.Applications_CreateApplication("rec-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            var url = "/recipes/execute?RecipeType=" + Uri.EscapeDataString(typeof(ApplicationRecipe).FullName + "," + typeof(ApplicationRecipe).Assembly.GetName().Name)
+                + "&RecipeProperties=" + Uri.EscapeDataString("|ApplicationId=" + appId);
+            var page = AsAdmin("GET", url, null, out int status);
+            Assert.Equal(200, status);
+
+            AsAdmin("POST", url, PostBack(page, "Execute Recipe", new NameValueCollection
+            {
+                [Regex.Match(page, "<input type=\"submit\" name=\"([^\"]+)\" value=\"Execute Recipe\"").Groups[1].Value] = "Execute Recipe",
+                ["ctlApplicationPicker"] = appId.ToString()
+            }), out _);
+
+            Assert.Equal(appId, ApplicationRecipe.LastApplicationId);
+        }
+
         /// <summary>The form of a page posted back by its button of the text given: the page's hidden fields and the values given.</summary>
         private static NameValueCollection PostBack(string page, string button, NameValueCollection form)
         {

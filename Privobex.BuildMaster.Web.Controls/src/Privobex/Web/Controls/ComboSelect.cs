@@ -12,6 +12,7 @@ namespace Privobex.Web.Controls
     /// The <b>inedojq_comboselect</b> jQuery plugin applies specific styling and behavior to <b>select</b> elements.
     /// This allows users to enter a new value into the select element.
     /// </summary>
+    [ValidationProperty("SelectedValue")]
     public class ComboSelect : Control, IAttributeAccessor, IPostBackDataHandler
     {
         private string selectedValue;
