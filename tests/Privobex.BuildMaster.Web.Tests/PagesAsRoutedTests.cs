@@ -1013,6 +1013,44 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal(appId, ApplicationRecipe.LastApplicationId);
         }
 
+        /// <summary>A legacy action of this test only, whose editor edits the action's timeout itself.</summary>
+        [System.ComponentModel.DisplayName("Timed Step")]
+        [Privobex.BuildMaster.Web.Controls.CustomEditor(typeof(TimedStepEditor))]
+        public sealed class TimedStep : Privobex.BuildMaster.Extensibility.Actions.ActionBase
+        {
+        }
+
+        public sealed class TimedStepEditor : Privobex.BuildMaster.Web.Controls.Extensions.ActionEditorBase
+        {
+            private readonly System.Web.UI.WebControls.TextBox txtSeconds = new System.Web.UI.WebControls.TextBox { ID = "txtSeconds" };
+            public override bool DisplayTimeout => false;
+            protected override void CreateChildControls() => this.Controls.Add(this.txtSeconds);
+            public override void BindToForm(Privobex.BuildMaster.Extensibility.Actions.ActionBase extension) => this.txtSeconds.Text = extension.Timeout.ToString();
+            public override Privobex.BuildMaster.Extensibility.Actions.ActionBase CreateFromForm() => new TimedStep { Timeout = int.Parse(this.txtSeconds.Text) };
+        }
+
+        /// <summary>An action whose editor does not display the action editor's own timeout box is edited without that box, and keeps the timeout its editor gives when it is saved.</summary>
+        [Fact]
+        public void ActionEditor_OfAnEditorNotDisplayingTheTimeout_SavesTheEditorsTimeout()
+        {
+            var name = "act-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var planActionGroupId = DB.Plans_CreateDeploymentPlanActionGroup(DB.Plans_CreateOrUpdateDeploymentPlan(name, Application_Id: appId), null, name, null, null, null, null, null, null, null, null, null).Value;
+            var actionGroupId = DB.Plans_GetDeploymentPlanActionGroup(planActionGroupId).DeploymentPlanActionGroups_Extended.Single().ActionGroup_Id;
+            DB.Plans_CreateOrUpdateAction(actionGroupId, null, null, null, null, false, Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new TimedStep { Timeout = 30 }), "Timed", true, null, false, null, null, null);
+            var url = "/plans/edit-action?PlanActionGroupId=" + planActionGroupId + "&ActionSeq=1";
+            var page = AsAdmin("GET", url, null, out _);
+            Assert.DoesNotContain("Timeout (seconds):", page);
+
+            AsAdmin("POST", url, PostBack(page, "Save Action", new NameValueCollection
+            {
+                [Regex.Match(page, "<input type=\"submit\" name=\"([^\"]+)\" value=\"Save Action\"").Groups[1].Value] = "Save Action",
+                [Regex.Match(page, "name=\"([^\"]*txtSeconds)\"").Groups[1].Value] = "30"
+            }), out _);
+
+            Assert.Equal(30, ((TimedStep)Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml(DB.Plans_GetAction(actionGroupId, 1).Action_Configuration)).Timeout);
+        }
+
         /// <summary>The form of a page posted back by its button of the text given: the page's hidden fields and the values given.</summary>
         private static NameValueCollection PostBack(string page, string button, NameValueCollection form)
         {

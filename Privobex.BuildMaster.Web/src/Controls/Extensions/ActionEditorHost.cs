@@ -167,7 +167,7 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
                     Visible = this.ddlConfigurationProfiles.Items.Count > 1,
                     HelpText = "Configuration profiles are typically used for machine or environment-specific settings, such as disk locations of build tools. Profiles can be created on the Admin->Extensions->Extension page."
                 },
-                new SlimFormField("Timeout (seconds):", this.txtTimeout),
+                new SlimFormField("Timeout (seconds):", this.txtTimeout) { Visible = this.ExtensionEditor.DisplayTimeout },
                 new SlimFormField("Retry count:", this.txtRetryCount),
                 new SlimFormField("Execution options:", new Div(this.chkActionDisabled), new Div(this.chkLogErrorsAsWarnings), new Div(this.chkResumeNextOnFailure))
             )
@@ -236,8 +236,9 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
             var extension = ((ExtensionEditorBase<ActionBase>)this.ExtensionEditor).CreateFromForm();
             // Empty or non-numeric input parses to null and is saved as 0, which the box shows as
             // "infinite"; on load a 0 is turned back into an empty box, so the round trip is
-            // stable.
-            extension.Timeout = AH.ParseInt(this.txtTimeout.Text).GetValueOrDefault();
+            // stable. Where the editor does not display the box, the timeout is the editor's.
+            if (this.ExtensionEditor.DisplayTimeout)
+                extension.Timeout = AH.ParseInt(this.txtTimeout.Text).GetValueOrDefault();
             if (extension is AgentBasedActionBase agentAction)
             {
                 if (this.ExtensionEditor.DisplaySourceDirectory)
@@ -360,8 +361,8 @@ namespace Privobex.BuildMaster.Web.Controls.Extensions
 
                     this.chkActionDisabled.Checked = !this.action.Active_Indicator;
                     this.chkResumeNextOnFailure.Checked = this.action.ResumeNextOnFailure_Indicator;
-                    // Timeout is filled only where the editor displays it; otherwise the box keeps
-                    // its empty "infinite" default.
+                    // Timeout is filled only where the editor displays it; otherwise the box is
+                    // hidden and neither shown nor read.
                     if (this.ExtensionEditor.DisplayTimeout)
                         this.txtTimeout.Text = this.Extension.Timeout > 0 ? this.Extension.Timeout.ToString() : string.Empty;
                     // Zero retries is shown as an empty box so the "do not retry" default text
