@@ -1015,6 +1015,85 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal(allowLocalChanges, StoredProcs.Workflows_GetWorkflow(workflowId).Execute().Workflows_Extended.Single().AllowLocalChanges_Indicator);
         }
 
+        /// <summary>The modal link test page's links open the page they link to in the framed dialog, with or without a part of the page to render again, and with the links' close options.</summary>
+        [Fact]
+        public void ModalHyperLinkTestPage_LinksOpenTheFramedDialog()
+        {
+            var page = AsAdmin("GET", "/test/modalhyperlink", null, out _);
+
+            Assert.Contains("src=\"/resources/PrivobexLib/jQuery/inedojq/inedojq_frameddialog.js", page);
+            Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{width: 600, height: 450, resizable: false, refreshOnClose: false });return false;\">Default Options</a>", page);
+            Assert.Contains("{width: 600, height: 450, resizable: false, refreshOnClose: true });return false;\">RefreshOnClose", page);
+            Assert.Contains("{width: 600, height: 450, resizable: false, refreshOnClose: false, redirectOnClose: &#39;/test/simple&#39; });return false;\">RedirectToOnClose", page);
+            Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{partialRender:{selector:&#39;#ctlTicks&#39;,headerArgs:&#39;&#39;}, width: 600, height: 450, resizable: false, refreshOnClose: false });return false;\">UpdateOnClose", page);
+        }
+
+        /// <summary>A recipe of this test only that works on an application, which it keeps when it runs.</summary>
+        [Privobex.BuildMaster.Extensibility.Recipes.RecipeProperties("Application Recipe", "Works on an application.", Privobex.BuildMaster.Extensibility.Recipes.RecipeScopes.None)]
+        public sealed class ApplicationRecipe : Privobex.BuildMaster.Extensibility.Recipes.RecipeBase, Privobex.BuildMaster.Extensibility.Recipes.IApplicationRecipe
+        {
+            public static int LastApplicationId;
+            public int ApplicationId { get; set; }
+            public override void Execute() => LastApplicationId = this.ApplicationId;
+        }
+
+        /// <summary>The recipe page of a recipe that works on an application (its application required) opens, and runs the recipe on the application picked.</summary>
+        [Fact]
+        public void RecipePage_ForAnApplicationRecipe_RunsItOnThePickedApplication()
+        {
+            var appId = DB.Applications_CreateApplication("rec-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            var url = "/recipes/execute?RecipeType=" + Uri.EscapeDataString(typeof(ApplicationRecipe).FullName + "," + typeof(ApplicationRecipe).Assembly.GetName().Name)
+                + "&RecipeProperties=" + Uri.EscapeDataString("|ApplicationId=" + appId);
+            var page = AsAdmin("GET", url, null, out int status);
+            Assert.Equal(200, status);
+
+            AsAdmin("POST", url, PostBack(page, "Execute Recipe", new NameValueCollection
+            {
+                [Regex.Match(page, "<input type=\"submit\" name=\"([^\"]+)\" value=\"Execute Recipe\"").Groups[1].Value] = "Execute Recipe",
+                ["ctlApplicationPicker"] = appId.ToString()
+            }), out _);
+
+            Assert.Equal(appId, ApplicationRecipe.LastApplicationId);
+        }
+
+        /// <summary>A legacy action of this test only, whose editor edits the action's timeout itself.</summary>
+        [System.ComponentModel.DisplayName("Timed Step")]
+        [Privobex.BuildMaster.Web.Controls.CustomEditor(typeof(TimedStepEditor))]
+        public sealed class TimedStep : Privobex.BuildMaster.Extensibility.Actions.ActionBase
+        {
+        }
+
+        public sealed class TimedStepEditor : Privobex.BuildMaster.Web.Controls.Extensions.ActionEditorBase
+        {
+            private readonly System.Web.UI.WebControls.TextBox txtSeconds = new System.Web.UI.WebControls.TextBox { ID = "txtSeconds" };
+            public override bool DisplayTimeout => false;
+            protected override void CreateChildControls() => this.Controls.Add(this.txtSeconds);
+            public override void BindToForm(Privobex.BuildMaster.Extensibility.Actions.ActionBase extension) => this.txtSeconds.Text = extension.Timeout.ToString();
+            public override Privobex.BuildMaster.Extensibility.Actions.ActionBase CreateFromForm() => new TimedStep { Timeout = int.Parse(this.txtSeconds.Text) };
+        }
+
+        /// <summary>An action whose editor does not display the action editor's own timeout box is edited without that box, and keeps the timeout its editor gives when it is saved.</summary>
+        [Fact]
+        public void ActionEditor_OfAnEditorNotDisplayingTheTimeout_SavesTheEditorsTimeout()
+        {
+            var name = "act-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var planActionGroupId = DB.Plans_CreateDeploymentPlanActionGroup(DB.Plans_CreateOrUpdateDeploymentPlan(name, Application_Id: appId), null, name, null, null, null, null, null, null, null, null, null).Value;
+            var actionGroupId = DB.Plans_GetDeploymentPlanActionGroup(planActionGroupId).DeploymentPlanActionGroups_Extended.Single().ActionGroup_Id;
+            DB.Plans_CreateOrUpdateAction(actionGroupId, null, null, null, null, false, Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new TimedStep { Timeout = 30 }), "Timed", true, null, false, null, null, null);
+            var url = "/plans/edit-action?PlanActionGroupId=" + planActionGroupId + "&ActionSeq=1";
+            var page = AsAdmin("GET", url, null, out _);
+            Assert.DoesNotContain("Timeout (seconds):", page);
+
+            AsAdmin("POST", url, PostBack(page, "Save Action", new NameValueCollection
+            {
+                [Regex.Match(page, "<input type=\"submit\" name=\"([^\"]+)\" value=\"Save Action\"").Groups[1].Value] = "Save Action",
+                [Regex.Match(page, "name=\"([^\"]*txtSeconds)\"").Groups[1].Value] = "30"
+            }), out _);
+
+            Assert.Equal(30, ((TimedStep)Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml(DB.Plans_GetAction(actionGroupId, 1).Action_Configuration)).Timeout);
+        }
+
         /// <summary>The form of a page posted back by its button of the text given: the page's hidden fields and the values given.</summary>
         private static NameValueCollection PostBack(string page, string button, NameValueCollection form)
         {
