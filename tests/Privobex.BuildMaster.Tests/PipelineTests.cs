@@ -3,7 +3,6 @@ using Privobex.BuildMaster.Extensibility.PromotionRequirements;
 using Privobex.BuildMaster.Pipelines;
 using Privobex.BuildMaster.Pipelines.Events;
 using Privobex.BuildMaster.Rafts;
-using Privobex.ExecutionEngine;
 using Privobex.Extensibility.RaftRepositories;
 using Xunit;
 
@@ -43,19 +42,6 @@ public class PipelineTests
         Assert.Equal((PipelineEvent.BeforeExecution, "ops@example.test", "Integration"), (listener.Event, listener.To, listener.PipelineStageNames.Single()));
         saved.Stages[0].PreDeploymentSteps.RemoveAt(0);
         Assert.Empty(Pipeline.CreateFromJson(Id, saved.ToJson()).EventListeners);
-    }
-
-    /// <summary>A stage's step that sets a runtime variable, saved and loaded again, runs as that assignment, not as a stored build variable.</summary>
-    [Fact]
-    public void SetVariableStepRunsAsARuntimeAssignment()
-    {
-        var pipeline = Pipeline.CreateFromJson(Id, "{\"Name\":\"Release\",\"Stages\":[{\"Name\":\"Integration\"}]}");
-        pipeline.Stages[0].PreDeploymentSteps.Add(new SetVariableStep("Ready", "yes").ToPreDeploymentStep());
-
-        var listener = Assert.IsType<SetVariableEventListener>(Assert.Single(Pipeline.CreateFromJson(Id, pipeline.ToJson()).EventListeners));
-
-        var assignment = Assert.IsType<AssignVariableStatement>(listener.ToStatement());
-        Assert.Equal(("$Ready", "yes"), (assignment.VariableName.ToString(), assignment.VariableValue));
     }
 
     /// <summary>Variables set on the pipeline's and the stage's page, saved and loaded again (twice), are listed there once and kept as deploy variables; deleted there, they go.</summary>

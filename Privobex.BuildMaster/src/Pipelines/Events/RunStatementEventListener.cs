@@ -61,11 +61,10 @@ public abstract class RunStatementEventListener : PipelineEventListener
                 }
             case "SetVariable":
                 {
-                    // The step's assignment sets a runtime variable, named with its $, @ or % as
-                    // ToStatement parses it. Used when the first statement is an assignment.
-                    // Otherwise Name and Value stay null.
-                    var variableEventListener = new SetVariableEventListener { BuildVariable = false };
-                    variableEventListener.Name = assignment?.VariableName?.ToString();
+                    var variableEventListener = new SetVariableEventListener();
+                    // Used when the first statement is an assignment. Otherwise Name and Value
+                    // stay null.
+                    variableEventListener.Name = assignment?.VariableName?.Name;
                     variableEventListener.Value = assignment?.VariableValue;
                     listener = variableEventListener;
                     break;
