@@ -77,6 +77,10 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
     {
         if (!this.disposed)
         {
+            // The read loops are cancelled and awaited before the channel they read is freed.
+            this.cancelSource.Cancel();
+            try { this.processExited?.Wait(); } catch { }
+
             if (this.channel != 0)
             {
                 this.session.Invoke(() => NativeMethods.libssh2_channel_free(this.channel), this.session.DisposeToken, default);
@@ -122,6 +126,10 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
     {
         if (!this.disposed)
         {
+            // The read loops are cancelled and awaited before the channel they read is freed.
+            this.cancelSource.Cancel();
+            try { if (this.processExited is not null) await this.processExited.ConfigureAwait(false); } catch { }
+
             if (this.channel != 0)
             {
                 await this.session.InvokeAsync(() => NativeMethods.libssh2_channel_free(this.channel), this.session.DisposeToken, default).ConfigureAwait(false);

@@ -62,6 +62,21 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
     }
 
     [Fact]
+    public async Task DisposingARunningProcessEndsItsReadsFirst()
+    {
+        // Disposing stops the output reads before it frees their channel, so the process has
+        // ended when Dispose returns, and the session goes on running commands.
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        var process = client.CreateProcess(new RemoteProcessStartInfo { FileName = "/bin/sleep", Arguments = "2" });
+        await process.StartAsync(CancellationToken.None);
+        process.Dispose();
+        Assert.True(process.WaitAsync(CancellationToken.None).IsCompleted);
+
+        var output = await client.CaptureOutputAsync(new RemoteProcessStartInfo { FileName = "/bin/echo", Arguments = "after" }, CancellationToken.None);
+        Assert.Equal([new RemoteProcessOutputLine(false, "after")], output.Lines);
+    }
+
+    [Fact]
     public async Task HostedAgentRunsJobsOverSsh()
     {
         // The agent binaries are uploaded over SFTP, started through the SSH process service, and
