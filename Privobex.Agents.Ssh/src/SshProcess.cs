@@ -297,11 +297,11 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
         }
 
         // The exit status is read only after EOF on both streams and the remote side's close, which
-        // follows the status; with no channel, -1 stands for an unknown exit code.
-        if (this.channel != 0)
+        // follows the status; with no channel, or reads that failed (a lost connection) or were
+        // cancelled, -1 stands for an unknown exit code.
+        if (this.channel != 0 && outputTask.Status == TaskStatus.RanToCompletion)
         {
-            if (outputTask.Status == TaskStatus.RanToCompletion)
-                this.session.Invoke(() => NativeMethods.libssh2_channel_wait_closed(this.channel), this.session.DisposeToken, default);
+            this.session.Invoke(() => NativeMethods.libssh2_channel_wait_closed(this.channel), this.session.DisposeToken, default);
             this.ExitCode = NativeMethods.libssh2_channel_get_exit_status(this.channel);
         }
         else

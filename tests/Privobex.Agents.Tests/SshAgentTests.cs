@@ -77,6 +77,21 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
     }
 
     [Fact]
+    public async Task LostConnectionIsNotReportedAsSuccess()
+    {
+        // The command prints the pid of the server's session process, which the test then kills.
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        using var process = client.CreateProcess(new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = "-c \"echo $PPID; exec sleep 5\"" });
+        var sessionPid = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        process.OutputDataReceived += (s, e) => sessionPid.TrySetResult(e.Data);
+        await process.StartAsync(CancellationToken.None);
+        System.Diagnostics.Process.GetProcessById(int.Parse(await sessionPid.Task)).Kill();
+
+        await process.WaitAsync(CancellationToken.None);
+        Assert.Equal(-1, process.ExitCode);
+    }
+
+    [Fact]
     public async Task HostedAgentRunsJobsOverSsh()
     {
         // The agent binaries are uploaded over SFTP, started through the SSH process service, and
