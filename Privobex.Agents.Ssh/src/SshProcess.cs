@@ -302,7 +302,9 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
         if (this.channel != 0 && outputTask.Status == TaskStatus.RanToCompletion)
         {
             this.session.Invoke(() => NativeMethods.libssh2_channel_wait_closed(this.channel), this.session.DisposeToken, default);
-            this.ExitCode = NativeMethods.libssh2_channel_get_exit_status(this.channel);
+            // A command ended by a signal has no exit status (libssh2 gives 0): -1 stands for it.
+            NativeMethods.libssh2_channel_get_exit_signal(this.channel, 0, out nint signalLength, 0, 0, 0, 0);
+            this.ExitCode = signalLength == 0 ? NativeMethods.libssh2_channel_get_exit_status(this.channel) : -1;
         }
         else
             this.ExitCode = -1;

@@ -77,6 +77,18 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
     }
 
     [Fact]
+    public async Task CommandEndedBySignalIsNotReportedAsSuccess()
+    {
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        var output = await client.CaptureOutputAsync(new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = "-c \"kill -9 $$\"" }, CancellationToken.None);
+        Assert.Equal(-1, output.ExitCode);
+
+        // The session's own command runner, which the file and environment calls use.
+        using var session = await Libssh2Session.ConnectAsync(new SshHostAddress("127.0.0.1", this.sshd.Port), new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey), CancellationToken.None);
+        Assert.Equal(-1, (await session.ExecuteCommandAsync("kill -9 $$")).ExitCode);
+    }
+
+    [Fact]
     public async Task LostConnectionIsNotReportedAsSuccess()
     {
         // The command prints the pid of the server's session process, which the test then kills.

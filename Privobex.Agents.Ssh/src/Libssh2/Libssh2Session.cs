@@ -202,7 +202,9 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
             var errorStreamTask = this.CopyChannelStreamAsync(channel, 1, errorDataReceived, combined.Token);
             await Task.WhenAll(outputStreamTask, errorStreamTask).ConfigureAwait(false);
             await this.InvokeAsync(() => NativeMethods.libssh2_channel_wait_closed(channel), combined.Token).ConfigureAwait(false);
-            return NativeMethods.libssh2_channel_get_exit_status(channel);
+            // A command ended by a signal has no exit status (libssh2 gives 0): -1 stands for it.
+            NativeMethods.libssh2_channel_get_exit_signal(channel, 0, out nint signalLength, 0, 0, 0, 0);
+            return signalLength == 0 ? NativeMethods.libssh2_channel_get_exit_status(channel) : -1;
         }
         finally
         {

@@ -296,6 +296,13 @@ internal static partial class NativeMethods
     [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
     public static extern int libssh2_channel_get_exit_status(nint channel);
 
+    /// <summary>
+    /// Gives the length of the name of the signal that ended the remote command, or 0 when none
+    /// was reported (then the exit status holds 0); with a null exitsignal nothing is allocated.
+    /// </summary>
+    [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
+    public static extern int libssh2_channel_get_exit_signal(nint channel, nint exitsignal, out nint exitsignal_len, nint errmsg, nint errmsg_len, nint langtag, nint langtag_len);
+
     [DllImport(NativeLibraryName, CallingConvention = CallingConvention.Cdecl)]
     public static extern int libssh2_channel_send_eof(nint channel);
 
