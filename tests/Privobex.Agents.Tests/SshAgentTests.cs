@@ -62,6 +62,18 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
     }
 
     [Fact]
+    public async Task CreateNewFailsAndKeepsAnExistingFile()
+    {
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        var fileOps = client.GetFileOps();
+        var path = fileOps.CombinePath(this.sshd.Folder, "kept.txt");
+        await fileOps.WriteAllTextAsync(path, "kept");
+
+        await Assert.ThrowsAsync<SftpException>(() => fileOps.OpenFileAsync(path, FileMode.CreateNew, FileAccess.Write));
+        Assert.Equal("kept", await fileOps.ReadAllTextAsync(path));
+    }
+
+    [Fact]
     public async Task DisposingARunningProcessEndsItsReadsFirst()
     {
         // Disposing stops the output reads before it frees their channel, so the process has

@@ -496,7 +496,7 @@ internal sealed class Libssh2SftpChannel : SftpChannel
         {
             FileMode.Open => SftpFxf.Exists,
             FileMode.Append => SftpFxf.Append,
-            FileMode.CreateNew => SftpFxf.Create | SftpFxf.Truncate,
+            FileMode.CreateNew => SftpFxf.Create | SftpFxf.Exists, // exclusive: fails if the file exists
             FileMode.Create => SftpFxf.Create | SftpFxf.Truncate,
             FileMode.OpenOrCreate => SftpFxf.Create,
             _ => throw new ArgumentException("Invalid file mode."),
