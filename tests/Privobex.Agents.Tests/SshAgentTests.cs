@@ -74,6 +74,17 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
     }
 
     [Fact]
+    public async Task AppendCreatesAMissingFileOverSftp()
+    {
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        var fileOps = client.GetFileOps();
+        var path = fileOps.CombinePath(this.sshd.Folder, "appended.txt");
+        await fileOps.AppendAllTextAsync(path, "a");
+        await fileOps.AppendAllTextAsync(path, "b");
+        Assert.Equal("ab", await fileOps.ReadAllTextAsync(path));
+    }
+
+    [Fact]
     public async Task DisposingARunningProcessEndsItsReadsFirst()
     {
         // Disposing stops the output reads before it frees their channel, so the process has

@@ -495,7 +495,7 @@ internal sealed class Libssh2SftpChannel : SftpChannel
         flags |= mode switch
         {
             FileMode.Open => SftpFxf.Exists,
-            FileMode.Append => SftpFxf.Append,
+            FileMode.Append => SftpFxf.Append | SftpFxf.Create,
             FileMode.CreateNew => SftpFxf.Create | SftpFxf.Exists, // exclusive: fails if the file exists
             FileMode.Create => SftpFxf.Create | SftpFxf.Truncate,
             FileMode.OpenOrCreate => SftpFxf.Create,
