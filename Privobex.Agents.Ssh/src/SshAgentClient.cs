@@ -37,10 +37,15 @@ namespace Privobex.Agents.Ssh
             // to dispose.
             ArgumentNullException.ThrowIfNull(connectionInfo);
 
+            // The connection's timeout, when it has one, cancels the connect, handshake and sign-in.
+            using var timeout = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            if (connectionInfo.Timeout.HasValue)
+                timeout.CancelAfter(connectionInfo.Timeout.Value);
+
             var session = await Libssh2Session.ConnectAsync(
                 new SshHostAddress(connectionInfo.HostName, connectionInfo.Port),
                 connectionInfo.Credentials,
-                cancellationToken
+                timeout.Token
             ).ConfigureAwait(false);
 
             // The client owns the session and closes it on dispose.

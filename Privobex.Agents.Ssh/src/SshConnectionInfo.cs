@@ -16,7 +16,7 @@ namespace Privobex.Agents.Ssh
             this.TempPath = tempPath;
             this.Timeout = timeout;
             this.Port = port;
-            // The timeout is stored but not passed on when ConnectAsync builds the session.
+            // SshAgentClient.ConnectAsync passes the timeout on as a cancellation of the connect.
             this.Credentials = credentials ?? throw new ArgumentNullException(nameof(credentials));
         }
 

@@ -1,4 +1,6 @@
 using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
 using Privobex.Agents.Hosting;
 using Privobex.Agents.Ssh;
 using Privobex.Agents.Ssh.Libssh2;
@@ -97,6 +99,25 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
 
         var output = await client.CaptureOutputAsync(new RemoteProcessStartInfo { FileName = "/bin/echo", Arguments = "after" }, CancellationToken.None);
         Assert.Equal([new RemoteProcessOutputLine(false, "after")], output.Lines);
+    }
+
+    [Fact]
+    public async Task ConnectTimeoutEndsAConnectToAServerThatDoesNotAnswer()
+    {
+        // The listener takes the connection but never sends the SSH greeting.
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        try
+        {
+            var port = ((IPEndPoint)silent.LocalEndpoint).Port;
+            var connect = SshAgentClient.ConnectAsync(new SshConnectionInfo("127.0.0.1", this.sshd.Folder, new SshPasswordCredentials(this.sshd.UserName, "x"), TimeSpan.FromSeconds(1), port));
+            Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(TimeSpan.FromSeconds(20))));
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => connect);
+        }
+        finally
+        {
+            silent.Stop();
+        }
     }
 
     [Fact]

@@ -109,7 +109,7 @@ internal sealed class Libssh2Session : IDisposable, IAsyncDisposable
         var socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
         try
         {
-            await Task.Factory.FromAsync(socket.BeginConnect, socket.EndConnect, host.HostName, host.Port, null).ConfigureAwait(false);
+            await Task.Factory.FromAsync(socket.BeginConnect, socket.EndConnect, host.HostName, host.Port, null).WaitAsync(cancellationToken).ConfigureAwait(false);
             cancellationToken.ThrowIfCancellationRequested();
 
             var session = new Libssh2Session();
