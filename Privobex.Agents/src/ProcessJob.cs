@@ -68,8 +68,7 @@ namespace Privobex.Agents
             this.Post(bytes);
         }
         /// <summary>
-        /// Field order must match Deserialize exactly; RedirectStandardInput is not written, so the
-        /// copy always gets false.
+        /// Field order must match Deserialize exactly.
         /// </summary>
         public override void Serialize(Stream stream)
         {
@@ -94,6 +93,7 @@ namespace Privobex.Agents
             }
             writer.Write(this.UseUTF8ForStandardOutput);
             writer.Write(this.UseUTF8ForStandardError);
+            writer.Write(this.RedirectStandardInput);
         }
         public override void Deserialize(Stream stream)
         {
@@ -116,6 +116,7 @@ namespace Privobex.Agents
 
             this.UseUTF8ForStandardOutput = reader.ReadBoolean();
             this.UseUTF8ForStandardError = reader.ReadBoolean();
+            this.RedirectStandardInput = reader.ReadBoolean();
         }
         public override void SerializeResponse(Stream stream, object result)
         {

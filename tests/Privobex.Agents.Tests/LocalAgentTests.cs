@@ -47,6 +47,18 @@ public sealed class LocalAgentTests : IDisposable
         Assert.Equal(["err-line"], errors);
     }
 
+    [Fact]
+    public void ProcessJobKeepsStandardInputRedirectedOnTheAgent()
+    {
+        // The agent runs the copy read back from the job's serialized form.
+        using var stream = new MemoryStream();
+        new ProcessJob { FileName = "/bin/cat", RedirectStandardInput = true }.Serialize(stream);
+        stream.Position = 0;
+        var copy = new ProcessJob();
+        copy.Deserialize(stream);
+        Assert.True(copy.RedirectStandardInput);
+    }
+
     private sealed class TestLocalFileOps(string workingDirectory) : LocalLinuxFileOperationsExecuter
     {
         public override string GetBaseWorkingDirectory() => workingDirectory;
