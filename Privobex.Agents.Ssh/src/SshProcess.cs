@@ -406,21 +406,31 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
             base.Dispose(disposing);
         }
 
+        /// <summary>
+        /// libssh2_channel_write_ex may take fewer bytes than asked (one packet at most), so the
+        /// rest is written in turn until the whole buffer is sent.
+        /// </summary>
         private void Write(nint buffer, uint length)
         {
-            this.process.session.Invoke(
-                () => NativeMethods.libssh2_channel_write_ex(this.process.channel, 0, buffer, new IntPtr(unchecked((int)length))),
-                this.process.session.DisposeToken,
-                default
-            );
+            for (uint written = 0; written < length;)
+            {
+                written += (uint)this.process.session.Invoke(
+                    () => NativeMethods.libssh2_channel_write_ex(this.process.channel, 0, nint.Add(buffer, (int)written), new IntPtr(unchecked((int)(length - written)))),
+                    this.process.session.DisposeToken,
+                    default
+                );
+            }
         }
-        private Task WriteAsync(nint buffer, uint length)
+        private async Task WriteAsync(nint buffer, uint length)
         {
-            return this.process.session.InvokeAsync(
-                () => NativeMethods.libssh2_channel_write_ex(this.process.channel, 0, buffer, new IntPtr(unchecked((int)length))),
-                this.process.session.DisposeToken,
-                default
-            );
+            for (uint written = 0; written < length;)
+            {
+                written += (uint)await this.process.session.InvokeAsync(
+                    () => NativeMethods.libssh2_channel_write_ex(this.process.channel, 0, nint.Add(buffer, (int)written), new IntPtr(unchecked((int)(length - written)))),
+                    this.process.session.DisposeToken,
+                    default
+                ).ConfigureAwait(false);
+            }
         }
     }
 }

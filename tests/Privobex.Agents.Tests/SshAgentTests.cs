@@ -102,6 +102,21 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
     }
 
     [Fact]
+    public async Task LongStandardInputReachesTheProcessWhole()
+    {
+        // Each write is longer than one SSH packet.
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        using var process = client.CreateProcess(new RemoteProcessStartInfo { FileName = "/usr/bin/wc", Arguments = "-c", RedirectStandardInput = true });
+        var count = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        process.OutputDataReceived += (s, e) => count.TrySetResult(e.Data);
+        await process.StartAsync(CancellationToken.None);
+        process.StandardInput.Write(new string('a', 50000));
+        await process.StandardInput.WriteAsync(new string('b', 50000));
+        process.StandardInput.Dispose();
+        Assert.Equal("100000", (await count.Task).Trim());
+    }
+
+    [Fact]
     public async Task ConnectTimeoutEndsAConnectToAServerThatDoesNotAnswer()
     {
         // The listener takes the connection but never sends the SSH greeting.
