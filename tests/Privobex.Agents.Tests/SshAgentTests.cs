@@ -1,4 +1,6 @@
 using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
 using Privobex.Agents.Hosting;
 using Privobex.Agents.Ssh;
 using Privobex.Agents.Ssh.Libssh2;
@@ -59,6 +61,105 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
         using var session = await Libssh2Session.ConnectAsync(new SshHostAddress("127.0.0.1", this.sshd.Port), new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey), CancellationToken.None);
         var result = await session.ExecuteCommandAsync("exec >&- 2>&-; sleep 1; exit 3");
         Assert.Equal(3, result.ExitCode);
+    }
+
+    [Fact]
+    public async Task CreateNewFailsAndKeepsAnExistingFile()
+    {
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        var fileOps = client.GetFileOps();
+        var path = fileOps.CombinePath(this.sshd.Folder, "kept.txt");
+        await fileOps.WriteAllTextAsync(path, "kept");
+
+        await Assert.ThrowsAsync<SftpException>(() => fileOps.OpenFileAsync(path, FileMode.CreateNew, FileAccess.Write));
+        Assert.Equal("kept", await fileOps.ReadAllTextAsync(path));
+    }
+
+    [Fact]
+    public async Task AppendCreatesAMissingFileOverSftp()
+    {
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        var fileOps = client.GetFileOps();
+        var path = fileOps.CombinePath(this.sshd.Folder, "appended.txt");
+        await fileOps.AppendAllTextAsync(path, "a");
+        await fileOps.AppendAllTextAsync(path, "b");
+        Assert.Equal("ab", await fileOps.ReadAllTextAsync(path));
+    }
+
+    [Fact]
+    public async Task DisposingARunningProcessEndsItsReadsFirst()
+    {
+        // Disposing stops the output reads before it frees their channel, so the process has
+        // ended when Dispose returns, and the session goes on running commands.
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        var process = client.CreateProcess(new RemoteProcessStartInfo { FileName = "/bin/sleep", Arguments = "2" });
+        await process.StartAsync(CancellationToken.None);
+        process.Dispose();
+        Assert.True(process.WaitAsync(CancellationToken.None).IsCompleted);
+
+        var output = await client.CaptureOutputAsync(new RemoteProcessStartInfo { FileName = "/bin/echo", Arguments = "after" }, CancellationToken.None);
+        Assert.Equal([new RemoteProcessOutputLine(false, "after")], output.Lines);
+    }
+
+    [Fact]
+    public async Task LongStandardInputReachesTheProcessWhole()
+    {
+        // Each write is longer than one SSH packet.
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        using var process = client.CreateProcess(new RemoteProcessStartInfo { FileName = "/usr/bin/wc", Arguments = "-c", RedirectStandardInput = true });
+        var count = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        process.OutputDataReceived += (s, e) => count.TrySetResult(e.Data);
+        await process.StartAsync(CancellationToken.None);
+        process.StandardInput.Write(new string('a', 50000));
+        await process.StandardInput.WriteAsync(new string('b', 50000));
+        process.StandardInput.Dispose();
+        Assert.Equal("100000", (await count.Task).Trim());
+    }
+
+    [Fact]
+    public async Task ConnectTimeoutEndsAConnectToAServerThatDoesNotAnswer()
+    {
+        // The listener takes the connection but never sends the SSH greeting.
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        try
+        {
+            var port = ((IPEndPoint)silent.LocalEndpoint).Port;
+            var connect = SshAgentClient.ConnectAsync(new SshConnectionInfo("127.0.0.1", this.sshd.Folder, new SshPasswordCredentials(this.sshd.UserName, "x"), TimeSpan.FromSeconds(1), port));
+            Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(TimeSpan.FromSeconds(20))));
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => connect);
+        }
+        finally
+        {
+            silent.Stop();
+        }
+    }
+
+    [Fact]
+    public async Task CommandEndedBySignalIsNotReportedAsSuccess()
+    {
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        var output = await client.CaptureOutputAsync(new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = "-c \"kill -9 $$\"" }, CancellationToken.None);
+        Assert.Equal(-1, output.ExitCode);
+
+        // The session's own command runner, which the file and environment calls use.
+        using var session = await Libssh2Session.ConnectAsync(new SshHostAddress("127.0.0.1", this.sshd.Port), new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey), CancellationToken.None);
+        Assert.Equal(-1, (await session.ExecuteCommandAsync("kill -9 $$")).ExitCode);
+    }
+
+    [Fact]
+    public async Task LostConnectionIsNotReportedAsSuccess()
+    {
+        // The command prints the pid of the server's session process, which the test then kills.
+        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
+        using var process = client.CreateProcess(new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = "-c \"echo $PPID; exec sleep 5\"" });
+        var sessionPid = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        process.OutputDataReceived += (s, e) => sessionPid.TrySetResult(e.Data);
+        await process.StartAsync(CancellationToken.None);
+        System.Diagnostics.Process.GetProcessById(int.Parse(await sessionPid.Task)).Kill();
+
+        await process.WaitAsync(CancellationToken.None);
+        Assert.Equal(-1, process.ExitCode);
     }
 
     [Fact]
