@@ -77,6 +77,10 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
     {
         if (!this.disposed)
         {
+            // The read loops are cancelled and awaited before the channel they read is freed.
+            this.cancelSource.Cancel();
+            try { this.processExited?.Wait(); } catch { }
+
             if (this.channel != 0)
             {
                 this.session.Invoke(() => NativeMethods.libssh2_channel_free(this.channel), this.session.DisposeToken, default);
@@ -122,6 +126,10 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
     {
         if (!this.disposed)
         {
+            // The read loops are cancelled and awaited before the channel they read is freed.
+            this.cancelSource.Cancel();
+            try { if (this.processExited is not null) await this.processExited.ConfigureAwait(false); } catch { }
+
             if (this.channel != 0)
             {
                 await this.session.InvokeAsync(() => NativeMethods.libssh2_channel_free(this.channel), this.session.DisposeToken, default).ConfigureAwait(false);
@@ -289,12 +297,14 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
         }
 
         // The exit status is read only after EOF on both streams and the remote side's close, which
-        // follows the status; with no channel, -1 stands for an unknown exit code.
-        if (this.channel != 0)
+        // follows the status; with no channel, or reads that failed (a lost connection) or were
+        // cancelled, -1 stands for an unknown exit code.
+        if (this.channel != 0 && outputTask.Status == TaskStatus.RanToCompletion)
         {
-            if (outputTask.Status == TaskStatus.RanToCompletion)
-                this.session.Invoke(() => NativeMethods.libssh2_channel_wait_closed(this.channel), this.session.DisposeToken, default);
-            this.ExitCode = NativeMethods.libssh2_channel_get_exit_status(this.channel);
+            this.session.Invoke(() => NativeMethods.libssh2_channel_wait_closed(this.channel), this.session.DisposeToken, default);
+            // A command ended by a signal has no exit status (libssh2 gives 0): -1 stands for it.
+            NativeMethods.libssh2_channel_get_exit_signal(this.channel, 0, out nint signalLength, 0, 0, 0, 0);
+            this.ExitCode = signalLength == 0 ? NativeMethods.libssh2_channel_get_exit_status(this.channel) : -1;
         }
         else
             this.ExitCode = -1;
@@ -396,21 +406,31 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
             base.Dispose(disposing);
         }
 
+        /// <summary>
+        /// libssh2_channel_write_ex may take fewer bytes than asked (one packet at most), so the
+        /// rest is written in turn until the whole buffer is sent.
+        /// </summary>
         private void Write(nint buffer, uint length)
         {
-            this.process.session.Invoke(
-                () => NativeMethods.libssh2_channel_write_ex(this.process.channel, 0, buffer, new IntPtr(unchecked((int)length))),
-                this.process.session.DisposeToken,
-                default
-            );
+            for (uint written = 0; written < length;)
+            {
+                written += (uint)this.process.session.Invoke(
+                    () => NativeMethods.libssh2_channel_write_ex(this.process.channel, 0, nint.Add(buffer, (int)written), new IntPtr(unchecked((int)(length - written)))),
+                    this.process.session.DisposeToken,
+                    default
+                );
+            }
         }
-        private Task WriteAsync(nint buffer, uint length)
+        private async Task WriteAsync(nint buffer, uint length)
         {
-            return this.process.session.InvokeAsync(
-                () => NativeMethods.libssh2_channel_write_ex(this.process.channel, 0, buffer, new IntPtr(unchecked((int)length))),
-                this.process.session.DisposeToken,
-                default
-            );
+            for (uint written = 0; written < length;)
+            {
+                written += (uint)await this.process.session.InvokeAsync(
+                    () => NativeMethods.libssh2_channel_write_ex(this.process.channel, 0, nint.Add(buffer, (int)written), new IntPtr(unchecked((int)(length - written)))),
+                    this.process.session.DisposeToken,
+                    default
+                ).ConfigureAwait(false);
+            }
         }
     }
 }

@@ -231,6 +231,24 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.DoesNotContain("everywhere", page);
         }
 
+        /// <summary>The promote page promotes a build again to a stage whose earlier deployment failed.</summary>
+        [Fact]
+        public void PromotePage_StageWhoseDeploymentFailed_PromotesAgain()
+        {
+            var appId = DB.Applications_CreateApplication("again-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }] }.ToJson());
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+            DB.Builds_CompletePromotion(new DataModels.BuildModel(buildId).PromoteBuild("Integration"), Domains.PromotionStatus.Failed, null);
+            var url = $"/builds/promote?ApplicationId={appId}&ReleaseNumber=1.0&BuildNumber={DB.Builds_GetBuildById(buildId).Build_Number}&PipelineStage=Integration";
+            var page = AsAdmin("GET", url, null, out _);
+
+            var mode = Regex.Match(page, "<select id=\"([^\"]+)\"[^>]*>\\s*<option value=\"now\"").Groups[1].Value;
+            AsAdmin("POST", url, PostBack(page, "Deploy Build", new NameValueCollection { [mode] = "never" }), out _);
+
+            Assert.Equal(2, DB.Builds_GetPromotions(buildId).Count);
+        }
+
         /// <summary>A webhook created from an application's page (its picker hidden) is saved for that application.</summary>
         [Fact]
         public void EditWebhookPage_CreatedForAnApplication_IsSavedForIt()
@@ -329,6 +347,31 @@ namespace Privobex.BuildMaster.Web.Tests
             }), out _);
 
             Assert.Matches(new Regex("\"Name\": \"Staging\",.*\"AllowMultipleActiveBuilds\": true", RegexOptions.Singleline), WebUtility.HtmlDecode(AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _)));
+        }
+
+        /// <summary>A stage's issue statuses are dropped when its automated checks are saved with no issue restriction.</summary>
+        [Fact]
+        public void EditAutomatedChecksDialog_NoIssueRestriction_DropsTheStatuses()
+        {
+            var name = "checks-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            ApplicationCache.Invalidate();
+            // The pipeline has the test's own name, as its working copy's file is named by it (see the approval dialog's test).
+            var id = Uri.EscapeDataString(new RaftItemId(RaftId.DefaultRaftId, appId, RaftItemType.Pipeline, name).ToString());
+            var stage = new PipelineStage { Name = "Integration" };
+            stage.Gate.AutomatedChecks.Issues.Statuses = ["Resolved"];
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, name, new Pipeline { Name = name, Stages = [stage] }.ToJson());
+            var url = "/pipelines/edit-automated-checks?PipelineId=" + id + "&StageName=Integration";
+            var page = AsAdmin("GET", url, null, out _);
+
+            AsAdmin("POST", url, PostBack(page, "Save", new NameValueCollection
+            {
+                [InputAfter(page, "Tests:")] = "NotRequired",
+                [InputAfter(page, "Issues:")] = "0",
+                [Regex.Match(page, "<textarea[^>]*name=\"([^\"]+)\"[^>]*>\\s*Resolved").Groups[1].Value] = "Resolved"
+            }), out _);
+
+            Assert.DoesNotContain("Resolved", AsAdmin("GET", "/pipelines/edit-json?PipelineId=" + id, null, out _));
         }
 
         /// <summary>
@@ -972,6 +1015,85 @@ namespace Privobex.BuildMaster.Web.Tests
             Assert.Equal(allowLocalChanges, StoredProcs.Workflows_GetWorkflow(workflowId).Execute().Workflows_Extended.Single().AllowLocalChanges_Indicator);
         }
 
+        /// <summary>The modal link test page's links open the page they link to in the framed dialog, with or without a part of the page to render again, and with the links' close options.</summary>
+        [Fact]
+        public void ModalHyperLinkTestPage_LinksOpenTheFramedDialog()
+        {
+            var page = AsAdmin("GET", "/test/modalhyperlink", null, out _);
+
+            Assert.Contains("src=\"/resources/PrivobexLib/jQuery/inedojq/inedojq_frameddialog.js", page);
+            Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{width: 600, height: 450, resizable: false, refreshOnClose: false });return false;\">Default Options</a>", page);
+            Assert.Contains("{width: 600, height: 450, resizable: false, refreshOnClose: true });return false;\">RefreshOnClose", page);
+            Assert.Contains("{width: 600, height: 450, resizable: false, refreshOnClose: false, redirectOnClose: &#39;/test/simple&#39; });return false;\">RedirectToOnClose", page);
+            Assert.Contains("onclick=\"$.inedojq_frameddialog(this.href,{partialRender:{selector:&#39;#ctlTicks&#39;,headerArgs:&#39;&#39;}, width: 600, height: 450, resizable: false, refreshOnClose: false });return false;\">UpdateOnClose", page);
+        }
+
+        /// <summary>A recipe of this test only that works on an application, which it keeps when it runs.</summary>
+        [Privobex.BuildMaster.Extensibility.Recipes.RecipeProperties("Application Recipe", "Works on an application.", Privobex.BuildMaster.Extensibility.Recipes.RecipeScopes.None)]
+        public sealed class ApplicationRecipe : Privobex.BuildMaster.Extensibility.Recipes.RecipeBase, Privobex.BuildMaster.Extensibility.Recipes.IApplicationRecipe
+        {
+            public static int LastApplicationId;
+            public int ApplicationId { get; set; }
+            public override void Execute() => LastApplicationId = this.ApplicationId;
+        }
+
+        /// <summary>The recipe page of a recipe that works on an application (its application required) opens, and runs the recipe on the application picked.</summary>
+        [Fact]
+        public void RecipePage_ForAnApplicationRecipe_RunsItOnThePickedApplication()
+        {
+            var appId = DB.Applications_CreateApplication("rec-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            var url = "/recipes/execute?RecipeType=" + Uri.EscapeDataString(typeof(ApplicationRecipe).FullName + "," + typeof(ApplicationRecipe).Assembly.GetName().Name)
+                + "&RecipeProperties=" + Uri.EscapeDataString("|ApplicationId=" + appId);
+            var page = AsAdmin("GET", url, null, out int status);
+            Assert.Equal(200, status);
+
+            AsAdmin("POST", url, PostBack(page, "Execute Recipe", new NameValueCollection
+            {
+                [Regex.Match(page, "<input type=\"submit\" name=\"([^\"]+)\" value=\"Execute Recipe\"").Groups[1].Value] = "Execute Recipe",
+                ["ctlApplicationPicker"] = appId.ToString()
+            }), out _);
+
+            Assert.Equal(appId, ApplicationRecipe.LastApplicationId);
+        }
+
+        /// <summary>A legacy action of this test only, whose editor edits the action's timeout itself.</summary>
+        [System.ComponentModel.DisplayName("Timed Step")]
+        [Privobex.BuildMaster.Web.Controls.CustomEditor(typeof(TimedStepEditor))]
+        public sealed class TimedStep : Privobex.BuildMaster.Extensibility.Actions.ActionBase
+        {
+        }
+
+        public sealed class TimedStepEditor : Privobex.BuildMaster.Web.Controls.Extensions.ActionEditorBase
+        {
+            private readonly System.Web.UI.WebControls.TextBox txtSeconds = new System.Web.UI.WebControls.TextBox { ID = "txtSeconds" };
+            public override bool DisplayTimeout => false;
+            protected override void CreateChildControls() => this.Controls.Add(this.txtSeconds);
+            public override void BindToForm(Privobex.BuildMaster.Extensibility.Actions.ActionBase extension) => this.txtSeconds.Text = extension.Timeout.ToString();
+            public override Privobex.BuildMaster.Extensibility.Actions.ActionBase CreateFromForm() => new TimedStep { Timeout = int.Parse(this.txtSeconds.Text) };
+        }
+
+        /// <summary>An action whose editor does not display the action editor's own timeout box is edited without that box, and keeps the timeout its editor gives when it is saved.</summary>
+        [Fact]
+        public void ActionEditor_OfAnEditorNotDisplayingTheTimeout_SavesTheEditorsTimeout()
+        {
+            var name = "act-" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var appId = DB.Applications_CreateApplication(name).Value;
+            var planActionGroupId = DB.Plans_CreateDeploymentPlanActionGroup(DB.Plans_CreateOrUpdateDeploymentPlan(name, Application_Id: appId), null, name, null, null, null, null, null, null, null, null, null).Value;
+            var actionGroupId = DB.Plans_GetDeploymentPlanActionGroup(planActionGroupId).DeploymentPlanActionGroups_Extended.Single().ActionGroup_Id;
+            DB.Plans_CreateOrUpdateAction(actionGroupId, null, null, null, null, false, Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new TimedStep { Timeout = 30 }), "Timed", true, null, false, null, null, null);
+            var url = "/plans/edit-action?PlanActionGroupId=" + planActionGroupId + "&ActionSeq=1";
+            var page = AsAdmin("GET", url, null, out _);
+            Assert.DoesNotContain("Timeout (seconds):", page);
+
+            AsAdmin("POST", url, PostBack(page, "Save Action", new NameValueCollection
+            {
+                [Regex.Match(page, "<input type=\"submit\" name=\"([^\"]+)\" value=\"Save Action\"").Groups[1].Value] = "Save Action",
+                [Regex.Match(page, "name=\"([^\"]*txtSeconds)\"").Groups[1].Value] = "30"
+            }), out _);
+
+            Assert.Equal(30, ((TimedStep)Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml(DB.Plans_GetAction(actionGroupId, 1).Action_Configuration)).Timeout);
+        }
+
         /// <summary>The form of a page posted back by its button of the text given: the page's hidden fields and the values given.</summary>
         private static NameValueCollection PostBack(string page, string button, NameValueCollection form)
         {
@@ -979,6 +1101,38 @@ namespace Privobex.BuildMaster.Web.Tests
             foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
                 form[hidden.Groups[1].Value] ??= HttpUtility.HtmlDecode(hidden.Groups[2].Value);
             return form;
+        }
+
+        /// <summary>
+        /// The older create-build page (no route reaches it; it runs as its own handler), opened for one release, rejects
+        /// the current build of the release picked in its list, not of the one it was opened for.
+        /// </summary>
+        [Fact]
+        public void OlderCreateBuildPage_AnotherReleasePicked_LeavesTheOpenedReleasesBuild()
+        {
+            var appId = DB.Applications_CreateApplication("older-" + Guid.NewGuid().ToString("N").Substring(0, 10)).Value;
+            RaftItems.WriteItem(RaftItemType.Pipeline, appId, "Release", new Pipeline { Name = "Release", Stages = [new PipelineStage { Name = "Integration" }] }.ToJson());
+            DB.Releases_CreateOrUpdateRelease(appId, "1.0", "Release", null);
+            DB.Releases_CreateOrUpdateRelease(appId, "2.0", "Release", null);
+            var buildId = DB.Builds_CreateBuild<Data.TableTypes.DeploymentVariableEntry>(appId, DB.Releases_GetReleaseSlim(appId, "1.0").Release_Id, null, [], "Release", null, null).Value;
+            string Run(NameValueCollection form) => PageHost.Run(null, form == null ? "GET" : "POST", "/Applications/Builds/CreateNewBuild.aspx?applicationId=" + appId + "&releaseNumber=1.0", form, ctx =>
+            {
+                WebUserContext.SetUser(BuiltInDirectory.GetUser("Admin"));
+                return (IHttpHandler)Activator.CreateInstance(Type.GetType("Privobex.BuildMaster.Web.WebApplication.Applications.Builds.CreateNewBuild, Privobex.BuildMaster.Web"), true);
+            }, out _);
+            var page = Run(null);
+            string Match(string pattern) => HttpUtility.HtmlDecode(Regex.Match(page, pattern).Groups[1].Value);
+
+            Run(new NameValueCollection
+            {
+                ["__VIEWSTATE"] = Match("id=\"__VIEWSTATE\" value=\"([^\"]*)\""),
+                ["__EVENTVALIDATION"] = Match("id=\"__EVENTVALIDATION\" value=\"([^\"]*)\""),
+                [Match("<input type=\"submit\" name=\"([^\"]+)\" value=\"Create New Build\"")] = "Create New Build",
+                [Match("<select[^>]*name=\"([^\"]+)\"[^>]*>(?:(?!</select>)[\\s\\S])*value=\"2.0\"")] = "2.0"
+            });
+
+            Assert.Equal(Domains.BuildStatus.Active, DB.Builds_GetBuildById(buildId).BuildStatus_Name);
+            Assert.Single(DB.Builds_GetBuilds(appId, "2.0", null, null));
         }
 
         /// <summary>The script list shows a directory raft's items beside the others; a script opens in its editor and can be deleted.</summary>

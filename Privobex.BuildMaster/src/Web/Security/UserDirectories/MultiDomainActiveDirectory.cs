@@ -97,9 +97,10 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectories
             if (user == null || result == null)
                 return null;
 
-            // Binding with the found entry's path and the supplied password is the credential
-            // check; a bad password makes FindOne throw, which is caught below and yields null.
-            using (var entry = new DirectoryEntry(result.Path, user.UserName, password))
+            // Binding with the found entry's path, the supplied name (which carries its domain) and
+            // password is the credential check; a bad password makes FindOne throw, which is
+            // caught below and yields null.
+            using (var entry = new DirectoryEntry(result.Path, userName, password))
             using (var searcher = new DirectorySearcher(entry))
             {
                 try
@@ -247,7 +248,8 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectories
                 using (var searcher = this.CreateSearcher(parsed.Domain))
                 {
                     searcher.Filter = filter;
-                    foreach (SearchResult result in searcher.FindAll())
+                    using (var results = searcher.FindAll())
+                    foreach (SearchResult result in results)
                     {
                         // Results that yield no DomainId are skipped and the next result is tried.
                         var id = DomainId.GetFromSearchResult(result);
@@ -335,7 +337,8 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectories
             using (var searcher = this.CreateSearcher(domain))
             {
                 searcher.Filter = filter;
-                foreach (SearchResult result in searcher.FindAll())
+                using (var results = searcher.FindAll())
+                foreach (SearchResult result in results)
                 {
                     var id = DomainId.GetFromSearchResultEx(result);
                     if (id != null)
@@ -387,6 +390,7 @@ namespace Privobex.BuildMaster.Web.Security.UserDirectories
                         continue;
                     }
 
+                    using (results)
                     foreach (SearchResult result in results)
                     {
                         var id = DomainId.GetFromSearchResultEx(result);
