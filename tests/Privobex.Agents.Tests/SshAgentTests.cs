@@ -64,22 +64,16 @@ public sealed class SshAgentTests : IClassFixture<LocalSshd>
     }
 
     [Fact]
-    public async Task CreateNewFailsAndKeepsAnExistingFile()
+    public async Task CreateNewKeepsAnExistingFileAndAppendCreatesAMissingOneOverSftp()
     {
         using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
         var fileOps = client.GetFileOps();
-        var path = fileOps.CombinePath(this.sshd.Folder, "kept.txt");
-        await fileOps.WriteAllTextAsync(path, "kept");
+        var kept = fileOps.CombinePath(this.sshd.Folder, "kept.txt");
+        await fileOps.WriteAllTextAsync(kept, "kept");
 
-        await Assert.ThrowsAsync<SftpException>(() => fileOps.OpenFileAsync(path, FileMode.CreateNew, FileAccess.Write));
-        Assert.Equal("kept", await fileOps.ReadAllTextAsync(path));
-    }
+        await Assert.ThrowsAsync<SftpException>(() => fileOps.OpenFileAsync(kept, FileMode.CreateNew, FileAccess.Write));
+        Assert.Equal("kept", await fileOps.ReadAllTextAsync(kept));
 
-    [Fact]
-    public async Task AppendCreatesAMissingFileOverSftp()
-    {
-        using var client = await SshAgentClient.ConnectAsync(this.Connection(new SshPrivateKeyCredentials(this.sshd.UserName, this.sshd.ClientKey)));
-        var fileOps = client.GetFileOps();
         var path = fileOps.CombinePath(this.sshd.Folder, "appended.txt");
         await fileOps.AppendAllTextAsync(path, "a");
         await fileOps.AppendAllTextAsync(path, "b");

@@ -1121,15 +1121,12 @@ namespace Privobex.BuildMaster.Web.Tests
                 return (IHttpHandler)Activator.CreateInstance(Type.GetType("Privobex.BuildMaster.Web.WebApplication.Applications.Builds.CreateNewBuild, Privobex.BuildMaster.Web"), true);
             }, out _);
             var page = Run(null);
-            string Match(string pattern) => HttpUtility.HtmlDecode(Regex.Match(page, pattern).Groups[1].Value);
 
-            Run(new NameValueCollection
+            Run(PostBack(page, "Create New Build", new NameValueCollection
             {
-                ["__VIEWSTATE"] = Match("id=\"__VIEWSTATE\" value=\"([^\"]*)\""),
-                ["__EVENTVALIDATION"] = Match("id=\"__EVENTVALIDATION\" value=\"([^\"]*)\""),
-                [Match("<input type=\"submit\" name=\"([^\"]+)\" value=\"Create New Build\"")] = "Create New Build",
-                [Match("<select[^>]*name=\"([^\"]+)\"[^>]*>(?:(?!</select>)[\\s\\S])*value=\"2.0\"")] = "2.0"
-            });
+                [Regex.Match(page, "<input type=\"submit\" name=\"([^\"]+)\" value=\"Create New Build\"").Groups[1].Value] = "Create New Build",
+                [Regex.Match(page, "<select[^>]*name=\"([^\"]+)\"[^>]*>(?:(?!</select>)[\\s\\S])*value=\"2.0\"").Groups[1].Value] = "2.0"
+            }));
 
             Assert.Equal(Domains.BuildStatus.Active, DB.Builds_GetBuildById(buildId).BuildStatus_Name);
             Assert.Single(DB.Builds_GetBuilds(appId, "2.0", null, null));
