@@ -252,7 +252,11 @@ internal sealed class SshProcess : IRemoteProcess, IDisposable, IAsyncDisposable
         catch
         {
             // On any failure the channel is freed and the state reset so a later Start can be
-            // tried again.
+            // tried again. Start fails after the reads began only once the output has ended
+            // without its pid line, so the exit handler, which still reads the channel, is waited
+            // for first.
+            try { if (this.processExited is not null) await this.processExited.ConfigureAwait(false); } catch { }
+
             if (this.channel != 0)
                 await this.session.InvokeAsync(() => NativeMethods.libssh2_channel_free(this.channel), this.session.DisposeToken, default).ConfigureAwait(false);
 
