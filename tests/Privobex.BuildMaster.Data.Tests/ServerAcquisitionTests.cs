@@ -34,6 +34,34 @@ public sealed class ServerAcquisitionTests
         manager.ReleaseAllForExecution(-72);
     }
 
+    [Fact]
+    public async Task LoggingAcquisitionsHoldsOffAcquiresUntilItEnds()
+    {
+        var manager = ServerAcquisitionManager.Instance;
+        await manager.AcquireServerAsync(NewRole(), Execution.Of(-73));
+        var acquires = new List<Task>();
+        // Each logged line lets another execution try to take a server meanwhile.
+        var log = new EachLine(() =>
+        {
+            var role = NewRole();
+            var acquire = Task.Run(() => manager.AcquireServerAsync(role, Execution.Of(-74)));
+            acquires.Add(acquire);
+            acquire.Wait(200);
+        });
+
+        manager.LogAcquisitions(log);
+
+        await Task.WhenAll(acquires);
+        manager.ReleaseAllForExecution(-73);
+        manager.ReleaseAllForExecution(-74);
+    }
+
+    private sealed class EachLine(Action logged) : Privobex.Diagnostics.ILogger
+    {
+        public event EventHandler<Privobex.Diagnostics.LogMessageEventArgs> MessageLogged { add { } remove { } }
+        public void Log(Privobex.Diagnostics.MessageLevel logLevel, string message) => logged();
+    }
+
     /// <summary>An execution's context with its id and no cancellation; nothing else of it is read.</summary>
     private sealed class Execution(int id) : RealProxy(typeof(IOperationExecutionContext))
     {

@@ -186,15 +186,18 @@ namespace Privobex.BuildMaster.Execution.ServerAcquisitions
 
         public void LogAcquisitions(ILogger log)
         {
-            log.LogDebug("Acquired servers:");
-            foreach (var a in this.acquired)
+            lock (this.syncLock)
             {
-                log.LogDebug($"Server: {a.Key.Name}; ID={a.Key.Id}; ExecId: {a.Value}");
-            }
-            log.LogDebug("Queued servers:");
-            foreach (var q in this.queued)
-            {
-                log.LogDebug(q.ToString());
+                log.LogDebug("Acquired servers:");
+                foreach (var a in this.acquired)
+                {
+                    log.LogDebug($"Server: {a.Key.Name}; ID={a.Key.Id}; ExecId: {a.Value}");
+                }
+                log.LogDebug("Queued servers:");
+                foreach (var q in this.queued)
+                {
+                    log.LogDebug(q.ToString());
+                }
             }
         }
 
